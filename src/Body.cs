@@ -28,19 +28,6 @@ namespace JujutsuWand
         }
     }
 
-    /// <summary>Settings of a flight wand.</summary>
-    internal class FlySettings
-    {
-        public ConfigEntry<string> Phrase;
-        public ConfigEntry<int> Charges;
-        public ConfigEntry<float> Recharge;
-        public ConfigEntry<float> Duration;
-        public ConfigEntry<float> Speed;     // horizontal metres per second
-        public ConfigEntry<float> Climb;     // metres per second at full climb
-        public ConfigEntry<bool> ThirdPerson;
-        public ConfigEntry<bool> Secret;
-    }
-
     /// <summary>An instant cast that lets the caster fly for a while.</summary>
     public abstract class SecretFlySpell : YAPYAP.Spell
     {
@@ -136,17 +123,6 @@ namespace JujutsuWand
     public class GojoFlySpell : SecretFlySpell { internal override FlySettings Settings { get { return Cfg.GojoFly; } } protected override string Label { get { return "Gojo Wand"; } } }
     /// <summary>Self, Sukuna colours.</summary>
     public class SukunaFlySpell : SecretFlySpell { internal override FlySettings Settings { get { return Cfg.SukunaFly; } } protected override string Label { get { return "Sukuna Wand"; } } }
-
-    /// <summary>Settings of a healing reversal wand.</summary>
-    internal class ReverseSettings
-    {
-        public ConfigEntry<string> Phrase;
-        public ConfigEntry<int> Charges;
-        public ConfigEntry<float> Recharge;
-        public ConfigEntry<float> Radius;    // metres around the caster; 0 = the caster alone
-        public ConfigEntry<int> Health;      // per player; 0 = fully restored
-        public ConfigEntry<bool> Secret;
-    }
 
     /// <summary>An instant cast that heals the caster and every living player within a radius.</summary>
     public abstract class SecretReverseSpell : YAPYAP.Spell

@@ -187,61 +187,104 @@ namespace JujutsuWand
             HanamiDomainSecret           = c.Bind("HanamiDomain", "Secret", true, "Hide the domain expansion from the wand's spell list (it still works by voice).");
         }
 
-        /// <summary>
-        /// Binds every Hashirama Wand setting. Three of its phrase defaults hold a single phrase
-        /// with no | at all.
-        /// </summary>
         private static void BindHashirama(ConfigFile c)
         {
-            HashiramaWandName         = c.Bind("HashiramaWand", "WandName", "Hashirama Wand", "Name shown in the shop and when holding the wand.");
-            HashiramaDragonPhrase     = c.Bind("Incantations", "HashiramaWoodDragon", "WOOD DRAGON", "Hashirama Wand. Say 'wood dragon' while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
-            HashiramaForestPhrase     = c.Bind("Incantations", "HashiramaDeepForest", "DEEP FOREST", "Hashirama Wand. Say 'deep forest' while aiming where the forest should grow. Restart the game after changing.");
-            HashiramaGatePhrase       = c.Bind("Incantations", "HashiramaGateOfGod", "SAGE ART GATE OF GOD | GATE OF GOD | GATES OF GOD", "Hashirama Wand. Say 'sage art: gate of god' (or just 'gate of god'). Restart the game after changing.");
-            HashiramaHandsPhrase      = c.Bind("Incantations", "HashiramaThousandHands", "THOUSAND HANDS", "Hashirama Wand. Say 'thousand hands'. Restart the game after changing.");
+            HashiramaWandName = c.Bind("HashiramaWand", "WandName", "Hashirama Wand",
+                "Name shown in the shop and when holding the wand.");
 
-            HashiramaDragonCharges    = c.Bind("HashiramaWoodDragon", "Charges", 1, "Max charges.");
-            HashiramaDragonRecharge   = c.Bind("HashiramaWoodDragon", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
-            HashiramaDragonRange      = c.Bind("HashiramaWoodDragon", "Range", 30f, "How far away the monster you aim at can be (meters).");
-            HashiramaDragonSeconds    = c.Bind("HashiramaWoodDragon", "HoldSeconds", 6f, "How long the dragon holds and drains it.");
-            // This one is a float, unlike the whole-number damage settings, so the file accepts
-            // fractions here. Over the 6 s hold, 18 per second drains 108, more than the 100 the
-            // description gives for most monsters.
-            HashiramaDragonDps        = c.Bind("HashiramaWoodDragon", "DamagePerSecond", 18f, "Health drained from a monster each second (most have 100).");
-            HashiramaDragonPlayerDps  = c.Bind("HashiramaWoodDragon", "PlayerDamagePerSecond", 8f, "Health drained from another player each second when FriendlyFire is on (never you).");
-            // At 0.5, a full 108 drain heals 54.
-            HashiramaDragonHeal       = c.Bind("HashiramaWoodDragon", "HealShare", 0.5f, "Part of the drained health that heals you (0.5 = half, 0 = none).");
+            HashiramaDragonPhrase = c.Bind("Incantations", "HashiramaWoodDragon", "WOOD DRAGON",
+                "Hashirama Wand. Say 'wood dragon' while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
+            HashiramaForestPhrase = c.Bind("Incantations", "HashiramaDeepForest", "DEEP FOREST",
+                "Hashirama Wand. Say 'deep forest' while aiming where the forest should grow. Restart the game after changing.");
+            // Longer alternatives are listed first. All three phrases map to the same spell.
+            HashiramaGatePhrase  = c.Bind("Incantations", "HashiramaGateOfGod", "SAGE ART GATE OF GOD | GATE OF GOD | GATES OF GOD",
+                "Hashirama Wand. Say 'sage art: gate of god' (or just 'gate of god'). Restart the game after changing.");
+            HashiramaHandsPhrase = c.Bind("Incantations", "HashiramaThousandHands", "THOUSAND HANDS",
+                "Hashirama Wand. Say 'thousand hands'. Restart the game after changing.");
 
-            HashiramaForestCharges    = c.Bind("HashiramaDeepForest", "Charges", 1, "Max charges.");
-            HashiramaForestRecharge   = c.Bind("HashiramaDeepForest", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-            HashiramaForestRange      = c.Bind("HashiramaDeepForest", "Range", 22f, "How far away the middle of the forest can be (where you aim; meters).");
-            HashiramaForestRadius     = c.Bind("HashiramaDeepForest", "Radius", 9f, "How far the forest spreads from its middle (meters).");
-            HashiramaForestTrees      = c.Bind("HashiramaDeepForest", "Trees", CurrentSettingsVersion, "Most trees that grow (fewer where there's no room).");
-            HashiramaForestSeconds    = c.Bind("HashiramaDeepForest", "DurationSeconds", 20f, "How long the trees stand before sinking back into the floor.");
-            HashiramaForestTangleSeconds = c.Bind("HashiramaDeepForest", "TangleSeconds", 5f, "How long monsters inside the forest are held by the branches.");
-            HashiramaForestTangleDamage  = c.Bind("HashiramaDeepForest", "TangleDamage", 15, "Damage to each monster the branches catch.");
-            HashiramaForestBlocks        = c.Bind("HashiramaDeepForest", "TreesBlockPaths", true, "Host only. The trees are solid and monsters walk around them. Turn off to make them scenery you can walk through.");
+            // WoodDragon
+            HashiramaDragonCharges     = c.Bind("HashiramaWoodDragon", "Charges", 1,
+                "Max charges.");
+            HashiramaDragonRecharge    = c.Bind("HashiramaWoodDragon", "RechargeSeconds", 45f,
+                "Seconds for the charge to come back.");
+            HashiramaDragonRange       = c.Bind("HashiramaWoodDragon", "Range", 30f,
+                "How far away the monster you aim at can be (meters).");
+            HashiramaDragonSeconds     = c.Bind("HashiramaWoodDragon", "HoldSeconds", 6f,
+                "How long the dragon holds and drains it.");
+            // Over the 6 s hold, 18 per second drains 108. With HealShare at 0.5, that heals the
+            // caster 54.
+            HashiramaDragonDps         = c.Bind("HashiramaWoodDragon", "DamagePerSecond", 18f,
+                "Health drained from a monster each second (most have 100).");
+            HashiramaDragonPlayerDps   = c.Bind("HashiramaWoodDragon", "PlayerDamagePerSecond", 8f,
+                "Health drained from another player each second when FriendlyFire is on (never you).");
+            // The value is a fraction. 0 turns healing off, and nothing here caps it at 1.
+            HashiramaDragonHeal        = c.Bind("HashiramaWoodDragon", "HealShare", 0.5f,
+                "Part of the drained health that heals you (0.5 = half, 0 = none).");
 
-            HashiramaGateCharges      = c.Bind("HashiramaGateOfGod", "Charges", 1, "Max charges.");
-            HashiramaGateRecharge     = c.Bind("HashiramaGateOfGod", "RechargeSeconds", 50f, "Seconds for the charge to come back.");
-            HashiramaGateCount        = c.Bind("HashiramaGateOfGod", "Gates", 5, "How many gates slam down in the row.");
-            HashiramaGateLength       = c.Bind("HashiramaGateOfGod", "Length", 14f, "How far in front of you the row of gates reaches (meters). It's about 5 m wide.");
-            HashiramaGatePinSeconds   = c.Bind("HashiramaGateOfGod", "PinSeconds", 6f, "How long everything under the gates stays pinned to the floor.");
-            HashiramaGateEnemyDamage  = c.Bind("HashiramaGateOfGod", "EnemyDamage", 35, "Damage to each monster a gate lands on.");
-            HashiramaGatePlayerDamage = c.Bind("HashiramaGateOfGod", "PlayerDamage", 20, "Damage to other players under the gates when FriendlyFire is on (never you). They're pinned too.");
-            HashiramaGatePropDamage   = c.Bind("HashiramaGateOfGod", "PropDamage", 80, "Damage to breakable objects under the gates.");
+            // DeepForest
+            HashiramaForestCharges      = c.Bind("HashiramaDeepForest", "Charges", 1,
+                "Max charges.");
+            HashiramaForestRecharge     = c.Bind("HashiramaDeepForest", "RechargeSeconds", 60f,
+                "Seconds for the charge to come back.");
+            HashiramaForestRange        = c.Bind("HashiramaDeepForest", "Range", 22f,
+                "How far away the middle of the forest can be (where you aim; meters).");
+            HashiramaForestRadius       = c.Bind("HashiramaDeepForest", "Radius", 9f,
+                "How far the forest spreads from its middle (meters).");
+            HashiramaForestTrees        = c.Bind("HashiramaDeepForest", "Trees", 12,
+                "Most trees that grow (fewer where there's no room).");
+            HashiramaForestSeconds      = c.Bind("HashiramaDeepForest", "DurationSeconds", 20f,
+                "How long the trees stand before sinking back into the floor.");
+            HashiramaForestTangleSeconds = c.Bind("HashiramaDeepForest", "TangleSeconds", 5f,
+                "How long monsters inside the forest are held by the branches.");
+            HashiramaForestTangleDamage = c.Bind("HashiramaDeepForest", "TangleDamage", 15,
+                "Damage to each monster the branches catch.");
+            // Marked host only in its description, so a client's value for this entry does not
+            // govern the setting.
+            HashiramaForestBlocks       = c.Bind("HashiramaDeepForest", "TreesBlockPaths", true,
+                "Host only. The trees are solid and monsters walk around them. Turn off to make them scenery you can walk through.");
 
-            HashiramaHandsCharges     = c.Bind("HashiramaThousandHands", "Charges", 1, "Max charges.");
-            HashiramaHandsRecharge    = c.Bind("HashiramaThousandHands", "RechargeSeconds", 150f, "Seconds for the charge to come back.");
-            HashiramaHandsDuration    = c.Bind("HashiramaThousandHands", "DurationSeconds", 8f, "How long the statue stays and strikes.");
-            HashiramaHandsRadius      = c.Bind("HashiramaThousandHands", "Radius", 22f, "Monsters within this distance of you get struck (meters).");
-            // Over 8 s with a strike every 0.35 s there are about 22 strikes. At 2 palms each that
-            // is about 44 palms, up to about 2200 monster damage spread over the targets.
-            HashiramaHandsInterval    = c.Bind("HashiramaThousandHands", "StrikeIntervalSeconds", 0.35f, "Seconds between strikes. Each strike brings down several palms at once.");
-            HashiramaHandsPalms       = c.Bind("HashiramaThousandHands", "PalmsPerStrike", 2, "Palms that come down together on each strike (on different monsters when there are several).");
-            HashiramaHandsPalmRadius  = c.Bind("HashiramaThousandHands", "PalmRadius", 2.5f, "Size of the area each palm smashes (meters).");
-            HashiramaHandsEnemyDamage = c.Bind("HashiramaThousandHands", "EnemyDamage", 50, "Damage per palm to monsters. Also stuns and knocks down.");
-            HashiramaHandsPlayerDamage= c.Bind("HashiramaThousandHands", "PlayerDamage", 25, "Damage per palm to other players when FriendlyFire is on (never you).");
-            HashiramaHandsPropDamage  = c.Bind("HashiramaThousandHands", "PropDamage", 100, "Damage per palm to breakable objects.");
+            // GateOfGod
+            HashiramaGateCharges       = c.Bind("HashiramaGateOfGod", "Charges", 1,
+                "Max charges.");
+            HashiramaGateRecharge      = c.Bind("HashiramaGateOfGod", "RechargeSeconds", 50f,
+                "Seconds for the charge to come back.");
+            HashiramaGateCount         = c.Bind("HashiramaGateOfGod", "Gates", 5,
+                "How many gates slam down in the row.");
+            // The row is 14 m long at defaults. Spread over 5 gates, that is about 2.8 m per gate.
+            HashiramaGateLength        = c.Bind("HashiramaGateOfGod", "Length", 14f,
+                "How far in front of you the row of gates reaches (meters). It's about 5 m wide.");
+            HashiramaGatePinSeconds    = c.Bind("HashiramaGateOfGod", "PinSeconds", 6f,
+                "How long everything under the gates stays pinned to the floor.");
+            HashiramaGateEnemyDamage   = c.Bind("HashiramaGateOfGod", "EnemyDamage", 35,
+                "Damage to each monster a gate lands on.");
+            HashiramaGatePlayerDamage  = c.Bind("HashiramaGateOfGod", "PlayerDamage", 20,
+                "Damage to other players under the gates when FriendlyFire is on (never you). They're pinned too.");
+            HashiramaGatePropDamage    = c.Bind("HashiramaGateOfGod", "PropDamage", 80,
+                "Damage to breakable objects under the gates.");
+
+            // ThousandHands
+            HashiramaHandsCharges       = c.Bind("HashiramaThousandHands", "Charges", 1,
+                "Max charges.");
+            HashiramaHandsRecharge      = c.Bind("HashiramaThousandHands", "RechargeSeconds", 150f,
+                "Seconds for the charge to come back.");
+            HashiramaHandsDuration      = c.Bind("HashiramaThousandHands", "DurationSeconds", 8f,
+                "How long the statue stays and strikes.");
+            HashiramaHandsRadius        = c.Bind("HashiramaThousandHands", "Radius", 22f,
+                "Monsters within this distance of you get struck (meters).");
+            // An 8 s duration at 0.35 s gives about 22 strikes. With 2 palms each, that is up to
+            // about 45 palms at 50 damage.
+            HashiramaHandsInterval      = c.Bind("HashiramaThousandHands", "StrikeIntervalSeconds", 0.35f,
+                "Seconds between strikes. Each strike brings down several palms at once.");
+            HashiramaHandsPalms         = c.Bind("HashiramaThousandHands", "PalmsPerStrike", 2,
+                "Palms that come down together on each strike (on different monsters when there are several).");
+            HashiramaHandsPalmRadius    = c.Bind("HashiramaThousandHands", "PalmRadius", 2.5f,
+                "Size of the area each palm smashes (meters).");
+            HashiramaHandsEnemyDamage   = c.Bind("HashiramaThousandHands", "EnemyDamage", 50,
+                "Damage per palm to monsters. Also stuns and knocks down.");
+            HashiramaHandsPlayerDamage  = c.Bind("HashiramaThousandHands", "PlayerDamage", 25,
+                "Damage per palm to other players when FriendlyFire is on (never you).");
+            HashiramaHandsPropDamage    = c.Bind("HashiramaThousandHands", "PropDamage", 100,
+                "Damage per palm to breakable objects.");
         }
 
         /// <summary>

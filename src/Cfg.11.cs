@@ -78,209 +78,275 @@ namespace JujutsuWand {
                 "Hide Time-Turner from the wand's spell list (it still works by voice).");
         }
 
-        /// <summary>
-        /// Binds every Hidan Wand entry. The same rule applies: its fields are null until this has
-        /// run.
-        /// </summary>
-        private static void BindHidan(ConfigFile c) {
-            HidanWandName = c.Bind("HidanWand", "WandName", "Hidan Wand", "Name shown in the shop and when holding the wand.");
-            HidanScythePhrase = c.Bind("Incantations", "HidanScytheThrow", "SCYTHE THROW | THROW SCYTHE",
+        private static void BindHidan(ConfigFile c)
+        {
+            HidanWandName = c.Bind("HidanWand", "WandName", "Hidan Wand",
+                "Name shown in the shop and when holding the wand.");
+
+            HidanScythePhrase      = c.Bind("Incantations", "HidanScytheThrow", "SCYTHE THROW | THROW SCYTHE",
                 "Hidan Wand. Say 'scythe throw'. Separate alternatives with |. Restart the game after changing.");
-            HidanRitualPhrase = c.Bind("Incantations", "HidanJashinRitual", "JAH SHIN RITUAL | JASSIN RITUAL | RITUAL",
+            // The default is split across lines only for length. It is one string with three
+            // |-separated alternatives.
+            HidanRitualPhrase      = c.Bind("Incantations", "HidanJashinRitual",
+                "JAH SHIN RITUAL | JASSIN RITUAL | RITUAL",
                 "Hidan Wand. Say 'jashin ritual' while aiming at a monster ('jashin' isn't in the speech dictionary, so it's heard as JAH SHIN; just 'ritual' works too). Restart the game after changing.");
             HidanImmortalityPhrase = c.Bind("Incantations", "HidanImmortality", "IMMORTALITY | IMMORTAL",
                 "Hidan Wand. Say 'immortality'. Restart the game after changing.");
-            HidanCutPhrase = c.Bind("Incantations", "HidanCutSelf", "CUT SELF | CUT MYSELF",
+            HidanCutPhrase         = c.Bind("Incantations", "HidanCutSelf", "CUT SELF | CUT MYSELF",
                 "Hidan Wand. Say 'cut self'. Restart the game after changing.");
-            HidanBakerPhrase = c.Bind("Incantations", "HidanBaker", "BAKER",
+            // The secret one.
+            HidanBakerPhrase       = c.Bind("Incantations", "HidanBaker", "BAKER",
                 "Secret Hidan Wand spell. Say 'baker' while Immortality is on. Restart the game after changing.");
 
-            HidanScytheCharges = c.Bind("HidanScytheThrow", "Charges", 2, "Max charges.");
-            HidanScytheRecharge = c.Bind("HidanScytheThrow", "RechargeSeconds", 12f, "Seconds for each used charge to come back.");
-            // The loop's diameter is how far ahead the scythe goes, so the default 4.5 reaches 9
-            // meters in front of you.
-            HidanScytheRadius = c.Bind("HidanScytheThrow", "LoopRadius", 4.5f,
+            // ScytheThrow
+            HidanScytheCharges   = c.Bind("HidanScytheThrow", "Charges", 2,
+                "Max charges.");
+            HidanScytheRecharge  = c.Bind("HidanScytheThrow", "RechargeSeconds", 12f,
+                "Seconds for each used charge to come back.");
+            // A radius of 4.5 m means the loop reaches 9 m ahead, since the description says it
+            // reaches twice the radius.
+            HidanScytheRadius    = c.Bind("HidanScytheThrow", "LoopRadius", 4.5f,
                 "The scythe flies a loop in front of you: this is the loop's radius, so it reaches twice as far ahead (meters). Walls make it smaller.");
-            HidanScytheSeconds = c.Bind("HidanScytheThrow", "LoopSeconds", 1.3f, "How long the scythe takes to fly its loop and come back.");
-            HidanScytheEnemyDamage = c.Bind("HidanScytheThrow", "EnemyDamage", 45, "Damage to each monster the scythe passes through (most have 100 health).");
+            HidanScytheSeconds   = c.Bind("HidanScytheThrow", "LoopSeconds", 1.3f,
+                "How long the scythe takes to fly its loop and come back.");
+            HidanScytheEnemyDamage  = c.Bind("HidanScytheThrow", "EnemyDamage", 45,
+                "Damage to each monster the scythe passes through (most have 100 health).");
             HidanScythePlayerDamage = c.Bind("HidanScytheThrow", "PlayerDamage", 25,
                 "Damage to other players it passes through when FriendlyFire is on (never you).");
-            HidanScythePropDamage = c.Bind("HidanScytheThrow", "PropDamage", 60, "Damage to breakable objects.");
-            HidanScytheForce = c.Bind("HidanScytheThrow", "KnockbackForce", 9f, "How hard the scythe knocks things away.");
+            HidanScythePropDamage   = c.Bind("HidanScytheThrow", "PropDamage", 60,
+                "Damage to breakable objects.");
+            HidanScytheForce        = c.Bind("HidanScytheThrow", "KnockbackForce", 9f,
+                "How hard the scythe knocks things away.");
 
-            HidanRitualCharges = c.Bind("HidanJashinRitual", "Charges", 1, "Max charges.");
-            // The 10-second recharge is far shorter than the 60-second link. With the defaults, a
-            // new ritual can replace a running link well before it runs out.
-            HidanRitualRecharge = c.Bind("HidanJashinRitual", "RechargeSeconds", 10f, "Seconds for the charge to come back. Nobody to link to gives it back.");
-            HidanRitualRange = c.Bind("HidanJashinRitual", "Range", 30f,
+            // JashinRitual
+            HidanRitualCharges  = c.Bind("HidanJashinRitual", "Charges", 1,
+                "Max charges.");
+            HidanRitualRecharge = c.Bind("HidanJashinRitual", "RechargeSeconds", 10f,
+                "Seconds for the charge to come back. Nobody to link to gives it back.");
+            HidanRitualRange    = c.Bind("HidanJashinRitual", "Range", 30f,
                 "How far away the monster (or, with FriendlyFire, the player) you link to can be (meters).");
-            HidanRitualSeconds = c.Bind("HidanJashinRitual", "LinkSeconds", 60f,
+            HidanRitualSeconds  = c.Bind("HidanJashinRitual", "LinkSeconds", 60f,
                 "How long the link lasts (it ends sooner if your target dies). Casting again links someone else and draws a new circle.");
-            HidanRitualRadius = c.Bind("HidanJashinRitual", "CircleRadius", 2.2f,
+            // Sharing depends on the caster's position inside this circle, not only on the link
+            // lasting.
+            HidanRitualRadius   = c.Bind("HidanJashinRitual", "CircleRadius", 2.2f,
                 "Radius of the ritual circle (meters). Damage you take is only shared while you stand inside it.");
 
-            HidanImmortalityCharges = c.Bind("HidanImmortality", "Charges", 1, "Max charges.");
-            HidanImmortalityRecharge = c.Bind("HidanImmortality", "RechargeSeconds", 240f, "Seconds for the charge to come back.");
-            HidanImmortalitySeconds = c.Bind("HidanImmortality", "DurationSeconds", 150f,
+            // JashinImmortality
+            HidanImmortalityCharges       = c.Bind("HidanImmortality", "Charges", 1,
+                "Max charges.");
+            HidanImmortalityRecharge      = c.Bind("HidanImmortality", "RechargeSeconds", 240f,
+                "Seconds for the charge to come back.");
+            HidanImmortalitySeconds       = c.Bind("HidanImmortality", "DurationSeconds", 150f,
                 "How long your health can't drop below 1. Casting again while it lasts starts the time over.");
-            HidanImmortalityStopsGrabs = c.Bind("HidanImmortality", "SurviveKillingGrabs", true,
+            // Host only, like TreesBlockPaths. The round's Ghost is excluded from this protection
+            // by its own description.
+            HidanImmortalityStopsGrabs    = c.Bind("HidanImmortality", "SurviveKillingGrabs", true,
                 "Host only. Monsters whose grab kills outright don't kill you while Immortality lasts (you're just thrown). The round's Ghost still does.");
 
-            HidanCutCharges = c.Bind("HidanCutSelf", "Charges", 3, "Max charges.");
-            HidanCutRecharge = c.Bind("HidanCutSelf", "RechargeSeconds", 5f, "Seconds for each used charge to come back.");
-            // Two cuts at the default 50 add up to a player's full 100 health, so without
-            // Immortality the second charge is already fatal.
-            HidanCutDamage = c.Bind("HidanCutSelf", "Damage", 50,
+            // CutSelf
+            HidanCutCharges  = c.Bind("HidanCutSelf", "Charges", 3,
+                "Max charges.");
+            HidanCutRecharge = c.Bind("HidanCutSelf", "RechargeSeconds", 5f,
+                "Seconds for each used charge to come back.");
+            // Baker reuses this value for every cut, so changing it also scales Baker and anything
+            // the Jashin Ritual passes on.
+            HidanCutDamage   = c.Bind("HidanCutSelf", "Damage", 50,
                 "Damage you do to yourself (players have 100 health). It can kill you unless Immortality is on. Through Jashin Ritual, your target takes it too.");
 
-            HidanBakerCharges = c.Bind("HidanBaker", "Charges", 1, "Max charges.");
-            HidanBakerRecharge = c.Bind("HidanBaker", "RechargeSeconds", 60f, "Seconds for the charge to come back. Casting without Immortality on gives it back.");
-            // With Cut Self's default Damage of 50, the 13 default cuts deal 650 to you over 2
-            // seconds, about one every 0.15 seconds. That is far past a player's 100 health, which
-            // is why the phrase's help text ties Baker to Immortality.
+            // Baker
+            HidanBakerCharges = c.Bind("HidanBaker", "Charges", 1,
+                "Max charges.");
+            HidanBakerRecharge = c.Bind("HidanBaker", "RechargeSeconds", 60f,
+                "Seconds for the charge to come back. Casting without Immortality on gives it back.");
+            // At defaults there are 13 cuts of 50 = 650 self-damage over 2 s, about one cut every
+            // 0.15 s. With 100 player health, this only makes sense alongside Immortality, which
+            // Baker requires.
             HidanBakerCuts = c.Bind("HidanBaker", "Cuts", 13,
                 "How many times you cut yourself. Each cut does Cut Self's Damage, and Jashin Ritual passes every one on.");
-            HidanBakerSeconds = c.Bind("HidanBaker", "Seconds", 2f, "How long the flurry of cuts takes.");
-            HidanBakerSecret = c.Bind("HidanBaker", "Secret", true, "Hide Baker from the wand's spell list (it still works by voice).");
+            HidanBakerSeconds = c.Bind("HidanBaker", "Seconds", 2f,
+                "How long the flurry of cuts takes.");
+            // Hiding the spell from the list does not affect the voice trigger bound in
+            // HidanBakerPhrase.
+            HidanBakerSecret = c.Bind("HidanBaker", "Secret", true,
+                "Hide Baker from the wand's spell list (it still works by voice).");
         }
 
-        /// <summary>
-        /// Binds every Hiruzen Wand entry. Its fields are null until this has run.
-        /// </summary>
-        private static void BindHiruzen(ConfigFile c) {
-            HiruzenWandName = c.Bind("HiruzenWand", "WandName", "Hiruzen Wand", "Name shown in the shop and when holding the wand.");
+        private static void BindHiruzen(ConfigFile c)
+        {
+            HiruzenWandName = c.Bind("HiruzenWand", "WandName", "Hiruzen Wand",
+                "Name shown in the shop and when holding the wand.");
+
             HiruzenShurikenPhrase = c.Bind("Incantations", "ShurikenShadowClone", "SHURIKEN SHADOW CLONE | SHURIKEN CLONE",
                 "Hiruzen Wand. Say 'shuriken shadow clone'. Separate alternatives with |. Restart the game after changing.");
-            HiruzenDragonPhrase = c.Bind("Incantations", "DragonFlameBullet", "DRAGON FLAME BULLET | FLAME DRAGON",
+            HiruzenDragonPhrase   = c.Bind("Incantations", "DragonFlameBullet", "DRAGON FLAME BULLET | FLAME DRAGON",
                 "Hiruzen Wand. Say 'dragon flame bullet' (or 'flame dragon'). Restart the game after changing.");
-            HiruzenEnmaPhrase = c.Bind("Incantations", "SummoningEnma",
-                "SUMMONING EMMA | SUMMONING EN MA | SUMMONING MONKEY KING | MONKEY KING",
+            // Saying this same phrase again ends the summon early, so it doubles as the cancel
+            // command.
+            HiruzenEnmaPhrase     = c.Bind("Incantations", "SummoningEnma", "SUMMONING EMMA | SUMMONING EN MA | SUMMONING MONKEY KING | MONKEY KING",
                 "Hiruzen Wand. Say 'summoning: Enma' ('enma' isn't in the speech dictionary, so it's heard as EMMA), or 'summoning: monkey king'. Say it again to put the staff away early. Restart the game after changing.");
-            HiruzenReaperPhrase = c.Bind("Incantations", "HiruzenReaperDeathSeal", "REAPER DEATH SEAL",
+            HiruzenReaperPhrase   = c.Bind("Incantations", "HiruzenReaperDeathSeal", "REAPER DEATH SEAL",
                 "Hiruzen Wand. Say 'reaper death seal' while aiming at a monster. Restart the game after changing.");
 
-            HiruzenShurikenCharges = c.Bind("ShurikenShadowClone", "Charges", 2, "Max charges.");
-            HiruzenShurikenRecharge = c.Bind("ShurikenShadowClone", "RechargeSeconds", 15f, "Seconds for each used charge to come back.");
-            // The 1-20 range is stated only in the help text. This Bind attaches no
-            // acceptable-value limits.
-            HiruzenShurikenCount = c.Bind("ShurikenShadowClone", "Shuriken", 10, "How many shuriken the thrown one splits into (1-20).");
-            HiruzenShurikenRange = c.Bind("ShurikenShadowClone", "Range", 25f, "They fly at monsters in front of you within this distance (or breakable objects, never valuables, when there are none) (meters).");
+            // ShurikenShadowClone
+            HiruzenShurikenCharges    = c.Bind("ShurikenShadowClone", "Charges", 2,
+                "Max charges.");
+            HiruzenShurikenRecharge   = c.Bind("ShurikenShadowClone", "RechargeSeconds", 15f,
+                "Seconds for each used charge to come back.");
+            // The 1-20 limit is stated only in the description text, not enforced by this Bind.
+            HiruzenShurikenCount      = c.Bind("ShurikenShadowClone", "Shuriken", 10,
+                "How many shuriken the thrown one splits into (1-20).");
+            HiruzenShurikenRange      = c.Bind("ShurikenShadowClone", "Range", 25f,
+                "They fly at monsters in front of you within this distance (or breakable objects, never valuables, when there are none) (meters).");
             HiruzenShurikenSplitDistance = c.Bind("ShurikenShadowClone", "SplitDistance", 4f,
                 "How far the thrown shuriken flies before it splits (closer if there's a wall) (meters).");
-            // At the default 30 meters per second, the thrown shuriken reaches the 4-meter split
-            // point in about 0.13 seconds.
-            HiruzenShurikenSpeed = c.Bind("ShurikenShadowClone", "Speed", 30f, "How fast the shuriken fly (meters per second).");
-            HiruzenShurikenEnemyDamage = c.Bind("ShurikenShadowClone", "EnemyDamage", CurrentSettingsVersion, "Damage each shuriken does to a monster (several can hit the same one).");
-            HiruzenShurikenPlayerDamage = c.Bind("ShurikenShadowClone", "PlayerDamage", 5, "Damage each shuriken does to other players when FriendlyFire is on (never you).");
-            HiruzenShurikenPropDamage = c.Bind("ShurikenShadowClone", "PropDamage", 25, "Damage each shuriken does to breakable objects.");
+            HiruzenShurikenSpeed      = c.Bind("ShurikenShadowClone", "Speed", 30f,
+                "How fast the shuriken fly (meters per second).");
+            HiruzenShurikenEnemyDamage  = c.Bind("ShurikenShadowClone", "EnemyDamage", 12,
+                "Damage each shuriken does to a monster (several can hit the same one).");
+            HiruzenShurikenPlayerDamage = c.Bind("ShurikenShadowClone", "PlayerDamage", 5,
+                "Damage each shuriken does to other players when FriendlyFire is on (never you).");
+            HiruzenShurikenPropDamage   = c.Bind("ShurikenShadowClone", "PropDamage", 25,
+                "Damage each shuriken does to breakable objects.");
 
-            HiruzenDragonCharges = c.Bind("DragonFlameBullet", "Charges", 2, "Max charges.");
-            HiruzenDragonRecharge = c.Bind("DragonFlameBullet", "RechargeSeconds", 20f, "Seconds for each used charge to come back.");
-            // At the default 16 meters per second, the dragon needs about 2.2 seconds to cover the
-            // full 35 meters.
-            HiruzenDragonRange = c.Bind("DragonFlameBullet", "Range", 35f, "How far the dragon flies before it explodes, if it doesn't hit anything sooner (meters).");
-            HiruzenDragonSpeed = c.Bind("DragonFlameBullet", "Speed", 16f, "How fast the dragon flies (meters per second).");
-            HiruzenDragonPathRadius = c.Bind("DragonFlameBullet", "PathRadius", 1.3f,
+            // DragonFlameBullet
+            HiruzenDragonCharges      = c.Bind("DragonFlameBullet", "Charges", 2,
+                "Max charges.");
+            HiruzenDragonRecharge     = c.Bind("DragonFlameBullet", "RechargeSeconds", 20f,
+                "Seconds for each used charge to come back.");
+            // At 16 m/s, the full 35 m flight takes about 2.2 s.
+            HiruzenDragonRange        = c.Bind("DragonFlameBullet", "Range", 35f,
+                "How far the dragon flies before it explodes, if it doesn't hit anything sooner (meters).");
+            HiruzenDragonSpeed        = c.Bind("DragonFlameBullet", "Speed", 16f,
+                "How fast the dragon flies (meters per second).");
+            HiruzenDragonPathRadius   = c.Bind("DragonFlameBullet", "PathRadius", 1.3f,
                 "Everything this close to the dragon as it flies past gets burned (meters).");
-            // A monster flown through and then caught in the blast takes 15 + 55 = 70 at the
-            // defaults, because the path burns each one only once.
-            HiruzenDragonPathEnemyDamage = c.Bind("DragonFlameBullet", "PathEnemyDamage", 15,
+            HiruzenDragonPathEnemyDamage  = c.Bind("DragonFlameBullet", "PathEnemyDamage", 15,
                 "Burn damage to each monster the dragon flies through (once each).");
             HiruzenDragonPathPlayerDamage = c.Bind("DragonFlameBullet", "PathPlayerDamage", 8,
                 "Burn damage to other players it flies through when FriendlyFire is on (never you).");
-            HiruzenDragonPathPropDamage = c.Bind("DragonFlameBullet", "PathPropDamage", 30, "Burn damage to breakable objects it flies through.");
-            HiruzenDragonBlastRadius = c.Bind("DragonFlameBullet", "BlastRadius", 3.5f, "Size of the explosion where it lands (meters).");
-            HiruzenDragonEnemyDamage = c.Bind("DragonFlameBullet", "EnemyDamage", 55, "Damage the explosion does to monsters. Also throws them back.");
+            HiruzenDragonPathPropDamage   = c.Bind("DragonFlameBullet", "PathPropDamage", 30,
+                "Burn damage to breakable objects it flies through.");
+            HiruzenDragonBlastRadius   = c.Bind("DragonFlameBullet", "BlastRadius", 3.5f,
+                "Size of the explosion where it lands (meters).");
+            HiruzenDragonEnemyDamage  = c.Bind("DragonFlameBullet", "EnemyDamage", 55,
+                "Damage the explosion does to monsters. Also throws them back.");
             HiruzenDragonPlayerDamage = c.Bind("DragonFlameBullet", "PlayerDamage", 20,
                 "Damage the explosion does to other players when FriendlyFire is on (never you).");
-            HiruzenDragonPropDamage = c.Bind("DragonFlameBullet", "PropDamage", 80, "Damage the explosion does to breakable objects.");
+            HiruzenDragonPropDamage   = c.Bind("DragonFlameBullet", "PropDamage", 80,
+                "Damage the explosion does to breakable objects.");
 
-            HiruzenEnmaCharges = c.Bind("SummoningEnma", "Charges", 1, "Max charges.");
-            HiruzenEnmaRecharge = c.Bind("SummoningEnma", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-            HiruzenEnmaDuration = c.Bind("SummoningEnma", "DurationSeconds", 30f, "How long you keep the staff (saying the spell again puts it away early).");
-            HiruzenEnmaReach = c.Bind("SummoningEnma", "Reach", 4.5f, "How far a swing reaches (meters).");
-            HiruzenEnmaArc = c.Bind("SummoningEnma", "ArcDegrees", 140f, "How wide a swing sweeps in front of you (degrees).");
-            HiruzenEnmaExtendRange = c.Bind("SummoningEnma", "ExtendRange", 15f,
+            // SummonEnma
+            HiruzenEnmaCharges        = c.Bind("SummoningEnma", "Charges", 1,
+                "Max charges.");
+            HiruzenEnmaRecharge       = c.Bind("SummoningEnma", "RechargeSeconds", 60f,
+                "Seconds for the charge to come back.");
+            HiruzenEnmaDuration       = c.Bind("SummoningEnma", "DurationSeconds", 30f,
+                "How long you keep the staff (saying the spell again puts it away early).");
+            HiruzenEnmaReach          = c.Bind("SummoningEnma", "Reach", 4.5f,
+                "How far a swing reaches (meters).");
+            HiruzenEnmaArc            = c.Bind("SummoningEnma", "ArcDegrees", 140f,
+                "How wide a swing sweeps in front of you (degrees).");
+            HiruzenEnmaExtendRange    = c.Bind("SummoningEnma", "ExtendRange", 15f,
                 "With nothing in reach, the staff shoots out to hit the first thing along your aim up to this far (meters).");
-            // Over the 30-second default duration, a 0.6-second minimum gap allows at most 50
-            // swings. At 25 each, four swings take down a 100-health monster.
-            HiruzenEnmaSwingSeconds = c.Bind("SummoningEnma", "SwingSeconds", 0.6f, "Shortest time between two swings.");
-            HiruzenEnmaEnemyDamage = c.Bind("SummoningEnma", "EnemyDamage", 25, "Damage each swing does to each monster it hits. Also knocks them back.");
-            HiruzenEnmaPlayerDamage = c.Bind("SummoningEnma", "PlayerDamage", 10,
+            // This is a minimum gap between swings, so at most about 1.7 swings per second at the
+            // default.
+            HiruzenEnmaSwingSeconds   = c.Bind("SummoningEnma", "SwingSeconds", 0.6f,
+                "Shortest time between two swings.");
+            HiruzenEnmaEnemyDamage    = c.Bind("SummoningEnma", "EnemyDamage", 25,
+                "Damage each swing does to each monster it hits. Also knocks them back.");
+            HiruzenEnmaPlayerDamage   = c.Bind("SummoningEnma", "PlayerDamage", 10,
                 "Damage to other players when FriendlyFire is on (never you).");
-            HiruzenEnmaPropDamage = c.Bind("SummoningEnma", "PropDamage", 60, "Damage to breakable objects.");
-            HiruzenEnmaForce = c.Bind("SummoningEnma", "KnockbackForce", 14f, "How hard a swing knocks things away.");
+            HiruzenEnmaPropDamage     = c.Bind("SummoningEnma", "PropDamage", 60,
+                "Damage to breakable objects.");
+            HiruzenEnmaForce          = c.Bind("SummoningEnma", "KnockbackForce", 14f,
+                "How hard a swing knocks things away.");
 
-            // No range is bound for this spell. The help text sends players to the Naruto Wand's
-            // ReaperDeathSeal Range, so this text has to change if that key is renamed.
-            HiruzenReaperCharges = c.Bind("HiruzenReaperDeathSeal", "Charges", 1,
+            // ReaperDeathSeal
+            HiruzenReaperCharges      = c.Bind("HiruzenReaperDeathSeal", "Charges", 1,
                 "Max charges. It reaches as far as the Naruto Wand's ReaperDeathSeal Range setting.");
-            HiruzenReaperRecharge = c.Bind("HiruzenReaperDeathSeal", "RechargeSeconds", 120f, "Seconds for the charge to come back. Missing gives the charge back.");
+            HiruzenReaperRecharge     = c.Bind("HiruzenReaperDeathSeal", "RechargeSeconds", 120f,
+                "Seconds for the charge to come back. Missing gives the charge back.");
         }
+    /// <summary>
+    /// Binds the Ino Wand entries. BepInEx writes each default to the config file only when that
+    /// section and key are missing, so changing a default here does not change existing users'
+    /// values.
+    /// </summary>
+    private static void BindIno(ConfigFile c)
+    {
+        InoWandName = c.Bind("InoWand", "WandName", "Ino Wand", "Name shown in the shop and when holding the wand.");
 
-        /// <summary>
-        /// Binds every Ino Wand entry. Its fields are null until this has run.
-        /// </summary>
-        private static void BindIno(ConfigFile c) {
-            InoWandName = c.Bind("InoWand", "WandName", "Ino Wand", "Name shown in the shop and when holding the wand.");
-            InoMindControlPhrase = c.Bind("Incantations", "InoMindControl", "MIND CONTROL",
-                "Ino Wand. Say 'mind control' while aiming at a monster (or, with FriendlyFire on, another player). Separate alternatives with |. Restart the game after changing.");
-            InoTransmissionPhrase = c.Bind("Incantations", "InoMindTransmission", "MIND TRANSMISSION",
-                "Ino Wand. Say 'mind transmission'. Restart the game after changing.");
-            InoMedicalPhrase = c.Bind("Incantations", "InoMedicalNinjutsu", "MEDICAL NINJUTSU | MEDICAL NIN JUTSU",
-                "Ino Wand. Say 'medical ninjutsu'. Separate alternatives with |. Restart the game after changing.");
-            InoSwitchPhrase = c.Bind("Incantations", "InoMindBodySwitch", "MIND BODY SWITCH",
-                "Ino Wand. Say 'mind body switch' while aiming at a monster. Restart the game after changing.");
-            InoDishesPhrase = c.Bind("Incantations", "InoCleanDishes", "CLEAN DISHES | DO THE DISHES",
-                "Secret Ino Wand spell. Say 'clean dishes' while aiming at a monster or a player. Restart the game after changing.");
-            InoAnalyzePhrase = c.Bind("Incantations", "InoAnalyze", "ANALYZE | ANALYSE | ANALYSIS",
-                "Secret Ino Wand spell. Say 'analyze'. Restart the game after changing.");
+        // Every wand puts its phrases in the shared "Incantations" section, so each key there must
+        // be unique across all Bind methods. If two wands used the same key, they would read and
+        // write the same setting.
+        InoMindControlPhrase = c.Bind("Incantations", "InoMindControl", "MIND CONTROL",
+            "Ino Wand. Say 'mind control' while aiming at a monster (or, with FriendlyFire on, another player). Separate alternatives with |. Restart the game after changing.");
+        InoTransmissionPhrase = c.Bind("Incantations", "InoMindTransmission", "MIND TRANSMISSION",
+            "Ino Wand. Say 'mind transmission'. Restart the game after changing.");
+        // Alternatives are kept in one string and separated by "|". Spelled-out variants such as
+        // "NIN JUTSU" let more than one way of hearing the phrase trigger the spell.
+        InoMedicalPhrase = c.Bind("Incantations", "InoMedicalNinjutsu", "MEDICAL NINJUTSU | MEDICAL NIN JUTSU",
+            "Ino Wand. Say 'medical ninjutsu'. Separate alternatives with |. Restart the game after changing.");
+        InoSwitchPhrase = c.Bind("Incantations", "InoMindBodySwitch", "MIND BODY SWITCH",
+            "Ino Wand. Say 'mind body switch' while aiming at a monster. Restart the game after changing.");
+        InoDishesPhrase = c.Bind("Incantations", "InoCleanDishes", "CLEAN DISHES | DO THE DISHES",
+            "Secret Ino Wand spell. Say 'clean dishes' while aiming at a monster or a player. Restart the game after changing.");
+        InoAnalyzePhrase = c.Bind("Incantations", "InoAnalyze", "ANALYZE | ANALYSE | ANALYSIS",
+            "Secret Ino Wand spell. Say 'analyze'. Restart the game after changing.");
 
-            InoMindControlCharges = c.Bind("InoMindControl", "Charges", 2, "Max charges.");
-            InoMindControlRecharge = c.Bind("InoMindControl", "RechargeSeconds", 25f, "Seconds for each used charge to come back.");
-            InoMindControlRange = c.Bind("InoMindControl", "Range", 25f, "How far away the target can be (meters).");
-            InoMindControlSeconds = c.Bind("InoMindControl", "Seconds", 8f, "How long a monster stays confused: it stops hunting players, wanders in random directions and hits other monsters near it.");
-            InoMindControlPlayerSeconds = c.Bind("InoMindControl", "PlayerSeconds", 5f, "How long another player's controls stay scrambled (only with FriendlyFire on).");
-            // Most monsters have 100 health, so at the default 25 it takes four blows from a
-            // confused monster to kill one.
-            InoMindControlBlowDamage = c.Bind("InoMindControl", "BlowDamage", 25,
-                "Damage each blow a confused monster lands on another monster (most have 100 health).");
+        // Each spell's values go in a section named after its phrase key. Renaming a section or
+        // key makes BepInEx treat it as a new entry, so any value the user already saved under the
+        // old name is no longer read.
+        InoMindControlCharges = c.Bind("InoMindControl", "Charges", 2, "Max charges.");
+        InoMindControlRecharge = c.Bind("InoMindControl", "RechargeSeconds", 25f, "Seconds for each used charge to come back.");
+        InoMindControlRange = c.Bind("InoMindControl", "Range", 25f, "How far away the target can be (meters).");
+        // This is the monster's confusion time. Players have their own, shorter PlayerSeconds, so
+        // a cast on a player is not governed by this value.
+        InoMindControlSeconds = c.Bind("InoMindControl", "Seconds", 8f, "How long a monster stays confused: it stops hunting players, wanders in random directions and hits other monsters near it.");
+        InoMindControlPlayerSeconds = c.Bind("InoMindControl", "PlayerSeconds", 5f, "How long another player's controls stay scrambled (only with FriendlyFire on).");
+        // Example: at 25 per blow, a confused monster needs four blows to finish a monster with
+        // 100 health.
+        InoMindControlBlowDamage = c.Bind("InoMindControl", "BlowDamage", 25,
+            "Damage each blow a confused monster lands on another monster (most have 100 health).");
 
-            InoTransmissionCharges = c.Bind("InoMindTransmission", "Charges", 1, "Max charges.");
-            InoTransmissionRecharge = c.Bind("InoMindTransmission", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-            InoTransmissionDuration = c.Bind("InoMindTransmission", "DurationSeconds", 20f,
-                "How long the link lasts. Every monster any living player can see shows through walls for everyone.");
-            InoTransmissionSightRange = c.Bind("InoMindTransmission", "SightRange", 35f,
-                "How far a player can spot a monster for the others (meters).");
+        InoTransmissionCharges = c.Bind("InoMindTransmission", "Charges", 1, "Max charges.");
+        InoTransmissionRecharge = c.Bind("InoMindTransmission", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+        InoTransmissionDuration = c.Bind("InoMindTransmission", "DurationSeconds", 20f, "How long the link lasts. Every monster any living player can see shows through walls for everyone.");
+        InoTransmissionSightRange = c.Bind("InoMindTransmission", "SightRange", 35f, "How far a player can spot a monster for the others (meters).");
 
-            InoMedicalCharges = c.Bind("InoMedicalNinjutsu", "Charges", 1, "Max charges.");
-            InoMedicalRecharge = c.Bind("InoMedicalNinjutsu", "RechargeSeconds", 30f,
-                "Seconds for the charge to come back. Casting when everyone near you is already at full health gives it back.");
-            // At the default 8 health a second, a full 12-second channel restores up to 96. That
-            // is almost all of a player's 100.
-            InoMedicalHealPerSecond = c.Bind("InoMedicalNinjutsu", "HealthPerSecond", 8f, "Health every player in reach gets back each second while you channel (players have 100).");
-            InoMedicalRadius = c.Bind("InoMedicalNinjutsu", "Radius", 8f, "Every player within this distance of you (you included) is healed (meters).");
-            InoMedicalMaxSeconds = c.Bind("InoMedicalNinjutsu", "MaxSeconds", 12f, "Longest you can channel. It also stops when everyone in reach is at full health.");
-            InoMedicalMoveTolerance = c.Bind("InoMedicalNinjutsu", "MoveTolerance", 0.6f, "Moving further than this from where you started stops the healing (meters).");
+        InoMedicalCharges = c.Bind("InoMedicalNinjutsu", "Charges", 1, "Max charges.");
+        InoMedicalRecharge = c.Bind("InoMedicalNinjutsu", "RechargeSeconds", 30f, "Seconds for the charge to come back. Casting when everyone near you is already at full health gives it back.");
+        // Example: 8 per second over the full 12 second MaxSeconds restores up to 96 health. That
+        // is nearly a whole bar for a player with 100.
+        InoMedicalHealPerSecond = c.Bind("InoMedicalNinjutsu", "HealthPerSecond", 8f, "Health every player in reach gets back each second while you channel (players have 100).");
+        InoMedicalRadius = c.Bind("InoMedicalNinjutsu", "Radius", 8f, "Every player within this distance of you (you included) is healed (meters).");
+        InoMedicalMaxSeconds = c.Bind("InoMedicalNinjutsu", "MaxSeconds", 12f, "Longest you can channel. It also stops when everyone in reach is at full health.");
+        // This is a distance from where the cast started, not a speed. Small movements within it
+        // keep the channel going.
+        InoMedicalMoveTolerance = c.Bind("InoMedicalNinjutsu", "MoveTolerance", 0.6f, "Moving further than this from where you started stops the healing (meters).");
 
-            InoSwitchCharges = c.Bind("InoMindBodySwitch", "Charges", 1, "Max charges.");
-            InoSwitchRecharge = c.Bind("InoMindBodySwitch", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-            InoSwitchRange = c.Bind("InoMindBodySwitch", "Range", 25f, "How far away the monster can be (meters).");
-            InoSwitchSeconds = c.Bind("InoMindBodySwitch", "Seconds", 10f,
-                "How long you control the monster. Shift (or crouch) ends it early, and so does your body being hit.");
+        InoSwitchCharges = c.Bind("InoMindBodySwitch", "Charges", 1, "Max charges.");
+        InoSwitchRecharge = c.Bind("InoMindBodySwitch", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+        InoSwitchRange = c.Bind("InoMindBodySwitch", "Range", 25f, "How far away the monster can be (meters).");
+        // The value is only the longest the control can last, since crouching or a hit on your
+        // body ends it sooner.
+        InoSwitchSeconds = c.Bind("InoMindBodySwitch", "Seconds", 10f, "How long you control the monster. Shift (or crouch) ends it early, and so does your body being hit.");
 
-            InoDishesCharges = c.Bind("InoCleanDishes", "Charges", 1, "Max charges.");
-            InoDishesRecharge = c.Bind("InoCleanDishes", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
-            InoDishesRange = c.Bind("InoCleanDishes", "Range", 20f, "How far away the target can be (meters).");
-            InoDishesSeconds = c.Bind("InoCleanDishes", "Seconds", 10f, "How long they stand at the sink doing the dishes (they can't move).");
-            InoDishesSecret = c.Bind("InoCleanDishes", "Secret", true, "Hide Clean Dishes from the wand's spell list (it still works by voice).");
+        InoDishesCharges = c.Bind("InoCleanDishes", "Charges", 1, "Max charges.");
+        InoDishesRecharge = c.Bind("InoCleanDishes", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
+        InoDishesRange = c.Bind("InoCleanDishes", "Range", 20f, "How far away the target can be (meters).");
+        InoDishesSeconds = c.Bind("InoCleanDishes", "Seconds", 10f, "How long they stand at the sink doing the dishes (they can't move).");
+        // Secret flags only hide a spell from the list. The spell still responds to its phrase, so
+        // the phrase entry must stay valid.
+        InoDishesSecret = c.Bind("InoCleanDishes", "Secret", true, "Hide Clean Dishes from the wand's spell list (it still works by voice).");
 
-            InoAnalyzeCharges = c.Bind("InoAnalyze", "Charges", 1, "Max charges.");
-            InoAnalyzeRecharge = c.Bind("InoAnalyze", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-            InoAnalyzeDuration = c.Bind("InoAnalyze", "DurationSeconds", 15f, "How long you see monsters and breakable objects through walls (only you see them).");
-            InoAnalyzeRadius = c.Bind("InoAnalyze", "Radius", 60f, "How far from you monsters and objects are shown (meters).");
-            InoAnalyzeSecret = c.Bind("InoAnalyze", "Secret", true, "Hide Analyze from the wand's spell list (it still works by voice).");
-        }
+        InoAnalyzeCharges = c.Bind("InoAnalyze", "Charges", 1, "Max charges.");
+        InoAnalyzeRecharge = c.Bind("InoAnalyze", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+        InoAnalyzeDuration = c.Bind("InoAnalyze", "DurationSeconds", 15f, "How long you see monsters and breakable objects through walls (only you see them).");
+        InoAnalyzeRadius = c.Bind("InoAnalyze", "Radius", 60f, "How far from you monsters and objects are shown (meters).");
+        InoAnalyzeSecret = c.Bind("InoAnalyze", "Secret", true, "Hide Analyze from the wand's spell list (it still works by voice).");
+    }
 
         /// <summary>
         /// Binds every Inosuke Wand entry, with each spell's phrase bound next to its own section.

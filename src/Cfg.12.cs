@@ -288,112 +288,78 @@ namespace JujutsuWand {
             GiantToadSize = c.Bind("GiantToad", "Size", 1f,
                 "The toad's size. 1 = about 3 meters tall (it shrinks to fit under low ceilings).");
         }
-        /// <summary>
-        /// Binds every Jogo Wand setting. The secret spell's phrase key is
-        /// "JogoCoffinOfTheIronMountain", but its settings sit under the "JogoDomain" section.
-        /// Changing one name does not carry over to the other.
-        /// </summary>
-        static void BindJogo(ConfigFile c) {
-            JogoWandName = c.Bind("JogoWand", "WandName", "Jogo Wand",
-                "Name shown in the shop and when holding the wand.");
-            JogoInsectsPhrase = c.Bind("Incantations", "EmberInsects", "EMBER INSECTS",
-                "Jogo Wand. Say 'ember insects'. Separate alternatives with |. Restart the game after changing.");
-            JogoVolcanoPhrase = c.Bind("Incantations", "VolcanoEruption", "VOLCANO ERUPTION | VOLCANO",
-                "Jogo Wand. Say 'volcano eruption' (or just 'volcano'). Restart the game after changing.");
-            JogoTornadoPhrase = c.Bind("Incantations", "FireTornado", "FIRE TORNADO",
-                "Jogo Wand. Say 'fire tornado'. Restart the game after changing.");
-            JogoDomainPhrase = c.Bind("Incantations", "JogoCoffinOfTheIronMountain",
-                "DOMAIN EXPANSION COFFIN OF THE IRON MOUNTAIN | COFFIN OF THE IRON MOUNTAIN | COFFIN IRON MOUNTAIN",
-                "Secret Jogo Wand spell. Say 'domain expansion: coffin of the iron mountain'. Restart the game after changing.");
-            JogoInsectsCharges = c.Bind("EmberInsects", "Charges", 2, "Max charges.");
-            JogoInsectsRecharge = c.Bind("EmberInsects", "RechargeSeconds", 15f,
-                "Seconds for each used charge to come back.");
-            // No AcceptableValueRange is given here either, so the 1-16 is stated only in the
-            // text.
-            JogoInsectsCount = c.Bind("EmberInsects", "Insects", 8,
-                "How many fiery insects fly out (1-16).");
-            JogoInsectsRange = c.Bind("EmberInsects", "Range", 25f,
-                "They go after monsters within this distance of you (or breakable objects, never valuables, " +
-                "when there are none) (meters).");
-            JogoInsectsSpeed = c.Bind("EmberInsects", "Speed", 10f,
-                "How fast they fly (meters per second).");
-            JogoInsectsLifeSeconds = c.Bind("EmberInsects", "LifeSeconds", 6f,
-                "An insect that hasn't reached anything by then explodes where it is.");
-            JogoInsectsBlastRadius = c.Bind("EmberInsects", "BlastRadius", 1.8f,
-                "Size of each insect's explosion (meters).");
-            JogoInsectsEnemyDamage = c.Bind("EmberInsects", "EnemyDamage", 20,
-                "Damage each explosion does to monsters.");
-            JogoInsectsPlayerDamage = c.Bind("EmberInsects", "PlayerDamage", 10,
-                "Damage each explosion does to other players when FriendlyFire is on (never you).");
-            JogoInsectsPropDamage = c.Bind("EmberInsects", "PropDamage", 35,
-                "Damage each explosion does to breakable objects.");
-            JogoVolcanoCharges = c.Bind("VolcanoEruption", "Charges", 2, "Max charges.");
-            JogoVolcanoRecharge = c.Bind("VolcanoEruption", "RechargeSeconds", 20f,
-                "Seconds for each used charge to come back.");
-            JogoVolcanoRange = c.Bind("VolcanoEruption", "Range", 30f,
-                "How far away the volcano can burst out (meters).");
-            // "In all" counts the aimed-at monster. The default 3 is that one plus up to two
-            // nearby.
-            JogoVolcanoMaxVolcanoes = c.Bind("VolcanoEruption", "MaxVolcanoes", 3,
-                "Monsters near the one you aim at each get a volcano too, up to this many in all.");
-            JogoVolcanoSpread = c.Bind("VolcanoEruption", "SpreadRadius", 6f,
-                "Monsters this close to where you aim also get a volcano (meters).");
-            JogoVolcanoBlastRadius = c.Bind("VolcanoEruption", "BlastRadius", 3.5f,
-                "Size of each eruption (meters).");
-            JogoVolcanoEnemyDamage = c.Bind("VolcanoEruption", "EnemyDamage", 60,
-                "Damage each eruption does to monsters. Also stuns and throws them up.");
-            JogoVolcanoPlayerDamage = c.Bind("VolcanoEruption", "PlayerDamage", 20,
-                "Damage to other players when FriendlyFire is on (never you).");
-            JogoVolcanoPropDamage = c.Bind("VolcanoEruption", "PropDamage", 90,
-                "Damage each eruption does to breakable objects.");
-            // At the defaults, 4 s of lava ticking every half second gives 8 × 5 = 40 to a monster
-            // left standing in it.
-            JogoVolcanoLavaSeconds = c.Bind("VolcanoEruption", "LavaSeconds", 4f,
-                "How long the lava pool left behind keeps burning.");
-            JogoVolcanoLavaDamage = c.Bind("VolcanoEruption", "LavaDamage", 5,
-                "Damage the lava does to monsters standing in it, every half second.");
-            JogoVolcanoLavaPropDamage = c.Bind("VolcanoEruption", "LavaPropDamage", 8,
-                "Damage the lava does to breakable objects in it, every half second.");
-            JogoTornadoCharges = c.Bind("FireTornado", "Charges", 1, "Max charges.");
-            JogoTornadoRecharge = c.Bind("FireTornado", "RechargeSeconds", 25f,
-                "Seconds for the charge to come back.");
-            JogoTornadoBurnRadius = c.Bind("FireTornado", "BurnRadius", 2.5f,
-                "Everything this close to the tornado's column burns (meters).");
-            JogoTornadoEnemyDamage = c.Bind("FireTornado", "EnemyDamage", 8,
-                "Burn damage to monsters every half second.");
-            JogoTornadoPlayerDamage = c.Bind("FireTornado", "PlayerDamage", 4,
-                "Burn damage to other players every half second when FriendlyFire is on (never you).");
-            JogoTornadoPropDamage = c.Bind<int>("FireTornado", "PropDamage", CurrentSettingsVersion,
-                "Burn damage to breakable objects every half second.");
-            // The section here is "JogoDomain", not the "JogoCoffinOfTheIronMountain" key used for
-            // its phrase.
-            JogoDomainCharges = c.Bind("JogoDomain", "Charges", 1, "Max charges.");
-            JogoDomainRecharge = c.Bind("JogoDomain", "RechargeSeconds", 120f,
-                "Seconds for the charge to come back.");
-            JogoDomainDuration = c.Bind("JogoDomain", "DurationSeconds", 20f,
-                "How long the volcano lasts.");
-            JogoDomainRadius = c.Bind("JogoDomain", "Radius", 14f,
-                "Size of the volcano around where you cast it (meters).");
-            // Heat ticks once a second, not every half second. At the defaults, a monster inside
-            // for the full 20 s takes 20 × 8 = 160 from heat alone, before any geysers.
-            JogoDomainHeatDamage = c.Bind("JogoDomain", "HeatDamage", 8,
-                "Damage the heat does to every monster inside, every second.");
-            JogoDomainHeatPlayerDamage = c.Bind("JogoDomain", "HeatPlayerDamage", 4,
-                "Damage the heat does to other players inside every second when FriendlyFire is on (never you).");
-            JogoDomainGeyserInterval = c.Bind("JogoDomain", "GeyserIntervalSeconds", 1.5f,
-                "How often a lava geyser erupts under a monster inside.");
-            JogoDomainGeyserRadius = c.Bind("JogoDomain", "GeyserRadius", 2.2f,
-                "Size of each geyser (meters).");
-            JogoDomainGeyserDamage = c.Bind("JogoDomain", "GeyserDamage", 30,
-                "Damage each geyser does to monsters. Also throws them up.");
-            JogoDomainGeyserPlayerDamage = c.Bind<int>("JogoDomain", "GeyserPlayerDamage", CurrentSettingsVersion,
-                "Damage each geyser does to other players when FriendlyFire is on (never you).");
-            JogoDomainGeyserPropDamage = c.Bind("JogoDomain", "GeyserPropDamage", 50,
-                "Damage each geyser does to breakable objects.");
-            // Hidden by default like the other secret spells. Voice casting still works either
-            // way.
-            JogoDomainSecret = c.Bind("JogoDomain", "Secret", true,
-                "Hide the domain from the Jogo Wand's spell list (it still works by voice).");
-        }
+
+    /// <summary>
+    /// Binds the Jogo Wand entries. The domain's phrase key is "JogoCoffinOfTheIronMountain", while
+    /// its settings section is "JogoDomain". The two names are independent.
+    /// </summary>
+    private static void BindJogo(ConfigFile c)
+    {
+        JogoWandName = c.Bind("JogoWand", "WandName", "Jogo Wand", "Name shown in the shop and when holding the wand.");
+
+        JogoInsectsPhrase = c.Bind("Incantations", "EmberInsects", "EMBER INSECTS",
+            "Jogo Wand. Say 'ember insects'. Separate alternatives with |. Restart the game after changing.");
+        JogoVolcanoPhrase = c.Bind("Incantations", "VolcanoEruption", "VOLCANO ERUPTION | VOLCANO",
+            "Jogo Wand. Say 'volcano eruption' (or just 'volcano'). Restart the game after changing.");
+        JogoTornadoPhrase = c.Bind("Incantations", "FireTornado", "FIRE TORNADO",
+            "Jogo Wand. Say 'fire tornado'. Restart the game after changing.");
+        // The alternatives go from the full phrase down to "COFFIN IRON MOUNTAIN", so a shortened
+        // or partly misheard cast still matches.
+        JogoDomainPhrase = c.Bind("Incantations", "JogoCoffinOfTheIronMountain", "DOMAIN EXPANSION COFFIN OF THE IRON MOUNTAIN | COFFIN OF THE IRON MOUNTAIN | COFFIN IRON MOUNTAIN",
+            "Secret Jogo Wand spell. Say 'domain expansion: coffin of the iron mountain'. Restart the game after changing.");
+
+        JogoInsectsCharges = c.Bind("EmberInsects", "Charges", 2, "Max charges.");
+        JogoInsectsRecharge = c.Bind("EmberInsects", "RechargeSeconds", 15f, "Seconds for each used charge to come back.");
+        // The allowed range 1-16 is given only in this description. Nothing in this method limits
+        // the bound value.
+        JogoInsectsCount = c.Bind("EmberInsects", "Insects", 8, "How many fiery insects fly out (1-16).");
+        JogoInsectsRange = c.Bind("EmberInsects", "Range", 25f, "They go after monsters within this distance of you (or breakable objects, never valuables, when there are none) (meters).");
+        JogoInsectsSpeed = c.Bind("EmberInsects", "Speed", 10f, "How fast they fly (meters per second).");
+        JogoInsectsLifeSeconds = c.Bind("EmberInsects", "LifeSeconds", 6f, "An insect that hasn't reached anything by then explodes where it is.");
+        JogoInsectsBlastRadius = c.Bind("EmberInsects", "BlastRadius", 1.8f, "Size of each insect's explosion (meters).");
+        JogoInsectsEnemyDamage = c.Bind("EmberInsects", "EnemyDamage", 20, "Damage each explosion does to monsters.");
+        JogoInsectsPlayerDamage = c.Bind("EmberInsects", "PlayerDamage", 10, "Damage each explosion does to other players when FriendlyFire is on (never you).");
+        JogoInsectsPropDamage = c.Bind("EmberInsects", "PropDamage", 35, "Damage each explosion does to breakable objects.");
+
+        JogoVolcanoCharges = c.Bind("VolcanoEruption", "Charges", 2, "Max charges.");
+        JogoVolcanoRecharge = c.Bind("VolcanoEruption", "RechargeSeconds", 20f, "Seconds for each used charge to come back.");
+        JogoVolcanoRange = c.Bind("VolcanoEruption", "Range", 30f, "How far away the volcano can burst out (meters).");
+        // This cap counts the aimed volcano too, so 3 means at most two extra monsters get one.
+        JogoVolcanoMaxVolcanoes = c.Bind("VolcanoEruption", "MaxVolcanoes", 3, "Monsters near the one you aim at each get a volcano too, up to this many in all.");
+        JogoVolcanoSpread = c.Bind("VolcanoEruption", "SpreadRadius", 6f, "Monsters this close to where you aim also get a volcano (meters).");
+        JogoVolcanoBlastRadius = c.Bind("VolcanoEruption", "BlastRadius", 3.5f, "Size of each eruption (meters).");
+        JogoVolcanoEnemyDamage = c.Bind("VolcanoEruption", "EnemyDamage", 60, "Damage each eruption does to monsters. Also stuns and throws them up.");
+        JogoVolcanoPlayerDamage = c.Bind("VolcanoEruption", "PlayerDamage", 20, "Damage to other players when FriendlyFire is on (never you).");
+        JogoVolcanoPropDamage = c.Bind("VolcanoEruption", "PropDamage", 90, "Damage each eruption does to breakable objects.");
+        JogoVolcanoLavaSeconds = c.Bind("VolcanoEruption", "LavaSeconds", 4f, "How long the lava pool left behind keeps burning.");
+        // Example: 5 every half second over 4 seconds is 8 ticks, or 40 damage to a monster that
+        // stays in the pool.
+        JogoVolcanoLavaDamage = c.Bind("VolcanoEruption", "LavaDamage", 5, "Damage the lava does to monsters standing in it, every half second.");
+        JogoVolcanoLavaPropDamage = c.Bind("VolcanoEruption", "LavaPropDamage", 8, "Damage the lava does to breakable objects in it, every half second.");
+
+        JogoTornadoCharges = c.Bind("FireTornado", "Charges", 1, "Max charges.");
+        JogoTornadoRecharge = c.Bind("FireTornado", "RechargeSeconds", 25f, "Seconds for the charge to come back.");
+        JogoTornadoBurnRadius = c.Bind("FireTornado", "BurnRadius", 2.5f, "Everything this close to the tornado's column burns (meters).");
+        JogoTornadoEnemyDamage = c.Bind("FireTornado", "EnemyDamage", 8, "Burn damage to monsters every half second.");
+        JogoTornadoPlayerDamage = c.Bind("FireTornado", "PlayerDamage", 4, "Burn damage to other players every half second when FriendlyFire is on (never you).");
+        JogoTornadoPropDamage = c.Bind("FireTornado", "PropDamage", 12, "Burn damage to breakable objects every half second.");
+
+        // This section is "JogoDomain", not the phrase key. Renaming it means users' existing
+        // domain values are no longer read.
+        JogoDomainCharges = c.Bind("JogoDomain", "Charges", 1, "Max charges.");
+        JogoDomainRecharge = c.Bind("JogoDomain", "RechargeSeconds", 120f, "Seconds for the charge to come back.");
+        JogoDomainDuration = c.Bind("JogoDomain", "DurationSeconds", 20f, "How long the volcano lasts.");
+        JogoDomainRadius = c.Bind("JogoDomain", "Radius", 14f, "Size of the volcano around where you cast it (meters).");
+        // Example: 8 per second over the 20 second duration is 160 heat damage to a monster that
+        // stays inside, before any geysers.
+        JogoDomainHeatDamage = c.Bind("JogoDomain", "HeatDamage", 8, "Damage the heat does to every monster inside, every second.");
+        JogoDomainHeatPlayerDamage = c.Bind("JogoDomain", "HeatPlayerDamage", 4, "Damage the heat does to other players inside every second when FriendlyFire is on (never you).");
+        JogoDomainGeyserInterval = c.Bind("JogoDomain", "GeyserIntervalSeconds", 1.5f, "How often a lava geyser erupts under a monster inside.");
+        JogoDomainGeyserRadius = c.Bind("JogoDomain", "GeyserRadius", 2.2f, "Size of each geyser (meters).");
+        JogoDomainGeyserDamage = c.Bind("JogoDomain", "GeyserDamage", 30, "Damage each geyser does to monsters. Also throws them up.");
+        JogoDomainGeyserPlayerDamage = c.Bind("JogoDomain", "GeyserPlayerDamage", 12, "Damage each geyser does to other players when FriendlyFire is on (never you).");
+        JogoDomainGeyserPropDamage = c.Bind("JogoDomain", "GeyserPropDamage", 50, "Damage each geyser does to breakable objects.");
+        JogoDomainSecret = c.Bind("JogoDomain", "Secret", true, "Hide the domain from the Jogo Wand's spell list (it still works by voice).");
+    }
     }
 }

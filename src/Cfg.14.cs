@@ -1,8 +1,6 @@
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using HoldOut.Logic;
-using HoldOut.MagicSystem;
 using Mirror;
 using System;
 using System.Linq;

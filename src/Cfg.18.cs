@@ -6,7 +6,6 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.Animations;
 using UnityEngine.Events;
-using UnityEngine.Networking;
 using UnityEngine.Profiling;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -15,55 +14,50 @@ namespace JujutsuWand
 {
     internal static partial class Cfg
     {
-        /// <summary>
-        /// Binds every Megumi Wand entry into Cfg's fields. BepInEx keys each entry by section and
-        /// key. A value already in the config file wins over the default given here, so changing a
-        /// default only reaches players whose file lacks that key. Renaming a section or key leaves
-        /// the old value behind, and the new key starts at its default.
-        /// </summary>
+
         private static void BindMegumi(ConfigFile c)
         {
-            MegumiWandName = c.Bind("MegumiWand", "WandName", "Megumi Wand", "Name shown in the shop and when holding the wand.");
+            MegumiWandName = c.Bind("MegumiWand", "WandName", "Megumi Wand",
+                "Name shown in the shop and when holding the wand.");
 
-            // All four wands share the "Incantations" section, so each key in it must be unique
-            // across BindMegumi, BindMereoleona, BindMewtwo and BindMimosa. Per-spell settings
-            // avoid the clash by using the spell as the section, which lets key names like
-            // "Charges" repeat.
             MegumiDogsPhrase = c.Bind("Incantations", "DivineDogs", "DIVINE DOGS",
                 "Megumi Wand. Say 'divine dogs'. Restart the game after changing.");
             MegumiBirdPhrase = c.Bind("Incantations", "SummonBird", "SUMMON BIRD",
                 "Megumi Wand. Say 'summon bird'. Restart the game after changing.");
             MegumiElephantPhrase = c.Bind("Incantations", "SummonElephant", "SUMMON ELEPHANT",
                 "Megumi Wand. Say 'summon elephant' while aiming where it should land. Restart the game after changing.");
-            // A value can hold several phrases split on "|", as the description tells players.
-            // This default offers a long and a short form of the same spell.
-            MegumiGardenPhrase = c.Bind("Incantations", "ChimeraShadowGarden", "DOMAIN EXPANSION CHIMERA SHADOW GARDEN | CHIMERA SHADOW GARDEN",
+            MegumiGardenPhrase = c.Bind("Incantations", "ChimeraShadowGarden",
+                "DOMAIN EXPANSION CHIMERA SHADOW GARDEN | CHIMERA SHADOW GARDEN",
                 "Secret Megumi Wand spell. Say 'domain expansion chimera shadow garden' (or just 'chimera shadow garden'). Separate alternatives with |. Restart the game after changing.");
             MegumiGeneralPhrase = c.Bind("Incantations", "DivineGeneral", "DIVINE GENERAL",
                 "Secret Megumi Wand spell. Say 'divine general'. Restart the game after changing.");
 
-            // The default literal fixes the entry's type. Counts and damage stay ints. The f
-            // suffix makes seconds and distances floats, so a file value like 1.5 parses. Dropping
-            // the f would turn that entry into an int.
             MegumiDogsCharges = c.Bind("DivineDogs", "Charges", 1, "Max charges.");
             MegumiDogsRecharge = c.Bind("DivineDogs", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-            // The 1-4 limit lives only in the description. No acceptable-value range is attached,
-            // so whatever number the file holds is what gets read.
+            // The wolves alternate colour by position: odd-numbered wolves are white and
+            // even-numbered ones black. The description states 1-4, but Bind does not enforce that
+            // range.
             MegumiDogsCount = c.Bind("DivineDogs", "Wolves", 2,
                 "How many shadow wolves come out (1-4). The first is white, the second black, and so on.");
-            MegumiDogsDuration = c.Bind("DivineDogs", "DurationSeconds", 30f, "How long the wolves hunt before they melt back into shadow.");
+            MegumiDogsDuration = c.Bind("DivineDogs", "DurationSeconds", 30f,
+                "How long the wolves hunt before they melt back into shadow.");
             MegumiDogsDamage = c.Bind("DivineDogs", "Damage", 20, "Damage each bite does to a monster (also stuns).");
+            // PropDamage against furniture is what the wolves deal when there are no monsters
+            // around. Valuables are described as never being targeted.
             MegumiDogsPropDamage = c.Bind("DivineDogs", "PropDamage", 50,
                 "Damage each bite does to breakable objects. With no monsters around, the wolves maul furniture nearby (never valuables).");
-            MegumiDogsHitsToBreak = c.Bind("DivineDogs", "HitsToBreak", 5, "A wolf melts away after taking this many hits.");
+            MegumiDogsHitsToBreak = c.Bind("DivineDogs", "HitsToBreak", 5,
+                "A wolf melts away after taking this many hits.");
 
             MegumiBirdCharges = c.Bind("SummonBird", "Charges", 1, "Max charges.");
             MegumiBirdRecharge = c.Bind("SummonBird", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
-            // With these defaults the bird gets about 12 / 2 = 6 dives per summon.
-            MegumiBirdDuration = c.Bind("SummonBird", "DurationSeconds", 12f, "How long the bird circles above you and dive-bombs.");
-            MegumiBirdRadius = c.Bind("SummonBird", "Radius", 20f, "The bird dives on monsters within this distance of you (meters).");
+            MegumiBirdDuration = c.Bind("SummonBird", "DurationSeconds", 12f,
+                "How long the bird circles above you and dive-bombs.");
+            MegumiBirdRadius = c.Bind("SummonBird", "Radius", 20f,
+                "The bird dives on monsters within this distance of you (meters).");
             MegumiBirdDiveInterval = c.Bind("SummonBird", "SecondsBetweenDives", 2f, "How often the bird dives.");
-            MegumiBirdDamage = c.Bind("SummonBird", "Damage", 30, "Electric shock damage to the monster it dives on (also stuns).");
+            MegumiBirdDamage = c.Bind("SummonBird", "Damage", 30,
+                "Electric shock damage to the monster it dives on (also stuns).");
             MegumiBirdPropDamage = c.Bind("SummonBird", "PropDamage", 40,
                 "Damage to breakable objects around each dive. With no monsters around, it dives on furniture nearby (never valuables).");
 
@@ -73,46 +67,59 @@ namespace JujutsuWand
             MegumiElephantRange = c.Bind("SummonElephant", "Range", 30f, "How far away it can land (meters).");
             MegumiElephantRadius = c.Bind("SummonElephant", "CrushRadius", 4f,
                 "Everything within this distance of where it lands gets crushed (meters).");
-            MegumiElephantEnemyDamage = c.Bind("SummonElephant", "EnemyDamage", 90, "Crush damage to monsters (also stuns).");
-            // PlayerDamage here depends on FriendlyFire and never hits the caster. Divine
-            // General's PlayerDamage below hits the caster too.
-            MegumiElephantPlayerDamage = c.Bind("SummonElephant", "PlayerDamage", 25, "Crush damage to other players when FriendlyFire is on (never you).");
-            MegumiElephantPropDamage = c.Bind("SummonElephant", "PropDamage", 120, "Crush damage to breakable objects.");
+            MegumiElephantEnemyDamage = c.Bind("SummonElephant", "EnemyDamage", 90,
+                "Crush damage to monsters (also stuns).");
+            MegumiElephantPlayerDamage = c.Bind("SummonElephant", "PlayerDamage", 25,
+                "Crush damage to other players when FriendlyFire is on (never you).");
+            MegumiElephantPropDamage = c.Bind("SummonElephant", "PropDamage", 120,
+                "Crush damage to breakable objects.");
             MegumiElephantSprayDamage = c.Bind("SummonElephant", "SprayDamage", 10,
                 "Damage from the jet of water it sprays from its trunk after landing.");
             MegumiElephantSprayForce = c.Bind("SummonElephant", "SprayForce", 22f,
                 "How hard the water jet knocks monsters back.");
 
             MegumiGardenCharges = c.Bind("ChimeraShadowGarden", "Charges", 1, "Max charges.");
-            MegumiGardenRecharge = c.Bind("ChimeraShadowGarden", "RechargeSeconds", 150f, "Seconds for the charge to come back.");
-            // At 25 s with an attack every 1.5 s, a monster that stays inside faces about 16
-            // attacks.
+            MegumiGardenRecharge = c.Bind("ChimeraShadowGarden", "RechargeSeconds", 150f,
+                "Seconds for the charge to come back.");
             MegumiGardenDuration = c.Bind("ChimeraShadowGarden", "DurationSeconds", 25f, "How long the domain lasts.");
-            MegumiGardenRadius = c.Bind("ChimeraShadowGarden", "Radius", 14f, "Size of the flooded floor (meters).");
+            MegumiGardenRadius = c.Bind("ChimeraShadowGarden", "Radius", 14f,
+                "Size of the flooded floor (meters).");
+            // Attacks happen per monster inside the domain, so the total damage grows with the
+            // number of monsters. At the defaults, each monster takes 12 every 1.5 seconds, about
+            // 200 over 25 seconds.
             MegumiGardenAttackInterval = c.Bind("ChimeraShadowGarden", "SecondsBetweenAttacks", 1.5f,
                 "How often shadow beasts burst out at each monster inside.");
-            MegumiGardenDamage = c.Bind("ChimeraShadowGarden", "Damage", CurrentSettingsVersion, "Damage of each shadow beast attack (also stuns).");
-            MegumiGardenPropDamage = c.Bind("ChimeraShadowGarden", "PropDamage", 30, "Damage to breakable objects next to a monster that gets attacked.");
+            MegumiGardenDamage = c.Bind("ChimeraShadowGarden", "Damage", 12,
+                "Damage of each shadow beast attack (also stuns).");
+            MegumiGardenPropDamage = c.Bind("ChimeraShadowGarden", "PropDamage", 30,
+                "Damage to breakable objects next to a monster that gets attacked.");
+            // This value is a speed multiplier, not a speed. At 2.2, movement while sunk is 2.2
+            // times normal speed.
             MegumiGardenSinkSpeed = c.Bind("ChimeraShadowGarden", "SunkSpeedMultiplier", 2.2f,
                 "Crouch inside the domain to sink into the shadow: hidden and unhurtable, moving this many times faster. Stand up to resurface.");
-            // Both secret spells default to hidden, so a fresh config lists neither Chimera Shadow
-            // Garden nor Divine General. Their phrases above still cast them.
             MegumiGardenSecret = c.Bind("ChimeraShadowGarden", "Secret", true,
                 "Hide the domain from the wand's spell list (it still works by voice).");
 
             MegumiGeneralCharges = c.Bind("DivineGeneral", "Charges", 1, "Max charges.");
             MegumiGeneralRecharge = c.Bind("DivineGeneral", "RechargeSeconds", 240f,
                 "Seconds for the charge to come back. No room to summon it gives the charge back.");
-            MegumiGeneralDuration = c.Bind("DivineGeneral", "DurationSeconds", 40f, "How long the Divine General rampages before it sinks back into shadow.");
+            MegumiGeneralDuration = c.Bind("DivineGeneral", "DurationSeconds", 40f,
+                "How long the Divine General rampages before it sinks back into shadow.");
             MegumiGeneralHealth = c.Bind("DivineGeneral", "Health", 600, "Its health. It's gone when it runs out.");
-            MegumiGeneralRange = c.Bind("DivineGeneral", "Range", 20f, "It goes after the nearest living thing within this distance (meters).");
-            MegumiGeneralDamage = c.Bind("DivineGeneral", "Damage", 35, "Damage of each blow to a monster (also stuns and knocks back).");
-            MegumiGeneralPlayerDamage = c.Bind("DivineGeneral", "PlayerDamage", 25, "Damage of each blow to a player (you included).");
-            MegumiGeneralPropDamage = c.Bind("DivineGeneral", "PropDamage", 60, "Damage to breakable objects around each blow.");
+            MegumiGeneralRange = c.Bind("DivineGeneral", "Range", 20f,
+                "It goes after the nearest living thing within this distance (meters).");
+            MegumiGeneralDamage = c.Bind("DivineGeneral", "Damage", 35,
+                "Damage of each blow to a monster (also stuns and knocks back).");
+            MegumiGeneralPlayerDamage = c.Bind("DivineGeneral", "PlayerDamage", 25,
+                "Damage of each blow to a player (you included).");
+            MegumiGeneralPropDamage = c.Bind("DivineGeneral", "PropDamage", 60,
+                "Damage to breakable objects around each blow.");
+            // Hits are counted per attacker, where a monster kind counts as one attacker. After 4
+            // hits from the same source, further hits from it do nothing.
             MegumiGeneralHitsToAdapt = c.Bind("DivineGeneral", "HitsToAdapt", 4,
                 "After this many hits from the same attacker (the same player, or the same kind of monster) it adapts and can't be hurt by them any more.");
-            // This defaults to true, and per its description it ignores FriendlyFire. The other
-            // PlayerDamage entries only apply when FriendlyFire is on.
+            // When this is on, players are attacked regardless of FriendlyFire, the caster
+            // included. It is marked host only, so the host's value decides it.
             MegumiGeneralAttacksPlayers = c.Bind("DivineGeneral", "AttacksPlayers", true,
                 "Host only. It attacks every player nearby too, you included, even with FriendlyFire off. Turn off and it only fights monsters.");
             MegumiGeneralSecret = c.Bind("DivineGeneral", "Secret", true,

@@ -56,203 +56,231 @@ namespace JujutsuWand
             KurohitsugiPropDamage = c.Bind("Kurohitsugi", "PropDamage", 300, "Damage to breakable objects inside.");
             KurohitsugiSecret = c.Bind("Kurohitsugi", "Secret", true, "Hide Kurohitsugi from the wand's spell list (it still works by voice).");
         }
-
         /// <summary>
-        /// Binds the Nen Wand settings. Same rule for the shared Incantations keys as in
-        /// BindBleach.
+        /// Binds every Nen Wand setting. Incantations from all wands share the "Incantations"
+        /// section, so each key there must be unique across every Bind method.
         /// </summary>
         private static void BindNen(ConfigFile c)
         {
-            NenWandName = c.Bind("NenWand", "WandName", "Nen Wand", "Name shown in the shop and when holding the wand.");
+            NenWandName      = c.Bind("NenWand", "WandName", "Nen Wand", "Name shown in the shop and when holding the wand.");
+            BungeePhrase     = c.Bind("Incantations", "BungeeGum", "BUNGEE GUM",
+                "Say 'bungee gum'. Separate alternatives with |. Restart the game after changing.");
+            GodspeedPhrase   = c.Bind("Incantations", "Godspeed", "GODSPEED | GOD SPEED",
+                "Say 'godspeed'. Separate alternatives with |. Restart the game after changing.");
+            SpiritualPhrase  = c.Bind("Incantations", "SpiritualMessage", "SPIRITUAL MESSAGE",
+                "Say 'spiritual message'. Restart the game after changing.");
 
-            BungeePhrase = c.Bind("Incantations", "BungeeGum", "BUNGEE GUM", "Say 'bungee gum'. Separate alternatives with |. Restart the game after changing.");
-            GodspeedPhrase = c.Bind("Incantations", "Godspeed", "GODSPEED | GOD SPEED", "Say 'godspeed'. Separate alternatives with |. Restart the game after changing.");
-            SpiritualPhrase = c.Bind("Incantations", "SpiritualMessage", "SPIRITUAL MESSAGE", "Say 'spiritual message'. Restart the game after changing.");
-            GuanyinPhrase = c.Bind("Incantations", "GuanyinBodhisattva", "HUNDRED TYPE GUANYIN BODHISATTVA | GUANYIN BODHISATTVA | HUNDRED TYPE GUANYIN", "Secret Nen Wand spell. Say '(one) hundred-type guanyin bodhisattva'. Separate alternatives with |. Restart the game after changing.");
+            // The longest alternative comes first. This keeps both the full phrase and the shorter
+            // forms as matches.
+            GuanyinPhrase    = c.Bind("Incantations", "GuanyinBodhisattva",
+                "HUNDRED TYPE GUANYIN BODHISATTVA | GUANYIN BODHISATTVA | HUNDRED TYPE GUANYIN",
+                "Secret Nen Wand spell. Say '(one) hundred-type guanyin bodhisattva'. Separate alternatives with |. Restart the game after changing.");
 
-            BungeeCharges = c.Bind("BungeeGum", "Charges", 3, "Max charges.");
-            BungeeRecharge = c.Bind("BungeeGum", "RechargeSeconds", 8f, "Seconds for each used charge to come back.");
-            BungeeRange = c.Bind("BungeeGum", "Range", 30f, "How far the gum can reach (meters). Missing gives the charge back.");
-            BungeeSpeed = c.Bind("BungeeGum", "PullSpeed", 24f, "How fast the gum yanks you toward where it stuck (meters per second).");
-            BungeeImpactDamage = c.Bind("BungeeGum", "ImpactDamage", 30, "Damage to monsters when you slam into where the gum stuck (0 = none). Also stuns.");
-            BungeePropDamage = c.Bind("BungeeGum", "PropDamage", 60, "Damage to breakable objects where you slam in (0 = none).");
+            BungeeCharges   = c.Bind("BungeeGum", "Charges", 3, "Max charges.");
+            BungeeRecharge  = c.Bind("BungeeGum", "RechargeSeconds", 8.0f, "Seconds for each used charge to come back.");
+            BungeeRange     = c.Bind("BungeeGum", "Range", 30.0f, "How far the gum can reach (meters). Missing gives the charge back.");
+            BungeeSpeed     = c.Bind("BungeeGum", "PullSpeed", 24.0f, "How fast the gum yanks you toward where it stuck (meters per second).");
+            BungeeImpactDamage = c.Bind("BungeeGum", "ImpactDamage", 30,
+                "Damage to monsters when you slam into where the gum stuck (0 = none). Also stuns.");
+            BungeePropDamage = c.Bind("BungeeGum", "PropDamage", 60,
+                "Damage to breakable objects where you slam in (0 = none).");
 
-            GodspeedCharges = c.Bind("Godspeed", "Charges", 1, "Max charges.");
-            // The recharge is counted from the cast, and the boost lasts 60 s by default. So the
-            // charge comes back 60 s after the boost ends.
-            GodspeedRecharge = c.Bind("Godspeed", "RechargeSeconds", 120f, "Seconds for the charge to come back (counted from when you cast it).");
-            GodspeedDuration = c.Bind("Godspeed", "DurationSeconds", 60f, "How long the speed boost lasts.");
+            GodspeedCharges  = c.Bind("Godspeed", "Charges", 1, "Max charges.");
+            GodspeedRecharge = c.Bind("Godspeed", "RechargeSeconds", 120.0f, "Seconds for the charge to come back (counted from when you cast it).");
+            GodspeedDuration = c.Bind("Godspeed", "DurationSeconds", 60.0f, "How long the speed boost lasts.");
             GodspeedMultiplier = c.Bind("Godspeed", "SpeedMultiplier", 2.0f, "Walking and running speed multiplier (2 = double).");
 
             SpiritualCharges = c.Bind("SpiritualMessage", "Charges", 1, "Max charges.");
-            SpiritualRecharge = c.Bind("SpiritualMessage", "RechargeSeconds", 60f, "Seconds for the charge to come back. No route (e.g. in the lobby) gives the charge back.");
-            SpiritualCopies = c.Bind("SpiritualMessage", "Copies", 6, "How many mini copies of you run to the exit (1-12).");
-            SpiritualDuration = c.Bind("SpiritualMessage", "DurationSeconds", 90f, "How long the copies stay before vanishing.");
-            SpiritualLead = c.Bind("SpiritualMessage", "LeadDistance", 14f, "The copies stay about this far ahead of you and wait for you to follow (meters). 0 = they run all the way without waiting.");
-            SpiritualSpeed = c.Bind("SpiritualMessage", "RunSpeed", 5f, "How fast the copies run (meters per second).");
+            SpiritualRecharge = c.Bind("SpiritualMessage", "RechargeSeconds", 60.0f,
+                "Seconds for the charge to come back. No route (e.g. in the lobby) gives the charge back.");
+            // The 1-12 range is only stated in the description. No AcceptableValueRange is
+            // attached here, so the file can hold values outside it.
+            SpiritualCopies  = c.Bind("SpiritualMessage", "Copies", 6, "How many mini copies of you run to the exit (1-12).");
+            SpiritualDuration = c.Bind("SpiritualMessage", "DurationSeconds", 90.0f, "How long the copies stay before vanishing.");
+            // A value of 0 turns off waiting instead of meaning zero distance.
+            SpiritualLead    = c.Bind("SpiritualMessage", "LeadDistance", 14.0f,
+                "The copies stay about this far ahead of you and wait for you to follow (meters). 0 = they run all the way without waiting.");
+            SpiritualSpeed   = c.Bind("SpiritualMessage", "RunSpeed", 5.0f, "How fast the copies run (meters per second).");
 
-            GuanyinCharges = c.Bind("GuanyinBodhisattva", "Charges", 1, "Max charges.");
-            GuanyinRecharge = c.Bind("GuanyinBodhisattva", "RechargeSeconds", 150f, "Seconds for the charge to come back.");
-            GuanyinDuration = c.Bind("GuanyinBodhisattva", "DurationSeconds", 7f, "How long the statue stays and strikes.");
-            GuanyinRadius = c.Bind("GuanyinBodhisattva", "Radius", 22f, "Monsters within this distance of you get struck (meters).");
-            // The defaults of 7 s at one strike every 0.2 s give about 35 palm strikes per cast.
+            GuanyinCharges  = c.Bind("GuanyinBodhisattva", "Charges", 1, "Max charges.");
+            GuanyinRecharge = c.Bind("GuanyinBodhisattva", "RechargeSeconds", 150.0f, "Seconds for the charge to come back.");
+            GuanyinDuration = c.Bind("GuanyinBodhisattva", "DurationSeconds", 7.0f, "How long the statue stays and strikes.");
+            GuanyinRadius   = c.Bind("GuanyinBodhisattva", "Radius", 22.0f, "Monsters within this distance of you get struck (meters).");
             GuanyinStrikeInterval = c.Bind("GuanyinBodhisattva", "StrikeIntervalSeconds", 0.2f, "Seconds between palm strikes.");
             GuanyinPalmRadius = c.Bind("GuanyinBodhisattva", "PalmRadius", 2.3f, "Size of the area each palm smashes (meters).");
             GuanyinEnemyDamage = c.Bind("GuanyinBodhisattva", "EnemyDamage", 60, "Damage per palm to monsters. Also stuns and knocks down.");
-            GuanyinPlayerDamage = c.Bind("GuanyinBodhisattva", "PlayerDamage", 30, "Damage per palm to other players when FriendlyFire is on (never you).");
+            GuanyinPlayerDamage = c.Bind("GuanyinBodhisattva", "PlayerDamage", 30,
+                "Damage per palm to other players when FriendlyFire is on (never you).");
             GuanyinPropDamage = c.Bind("GuanyinBodhisattva", "PropDamage", 100, "Damage per palm to breakable objects.");
             GuanyinSecret = c.Bind("GuanyinBodhisattva", "Secret", true, "Hide 100-Type Guanyin Bodhisattva from the wand's spell list (it still works by voice).");
         }
 
         /// <summary>
-        /// Binds the Sasuke Wand settings. Each Upgrade call must come after the Bind it names,
-        /// because it reads and rewrites the value the Bind loaded from the saved file.
+        /// Binds the Sasuke Wand settings and upgrades outdated default phrases in place.
+        /// SettingsVersion must already be bound before this runs, because Upgrade reads it.
         /// </summary>
         private static void BindSasuke(ConfigFile c)
         {
-            SasukeWandName = c.Bind("SasukeWand", "WandName", "Sasuke Wand", "Name shown in the shop and when holding the wand.");
-
-            // Saved files that still hold the previous default "RINNE GAN | RIN NEGAN" are moved
-            // to SWAP. The comparison ignores case and spacing. Any other saved phrase is kept.
-            RinneganPhrase = c.Bind("Incantations", "Rinnegan", "SWAP", "Sasuke Wand's Rinnegan. Say 'swap'. Separate alternatives with |. Restart the game after changing.");
+            SasukeWandName   = c.Bind("SasukeWand", "WandName", "Sasuke Wand", "Name shown in the shop and when holding the wand.");
+            RinneganPhrase   = c.Bind("Incantations", "Rinnegan", "SWAP",
+                "Sasuke Wand's Rinnegan. Say 'swap'. Separate alternatives with |. Restart the game after changing.");
+            // Must come right after the Bind, so the upgrade sees the value loaded from the file.
+            // Players still holding the version-1 default "RINNE GAN | RIN NEGAN" get moved to the
+            // current default, "SWAP".
             Upgrade(RinneganPhrase, 1, "RINNE GAN | RIN NEGAN");
-            GenjutsuPhrase = c.Bind("Incantations", "Genjutsu", "GEN JUTSU | GAN JUTSU | GET JUTSU | ILLUSION", "Sasuke Wand. Say 'genjutsu' or 'illusion'. 'Genjutsu' isn't in the speech dictionary: said with a soft g it's heard as GEN JUTSU, with a hard g as GAN JUTSU or GET JUTSU, so all of those work. Separate alternatives with |. Restart the game after changing.");
-            // A saved "gen-jutsu" or "GEN JUTSU" becomes the new four-way default. A saved "GEN
-            // JUTSU | ILLUSION" does not match the old default and is kept.
+            GenjutsuPhrase   = c.Bind("Incantations", "Genjutsu", "GEN JUTSU | GAN JUTSU | GET JUTSU | ILLUSION",
+                "Sasuke Wand. Say 'genjutsu' or 'illusion'. 'Genjutsu' isn't in the speech dictionary: said with a soft g it's heard as GEN JUTSU, with a hard g as GAN JUTSU or GET JUTSU, so all of those work. Separate alternatives with |. Restart the game after changing.");
+            // Moves players whose phrase is still the old single-alternative default to the
+            // current one, which adds the hard-g hearings and ILLUSION.
             Upgrade(GenjutsuPhrase, 1, "GEN JUTSU");
-            AmaterasuPhrase = c.Bind("Incantations", "Amaterasu", "AMATERASU", "Say 'amaterasu'. Restart the game after changing.");
-            CurseMarkPhrase = c.Bind("Incantations", "CurseMark", "CURSE MARK | CURSED SEAL", "Secret Sasuke Wand spell. Say 'curse mark'. Separate alternatives with |. Restart the game after changing.");
+            AmaterasuPhrase  = c.Bind("Incantations", "Amaterasu", "AMATERASU",
+                "Say 'amaterasu'. Restart the game after changing.");
+            CurseMarkPhrase  = c.Bind("Incantations", "CurseMark", "CURSE MARK | CURSED SEAL",
+                "Secret Sasuke Wand spell. Say 'curse mark'. Separate alternatives with |. Restart the game after changing.");
 
-            SasukeChidoriCharges = c.Bind("SasukeChidori", "Charges", 3, "Max charges.");
-            SasukeChidoriRecharge = c.Bind("SasukeChidori", "RechargeSeconds", 10f, "Seconds for each used charge to come back.");
-            SasukeChidoriRange = c.Bind("SasukeChidori", "Range", 35f, "How far the lightning reaches (meters).");
-            // The defaults of 35 m at 45 m/s put the farthest hit about 0.8 s after the cast.
-            SasukeChidoriSpeed = c.Bind("SasukeChidori", "Speed", 45f, "How fast the lightning reaches out (meters per second).");
-            SasukeChidoriRadius = c.Bind("SasukeChidori", "BlastRadius", 1.8f, "Size of the blast where the lightning hits (meters).");
+            SasukeChidoriCharges   = c.Bind("SasukeChidori", "Charges", 3, "Max charges.");
+            SasukeChidoriRecharge  = c.Bind("SasukeChidori", "RechargeSeconds", 10.0f, "Seconds for each used charge to come back.");
+            SasukeChidoriRange     = c.Bind("SasukeChidori", "Range", 35.0f, "How far the lightning reaches (meters).");
+            SasukeChidoriSpeed     = c.Bind("SasukeChidori", "Speed", 45.0f, "How fast the lightning reaches out (meters per second).");
+            SasukeChidoriRadius    = c.Bind("SasukeChidori", "BlastRadius", 1.8f, "Size of the blast where the lightning hits (meters).");
             SasukeChidoriEnemyDamage = c.Bind("SasukeChidori", "EnemyDamage", 55, "Damage to monsters. Also stuns and knocks back.");
             SasukeChidoriPlayerDamage = c.Bind("SasukeChidori", "PlayerDamage", 30, "Damage to other players when FriendlyFire is on (never you).");
             SasukeChidoriPropDamage = c.Bind("SasukeChidori", "PropDamage", 80, "Damage to breakable furniture.");
 
-            RinneganCharges = c.Bind("Rinnegan", "Charges", 3, "Max charges.");
-            RinneganRecharge = c.Bind("Rinnegan", "RechargeSeconds", 10f, "Seconds for each used charge to come back.");
-            RinneganGreySeconds = c.Bind("Rinnegan", "GreySeconds", 1.2f, "How long the world loses its colour after a swap.");
+            RinneganCharges        = c.Bind("Rinnegan", "Charges", 3, "Max charges.");
+            RinneganRecharge       = c.Bind("Rinnegan", "RechargeSeconds", 10.0f, "Seconds for each used charge to come back.");
+            RinneganGreySeconds    = c.Bind("Rinnegan", "GreySeconds", 1.2f, "How long the world loses its colour after a swap.");
 
-            GenjutsuCharges = c.Bind("Genjutsu", "Charges", 1, "Max charges (same as Shadow Clone Jutsu by default).");
-            GenjutsuRecharge = c.Bind("Genjutsu", "RechargeSeconds", 45f, "Seconds for the charge to come back (same as Shadow Clone Jutsu by default). No monsters nearby gives the charge back.");
-            GenjutsuRadius = c.Bind("Genjutsu", "Radius", 15f, "Monsters this close to you each get an illusion of themselves to fight (meters).");
-            GenjutsuDuration = c.Bind("Genjutsu", "DurationSeconds", 12f, "How long the illusions last.");
-            GenjutsuMaxIllusions = c.Bind("Genjutsu", "MaxIllusions", 6, "Most monsters caught at once.");
+            // The section is "Genjutsu" while the phrase key of the same name sits in
+            // "Incantations". The two don't clash because a BepInEx key is section plus key.
+            GenjutsuCharges        = c.Bind("Genjutsu", "Charges", 1, "Max charges (same as Shadow Clone Jutsu by default).");
+            GenjutsuRecharge       = c.Bind("Genjutsu", "RechargeSeconds", 45.0f, "Seconds for the charge to come back (same as Shadow Clone Jutsu by default). No monsters nearby gives the charge back.");
+            GenjutsuRadius         = c.Bind("Genjutsu", "Radius", 15.0f, "Monsters this close to you each get an illusion of themselves to fight (meters).");
+            GenjutsuDuration       = c.Bind("Genjutsu", "DurationSeconds", 12.0f, "How long the illusions last.");
+            GenjutsuMaxIllusions   = c.Bind("Genjutsu", "MaxIllusions", 6, "Most monsters caught at once.");
 
-            AmaterasuCharges = c.Bind("Amaterasu", "Charges", 1, "Max charges.");
-            AmaterasuRecharge = c.Bind("Amaterasu", "RechargeSeconds", 40f, "Seconds for the charge to come back. Missing gives it back.");
-            AmaterasuRange = c.Bind("Amaterasu", "Range", 40f, "How far away the target can be (meters).");
-            AmaterasuEnemyDps = c.Bind("Amaterasu", "EnemyDamagePerSecond", CurrentSettingsVersion, "Burn damage per second to a monster (it burns until it dies).");
-            AmaterasuPropDps = c.Bind("Amaterasu", "PropDamagePerSecond", 25, "Burn damage per second to an object (it burns until it breaks).");
-            // The 8-second player burn in this description is fixed text. Changing how long
-            // players burn elsewhere would leave it stale.
-            AmaterasuPlayerDps = c.Bind("Amaterasu", "PlayerDamagePerSecond", 8, "Burn damage per second to another player when FriendlyFire is on (players only burn for 8 seconds).");
-            AmaterasuMaxSeconds = c.Bind("Amaterasu", "MaxBurnSeconds", 120f, "Safety limit: flames go out after this long even if the target is still standing.");
+            AmaterasuCharges       = c.Bind("Amaterasu", "Charges", 1, "Max charges.");
+            AmaterasuRecharge      = c.Bind("Amaterasu", "RechargeSeconds", 40.0f, "Seconds for the charge to come back. Missing gives it back.");
+            AmaterasuRange         = c.Bind("Amaterasu", "Range", 40.0f, "How far away the target can be (meters).");
+            AmaterasuEnemyDps      = c.Bind("Amaterasu", "EnemyDamagePerSecond", 12, "Burn damage per second to a monster (it burns until it dies).");
+            AmaterasuPropDps       = c.Bind("Amaterasu", "PropDamagePerSecond", 25, "Burn damage per second to an object (it burns until it breaks).");
+            AmaterasuPlayerDps     = c.Bind("Amaterasu", "PlayerDamagePerSecond", 8,
+                "Burn damage per second to another player when FriendlyFire is on (players only burn for 8 seconds).");
+            // Caps the burn that otherwise lasts until death or breakage, so a target that never
+            // dies still stops burning.
+            AmaterasuMaxSeconds    = c.Bind("Amaterasu", "MaxBurnSeconds", 120.0f, "Safety limit: flames go out after this long even if the target is still standing.");
 
-            CurseCharges = c.Bind("CurseMark", "Charges", 1, "Max charges.");
-            CurseRecharge = c.Bind("CurseMark", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
-            CurseDuration = c.Bind("CurseMark", "DurationSeconds", 30f, "How long the Curse Mark lasts.");
-            CurseHealth = c.Bind("CurseMark", "Health", 200, "Your health is set to this (and your max health raised to it) while it lasts.");
-            CurseSpeed = c.Bind("CurseMark", "SpeedMultiplier", 2.0f, "Walking and running speed multiplier while it lasts (2 = double).");
-            CurseSecret = c.Bind("CurseMark", "Secret", true, "Hide Curse Mark from the wand's spell list (it still works by voice).");
+            CurseCharges           = c.Bind("CurseMark", "Charges", 1, "Max charges.");
+            CurseRecharge          = c.Bind("CurseMark", "RechargeSeconds", 90.0f, "Seconds for the charge to come back.");
+            CurseDuration          = c.Bind("CurseMark", "DurationSeconds", 30.0f, "How long the Curse Mark lasts.");
+            CurseHealth            = c.Bind("CurseMark", "Health", 200, "Your health is set to this (and your max health raised to it) while it lasts.");
+            CurseSpeed             = c.Bind("CurseMark", "SpeedMultiplier", 2.0f, "Walking and running speed multiplier while it lasts (2 = double).");
+            CurseSecret            = c.Bind("CurseMark", "Secret", true, "Hide Curse Mark from the wand's spell list (it still works by voice).");
         }
 
         /// <summary>
-        /// Binds the Pokeyman2 settings. Same rule for the shared Incantations keys as in
-        /// BindBleach.
+        /// Binds the Pokeyman2 settings. Section names such as "Fly" must stay distinct from other
+        /// wands' sections, or their "Charges" keys would collide.
         /// </summary>
         private static void BindPokeyman2(ConfigFile c)
         {
-            Poke2WandName = c.Bind("Pokeyman2", "WandName", "Pokeyman2", "Name shown in the shop and when holding the wand.");
+            Poke2WandName    = c.Bind("Pokeyman2", "WandName", "Pokeyman2", "Name shown in the shop and when holding the wand.");
+            BodySlamPhrase   = c.Bind("Incantations", "BodySlam", "BODY SLAM",
+                "Pokeyman2. Say 'body slam'. Separate alternatives with |. Restart the game after changing.");
+            GunkShotPhrase   = c.Bind("Incantations", "GunkShot", "GUNK SHOT",
+                "Pokeyman2. Say 'gunk shot'. Restart the game after changing.");
+            TrickRoomPhrase  = c.Bind("Incantations", "TrickRoom", "TRICK ROOM",
+                "Pokeyman2. Say 'trick room'. Restart the game after changing.");
+            FlyPhrase        = c.Bind("Incantations", "Fly", "FLY",
+                "Secret Pokeyman2 spell. Say 'fly'. Restart the game after changing.");
 
-            BodySlamPhrase = c.Bind("Incantations", "BodySlam", "BODY SLAM", "Pokeyman2. Say 'body slam'. Separate alternatives with |. Restart the game after changing.");
-            GunkShotPhrase = c.Bind("Incantations", "GunkShot", "GUNK SHOT", "Pokeyman2. Say 'gunk shot'. Restart the game after changing.");
-            TrickRoomPhrase = c.Bind("Incantations", "TrickRoom", "TRICK ROOM", "Pokeyman2. Say 'trick room'. Restart the game after changing.");
-            // A single short word has no alternatives. Anything the recognizer hears as FLY casts
-            // it.
-            FlyPhrase = c.Bind("Incantations", "Fly", "FLY", "Secret Pokeyman2 spell. Say 'fly'. Restart the game after changing.");
-
-            BodySlamCharges = c.Bind("BodySlam", "Charges", 2, "Max charges.");
-            BodySlamRecharge = c.Bind("BodySlam", "RechargeSeconds", 12f, "Seconds for each used charge to come back.");
-            BodySlamLeap = c.Bind("BodySlam", "LeapDistance", 4.5f, "How far forward you leap before slamming down (meters). Walls stop you sooner.");
-            BodySlamRadius = c.Bind("BodySlam", "Radius", 4.5f, "Everything within this distance of where you land gets hit (meters).");
+            BodySlamCharges  = c.Bind("BodySlam", "Charges", 2, "Max charges.");
+            BodySlamRecharge = c.Bind("BodySlam", "RechargeSeconds", 12.0f, "Seconds for each used charge to come back.");
+            BodySlamLeap     = c.Bind("BodySlam", "LeapDistance", 4.5f, "How far forward you leap before slamming down (meters). Walls stop you sooner.");
+            BodySlamRadius   = c.Bind("BodySlam", "Radius", 4.5f, "Everything within this distance of where you land gets hit (meters).");
             BodySlamEnemyDamage = c.Bind("BodySlam", "EnemyDamage", 60, "Damage to monsters. Also stuns and knocks them away.");
-            BodySlamPlayerDamage = c.Bind("BodySlam", "PlayerDamage", 30, "Damage to other players when FriendlyFire is on (never you: you can't be hurt during the slam).");
+            BodySlamPlayerDamage = c.Bind("BodySlam", "PlayerDamage", 30,
+                "Damage to other players when FriendlyFire is on (never you: you can't be hurt during the slam).");
             BodySlamPropDamage = c.Bind("BodySlam", "PropDamage", 100, "Damage to breakable objects.");
 
-            GunkCharges = c.Bind("GunkShot", "Charges", 1, "Max charges.");
-            GunkRecharge = c.Bind("GunkShot", "RechargeSeconds", 25f, "Seconds for the charge to come back.");
-            GunkRange = c.Bind("GunkShot", "Range", 40f, "How far the glob flies (meters).");
-            // The defaults of 40 m at 18 m/s give the glob about 2.2 s of flight.
-            GunkSpeed = c.Bind("GunkShot", "Speed", 18f, "Glob speed (meters per second).");
-            GunkRadius = c.Bind("GunkShot", "SplashRadius", 3.2f, "Size of the splash where the glob lands (meters).");
-            GunkEnemyDamage = c.Bind("GunkShot", "EnemyDamage", 120, "Damage to monsters caught in the splash. Also stuns and knocks back.");
-            GunkPlayerDamage = c.Bind("GunkShot", "PlayerDamage", 50, "Damage to other players caught in the splash when FriendlyFire is on (never you).");
-            GunkPropDamage = c.Bind("GunkShot", "PropDamage", 200, "Damage to breakable furniture caught in the splash.");
+            GunkCharges      = c.Bind("GunkShot", "Charges", 1, "Max charges.");
+            GunkRecharge     = c.Bind("GunkShot", "RechargeSeconds", 25.0f, "Seconds for the charge to come back.");
+            GunkRange        = c.Bind("GunkShot", "Range", 40.0f, "How far the glob flies (meters).");
+            GunkSpeed        = c.Bind("GunkShot", "Speed", 18.0f, "Glob speed (meters per second).");
+            GunkRadius       = c.Bind("GunkShot", "SplashRadius", 3.2f, "Size of the splash where the glob lands (meters).");
+            GunkEnemyDamage  = c.Bind("GunkShot", "EnemyDamage", 120, "Damage to monsters caught in the splash. Also stuns and knocks back.");
+            GunkPlayerDamage = c.Bind("GunkShot", "PlayerDamage", 50,
+                "Damage to other players caught in the splash when FriendlyFire is on (never you).");
+            GunkPropDamage   = c.Bind("GunkShot", "PropDamage", 200, "Damage to breakable furniture caught in the splash.");
 
             TrickRoomCharges = c.Bind("TrickRoom", "Charges", 1, "Max charges.");
-            TrickRoomRecharge = c.Bind("TrickRoom", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
-            TrickRoomDuration = c.Bind("TrickRoom", "DurationSeconds", 15f, "How long Trick Room lasts.");
-            // 0 is a switch for the whole map, not a zero-size room.
-            TrickRoomRadius = c.Bind("TrickRoom", "RoomSize", 0f, "0 = the whole map. Otherwise only inside a room this far out from where you cast it (meters), and the room stays visible.");
-            TrickRoomEnemySpeed = c.Bind("TrickRoom", "MonsterSpeed", 0.15f, "Monster speed while it lasts (0.15 = 15% of normal: extremely slow). Their animations slow down too.");
-            TrickRoomFriendlySpeed = c.Bind("TrickRoom", "PlayerSpeed", 1.75f, "Walking and running speed multiplier for every player while it lasts.");
+            TrickRoomRecharge = c.Bind("TrickRoom", "RechargeSeconds", 90.0f, "Seconds for the charge to come back.");
+            TrickRoomDuration = c.Bind("TrickRoom", "DurationSeconds", 15.0f, "How long Trick Room lasts.");
+            // 0.0 is a sentinel for the whole map, not an empty room. Any positive value limits
+            // the effect to that radius.
+            TrickRoomRadius  = c.Bind("TrickRoom", "RoomSize", 0.0f,
+                "0 = the whole map. Otherwise only inside a room this far out from where you cast it (meters), and the room stays visible.");
+            // This is a direct speed fraction, not a multiplier on top of anything. At 0.15, a
+            // monster moving 5 m/s moves 0.75 m/s.
+            TrickRoomEnemySpeed = c.Bind("TrickRoom", "MonsterSpeed", 0.15f,
+                "Monster speed while it lasts (0.15 = 15% of normal: extremely slow). Their animations slow down too.");
+            TrickRoomFriendlySpeed = c.Bind("TrickRoom", "PlayerSpeed", 1.75f,
+                "Walking and running speed multiplier for every player while it lasts.");
 
-            FlyCharges = c.Bind("Fly", "Charges", 1, "Max charges.");
-            FlyRecharge = c.Bind("Fly", "RechargeSeconds", 120f, "Seconds for the charge to come back.");
-            FlyDuration = c.Bind("Fly", "DurationSeconds", 60f, "How long the bird carries you.");
-            FlySpeed = c.Bind("Fly", "FlySpeed", 11f, "Flying speed (meters per second). Fly where you look; jump climbs, crouch dives.");
-            FlyClimb = c.Bind("Fly", "ClimbSpeed", 7f, "Up/down speed while holding jump or crouch (meters per second).");
-            FlyThirdPerson = c.Bind("Fly", "ThirdPersonCamera", true, "Switch to the third-person camera while flying, so you can see the bird.");
-            FlySecret = c.Bind("Fly", "Secret", true, "Hide Fly from the wand's spell list (it still works by voice).");
+            FlyCharges       = c.Bind("Fly", "Charges", 1, "Max charges.");
+            FlyRecharge      = c.Bind("Fly", "RechargeSeconds", 120.0f, "Seconds for the charge to come back.");
+            FlyDuration      = c.Bind("Fly", "DurationSeconds", 60.0f, "How long the bird carries you.");
+            FlySpeed         = c.Bind("Fly", "FlySpeed", 11.0f, "Flying speed (meters per second). Fly where you look; jump climbs, crouch dives.");
+            FlyClimb         = c.Bind("Fly", "ClimbSpeed", 7.0f, "Up/down speed while holding jump or crouch (meters per second).");
+            FlyThirdPerson   = c.Bind("Fly", "ThirdPersonCamera", true, "Switch to the third-person camera while flying, so you can see the bird.");
+            FlySecret        = c.Bind("Fly", "Secret", true, "Hide Fly from the wand's spell list (it still works by voice).");
         }
 
         /// <summary>
-        /// Binds the Transmutation Deluxe settings. Same rule for the shared Incantations keys as
-        /// in BindBleach.
+        /// Binds the Transmutation Deluxe settings. Copy and Duplicate are aimed spells, and their
+        /// Range values bound the aim.
         /// </summary>
         private static void BindTransmutation(ConfigFile c)
         {
-            TransWandName = c.Bind("TransmutationDeluxe", "WandName", "Transmutation Deluxe", "Name shown in the shop and when holding the wand.");
+            TransWandName     = c.Bind("TransmutationDeluxe", "WandName", "Transmutation Deluxe", "Name shown in the shop and when holding the wand.");
+            MiniMePhrase      = c.Bind("Incantations", "MiniMe", "MINI ME | MINIME",
+                "Transmutation Deluxe. Say 'mini me'. Separate alternatives with |. Restart the game after changing.");
+            SuperSizePhrase   = c.Bind("Incantations", "SuperSize", "SUPER SIZE | SUPERSIZE",
+                "Transmutation Deluxe. Say 'super size'. Restart the game after changing.");
+            CopyPhrase        = c.Bind("Incantations", "Copy", "COPY",
+                "Transmutation Deluxe. Say 'copy' while aiming at a monster or an object. Restart the game after changing.");
+            DuplicatePhrase   = c.Bind("Incantations", "Duplicate", "DUPLICATE",
+                "Secret Transmutation Deluxe spell. Say 'duplicate' while aiming at a monster or an object. Restart the game after changing.");
 
-            // Both the spaced and the joined spelling are listed, so either recognizer output
-            // matches.
-            MiniMePhrase = c.Bind("Incantations", "MiniMe", "MINI ME | MINIME", "Transmutation Deluxe. Say 'mini me'. Separate alternatives with |. Restart the game after changing.");
-            SuperSizePhrase = c.Bind("Incantations", "SuperSize", "SUPER SIZE | SUPERSIZE", "Transmutation Deluxe. Say 'super size'. Restart the game after changing.");
-            CopyPhrase = c.Bind("Incantations", "Copy", "COPY", "Transmutation Deluxe. Say 'copy' while aiming at a monster or an object. Restart the game after changing.");
-            DuplicatePhrase = c.Bind("Incantations", "Duplicate", "DUPLICATE", "Secret Transmutation Deluxe spell. Say 'duplicate' while aiming at a monster or an object. Restart the game after changing.");
+            MiniMeCharges     = c.Bind("MiniMe", "Charges", 1, "Max charges.");
+            MiniMeRecharge    = c.Bind("MiniMe", "RechargeSeconds", 90.0f, "Seconds for the charge to come back.");
+            MiniMeDuration    = c.Bind("MiniMe", "DurationSeconds", 60.0f, "How long you stay small.");
+            // The value is a scale factor. 0.3 makes a 1.8 m player about 0.54 m tall.
+            MiniMeScale       = c.Bind("MiniMe", "Size", 0.3f, "Your size while it lasts (0.3 = 30% of normal; the game's own shrink spell is 0.5).");
+            MiniMeSpeed       = c.Bind("MiniMe", "SpeedMultiplier", 3.0f, "Walking and running speed multiplier while it lasts.");
 
-            MiniMeCharges = c.Bind("MiniMe", "Charges", 1, "Max charges.");
-            MiniMeRecharge = c.Bind("MiniMe", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
-            MiniMeDuration = c.Bind("MiniMe", "DurationSeconds", 60f, "How long you stay small.");
-            MiniMeScale = c.Bind("MiniMe", "Size", 0.3f, "Your size while it lasts (0.3 = 30% of normal; the game's own shrink spell is 0.5).");
-            MiniMeSpeed = c.Bind("MiniMe", "SpeedMultiplier", 3f, "Walking and running speed multiplier while it lasts.");
-
-            SuperSizeCharges = c.Bind("SuperSize", "Charges", 1, "Max charges.");
-            SuperSizeRecharge = c.Bind("SuperSize", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
-            SuperSizeDuration = c.Bind("SuperSize", "DurationSeconds", 60f, "How long you stay big.");
-            SuperSizeScale = c.Bind("SuperSize", "Size", 2f, "Your size while it lasts (2 = double). On your own screen you shrink just enough to fit through doorways.");
+            SuperSizeCharges  = c.Bind("SuperSize", "Charges", 1, "Max charges.");
+            SuperSizeRecharge = c.Bind("SuperSize", "RechargeSeconds", 90.0f, "Seconds for the charge to come back.");
+            SuperSizeDuration = c.Bind("SuperSize", "DurationSeconds", 60.0f, "How long you stay big.");
+            SuperSizeScale    = c.Bind("SuperSize", "Size", 2.0f, "Your size while it lasts (2 = double). On your own screen you shrink just enough to fit through doorways.");
             SuperSizeEnemyDamage = c.Bind("SuperSize", "EnemyDamage", 25, "Damage to a monster each time you touch it (at most a little more than once a second). Also stuns and knocks it away.");
             SuperSizePlayerDamage = c.Bind("SuperSize", "PlayerDamage", 0, "Damage to other players you touch when FriendlyFire is on (0 = none).");
             SuperSizePropDamage = c.Bind("SuperSize", "PropDamage", 50, "Damage to breakable furniture you touch.");
 
-            CopyCharges = c.Bind("Copy", "Charges", 1, "Max charges.");
-            CopyRecharge = c.Bind("Copy", "RechargeSeconds", 60f, "Seconds for the charge to come back. Aiming at nothing gives it back.");
-            CopyDuration = c.Bind("Copy", "DurationSeconds", 30f, "How long you stay disguised. Monsters ignore you the whole time.");
-            CopyRange = c.Bind("Copy", "Range", 40f, "How far away the thing you copy can be (meters).");
-            CopyThirdPerson = c.Bind("Copy", "ThirdPersonCamera", true, "Switch to the third-person camera while disguised, so you can see what you've become.");
-
-            DuplicateCharges = c.Bind("Duplicate", "Charges", 2, "Max charges.");
-            DuplicateRecharge = c.Bind("Duplicate", "RechargeSeconds", 30f, "Seconds for each used charge to come back. Aiming at nothing gives it back.");
-            DuplicateRange = c.Bind("Duplicate", "Range", 40f, "How far away the target can be (meters).");
-            DuplicateCopies = c.Bind("Duplicate", "Copies", 2, "How many copies appear (1-6).");
-            DuplicateBrawlSeconds = c.Bind("Duplicate", "MonsterCopySeconds", 20f, "Copies of a monster fight the original (and each other) for this long, then the survivors fade away. Copies of objects stay.");
+            CopyCharges       = c.Bind("Copy", "Charges", 1, "Max charges.");
+            CopyRecharge      = c.Bind("Copy", "RechargeSeconds", 60.0f, "Seconds for the charge to come back. Aiming at nothing gives it back.");
+            CopyDuration      = c.Bind("Copy", "DurationSeconds", 30.0f, "How long you stay disguised. Monsters ignore you the whole time.");
+            CopyRange         = c.Bind("Copy", "Range", 40.0f, "How far away the thing you copy can be (meters).");
+            CopyThirdPerson   = c.Bind("Copy", "ThirdPersonCamera", true, "Switch to the third-person camera while disguised, so you can see what you've become.");
+            DuplicateCharges  = c.Bind("Duplicate", "Charges", 2, "Max charges.");
+            DuplicateRecharge = c.Bind("Duplicate", "RechargeSeconds", 30.0f, "Seconds for each used charge to come back. Aiming at nothing gives it back.");
+            DuplicateRange    = c.Bind("Duplicate", "Range", 40.0f, "How far away the target can be (meters).");
+            // The range 1-6 is only stated in the description and is not enforced by this Bind.
+            DuplicateCopies   = c.Bind("Duplicate", "Copies", 2, "How many copies appear (1-6).");
+            DuplicateBrawlSeconds = c.Bind("Duplicate", "MonsterCopySeconds", 20.0f,
+                "Copies of a monster fight the original (and each other) for this long, then the survivors fade away. Copies of objects stay.");
             DuplicateBrawlDamage = c.Bind("Duplicate", "BrawlDamage", 20, "Damage each blow does when the monsters fight (objects next to them get hit too).");
-            DuplicateSecret = c.Bind("Duplicate", "Secret", true, "Hide Duplicate from the wand's spell list (it still works by voice).");
+            DuplicateSecret   = c.Bind("Duplicate", "Secret", true, "Hide Duplicate from the wand's spell list (it still works by voice).");
         }
 
         /// <summary>

@@ -6,37 +6,37 @@ namespace JujutsuWand
 {
     internal static partial class Cfg
     {
-        /// <summary>
-        /// Binds every Obito Wand entry and stores each in a static field of this partial class.
-        /// Those fields stay null until this runs, so it must be called before anything reads them.
-        /// The settings file stores values under their section and key, so renaming either string
-        /// makes a new setting at its default, and the player's old value is no longer read.
-        /// </summary>
-        static void BindObito(ConfigFile c)
+        private static void BindObito(ConfigFile c)
         {
+            // Bind registers each key under the section, key, default and description given here,
+            // and returns the entry. The value a player already saved under the same section and
+            // key overrides the default, so renaming a section or key silently drops that player's
+            // saved setting.
             ObitoWandName = c.Bind("ObitoWand", "WandName", "Obito Wand",
                 "Name shown in the shop and when holding the wand.");
-            // Every wand puts its phrases in the one shared "Incantations" section, so each key
-            // needs a wand-specific name. BepInEx hands back the existing entry when the same
-            // section and key are bound again, so a repeated key would leave two spells sharing
-            // one phrase.
+
+            // Every phrase from every wand shares the one "Incantations" section, so each key name
+            // must stay unique across all the Bind methods or two spells would read the same
+            // entry.
             ObitoKamuiPhrase = c.Bind("Incantations", "ObitoKamui", "KAMUI",
                 "Obito Wand. Say 'kamui' (say it again to end it early). Restart the game after changing.");
             ObitoWarpPhrase = c.Bind("Incantations", "ObitoWarp", "WARP",
                 "Obito Wand. Say 'warp'. Separate alternatives with |. Restart the game after changing.");
-            // Phrases are upper case, with alternatives split by "|". The extra spellings cover
-            // the ways the recognizer may hear a word it has no entry for.
-            ObitoIzanagiPhrase = c.Bind("Incantations", "ObitoIzanagi", "IZA NAGI | IZZY NAGI | EASY NAGI",
-                "Obito Wand. Say 'izanagi' ('izanagi' isn't in the speech dictionary, so it's heard as IZA NAGI). "
-                + "Restart the game after changing.");
-            ObitoTenTailsPhrase = c.Bind("Incantations", "ObitoTenTailsJinchuriki", "TEN TAILS JIN CHU RIKI | TEN TAILS",
-                "Obito Wand. Say 'ten tails jinchuriki' (or just 'ten tails'), and again to fire an orb. "
-                + "Restart the game after changing.");
+            // The default spells the word the way the speech dictionary hears it. The extra
+            // alternatives after each | catch the usual mishearings of the same sound.
+            ObitoIzanagiPhrase = c.Bind("Incantations", "ObitoIzanagi",
+                "IZA NAGI | IZZY NAGI | EASY NAGI",
+                "Obito Wand. Say 'izanagi' ('izanagi' isn't in the speech dictionary, so it's heard as IZA NAGI). Restart the game after changing.");
+            // The longer phrase comes first and the short form "TEN TAILS" second, as alternatives
+            // of the same spell. Saying it a second time while the orbs are active fires an orb
+            // instead of casting again.
+            ObitoTenTailsPhrase = c.Bind("Incantations", "ObitoTenTailsJinchuriki",
+                "TEN TAILS JIN CHU RIKI | TEN TAILS",
+                "Obito Wand. Say 'ten tails jinchuriki' (or just 'ten tails'), and again to fire an orb. Restart the game after changing.");
 
-            ObitoKamuiCharges = c.Bind("ObitoKamui", "Charges", 1,
-                "Max charges.");
-            // The type of the default decides the entry's type: 90f makes a ConfigEntry<float>,
-            // and 90 would make an int entry that no longer matches the field it is assigned to.
+            // Each spell keeps its charges and recharge time in a section named after the spell,
+            // separate from its phrase entry in "Incantations".
+            ObitoKamuiCharges = c.Bind("ObitoKamui", "Charges", 1, "Max charges.");
             ObitoKamuiRecharge = c.Bind("ObitoKamui", "RechargeSeconds", 90f,
                 "Seconds for the charge to come back. Ending Kamui early costs nothing.");
             ObitoKamuiSeconds = c.Bind("ObitoKamui", "DurationSeconds", 30f,
@@ -44,45 +44,41 @@ namespace JujutsuWand
             ObitoKamuiWalkThrough = c.Bind("ObitoKamui", "WalkThrough", true,
                 "You also walk right through monsters and other players while intangible.");
 
-            // Warp has no Range entry of its own. Its description sends players to another wand's
-            // setting, so that text has to change if that entry is ever renamed.
-            ObitoWarpCharges = c.Bind("ObitoWarp", "Charges", 2,
-                "Max charges. How far you can warp is the Naruto Wand's FlyingRaijin Range setting.");
-            ObitoWarpRecharge = c.Bind("ObitoWarp", "RechargeSeconds", 15f,
-                "Seconds for each used charge to come back.");
+            // The warp has no range setting of its own here. Its reach comes from the Naruto
+            // Wand's FlyingRaijin Range entry, so changing that setting changes this spell too.
+            ObitoWarpCharges = c.Bind("ObitoWarp", "Charges", 2, "Max charges. How far you can warp is the Naruto Wand's FlyingRaijin Range setting.");
+            ObitoWarpRecharge = c.Bind("ObitoWarp", "RechargeSeconds", 15f, "Seconds for each used charge to come back.");
 
-            ObitoIzanagiCharges = c.Bind("ObitoIzanagi", "Charges", 1,
-                "Max charges.");
-            ObitoIzanagiRecharge = c.Bind("ObitoIzanagi", "RechargeSeconds", 300f,
-                "Seconds for the charge to come back.");
+            ObitoIzanagiCharges = c.Bind("ObitoIzanagi", "Charges", 1, "Max charges.");
+            ObitoIzanagiRecharge = c.Bind("ObitoIzanagi", "RechargeSeconds", 300f, "Seconds for the charge to come back.");
+            // DurationSeconds is the window in which a death gets undone, and only one death per
+            // cast is undone. RewindSeconds below sets how far back along the path the player is
+            // moved when that happens.
             ObitoIzanagiSeconds = c.Bind("ObitoIzanagi", "DurationSeconds", 180f,
                 "How long after casting a death is undone (once).");
             ObitoIzanagiRewindSeconds = c.Bind("ObitoIzanagi", "RewindSeconds", 4f,
                 "How far back you retrace your steps when it saves you (seconds).");
 
-            ObitoTenTailsCharges = c.Bind("ObitoTenTails", "Charges", 1,
-                "Max charges. Firing orbs doesn't use charges.");
-            ObitoTenTailsRecharge = c.Bind("ObitoTenTails", "RechargeSeconds", 120f,
-                "Seconds for the charge to come back.");
+            // The charge is spent only on the summon. Orbs fired afterwards draw on the orb count,
+            // not on charges.
+            ObitoTenTailsCharges = c.Bind("ObitoTenTails", "Charges", 1, "Max charges. Firing orbs doesn't use charges.");
+            ObitoTenTailsRecharge = c.Bind("ObitoTenTails", "RechargeSeconds", 120f, "Seconds for the charge to come back.");
             ObitoTenTailsSeconds = c.Bind("ObitoTenTails", "DurationSeconds", 60f,
                 "How long the orbs float behind you (they also go once they've all been fired).");
-            ObitoTenTailsOrbs = c.Bind("ObitoTenTails", "Orbs", 8,
-                "How many orbs float behind you (1 to 12).");
-            // At the defaults an orb covers its 40 m in about 1.4 seconds (40 / 28).
-            ObitoTenTailsRange = c.Bind("ObitoTenTails", "Range", 40f,
-                "How far a fired orb flies (meters).");
-            ObitoTenTailsOrbSpeed = c.Bind("ObitoTenTails", "OrbSpeed", 28f,
-                "How fast a fired orb flies (meters per second).");
-            ObitoTenTailsOrbRadius = c.Bind("ObitoTenTails", "OrbBlastRadius", 2f,
-                "How far an orb's impact reaches (meters).");
-            // At 80 damage per orb, two orbs bring down a 100-health monster, so the default 8
-            // orbs are enough for about four such monsters.
+            // The description gives a 1 to 12 range, but Bind itself does not enforce it because
+            // no AcceptableValueRange is attached, so any saved integer comes through.
+            ObitoTenTailsOrbs = c.Bind("ObitoTenTails", "Orbs", 8, "How many orbs float behind you (1 to 12).");
+            ObitoTenTailsRange = c.Bind("ObitoTenTails", "Range", 40f, "How far a fired orb flies (meters).");
+            ObitoTenTailsOrbSpeed = c.Bind("ObitoTenTails", "OrbSpeed", 28f, "How fast a fired orb flies (meters per second).");
+            ObitoTenTailsOrbRadius = c.Bind("ObitoTenTails", "OrbBlastRadius", 2f, "How far an orb's impact reaches (meters).");
+            // Damage values are plain integers, measured against monster health, which is 100 for
+            // most monsters. With 80 per orb, two hits kill a 100-health monster.
             ObitoTenTailsEnemyDamage = c.Bind("ObitoTenTails", "EnemyDamage", 80,
                 "Damage an orb does to monsters (most have 100 health).");
+            // PlayerDamage applies only while FriendlyFire is on, and never to the caster.
             ObitoTenTailsPlayerDamage = c.Bind("ObitoTenTails", "PlayerDamage", 35,
                 "Damage an orb does to other players when FriendlyFire is on (never you).");
-            ObitoTenTailsPropDamage = c.Bind("ObitoTenTails", "PropDamage", 150,
-                "Damage an orb does to breakable objects.");
+            ObitoTenTailsPropDamage = c.Bind("ObitoTenTails", "PropDamage", 150, "Damage an orb does to breakable objects.");
             ObitoTenTailsBlockBehind = c.Bind("ObitoTenTails", "BlockFromBehind", true,
                 "While orbs are left, hits that come from behind you are blocked.");
             ObitoTenTailsWhiteHair = c.Bind("ObitoTenTails", "WhiteHair", true,
@@ -291,33 +287,39 @@ namespace JujutsuWand
         }
 
         /// <summary>
-        /// Binds every Pain Wand entry. Here each phrase key in "Incantations" matches the name of
-        /// its spell's own section.
+        /// Binds every Pain Wand entry. It follows the same section and key rules as the other Bind
+        /// methods.
         /// </summary>
-        static void BindPain(ConfigFile c)
+        private static void BindPain(ConfigFile c)
         {
             PainWandName = c.Bind("PainWand", "WandName", "Pain Wand",
                 "Name shown in the shop and when holding the wand.");
-            PainPushPhrase = c.Bind("Incantations", "PainAlmightyPush", "ALMIGHTY PUSH | SHIN RA TENSEI",
-                "Pain Wand. Say 'almighty push' ('shinra tensei' works too, heard as SHIN RA TENSEI). "
-                + "Separate alternatives with |. Restart the game after changing.");
-            PainPullPhrase = c.Bind("Incantations", "PainUniversalPull", "UNIVERSAL PULL",
+            // The second alternative is spelled as separate words because, as the description
+            // says, it is heard that way. Joining them would stop it from matching.
+            PainPushPhrase = c.Bind("Incantations", "PainAlmightyPush",
+                "ALMIGHTY PUSH | SHIN RA TENSEI",
+                "Pain Wand. Say 'almighty push' ('shinra tensei' works too, heard as SHIN RA TENSEI). Separate alternatives with |. Restart the game after changing.");
+            PainPullPhrase = c.Bind("Incantations", "PainUniversalPull",
+                "UNIVERSAL PULL",
                 "Pain Wand. Say 'universal pull'. Separate alternatives with |. Restart the game after changing.");
-            PainPlanetaryPhrase = c.Bind("Incantations", "PainPlanetaryDevastation", "PLANETARY DEVASTATION | CHI BAKU TENSEI",
-                "Pain Wand. Say 'planetary devastation' ('chibaku tensei' works too, heard as CHI BAKU TENSEI). "
-                + "Restart the game after changing.");
-            PainSamsaraPhrase = c.Bind("Incantations", "PainSamsaraOfHeavenlyLife", "SAMSARA OF HEAVENLY LIFE | HEAVENLY LIFE",
-                "Secret Pain Wand spell. Say 'samsara of heavenly life' (or just 'heavenly life'). "
-                + "Restart the game after changing.");
+            PainPlanetaryPhrase = c.Bind("Incantations", "PainPlanetaryDevastation",
+                "PLANETARY DEVASTATION | CHI BAKU TENSEI",
+                "Pain Wand. Say 'planetary devastation' ('chibaku tensei' works too, heard as CHI BAKU TENSEI). Restart the game after changing.");
+            PainSamsaraPhrase = c.Bind("Incantations", "PainSamsaraOfHeavenlyLife",
+                "SAMSARA OF HEAVENLY LIFE | HEAVENLY LIFE",
+                "Secret Pain Wand spell. Say 'samsara of heavenly life' (or just 'heavenly life'). Restart the game after changing.");
 
-            PainPushCharges = c.Bind("PainAlmightyPush", "Charges", 2,
-                "Max charges.");
+            PainPushCharges = c.Bind("PainAlmightyPush", "Charges", 2, "Max charges.");
             PainPushRecharge = c.Bind("PainAlmightyPush", "RechargeSeconds", 25f,
                 "Seconds for each used charge to come back.");
             PainPushRadius = c.Bind("PainAlmightyPush", "Radius", 10f,
                 "How far the shockwave reaches around you (meters).");
+            // ShatterRadius (5) sits inside Radius (10). Objects between 5 and 10 meters take
+            // PropDamage instead of being destroyed outright.
             PainPushShatterRadius = c.Bind("PainAlmightyPush", "ShatterRadius", 5f,
                 "Breakable objects this close to you are destroyed outright (meters; valuables only if SpellsBreakValuables is on).");
+            // ThrowDistance is the distance right next to you and shrinks further out, so 7 is the
+            // most any monster is thrown.
             PainPushDistance = c.Bind("PainAlmightyPush", "ThrowDistance", 7f,
                 "How far monsters right next to you are thrown (meters; less further out, and walls stop them).");
             PainPushEnemyDamage = c.Bind("PainAlmightyPush", "EnemyDamage", 25,
@@ -329,30 +331,27 @@ namespace JujutsuWand
             PainPushForce = c.Bind("PainAlmightyPush", "KnockbackForce", 30f,
                 "How hard loose objects (and, with FriendlyFire, players) are thrown.");
 
-            PainPullCharges = c.Bind("PainUniversalPull", "Charges", 2,
-                "Max charges.");
+            PainPullCharges = c.Bind("PainUniversalPull", "Charges", 2, "Max charges.");
             PainPullRecharge = c.Bind("PainUniversalPull", "RechargeSeconds", 20f,
                 "Seconds for each used charge to come back.");
             PainPullRadius = c.Bind("PainUniversalPull", "Radius", 15f,
                 "How far around you things are pulled from (meters). Walls stop the pull partway.");
             PainPullEnemyDamage = c.Bind("PainUniversalPull", "EnemyDamage", 10,
                 "Damage to each monster pulled in.");
-            // Setting 0 removes only the damage; the pull itself still happens. Players are never
-            // pulled unless FriendlyFire is on, whatever this value is.
             PainPullPlayerDamage = c.Bind("PainUniversalPull", "PlayerDamage", 5,
-                "Damage to other players pulled in when FriendlyFire is on (0 = pulled without damage). "
-                + "Players are only pulled with FriendlyFire on.");
+                "Damage to other players pulled in when FriendlyFire is on (0 = pulled without damage). Players are only pulled with FriendlyFire on.");
             PainPullPlayerForce = c.Bind("PainUniversalPull", "PlayerForce", 14f,
                 "How hard other players are yanked toward you when FriendlyFire is on.");
             PainPullObjects = c.Bind("PainUniversalPull", "PullObjects", true,
                 "Pull loose objects (loot included) to you as well.");
 
-            PainPlanetaryCharges = c.Bind("PainPlanetaryDevastation", "Charges", 1,
-                "Max charges.");
+            PainPlanetaryCharges = c.Bind("PainPlanetaryDevastation", "Charges", 1, "Max charges.");
             PainPlanetaryRecharge = c.Bind("PainPlanetaryDevastation", "RechargeSeconds", 120f,
                 "Seconds for the charge to come back.");
             PainPlanetaryRadius = c.Bind("PainPlanetaryDevastation", "Radius", 10f,
                 "How far from the orb monsters and loose objects are pulled up (meters).");
+            // GatherSeconds and TrapSeconds run one after the other. At the defaults, one cast
+            // lasts about 4 + 8 = 12 seconds before the release damage lands.
             PainPlanetaryGatherSeconds = c.Bind("PainPlanetaryDevastation", "GatherSeconds", 4f,
                 "How long the orb follows you and pulls things up before the ball of rock closes.");
             PainPlanetaryHoldSeconds = c.Bind("PainPlanetaryDevastation", "TrapSeconds", 8f,
@@ -361,19 +360,22 @@ namespace JujutsuWand
                 "How high above you the orb floats (meters; lower under a low ceiling).");
             PainPlanetaryReleaseDamage = c.Bind("PainPlanetaryDevastation", "ReleaseDamage", 40,
                 "Damage to each trapped monster when the ball crumbles and drops it.");
-            PainPlanetaryMaxMonsters = c.Bind("PainPlanetaryDevastation", "MaxMonsters", CurrentSettingsVersion,
+            // These caps bound how much one ball holds: at most 12 monsters and 24 objects at the
+            // defaults.
+            PainPlanetaryMaxMonsters = c.Bind("PainPlanetaryDevastation", "MaxMonsters", 12,
                 "Most monsters one ball can trap.");
             PainPlanetaryMaxObjects = c.Bind("PainPlanetaryDevastation", "MaxObjects", 24,
                 "Most loose objects one ball can pick up.");
 
-            PainSamsaraCharges = c.Bind("PainSamsaraOfHeavenlyLife", "Charges", 1,
-                "Max charges.");
+            PainSamsaraCharges = c.Bind("PainSamsaraOfHeavenlyLife", "Charges", 1, "Max charges.");
+            // The refund applies only when nobody has fallen, so the 300-second cooldown is only
+            // spent on a real revive.
             PainSamsaraRecharge = c.Bind("PainSamsaraOfHeavenlyLife", "RechargeSeconds", 300f,
                 "Seconds for the charge to come back. Casting it with nobody fallen gives the charge back.");
-            // 0 is a special value meaning full health, not "come back with none". Any positive
-            // number is the health the fallen return with.
+            // Zero is a special value meaning full health, not zero health.
             PainSamsaraHealth = c.Bind("PainSamsaraOfHeavenlyLife", "Health", 0,
                 "Health the fallen come back with (0 = full health, like the game's own revive).");
+            // This only hides the spell from the list; the phrase still casts it.
             PainSamsaraSecret = c.Bind("PainSamsaraOfHeavenlyLife", "Secret", true,
                 "Hide Samsara of Heavenly Life from the wand's spell list (it still works by voice).");
         }

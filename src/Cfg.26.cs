@@ -236,67 +236,69 @@ namespace JujutsuWand
             // Defaults to true, as with the other hidden spells. The phrase still works by voice.
             TengenScoreSecret           = c.Bind("TengenMusicalScore", "Secret",          true, "Hide Musical Score from the wand's spell list (it still works by voice).");
         }
-
         /// <summary>
-        /// Binds the Tobirama wand's name and four spells. Each spell's values sit in their own
-        /// section, and all phrases go to the shared Incantations section.
+        /// Binds every Tobirama Wand entry onto the given ConfigFile. The section/key pairs passed
+        /// to Bind are what appear in the saved config, so renaming one orphans any value a player
+        /// already set under the old key and falls back to the default shown here.
         /// </summary>
-        static void BindTobirama(ConfigFile c)
+        private static void BindTobirama(ConfigFile c)
         {
             TobiramaWandName = c.Bind("TobiramaWand", "WandName", "Tobirama Wand", "Name shown in the shop and when holding the wand.");
 
-            TobiramaDragonPhrase = c.Bind("Incantations", "TobiramaWaterDragonBullet", "WATER DRAGON BULLET | WATER DRAGON",
-                "Tobirama Wand. Say 'water dragon bullet' (or just 'water dragon') while aiming at what it should hit. Separate alternatives with |. Restart the game after changing.");
-            TobiramaWallPhrase   = c.Bind("Incantations", "TobiramaWaterFormationWall", "WATER FORMATION WALL | WATER WALL",
-                "Tobirama Wand. Say 'water formation wall' (or 'water wall'). Restart the game after changing.");
-            TobiramaSlashPhrase  = c.Bind("Incantations", "TobiramaThunderGodSlash", "THUNDER GOD SLASH",
-                "Tobirama Wand. Say 'thunder god slash'. Restart the game after changing.");
-            TobiramaShockwavePhrase = c.Bind("Incantations", "TobiramaWaterShockwave", "WATER SHOCKWAVE | WATER SHOCK WAVE",
-                "Tobirama Wand. Say 'water shockwave'. Restart the game after changing.");
+            // All wands' phrases share the "Incantations" section, so each key must be unique
+            // across every wand, not just this one. Alternatives are split on |, so "WATER DRAGON
+            // BULLET | WATER DRAGON" gives two spoken forms for one spell.
+            TobiramaDragonPhrase     = c.Bind("Incantations", "TobiramaWaterDragonBullet", "WATER DRAGON BULLET | WATER DRAGON", "Tobirama Wand. Say 'water dragon bullet' (or just 'water dragon') while aiming at what it should hit. Separate alternatives with |. Restart the game after changing.");
+            TobiramaWallPhrase       = c.Bind("Incantations", "TobiramaWaterFormationWall", "WATER FORMATION WALL | WATER WALL", "Tobirama Wand. Say 'water formation wall' (or 'water wall'). Restart the game after changing.");
+            TobiramaSlashPhrase      = c.Bind("Incantations", "TobiramaThunderGodSlash", "THUNDER GOD SLASH", "Tobirama Wand. Say 'thunder god slash'. Restart the game after changing.");
+            TobiramaShockwavePhrase  = c.Bind("Incantations", "TobiramaWaterShockwave", "WATER SHOCKWAVE | WATER SHOCK WAVE", "Tobirama Wand. Say 'water shockwave'. Restart the game after changing.");
 
-            TobiramaDragonCharges        = c.Bind("TobiramaWaterDragon", "Charges",            2,    "Max charges.");
-            TobiramaDragonRecharge       = c.Bind("TobiramaWaterDragon", "RechargeSeconds",    20f,  "Seconds for each used charge to come back.");
-            TobiramaDragonRange          = c.Bind("TobiramaWaterDragon", "Range",              30f,  "How far the dragon's jet reaches (meters). Walls stop it; monsters, players and objects don't.");
-            TobiramaDragonWidth          = c.Bind("TobiramaWaterDragon", "Width",              1.8f, "How wide the jet hits (meters).");
-            // By the description the damage totals are split over three pulses. At the defaults
-            // that is 60 / 3 = 20 monster damage, 15 / 3 = 5 player damage and 90 / 3 = 30 prop
-            // damage per pulse, about one pulse every 0.4 seconds.
-            TobiramaDragonJetSeconds     = c.Bind("TobiramaWaterDragon", "JetSeconds",         1.2f, "How long the dragon fires its jet. Damage is split over three pulses in that time.");
-            TobiramaDragonSplashRadius   = c.Bind("TobiramaWaterDragon", "SplashRadius",       2.2f, "The jet also crashes over everything this close to where it lands (meters).");
-            TobiramaDragonEnemyDamage    = c.Bind("TobiramaWaterDragon", "EnemyDamage",        60,   "Total damage to each monster the jet hits (also stuns).");
-            TobiramaDragonPlayerDamage   = c.Bind("TobiramaWaterDragon", "PlayerDamage",       15,   "Total damage to other players it hits when FriendlyFire is on (never you).");
-            TobiramaDragonPropDamage     = c.Bind("TobiramaWaterDragon", "PropDamage",         90,   "Total damage to breakable objects it hits.");
-            // Unlike the damage values, this force is applied on each pulse and is not a total.
-            TobiramaDragonForce          = c.Bind("TobiramaWaterDragon", "KnockbackForce",     20f,  "How hard each pulse knocks things back along the jet.");
+            // Each spell gets its own section, which lets the same key names ("Charges",
+            // "RechargeSeconds") repeat without clashing. Two wands must not reuse the same spell
+            // section name.
+            TobiramaDragonCharges      = c.Bind("TobiramaWaterDragon", "Charges", 2, "Max charges.");
+            TobiramaDragonRecharge     = c.Bind("TobiramaWaterDragon", "RechargeSeconds", 20f, "Seconds for each used charge to come back.");
+            TobiramaDragonRange        = c.Bind("TobiramaWaterDragon", "Range", 30f, "How far the dragon's jet reaches (meters). Walls stop it; monsters, players and objects don't.");
+            TobiramaDragonWidth        = c.Bind("TobiramaWaterDragon", "Width", 1.8f, "How wide the jet hits (meters).");
+            // Per the description, damage is split over three pulses, so the default 60 enemy
+            // damage works out to 20 per pulse, spread across 1.2 seconds.
+            TobiramaDragonJetSeconds   = c.Bind("TobiramaWaterDragon", "JetSeconds", 1.2f, "How long the dragon fires its jet. Damage is split over three pulses in that time.");
+            TobiramaDragonSplashRadius = c.Bind("TobiramaWaterDragon", "SplashRadius", 2.2f, "The jet also crashes over everything this close to where it lands (meters).");
+            // The damage values here are totals for the whole jet, unlike the shockwave's, which
+            // are per monster swept.
+            TobiramaDragonEnemyDamage  = c.Bind("TobiramaWaterDragon", "EnemyDamage", 60, "Total damage to each monster the jet hits (also stuns).");
+            TobiramaDragonPlayerDamage = c.Bind("TobiramaWaterDragon", "PlayerDamage", 15, "Total damage to other players it hits when FriendlyFire is on (never you).");
+            TobiramaDragonPropDamage   = c.Bind("TobiramaWaterDragon", "PropDamage", 90, "Total damage to breakable objects it hits.");
+            TobiramaDragonForce        = c.Bind("TobiramaWaterDragon", "KnockbackForce", 20f, "How hard each pulse knocks things back along the jet.");
 
-            TobiramaWallCharges          = c.Bind("TobiramaWaterWall", "Charges",            1,    "Max charges.");
-            TobiramaWallRecharge         = c.Bind("TobiramaWaterWall", "RechargeSeconds",    75f,  "Seconds for the charge to come back.");
-            // At the defaults a ride can cover up to 30 s × 10 m/s = 300 m of flying.
-            TobiramaWallDuration         = c.Bind("TobiramaWaterWall", "DurationSeconds",    30f,  "How long the column of water carries you.");
-            TobiramaWallSpeed            = c.Bind("TobiramaWaterWall", "FlySpeed",           10f,  "Flying speed (meters per second).");
-            TobiramaWallClimb            = c.Bind("TobiramaWaterWall", "ClimbSpeed",         7f,   "How fast jump/crouch take you up and down (meters per second).");
-            // 0 turns the initial throw off. A low ceiling can lower the height below this value.
-            TobiramaWallLift             = c.Bind("TobiramaWaterWall", "LiftHeight",         2.5f, "How high the water throws you as it shoots up (meters; less under a low ceiling, 0 = none).");
-            TobiramaWallThirdPerson      = c.Bind("TobiramaWaterWall", "ThirdPersonCamera",  true, "Switch to the third-person camera while riding, so you can see the water under you.");
+            TobiramaWallCharges     = c.Bind("TobiramaWaterWall", "Charges", 1, "Max charges.");
+            TobiramaWallRecharge    = c.Bind("TobiramaWaterWall", "RechargeSeconds", 75f, "Seconds for the charge to come back.");
+            TobiramaWallDuration    = c.Bind("TobiramaWaterWall", "DurationSeconds", 30f, "How long the column of water carries you.");
+            TobiramaWallSpeed       = c.Bind("TobiramaWaterWall", "FlySpeed", 10f, "Flying speed (meters per second).");
+            TobiramaWallClimb       = c.Bind("TobiramaWaterWall", "ClimbSpeed", 7f, "How fast jump/crouch take you up and down (meters per second).");
+            // 0 turns the lift off entirely, and a low ceiling can cut the height below this
+            // value.
+            TobiramaWallLift        = c.Bind("TobiramaWaterWall", "LiftHeight", 2.5f, "How high the water throws you as it shoots up (meters; less under a low ceiling, 0 = none).");
+            TobiramaWallThirdPerson = c.Bind("TobiramaWaterWall", "ThirdPersonCamera", true, "Switch to the third-person camera while riding, so you can see the water under you.");
 
-            TobiramaSlashCharges         = c.Bind("TobiramaThunderGodSlash", "Charges",        1,    "Max charges.");
-            // A cast that finds no monster within Range hands the charge back, so a failed cast
-            // does not start the 120 second wait.
-            TobiramaSlashRecharge        = c.Bind("TobiramaThunderGodSlash", "RechargeSeconds", 120f, "Seconds for the charge to come back. No monster in range gives the charge back.");
-            TobiramaSlashRange           = c.Bind("TobiramaThunderGodSlash", "Range",          25f,  "You go for the nearest monster within this distance of you (meters).");
-            TobiramaSlashThroughWalls    = c.Bind("TobiramaThunderGodSlash", "ThroughWalls",   true, "The nearest monster counts even if there's a wall in between (you teleport straight to it). Off: only monsters you can see.");
-            // This value replaces the kill only for monsters that cannot be killed outright.
-            TobiramaSlashProtectedDamage = c.Bind("TobiramaThunderGodSlash", "ProtectedDamage", 150,  "Monsters that can't be killed outright (the Jester, the round's Ghost) take this much damage instead.");
+            TobiramaSlashCharges       = c.Bind("TobiramaThunderGodSlash", "Charges", 1, "Max charges.");
+            // The recharge only runs after a slash that found a target; with no monster in range
+            // the charge is returned unused.
+            TobiramaSlashRecharge      = c.Bind("TobiramaThunderGodSlash", "RechargeSeconds", 120f, "Seconds for the charge to come back. No monster in range gives the charge back.");
+            TobiramaSlashRange         = c.Bind("TobiramaThunderGodSlash", "Range", 25f, "You go for the nearest monster within this distance of you (meters).");
+            TobiramaSlashThroughWalls  = c.Bind("TobiramaThunderGodSlash", "ThroughWalls", true, "The nearest monster counts even if there's a wall in between (you teleport straight to it). Off: only monsters you can see.");
+            // This applies only to monsters that can't be killed outright. Other monsters take no
+            // separate damage setting here.
+            TobiramaSlashProtectedDamage = c.Bind("TobiramaThunderGodSlash", "ProtectedDamage", 150, "Monsters that can't be killed outright (the Jester, the round's Ghost) take this much damage instead.");
 
-            TobiramaShockwaveCharges     = c.Bind("TobiramaWaterShockwave", "Charges",           1,    "Max charges.");
-            TobiramaShockwaveRecharge    = c.Bind("TobiramaWaterShockwave", "RechargeSeconds",   45f,  "Seconds for the charge to come back.");
-            TobiramaShockwaveRadius      = c.Bind("TobiramaWaterShockwave", "Radius",            14f,  "How far the wave surges out from you (meters). Walls stop it.");
-            // At the defaults the wave spreads at about 14 m / 1.2 s ≈ 11.7 m/s.
-            TobiramaShockwaveSeconds     = c.Bind("TobiramaWaterShockwave", "SecondsToFullRange", 1.2f, "How long the wave takes to reach its full size.");
-            TobiramaShockwaveEnemyDamage = c.Bind("TobiramaWaterShockwave", "EnemyDamage",       40,   "Damage to each monster the wave sweeps away (also stuns).");
-            TobiramaShockwavePlayerDamage= c.Bind("TobiramaWaterShockwave", "PlayerDamage",      15,   "Damage to other players it sweeps away when FriendlyFire is on (never you).");
-            TobiramaShockwavePropDamage  = c.Bind("TobiramaWaterShockwave", "PropDamage",        80,   "Damage to each breakable object the wave hits.");
-            TobiramaShockwaveForce       = c.Bind("TobiramaWaterShockwave", "KnockbackForce",    26f,  "How hard the wave sweeps everything away from you.");
+            TobiramaShockwaveCharges   = c.Bind("TobiramaWaterShockwave", "Charges", 1, "Max charges.");
+            TobiramaShockwaveRecharge  = c.Bind("TobiramaWaterShockwave", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
+            TobiramaShockwaveRadius    = c.Bind("TobiramaWaterShockwave", "Radius", 14f, "How far the wave surges out from you (meters). Walls stop it.");
+            TobiramaShockwaveSeconds   = c.Bind("TobiramaWaterShockwave", "SecondsToFullRange", 1.2f, "How long the wave takes to reach its full size.");
+            TobiramaShockwaveEnemyDamage  = c.Bind("TobiramaWaterShockwave", "EnemyDamage", 40, "Damage to each monster the wave sweeps away (also stuns).");
+            TobiramaShockwavePlayerDamage = c.Bind("TobiramaWaterShockwave", "PlayerDamage", 15, "Damage to other players it sweeps away when FriendlyFire is on (never you).");
+            TobiramaShockwavePropDamage   = c.Bind("TobiramaWaterShockwave", "PropDamage", 80, "Damage to each breakable object the wave hits.");
+            TobiramaShockwaveForce     = c.Bind("TobiramaWaterShockwave", "KnockbackForce", 26f, "How hard the wave sweeps everything away from you.");
         }
     }
 }

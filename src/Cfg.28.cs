@@ -121,44 +121,51 @@ namespace JujutsuWand {
         }
 
         /// <summary>
-        /// Binds the Yamato Wand settings. Its section names carry no wand prefix. The WoodClone
-        /// section also differs from its phrase key WoodCloneJutsu. Renaming any of them to match
-        /// would leave saved values unread.
+        /// Binds every Yamato Wand entry. The section names "WoodStylePrison", "WoodBarrage",
+        /// "WoodClone" and "TailedBeastSuppression" are the keys players edit, so they must stay
+        /// stable.
         /// </summary>
-        private static void BindYamato(ConfigFile c) {
+        private static void BindYamato(ConfigFile c)
+        {
             YamatoWandName = c.Bind("YamatoWand", "WandName", "Yamato Wand", "Name shown in the shop and when holding the wand.");
-            WoodPrisonPhrase = c.Bind("Incantations", "WoodStylePrison", "WOOD STYLE PRISON | WOOD PRISON", "Yamato Wand. Say 'wood style prison' (or 'wood prison') while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
-            WoodBarragePhrase = c.Bind("Incantations", "WoodBarrage", "WOOD BARRAGE", "Yamato Wand. Say 'wood barrage'. Restart the game after changing.");
-            WoodClonePhrase = c.Bind("Incantations", "WoodCloneJutsu", "WOOD CLONE JUTSU | WOOD CLONE", "Yamato Wand. Say 'wood clone jutsu' (or 'wood clone'). Restart the game after changing.");
-            SuppressionPhrase = c.Bind("Incantations", "TailedBeastSuppression", "TAILED BEAST SUPPRESSION | BEAST SUPPRESSION", "Yamato Wand. Say 'tailed beast suppression' while aiming at a monster. Restart the game after changing.");
-            WoodPrisonCharges = c.Bind("WoodStylePrison", "Charges", 2, "Max charges.");
+
+            WoodPrisonPhrase   = c.Bind("Incantations", "WoodStylePrison", "WOOD STYLE PRISON | WOOD PRISON", "Yamato Wand. Say 'wood style prison' (or 'wood prison') while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
+            WoodBarragePhrase  = c.Bind("Incantations", "WoodBarrage", "WOOD BARRAGE", "Yamato Wand. Say 'wood barrage'. Restart the game after changing.");
+            WoodClonePhrase    = c.Bind("Incantations", "WoodCloneJutsu", "WOOD CLONE JUTSU | WOOD CLONE", "Yamato Wand. Say 'wood clone jutsu' (or 'wood clone'). Restart the game after changing.");
+            SuppressionPhrase  = c.Bind("Incantations", "TailedBeastSuppression", "TAILED BEAST SUPPRESSION | BEAST SUPPRESSION", "Yamato Wand. Say 'tailed beast suppression' while aiming at a monster. Restart the game after changing.");
+
+            WoodPrisonCharges  = c.Bind("WoodStylePrison", "Charges", 2, "Max charges.");
             WoodPrisonRecharge = c.Bind("WoodStylePrison", "RechargeSeconds", 30f, "Seconds for each used charge to come back. Missing gives the charge back.");
-            WoodPrisonRange = c.Bind("WoodStylePrison", "Range", 30f, "How far away the monster can be (meters).");
-            WoodPrisonSeconds = c.Bind("WoodStylePrison", "HoldSeconds", 12f, "How long the cage holds before the monster breaks out.");
-            // This is a minimum. Per the description, larger monsters get a bigger cage, so the
-            // trapped area can exceed this value and catch other monsters inside it.
-            WoodPrisonRadius = c.Bind("WoodStylePrison", "CageRadius", 2f, "Smallest cage size (meters). Big monsters get a bigger cage; any other monster inside it is trapped too.");
-            WoodBarrageCharges = c.Bind("WoodBarrage", "Charges", 2, "Max charges.");
-            WoodBarrageRecharge = c.Bind("WoodBarrage", "RechargeSeconds", 20f, "Seconds for each used charge to come back. Nothing nearby gives the charge back.");
-            WoodBarrageRadius = c.Bind("WoodBarrage", "Radius", 12f, "Monsters and breakable objects within this distance of you get a tree under them (meters).");
-            WoodBarrageMaxTargets = c.Bind("WoodBarrage", "MaxTargets", CurrentSettingsVersion, "Most trees one cast grows (monsters first, nearest first).");
-            WoodBarrageEnemyDamage = c.Bind("WoodBarrage", "EnemyDamage", 45, "Damage to each monster (also stuns and knocks it up).");
+            WoodPrisonRange    = c.Bind("WoodStylePrison", "Range", 30f, "How far away the monster can be (meters).");
+            WoodPrisonSeconds  = c.Bind("WoodStylePrison", "HoldSeconds", 12f, "How long the cage holds before the monster breaks out.");
+            // This is a lower bound, not a fixed size: bigger monsters get a bigger cage, and any
+            // other monster inside the cage is trapped too.
+            WoodPrisonRadius   = c.Bind("WoodStylePrison", "CageRadius", 2f, "Smallest cage size (meters). Big monsters get a bigger cage; any other monster inside it is trapped too.");
+
+            WoodBarrageCharges    = c.Bind("WoodBarrage", "Charges", 2, "Max charges.");
+            WoodBarrageRecharge   = c.Bind("WoodBarrage", "RechargeSeconds", 20f, "Seconds for each used charge to come back. Nothing nearby gives the charge back.");
+            WoodBarrageRadius     = c.Bind("WoodBarrage", "Radius", 12f, "Monsters and breakable objects within this distance of you get a tree under them (meters).");
+            // Monsters are chosen before breakable objects, nearest first, so with 12 or more
+            // monsters in range no objects get a tree.
+            WoodBarrageMaxTargets = c.Bind("WoodBarrage", "MaxTargets", 12, "Most trees one cast grows (monsters first, nearest first).");
+            WoodBarrageEnemyDamage  = c.Bind("WoodBarrage", "EnemyDamage", 45, "Damage to each monster (also stuns and knocks it up).");
             WoodBarragePlayerDamage = c.Bind("WoodBarrage", "PlayerDamage", 20, "Damage to other players when FriendlyFire is on (never you).");
-            WoodBarragePropDamage = c.Bind("WoodBarrage", "PropDamage", 70, "Damage to each breakable object.");
-            WoodCloneCharges = c.Bind("WoodClone", "Charges", 1, "Max charges.");
-            WoodCloneRecharge = c.Bind("WoodClone", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
-            // The 1-4 range is stated only in the description. This Bind passes no
-            // acceptable-value range, so the config file accepts any int.
-            WoodCloneCount = c.Bind("WoodClone", "Clones", 2, "How many wooden clones grow (1-4).");
-            WoodCloneDuration = c.Bind("WoodClone", "DurationSeconds", 30f, "How long the clones fight before they wither.");
-            WoodCloneDamage = c.Bind("WoodClone", "Damage", 25, "Damage each clone blow does to a monster (also stuns).");
-            WoodClonePropDamage = c.Bind("WoodClone", "PropDamage", 60, "Damage each clone blow does to breakable objects. With no monsters around, the clones smash furniture nearby (never valuables).");
+            WoodBarragePropDamage   = c.Bind("WoodBarrage", "PropDamage", 70, "Damage to each breakable object.");
+
+            WoodCloneCharges     = c.Bind("WoodClone", "Charges", 1, "Max charges.");
+            WoodCloneRecharge    = c.Bind("WoodClone", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
+            // The description gives the range as 1-4.
+            WoodCloneCount       = c.Bind("WoodClone", "Clones", 2, "How many wooden clones grow (1-4).");
+            WoodCloneDuration    = c.Bind("WoodClone", "DurationSeconds", 30f, "How long the clones fight before they wither.");
+            WoodCloneDamage      = c.Bind("WoodClone", "Damage", 25, "Damage each clone blow does to a monster (also stuns).");
+            WoodClonePropDamage  = c.Bind("WoodClone", "PropDamage", 60, "Damage each clone blow does to breakable objects. With no monsters around, the clones smash furniture nearby (never valuables).");
             WoodCloneHitsToBreak = c.Bind("WoodClone", "HitsToBreak", 4, "A clone splinters after taking this many hits.");
-            SuppressionCharges = c.Bind("TailedBeastSuppression", "Charges", 1, "Max charges.");
+
+            SuppressionCharges  = c.Bind("TailedBeastSuppression", "Charges", 1, "Max charges.");
             SuppressionRecharge = c.Bind("TailedBeastSuppression", "RechargeSeconds", 180f, "Seconds for the charge to come back. Missing gives the charge back.");
-            // Suppression has no duration setting: per the description, the hold lasts until the
-            // trial ends.
-            SuppressionRange = c.Bind("TailedBeastSuppression", "Range", 30f, "How far away the monster can be (meters). It stays locked in wood until the trial ends (it can still be killed).");
+            // Range sets only how far away a target can be; the hold lasts until the trial ends,
+            // and there is no duration setting for it.
+            SuppressionRange    = c.Bind("TailedBeastSuppression", "Range", 30f, "How far away the monster can be (meters). It stays locked in wood until the trial ends (it can still be killed).");
         }
 
         /// <summary>

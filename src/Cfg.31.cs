@@ -357,7 +357,7 @@ namespace JujutsuWand
         /// time. It sits beside SettingsVersion, which is stored with the user's settings, so the
         /// built-in number and the saved number can be told apart.
         /// </summary>
-        private const int CurrentSettingsVersion = 1;
+        private const int CurrentSettingsVersion = 12;
         /// <summary>
         /// Unlike the other entries this is not a gameplay option. It is a saved number that sits
         /// beside CurrentSettingsVersion, so code can tell which settings layout a config file was

@@ -206,295 +206,201 @@ namespace JujutsuWand
                 "How hard the wave throws what it rolls over.");
         }
 
+        /// <summary>
+        /// Binds every Hashirama Wand setting. Three of its phrase defaults hold a single phrase
+        /// with no | at all.
+        /// </summary>
         private static void BindHashirama(ConfigFile c)
         {
-            HashiramaWandName = c.Bind("HashiramaWand", "WandName", "Hashirama Wand",
-                "Name shown in the shop and when holding the wand.");
+            HashiramaWandName         = c.Bind("HashiramaWand", "WandName", "Hashirama Wand", "Name shown in the shop and when holding the wand.");
+            HashiramaDragonPhrase     = c.Bind("Incantations", "HashiramaWoodDragon", "WOOD DRAGON", "Hashirama Wand. Say 'wood dragon' while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
+            HashiramaForestPhrase     = c.Bind("Incantations", "HashiramaDeepForest", "DEEP FOREST", "Hashirama Wand. Say 'deep forest' while aiming where the forest should grow. Restart the game after changing.");
+            HashiramaGatePhrase       = c.Bind("Incantations", "HashiramaGateOfGod", "SAGE ART GATE OF GOD | GATE OF GOD | GATES OF GOD", "Hashirama Wand. Say 'sage art: gate of god' (or just 'gate of god'). Restart the game after changing.");
+            HashiramaHandsPhrase      = c.Bind("Incantations", "HashiramaThousandHands", "THOUSAND HANDS", "Hashirama Wand. Say 'thousand hands'. Restart the game after changing.");
 
-            HashiramaDragonPhrase = c.Bind("Incantations", "HashiramaWoodDragon", "WOOD DRAGON",
-                "Hashirama Wand. Say 'wood dragon' while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
-            HashiramaForestPhrase = c.Bind("Incantations", "HashiramaDeepForest", "DEEP FOREST",
-                "Hashirama Wand. Say 'deep forest' while aiming where the forest should grow. Restart the game after changing.");
-            // Longer alternatives are listed first. All three phrases map to the same spell.
-            HashiramaGatePhrase  = c.Bind("Incantations", "HashiramaGateOfGod", "SAGE ART GATE OF GOD | GATE OF GOD | GATES OF GOD",
-                "Hashirama Wand. Say 'sage art: gate of god' (or just 'gate of god'). Restart the game after changing.");
-            HashiramaHandsPhrase = c.Bind("Incantations", "HashiramaThousandHands", "THOUSAND HANDS",
-                "Hashirama Wand. Say 'thousand hands'. Restart the game after changing.");
+            HashiramaDragonCharges    = c.Bind("HashiramaWoodDragon", "Charges", 1, "Max charges.");
+            HashiramaDragonRecharge   = c.Bind("HashiramaWoodDragon", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
+            HashiramaDragonRange      = c.Bind("HashiramaWoodDragon", "Range", 30f, "How far away the monster you aim at can be (meters).");
+            HashiramaDragonSeconds    = c.Bind("HashiramaWoodDragon", "HoldSeconds", 6f, "How long the dragon holds and drains it.");
+            // This one is a float, unlike the whole-number damage settings, so the file accepts
+            // fractions here. Over the 6 s hold, 18 per second drains 108, more than the 100 the
+            // description gives for most monsters.
+            HashiramaDragonDps        = c.Bind("HashiramaWoodDragon", "DamagePerSecond", 18f, "Health drained from a monster each second (most have 100).");
+            HashiramaDragonPlayerDps  = c.Bind("HashiramaWoodDragon", "PlayerDamagePerSecond", 8f, "Health drained from another player each second when FriendlyFire is on (never you).");
+            // At 0.5, a full 108 drain heals 54.
+            HashiramaDragonHeal       = c.Bind("HashiramaWoodDragon", "HealShare", 0.5f, "Part of the drained health that heals you (0.5 = half, 0 = none).");
 
-            // WoodDragon
-            HashiramaDragonCharges     = c.Bind("HashiramaWoodDragon", "Charges", 1,
-                "Max charges.");
-            HashiramaDragonRecharge    = c.Bind("HashiramaWoodDragon", "RechargeSeconds", 45f,
-                "Seconds for the charge to come back.");
-            HashiramaDragonRange       = c.Bind("HashiramaWoodDragon", "Range", 30f,
-                "How far away the monster you aim at can be (meters).");
-            HashiramaDragonSeconds     = c.Bind("HashiramaWoodDragon", "HoldSeconds", 6f,
-                "How long the dragon holds and drains it.");
-            // Over the 6 s hold, 18 per second drains 108. With HealShare at 0.5, that heals the
-            // caster 54.
-            HashiramaDragonDps         = c.Bind("HashiramaWoodDragon", "DamagePerSecond", 18f,
-                "Health drained from a monster each second (most have 100).");
-            HashiramaDragonPlayerDps   = c.Bind("HashiramaWoodDragon", "PlayerDamagePerSecond", 8f,
-                "Health drained from another player each second when FriendlyFire is on (never you).");
-            // The value is a fraction. 0 turns healing off, and nothing here caps it at 1.
-            HashiramaDragonHeal        = c.Bind("HashiramaWoodDragon", "HealShare", 0.5f,
-                "Part of the drained health that heals you (0.5 = half, 0 = none).");
+            HashiramaForestCharges    = c.Bind("HashiramaDeepForest", "Charges", 1, "Max charges.");
+            HashiramaForestRecharge   = c.Bind("HashiramaDeepForest", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+            HashiramaForestRange      = c.Bind("HashiramaDeepForest", "Range", 22f, "How far away the middle of the forest can be (where you aim; meters).");
+            HashiramaForestRadius     = c.Bind("HashiramaDeepForest", "Radius", 9f, "How far the forest spreads from its middle (meters).");
+            HashiramaForestTrees      = c.Bind("HashiramaDeepForest", "Trees", CurrentSettingsVersion, "Most trees that grow (fewer where there's no room).");
+            HashiramaForestSeconds    = c.Bind("HashiramaDeepForest", "DurationSeconds", 20f, "How long the trees stand before sinking back into the floor.");
+            HashiramaForestTangleSeconds = c.Bind("HashiramaDeepForest", "TangleSeconds", 5f, "How long monsters inside the forest are held by the branches.");
+            HashiramaForestTangleDamage  = c.Bind("HashiramaDeepForest", "TangleDamage", 15, "Damage to each monster the branches catch.");
+            HashiramaForestBlocks        = c.Bind("HashiramaDeepForest", "TreesBlockPaths", true, "Host only. The trees are solid and monsters walk around them. Turn off to make them scenery you can walk through.");
 
-            // DeepForest
-            HashiramaForestCharges      = c.Bind("HashiramaDeepForest", "Charges", 1,
-                "Max charges.");
-            HashiramaForestRecharge     = c.Bind("HashiramaDeepForest", "RechargeSeconds", 60f,
-                "Seconds for the charge to come back.");
-            HashiramaForestRange        = c.Bind("HashiramaDeepForest", "Range", 22f,
-                "How far away the middle of the forest can be (where you aim; meters).");
-            HashiramaForestRadius       = c.Bind("HashiramaDeepForest", "Radius", 9f,
-                "How far the forest spreads from its middle (meters).");
-            HashiramaForestTrees        = c.Bind("HashiramaDeepForest", "Trees", 12,
-                "Most trees that grow (fewer where there's no room).");
-            HashiramaForestSeconds      = c.Bind("HashiramaDeepForest", "DurationSeconds", 20f,
-                "How long the trees stand before sinking back into the floor.");
-            HashiramaForestTangleSeconds = c.Bind("HashiramaDeepForest", "TangleSeconds", 5f,
-                "How long monsters inside the forest are held by the branches.");
-            HashiramaForestTangleDamage = c.Bind("HashiramaDeepForest", "TangleDamage", 15,
-                "Damage to each monster the branches catch.");
-            // Marked host only in its description, so a client's value for this entry does not
-            // govern the setting.
-            HashiramaForestBlocks       = c.Bind("HashiramaDeepForest", "TreesBlockPaths", true,
-                "Host only. The trees are solid and monsters walk around them. Turn off to make them scenery you can walk through.");
+            HashiramaGateCharges      = c.Bind("HashiramaGateOfGod", "Charges", 1, "Max charges.");
+            HashiramaGateRecharge     = c.Bind("HashiramaGateOfGod", "RechargeSeconds", 50f, "Seconds for the charge to come back.");
+            HashiramaGateCount        = c.Bind("HashiramaGateOfGod", "Gates", 5, "How many gates slam down in the row.");
+            HashiramaGateLength       = c.Bind("HashiramaGateOfGod", "Length", 14f, "How far in front of you the row of gates reaches (meters). It's about 5 m wide.");
+            HashiramaGatePinSeconds   = c.Bind("HashiramaGateOfGod", "PinSeconds", 6f, "How long everything under the gates stays pinned to the floor.");
+            HashiramaGateEnemyDamage  = c.Bind("HashiramaGateOfGod", "EnemyDamage", 35, "Damage to each monster a gate lands on.");
+            HashiramaGatePlayerDamage = c.Bind("HashiramaGateOfGod", "PlayerDamage", 20, "Damage to other players under the gates when FriendlyFire is on (never you). They're pinned too.");
+            HashiramaGatePropDamage   = c.Bind("HashiramaGateOfGod", "PropDamage", 80, "Damage to breakable objects under the gates.");
 
-            // GateOfGod
-            HashiramaGateCharges       = c.Bind("HashiramaGateOfGod", "Charges", 1,
-                "Max charges.");
-            HashiramaGateRecharge      = c.Bind("HashiramaGateOfGod", "RechargeSeconds", 50f,
-                "Seconds for the charge to come back.");
-            HashiramaGateCount         = c.Bind("HashiramaGateOfGod", "Gates", 5,
-                "How many gates slam down in the row.");
-            // The row is 14 m long at defaults. Spread over 5 gates, that is about 2.8 m per gate.
-            HashiramaGateLength        = c.Bind("HashiramaGateOfGod", "Length", 14f,
-                "How far in front of you the row of gates reaches (meters). It's about 5 m wide.");
-            HashiramaGatePinSeconds    = c.Bind("HashiramaGateOfGod", "PinSeconds", 6f,
-                "How long everything under the gates stays pinned to the floor.");
-            HashiramaGateEnemyDamage   = c.Bind("HashiramaGateOfGod", "EnemyDamage", 35,
-                "Damage to each monster a gate lands on.");
-            HashiramaGatePlayerDamage  = c.Bind("HashiramaGateOfGod", "PlayerDamage", 20,
-                "Damage to other players under the gates when FriendlyFire is on (never you). They're pinned too.");
-            HashiramaGatePropDamage    = c.Bind("HashiramaGateOfGod", "PropDamage", 80,
-                "Damage to breakable objects under the gates.");
-
-            // ThousandHands
-            HashiramaHandsCharges       = c.Bind("HashiramaThousandHands", "Charges", 1,
-                "Max charges.");
-            HashiramaHandsRecharge      = c.Bind("HashiramaThousandHands", "RechargeSeconds", 150f,
-                "Seconds for the charge to come back.");
-            HashiramaHandsDuration      = c.Bind("HashiramaThousandHands", "DurationSeconds", 8f,
-                "How long the statue stays and strikes.");
-            HashiramaHandsRadius        = c.Bind("HashiramaThousandHands", "Radius", 22f,
-                "Monsters within this distance of you get struck (meters).");
-            // An 8 s duration at 0.35 s gives about 22 strikes. With 2 palms each, that is up to
-            // about 45 palms at 50 damage.
-            HashiramaHandsInterval      = c.Bind("HashiramaThousandHands", "StrikeIntervalSeconds", 0.35f,
-                "Seconds between strikes. Each strike brings down several palms at once.");
-            HashiramaHandsPalms         = c.Bind("HashiramaThousandHands", "PalmsPerStrike", 2,
-                "Palms that come down together on each strike (on different monsters when there are several).");
-            HashiramaHandsPalmRadius    = c.Bind("HashiramaThousandHands", "PalmRadius", 2.5f,
-                "Size of the area each palm smashes (meters).");
-            HashiramaHandsEnemyDamage   = c.Bind("HashiramaThousandHands", "EnemyDamage", 50,
-                "Damage per palm to monsters. Also stuns and knocks down.");
-            HashiramaHandsPlayerDamage  = c.Bind("HashiramaThousandHands", "PlayerDamage", 25,
-                "Damage per palm to other players when FriendlyFire is on (never you).");
-            HashiramaHandsPropDamage    = c.Bind("HashiramaThousandHands", "PropDamage", 100,
-                "Damage per palm to breakable objects.");
+            HashiramaHandsCharges     = c.Bind("HashiramaThousandHands", "Charges", 1, "Max charges.");
+            HashiramaHandsRecharge    = c.Bind("HashiramaThousandHands", "RechargeSeconds", 150f, "Seconds for the charge to come back.");
+            HashiramaHandsDuration    = c.Bind("HashiramaThousandHands", "DurationSeconds", 8f, "How long the statue stays and strikes.");
+            HashiramaHandsRadius      = c.Bind("HashiramaThousandHands", "Radius", 22f, "Monsters within this distance of you get struck (meters).");
+            // Over 8 s with a strike every 0.35 s there are about 22 strikes. At 2 palms each that
+            // is about 44 palms, up to about 2200 monster damage spread over the targets.
+            HashiramaHandsInterval    = c.Bind("HashiramaThousandHands", "StrikeIntervalSeconds", 0.35f, "Seconds between strikes. Each strike brings down several palms at once.");
+            HashiramaHandsPalms       = c.Bind("HashiramaThousandHands", "PalmsPerStrike", 2, "Palms that come down together on each strike (on different monsters when there are several).");
+            HashiramaHandsPalmRadius  = c.Bind("HashiramaThousandHands", "PalmRadius", 2.5f, "Size of the area each palm smashes (meters).");
+            HashiramaHandsEnemyDamage = c.Bind("HashiramaThousandHands", "EnemyDamage", 50, "Damage per palm to monsters. Also stuns and knocks down.");
+            HashiramaHandsPlayerDamage= c.Bind("HashiramaThousandHands", "PlayerDamage", 25, "Damage per palm to other players when FriendlyFire is on (never you).");
+            HashiramaHandsPropDamage  = c.Bind("HashiramaThousandHands", "PropDamage", 100, "Damage per palm to breakable objects.");
         }
 
-        private static void BindHidan(ConfigFile c)
-        {
-            HidanWandName = c.Bind("HidanWand", "WandName", "Hidan Wand",
-                "Name shown in the shop and when holding the wand.");
-
-            HidanScythePhrase      = c.Bind("Incantations", "HidanScytheThrow", "SCYTHE THROW | THROW SCYTHE",
+        /// <summary>
+        /// Binds every Hidan Wand entry. The same rule applies: its fields are null until this has
+        /// run.
+        /// </summary>
+        private static void BindHidan(ConfigFile c) {
+            HidanWandName = c.Bind("HidanWand", "WandName", "Hidan Wand", "Name shown in the shop and when holding the wand.");
+            HidanScythePhrase = c.Bind("Incantations", "HidanScytheThrow", "SCYTHE THROW | THROW SCYTHE",
                 "Hidan Wand. Say 'scythe throw'. Separate alternatives with |. Restart the game after changing.");
-            // The default is split across lines only for length. It is one string with three
-            // |-separated alternatives.
-            HidanRitualPhrase      = c.Bind("Incantations", "HidanJashinRitual",
-                "JAH SHIN RITUAL | JASSIN RITUAL | RITUAL",
+            HidanRitualPhrase = c.Bind("Incantations", "HidanJashinRitual", "JAH SHIN RITUAL | JASSIN RITUAL | RITUAL",
                 "Hidan Wand. Say 'jashin ritual' while aiming at a monster ('jashin' isn't in the speech dictionary, so it's heard as JAH SHIN; just 'ritual' works too). Restart the game after changing.");
             HidanImmortalityPhrase = c.Bind("Incantations", "HidanImmortality", "IMMORTALITY | IMMORTAL",
                 "Hidan Wand. Say 'immortality'. Restart the game after changing.");
-            HidanCutPhrase         = c.Bind("Incantations", "HidanCutSelf", "CUT SELF | CUT MYSELF",
+            HidanCutPhrase = c.Bind("Incantations", "HidanCutSelf", "CUT SELF | CUT MYSELF",
                 "Hidan Wand. Say 'cut self'. Restart the game after changing.");
-            // The secret one.
-            HidanBakerPhrase       = c.Bind("Incantations", "HidanBaker", "BAKER",
+            HidanBakerPhrase = c.Bind("Incantations", "HidanBaker", "BAKER",
                 "Secret Hidan Wand spell. Say 'baker' while Immortality is on. Restart the game after changing.");
 
-            // ScytheThrow
-            HidanScytheCharges   = c.Bind("HidanScytheThrow", "Charges", 2,
-                "Max charges.");
-            HidanScytheRecharge  = c.Bind("HidanScytheThrow", "RechargeSeconds", 12f,
-                "Seconds for each used charge to come back.");
-            // A radius of 4.5 m means the loop reaches 9 m ahead, since the description says it
-            // reaches twice the radius.
-            HidanScytheRadius    = c.Bind("HidanScytheThrow", "LoopRadius", 4.5f,
+            HidanScytheCharges = c.Bind("HidanScytheThrow", "Charges", 2, "Max charges.");
+            HidanScytheRecharge = c.Bind("HidanScytheThrow", "RechargeSeconds", 12f, "Seconds for each used charge to come back.");
+            // The loop's diameter is how far ahead the scythe goes, so the default 4.5 reaches 9
+            // meters in front of you.
+            HidanScytheRadius = c.Bind("HidanScytheThrow", "LoopRadius", 4.5f,
                 "The scythe flies a loop in front of you: this is the loop's radius, so it reaches twice as far ahead (meters). Walls make it smaller.");
-            HidanScytheSeconds   = c.Bind("HidanScytheThrow", "LoopSeconds", 1.3f,
-                "How long the scythe takes to fly its loop and come back.");
-            HidanScytheEnemyDamage  = c.Bind("HidanScytheThrow", "EnemyDamage", 45,
-                "Damage to each monster the scythe passes through (most have 100 health).");
+            HidanScytheSeconds = c.Bind("HidanScytheThrow", "LoopSeconds", 1.3f, "How long the scythe takes to fly its loop and come back.");
+            HidanScytheEnemyDamage = c.Bind("HidanScytheThrow", "EnemyDamage", 45, "Damage to each monster the scythe passes through (most have 100 health).");
             HidanScythePlayerDamage = c.Bind("HidanScytheThrow", "PlayerDamage", 25,
                 "Damage to other players it passes through when FriendlyFire is on (never you).");
-            HidanScythePropDamage   = c.Bind("HidanScytheThrow", "PropDamage", 60,
-                "Damage to breakable objects.");
-            HidanScytheForce        = c.Bind("HidanScytheThrow", "KnockbackForce", 9f,
-                "How hard the scythe knocks things away.");
+            HidanScythePropDamage = c.Bind("HidanScytheThrow", "PropDamage", 60, "Damage to breakable objects.");
+            HidanScytheForce = c.Bind("HidanScytheThrow", "KnockbackForce", 9f, "How hard the scythe knocks things away.");
 
-            // JashinRitual
-            HidanRitualCharges  = c.Bind("HidanJashinRitual", "Charges", 1,
-                "Max charges.");
-            HidanRitualRecharge = c.Bind("HidanJashinRitual", "RechargeSeconds", 10f,
-                "Seconds for the charge to come back. Nobody to link to gives it back.");
-            HidanRitualRange    = c.Bind("HidanJashinRitual", "Range", 30f,
+            HidanRitualCharges = c.Bind("HidanJashinRitual", "Charges", 1, "Max charges.");
+            // The 10-second recharge is far shorter than the 60-second link. With the defaults, a
+            // new ritual can replace a running link well before it runs out.
+            HidanRitualRecharge = c.Bind("HidanJashinRitual", "RechargeSeconds", 10f, "Seconds for the charge to come back. Nobody to link to gives it back.");
+            HidanRitualRange = c.Bind("HidanJashinRitual", "Range", 30f,
                 "How far away the monster (or, with FriendlyFire, the player) you link to can be (meters).");
-            HidanRitualSeconds  = c.Bind("HidanJashinRitual", "LinkSeconds", 60f,
+            HidanRitualSeconds = c.Bind("HidanJashinRitual", "LinkSeconds", 60f,
                 "How long the link lasts (it ends sooner if your target dies). Casting again links someone else and draws a new circle.");
-            // Sharing depends on the caster's position inside this circle, not only on the link
-            // lasting.
-            HidanRitualRadius   = c.Bind("HidanJashinRitual", "CircleRadius", 2.2f,
+            HidanRitualRadius = c.Bind("HidanJashinRitual", "CircleRadius", 2.2f,
                 "Radius of the ritual circle (meters). Damage you take is only shared while you stand inside it.");
 
-            // JashinImmortality
-            HidanImmortalityCharges       = c.Bind("HidanImmortality", "Charges", 1,
-                "Max charges.");
-            HidanImmortalityRecharge      = c.Bind("HidanImmortality", "RechargeSeconds", 240f,
-                "Seconds for the charge to come back.");
-            HidanImmortalitySeconds       = c.Bind("HidanImmortality", "DurationSeconds", 150f,
+            HidanImmortalityCharges = c.Bind("HidanImmortality", "Charges", 1, "Max charges.");
+            HidanImmortalityRecharge = c.Bind("HidanImmortality", "RechargeSeconds", 240f, "Seconds for the charge to come back.");
+            HidanImmortalitySeconds = c.Bind("HidanImmortality", "DurationSeconds", 150f,
                 "How long your health can't drop below 1. Casting again while it lasts starts the time over.");
-            // Host only, like TreesBlockPaths. The round's Ghost is excluded from this protection
-            // by its own description.
-            HidanImmortalityStopsGrabs    = c.Bind("HidanImmortality", "SurviveKillingGrabs", true,
+            HidanImmortalityStopsGrabs = c.Bind("HidanImmortality", "SurviveKillingGrabs", true,
                 "Host only. Monsters whose grab kills outright don't kill you while Immortality lasts (you're just thrown). The round's Ghost still does.");
 
-            // CutSelf
-            HidanCutCharges  = c.Bind("HidanCutSelf", "Charges", 3,
-                "Max charges.");
-            HidanCutRecharge = c.Bind("HidanCutSelf", "RechargeSeconds", 5f,
-                "Seconds for each used charge to come back.");
-            // Baker reuses this value for every cut, so changing it also scales Baker and anything
-            // the Jashin Ritual passes on.
-            HidanCutDamage   = c.Bind("HidanCutSelf", "Damage", 50,
+            HidanCutCharges = c.Bind("HidanCutSelf", "Charges", 3, "Max charges.");
+            HidanCutRecharge = c.Bind("HidanCutSelf", "RechargeSeconds", 5f, "Seconds for each used charge to come back.");
+            // Two cuts at the default 50 add up to a player's full 100 health, so without
+            // Immortality the second charge is already fatal.
+            HidanCutDamage = c.Bind("HidanCutSelf", "Damage", 50,
                 "Damage you do to yourself (players have 100 health). It can kill you unless Immortality is on. Through Jashin Ritual, your target takes it too.");
 
-            // Baker
-            HidanBakerCharges = c.Bind("HidanBaker", "Charges", 1,
-                "Max charges.");
-            HidanBakerRecharge = c.Bind("HidanBaker", "RechargeSeconds", 60f,
-                "Seconds for the charge to come back. Casting without Immortality on gives it back.");
-            // At defaults there are 13 cuts of 50 = 650 self-damage over 2 s, about one cut every
-            // 0.15 s. With 100 player health, this only makes sense alongside Immortality, which
-            // Baker requires.
+            HidanBakerCharges = c.Bind("HidanBaker", "Charges", 1, "Max charges.");
+            HidanBakerRecharge = c.Bind("HidanBaker", "RechargeSeconds", 60f, "Seconds for the charge to come back. Casting without Immortality on gives it back.");
+            // With Cut Self's default Damage of 50, the 13 default cuts deal 650 to you over 2
+            // seconds, about one every 0.15 seconds. That is far past a player's 100 health, which
+            // is why the phrase's help text ties Baker to Immortality.
             HidanBakerCuts = c.Bind("HidanBaker", "Cuts", 13,
                 "How many times you cut yourself. Each cut does Cut Self's Damage, and Jashin Ritual passes every one on.");
-            HidanBakerSeconds = c.Bind("HidanBaker", "Seconds", 2f,
-                "How long the flurry of cuts takes.");
-            // Hiding the spell from the list does not affect the voice trigger bound in
-            // HidanBakerPhrase.
-            HidanBakerSecret = c.Bind("HidanBaker", "Secret", true,
-                "Hide Baker from the wand's spell list (it still works by voice).");
+            HidanBakerSeconds = c.Bind("HidanBaker", "Seconds", 2f, "How long the flurry of cuts takes.");
+            HidanBakerSecret = c.Bind("HidanBaker", "Secret", true, "Hide Baker from the wand's spell list (it still works by voice).");
         }
 
-        private static void BindHiruzen(ConfigFile c)
-        {
-            HiruzenWandName = c.Bind("HiruzenWand", "WandName", "Hiruzen Wand",
-                "Name shown in the shop and when holding the wand.");
-
+        /// <summary>
+        /// Binds every Hiruzen Wand entry. Its fields are null until this has run.
+        /// </summary>
+        private static void BindHiruzen(ConfigFile c) {
+            HiruzenWandName = c.Bind("HiruzenWand", "WandName", "Hiruzen Wand", "Name shown in the shop and when holding the wand.");
             HiruzenShurikenPhrase = c.Bind("Incantations", "ShurikenShadowClone", "SHURIKEN SHADOW CLONE | SHURIKEN CLONE",
                 "Hiruzen Wand. Say 'shuriken shadow clone'. Separate alternatives with |. Restart the game after changing.");
-            HiruzenDragonPhrase   = c.Bind("Incantations", "DragonFlameBullet", "DRAGON FLAME BULLET | FLAME DRAGON",
+            HiruzenDragonPhrase = c.Bind("Incantations", "DragonFlameBullet", "DRAGON FLAME BULLET | FLAME DRAGON",
                 "Hiruzen Wand. Say 'dragon flame bullet' (or 'flame dragon'). Restart the game after changing.");
-            // Saying this same phrase again ends the summon early, so it doubles as the cancel
-            // command.
-            HiruzenEnmaPhrase     = c.Bind("Incantations", "SummoningEnma", "SUMMONING EMMA | SUMMONING EN MA | SUMMONING MONKEY KING | MONKEY KING",
+            HiruzenEnmaPhrase = c.Bind("Incantations", "SummoningEnma",
+                "SUMMONING EMMA | SUMMONING EN MA | SUMMONING MONKEY KING | MONKEY KING",
                 "Hiruzen Wand. Say 'summoning: Enma' ('enma' isn't in the speech dictionary, so it's heard as EMMA), or 'summoning: monkey king'. Say it again to put the staff away early. Restart the game after changing.");
-            HiruzenReaperPhrase   = c.Bind("Incantations", "HiruzenReaperDeathSeal", "REAPER DEATH SEAL",
+            HiruzenReaperPhrase = c.Bind("Incantations", "HiruzenReaperDeathSeal", "REAPER DEATH SEAL",
                 "Hiruzen Wand. Say 'reaper death seal' while aiming at a monster. Restart the game after changing.");
 
-            // ShurikenShadowClone
-            HiruzenShurikenCharges    = c.Bind("ShurikenShadowClone", "Charges", 2,
-                "Max charges.");
-            HiruzenShurikenRecharge   = c.Bind("ShurikenShadowClone", "RechargeSeconds", 15f,
-                "Seconds for each used charge to come back.");
-            // The 1-20 limit is stated only in the description text, not enforced by this Bind.
-            HiruzenShurikenCount      = c.Bind("ShurikenShadowClone", "Shuriken", 10,
-                "How many shuriken the thrown one splits into (1-20).");
-            HiruzenShurikenRange      = c.Bind("ShurikenShadowClone", "Range", 25f,
-                "They fly at monsters in front of you within this distance (or breakable objects, never valuables, when there are none) (meters).");
+            HiruzenShurikenCharges = c.Bind("ShurikenShadowClone", "Charges", 2, "Max charges.");
+            HiruzenShurikenRecharge = c.Bind("ShurikenShadowClone", "RechargeSeconds", 15f, "Seconds for each used charge to come back.");
+            // The 1-20 range is stated only in the help text. This Bind attaches no
+            // acceptable-value limits.
+            HiruzenShurikenCount = c.Bind("ShurikenShadowClone", "Shuriken", 10, "How many shuriken the thrown one splits into (1-20).");
+            HiruzenShurikenRange = c.Bind("ShurikenShadowClone", "Range", 25f, "They fly at monsters in front of you within this distance (or breakable objects, never valuables, when there are none) (meters).");
             HiruzenShurikenSplitDistance = c.Bind("ShurikenShadowClone", "SplitDistance", 4f,
                 "How far the thrown shuriken flies before it splits (closer if there's a wall) (meters).");
-            HiruzenShurikenSpeed      = c.Bind("ShurikenShadowClone", "Speed", 30f,
-                "How fast the shuriken fly (meters per second).");
-            HiruzenShurikenEnemyDamage  = c.Bind("ShurikenShadowClone", "EnemyDamage", 12,
-                "Damage each shuriken does to a monster (several can hit the same one).");
-            HiruzenShurikenPlayerDamage = c.Bind("ShurikenShadowClone", "PlayerDamage", 5,
-                "Damage each shuriken does to other players when FriendlyFire is on (never you).");
-            HiruzenShurikenPropDamage   = c.Bind("ShurikenShadowClone", "PropDamage", 25,
-                "Damage each shuriken does to breakable objects.");
+            // At the default 30 meters per second, the thrown shuriken reaches the 4-meter split
+            // point in about 0.13 seconds.
+            HiruzenShurikenSpeed = c.Bind("ShurikenShadowClone", "Speed", 30f, "How fast the shuriken fly (meters per second).");
+            HiruzenShurikenEnemyDamage = c.Bind("ShurikenShadowClone", "EnemyDamage", CurrentSettingsVersion, "Damage each shuriken does to a monster (several can hit the same one).");
+            HiruzenShurikenPlayerDamage = c.Bind("ShurikenShadowClone", "PlayerDamage", 5, "Damage each shuriken does to other players when FriendlyFire is on (never you).");
+            HiruzenShurikenPropDamage = c.Bind("ShurikenShadowClone", "PropDamage", 25, "Damage each shuriken does to breakable objects.");
 
-            // DragonFlameBullet
-            HiruzenDragonCharges      = c.Bind("DragonFlameBullet", "Charges", 2,
-                "Max charges.");
-            HiruzenDragonRecharge     = c.Bind("DragonFlameBullet", "RechargeSeconds", 20f,
-                "Seconds for each used charge to come back.");
-            // At 16 m/s, the full 35 m flight takes about 2.2 s.
-            HiruzenDragonRange        = c.Bind("DragonFlameBullet", "Range", 35f,
-                "How far the dragon flies before it explodes, if it doesn't hit anything sooner (meters).");
-            HiruzenDragonSpeed        = c.Bind("DragonFlameBullet", "Speed", 16f,
-                "How fast the dragon flies (meters per second).");
-            HiruzenDragonPathRadius   = c.Bind("DragonFlameBullet", "PathRadius", 1.3f,
+            HiruzenDragonCharges = c.Bind("DragonFlameBullet", "Charges", 2, "Max charges.");
+            HiruzenDragonRecharge = c.Bind("DragonFlameBullet", "RechargeSeconds", 20f, "Seconds for each used charge to come back.");
+            // At the default 16 meters per second, the dragon needs about 2.2 seconds to cover the
+            // full 35 meters.
+            HiruzenDragonRange = c.Bind("DragonFlameBullet", "Range", 35f, "How far the dragon flies before it explodes, if it doesn't hit anything sooner (meters).");
+            HiruzenDragonSpeed = c.Bind("DragonFlameBullet", "Speed", 16f, "How fast the dragon flies (meters per second).");
+            HiruzenDragonPathRadius = c.Bind("DragonFlameBullet", "PathRadius", 1.3f,
                 "Everything this close to the dragon as it flies past gets burned (meters).");
-            HiruzenDragonPathEnemyDamage  = c.Bind("DragonFlameBullet", "PathEnemyDamage", 15,
+            // A monster flown through and then caught in the blast takes 15 + 55 = 70 at the
+            // defaults, because the path burns each one only once.
+            HiruzenDragonPathEnemyDamage = c.Bind("DragonFlameBullet", "PathEnemyDamage", 15,
                 "Burn damage to each monster the dragon flies through (once each).");
             HiruzenDragonPathPlayerDamage = c.Bind("DragonFlameBullet", "PathPlayerDamage", 8,
                 "Burn damage to other players it flies through when FriendlyFire is on (never you).");
-            HiruzenDragonPathPropDamage   = c.Bind("DragonFlameBullet", "PathPropDamage", 30,
-                "Burn damage to breakable objects it flies through.");
-            HiruzenDragonBlastRadius   = c.Bind("DragonFlameBullet", "BlastRadius", 3.5f,
-                "Size of the explosion where it lands (meters).");
-            HiruzenDragonEnemyDamage  = c.Bind("DragonFlameBullet", "EnemyDamage", 55,
-                "Damage the explosion does to monsters. Also throws them back.");
+            HiruzenDragonPathPropDamage = c.Bind("DragonFlameBullet", "PathPropDamage", 30, "Burn damage to breakable objects it flies through.");
+            HiruzenDragonBlastRadius = c.Bind("DragonFlameBullet", "BlastRadius", 3.5f, "Size of the explosion where it lands (meters).");
+            HiruzenDragonEnemyDamage = c.Bind("DragonFlameBullet", "EnemyDamage", 55, "Damage the explosion does to monsters. Also throws them back.");
             HiruzenDragonPlayerDamage = c.Bind("DragonFlameBullet", "PlayerDamage", 20,
                 "Damage the explosion does to other players when FriendlyFire is on (never you).");
-            HiruzenDragonPropDamage   = c.Bind("DragonFlameBullet", "PropDamage", 80,
-                "Damage the explosion does to breakable objects.");
+            HiruzenDragonPropDamage = c.Bind("DragonFlameBullet", "PropDamage", 80, "Damage the explosion does to breakable objects.");
 
-            // SummonEnma
-            HiruzenEnmaCharges        = c.Bind("SummoningEnma", "Charges", 1,
-                "Max charges.");
-            HiruzenEnmaRecharge       = c.Bind("SummoningEnma", "RechargeSeconds", 60f,
-                "Seconds for the charge to come back.");
-            HiruzenEnmaDuration       = c.Bind("SummoningEnma", "DurationSeconds", 30f,
-                "How long you keep the staff (saying the spell again puts it away early).");
-            HiruzenEnmaReach          = c.Bind("SummoningEnma", "Reach", 4.5f,
-                "How far a swing reaches (meters).");
-            HiruzenEnmaArc            = c.Bind("SummoningEnma", "ArcDegrees", 140f,
-                "How wide a swing sweeps in front of you (degrees).");
-            HiruzenEnmaExtendRange    = c.Bind("SummoningEnma", "ExtendRange", 15f,
+            HiruzenEnmaCharges = c.Bind("SummoningEnma", "Charges", 1, "Max charges.");
+            HiruzenEnmaRecharge = c.Bind("SummoningEnma", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+            HiruzenEnmaDuration = c.Bind("SummoningEnma", "DurationSeconds", 30f, "How long you keep the staff (saying the spell again puts it away early).");
+            HiruzenEnmaReach = c.Bind("SummoningEnma", "Reach", 4.5f, "How far a swing reaches (meters).");
+            HiruzenEnmaArc = c.Bind("SummoningEnma", "ArcDegrees", 140f, "How wide a swing sweeps in front of you (degrees).");
+            HiruzenEnmaExtendRange = c.Bind("SummoningEnma", "ExtendRange", 15f,
                 "With nothing in reach, the staff shoots out to hit the first thing along your aim up to this far (meters).");
-            // This is a minimum gap between swings, so at most about 1.7 swings per second at the
-            // default.
-            HiruzenEnmaSwingSeconds   = c.Bind("SummoningEnma", "SwingSeconds", 0.6f,
-                "Shortest time between two swings.");
-            HiruzenEnmaEnemyDamage    = c.Bind("SummoningEnma", "EnemyDamage", 25,
-                "Damage each swing does to each monster it hits. Also knocks them back.");
-            HiruzenEnmaPlayerDamage   = c.Bind("SummoningEnma", "PlayerDamage", 10,
+            // Over the 30-second default duration, a 0.6-second minimum gap allows at most 50
+            // swings. At 25 each, four swings take down a 100-health monster.
+            HiruzenEnmaSwingSeconds = c.Bind("SummoningEnma", "SwingSeconds", 0.6f, "Shortest time between two swings.");
+            HiruzenEnmaEnemyDamage = c.Bind("SummoningEnma", "EnemyDamage", 25, "Damage each swing does to each monster it hits. Also knocks them back.");
+            HiruzenEnmaPlayerDamage = c.Bind("SummoningEnma", "PlayerDamage", 10,
                 "Damage to other players when FriendlyFire is on (never you).");
-            HiruzenEnmaPropDamage     = c.Bind("SummoningEnma", "PropDamage", 60,
-                "Damage to breakable objects.");
-            HiruzenEnmaForce          = c.Bind("SummoningEnma", "KnockbackForce", 14f,
-                "How hard a swing knocks things away.");
+            HiruzenEnmaPropDamage = c.Bind("SummoningEnma", "PropDamage", 60, "Damage to breakable objects.");
+            HiruzenEnmaForce = c.Bind("SummoningEnma", "KnockbackForce", 14f, "How hard a swing knocks things away.");
 
-            // ReaperDeathSeal
-            HiruzenReaperCharges      = c.Bind("HiruzenReaperDeathSeal", "Charges", 1,
+            // No range is bound for this spell. The help text sends players to the Naruto Wand's
+            // ReaperDeathSeal Range, so this text has to change if that key is renamed.
+            HiruzenReaperCharges = c.Bind("HiruzenReaperDeathSeal", "Charges", 1,
                 "Max charges. It reaches as far as the Naruto Wand's ReaperDeathSeal Range setting.");
-            HiruzenReaperRecharge     = c.Bind("HiruzenReaperDeathSeal", "RechargeSeconds", 120f,
-                "Seconds for the charge to come back. Missing gives the charge back.");
+            HiruzenReaperRecharge = c.Bind("HiruzenReaperDeathSeal", "RechargeSeconds", 120f, "Seconds for the charge to come back. Missing gives the charge back.");
         }
     }
 }

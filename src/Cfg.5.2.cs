@@ -4,85 +4,70 @@ namespace JujutsuWand;
 
 internal static partial class Cfg
 {
-    /// <summary>
-    /// Binds the Ino Wand entries. BepInEx writes each default to the config file only when that
-    /// section and key are missing, so changing a default here does not change existing users'
-    /// values.
-    /// </summary>
-    private static void BindIno(ConfigFile c)
-    {
-        InoWandName = c.Bind("InoWand", "WandName", "Ino Wand", "Name shown in the shop and when holding the wand.");
 
-        // Every wand puts its phrases in the shared "Incantations" section, so each key there must
-        // be unique across all Bind methods. If two wands used the same key, they would read and
-        // write the same setting.
-        InoMindControlPhrase = c.Bind("Incantations", "InoMindControl", "MIND CONTROL",
-            "Ino Wand. Say 'mind control' while aiming at a monster (or, with FriendlyFire on, another player). Separate alternatives with |. Restart the game after changing.");
-        InoTransmissionPhrase = c.Bind("Incantations", "InoMindTransmission", "MIND TRANSMISSION",
-            "Ino Wand. Say 'mind transmission'. Restart the game after changing.");
-        // Alternatives are kept in one string and separated by "|". Spelled-out variants such as
-        // "NIN JUTSU" let more than one way of hearing the phrase trigger the spell.
-        InoMedicalPhrase = c.Bind("Incantations", "InoMedicalNinjutsu", "MEDICAL NINJUTSU | MEDICAL NIN JUTSU",
-            "Ino Wand. Say 'medical ninjutsu'. Separate alternatives with |. Restart the game after changing.");
-        InoSwitchPhrase = c.Bind("Incantations", "InoMindBodySwitch", "MIND BODY SWITCH",
-            "Ino Wand. Say 'mind body switch' while aiming at a monster. Restart the game after changing.");
-        InoDishesPhrase = c.Bind("Incantations", "InoCleanDishes", "CLEAN DISHES | DO THE DISHES",
-            "Secret Ino Wand spell. Say 'clean dishes' while aiming at a monster or a player. Restart the game after changing.");
-        InoAnalyzePhrase = c.Bind("Incantations", "InoAnalyze", "ANALYZE | ANALYSE | ANALYSIS",
-            "Secret Ino Wand spell. Say 'analyze'. Restart the game after changing.");
+        /// <summary>
+        /// Binds every Ino Wand entry. Its fields are null until this has run.
+        /// </summary>
+        private static void BindIno(ConfigFile c) {
+            InoWandName = c.Bind("InoWand", "WandName", "Ino Wand", "Name shown in the shop and when holding the wand.");
+            InoMindControlPhrase = c.Bind("Incantations", "InoMindControl", "MIND CONTROL",
+                "Ino Wand. Say 'mind control' while aiming at a monster (or, with FriendlyFire on, another player). Separate alternatives with |. Restart the game after changing.");
+            InoTransmissionPhrase = c.Bind("Incantations", "InoMindTransmission", "MIND TRANSMISSION",
+                "Ino Wand. Say 'mind transmission'. Restart the game after changing.");
+            InoMedicalPhrase = c.Bind("Incantations", "InoMedicalNinjutsu", "MEDICAL NINJUTSU | MEDICAL NIN JUTSU",
+                "Ino Wand. Say 'medical ninjutsu'. Separate alternatives with |. Restart the game after changing.");
+            InoSwitchPhrase = c.Bind("Incantations", "InoMindBodySwitch", "MIND BODY SWITCH",
+                "Ino Wand. Say 'mind body switch' while aiming at a monster. Restart the game after changing.");
+            InoDishesPhrase = c.Bind("Incantations", "InoCleanDishes", "CLEAN DISHES | DO THE DISHES",
+                "Secret Ino Wand spell. Say 'clean dishes' while aiming at a monster or a player. Restart the game after changing.");
+            InoAnalyzePhrase = c.Bind("Incantations", "InoAnalyze", "ANALYZE | ANALYSE | ANALYSIS",
+                "Secret Ino Wand spell. Say 'analyze'. Restart the game after changing.");
 
-        // Each spell's values go in a section named after its phrase key. Renaming a section or
-        // key makes BepInEx treat it as a new entry, so any value the user already saved under the
-        // old name is no longer read.
-        InoMindControlCharges = c.Bind("InoMindControl", "Charges", 2, "Max charges.");
-        InoMindControlRecharge = c.Bind("InoMindControl", "RechargeSeconds", 25f, "Seconds for each used charge to come back.");
-        InoMindControlRange = c.Bind("InoMindControl", "Range", 25f, "How far away the target can be (meters).");
-        // This is the monster's confusion time. Players have their own, shorter PlayerSeconds, so
-        // a cast on a player is not governed by this value.
-        InoMindControlSeconds = c.Bind("InoMindControl", "Seconds", 8f, "How long a monster stays confused: it stops hunting players, wanders in random directions and hits other monsters near it.");
-        InoMindControlPlayerSeconds = c.Bind("InoMindControl", "PlayerSeconds", 5f, "How long another player's controls stay scrambled (only with FriendlyFire on).");
-        // Example: at 25 per blow, a confused monster needs four blows to finish a monster with
-        // 100 health.
-        InoMindControlBlowDamage = c.Bind("InoMindControl", "BlowDamage", 25,
-            "Damage each blow a confused monster lands on another monster (most have 100 health).");
+            InoMindControlCharges = c.Bind("InoMindControl", "Charges", 2, "Max charges.");
+            InoMindControlRecharge = c.Bind("InoMindControl", "RechargeSeconds", 25f, "Seconds for each used charge to come back.");
+            InoMindControlRange = c.Bind("InoMindControl", "Range", 25f, "How far away the target can be (meters).");
+            InoMindControlSeconds = c.Bind("InoMindControl", "Seconds", 8f, "How long a monster stays confused: it stops hunting players, wanders in random directions and hits other monsters near it.");
+            InoMindControlPlayerSeconds = c.Bind("InoMindControl", "PlayerSeconds", 5f, "How long another player's controls stay scrambled (only with FriendlyFire on).");
+            // Most monsters have 100 health, so at the default 25 it takes four blows from a
+            // confused monster to kill one.
+            InoMindControlBlowDamage = c.Bind("InoMindControl", "BlowDamage", 25,
+                "Damage each blow a confused monster lands on another monster (most have 100 health).");
 
-        InoTransmissionCharges = c.Bind("InoMindTransmission", "Charges", 1, "Max charges.");
-        InoTransmissionRecharge = c.Bind("InoMindTransmission", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-        InoTransmissionDuration = c.Bind("InoMindTransmission", "DurationSeconds", 20f, "How long the link lasts. Every monster any living player can see shows through walls for everyone.");
-        InoTransmissionSightRange = c.Bind("InoMindTransmission", "SightRange", 35f, "How far a player can spot a monster for the others (meters).");
+            InoTransmissionCharges = c.Bind("InoMindTransmission", "Charges", 1, "Max charges.");
+            InoTransmissionRecharge = c.Bind("InoMindTransmission", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+            InoTransmissionDuration = c.Bind("InoMindTransmission", "DurationSeconds", 20f,
+                "How long the link lasts. Every monster any living player can see shows through walls for everyone.");
+            InoTransmissionSightRange = c.Bind("InoMindTransmission", "SightRange", 35f,
+                "How far a player can spot a monster for the others (meters).");
 
-        InoMedicalCharges = c.Bind("InoMedicalNinjutsu", "Charges", 1, "Max charges.");
-        InoMedicalRecharge = c.Bind("InoMedicalNinjutsu", "RechargeSeconds", 30f, "Seconds for the charge to come back. Casting when everyone near you is already at full health gives it back.");
-        // Example: 8 per second over the full 12 second MaxSeconds restores up to 96 health. That
-        // is nearly a whole bar for a player with 100.
-        InoMedicalHealPerSecond = c.Bind("InoMedicalNinjutsu", "HealthPerSecond", 8f, "Health every player in reach gets back each second while you channel (players have 100).");
-        InoMedicalRadius = c.Bind("InoMedicalNinjutsu", "Radius", 8f, "Every player within this distance of you (you included) is healed (meters).");
-        InoMedicalMaxSeconds = c.Bind("InoMedicalNinjutsu", "MaxSeconds", 12f, "Longest you can channel. It also stops when everyone in reach is at full health.");
-        // This is a distance from where the cast started, not a speed. Small movements within it
-        // keep the channel going.
-        InoMedicalMoveTolerance = c.Bind("InoMedicalNinjutsu", "MoveTolerance", 0.6f, "Moving further than this from where you started stops the healing (meters).");
+            InoMedicalCharges = c.Bind("InoMedicalNinjutsu", "Charges", 1, "Max charges.");
+            InoMedicalRecharge = c.Bind("InoMedicalNinjutsu", "RechargeSeconds", 30f,
+                "Seconds for the charge to come back. Casting when everyone near you is already at full health gives it back.");
+            // At the default 8 health a second, a full 12-second channel restores up to 96. That
+            // is almost all of a player's 100.
+            InoMedicalHealPerSecond = c.Bind("InoMedicalNinjutsu", "HealthPerSecond", 8f, "Health every player in reach gets back each second while you channel (players have 100).");
+            InoMedicalRadius = c.Bind("InoMedicalNinjutsu", "Radius", 8f, "Every player within this distance of you (you included) is healed (meters).");
+            InoMedicalMaxSeconds = c.Bind("InoMedicalNinjutsu", "MaxSeconds", 12f, "Longest you can channel. It also stops when everyone in reach is at full health.");
+            InoMedicalMoveTolerance = c.Bind("InoMedicalNinjutsu", "MoveTolerance", 0.6f, "Moving further than this from where you started stops the healing (meters).");
 
-        InoSwitchCharges = c.Bind("InoMindBodySwitch", "Charges", 1, "Max charges.");
-        InoSwitchRecharge = c.Bind("InoMindBodySwitch", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-        InoSwitchRange = c.Bind("InoMindBodySwitch", "Range", 25f, "How far away the monster can be (meters).");
-        // The value is only the longest the control can last, since crouching or a hit on your
-        // body ends it sooner.
-        InoSwitchSeconds = c.Bind("InoMindBodySwitch", "Seconds", 10f, "How long you control the monster. Shift (or crouch) ends it early, and so does your body being hit.");
+            InoSwitchCharges = c.Bind("InoMindBodySwitch", "Charges", 1, "Max charges.");
+            InoSwitchRecharge = c.Bind("InoMindBodySwitch", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+            InoSwitchRange = c.Bind("InoMindBodySwitch", "Range", 25f, "How far away the monster can be (meters).");
+            InoSwitchSeconds = c.Bind("InoMindBodySwitch", "Seconds", 10f,
+                "How long you control the monster. Shift (or crouch) ends it early, and so does your body being hit.");
 
-        InoDishesCharges = c.Bind("InoCleanDishes", "Charges", 1, "Max charges.");
-        InoDishesRecharge = c.Bind("InoCleanDishes", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
-        InoDishesRange = c.Bind("InoCleanDishes", "Range", 20f, "How far away the target can be (meters).");
-        InoDishesSeconds = c.Bind("InoCleanDishes", "Seconds", 10f, "How long they stand at the sink doing the dishes (they can't move).");
-        // Secret flags only hide a spell from the list. The spell still responds to its phrase, so
-        // the phrase entry must stay valid.
-        InoDishesSecret = c.Bind("InoCleanDishes", "Secret", true, "Hide Clean Dishes from the wand's spell list (it still works by voice).");
+            InoDishesCharges = c.Bind("InoCleanDishes", "Charges", 1, "Max charges.");
+            InoDishesRecharge = c.Bind("InoCleanDishes", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
+            InoDishesRange = c.Bind("InoCleanDishes", "Range", 20f, "How far away the target can be (meters).");
+            InoDishesSeconds = c.Bind("InoCleanDishes", "Seconds", 10f, "How long they stand at the sink doing the dishes (they can't move).");
+            InoDishesSecret = c.Bind("InoCleanDishes", "Secret", true, "Hide Clean Dishes from the wand's spell list (it still works by voice).");
 
-        InoAnalyzeCharges = c.Bind("InoAnalyze", "Charges", 1, "Max charges.");
-        InoAnalyzeRecharge = c.Bind("InoAnalyze", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
-        InoAnalyzeDuration = c.Bind("InoAnalyze", "DurationSeconds", 15f, "How long you see monsters and breakable objects through walls (only you see them).");
-        InoAnalyzeRadius = c.Bind("InoAnalyze", "Radius", 60f, "How far from you monsters and objects are shown (meters).");
-        InoAnalyzeSecret = c.Bind("InoAnalyze", "Secret", true, "Hide Analyze from the wand's spell list (it still works by voice).");
-    }
+            InoAnalyzeCharges = c.Bind("InoAnalyze", "Charges", 1, "Max charges.");
+            InoAnalyzeRecharge = c.Bind("InoAnalyze", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
+            InoAnalyzeDuration = c.Bind("InoAnalyze", "DurationSeconds", 15f, "How long you see monsters and breakable objects through walls (only you see them).");
+            InoAnalyzeRadius = c.Bind("InoAnalyze", "Radius", 60f, "How far from you monsters and objects are shown (meters).");
+            InoAnalyzeSecret = c.Bind("InoAnalyze", "Secret", true, "Hide Analyze from the wand's spell list (it still works by voice).");
+        }
 
     /// <summary>
     /// Binds the Itachi Wand entries. Its phrase keys ("Dratavex", "CrowClone", ...) carry no wand
@@ -217,79 +202,113 @@ internal static partial class Cfg
         // This is a scale factor on about 3 meters of height, so 2 gives about 6 meters.
         GiantToadSize = c.Bind("GiantToad", "Size", 1f, "The toad's size. 1 = about 3 meters tall (it shrinks to fit under low ceilings).");
     }
-
-    /// <summary>
-    /// Binds the Jogo Wand entries. The domain's phrase key is "JogoCoffinOfTheIronMountain", while
-    /// its settings section is "JogoDomain". The two names are independent.
-    /// </summary>
-    private static void BindJogo(ConfigFile c)
-    {
-        JogoWandName = c.Bind("JogoWand", "WandName", "Jogo Wand", "Name shown in the shop and when holding the wand.");
-
-        JogoInsectsPhrase = c.Bind("Incantations", "EmberInsects", "EMBER INSECTS",
-            "Jogo Wand. Say 'ember insects'. Separate alternatives with |. Restart the game after changing.");
-        JogoVolcanoPhrase = c.Bind("Incantations", "VolcanoEruption", "VOLCANO ERUPTION | VOLCANO",
-            "Jogo Wand. Say 'volcano eruption' (or just 'volcano'). Restart the game after changing.");
-        JogoTornadoPhrase = c.Bind("Incantations", "FireTornado", "FIRE TORNADO",
-            "Jogo Wand. Say 'fire tornado'. Restart the game after changing.");
-        // The alternatives go from the full phrase down to "COFFIN IRON MOUNTAIN", so a shortened
-        // or partly misheard cast still matches.
-        JogoDomainPhrase = c.Bind("Incantations", "JogoCoffinOfTheIronMountain", "DOMAIN EXPANSION COFFIN OF THE IRON MOUNTAIN | COFFIN OF THE IRON MOUNTAIN | COFFIN IRON MOUNTAIN",
-            "Secret Jogo Wand spell. Say 'domain expansion: coffin of the iron mountain'. Restart the game after changing.");
-
-        JogoInsectsCharges = c.Bind("EmberInsects", "Charges", 2, "Max charges.");
-        JogoInsectsRecharge = c.Bind("EmberInsects", "RechargeSeconds", 15f, "Seconds for each used charge to come back.");
-        // The allowed range 1-16 is given only in this description. Nothing in this method limits
-        // the bound value.
-        JogoInsectsCount = c.Bind("EmberInsects", "Insects", 8, "How many fiery insects fly out (1-16).");
-        JogoInsectsRange = c.Bind("EmberInsects", "Range", 25f, "They go after monsters within this distance of you (or breakable objects, never valuables, when there are none) (meters).");
-        JogoInsectsSpeed = c.Bind("EmberInsects", "Speed", 10f, "How fast they fly (meters per second).");
-        JogoInsectsLifeSeconds = c.Bind("EmberInsects", "LifeSeconds", 6f, "An insect that hasn't reached anything by then explodes where it is.");
-        JogoInsectsBlastRadius = c.Bind("EmberInsects", "BlastRadius", 1.8f, "Size of each insect's explosion (meters).");
-        JogoInsectsEnemyDamage = c.Bind("EmberInsects", "EnemyDamage", 20, "Damage each explosion does to monsters.");
-        JogoInsectsPlayerDamage = c.Bind("EmberInsects", "PlayerDamage", 10, "Damage each explosion does to other players when FriendlyFire is on (never you).");
-        JogoInsectsPropDamage = c.Bind("EmberInsects", "PropDamage", 35, "Damage each explosion does to breakable objects.");
-
-        JogoVolcanoCharges = c.Bind("VolcanoEruption", "Charges", 2, "Max charges.");
-        JogoVolcanoRecharge = c.Bind("VolcanoEruption", "RechargeSeconds", 20f, "Seconds for each used charge to come back.");
-        JogoVolcanoRange = c.Bind("VolcanoEruption", "Range", 30f, "How far away the volcano can burst out (meters).");
-        // This cap counts the aimed volcano too, so 3 means at most two extra monsters get one.
-        JogoVolcanoMaxVolcanoes = c.Bind("VolcanoEruption", "MaxVolcanoes", 3, "Monsters near the one you aim at each get a volcano too, up to this many in all.");
-        JogoVolcanoSpread = c.Bind("VolcanoEruption", "SpreadRadius", 6f, "Monsters this close to where you aim also get a volcano (meters).");
-        JogoVolcanoBlastRadius = c.Bind("VolcanoEruption", "BlastRadius", 3.5f, "Size of each eruption (meters).");
-        JogoVolcanoEnemyDamage = c.Bind("VolcanoEruption", "EnemyDamage", 60, "Damage each eruption does to monsters. Also stuns and throws them up.");
-        JogoVolcanoPlayerDamage = c.Bind("VolcanoEruption", "PlayerDamage", 20, "Damage to other players when FriendlyFire is on (never you).");
-        JogoVolcanoPropDamage = c.Bind("VolcanoEruption", "PropDamage", 90, "Damage each eruption does to breakable objects.");
-        JogoVolcanoLavaSeconds = c.Bind("VolcanoEruption", "LavaSeconds", 4f, "How long the lava pool left behind keeps burning.");
-        // Example: 5 every half second over 4 seconds is 8 ticks, or 40 damage to a monster that
-        // stays in the pool.
-        JogoVolcanoLavaDamage = c.Bind("VolcanoEruption", "LavaDamage", 5, "Damage the lava does to monsters standing in it, every half second.");
-        JogoVolcanoLavaPropDamage = c.Bind("VolcanoEruption", "LavaPropDamage", 8, "Damage the lava does to breakable objects in it, every half second.");
-
-        JogoTornadoCharges = c.Bind("FireTornado", "Charges", 1, "Max charges.");
-        JogoTornadoRecharge = c.Bind("FireTornado", "RechargeSeconds", 25f, "Seconds for the charge to come back.");
-        JogoTornadoBurnRadius = c.Bind("FireTornado", "BurnRadius", 2.5f, "Everything this close to the tornado's column burns (meters).");
-        JogoTornadoEnemyDamage = c.Bind("FireTornado", "EnemyDamage", 8, "Burn damage to monsters every half second.");
-        JogoTornadoPlayerDamage = c.Bind("FireTornado", "PlayerDamage", 4, "Burn damage to other players every half second when FriendlyFire is on (never you).");
-        JogoTornadoPropDamage = c.Bind("FireTornado", "PropDamage", 12, "Burn damage to breakable objects every half second.");
-
-        // This section is "JogoDomain", not the phrase key. Renaming it means users' existing
-        // domain values are no longer read.
-        JogoDomainCharges = c.Bind("JogoDomain", "Charges", 1, "Max charges.");
-        JogoDomainRecharge = c.Bind("JogoDomain", "RechargeSeconds", 120f, "Seconds for the charge to come back.");
-        JogoDomainDuration = c.Bind("JogoDomain", "DurationSeconds", 20f, "How long the volcano lasts.");
-        JogoDomainRadius = c.Bind("JogoDomain", "Radius", 14f, "Size of the volcano around where you cast it (meters).");
-        // Example: 8 per second over the 20 second duration is 160 heat damage to a monster that
-        // stays inside, before any geysers.
-        JogoDomainHeatDamage = c.Bind("JogoDomain", "HeatDamage", 8, "Damage the heat does to every monster inside, every second.");
-        JogoDomainHeatPlayerDamage = c.Bind("JogoDomain", "HeatPlayerDamage", 4, "Damage the heat does to other players inside every second when FriendlyFire is on (never you).");
-        JogoDomainGeyserInterval = c.Bind("JogoDomain", "GeyserIntervalSeconds", 1.5f, "How often a lava geyser erupts under a monster inside.");
-        JogoDomainGeyserRadius = c.Bind("JogoDomain", "GeyserRadius", 2.2f, "Size of each geyser (meters).");
-        JogoDomainGeyserDamage = c.Bind("JogoDomain", "GeyserDamage", 30, "Damage each geyser does to monsters. Also throws them up.");
-        JogoDomainGeyserPlayerDamage = c.Bind("JogoDomain", "GeyserPlayerDamage", 12, "Damage each geyser does to other players when FriendlyFire is on (never you).");
-        JogoDomainGeyserPropDamage = c.Bind("JogoDomain", "GeyserPropDamage", 50, "Damage each geyser does to breakable objects.");
-        JogoDomainSecret = c.Bind("JogoDomain", "Secret", true, "Hide the domain from the Jogo Wand's spell list (it still works by voice).");
-    }
+        /// <summary>
+        /// Binds every Jogo Wand setting. The secret spell's phrase key is
+        /// "JogoCoffinOfTheIronMountain", but its settings sit under the "JogoDomain" section.
+        /// Changing one name does not carry over to the other.
+        /// </summary>
+        static void BindJogo(ConfigFile c) {
+            JogoWandName = c.Bind("JogoWand", "WandName", "Jogo Wand",
+                "Name shown in the shop and when holding the wand.");
+            JogoInsectsPhrase = c.Bind("Incantations", "EmberInsects", "EMBER INSECTS",
+                "Jogo Wand. Say 'ember insects'. Separate alternatives with |. Restart the game after changing.");
+            JogoVolcanoPhrase = c.Bind("Incantations", "VolcanoEruption", "VOLCANO ERUPTION | VOLCANO",
+                "Jogo Wand. Say 'volcano eruption' (or just 'volcano'). Restart the game after changing.");
+            JogoTornadoPhrase = c.Bind("Incantations", "FireTornado", "FIRE TORNADO",
+                "Jogo Wand. Say 'fire tornado'. Restart the game after changing.");
+            JogoDomainPhrase = c.Bind("Incantations", "JogoCoffinOfTheIronMountain",
+                "DOMAIN EXPANSION COFFIN OF THE IRON MOUNTAIN | COFFIN OF THE IRON MOUNTAIN | COFFIN IRON MOUNTAIN",
+                "Secret Jogo Wand spell. Say 'domain expansion: coffin of the iron mountain'. Restart the game after changing.");
+            JogoInsectsCharges = c.Bind("EmberInsects", "Charges", 2, "Max charges.");
+            JogoInsectsRecharge = c.Bind("EmberInsects", "RechargeSeconds", 15f,
+                "Seconds for each used charge to come back.");
+            // No AcceptableValueRange is given here either, so the 1-16 is stated only in the
+            // text.
+            JogoInsectsCount = c.Bind("EmberInsects", "Insects", 8,
+                "How many fiery insects fly out (1-16).");
+            JogoInsectsRange = c.Bind("EmberInsects", "Range", 25f,
+                "They go after monsters within this distance of you (or breakable objects, never valuables, " +
+                "when there are none) (meters).");
+            JogoInsectsSpeed = c.Bind("EmberInsects", "Speed", 10f,
+                "How fast they fly (meters per second).");
+            JogoInsectsLifeSeconds = c.Bind("EmberInsects", "LifeSeconds", 6f,
+                "An insect that hasn't reached anything by then explodes where it is.");
+            JogoInsectsBlastRadius = c.Bind("EmberInsects", "BlastRadius", 1.8f,
+                "Size of each insect's explosion (meters).");
+            JogoInsectsEnemyDamage = c.Bind("EmberInsects", "EnemyDamage", 20,
+                "Damage each explosion does to monsters.");
+            JogoInsectsPlayerDamage = c.Bind("EmberInsects", "PlayerDamage", 10,
+                "Damage each explosion does to other players when FriendlyFire is on (never you).");
+            JogoInsectsPropDamage = c.Bind("EmberInsects", "PropDamage", 35,
+                "Damage each explosion does to breakable objects.");
+            JogoVolcanoCharges = c.Bind("VolcanoEruption", "Charges", 2, "Max charges.");
+            JogoVolcanoRecharge = c.Bind("VolcanoEruption", "RechargeSeconds", 20f,
+                "Seconds for each used charge to come back.");
+            JogoVolcanoRange = c.Bind("VolcanoEruption", "Range", 30f,
+                "How far away the volcano can burst out (meters).");
+            // "In all" counts the aimed-at monster. The default 3 is that one plus up to two
+            // nearby.
+            JogoVolcanoMaxVolcanoes = c.Bind("VolcanoEruption", "MaxVolcanoes", 3,
+                "Monsters near the one you aim at each get a volcano too, up to this many in all.");
+            JogoVolcanoSpread = c.Bind("VolcanoEruption", "SpreadRadius", 6f,
+                "Monsters this close to where you aim also get a volcano (meters).");
+            JogoVolcanoBlastRadius = c.Bind("VolcanoEruption", "BlastRadius", 3.5f,
+                "Size of each eruption (meters).");
+            JogoVolcanoEnemyDamage = c.Bind("VolcanoEruption", "EnemyDamage", 60,
+                "Damage each eruption does to monsters. Also stuns and throws them up.");
+            JogoVolcanoPlayerDamage = c.Bind("VolcanoEruption", "PlayerDamage", 20,
+                "Damage to other players when FriendlyFire is on (never you).");
+            JogoVolcanoPropDamage = c.Bind("VolcanoEruption", "PropDamage", 90,
+                "Damage each eruption does to breakable objects.");
+            // At the defaults, 4 s of lava ticking every half second gives 8 × 5 = 40 to a monster
+            // left standing in it.
+            JogoVolcanoLavaSeconds = c.Bind("VolcanoEruption", "LavaSeconds", 4f,
+                "How long the lava pool left behind keeps burning.");
+            JogoVolcanoLavaDamage = c.Bind("VolcanoEruption", "LavaDamage", 5,
+                "Damage the lava does to monsters standing in it, every half second.");
+            JogoVolcanoLavaPropDamage = c.Bind("VolcanoEruption", "LavaPropDamage", 8,
+                "Damage the lava does to breakable objects in it, every half second.");
+            JogoTornadoCharges = c.Bind("FireTornado", "Charges", 1, "Max charges.");
+            JogoTornadoRecharge = c.Bind("FireTornado", "RechargeSeconds", 25f,
+                "Seconds for the charge to come back.");
+            JogoTornadoBurnRadius = c.Bind("FireTornado", "BurnRadius", 2.5f,
+                "Everything this close to the tornado's column burns (meters).");
+            JogoTornadoEnemyDamage = c.Bind("FireTornado", "EnemyDamage", 8,
+                "Burn damage to monsters every half second.");
+            JogoTornadoPlayerDamage = c.Bind("FireTornado", "PlayerDamage", 4,
+                "Burn damage to other players every half second when FriendlyFire is on (never you).");
+            JogoTornadoPropDamage = c.Bind<int>("FireTornado", "PropDamage", CurrentSettingsVersion,
+                "Burn damage to breakable objects every half second.");
+            // The section here is "JogoDomain", not the "JogoCoffinOfTheIronMountain" key used for
+            // its phrase.
+            JogoDomainCharges = c.Bind("JogoDomain", "Charges", 1, "Max charges.");
+            JogoDomainRecharge = c.Bind("JogoDomain", "RechargeSeconds", 120f,
+                "Seconds for the charge to come back.");
+            JogoDomainDuration = c.Bind("JogoDomain", "DurationSeconds", 20f,
+                "How long the volcano lasts.");
+            JogoDomainRadius = c.Bind("JogoDomain", "Radius", 14f,
+                "Size of the volcano around where you cast it (meters).");
+            // Heat ticks once a second, not every half second. At the defaults, a monster inside
+            // for the full 20 s takes 20 × 8 = 160 from heat alone, before any geysers.
+            JogoDomainHeatDamage = c.Bind("JogoDomain", "HeatDamage", 8,
+                "Damage the heat does to every monster inside, every second.");
+            JogoDomainHeatPlayerDamage = c.Bind("JogoDomain", "HeatPlayerDamage", 4,
+                "Damage the heat does to other players inside every second when FriendlyFire is on (never you).");
+            JogoDomainGeyserInterval = c.Bind("JogoDomain", "GeyserIntervalSeconds", 1.5f,
+                "How often a lava geyser erupts under a monster inside.");
+            JogoDomainGeyserRadius = c.Bind("JogoDomain", "GeyserRadius", 2.2f,
+                "Size of each geyser (meters).");
+            JogoDomainGeyserDamage = c.Bind("JogoDomain", "GeyserDamage", 30,
+                "Damage each geyser does to monsters. Also throws them up.");
+            JogoDomainGeyserPlayerDamage = c.Bind<int>("JogoDomain", "GeyserPlayerDamage", CurrentSettingsVersion,
+                "Damage each geyser does to other players when FriendlyFire is on (never you).");
+            JogoDomainGeyserPropDamage = c.Bind("JogoDomain", "GeyserPropDamage", 50,
+                "Damage each geyser does to breakable objects.");
+            // Hidden by default like the other secret spells. Voice casting still works either
+            // way.
+            JogoDomainSecret = c.Bind("JogoDomain", "Secret", true,
+                "Hide the domain from the Jogo Wand's spell list (it still works by voice).");
+        }
 
     /// <summary>
     /// Binds the Kakashi Wand entries. Like the other wands, its phrases share the "Incantations"

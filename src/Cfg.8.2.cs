@@ -131,39 +131,33 @@ namespace JujutsuWand
         }
 
         /// <summary>
-        /// Binds every Pain Wand entry. It follows the same section and key rules as the other Bind
-        /// methods.
+        /// Binds every Pain Wand entry. Here each phrase key in "Incantations" matches the name of
+        /// its spell's own section.
         /// </summary>
-        private static void BindPain(ConfigFile c)
+        static void BindPain(ConfigFile c)
         {
             PainWandName = c.Bind("PainWand", "WandName", "Pain Wand",
                 "Name shown in the shop and when holding the wand.");
-            // The second alternative is spelled as separate words because, as the description
-            // says, it is heard that way. Joining them would stop it from matching.
-            PainPushPhrase = c.Bind("Incantations", "PainAlmightyPush",
-                "ALMIGHTY PUSH | SHIN RA TENSEI",
-                "Pain Wand. Say 'almighty push' ('shinra tensei' works too, heard as SHIN RA TENSEI). Separate alternatives with |. Restart the game after changing.");
-            PainPullPhrase = c.Bind("Incantations", "PainUniversalPull",
-                "UNIVERSAL PULL",
+            PainPushPhrase = c.Bind("Incantations", "PainAlmightyPush", "ALMIGHTY PUSH | SHIN RA TENSEI",
+                "Pain Wand. Say 'almighty push' ('shinra tensei' works too, heard as SHIN RA TENSEI). "
+                + "Separate alternatives with |. Restart the game after changing.");
+            PainPullPhrase = c.Bind("Incantations", "PainUniversalPull", "UNIVERSAL PULL",
                 "Pain Wand. Say 'universal pull'. Separate alternatives with |. Restart the game after changing.");
-            PainPlanetaryPhrase = c.Bind("Incantations", "PainPlanetaryDevastation",
-                "PLANETARY DEVASTATION | CHI BAKU TENSEI",
-                "Pain Wand. Say 'planetary devastation' ('chibaku tensei' works too, heard as CHI BAKU TENSEI). Restart the game after changing.");
-            PainSamsaraPhrase = c.Bind("Incantations", "PainSamsaraOfHeavenlyLife",
-                "SAMSARA OF HEAVENLY LIFE | HEAVENLY LIFE",
-                "Secret Pain Wand spell. Say 'samsara of heavenly life' (or just 'heavenly life'). Restart the game after changing.");
+            PainPlanetaryPhrase = c.Bind("Incantations", "PainPlanetaryDevastation", "PLANETARY DEVASTATION | CHI BAKU TENSEI",
+                "Pain Wand. Say 'planetary devastation' ('chibaku tensei' works too, heard as CHI BAKU TENSEI). "
+                + "Restart the game after changing.");
+            PainSamsaraPhrase = c.Bind("Incantations", "PainSamsaraOfHeavenlyLife", "SAMSARA OF HEAVENLY LIFE | HEAVENLY LIFE",
+                "Secret Pain Wand spell. Say 'samsara of heavenly life' (or just 'heavenly life'). "
+                + "Restart the game after changing.");
 
-            PainPushCharges = c.Bind("PainAlmightyPush", "Charges", 2, "Max charges.");
+            PainPushCharges = c.Bind("PainAlmightyPush", "Charges", 2,
+                "Max charges.");
             PainPushRecharge = c.Bind("PainAlmightyPush", "RechargeSeconds", 25f,
                 "Seconds for each used charge to come back.");
             PainPushRadius = c.Bind("PainAlmightyPush", "Radius", 10f,
                 "How far the shockwave reaches around you (meters).");
-            // ShatterRadius (5) sits inside Radius (10). Objects between 5 and 10 meters take
-            // PropDamage instead of being destroyed outright.
             PainPushShatterRadius = c.Bind("PainAlmightyPush", "ShatterRadius", 5f,
                 "Breakable objects this close to you are destroyed outright (meters; valuables only if SpellsBreakValuables is on).");
-            // ThrowDistance is the distance right next to you and shrinks further out, so 7 is the
-            // most any monster is thrown.
             PainPushDistance = c.Bind("PainAlmightyPush", "ThrowDistance", 7f,
                 "How far monsters right next to you are thrown (meters; less further out, and walls stop them).");
             PainPushEnemyDamage = c.Bind("PainAlmightyPush", "EnemyDamage", 25,
@@ -175,27 +169,30 @@ namespace JujutsuWand
             PainPushForce = c.Bind("PainAlmightyPush", "KnockbackForce", 30f,
                 "How hard loose objects (and, with FriendlyFire, players) are thrown.");
 
-            PainPullCharges = c.Bind("PainUniversalPull", "Charges", 2, "Max charges.");
+            PainPullCharges = c.Bind("PainUniversalPull", "Charges", 2,
+                "Max charges.");
             PainPullRecharge = c.Bind("PainUniversalPull", "RechargeSeconds", 20f,
                 "Seconds for each used charge to come back.");
             PainPullRadius = c.Bind("PainUniversalPull", "Radius", 15f,
                 "How far around you things are pulled from (meters). Walls stop the pull partway.");
             PainPullEnemyDamage = c.Bind("PainUniversalPull", "EnemyDamage", 10,
                 "Damage to each monster pulled in.");
+            // Setting 0 removes only the damage; the pull itself still happens. Players are never
+            // pulled unless FriendlyFire is on, whatever this value is.
             PainPullPlayerDamage = c.Bind("PainUniversalPull", "PlayerDamage", 5,
-                "Damage to other players pulled in when FriendlyFire is on (0 = pulled without damage). Players are only pulled with FriendlyFire on.");
+                "Damage to other players pulled in when FriendlyFire is on (0 = pulled without damage). "
+                + "Players are only pulled with FriendlyFire on.");
             PainPullPlayerForce = c.Bind("PainUniversalPull", "PlayerForce", 14f,
                 "How hard other players are yanked toward you when FriendlyFire is on.");
             PainPullObjects = c.Bind("PainUniversalPull", "PullObjects", true,
                 "Pull loose objects (loot included) to you as well.");
 
-            PainPlanetaryCharges = c.Bind("PainPlanetaryDevastation", "Charges", 1, "Max charges.");
+            PainPlanetaryCharges = c.Bind("PainPlanetaryDevastation", "Charges", 1,
+                "Max charges.");
             PainPlanetaryRecharge = c.Bind("PainPlanetaryDevastation", "RechargeSeconds", 120f,
                 "Seconds for the charge to come back.");
             PainPlanetaryRadius = c.Bind("PainPlanetaryDevastation", "Radius", 10f,
                 "How far from the orb monsters and loose objects are pulled up (meters).");
-            // GatherSeconds and TrapSeconds run one after the other. At the defaults, one cast
-            // lasts about 4 + 8 = 12 seconds before the release damage lands.
             PainPlanetaryGatherSeconds = c.Bind("PainPlanetaryDevastation", "GatherSeconds", 4f,
                 "How long the orb follows you and pulls things up before the ball of rock closes.");
             PainPlanetaryHoldSeconds = c.Bind("PainPlanetaryDevastation", "TrapSeconds", 8f,
@@ -204,22 +201,19 @@ namespace JujutsuWand
                 "How high above you the orb floats (meters; lower under a low ceiling).");
             PainPlanetaryReleaseDamage = c.Bind("PainPlanetaryDevastation", "ReleaseDamage", 40,
                 "Damage to each trapped monster when the ball crumbles and drops it.");
-            // These caps bound how much one ball holds: at most 12 monsters and 24 objects at the
-            // defaults.
-            PainPlanetaryMaxMonsters = c.Bind("PainPlanetaryDevastation", "MaxMonsters", 12,
+            PainPlanetaryMaxMonsters = c.Bind("PainPlanetaryDevastation", "MaxMonsters", CurrentSettingsVersion,
                 "Most monsters one ball can trap.");
             PainPlanetaryMaxObjects = c.Bind("PainPlanetaryDevastation", "MaxObjects", 24,
                 "Most loose objects one ball can pick up.");
 
-            PainSamsaraCharges = c.Bind("PainSamsaraOfHeavenlyLife", "Charges", 1, "Max charges.");
-            // The refund applies only when nobody has fallen, so the 300-second cooldown is only
-            // spent on a real revive.
+            PainSamsaraCharges = c.Bind("PainSamsaraOfHeavenlyLife", "Charges", 1,
+                "Max charges.");
             PainSamsaraRecharge = c.Bind("PainSamsaraOfHeavenlyLife", "RechargeSeconds", 300f,
                 "Seconds for the charge to come back. Casting it with nobody fallen gives the charge back.");
-            // Zero is a special value meaning full health, not zero health.
+            // 0 is a special value meaning full health, not "come back with none". Any positive
+            // number is the health the fallen return with.
             PainSamsaraHealth = c.Bind("PainSamsaraOfHeavenlyLife", "Health", 0,
                 "Health the fallen come back with (0 = full health, like the game's own revive).");
-            // This only hides the spell from the list; the phrase still casts it.
             PainSamsaraSecret = c.Bind("PainSamsaraOfHeavenlyLife", "Secret", true,
                 "Hide Samsara of Heavenly Life from the wand's spell list (it still works by voice).");
         }

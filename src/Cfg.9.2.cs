@@ -4,69 +4,67 @@ namespace JujutsuWand
 {
     internal static partial class Cfg
     {
+
         /// <summary>
-        /// Binds every Tobirama Wand entry onto the given ConfigFile. The section/key pairs passed
-        /// to Bind are what appear in the saved config, so renaming one orphans any value a player
-        /// already set under the old key and falls back to the default shown here.
+        /// Binds the Tobirama wand's name and four spells. Each spell's values sit in their own
+        /// section, and all phrases go to the shared Incantations section.
         /// </summary>
-        private static void BindTobirama(ConfigFile c)
+        static void BindTobirama(ConfigFile c)
         {
             TobiramaWandName = c.Bind("TobiramaWand", "WandName", "Tobirama Wand", "Name shown in the shop and when holding the wand.");
 
-            // All wands' phrases share the "Incantations" section, so each key must be unique
-            // across every wand, not just this one. Alternatives are split on |, so "WATER DRAGON
-            // BULLET | WATER DRAGON" gives two spoken forms for one spell.
-            TobiramaDragonPhrase     = c.Bind("Incantations", "TobiramaWaterDragonBullet", "WATER DRAGON BULLET | WATER DRAGON", "Tobirama Wand. Say 'water dragon bullet' (or just 'water dragon') while aiming at what it should hit. Separate alternatives with |. Restart the game after changing.");
-            TobiramaWallPhrase       = c.Bind("Incantations", "TobiramaWaterFormationWall", "WATER FORMATION WALL | WATER WALL", "Tobirama Wand. Say 'water formation wall' (or 'water wall'). Restart the game after changing.");
-            TobiramaSlashPhrase      = c.Bind("Incantations", "TobiramaThunderGodSlash", "THUNDER GOD SLASH", "Tobirama Wand. Say 'thunder god slash'. Restart the game after changing.");
-            TobiramaShockwavePhrase  = c.Bind("Incantations", "TobiramaWaterShockwave", "WATER SHOCKWAVE | WATER SHOCK WAVE", "Tobirama Wand. Say 'water shockwave'. Restart the game after changing.");
+            TobiramaDragonPhrase = c.Bind("Incantations", "TobiramaWaterDragonBullet", "WATER DRAGON BULLET | WATER DRAGON",
+                "Tobirama Wand. Say 'water dragon bullet' (or just 'water dragon') while aiming at what it should hit. Separate alternatives with |. Restart the game after changing.");
+            TobiramaWallPhrase   = c.Bind("Incantations", "TobiramaWaterFormationWall", "WATER FORMATION WALL | WATER WALL",
+                "Tobirama Wand. Say 'water formation wall' (or 'water wall'). Restart the game after changing.");
+            TobiramaSlashPhrase  = c.Bind("Incantations", "TobiramaThunderGodSlash", "THUNDER GOD SLASH",
+                "Tobirama Wand. Say 'thunder god slash'. Restart the game after changing.");
+            TobiramaShockwavePhrase = c.Bind("Incantations", "TobiramaWaterShockwave", "WATER SHOCKWAVE | WATER SHOCK WAVE",
+                "Tobirama Wand. Say 'water shockwave'. Restart the game after changing.");
 
-            // Each spell gets its own section, which lets the same key names ("Charges",
-            // "RechargeSeconds") repeat without clashing. Two wands must not reuse the same spell
-            // section name.
-            TobiramaDragonCharges      = c.Bind("TobiramaWaterDragon", "Charges", 2, "Max charges.");
-            TobiramaDragonRecharge     = c.Bind("TobiramaWaterDragon", "RechargeSeconds", 20f, "Seconds for each used charge to come back.");
-            TobiramaDragonRange        = c.Bind("TobiramaWaterDragon", "Range", 30f, "How far the dragon's jet reaches (meters). Walls stop it; monsters, players and objects don't.");
-            TobiramaDragonWidth        = c.Bind("TobiramaWaterDragon", "Width", 1.8f, "How wide the jet hits (meters).");
-            // Per the description, damage is split over three pulses, so the default 60 enemy
-            // damage works out to 20 per pulse, spread across 1.2 seconds.
-            TobiramaDragonJetSeconds   = c.Bind("TobiramaWaterDragon", "JetSeconds", 1.2f, "How long the dragon fires its jet. Damage is split over three pulses in that time.");
-            TobiramaDragonSplashRadius = c.Bind("TobiramaWaterDragon", "SplashRadius", 2.2f, "The jet also crashes over everything this close to where it lands (meters).");
-            // The damage values here are totals for the whole jet, unlike the shockwave's, which
-            // are per monster swept.
-            TobiramaDragonEnemyDamage  = c.Bind("TobiramaWaterDragon", "EnemyDamage", 60, "Total damage to each monster the jet hits (also stuns).");
-            TobiramaDragonPlayerDamage = c.Bind("TobiramaWaterDragon", "PlayerDamage", 15, "Total damage to other players it hits when FriendlyFire is on (never you).");
-            TobiramaDragonPropDamage   = c.Bind("TobiramaWaterDragon", "PropDamage", 90, "Total damage to breakable objects it hits.");
-            TobiramaDragonForce        = c.Bind("TobiramaWaterDragon", "KnockbackForce", 20f, "How hard each pulse knocks things back along the jet.");
+            TobiramaDragonCharges        = c.Bind("TobiramaWaterDragon", "Charges",            2,    "Max charges.");
+            TobiramaDragonRecharge       = c.Bind("TobiramaWaterDragon", "RechargeSeconds",    20f,  "Seconds for each used charge to come back.");
+            TobiramaDragonRange          = c.Bind("TobiramaWaterDragon", "Range",              30f,  "How far the dragon's jet reaches (meters). Walls stop it; monsters, players and objects don't.");
+            TobiramaDragonWidth          = c.Bind("TobiramaWaterDragon", "Width",              1.8f, "How wide the jet hits (meters).");
+            // By the description the damage totals are split over three pulses. At the defaults
+            // that is 60 / 3 = 20 monster damage, 15 / 3 = 5 player damage and 90 / 3 = 30 prop
+            // damage per pulse, about one pulse every 0.4 seconds.
+            TobiramaDragonJetSeconds     = c.Bind("TobiramaWaterDragon", "JetSeconds",         1.2f, "How long the dragon fires its jet. Damage is split over three pulses in that time.");
+            TobiramaDragonSplashRadius   = c.Bind("TobiramaWaterDragon", "SplashRadius",       2.2f, "The jet also crashes over everything this close to where it lands (meters).");
+            TobiramaDragonEnemyDamage    = c.Bind("TobiramaWaterDragon", "EnemyDamage",        60,   "Total damage to each monster the jet hits (also stuns).");
+            TobiramaDragonPlayerDamage   = c.Bind("TobiramaWaterDragon", "PlayerDamage",       15,   "Total damage to other players it hits when FriendlyFire is on (never you).");
+            TobiramaDragonPropDamage     = c.Bind("TobiramaWaterDragon", "PropDamage",         90,   "Total damage to breakable objects it hits.");
+            // Unlike the damage values, this force is applied on each pulse and is not a total.
+            TobiramaDragonForce          = c.Bind("TobiramaWaterDragon", "KnockbackForce",     20f,  "How hard each pulse knocks things back along the jet.");
 
-            TobiramaWallCharges     = c.Bind("TobiramaWaterWall", "Charges", 1, "Max charges.");
-            TobiramaWallRecharge    = c.Bind("TobiramaWaterWall", "RechargeSeconds", 75f, "Seconds for the charge to come back.");
-            TobiramaWallDuration    = c.Bind("TobiramaWaterWall", "DurationSeconds", 30f, "How long the column of water carries you.");
-            TobiramaWallSpeed       = c.Bind("TobiramaWaterWall", "FlySpeed", 10f, "Flying speed (meters per second).");
-            TobiramaWallClimb       = c.Bind("TobiramaWaterWall", "ClimbSpeed", 7f, "How fast jump/crouch take you up and down (meters per second).");
-            // 0 turns the lift off entirely, and a low ceiling can cut the height below this
-            // value.
-            TobiramaWallLift        = c.Bind("TobiramaWaterWall", "LiftHeight", 2.5f, "How high the water throws you as it shoots up (meters; less under a low ceiling, 0 = none).");
-            TobiramaWallThirdPerson = c.Bind("TobiramaWaterWall", "ThirdPersonCamera", true, "Switch to the third-person camera while riding, so you can see the water under you.");
+            TobiramaWallCharges          = c.Bind("TobiramaWaterWall", "Charges",            1,    "Max charges.");
+            TobiramaWallRecharge         = c.Bind("TobiramaWaterWall", "RechargeSeconds",    75f,  "Seconds for the charge to come back.");
+            // At the defaults a ride can cover up to 30 s × 10 m/s = 300 m of flying.
+            TobiramaWallDuration         = c.Bind("TobiramaWaterWall", "DurationSeconds",    30f,  "How long the column of water carries you.");
+            TobiramaWallSpeed            = c.Bind("TobiramaWaterWall", "FlySpeed",           10f,  "Flying speed (meters per second).");
+            TobiramaWallClimb            = c.Bind("TobiramaWaterWall", "ClimbSpeed",         7f,   "How fast jump/crouch take you up and down (meters per second).");
+            // 0 turns the initial throw off. A low ceiling can lower the height below this value.
+            TobiramaWallLift             = c.Bind("TobiramaWaterWall", "LiftHeight",         2.5f, "How high the water throws you as it shoots up (meters; less under a low ceiling, 0 = none).");
+            TobiramaWallThirdPerson      = c.Bind("TobiramaWaterWall", "ThirdPersonCamera",  true, "Switch to the third-person camera while riding, so you can see the water under you.");
 
-            TobiramaSlashCharges       = c.Bind("TobiramaThunderGodSlash", "Charges", 1, "Max charges.");
-            // The recharge only runs after a slash that found a target; with no monster in range
-            // the charge is returned unused.
-            TobiramaSlashRecharge      = c.Bind("TobiramaThunderGodSlash", "RechargeSeconds", 120f, "Seconds for the charge to come back. No monster in range gives the charge back.");
-            TobiramaSlashRange         = c.Bind("TobiramaThunderGodSlash", "Range", 25f, "You go for the nearest monster within this distance of you (meters).");
-            TobiramaSlashThroughWalls  = c.Bind("TobiramaThunderGodSlash", "ThroughWalls", true, "The nearest monster counts even if there's a wall in between (you teleport straight to it). Off: only monsters you can see.");
-            // This applies only to monsters that can't be killed outright. Other monsters take no
-            // separate damage setting here.
-            TobiramaSlashProtectedDamage = c.Bind("TobiramaThunderGodSlash", "ProtectedDamage", 150, "Monsters that can't be killed outright (the Jester, the round's Ghost) take this much damage instead.");
+            TobiramaSlashCharges         = c.Bind("TobiramaThunderGodSlash", "Charges",        1,    "Max charges.");
+            // A cast that finds no monster within Range hands the charge back, so a failed cast
+            // does not start the 120 second wait.
+            TobiramaSlashRecharge        = c.Bind("TobiramaThunderGodSlash", "RechargeSeconds", 120f, "Seconds for the charge to come back. No monster in range gives the charge back.");
+            TobiramaSlashRange           = c.Bind("TobiramaThunderGodSlash", "Range",          25f,  "You go for the nearest monster within this distance of you (meters).");
+            TobiramaSlashThroughWalls    = c.Bind("TobiramaThunderGodSlash", "ThroughWalls",   true, "The nearest monster counts even if there's a wall in between (you teleport straight to it). Off: only monsters you can see.");
+            // This value replaces the kill only for monsters that cannot be killed outright.
+            TobiramaSlashProtectedDamage = c.Bind("TobiramaThunderGodSlash", "ProtectedDamage", 150,  "Monsters that can't be killed outright (the Jester, the round's Ghost) take this much damage instead.");
 
-            TobiramaShockwaveCharges   = c.Bind("TobiramaWaterShockwave", "Charges", 1, "Max charges.");
-            TobiramaShockwaveRecharge  = c.Bind("TobiramaWaterShockwave", "RechargeSeconds", 45f, "Seconds for the charge to come back.");
-            TobiramaShockwaveRadius    = c.Bind("TobiramaWaterShockwave", "Radius", 14f, "How far the wave surges out from you (meters). Walls stop it.");
-            TobiramaShockwaveSeconds   = c.Bind("TobiramaWaterShockwave", "SecondsToFullRange", 1.2f, "How long the wave takes to reach its full size.");
-            TobiramaShockwaveEnemyDamage  = c.Bind("TobiramaWaterShockwave", "EnemyDamage", 40, "Damage to each monster the wave sweeps away (also stuns).");
-            TobiramaShockwavePlayerDamage = c.Bind("TobiramaWaterShockwave", "PlayerDamage", 15, "Damage to other players it sweeps away when FriendlyFire is on (never you).");
-            TobiramaShockwavePropDamage   = c.Bind("TobiramaWaterShockwave", "PropDamage", 80, "Damage to each breakable object the wave hits.");
-            TobiramaShockwaveForce     = c.Bind("TobiramaWaterShockwave", "KnockbackForce", 26f, "How hard the wave sweeps everything away from you.");
+            TobiramaShockwaveCharges     = c.Bind("TobiramaWaterShockwave", "Charges",           1,    "Max charges.");
+            TobiramaShockwaveRecharge    = c.Bind("TobiramaWaterShockwave", "RechargeSeconds",   45f,  "Seconds for the charge to come back.");
+            TobiramaShockwaveRadius      = c.Bind("TobiramaWaterShockwave", "Radius",            14f,  "How far the wave surges out from you (meters). Walls stop it.");
+            // At the defaults the wave spreads at about 14 m / 1.2 s ≈ 11.7 m/s.
+            TobiramaShockwaveSeconds     = c.Bind("TobiramaWaterShockwave", "SecondsToFullRange", 1.2f, "How long the wave takes to reach its full size.");
+            TobiramaShockwaveEnemyDamage = c.Bind("TobiramaWaterShockwave", "EnemyDamage",       40,   "Damage to each monster the wave sweeps away (also stuns).");
+            TobiramaShockwavePlayerDamage= c.Bind("TobiramaWaterShockwave", "PlayerDamage",      15,   "Damage to other players it sweeps away when FriendlyFire is on (never you).");
+            TobiramaShockwavePropDamage  = c.Bind("TobiramaWaterShockwave", "PropDamage",        80,   "Damage to each breakable object the wave hits.");
+            TobiramaShockwaveForce       = c.Bind("TobiramaWaterShockwave", "KnockbackForce",    26f,  "How hard the wave sweeps everything away from you.");
         }
 
         /// <summary>
@@ -89,51 +87,44 @@ namespace JujutsuWand
         }
 
         /// <summary>
-        /// Binds every Yamato Wand entry. The section names "WoodStylePrison", "WoodBarrage",
-        /// "WoodClone" and "TailedBeastSuppression" are the keys players edit, so they must stay
-        /// stable.
+        /// Binds the Yamato Wand settings. Its section names carry no wand prefix. The WoodClone
+        /// section also differs from its phrase key WoodCloneJutsu. Renaming any of them to match
+        /// would leave saved values unread.
         /// </summary>
-        private static void BindYamato(ConfigFile c)
-        {
+        private static void BindYamato(ConfigFile c) {
             YamatoWandName = c.Bind("YamatoWand", "WandName", "Yamato Wand", "Name shown in the shop and when holding the wand.");
-
-            WoodPrisonPhrase   = c.Bind("Incantations", "WoodStylePrison", "WOOD STYLE PRISON | WOOD PRISON", "Yamato Wand. Say 'wood style prison' (or 'wood prison') while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
-            WoodBarragePhrase  = c.Bind("Incantations", "WoodBarrage", "WOOD BARRAGE", "Yamato Wand. Say 'wood barrage'. Restart the game after changing.");
-            WoodClonePhrase    = c.Bind("Incantations", "WoodCloneJutsu", "WOOD CLONE JUTSU | WOOD CLONE", "Yamato Wand. Say 'wood clone jutsu' (or 'wood clone'). Restart the game after changing.");
-            SuppressionPhrase  = c.Bind("Incantations", "TailedBeastSuppression", "TAILED BEAST SUPPRESSION | BEAST SUPPRESSION", "Yamato Wand. Say 'tailed beast suppression' while aiming at a monster. Restart the game after changing.");
-
-            WoodPrisonCharges  = c.Bind("WoodStylePrison", "Charges", 2, "Max charges.");
+            WoodPrisonPhrase = c.Bind("Incantations", "WoodStylePrison", "WOOD STYLE PRISON | WOOD PRISON", "Yamato Wand. Say 'wood style prison' (or 'wood prison') while aiming at a monster. Separate alternatives with |. Restart the game after changing.");
+            WoodBarragePhrase = c.Bind("Incantations", "WoodBarrage", "WOOD BARRAGE", "Yamato Wand. Say 'wood barrage'. Restart the game after changing.");
+            WoodClonePhrase = c.Bind("Incantations", "WoodCloneJutsu", "WOOD CLONE JUTSU | WOOD CLONE", "Yamato Wand. Say 'wood clone jutsu' (or 'wood clone'). Restart the game after changing.");
+            SuppressionPhrase = c.Bind("Incantations", "TailedBeastSuppression", "TAILED BEAST SUPPRESSION | BEAST SUPPRESSION", "Yamato Wand. Say 'tailed beast suppression' while aiming at a monster. Restart the game after changing.");
+            WoodPrisonCharges = c.Bind("WoodStylePrison", "Charges", 2, "Max charges.");
             WoodPrisonRecharge = c.Bind("WoodStylePrison", "RechargeSeconds", 30f, "Seconds for each used charge to come back. Missing gives the charge back.");
-            WoodPrisonRange    = c.Bind("WoodStylePrison", "Range", 30f, "How far away the monster can be (meters).");
-            WoodPrisonSeconds  = c.Bind("WoodStylePrison", "HoldSeconds", 12f, "How long the cage holds before the monster breaks out.");
-            // This is a lower bound, not a fixed size: bigger monsters get a bigger cage, and any
-            // other monster inside the cage is trapped too.
-            WoodPrisonRadius   = c.Bind("WoodStylePrison", "CageRadius", 2f, "Smallest cage size (meters). Big monsters get a bigger cage; any other monster inside it is trapped too.");
-
-            WoodBarrageCharges    = c.Bind("WoodBarrage", "Charges", 2, "Max charges.");
-            WoodBarrageRecharge   = c.Bind("WoodBarrage", "RechargeSeconds", 20f, "Seconds for each used charge to come back. Nothing nearby gives the charge back.");
-            WoodBarrageRadius     = c.Bind("WoodBarrage", "Radius", 12f, "Monsters and breakable objects within this distance of you get a tree under them (meters).");
-            // Monsters are chosen before breakable objects, nearest first, so with 12 or more
-            // monsters in range no objects get a tree.
-            WoodBarrageMaxTargets = c.Bind("WoodBarrage", "MaxTargets", 12, "Most trees one cast grows (monsters first, nearest first).");
-            WoodBarrageEnemyDamage  = c.Bind("WoodBarrage", "EnemyDamage", 45, "Damage to each monster (also stuns and knocks it up).");
+            WoodPrisonRange = c.Bind("WoodStylePrison", "Range", 30f, "How far away the monster can be (meters).");
+            WoodPrisonSeconds = c.Bind("WoodStylePrison", "HoldSeconds", 12f, "How long the cage holds before the monster breaks out.");
+            // This is a minimum. Per the description, larger monsters get a bigger cage, so the
+            // trapped area can exceed this value and catch other monsters inside it.
+            WoodPrisonRadius = c.Bind("WoodStylePrison", "CageRadius", 2f, "Smallest cage size (meters). Big monsters get a bigger cage; any other monster inside it is trapped too.");
+            WoodBarrageCharges = c.Bind("WoodBarrage", "Charges", 2, "Max charges.");
+            WoodBarrageRecharge = c.Bind("WoodBarrage", "RechargeSeconds", 20f, "Seconds for each used charge to come back. Nothing nearby gives the charge back.");
+            WoodBarrageRadius = c.Bind("WoodBarrage", "Radius", 12f, "Monsters and breakable objects within this distance of you get a tree under them (meters).");
+            WoodBarrageMaxTargets = c.Bind("WoodBarrage", "MaxTargets", CurrentSettingsVersion, "Most trees one cast grows (monsters first, nearest first).");
+            WoodBarrageEnemyDamage = c.Bind("WoodBarrage", "EnemyDamage", 45, "Damage to each monster (also stuns and knocks it up).");
             WoodBarragePlayerDamage = c.Bind("WoodBarrage", "PlayerDamage", 20, "Damage to other players when FriendlyFire is on (never you).");
-            WoodBarragePropDamage   = c.Bind("WoodBarrage", "PropDamage", 70, "Damage to each breakable object.");
-
-            WoodCloneCharges     = c.Bind("WoodClone", "Charges", 1, "Max charges.");
-            WoodCloneRecharge    = c.Bind("WoodClone", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
-            // The description gives the range as 1-4.
-            WoodCloneCount       = c.Bind("WoodClone", "Clones", 2, "How many wooden clones grow (1-4).");
-            WoodCloneDuration    = c.Bind("WoodClone", "DurationSeconds", 30f, "How long the clones fight before they wither.");
-            WoodCloneDamage      = c.Bind("WoodClone", "Damage", 25, "Damage each clone blow does to a monster (also stuns).");
-            WoodClonePropDamage  = c.Bind("WoodClone", "PropDamage", 60, "Damage each clone blow does to breakable objects. With no monsters around, the clones smash furniture nearby (never valuables).");
+            WoodBarragePropDamage = c.Bind("WoodBarrage", "PropDamage", 70, "Damage to each breakable object.");
+            WoodCloneCharges = c.Bind("WoodClone", "Charges", 1, "Max charges.");
+            WoodCloneRecharge = c.Bind("WoodClone", "RechargeSeconds", 90f, "Seconds for the charge to come back.");
+            // The 1-4 range is stated only in the description. This Bind passes no
+            // acceptable-value range, so the config file accepts any int.
+            WoodCloneCount = c.Bind("WoodClone", "Clones", 2, "How many wooden clones grow (1-4).");
+            WoodCloneDuration = c.Bind("WoodClone", "DurationSeconds", 30f, "How long the clones fight before they wither.");
+            WoodCloneDamage = c.Bind("WoodClone", "Damage", 25, "Damage each clone blow does to a monster (also stuns).");
+            WoodClonePropDamage = c.Bind("WoodClone", "PropDamage", 60, "Damage each clone blow does to breakable objects. With no monsters around, the clones smash furniture nearby (never valuables).");
             WoodCloneHitsToBreak = c.Bind("WoodClone", "HitsToBreak", 4, "A clone splinters after taking this many hits.");
-
-            SuppressionCharges  = c.Bind("TailedBeastSuppression", "Charges", 1, "Max charges.");
+            SuppressionCharges = c.Bind("TailedBeastSuppression", "Charges", 1, "Max charges.");
             SuppressionRecharge = c.Bind("TailedBeastSuppression", "RechargeSeconds", 180f, "Seconds for the charge to come back. Missing gives the charge back.");
-            // Range sets only how far away a target can be; the hold lasts until the trial ends,
-            // and there is no duration setting for it.
-            SuppressionRange    = c.Bind("TailedBeastSuppression", "Range", 30f, "How far away the monster can be (meters). It stays locked in wood until the trial ends (it can still be killed).");
+            // Suppression has no duration setting: per the description, the hold lasts until the
+            // trial ends.
+            SuppressionRange = c.Bind("TailedBeastSuppression", "Range", 30f, "How far away the monster can be (meters). It stays locked in wood until the trial ends (it can still be killed).");
         }
 
         /// <summary>

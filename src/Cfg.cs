@@ -360,6 +360,13 @@ namespace JujutsuWand
                 "How far away the monster can be (meters). Missing gives the charge back.");
             ReaperSecret = c.Bind("ReaperDeathSeal", "Secret", true,
                 "Hide Reaper Death Seal from the wand's spell list (it still works by voice).");
+
+            // The touch Chidori (NarutoChidoriSpell): the hand crackles for DurationSeconds and
+            // discharges into the first monster or breakable object within TouchRadius.
+            ChidoriDuration = c.Bind("Chidori", "DurationSeconds", 8f, "How long your hand crackles with lightning, waiting to touch something (1-60). Touching nothing lets it fade.");
+            ChidoriTouchRadius = c.Bind("Chidori", "TouchRadius", 1.5f, "How close a monster or breakable object has to be to you to get struck (meters).");
+            ChidoriEnemyDamage = c.Bind("Chidori", "EnemyDamage", 60, "Damage to the monster you touch. Also knocks it back.");
+            ChidoriPropDamage = c.Bind("Chidori", "PropDamage", 100, "Damage to the breakable object you touch (never valuables).");
         }
 
         /// <summary>

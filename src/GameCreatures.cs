@@ -123,6 +123,8 @@ namespace JujutsuWand
 
         private static readonly Dictionary<string, Kind> kinds = new Dictionary<string, Kind>();
 
+        public static List<string> AllKeys() => new List<string>(kinds.Keys);
+
         // The game's monsters: every prefab with an NpcBehaviour, keyed by its state
         // machine, with the clips of its animator's controller listed in the log.
         public static void Discover(Catalog catalog)

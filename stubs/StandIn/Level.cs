@@ -1,0 +1,390 @@
+// Part of the stand-ins (see README.md): the game's small level, made in code: two players, a few
+// monsters in front of them, breakable props, a valuable, the shop, the beginner wand tree, a
+// dungeon loot spot, and the network manager with the game's spawnable wands and potions.
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+using YAPYAP;
+using YAPYAP.DungeonGeneration;
+
+namespace StandIn
+{
+    public class Level
+    {
+        public Pawn Player;
+        public Pawn Teammate;
+        public List<NpcBehaviour> Monsters = new List<NpcBehaviour>();
+        public List<NetworkPhysicsPropDestroy> Props = new List<NetworkPhysicsPropDestroy>();
+        public ValuableObject Valuable;
+        public Shop Shop;
+        public InteractableSpawnItem Tree;
+        public RandomEntitySpawner LootSpot;
+        public YapNetworkManager Manager;
+        public GameManager Game;
+        public VoiceManager Voice;
+        public SaveManager Save;
+        public UIInventory Hud;
+        public GrimoireController Grimoire;
+
+        private ulong nextSceneId = 1;
+        private GameObject prefabHolder;
+
+        /// <summary>The game's wands: prefab name, item name, price, and each spell (class, key, name, charges, recharge seconds).</summary>
+        private static readonly (string prefab, string item, int price, (System.Type type, string key, string name, int charges, float recharge)[] spells)[] Wands =
+        {
+            ("PropWandOfBasics", "Wand of Basics", 60, new[] {
+                (typeof(PushSpell), "SPELL_BAS_VENTO", "Vento", 4, 3f),
+                (typeof(TornadoSpell), "SPELL_BAS_TEMPEST", "Tempest", 2, 8f),
+                (typeof(UpdraftSpell), "SPELL_BAS_UPDOG", "Up Dog", 2, 6f),
+                (typeof(EffectSpell), "SPELL_BAS_TORCH", "Torch", 3, 5f) }),
+            ("PropWandOfTelekinesis", "Wand of Telekinesis", 120, new[] {
+                (typeof(EffectSpell), "SPELL_TEL_TELE_BLAST", "Tele Blast", 3, 4f),
+                (typeof(LockSpell), "SPELL_TEL_TELE_LOCK", "Tele Lock", 2, 8f),
+                (typeof(EffectSpell), "SPELL_TEL_TELE_FLOAT", "Tele Float", 2, 6f),
+                (typeof(EffectSpell), "SPELL_TEL_FLOAT_DOG", "Float Dog", 2, 6f) }),
+            ("PropWandOfElements", "Wand of Elements", 150, new[] {
+                (typeof(EffectSpell), "SPELL_FIR_BALLS", "Fire Balls", 3, 4f),
+                (typeof(LockSpell), "SPELL_ICE_LOCK_FROST", "Frost Lock", 2, 8f),
+                (typeof(EffectSpell), "SPELL_BLS_BUB_ANA", "Bubble", 2, 6f) }),
+            ("PropWandOfFire", "Wand of Fire", 140, new[] {
+                (typeof(MineSpell), "SPELL_FIR_MINE", "Fire Mine", 2, 6f),
+                (typeof(EffectSpell), "SPELL_FIR_LEGS", "Fire Legs", 2, 6f),
+                (typeof(EffectSpell), "SPELL_FIR_TONGUE", "Fire Tongue", 3, 5f) }),
+            ("PropWandOfIllusions", "Wand of Illusions", 130, new[] {
+                (typeof(ScoutSpell), "SPELL_ILU_SCOUT", "Scout", 2, 8f),
+                (typeof(EffectSpell), "SPELL_ILU_ECHO_ME", "Echo Me", 2, 6f),
+                (typeof(MimicAllySpell), "SPELL_ILU_POOF", "Poof", 2, 6f),
+                (typeof(EffectSpell), "SPELL_ILU_SHRINK", "Shrink", 2, 6f),
+                (typeof(AIDecoySpell), "SPELL_ILL_DECOY", "Decoy", 1, 10f) }),
+            ("PropWandOfMinorArcanes", "Wand of Minor Arcanes", 110, new[] {
+                (typeof(SwapSpell), "SPELL_ARC_SWAP", "Swap", 2, 8f),
+                (typeof(EffectSpell), "SPELL_ARC_BLINK", "Blink", 3, 5f),
+                (typeof(EffectSpell), "SPELL_ARC_LUX_ANA", "Lux", 3, 5f),
+                (typeof(EffectSpell), "SPELL_ARC_GRAB_ANA", "Grab", 2, 6f) }),
+            ("PropWandOfAstral", "Wand of Astral", 160, new[] {
+                (typeof(GuidanceSpell), "SPELL_AST_GUIDE", "Guidance", 2, 10f),
+                (typeof(EffectSpell), "SPELL_ARC_ASTRAL_EYES", "Astral Eyes", 2, 8f),
+                (typeof(EffectSpell), "SPELL_ARC_TELE_PORT_ANA", "Teleport", 1, 12f) }),
+            ("PropWandOfDestruction", "Wand of Destruction", 200, new[] {
+                (typeof(EffectSpell), "SPELL_DES_RUIN", "Ruin", 2, 8f),
+                (typeof(MineSpell), "SPELL_DES_MINE", "Blast Mine", 2, 8f) }),
+            ("PropWandOfBlessed", "Wand of the Blessed", 180, new[] {
+                (typeof(EffectSpell), "SPELL_BLS_AEGIS", "Aegis", 2, 8f),
+                (typeof(HealFlySpell), "SPELL_BLS_MERCI", "Merci", 2, 8f),
+                (typeof(ReviveSpell), "SPELL_BLS_REVIVE", "Revive", 1, 20f) }),
+            ("PropWandOfGrotesque", "Wand of the Grotesque", 90, new[] {
+                (typeof(EffectSpell), "SPELL_GRS_PISS_YUK", "Piss Yuk", 3, 4f),
+                (typeof(EffectSpell), "SPELL_GRS_PISS_YUK_2", "Piss Yuk Two", 3, 4f),
+                (typeof(EffectSpell), "SPELL_GRS_FISH_YUK", "Fish Yuk", 2, 6f),
+                (typeof(ScoutSpell), "SPELL_WIP_MIND_CONTROL", "Mind Control", 1, 12f),
+                (typeof(ScoutSpell), "SPELL_WIP_DETECT", "Detect", 2, 8f) }),
+        };
+
+        public static Level Build()
+        {
+            var level = new Level();
+            level.Make();
+            return level;
+        }
+
+        private NetworkIdentity SceneIdentity(GameObject go)
+        {
+            NetworkIdentity id = go.GetComponent<NetworkIdentity>() ?? go.AddComponent<NetworkIdentity>();
+            id.sceneId = nextSceneId++;
+            return id;
+        }
+
+        private static uint AssetIdOf(string name)
+        {
+            unchecked
+            {
+                uint h = 2166136261u;
+                foreach (char c in "yapyap/" + name) { h ^= c; h *= 16777619u; }
+                return h == 0 ? 1u : h;
+            }
+        }
+
+        private void Make()
+        {
+            prefabHolder = new GameObject("GamePrefabs");
+            prefabHolder.SetActive(false);
+
+            // The save, the voice system, the network manager and its prefabs.
+            Save = new GameObject("SaveManager").AddComponent<SaveManager>();
+            Voice = new GameObject("VoiceManager").AddComponent<VoiceManager>();
+            Manager = new GameObject("NetworkManager").AddComponent<YapNetworkManager>();
+            Manager.autoCreatePlayer = false;
+            var wandPrefabs = new List<NetworkPuppetWandProp>();
+            foreach (var w in Wands)
+            {
+                NetworkPuppetWandProp wand = MakeWand(w.prefab, w.item, w.price, w.spells);
+                wandPrefabs.Add(wand);
+                Manager.spawnPrefabs.Add(wand.gameObject);
+            }
+            var potions = new List<NetworkPuppetPropPotion>
+            {
+                MakePotion<PotionEffectDoubleJump>("PropPotionDoubleJump", "Potion of Double Jump", 40, new Color(0.3f, 0.6f, 1f, 1f)),
+                MakePotion<PotionEffectMaxHp>("PropPotionMaxHp", "Potion of Vigour", 50, new Color(1f, 0.3f, 0.3f, 1f)),
+                MakePotion<PotionEffectHeal>("PropPotionHeal", "Potion of Healing", 30, new Color(0.3f, 1f, 0.4f, 1f)),
+            };
+            foreach (var p in potions) Manager.spawnPrefabs.Add(p.gameObject);
+
+            // The floor everything stands on.
+            var ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, -0.5f, 10f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+
+            // The match.
+            var gm = new GameObject("GameManager");
+            SceneIdentity(gm);
+            Game = gm.AddComponent<GameManager>();
+
+            var dg = new GameObject("DungeonGameplay");
+            DungeonGameplay gameplay = dg.AddComponent<DungeonGameplay>();
+            gameplay.generator = dg.AddComponent<DungeonGenerator>();
+            gameplay.generator.AddRoom("StartRoom", new Vector3(0f, 2f, 5f), new Vector3(20f, 6f, 20f));
+            gameplay.generator.AddRoom("Corridor", new Vector3(0f, 2f, 20f), new Vector3(6f, 6f, 10f));
+            gameplay.generator.AddRoom("ExtractionRoom", new Vector3(0f, 2f, 32f), new Vector3(12f, 6f, 14f));
+            var exit = new GameObject("ExtractionCircle");
+            exit.transform.position = new Vector3(0f, 0f, 34f);
+            exit.AddComponent<TeleportExtractionCircle>();
+            GuidanceSpell.ExitPoint = exit.transform.position;
+
+            // The players.
+            Player = MakePawn("Player", 1, new Vector3(0f, 0f, 0f));
+            Teammate = MakePawn("Teammate", 2, new Vector3(2f, 0f, 0f));
+            Pawn.LocalInstance = Player;
+
+            // Monsters in front of the player, breakable props and a valuable.
+            for (int i = 0; i < 3; i++)
+            {
+                var m = new GameObject("Monster " + (i + 1));
+                m.transform.position = new Vector3(-2f + 2f * i, 0f, 6f + i);
+                SceneIdentity(m);
+                Monsters.Add(m.AddComponent<NpcBehaviour>());
+            }
+            for (int i = 0; i < 2; i++)
+            {
+                var p = new GameObject("Crate " + (i + 1));
+                p.transform.position = new Vector3(-3f + 6f * i, 0f, 4f);
+                SceneIdentity(p);
+                Props.Add(p.AddComponent<NetworkPhysicsPropDestroy>());
+            }
+            var v = new GameObject("Golden Goblet");
+            v.transform.position = new Vector3(3f, 0f, 8f);
+            SceneIdentity(v);
+            Valuable = v.AddComponent<ValuableObject>();
+
+            // The shop: a shelf of utilities (potions) and a shelf of wands.
+            var shopGo = new GameObject("Shop");
+            shopGo.SetActive(false); // wakes once its shelves are set, as a loaded scene does
+            shopGo.transform.position = new Vector3(-8f, 0f, 0f);
+            SceneIdentity(shopGo);
+            ShopListing[] utilities = MakeShelf(shopGo.transform, "Utility", 2, new Vector3(-8f, 1f, -2f));
+            ShopListing[] wandShelf = MakeShelf(shopGo.transform, "Wand", 3, new Vector3(-8f, 1f, 2f));
+            var bell = new GameObject("RestockBell");
+            bell.transform.SetParent(shopGo.transform, false);
+            bell.transform.position = new Vector3(-6f, 1f, 0f);
+            Shop = shopGo.AddComponent<Shop>();
+            Shop.restockInteractable = bell.AddComponent<Interactable>();
+            Shop.restockInteractable.interactStr = "Restock";
+            Shop.utilitiesSection.listings = utilities;
+            Shop.wandSection.listings = wandShelf;
+            var potionPool = new List<Shop.Section.Pool>();
+            foreach (var p in potions) potionPool.Add(new Shop.Section.Pool { prop = p, weight = 1f });
+            Shop.utilitiesSection.propPool = potionPool.ToArray();
+            var wandPool = new List<Shop.Section.Pool>();
+            foreach (var w in wandPrefabs) wandPool.Add(new Shop.Section.Pool { prop = w, weight = w.purchasePrice >= 150 ? 0.5f : 1f });
+            Shop.wandSection.propPool = wandPool.ToArray();
+            Shop.allListings = new ShopListing[0];
+            var all = new List<ShopListing>(utilities);
+            all.AddRange(wandShelf);
+            Shop.allListings = all.ToArray();
+            shopGo.SetActive(true);
+
+            // The beginner wand tree: one branch that grows the Wand of Basics.
+            var tree = new GameObject("BeginnerTree");
+            tree.transform.position = new Vector3(6f, 0f, 2f);
+            var branch = new GameObject("TreeBranch 1");
+            branch.SetActive(false);
+            branch.transform.SetParent(tree.transform, false);
+            SceneIdentity(branch);
+            var holder = new GameObject("BranchWand");
+            holder.transform.SetParent(branch.transform, false);
+            Tree = branch.AddComponent<InteractableSpawnItem>();
+            Tree.networkPrefab = wandPrefabs[0].GetComponent<NetworkIdentity>();
+            Tree.activeHolderObj = holder;
+            Tree.interactStr = "Break off the wand";
+            Tree.Outline = branch.AddComponent<Outline>();
+            branch.SetActive(true);
+
+            // A dungeon loot spot with a wand and potions on its list.
+            var loot = new GameObject("LootSpot");
+            loot.transform.position = new Vector3(0f, 0f, 20f);
+            SceneIdentity(loot);
+            LootSpot = loot.AddComponent<RandomEntitySpawner>();
+            var table = ScriptableObject.CreateInstance<SpawnTable>();
+            table.name = "DungeonLoot";
+            table.Entities = new[]
+            {
+                new RandomEntitySpawner.SpawnEntity { prefab = wandPrefabs[1].gameObject, chance = 0.5f },
+                new RandomEntitySpawner.SpawnEntity { prefab = potions[2].gameObject, chance = 0.5f, posOffset = new Vector3(0f, 0.5f, 0f) },
+            };
+            LootSpot.spawnTable = table;
+
+            // The grimoire: one page per game wand.
+            var book = new GameObject("Grimoire");
+            Grimoire = book.AddComponent<GrimoireController>();
+            foreach (var w in wandPrefabs)
+            {
+                var page = ScriptableObject.CreateInstance<BookPageData>();
+                page.name = "Page_" + w.name;
+                page.Title = w.itemData.localisationKey;
+                page.AssociatedWand = w;
+                page.StartLocked = true;
+                page.LeftPagePrefab = MakePage(w, "Left");
+                page.RightPagePrefab = MakePage(w, "Right");
+                Grimoire._pageData.Add(page);
+            }
+
+            // The inventory bar on screen.
+            var canvas = new GameObject("HUD", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            var bar = new GameObject("InventoryBar", typeof(RectTransform));
+            bar.transform.SetParent(canvas.transform, false);
+            Hud = bar.AddComponent<UIInventory>();
+            var slots = new List<UIInventorySlot>();
+            for (int i = 0; i < 3; i++)
+            {
+                var s = new GameObject("UIInventorySlot (" + i + ")", typeof(RectTransform));
+                s.transform.SetParent(bar.transform, false);
+                ((RectTransform)s.transform).anchoredPosition = new Vector2(-100f + 100f * i, 0f);
+                slots.Add(s.AddComponent<UIInventorySlot>());
+            }
+            Hud.inventorySlots = slots.ToArray();
+        }
+
+        private Pawn MakePawn(string name, int id, Vector3 at)
+        {
+            var go = new GameObject(name);
+            go.transform.position = at;
+            SceneIdentity(go);
+            go.AddComponent<PawnInventory>();
+            go.AddComponent<PlayerInputProvider>();
+            go.AddComponent<PawnPropInteractions>();
+            Pawn pawn = go.AddComponent<Pawn>();
+            pawn.PlayerName = name;
+            pawn.PlayerId = "PLAYER" + id;
+            if (pawn.Inventory == null) pawn.Inventory = go.GetComponent<PawnInventory>();
+            if (pawn.InputProvider == null) pawn.InputProvider = go.GetComponent<PlayerInputProvider>();
+            return pawn;
+        }
+
+        private ShopListing[] MakeShelf(Transform shop, string label, int count, Vector3 start)
+        {
+            var listings = new ShopListing[count];
+            for (int i = 0; i < count; i++)
+            {
+                var go = new GameObject(label + "Listing " + (i + 1));
+                go.transform.SetParent(shop, false);
+                go.transform.position = start + new Vector3(0f, 0f, 1f) * i;
+                var soldOut = new GameObject("SoldOut");
+                soldOut.transform.SetParent(go.transform, false);
+                soldOut.SetActive(false);
+                ShopListing l = go.AddComponent<ShopListing>();
+                l.point = go.transform;
+                l.soldOutObj = soldOut;
+                listings[i] = l;
+            }
+            return listings;
+        }
+
+        private NetworkPuppetWandProp MakeWand(string prefabName, string item, int price,
+            (System.Type type, string key, string name, int charges, float recharge)[] spells)
+        {
+            var go = new GameObject(prefabName);
+            go.transform.SetParent(prefabHolder.transform, false);
+            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
+            id._assetId = AssetIdOf(prefabName);
+            var tip = new GameObject("WandTip");
+            tip.transform.SetParent(go.transform, false);
+            tip.transform.localPosition = new Vector3(0f, 0f, 0.4f);
+            NetworkPuppetWandProp wand = go.AddComponent<NetworkPuppetWandProp>();
+            wand.purchasePrice = price;
+            wand.itemData = new ItemData { localisationKey = "ITEM_" + prefabName.ToUpperInvariant() };
+            Translator.Strings[wand.itemData.localisationKey] = item;
+            wand.WandTip = tip.transform;
+            VoiceSpell voice = go.AddComponent<VoiceSpell>();
+            wand.Spell = voice;
+            var list = new List<Spell>();
+            foreach (var s in spells)
+            {
+                var spell = (Spell)go.AddComponent(s.type);
+                SpellData data = ScriptableObject.CreateInstance<SpellData>();
+                data.name = s.key;
+                data.spellName = s.name;
+                data.voiceCommandKey = s.key;
+                data.charges = s.charges;
+                data.chargeRegenInterval = s.recharge;
+                spell.spellData = data;
+                spell.SetCurrentCharges(s.charges);
+                list.Add(spell);
+            }
+            voice.spells = list.ToArray();
+            return wand;
+        }
+
+        private NetworkPuppetPropPotion MakePotion<T>(string prefabName, string item, int price, Color color) where T : PotionEffect
+        {
+            var go = new GameObject(prefabName);
+            go.transform.SetParent(prefabHolder.transform, false);
+            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
+            id._assetId = AssetIdOf(prefabName);
+            NetworkPuppetPropPotion potion = go.AddComponent<NetworkPuppetPropPotion>();
+            potion.purchasePrice = price;
+            potion.mainColor = color;
+            potion.itemData = new ItemData { localisationKey = "ITEM_" + prefabName.ToUpperInvariant() };
+            Translator.Strings[potion.itemData.localisationKey] = item;
+            potion.potionEffect = go.AddComponent<T>();
+            return potion;
+        }
+
+        /// <summary>A page of the grimoire: the wand's name, then each spell's name and words.</summary>
+        private GameObject MakePage(NetworkPuppetWandProp wand, string side)
+        {
+            var page = new GameObject(wand.name + "_" + side + "Page");
+            page.transform.SetParent(prefabHolder.transform, false);
+            if (side == "Left")
+            {
+                AddText(page, "Title", wand.itemData.localisationKey, false, false);
+                return page;
+            }
+            var voice = (VoiceSpell)wand.Spell;
+            foreach (Spell s in voice.spells)
+            {
+                AddText(page, s.spellData.voiceCommandKey + "_NAME", s.spellData.voiceCommandKey, false, false);
+                AddText(page, s.spellData.voiceCommandKey + "_SAY", s.spellData.voiceCommandKey, true, false);
+            }
+            return page;
+        }
+
+        private static void AddText(GameObject page, string name, string key, bool viaVoice, bool last)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(page.transform, false);
+            go.AddComponent<TMPro.TextMeshProUGUI>();
+            if (last)
+            {
+                var l = go.AddComponent<LocalisedTMP_LastCommand>();
+                l._key = key;
+                l._checkVoiceManager = viaVoice;
+            }
+            else
+            {
+                var l = go.AddComponent<LocalisedTMP>();
+                l._key = key;
+                l._checkVoiceManager = viaVoice;
+            }
+        }
+    }
+}

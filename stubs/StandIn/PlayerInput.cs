@@ -1,0 +1,84 @@
+// Part of the stand-ins (see README.md): what the local player does: speaks (the voice
+// recogniser hears it), buys, uses what is in hand, presses keys and interacts with things.
+using System;
+using System.Collections.Generic;
+using Mirror;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using YAPYAP;
+
+namespace StandIn
+{
+    public static class PlayerInput
+    {
+        private static Pawn Local => Pawn.LocalInstance;
+
+        /// <summary>The local player says these words; the recogniser passes them to the held wand.</summary>
+        public static bool Say(string words)
+        {
+            VoiceManager vm = VoiceManager.Instance;
+            if (vm == null) { Report.Say("voice", "no voice system is running"); return false; }
+            return vm.Hear(Local, words);
+        }
+
+        /// <summary>Buys a listing, named by its item (e.g. "Wand of Basics" or a prefab name) or its number.</summary>
+        public static bool Buy(string listing)
+        {
+            Shop shop = UnityEngine.Object.FindFirstObjectByType<Shop>();
+            if (shop == null || Local == null) { Report.Say("shop", "there is no shop"); return false; }
+            int index = -1;
+            if (int.TryParse(listing, out int n)) index = n;
+            else
+                for (int i = 0; i < shop.allListings.Length; i++)
+                {
+                    NetworkPuppetProp p = shop.ListedAt(i);
+                    if (p == null) continue;
+                    if (string.Equals(p.DisplayName, listing, StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(p.gameObject.name, listing, StringComparison.OrdinalIgnoreCase)
+                        || (p.itemData != null && string.Equals(p.itemData.localisationKey, listing, StringComparison.OrdinalIgnoreCase)))
+                    { index = i; break; }
+                }
+            if (index < 0)
+            {
+                Report.Say("shop", "nothing called '" + listing + "' is for sale (" + shop.Describe() + ")");
+                return false;
+            }
+            return shop.ServerPurchase(Local, index);
+        }
+
+        /// <summary>Uses what is in the local player's main hand.</summary>
+        public static void UseHeld()
+        {
+            NetworkPuppetProp held = Local != null && Local.Inventory != null ? Local.Inventory.HeldProp : null;
+            if (held == null) { Report.Say("inventory", (Local != null ? Local.PlayerName : "nobody") + " holds nothing to use"); return; }
+            held.OnPropUsed(true);
+        }
+
+        /// <summary>Presses a key ("1".."0" pick slots; the game reads 1 to 3, the rest go to the keyboard).</summary>
+        public static void PressKey(string key)
+        {
+            Keyboard.Press(key);
+            PlayerInputProvider input = Local != null ? Local.InputProvider : null;
+            if (input != null && key.Length == 1 && key[0] >= '1' && key[0] <= '3') input.PressSlotKey(key[0] - '1');
+        }
+
+        /// <summary>Interacts with the named object: a thing to use, or a prop to pick up.</summary>
+        public static bool Interact(string objectName)
+        {
+            if (Local == null) return false;
+            foreach (Interactable it in UnityEngine.Object.FindObjectsByType<Interactable>(FindObjectsSortMode.None))
+                if (it != null && string.Equals(it.name, objectName, StringComparison.OrdinalIgnoreCase))
+                {
+                    it.Interact(Local);
+                    return true;
+                }
+            foreach (NetworkPuppetProp prop in UnityEngine.Object.FindObjectsByType<NetworkPuppetProp>(FindObjectsSortMode.None))
+                if (prop != null && !prop.IsShopItem && prop.currentState.state != PropState.Held
+                    && (string.Equals(prop.name, objectName, StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(prop.DisplayName, objectName, StringComparison.OrdinalIgnoreCase)))
+                    return Local.Inventory != null && Local.Inventory.ServerTryPickup(prop);
+            Report.Say("interact", "nothing called '" + objectName + "' to interact with");
+            return false;
+        }
+    }
+}
