@@ -110,13 +110,18 @@ namespace Mirror
             foreach (NetworkIdentity identity in spawned.Values.ToList())
             {
                 if (identity == null) continue;
-                if (NetworkClient.active) { identity.OnStopClient(); NetworkClient.spawned.Remove(identity.netId); }
-                identity.OnStopServer();
+                try
+                {
+                    if (NetworkClient.active) identity.OnStopClient();
+                    identity.OnStopServer();
+                }
+                catch (Exception e) { Debug.LogException(e); }
                 bool sceneObject = identity.sceneId != 0;
                 identity.Reset();
                 if (!sceneObject) UnityEngine.Object.Destroy(identity.gameObject);
             }
             spawned.Clear();
+            NetworkClient.spawned.Clear();
             connections.Clear();
             handlers.Clear();
             localConnection = null;
