@@ -74,7 +74,7 @@ internal class BellatrixDaggerFx : MonoBehaviour
         if (a >= 1f)
         {
             Fx.PlaySound(impact, to);
-            Fx.BellatrixSparkle(to, Fx.BellaSilver, 0.4f);
+            Fx.Sparkle(to, Fx.BellaSilver, 0.4f);
             Destroy(gameObject);
         }
     }

@@ -7,7 +7,7 @@ using HarmonyLib;
 using Mirror;
 using UnityEngine;
 using YAPYAP;
-using DomainHelpers = JujutsuWand.W08.DomainHelpers;
+using DomainHelpers = JujutsuWand.DomainHelpers;
 
 namespace JujutsuWand
 {

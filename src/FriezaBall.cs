@@ -15,6 +15,9 @@ namespace JujutsuWand;
 
 public class FriezaBallSpell : W18Spell
 {
+    private const YAPYAP.SpellEffectType EfFriezaBall = (YAPYAP.SpellEffectType)Fx.FriezaBallCode;
+    private const YAPYAP.SpellEffectType EfFriezaBallBoom = (YAPYAP.SpellEffectType)Fx.FriezaBallBoomCode;
+
     public override void OnSpellActivate()
     {
         base.OnSpellActivate();

@@ -10,6 +10,8 @@ namespace JujutsuWand;
 
 public class FriezaPodSpell : W18Spell
 {
+    private const YAPYAP.SpellEffectType EfFriezaPod = (YAPYAP.SpellEffectType)Fx.FriezaPodCode;
+
     public override void OnSpellActivate()
     {
         base.OnSpellActivate();

@@ -100,7 +100,7 @@ namespace JujutsuWand
         /// The game's own spawn puff. Returns false if it is turned off, missing or the game refuses it;
         /// a failure is only warned about once.
         /// </summary>
-        public static bool GamePoof(Vector3 center, float radius)
+        public static bool GamePoof(Vector3 center, float radius = 0.5f)
         {
             // These cases return false quietly, with no warning, and callers fall back to their
             // own effect.
@@ -164,7 +164,7 @@ namespace JujutsuWand
         // ---------------------------------------------------------------- effect spawners
 
         public static void Slash(Vector3 center, Vector3 viewDir, Color core, Color edge,
-            float scale, int minCuts, int maxCuts)
+            float scale, int minCuts = 1, int maxCuts = 2)
         {
             // Every spawner returns early when no shader was found, so nothing is created that
             // would render without a material.
@@ -731,7 +731,7 @@ namespace JujutsuWand
             BellatrixLyingDaggerFx.End(id);
             if (LineMaterial == null)
                 return;
-            BellatrixSparkle(at + Vector3.up * 0.1f, BellaSilver, 0.6f);
+            Sparkle(at + Vector3.up * 0.1f, BellaSilver, 0.6f);
         }
 
         /// <summary>
@@ -761,8 +761,8 @@ namespace JujutsuWand
         {
             if (LineMaterial == null)
                 return;
-            BellatrixSparkle(original, BellaSigilGlow, 0.7f);
-            BellatrixSparkle(copy, BellaSigilGlow, 1f);
+            Sparkle(original, BellaSigilGlow, 0.7f);
+            Sparkle(copy, BellaSigilGlow, 1f);
             Beam(original, copy, BellaSigilGlow, 0.05f, 0.4f);
         }
     }

@@ -23,7 +23,7 @@ namespace JujutsuWand
             new GameObject("MOD_DagonStrike").AddComponent<DagonStrikeFx>().Init(at, targetId, kind, seed, impact);
         }
 
-        public static void DagonSplash(ParticleSystem ps, Vector3 at, float size, Vector3 bias)
+        public static void DagonSplash(ParticleSystem ps, Vector3 at, float size, Vector3 bias = default)
         {
             if (ps == null) return;
             // Clamping size first bounds the particle count below. Size 1 gives 26 drops, size 0.2
@@ -55,7 +55,7 @@ namespace JujutsuWand
                     UnityEngine.Random.Range(0.3f, 0.7f) * size, UnityEngine.Random.Range(0.5f, 1f), new Color(0.85f, 0.94f, 1f, 0.35f));
         }
 
-        public static ParticleSystem DagonDroplets(Transform parent, int max)
+        public static ParticleSystem DagonDroplets(Transform parent, int max = 300)
         {
             return NewParticles(parent, "water", max, 1.1f);
         }

@@ -272,7 +272,7 @@ namespace JujutsuWand
         /// <summary>
         /// Smoke puff: the game's own if it has one, else ours, with two extra puffs for a wide radius.
         /// </summary>
-        public static void KibaPoof(Vector3 at, float radius, EventReference sound)
+        public static void KibaPoof(Vector3 at, float radius = 0.5f, EventReference sound = default)
         {
             // When the game's own puff succeeds, only the sound is added, and the extra puffs
             // below are skipped.

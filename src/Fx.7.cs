@@ -420,7 +420,7 @@ namespace JujutsuWand
             new GameObject("MOD_Rasengan").AddComponent<RasenganFx>().Init(from, to, Mathf.Clamp(travel, .05f, 10f), radius, impact, lighten);
         }
 
-        public static void Poof(Vector3 at, EventReference sound)
+        public static void Poof(Vector3 at, EventReference sound = default)
         {
             // When the game's own poof plays, only the sound is added and the particle fallback
             // below is skipped. In that case the sound plays even without LineMaterial. On the

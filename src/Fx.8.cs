@@ -444,7 +444,7 @@ internal static partial class Fx
     }
 
     /// A world-space particle system that only emits by hand, with soft dots that fade out.
-    public static ParticleSystem NewParticles(Transform parent, string name, int max, float gravity)
+    public static ParticleSystem NewParticles(Transform parent, string name, int max, float gravity = 0f)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
@@ -582,7 +582,7 @@ internal static partial class Fx
 
     /// A game-lit solid material (URP Lit), so model parts take the game's light, shadows and
     /// time-of-day tints instead of floating as self-lit flat colours.
-    public static Material Solid(Color c, float glow, bool plain = false)
+    public static Material Solid(Color c, float glow = 0f, bool plain = false)
     {
         // One failure from the game's shader sets gameLookFailed, and every later call then takes
         // the plain path. With plain set, the game look is skipped always.

@@ -248,7 +248,7 @@ namespace JujutsuWand
             SaiInkSplash(at, 1f, sound);
         }
 
-        public static void SaiInkSplash(Vector3 at, float size, EventReference sound)
+        public static void SaiInkSplash(Vector3 at, float size, EventReference sound = default)
         {
             PlaySound(sound, at);
             // The shake radius is fixed at 8; its strength grows with size, 0.12 per unit.

@@ -296,8 +296,8 @@ namespace JujutsuWand
             at.y = floorY + 1.2f;
             // Each side keeps at least 1.2 m, even against a wall, so the sheet never collapses to
             // nothing.
-            float l = Mathf.Max(1.2f, Combat.FreeDistance(at, -side, halfWidth, 0.35f));
-            float r = Mathf.Max(1.2f, Combat.FreeDistance(at, side, halfWidth, 0.35f));
+            float l = Mathf.Max(1.2f, Combat.FreeDistance(at, -side, halfWidth, 0.35f, null));
+            float r = Mathf.Max(1.2f, Combat.FreeDistance(at, side, halfWidth, 0.35f, null));
             // The 1.2 m added back makes the headroom count from the floor instead of from the
             // raised probe point.
             float head = Combat.HeadroomAbove(at, null, 8f) + 1.2f;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using GTLib;
 using HarmonyLib;
 using Mirror;
 using UnityEngine;

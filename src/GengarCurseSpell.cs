@@ -1,6 +1,5 @@
 using System;
 using FMODUnity;
-using GTLib;
 using Mirror;
 using UnityEngine;
 using YAPYAP;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using GTLib;
 using Mirror;
 using UnityEngine;
 using YAPYAP;

@@ -1,6 +1,5 @@
 using System;
 using FMODUnity;
-using GTLib;
 using HarmonyLib;
 using Mirror;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using System;
 using FMODUnity;
+using Mirror;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using YAPYAP;

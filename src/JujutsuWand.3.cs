@@ -65,8 +65,8 @@ namespace JujutsuWand
                 List<YamatoBarrageRunner.Target> targets = new List<YamatoBarrageRunner.Target>();
 
                 // enemies first
-                NpcBehaviour[] npcs = Combat.FindEnemies(casterPos, radius);
-                for (int i = 0; i < npcs.Length; i++)
+                var npcs = Combat.FindEnemies(casterPos, radius);
+                for (int i = 0; i < npcs.Count; i++)
                 {
                     NpcBehaviour npc = npcs[i];
                     Vector3 feet = YamatoHelpers.Feet(npc);

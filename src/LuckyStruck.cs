@@ -164,7 +164,7 @@ public class LuckChainsSpell : W09Spell
         catch (System.Exception e) { Plugin.Log.LogError("Thunder Chains failed: " + e); }
     }
 
-    protected override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
+    public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
         if ((int)effectType != 18103)
         {
@@ -204,7 +204,7 @@ public class LuckBootsSpell : W09Spell
         catch (System.Exception e) { Plugin.Log.LogError("Thunder God's Boots failed: " + e); }
     }
 
-    protected override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
+    public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
         if ((int)effectType != 18104)
         {
@@ -252,7 +252,7 @@ public class LuckRoarSpell : W09Spell
         catch (System.Exception e) { Plugin.Log.LogError("Thunder God's Roar failed: " + e); }
     }
 
-    protected override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
+    public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
         // 18105 starts the storm visuals. 18106 is one bolt, where x > 0.5 means it struck a
         // monster.

@@ -1,6 +1,5 @@
 using BepInEx.Configuration;
 using FMODUnity;
-using MonsterLove.StateMachine;
 using Mirror;
 using UnityEngine;
 using YAPYAP;

@@ -4,6 +4,7 @@ using BepInEx.Logging;
 using HarmonyLib;
 using Mirror;
 using UnityEngine;
+using YAPYAP;
 
 namespace JujutsuWand
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using YAPYAP;
-using static JujutsuWand.Kit05;
 
 namespace JujutsuWand
 {

@@ -5,7 +5,6 @@ using HarmonyLib;
 using Mirror;
 using UnityEngine;
 using YAPYAP;
-using YappFreecam;
 
 namespace JujutsuWand
 {

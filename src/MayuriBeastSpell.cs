@@ -5,7 +5,6 @@ using FMODUnity;
 using Mirror;
 using UnityEngine;
 using YAPYAP;
-using YappFreecam;
 
 namespace JujutsuWand
 {

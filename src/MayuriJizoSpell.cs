@@ -7,7 +7,6 @@ using FMODUnity;
 using Mirror;
 using UnityEngine;
 using YAPYAP;
-using YappFreecam;
 
 namespace JujutsuWand
 {

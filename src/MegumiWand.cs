@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using FMODUnity;
 using HarmonyLib;
-using JujutsuWand.Spells;
 using Mirror;
 using UnityEngine;
 using YAPYAP;
 using YAPYAP.AI;
 using YAPYAP.Spells;
-using static JujutsuWand.SpellLab;
 namespace JujutsuWand
 {internal sealed class MegumiWandDef : CustomWand {
     public const string KeyDogs = "MEGUMI_DIVINE_DOGS";

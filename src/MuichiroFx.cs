@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Mirror;
+using YAPYAP;
 using FMODUnity;
 using Vector3 = UnityEngine.Vector3;
 using Color = UnityEngine.Color;

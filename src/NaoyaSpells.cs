@@ -2,7 +2,6 @@ using Mirror;
 using System;
 using UnityEngine;
 using UnityEngine.AI;
-using Traps;
 using YAPYAP;
 
 namespace JujutsuWand {

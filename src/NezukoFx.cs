@@ -1,6 +1,5 @@
 using UnityEngine;
 using YAPYAP;
-using W12Youji;
 
 namespace JujutsuWand
 {

@@ -20,7 +20,7 @@ namespace JujutsuWand
                 // Reading materials returns per-renderer copies, so the recolour touches only this
                 // creature; the edited array must be written back below or the changes are lost.
                 var mats = r.materials;
-                foreach (var m in mats) { if (m == null) continue; Fx.SetColor(m, Fx.RikaBody); if (m.HasProperty("_EmissionColor")) { m.EnableKeyword("_EMISSION"); m.SetColor("_EmissionColor", Fx.CursedEdge * 1.5f); } }
+                foreach (var m in mats) { if (m == null) continue; Fx.SetColor(m, Fx.RikaSkin); if (m.HasProperty("_EmissionColor")) { m.EnableKeyword("_EMISSION"); m.SetColor("_EmissionColor", Fx.CursedEdge * 1.5f); } }
                 r.materials = mats;
             }
             applied = true;

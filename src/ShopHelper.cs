@@ -34,8 +34,8 @@ namespace JujutsuWand
                 var added = new List<string>();
                 foreach (CustomWand wand in Registry.Wands)
                 {
-                    // Destroyed, or already in the stock.
-                    if (wand.Template == null) continue;
+                    // Destroyed, its series switched off in the settings, or already in the stock.
+                    if (wand.Template == null || !Cfg.SeriesOn(wand.Series)) continue;
                     NetworkPuppetProp prop = wand.Template.GetComponent<NetworkPuppetProp>();
                     // Matching on the prop keeps a second run from adding the same wand twice.
                     if (prop == null || pool.Exists(e => e != null && e.prop == prop)) continue;
@@ -106,7 +106,7 @@ namespace JujutsuWand
                 int cursor = 0;
                 foreach (CustomWand wand in Registry.Wands)
                 {
-                    if (wand.Template == null) continue; // destroyed
+                    if (wand.Template == null || !Cfg.SeriesOn(wand.Series)) continue; // destroyed, or its series is off
                     if (IsListed(ids, wand.AssetId)) continue;
                     // A free listing: the wand slots first, then the
                     // utilities shelf. Slots holding one of the mod's wands

@@ -35,7 +35,7 @@ namespace JujutsuWand
 
         /// <summary>Clone a game SpellData with rules of your choice instead of editing the original asset.</summary>
         public static SpellData Clone(SpellData src, string name, string key,
-            int charges, float recharge, float cooldown)
+            int charges, float recharge, float cooldown = 1f)
         {
             // Instantiate copies the asset, so the game's own SpellData is never edited.
             SpellData d = UnityEngine.Object.Instantiate(src);

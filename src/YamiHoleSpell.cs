@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using FMODUnity;
 using Mirror;
+using YAPYAP;
 
 // ====================================================================
 //  YamiHoleSpell.cs - Black Hole: a pulling singularity (server).

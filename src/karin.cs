@@ -5,7 +5,6 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
 using YAPYAP;
-using static JujutsuWand.Core;
 using static JujutsuWand.Fx;
 using static JujutsuWand.W05Draw;
 

@@ -114,6 +114,51 @@ namespace JujutsuWand
         }
     }
 
+    // Santen Kesshun: a three-point shield on the aimed teammate (or the caster) that blocks the next few hits.
+    public class OrihimeSantenSpell : Spell
+    {
+        public override bool IsInstantCast { get { return true; } }
+
+        protected override void Awake()
+        {
+            if (spellData == null) spellData = SpellDataStore.Get(this);
+            base.Awake();
+        }
+
+        public override void OnSpellActivate()
+        {
+            base.OnSpellActivate();
+            if (!NetworkServer.active) return;
+            if (casterPawn == null) return;
+            try
+            {
+                float range = Mathf.Clamp(Cfg.OrihimeSantenRange.Value, 1f, 200f);
+                float seconds = Mathf.Clamp(Cfg.OrihimeSantenSeconds.Value, 0.5f, 120f);
+                int hits = Mathf.Max(1, Cfg.OrihimeSantenHits.Value);
+                // With nobody under the crosshair, the shield goes on the caster.
+                Pawn target = W06Kit.AimedTeammate(casterPawn, NetworkcasterIdentity, range, 0.6f) ?? casterPawn;
+                int serial = OrihimeSantenRunner.Begin(this, target, seconds, hits);
+                // The rotation carries data: x the target's netId, y the duration, z the caster's netId, w the serial.
+                RpcPlayEffect((SpellEffectType)Fx.OrihimeSantenCode, target.transform.position,
+                    new Quaternion(target.netId, seconds, casterPawn.netId, serial));
+                Plugin.Log.LogInfo(string.Format("Santen Kesshun: {0} shielded from {1} hit(s) for {2:0}s.", target.PlayerName, hits, seconds));
+            }
+            catch (Exception e) { Plugin.Log.LogError("Santen Kesshun failed: " + e); }
+        }
+
+        protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
+        {
+            int code = (int)effectType;
+            if (code == Fx.OrihimeSantenCode)
+                Fx.OrihimeSanten((uint)Mathf.RoundToInt(rotation.x), rotation.y, (uint)Mathf.RoundToInt(rotation.z), Mathf.RoundToInt(rotation.w));
+            else if (code == Fx.OrihimeSantenHitCode)
+                Fx.OrihimeSantenHit((uint)Mathf.RoundToInt(rotation.x), position, spellData != null ? spellData.impactEvent : default(EventReference));
+            else if (code == Fx.OrihimeSantenEndCode)
+                Fx.OrihimeSantenEnd((uint)Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y));
+            else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
+        }
+    }
+
     // Soten Kisshun: a healing dome at the caster's position.
     public class OrihimeSotenSpell : Spell
     {

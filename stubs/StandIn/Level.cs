@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Mirror;
 using UnityEngine;
 using YAPYAP;
-using YAPYAP.DungeonGeneration;
+using DungeonGeneration;
 
 namespace StandIn
 {
@@ -154,6 +154,9 @@ namespace StandIn
             Player = MakePawn("Player", 1, new Vector3(0f, 0f, 0f));
             Teammate = MakePawn("Teammate", 2, new Vector3(2f, 0f, 0f));
             Pawn.LocalInstance = Player;
+            // The local player's view is the main camera.
+            Player.PawnCamera.camTransform.gameObject.AddComponent<Camera>();
+            Player.PawnCamera.camTransform.gameObject.tag = "MainCamera";
 
             // Monsters in front of the player, breakable props and a valuable.
             for (int i = 0; i < 3; i++)

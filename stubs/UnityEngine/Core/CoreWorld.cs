@@ -576,8 +576,8 @@ namespace UnityEngine
         internal static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            AddByName(go, "UnityEngine.MeshFilter");
-            AddByName(go, "UnityEngine.MeshRenderer");
+            go.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
+            go.AddComponent<MeshRenderer>();
             switch (type)
             {
                 case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
@@ -588,18 +588,6 @@ namespace UnityEngine
                 case PrimitiveType.Quad: go.AddComponent<MeshCollider>().m_FallbackBounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f)); break;
             }
             return go;
-        }
-
-        static readonly Dictionary<string, Type> s_ByName = new Dictionary<string, Type>();
-
-        static void AddByName(GameObject go, string fullName)
-        {
-            if (!s_ByName.TryGetValue(fullName, out var t))
-            {
-                t = typeof(CoreWorld).Assembly.GetType(fullName);
-                s_ByName[fullName] = t;
-            }
-            if (t != null && typeof(Component).IsAssignableFrom(t)) go.AddComponent(t);
         }
 
         // ---------------------------------------------------------------- frame loop

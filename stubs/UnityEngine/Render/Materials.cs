@@ -224,7 +224,6 @@ namespace UnityEngine
         public Material(Shader shader)
         {
             m_Shader = shader;
-            name = shader != null ? shader.name : "";
         }
 
         /// <summary>A copy of source: same shader, values, keywords and queue.</summary>

@@ -214,5 +214,126 @@ namespace UnityEngine
             m_Tangents = new Vector4[m_Vertices.Length];
             for (int i = 0; i < m_Tangents.Length; i++) m_Tangents[i] = new Vector4(1f, 0f, 0f, 1f);
         }
+
+        // ---------------------------------------------------------------- the built-in primitives
+
+        private static readonly Dictionary<PrimitiveType, Mesh> s_Primitives = new Dictionary<PrimitiveType, Mesh>();
+
+        /// <summary>The shared built-in mesh of a primitive, with the engine's sizes: a unit cube,
+        /// a sphere of radius 0.5, a capsule and a cylinder 2 high and 0.5 in radius along y, a
+        /// 10 x 10 plane in xz and a unit quad in xy facing -z. (For GameObject.CreatePrimitive.)</summary>
+        internal static Mesh Primitive(PrimitiveType type)
+        {
+            if (s_Primitives.TryGetValue(type, out Mesh cached) && cached != null) return cached;
+            var verts = new List<Vector3>();
+            var uvs = new List<Vector2>();
+            var tris = new List<int>();
+            switch (type)
+            {
+                case PrimitiveType.Cube:
+                    foreach (Vector3 n in new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
+                    {
+                        Vector3 u = Mathf.Abs(n.y) > 0.5f ? Vector3.right : Vector3.up;
+                        Vector3 v = Vector3.Cross(n, u);
+                        int b = verts.Count;
+                        verts.Add((n - u - v) * 0.5f); verts.Add((n + u - v) * 0.5f); verts.Add((n + u + v) * 0.5f); verts.Add((n - u + v) * 0.5f);
+                        uvs.Add(new Vector2(0f, 0f)); uvs.Add(new Vector2(1f, 0f)); uvs.Add(new Vector2(1f, 1f)); uvs.Add(new Vector2(0f, 1f));
+                        AddQuadFacing(tris, verts, b, n);
+                    }
+                    break;
+                case PrimitiveType.Sphere:
+                    Lathe(verts, uvs, tris, 24, 16, t => new Vector2(0.5f * Mathf.Sin(t * Mathf.PI), -0.5f * Mathf.Cos(t * Mathf.PI)));
+                    break;
+                case PrimitiveType.Capsule:
+                    Lathe(verts, uvs, tris, 24, 18, t =>
+                    {
+                        // Lower half-sphere (0..1/3), the straight side (1/3..2/3), upper half-sphere.
+                        if (t < 1f / 3f) { float a = t * 1.5f * Mathf.PI; return new Vector2(0.5f * Mathf.Sin(a), -0.5f - 0.5f * Mathf.Cos(a)); }
+                        if (t > 2f / 3f) { float a = (t - 2f / 3f) * 1.5f * Mathf.PI + Mathf.PI * 0.5f; return new Vector2(0.5f * Mathf.Sin(a), 0.5f - 0.5f * Mathf.Cos(a)); }
+                        return new Vector2(0.5f, -0.5f + (t - 1f / 3f) * 3f);
+                    });
+                    break;
+                case PrimitiveType.Cylinder:
+                    Lathe(verts, uvs, tris, 24, 1, t => new Vector2(0.5f, t * 2f - 1f));
+                    foreach (float y in new[] { -1f, 1f })
+                    {
+                        int centre = verts.Count;
+                        verts.Add(new Vector3(0f, y, 0f)); uvs.Add(new Vector2(0.5f, 0.5f));
+                        for (int i = 0; i < 24; i++)
+                        {
+                            float a = i * Mathf.PI * 2f / 24f;
+                            verts.Add(new Vector3(0.5f * Mathf.Cos(a), y, 0.5f * Mathf.Sin(a)));
+                            uvs.Add(new Vector2(0.5f + 0.5f * Mathf.Cos(a), 0.5f + 0.5f * Mathf.Sin(a)));
+                        }
+                        for (int i = 0; i < 24; i++)
+                        {
+                            int a = centre + 1 + i, b = centre + 1 + (i + 1) % 24;
+                            if (y > 0f) tris.AddRange(new[] { centre, b, a }); else tris.AddRange(new[] { centre, a, b });
+                        }
+                    }
+                    break;
+                case PrimitiveType.Plane:
+                    for (int z = 0; z <= 10; z++)
+                        for (int x = 0; x <= 10; x++)
+                        {
+                            verts.Add(new Vector3(5f - x, 0f, 5f - z));
+                            uvs.Add(new Vector2(x / 10f, z / 10f));
+                        }
+                    for (int z = 0; z < 10; z++)
+                        for (int x = 0; x < 10; x++)
+                        {
+                            int b = z * 11 + x;
+                            AddQuadFacing(tris, verts, b, b + 1, b + 12, b + 11, Vector3.up);
+                        }
+                    break;
+                default:
+                    verts.Add(new Vector3(-0.5f, -0.5f, 0f)); verts.Add(new Vector3(0.5f, -0.5f, 0f));
+                    verts.Add(new Vector3(0.5f, 0.5f, 0f)); verts.Add(new Vector3(-0.5f, 0.5f, 0f));
+                    uvs.Add(new Vector2(0f, 0f)); uvs.Add(new Vector2(1f, 0f)); uvs.Add(new Vector2(1f, 1f)); uvs.Add(new Vector2(0f, 1f));
+                    AddQuadFacing(tris, verts, 0, Vector3.back);
+                    break;
+            }
+            var mesh = new Mesh { name = type.ToString() };
+            mesh.vertices = verts.ToArray();
+            mesh.uv = uvs.ToArray();
+            mesh.SetTriangles(tris, 0);
+            mesh.RecalculateNormals();
+            s_Primitives[type] = mesh;
+            return mesh;
+        }
+
+        private static void AddQuadFacing(List<int> tris, List<Vector3> verts, int b, Vector3 normal)
+            => AddQuadFacing(tris, verts, b, b + 1, b + 2, b + 3, normal);
+
+        /// <summary>Two triangles over the quad a-b-c-d, wound so that they face along normal.</summary>
+        private static void AddQuadFacing(List<int> tris, List<Vector3> verts, int a, int b, int c, int d, Vector3 normal)
+        {
+            Vector3 face = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
+            if (Vector3.Dot(face, normal) >= 0f) tris.AddRange(new[] { a, b, c, a, c, d });
+            else tris.AddRange(new[] { a, c, b, a, d, c });
+        }
+
+        /// <summary>A surface of revolution about y: profile(t) gives (radius, height) for t in 0..1.</summary>
+        private static void Lathe(List<Vector3> verts, List<Vector2> uvs, List<int> tris, int around, int along, Func<float, Vector2> profile)
+        {
+            int start = verts.Count;
+            for (int j = 0; j <= along; j++)
+            {
+                Vector2 p = profile(j / (float)along);
+                for (int i = 0; i <= around; i++)
+                {
+                    float a = i * Mathf.PI * 2f / around;
+                    verts.Add(new Vector3(p.x * Mathf.Cos(a), p.y, p.x * Mathf.Sin(a)));
+                    uvs.Add(new Vector2(i / (float)around, j / (float)along));
+                }
+            }
+            for (int j = 0; j < along; j++)
+                for (int i = 0; i < around; i++)
+                {
+                    int a = start + j * (around + 1) + i, b = a + 1, c = a + around + 2, d = a + around + 1;
+                    Vector3 mid = (verts[a] + verts[c]) * 0.5f;
+                    AddQuadFacing(tris, verts, a, b, c, d, new Vector3(mid.x, 0f, mid.z).sqrMagnitude > 1e-8f ? new Vector3(mid.x, 0f, mid.z) : new Vector3(0f, mid.y, 0f));
+                }
+        }
     }
 }

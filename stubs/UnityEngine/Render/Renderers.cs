@@ -127,7 +127,6 @@ namespace UnityEngine
                 if (BoxIsWorld || t == null) return box.Value;
                 return WorldBox(box.Value, BoundsSpace() ?? t);
             }
-            set { }
         }
 
         public Bounds localBounds
@@ -223,24 +222,12 @@ namespace UnityEngine
         public void BakeMesh(Mesh mesh) => BakeMesh(mesh, false);
 
         /// <summary>Writes the current pose into mesh. With no skinning data here the pose is the
-        /// mesh as authored (scaled by the renderer's scale when useScale is false, as the engine
-        /// removes it).</summary>
+        /// mesh as authored, in the renderer's own space.</summary>
         public void BakeMesh(Mesh mesh, bool useScale)
         {
             if (mesh == null) throw new ArgumentNullException(nameof(mesh));
             mesh.Clear();
-            if (sharedMesh == null) return;
-            sharedMesh.CopyInto(mesh);
-            if (!useScale && transform != null)
-            {
-                Vector3 s = transform.lossyScale;
-                if (s != Vector3.one && s.x != 0f && s.y != 0f && s.z != 0f)
-                {
-                    Vector3[] v = mesh.vertices;
-                    for (int i = 0; i < v.Length; i++) v[i] = new Vector3(v[i].x / s.x, v[i].y / s.y, v[i].z / s.z);
-                    mesh.vertices = v;
-                }
-            }
+            if (sharedMesh != null) sharedMesh.CopyInto(mesh);
         }
     }
 
@@ -381,23 +368,6 @@ namespace UnityEngine
             return n;
         }
 
-        /// <summary>Drops points that lie within tolerance of the line through their neighbours.</summary>
-        public void Simplify(float tolerance)
-        {
-            if (m_Positions.Count < 3) return;
-            var kept = new List<Vector3> { m_Positions[0] };
-            for (int i = 1; i < m_Positions.Count - 1; i++)
-            {
-                Vector3 a = kept[kept.Count - 1], b = m_Positions[i + 1], p = m_Positions[i];
-                Vector3 ab = b - a;
-                float len2 = ab.sqrMagnitude;
-                float d = len2 > 0f ? (p - (a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len2))).magnitude : (p - a).magnitude;
-                if (d > tolerance) kept.Add(p);
-            }
-            kept.Add(m_Positions[m_Positions.Count - 1]);
-            m_Positions = kept;
-        }
-
         internal override bool BoxIsWorld => useWorldSpace;
 
         internal override Bounds? LocalBox()
@@ -408,32 +378,6 @@ namespace UnityEngine
             float w = Mathf.Max(startWidth, endWidth) * 0.5f;
             b.Expand(w * 2f);
             return b;
-        }
-
-        public void BakeMesh(Mesh mesh, bool useTransform = false) => BakeMesh(mesh, null, useTransform);
-
-        /// <summary>A flat strip along the points, width from the width curve, facing up (camera is ignored).</summary>
-        public void BakeMesh(Mesh mesh, Camera camera, bool useTransform = false)
-        {
-            if (mesh == null) return;
-            mesh.Clear();
-            int n = m_Positions.Count;
-            if (n < 2) return;
-            var verts = new Vector3[n * 2];
-            var tris = new List<int>();
-            for (int i = 0; i < n; i++)
-            {
-                Vector3 dir = (m_Positions[Math.Min(i + 1, n - 1)] - m_Positions[Math.Max(i - 1, 0)]).normalized;
-                Vector3 side = Vector3.Cross(dir, Vector3.up);
-                if (side.sqrMagnitude < 1e-6f) side = Vector3.Cross(dir, Vector3.forward);
-                side = side.normalized * (WidthAt(n > 1 ? i / (float)(n - 1) : 0f) * 0.5f);
-                verts[i * 2] = m_Positions[i] - side;
-                verts[i * 2 + 1] = m_Positions[i] + side;
-                if (i < n - 1) tris.AddRange(new[] { i * 2, i * 2 + 2, i * 2 + 1, i * 2 + 1, i * 2 + 2, i * 2 + 3 });
-            }
-            mesh.vertices = verts;
-            mesh.SetTriangles(tris, 0);
-            mesh.RecalculateNormals();
         }
     }
 

@@ -284,4 +284,25 @@ namespace UnityEngine
             for (int i = 0; i < target.m_Pixels.Length; i++) target.m_Pixels[i] *= tint;
         }
     }
+
+    /// <summary>A block of GPU data; here just its shape (nothing is uploaded).</summary>
+    public sealed class GraphicsBuffer : IDisposable
+    {
+        [Flags]
+        public enum Target { Vertex = 1, Index = 2, CopySource = 4, CopyDestination = 8, Structured = 16, Raw = 32, Append = 64, Counter = 128, IndirectArguments = 256, Constant = 512 }
+
+        public Target target { get; }
+        public int count { get; }
+        public int stride { get; }
+
+        public GraphicsBuffer(Target target, int count, int stride)
+        {
+            this.target = target;
+            this.count = count;
+            this.stride = stride;
+        }
+
+        public void Release() { }
+        public void Dispose() { }
+    }
 }

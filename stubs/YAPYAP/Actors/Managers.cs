@@ -84,6 +84,18 @@ namespace YAPYAP
     }
 
     /// <summary>The scene camera rig: what it follows and its post-process volume.</summary>
+    /// <summary>The camera shake: trauma 0..1, raised by hits.</summary>
+    public class ScreenShake
+    {
+        public float trauma;
+
+        public void AddShakeTrauma(float amount)
+        {
+            trauma = Mathf.Clamp01(trauma + amount);
+            StandIn.Report.Say("shake", "screen shake trauma " + trauma.ToString("0.##"));
+        }
+    }
+
     public class CameraManager : MonoBehaviour
     {
         private static CameraManager instance;
@@ -103,6 +115,9 @@ namespace YAPYAP
         public Transform FollowTarget { get; private set; }
 
         public void SetFollowTarget(Transform target) => FollowTarget = target;
+
+        /// <summary>The camera's shake: trauma rises with hits and is read as the shake's strength.</summary>
+        public ScreenShake screenShake = new ScreenShake();
 
         /// <summary>Turns the camera to look along a direction.</summary>
         public void ForceLookAtDirection(Vector3 direction)
@@ -124,6 +139,15 @@ namespace YAPYAP
     {
         private static InputManager instance;
         private readonly Dictionary<InputTarget, InputAction> actions = new Dictionary<InputTarget, InputAction>();
+        private InputActionMap map;
+
+        // The keys the game binds its actions to (targets without a key get an unbound action).
+        private static readonly Dictionary<InputTarget, string> Keys = new Dictionary<InputTarget, string>
+        {
+            { InputTarget.Slot1, "<Keyboard>/1" }, { InputTarget.Jump, "<Keyboard>/space" },
+            { InputTarget.PLAYER_JUMP, "<Keyboard>/space" }, { InputTarget.Interact, "<Keyboard>/e" },
+            { InputTarget.Sprint, "<Keyboard>/leftShift" }, { InputTarget.Crouch, "<Keyboard>/leftCtrl" },
+        };
 
         public static InputManager Instance
         {
@@ -137,7 +161,12 @@ namespace YAPYAP
         public InputAction GetActionByInputTarget(InputTarget target)
         {
             if (!actions.TryGetValue(target, out InputAction action))
-                actions[target] = action = new InputAction(target.ToString());
+            {
+                if (map == null) map = ScriptableObject.CreateInstance<InputActionAsset>().AddActionMap("Player");
+                Keys.TryGetValue(target, out string key);
+                actions[target] = action = map.AddAction(target.ToString(), InputActionType.Button, key);
+                action.Enable();
+            }
             return action;
         }
     }

@@ -73,6 +73,9 @@ namespace YAPYAP
         public void SetRecentInteractor(uint netId) => RecentInteractorNetId = netId;
 
         public void SetValue(int value) => Value = value;
+
+        /// <summary>Shows the item's value over it to the local player.</summary>
+        public void ShowValue() => StandIn.Report.Say("value", name + " shows its value " + Value);
     }
 
     /// <summary>A door that may be locked (with or without a key) or frozen shut.</summary>

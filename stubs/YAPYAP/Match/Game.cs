@@ -292,7 +292,7 @@ namespace YAPYAP
     }
 }
 
-namespace YAPYAP.DungeonGeneration
+namespace DungeonGeneration
 {
     /// <summary>A room of the dungeon: its name and space.</summary>
     public class RoomData : MonoBehaviour
