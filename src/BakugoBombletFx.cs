@@ -42,7 +42,7 @@ internal class BakugoBombletFx : W15Anim
             // The flag makes the blast and the sound happen only once.
             burst = true;
             orb.gameObject.SetActive(false);
-            Fx.BakugoBlast(to, radius, flinch: true);
+            Fx.BakugoBlast(to, radius, small: true);
             Fx.PlaySound(impact, to);
         }
     }

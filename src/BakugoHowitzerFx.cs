@@ -82,7 +82,7 @@ internal class BakugoHowitzerFx : W15Anim
             foreach (var lr in spirals) lr.enabled = false;
 
             W15.Boom(land + Vector3.up * 0.5f, 5f);
-            Fx.BakugoBlast(land + Vector3.up * 0.5f, radius * 0.6f, flinch: true);
+            Fx.BakugoBlast(land + Vector3.up * 0.5f, radius * 0.6f, small: true);
             W15Fx.Ring(land + Vector3.up * 0.15f, Vector3.up, Fx.BakugoOrange, radius, 0.6f, 0.4f);
             // Shake reaches three times the blast radius.
             Fx.Shake(land, radius * 3f, 0.6f);

@@ -169,7 +169,7 @@ internal static class Bones
             + fwd.Flat() * 0.13f * s - Vector3.up * 0.06f * s;
     }
 
-    public static Vector3 Hand(Pawn pawn, bool left)
+    public static Vector3 Hand(Pawn pawn, bool left = false)
     {
         if (pawn == null) return Vector3.zero;
         if (InFirstPerson(pawn))

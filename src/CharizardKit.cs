@@ -83,7 +83,7 @@ namespace JujutsuWand
         /// Negative damage counts as 0. A near-zero direction becomes straight up so Normalize has
         /// something to work with.
         /// </summary>
-        public static void Hit(NpcBehaviour npc, int damage, Vector3 dir, float force, NetworkIdentity caster, bool stun)
+        public static void Hit(NpcBehaviour npc, int damage, Vector3 dir, float force, NetworkIdentity caster, bool stun = false)
         {
             if (npc == null || npc.IsKilled)
             {
@@ -161,7 +161,7 @@ namespace JujutsuWand
         /// feet, within maxAngle and range. An equal angle replaces the earlier pick. Line of sight
         /// is checked last. Returns null when nobody qualifies.
         /// </summary>
-        public static Pawn TeammateInAim(Pawn caster, float maxAngle, float range, bool needSight)
+        public static Pawn TeammateInAim(Pawn caster, float maxAngle, float range, bool needSight = false)
         {
             Vector3 origin, dir;
             PokeAim.Get(caster, out origin, out dir);

@@ -60,7 +60,7 @@ namespace JujutsuWand
         /// <summary>
         /// Returns null if the light cannot be added.
         /// </summary>
-        public static Light AddLight(GameObject go, Color c, float range, float intensity)
+        public static Light AddLight(GameObject go, Color c, float range = 4f, float intensity = 2f)
         {
             try
             {
@@ -80,7 +80,7 @@ namespace JujutsuWand
         /// adds five bumps, so 0.1 swings the radius by ±10%. The last point stops short of a full
         /// turn.
         /// </summary>
-        public static void Circle(LineRenderer lr, Vector3 center, float radius, Vector3 a, Vector3 b, float wobble, float phase)
+        public static void Circle(LineRenderer lr, Vector3 center, float radius, Vector3 a, Vector3 b, float wobble = 0f, float phase = 0f)
         {
             int n = lr.positionCount;
             for (int i = 0; i < n; i++)

@@ -195,7 +195,7 @@ internal static class Combat
     /// stops the shot there. A sphere cast up to that point then rescues an aim that sat
     /// a hair off the body.</summary>
     public static TargetHit CastForTarget(NetworkIdentity caster, NetworkIdentity ignore,
-        Vector3 origin, Vector3 dir, float range, float assistRadius)
+        Vector3 origin, Vector3 dir, float range, float assistRadius = 0.6f)
     {
         var closest = new TargetHit { Point = origin + dir * range };
         Transform casterRoot = caster != null ? caster.transform : null;
@@ -310,7 +310,7 @@ internal static class Combat
     // sweep — a person's body under all their hurtboxes, or one prop's collider hierarchy.
     // Each victim gets at most one hit, and each rigidbody at most one kick.
     public static int SlashArea(NetworkIdentity caster, Vector3 center, Vector3 dir, float radius,
-        int npcDamage, int playerDamage, int propDamage, float force)
+        int npcDamage, int playerDamage, int propDamage, float force, bool allowValuables = true)
     {
         int struck = 0;
         var seen = new HashSet<uint>();              // players: one netId, one strike
@@ -361,7 +361,8 @@ internal static class Combat
             var prop = col.GetComponentInParent<NetworkPhysicsPropDestroy>();
             // A prop whose collider surfaces again is not damaged twice, but control still falls
             // through to the rigidbody kick below, which has its own dedup.
-            if (prop != null && seenP.Add(prop))
+            // Valuables are left whole when the caller does not allow them.
+            if (prop != null && (allowValuables || prop.GetComponent<ValuableObject>() == null) && seenP.Add(prop))
             {
                 DamageProp(prop, propDamage, dir * force, caster);
                 struck++;
@@ -381,7 +382,7 @@ internal static class Combat
     }
 
     /// <summary>Spell-hit on a player via the same network hit the game uses.</summary>
-    public static void HitPlayer(PawnHurtbox hurtbox, int damage, float force, Vector3 dir, NetworkIdentity caster, bool hitInvulnerability)
+    public static void HitPlayer(PawnHurtbox hurtbox, int damage, float force, Vector3 dir, NetworkIdentity caster, bool hitInvulnerability = false)
     {
         // Zero or negative damage does nothing at all, not even knockback.
         if (hurtbox == null || damage <= 0) return;
@@ -756,7 +757,7 @@ internal static class Combat
     }
 
     /// <summary>True when solid geometry sits between the two points.</summary>
-    public static bool BlockedByWall(Vector3 from, Vector3 to, Transform casterRoot, Transform victimRoot)
+    public static bool BlockedByWall(Vector3 from, Vector3 to, Transform casterRoot = null, Transform victimRoot = null)
     {
         Vector3 d = to - from;
         float len = d.magnitude;
@@ -775,9 +776,23 @@ internal static class Combat
         return false;
     }
 
+    /// <summary>True when a locked door stands on the straight line between the two points.</summary>
+    public static bool LockedDoorBetween(Vector3 from, Vector3 to)
+    {
+        Vector3 d = to - from;
+        float len = d.magnitude;
+        if (len < 0.05f) return false;
+        foreach (var h in Physics.RaycastAll(from, d / len, len, ~0, QueryTriggerInteraction.Collide))
+        {
+            var door = h.collider != null ? h.collider.GetComponentInParent<LockableDoor>() : null;
+            if (door != null && door.IsLocked) return true;
+        }
+        return false;
+    }
+
     /// <summary>Distance a body of 'radius' can travel from 'from' along 'dir' through free
     /// space, up to 'range'.</summary>
-    public static float FreeDistance(Vector3 from, Vector3 dir, float range, float radius, Transform casterRoot)
+    public static float FreeDistance(Vector3 from, Vector3 dir, float range, float radius, Transform casterRoot = null)
     {
         var hits = Physics.SphereCastAll(from, Mathf.Max(0.05f, radius), dir, range, ~0, QueryTriggerInteraction.Ignore);
         float free = range;
@@ -794,7 +809,7 @@ internal static class Combat
 
     /// <summary>Where a surface below 'from' should catch a flying body: the first hit
     /// under it that is not some player, NPC, prop or loose object.</summary>
-    public static Vector3 FloorBelow(Vector3 from, Transform casterRoot, float reach)
+    public static Vector3 FloorBelow(Vector3 from, Transform casterRoot = null, float reach = 3f)
     {
         // The ray starts 0.5 above 'from' and reaches 0.5 further, so a floor level with or just
         // above the feet is still found.
@@ -812,7 +827,7 @@ internal static class Combat
 
     /// <summary>Straight up from a feet position: the nearest solid collider above it within
     /// 'reach'; reach when the air is clear.</summary>
-    public static float HeadroomAbove(Vector3 from, Transform casterRoot, float reach)
+    public static float HeadroomAbove(Vector3 from, Transform casterRoot = null, float reach = 12f)
     {
         var hits = Physics.RaycastAll(from, Vector3.up, reach, ~0, QueryTriggerInteraction.Ignore);
         float free = reach;
@@ -824,7 +839,7 @@ internal static class Combat
         return free;
     }
 
-    public static bool IsPassable(Collider col, Transform casterRoot)
+    public static bool IsPassable(Collider col, Transform casterRoot = null)
     {
         if (col == null) return true;
         if (casterRoot != null && col.transform.IsChildOf(casterRoot)) return true;
@@ -840,7 +855,7 @@ internal static class Combat
 
     /// <summary>First non-moving collider under 'from' within 'reach' — the ground a fresh
     /// NPC should be dropped onto.</summary>
-    public static Vector3 GroundBelow(Vector3 from, Transform ignoreRoot, float reach)
+    public static Vector3 GroundBelow(Vector3 from, Transform ignoreRoot = null, float reach = 3f)
     {
         var hits = Physics.RaycastAll(from + Vector3.up * 0.5f, Vector3.down, reach + 0.5f, ~0, QueryTriggerInteraction.Ignore);
         System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));

@@ -48,7 +48,7 @@ namespace JujutsuWand
             }
         }
 
-        public static DagonCreature Build(Transform parent, DagonKind kind, float size, bool detailed, int variant)
+        public static DagonCreature Build(Transform parent, DagonKind kind, float size, bool detailed, int variant = 0)
         {
             var c = new DagonCreature
             {
@@ -230,7 +230,7 @@ namespace JujutsuWand
 
         // --- motion ---------------------------------------------------
 
-        public void Swim(float time, float effort)
+        public void Swim(float time, float effort = 1f)
         {
             // Effort is clamped to 0 to 1 and sets both the amplitude and the cycle speed, so
             // harder swimming beats faster and wider.

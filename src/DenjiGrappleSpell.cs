@@ -19,7 +19,7 @@ public class DenjiGrappleSpell : W19Spell
         Transform me = casterPawn.transform;
         float range = Mathf.Clamp(Cfg.DenjiGrappleRange.Value, 3f, 60f);
         Combat.TargetHit hit = Combat.CastForTarget(NetworkcasterIdentity, netIdentity,
-            eye, dir, range, off: 0.4f);
+            eye, dir, range, 0.4f);
 
         Vector3 end = hit.Point;
         float stopShort = 0.8f;

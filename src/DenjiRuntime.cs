@@ -120,7 +120,7 @@ namespace JujutsuWand
             // The ring is done by 0.6 s. The remaining time lets the emitted smoke play out.
             life = 1.3f;
 
-            wave = Line("wave", 48);
+            wave = Line("wave", 48, true);
             smoke = Fx.NewParticles(transform, "smoke", 300, -0.05f);
 
             // 地面を這う煙
@@ -271,8 +271,8 @@ namespace JujutsuWand
             this.at = at;
             life = 1.4f;
             mist = Fx.NewParticles(transform, "mist", 200, 0f);
-            beat1 = Line("beat1", 32);
-            beat2 = Line("beat2", 32);
+            beat1 = Line("beat1", 32, true);
+            beat2 = Line("beat2", 32, true);
         }
 
         protected override void Tick(float k)

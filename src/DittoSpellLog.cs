@@ -25,6 +25,17 @@ internal static class DittoSpellLog
 
     public static event System.Action<Spell, Pawn> Cast;
 
+    /// <summary>Hooks the game's spell casts once; later calls do nothing. The log
+    /// holds this round's casts only, so a round starting or ending empties it.</summary>
+    public static void Ensure()
+    {
+        if (hooked) return;
+        hooked = true;
+        Spell.OnSpellCast += OnCast;
+        RoundEvents.Started += Recent.Clear;
+        RoundEvents.Ended += Recent.Clear;
+    }
+
     private static void OnCast(Spell s)
     {
         try

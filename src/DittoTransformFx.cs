@@ -80,11 +80,11 @@ namespace JujutsuWand
                     // 7 and 5 keys it tries 2, 3, 4, 0, 1. If none spawns, rig stays null.
                     GameCreatures.Kind kind = GameCreatures.Get(keys[(seed + i) % keys.Count]);
                     if (kind == null) continue;
-                    rig = kind.Spawn(holder, 1.5f, silent: true);
+                    rig = kind.Spawn(holder, 1.5f, byHeight: true);
                     if (rig == null) continue;
                     walk = kind.Find(GameCreatures.Walk, GameCreatures.NotMove);
                     rest = kind.Resting();
-                    if (rest != null) rig.Play(rest, 0f, 1f, loop: true);
+                    if (rest != null) rig.Play(rest, 0f, 1f, restart: true);
                 }
             }
             catch (Exception e) { Plugin.Log.LogWarning("Transform: couldn't borrow a monster's shape (" + e.Message + ")."); }
@@ -136,7 +136,7 @@ namespace JujutsuWand
                     AnimationClip c = moving ? (walk ?? rest) : (rest ?? walk);
                     // Walk speed scales as speed/3 clamped to 0.6–2: 1 m/s → 0.6, 3 m/s → 1, 9 m/s
                     // → 2.
-                    if (c != null) rig.Play(c, 0.15f, moving ? Mathf.Clamp(speed / 3f, 0.6f, 2f) : 1f, loop: false);
+                    if (c != null) rig.Play(c, 0.15f, moving ? Mathf.Clamp(speed / 3f, 0.6f, 2f) : 1f, restart: false);
                 }
             }
             catch (Exception) { rig = null; }

@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// A point inside the dome: a monster some of the time (so what is closed off is worth
         /// seeing), otherwise anywhere in it.
         /// </summary>
-        public static Vector3 PickPoint(Vector3 center, float radius, float aimAtMonsters, bool onGround)
+        public static Vector3 PickPoint(Vector3 center, float radius, float aimAtMonsters, bool onGround = false)
         {
             // aimAtMonsters is a chance from 0 to 1: 0.3 means about three in ten points go on a
             // monster, if any is in range.

@@ -121,8 +121,8 @@ namespace JujutsuWand
             this.radius = Mathf.Max(0.5f, radius);
             this.color = color;
             center = at + Vector3.up * 0.06f;
-            outer = Line("outer", 48, ring: true);
-            inner = Line("inner", 40, ring: true);
+            outer = Line("outer", 48, loop: true);
+            inner = Line("inner", 40, loop: true);
             star = Line("star", 7);
             sparks = Fx.NewParticles(transform, "sparks", 120, -0.2f);
         }
@@ -456,7 +456,7 @@ namespace JujutsuWand
                 GameObject pl = Shape(transform, PrimitiveType.Cube, Vector3.zero, new Vector3(0.32f, 0.22f, 0.04f), Vector3.zero, mat);
                 if (pl != null) plates.Add(pl.transform);
             }
-            ring = Line("ring", 32, ring: true);
+            ring = Line("ring", 32, loop: true);
             glints = Fx.NewParticles(transform, "glints", 80, -0.3f);
             W19Puff.At(Center() + Vector3.up * 0.2f, 24, 1.8f, 0.07f, 0.8f, EdwardFx.Blue, Color.white, -0.2f, Vector3.up);
         }
@@ -522,7 +522,7 @@ namespace JujutsuWand
             orbMat = Tinted(EdwardFx.Red);
             GameObject go = Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.22f, Vector3.zero, orbMat);
             orb = go != null ? go.transform : null;
-            ring = Line("ring", 36, ring: true);
+            ring = Line("ring", 36, loop: true);
             sparks = Fx.NewParticles(transform, "sparks", 160, -0.4f);
         }
 

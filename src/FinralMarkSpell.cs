@@ -38,6 +38,15 @@ public partial class FinralMarkSpell : FinralSpellBase
         return m;
     }
 
+    // Hooked once: a round starting or ending drops every mark, as it tears the gates down.
+    private static void Hook()
+    {
+        if (hooked) return;
+        hooked = true;
+        RoundEvents.Started += Marks.Clear;
+        RoundEvents.Ended += Marks.Clear;
+    }
+
     private readonly FreeRecast free = new FreeRecast();
 
     public override void OnSpellDeactivate()

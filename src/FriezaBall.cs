@@ -47,7 +47,7 @@ public class FriezaBallSpell : W18Spell
             // w packs radius×10 into the thousands, travel×10 into the units and windup/10 into
             // the fraction. Radius 6, travel 2.0 and windup 1.5 give 60020.15. The decode below
             // must mirror this.
-            Send(EfFriezaBall, end,
+            Send((int)EfFriezaBall, end,
                 new Quaternion(origin.x, origin.y, origin.z,
                     Mathf.Floor(radius * 10f) * 1000f + Mathf.Round(travel * 10f) + windup * 0.1f));
         }
@@ -77,7 +77,7 @@ public class FriezaBallSpell : W18Spell
     {
         if (this == null) return;
         // Failures are swallowed, so the runner still reaches its Destroy after the blast.
-        try { Send(EfFriezaBallBoom, at, Quaternion.identity); }
+        try { Send((int)EfFriezaBallBoom, at, Quaternion.identity); }
         catch (System.Exception) { }
     }
 }
@@ -145,7 +145,7 @@ internal class FriezaBallRunner : MonoBehaviour
                 Mathf.Max(0, Cfg.FriezaBallEnemyDamage.Value),
                 Mathf.Max(0, Cfg.FriezaBallPlayerDamage.Value),
                 Mathf.Max(0, Cfg.FriezaBallPropDamage.Value),
-                25f, 0.5f, skipCaster: true);
+                25f, 0.5f, true);
             // The boom is sent only after the server's blast has been applied.
             if (spell != null) spell.Boom(end);
             Plugin.Log.LogInfo($"Death Ball exploded, hitting {hit} thing(s).");

@@ -35,7 +35,7 @@ public class FriezaBeamSpell : W18Spell
             if (!PokeAim.WandTip(this, out Vector3 tip)) tip = origin;
             // The quaternion carries the second point: xyz is the laser's start and w is the beam
             // width.
-            Send(BeamEffect, end, new Quaternion(tip.x, tip.y, tip.z, width));
+            Send((int)BeamEffect, end, new Quaternion(tip.x, tip.y, tip.z, width));
             Plugin.Log.LogInfo("Death Beam pierced " + pierced + " thing(s).");
         }
         catch (System.Exception e) { Plugin.Log.LogError("Death Beam failed: " + e); }
@@ -95,7 +95,7 @@ public class FriezaSaucerSpell : W18Spell
             float sent = Mathf.Clamp(Cfg.FriezaSaucerSpeed.Value, 2f, 60f);
             // xyz is direction times speed, and w is the target's netId, or 0 for none. A float
             // holds whole numbers exactly only up to 16,777,216.
-            Send(SaucerEffect, start,
+            Send((int)SaucerEffect, start,
                 new Quaternion(dir.x * sent, dir.y * sent, dir.z * sent,
                     target != null ? (float)target.netId : 0f));
         }
@@ -133,7 +133,7 @@ public class FriezaSaucerSpell : W18Spell
         // Unity's null check covers a runner finishing after the spell is destroyed. A failed send
         // is dropped so Finish still destroys the runner.
         if (this == null) return;
-        try { Send(SaucerEndEffect, at, new Quaternion(hitTarget ? 1f : 0f, 0f, 0f, 0f)); }
+        try { Send((int)SaucerEndEffect, at, new Quaternion(hitTarget ? 1f : 0f, 0f, 0f, 0f)); }
         catch (System.Exception) { }
     }
 }
@@ -285,7 +285,7 @@ public class FriezaTelekinesisSpell : W18Spell
             }
             // x carries the target's netId and y the effect length, which is the lift time plus
             // 0.3: a 2 s lift shows for 2.3 s.
-            Send(LiftEffect, target.CenterPosition,
+            Send((int)LiftEffect, target.CenterPosition,
                 new Quaternion((float)target.netId, lift + 0.3f, 0f, 0f));
         }
         catch (System.Exception e) { Plugin.Log.LogError("Telekinesis failed: " + e); }
@@ -312,7 +312,7 @@ public class FriezaTelekinesisSpell : W18Spell
     {
         // Same guard as End: Unity's null check, and a failed send is dropped.
         if (this == null) return;
-        try { Send(SlamEffect, at, Quaternion.identity); }
+        try { Send((int)SlamEffect, at, Quaternion.identity); }
         catch (System.Exception) { }
     }
 }

@@ -24,7 +24,7 @@ public class FriezaPodSpell : W18Spell
             casterPawn.NotifyTeleported();
             // The quaternion carries the payload: duration, speed, climb, and the caster's netId
             // in w.
-            Send(EfFriezaPod,
+            Send((int)EfFriezaPod,
                 casterPawn.transform.position,
                 new Quaternion(dur,
                     Mathf.Clamp(Cfg.FriezaPodSpeed.Value, 1f, 40f),

@@ -23,8 +23,8 @@ class GaaraWallFx : MonoBehaviour
         floorY = Combat.GroundBelow(at + Vector3.up * 0.6f).y;
         transform.position = new Vector3(at.x, floorY, at.z);
         transform.rotation = Quaternion.LookRotation(dir);
-        var lightM = GaaraLook.Sand(Fx.GaaraSandLight, start: 0.05f, alpha: 2f, soft: false);
-        var midM = GaaraLook.Sand(Fx.GaaraSandMid, start: 0.04f, alpha: 2f, soft: false);
+        var lightM = GaaraLook.Sand(Fx.GaaraSandLight, glow: 0.05f, tiling: 2f, plain: false);
+        var midM = GaaraLook.Sand(Fx.GaaraSandMid, glow: 0.04f, tiling: 2f, plain: false);
         mats.Add(lightM); mats.Add(midM);
         // Height is the free headroom plus 0.1 net, clamped to 0.8–2.4 so the wall stays short
         // under a low ceiling.

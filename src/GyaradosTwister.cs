@@ -157,7 +157,7 @@ public class GyaradosTwisterSpell : Spell
             GyaradosTwisterRunner.Begin(this, casterPawn, NetworkcasterIdentity, at, seconds, radius, id);
             // The quaternion carries data: x = id, y = seconds, z = radius. The client rounds x
             // back to an int, so ids stay exact only up to 16,777,216.
-            RpcPlayEffect(SpellEffectType.GyaradosTwister, at, new Quaternion(id, seconds, radius, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.GyaradosTwisterCode, at, new Quaternion(id, seconds, radius, 0f));
         }
         catch (Exception ex)
         {
@@ -168,7 +168,7 @@ public class GyaradosTwisterSpell : Spell
     public void SvMove(int id, Vector3 at)
     {
         // Position updates are best-effort. A failed send must not stop the runner.
-        try { RpcPlayEffect(SpellEffectType.GyaradosTwisterMove, at, new Quaternion(id, 0, 0, 0)); }
+        try { RpcPlayEffect((SpellEffectType)Fx.GyaradosTwisterMoveCode, at, new Quaternion(id, 0, 0, 0)); }
         catch (Exception) { }
     }
 
@@ -177,12 +177,12 @@ public class GyaradosTwisterSpell : Spell
     {
         switch ((int)effectType)
         {
-            case (int)SpellEffectType.GyaradosTwister:
+            case Fx.GyaradosTwisterCode:
                 GyaradosTwisterFx.Begin(Mathf.RoundToInt(rotation.x), position, rotation.y, rotation.z,
                     spellData != null ? spellData.impactEvent : default);
                 break;
 
-            case (int)SpellEffectType.GyaradosTwisterMove:
+            case Fx.GyaradosTwisterMoveCode:
                 GyaradosTwisterFx.MoveTo(Mathf.RoundToInt(rotation.x), position);
                 break;
 

@@ -80,7 +80,7 @@ public class HanamiBudsSpell : Spell
                 // Seed travel time. For example, 30 m at speed 15 gives 2 s, clamped to 0.1–4 s.
                 var arrives = Mathf.Clamp(Vector3.Distance(origin, monster.CenterPosition) / speed, 0.1f, 4f);
                 HanamiBudsRunner.Seed(NetworkcasterIdentity, monster, arrives, seconds);
-                RpcPlayEffect(SpellEffectType.HanamiSeed, monster.CenterPosition,
+                RpcPlayEffect((SpellEffectType)Fx.HanamiBudsCode, monster.CenterPosition,
                     new Quaternion(monster.netId, arrives, seconds, casterPawn.netId));
             }
 

@@ -52,7 +52,7 @@ public class HanamiFieldSpell : Spell
                 if (!NpcHold.Add(monster, HoldKey, seconds))
                     continue;
 
-                RpcPlayEffect(SpellEffectType.HanamiHex, monster.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.HanamiFieldCode, monster.transform.position,
                     new Quaternion(monster.netId, seconds, 0, 0));
                 dazed++;
             }
@@ -66,7 +66,7 @@ public class HanamiFieldSpell : Spell
             }
 
             // The field effect plays only when at least one monster was dazed.
-            RpcPlayEffect(SpellEffectType.HanamiField, me, new Quaternion(casterPawn.netId, 0, 0, 0));
+            RpcPlayEffect((SpellEffectType)Fx.HanamiFieldCastCode, me, new Quaternion(casterPawn.netId, 0, 0, 0));
             Plugin.Log.LogInfo($"Flower Field: {dazed} monster(s) dazed for {seconds:0.#}s.");
         }
         catch (Exception ex)

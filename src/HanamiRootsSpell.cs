@@ -62,7 +62,7 @@ public class HanamiRootsSpell : Spell
 
             // Payload: x, y = flat direction (x, z), z = length, w = speed. The direction's y is
             // always 0.
-            RpcPlayEffect(SpellEffectType.HanamiRoots, floor, new Quaternion(flat.x, flat.z, length, speed));
+            RpcPlayEffect((SpellEffectType)Fx.HanamiRootsCode, floor, new Quaternion(flat.x, flat.z, length, speed));
             Plugin.Log.LogInfo($"Root Spears: {length:0.#}m.");
         }
         catch (Exception ex)

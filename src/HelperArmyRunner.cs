@@ -267,7 +267,7 @@ internal class HelperArmyRunner : MonoBehaviour
                 // A foe always comes before a prop. The prop is dropped so the other helpers can
                 // take it.
                 s.Prop = null;
-                Decoys.Send(s.Pawn, s.Target.transform, follow: true);
+                Decoys.Send(s.Pawn, s.Target.transform, sprint: true);
                 s.Target.OnAggro(s.Pawn.netIdentity);
                 continue;
             }
@@ -289,11 +289,11 @@ internal class HelperArmyRunner : MonoBehaviour
             {
                 // The center is cached at think time, and Fight measures reach against it.
                 s.PropCenter = Transmute.BoundsOf(s.Prop.gameObject).center;
-                Decoys.Send(s.Pawn, s.Prop.transform, follow: true);
+                Decoys.Send(s.Pawn, s.Prop.transform, sprint: true);
             }
             else if (caster != null && !caster.IsDead)
             {
-                Decoys.Send(s.Pawn, caster.transform, follow: false);   // nothing to do: stay with the caster
+                Decoys.Send(s.Pawn, caster.transform, sprint: false);   // nothing to do: stay with the caster
             }
         }
     }
@@ -413,7 +413,7 @@ internal class NpcHold : MonoBehaviour
     /// Keep a monster locked where it is. Several holds can share one monster. Each hold is named
     /// by its key, and the monster is let go only when every hold has ended.
     /// </summary>
-    public static bool Add(NpcBehaviour npc, string key, float seconds)
+    public static bool Add(NpcBehaviour npc, string key, float seconds = 0f)
     {
         if (!NetworkServer.active || npc == null || npc.IsKilled || npc.npcToggler == null || Combat.IsPlayerControlled(npc)) return false;
 

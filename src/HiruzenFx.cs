@@ -278,8 +278,8 @@ namespace JujutsuWand
                 // teeth in the upper and lower jaw
                 for (int i = 0; i < 3; i++)
                 {
-                    Fx.Part(head, PrimitiveType.Cone, new Vector3(side * 0.1f, -0.14f, 0.36f + 0.1f * i) * s, new Vector3(0.035f, 0.08f, 0.035f) * s, new Vector3(0f, 45f, 0f), blue);
-                    Fx.Part(jaw, PrimitiveType.Cone, new Vector3(side * 0.09f, 0.03f, 0.30f + 0.1f * i) * s, new Vector3(0.03f, 0.07f, 0.03f) * s, new Vector3(0f, 45f, 0f), blue);
+                    JiraiyaMeshes.ConePart(head, new Vector3(side * 0.1f, -0.14f, 0.36f + 0.1f * i) * s, Quaternion.Euler(new Vector3(0f, 45f, 0f)), new Vector3(0.035f, 0.08f, 0.035f) * s, blue);
+                    JiraiyaMeshes.ConePart(jaw, new Vector3(side * 0.09f, 0.03f, 0.30f + 0.1f * i) * s, Quaternion.Euler(new Vector3(0f, 45f, 0f)), new Vector3(0.03f, 0.07f, 0.03f) * s, blue);
                 }
                 Fx.Part(head, PrimitiveType.Cube, new Vector3(side * 0.18f, 0.11f, 0.22f) * s, new Vector3(0.1f, 0.07f, 0.09f) * s, Vector3.zero, blue);
                 // horns swept back over the head, and whiskers off the snout
@@ -292,7 +292,7 @@ namespace JujutsuWand
             // crest fins down the back of the head
             for (int i = 0; i < 3; i++)
             {
-                Fx.Part(head, PrimitiveType.Cone, new Vector3(0f, 0.24f - 0.03f * i, -0.12f - 0.16f * i) * s, new Vector3(0.05f, 0.2f, 0.14f) * s, new Vector3(-35f, 0f, 0f), deep);
+                JiraiyaMeshes.ConePart(head, new Vector3(0f, 0.24f - 0.03f * i, -0.12f - 0.16f * i) * s, Quaternion.Euler(new Vector3(-35f, 0f, 0f)), new Vector3(0.05f, 0.2f, 0.14f) * s, deep);
             }
 
             // ---- body: tapering segments, every other one carries a fin of flame
@@ -307,7 +307,7 @@ namespace JujutsuWand
                 // thin.
                 if (i % 2 == 1 && i < Segments - 1)
                 {
-                    Fx.Part(seg, PrimitiveType.Cone, new Vector3(0f, r * 0.9f, 0f), new Vector3(0.04f, r * 1.1f, r * 0.9f), new Vector3(-30f, 0f, 0f), blue);
+                    JiraiyaMeshes.ConePart(seg, new Vector3(0f, r * 0.9f, 0f), Quaternion.Euler(new Vector3(-30f, 0f, 0f)), new Vector3(0.04f, r * 1.1f, r * 0.9f), blue);
                 }
                 // Segments start inactive and are switched on only once they are on the path, so
                 // nothing shows at the origin on the first frame.

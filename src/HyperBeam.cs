@@ -120,7 +120,7 @@ internal class HyperBeamRunner : MonoBehaviour
                 PerTick(Cfg.HyperBeamEnemyDps.Value),
                 PerTick(Cfg.HyperBeamPlayerDps.Value),
                 PerTick(Cfg.HyperBeamPropDps.Value),
-                burnSeconds: 1.5f, lethalOnHit: true);
+                force: 1.5f, stun: true);
             if (hit.Npc != null)
             {
                 monsterTicks++;

@@ -91,7 +91,7 @@ namespace JujutsuWand
         }
 
         // One random colour of sand dust, with the given alpha.
-        public static Color Dust(float alpha)
+        public static Color Dust(float alpha = 1f)
         {
             Color c = Color.Lerp(Fx.GaaraSandMid, Fx.GaaraSandLight, UnityEngine.Random.value);
             c.a = alpha;

@@ -13,7 +13,7 @@ namespace JujutsuWand
 
     internal enum AuraStyle { Healing, Speed, Flight, Sage, Curse }
     internal enum DomainStyle { InfiniteVoid, MalevolentShrine, IronMountain, PaperOcean }
-    internal enum DagonKind { Fish, Shark, Ray, Eel, Squid }
+    internal enum DagonKind { Fish, Shark, Ray, Eel, Squid, Dorado, FlyingFish, Moth }
     internal enum ShopMode { Rotation, Always }
 
     /// <summary>

@@ -207,7 +207,7 @@ namespace JujutsuWand
             return hits;
         }
 
-        public static int Burst(NetworkIdentity caster, Vector3 center, float radius, int npcDamage, int playerDamage, int propDamage, float force, float lift, HashSet<Object> already = null)
+        public static int Burst(NetworkIdentity caster, Vector3 center, float radius, int npcDamage, int playerDamage, int propDamage, float force, float lift = 0f, HashSet<Object> already = null)
         {
             int hits = 0;
             foreach (Combat.Victim v in Combat.GatherSphere(caster, center, radius, Combat.BreakValuables))
@@ -350,7 +350,7 @@ namespace JujutsuWand
         {
             return W13Kit.Shape(parent != null ? parent : transform, type, localPos, scale, c, mats);
         }
-        protected ParticleSystem Particles(string name, int max, float gravity) { return Fx.NewParticles(transform, name, max, gravity); }
+        protected ParticleSystem Particles(string name, int max, float gravity = 0f) { return Fx.NewParticles(transform, name, max, gravity); }
 
         protected virtual void Update()
         {

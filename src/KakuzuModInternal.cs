@@ -17,7 +17,7 @@ internal class KakuzuThreadsRunner : MonoBehaviour
     private string HoldKey => holdKey ?? (holdKey = "KakuzuThreads" + GetInstanceID());
 
     private NetworkIdentity caster; private Pawn casterPawn; private NpcBehaviour npc;
-    private PawnHurtbox player; private Rigidbody body;
+    private PawnHurtbox player; private Rigidbody body; private NetworkPhysicsPropDestroy prop;
     private Vector3 point; private float grabAt; private bool pull;
     private bool grabbed, yanking, held, lobbing;
     private int pullFrame; private float pullStart = -1f;
@@ -25,11 +25,12 @@ internal class KakuzuThreadsRunner : MonoBehaviour
     private static readonly List<KakuzuThreadsRunner> All = new List<KakuzuThreadsRunner>();
 
     public void Init(NetworkIdentity caster, Pawn casterPawn, NpcBehaviour npc,
-                     PawnHurtbox player, Rigidbody body, Vector3 point, float reach, bool pull)
+                     PawnHurtbox player, Rigidbody body, Vector3 point, float reach, bool pull,
+                     NetworkPhysicsPropDestroy prop)
     {
         KakuzuRound.Ensure();
         this.caster = caster; this.casterPawn = casterPawn; this.npc = npc;
-        this.player = player; this.body = body; this.point = point; this.pull = pull;
+        this.player = player; this.body = body; this.point = point; this.pull = pull; this.prop = prop;
         grabAt = Time.time + reach;
         All.Add(this);
     }
@@ -74,6 +75,10 @@ internal class KakuzuThreadsRunner : MonoBehaviour
         if (shove.sqrMagnitude < 0.0001f) shove = Vector3.forward;
         shove.Normalize();
 
+        // A grabbed object takes the threads' damage first; what survives is pulled over below.
+        if (prop != null && !prop.isDestroyed)
+            Combat.DamageProp(prop, Mathf.Max(0, Cfg.KakuzuThreadsPropDamage.Value), shove * 2f, caster);
+
         if (npc != null)
         {
             // The grab lands only after the reach delay, so the enemy may already be dead by then.
@@ -103,7 +108,7 @@ internal class KakuzuThreadsRunner : MonoBehaviour
             Pawn victim = player.GetComponentInParent<Pawn>();
             if (victim == null || victim.IsDead) return;
             Combat.HitPlayer(player, Mathf.Max(0, Cfg.KakuzuThreadsPlayerDamage.Value),
-                             14f, (shove + Vector3.up * 0.3f).normalized, caster, fire: true);
+                             14f, (shove + Vector3.up * 0.3f).normalized, caster, true);
         }
         else if (body != null && casterPawn != null && !body.isKinematic)
         {

@@ -120,7 +120,7 @@ internal class KibaDrillMove : MonoBehaviour
     {
         try
         {
-            Hurtbox h = pawn.Hurtbox;
+            PawnHurtbox h = pawn.Hurtbox;
             if (h != null) h.InvulnerableTime = Mathf.Max(h.InvulnerableTime, Time.time + seconds);
         }
         catch (Exception) { }
@@ -260,7 +260,7 @@ internal static class KibaFxUtil
         return k * k * (3f - 2f * k);
     }
 
-    public static FMOD.Studio.EventInstance Loop(EventReference ev, Vector3 at, Transform follow, float volume)
+    public static FMOD.Studio.EventInstance Loop(EventReference ev, Vector3 at, Transform follow, float volume = 1f)
     {
         try
         {

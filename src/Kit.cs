@@ -121,7 +121,7 @@ namespace JujutsuWand
         }
 
         public static LineRenderer Line(Transform parent, string name, int points,
-            bool loop)
+            bool loop = false)
         {
             LineRenderer l = Fx.NewLine(parent, name);
             l.sharedMaterial = Fx.SoftLine;

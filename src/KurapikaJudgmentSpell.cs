@@ -170,7 +170,7 @@ namespace JujutsuWand
                     best = v;
                 }
                 if (best != null) { target = best.transform.position; mode = 1; }
-                else if (ExitRoute.Find(casterPawn.transform, out Vector3[] path) != default(ExitRoute.Status) &&
+                else if (ExitRoute.Find(casterPawn.transform, out Vector3[] path) != default(ExitRoute.Kind) &&
                          path != null && path.Length > 0)
                 {
                     // Defaults to the last point, then takes the first point more than 4 m away

@@ -80,8 +80,8 @@ namespace JujutsuWand
             // it. The upper ring swaps the pair so the two rings tumble out of step.
             var axis = new Vector3(Mathf.Cos(t * 2.0f), 0f, Mathf.Sin(t * 2.0f));
             var orth = Vector3.Cross(Vector3.up, axis);
-            CharizardKitFx.Circle(ring, c, 0.75f, axis, orth, lift: 0.04f, phase: t * 5.0f);
-            CharizardKitFx.Circle(ring2, c + Vector3.up * 0.5f, 0.45f, orth, axis, lift: 0.04f, phase: -t * 5.0f);
+            CharizardKitFx.Circle(ring, c, 0.75f, axis, orth, wobble: 0.04f, phase: t * 5.0f);
+            CharizardKitFx.Circle(ring2, c + Vector3.up * 0.5f, 0.45f, orth, axis, wobble: 0.04f, phase: -t * 5.0f);
             // Pulses between 0.2 and 0.9 about once a second.
             float glow = 0.55f + 0.35f * Mathf.Sin(t * 7.0f);
             Fx.SetLine(ring, Fx.LucarioBlue, glow, 0.05f);

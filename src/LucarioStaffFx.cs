@@ -79,7 +79,7 @@ namespace JujutsuWand
                     Random.Range(0.06f, 0.14f), 0.35f,
                     Random.value < 0.5f ? Fx.LucarioCore : Fx.LucarioBlue);
             }
-            CharizardKitFx.Circle(sweep, c, radius, Vector3.right, Vector3.forward, lift: 0.02f, phase: t * 9f);
+            CharizardKitFx.Circle(sweep, c, radius, Vector3.right, Vector3.forward, wobble: 0.02f, phase: t * 9f);
             Fx.SetLine(sweep, Fx.LucarioBlue, 0.35f, 0.12f);
         }
 

@@ -45,7 +45,7 @@ namespace JujutsuWand
                 MachampShared.NoGuard.Add(id);
                 r.Ended = () => MachampShared.NoGuard.Remove(id);
                 // The quaternion only carries data: the pawn id and the seconds as floats.
-                RpcPlayEffect(SpellEffectType.machampNoGuard, casterPawn.transform.position, new Quaternion((float)id, t, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.MachampNoGuardCode, casterPawn.transform.position, new Quaternion((float)id, t, 0f, 0f));
                 Plugin.Log.LogInfo($"No Guard for {t:0}s.");
             }
             catch (Exception e) { Plugin.Log.LogError("No Guard failed: " + e); }
@@ -55,10 +55,10 @@ namespace JujutsuWand
         {
             int ty = (int)effectType;
             // Effect 15509 gets the same aura but no cast sound.
-            if (ty == (int)SpellEffectType.machampNoGuard || ty == 15509)
+            if (ty == Fx.MachampNoGuardCode || ty == 15509)
             {
-                MachampShared.Aura(this, ty, (int)SpellEffectType.machampNoGuard, "noguard", rotation);
-                if (ty == (int)SpellEffectType.machampNoGuard)
+                MachampShared.Aura(this, ty, Fx.MachampNoGuardCode, "noguard", rotation);
+                if (ty == Fx.MachampNoGuardCode)
                 {
                     Fx.PlaySound(spellData == null ? default : spellData.castEvent, position);
                 }

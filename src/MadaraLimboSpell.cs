@@ -54,14 +54,14 @@ namespace JujutsuWand
         /// Packs the rise time and the owner id.
         /// </summary>
         public void SvHelperSpot(Vector3 at, float riseAt) =>
-            RpcPlayEffect(SpellEffectType.madaraLimbo, at, new Quaternion(riseAt, owner, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.MadaraLimboSpotCode, at, new Quaternion(riseAt, owner, 0f, 0f));
         public void SvHelperDress(Pawn decoy, float duration, float rise) =>
-            RpcPlayEffect(SpellEffectType.madaraLimboClone, decoy.transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.MadaraLimboDressCode, decoy.transform.position,
                 new Quaternion(decoy.netId, duration, rise, owner));
         public void SvHelperHit(Vector3 at, Vector3 dir) =>
-            RpcPlayEffect(SpellEffectType.madaraLimboHit, at, new Quaternion(dir.x, dir.z, owner, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.MadaraLimboHitCode, at, new Quaternion(dir.x, dir.z, owner, 0f));
         public void SvHelperGone(uint decoyId, Vector3 at) =>
-            RpcPlayEffect(SpellEffectType.madaraLimboEnd, at, new Quaternion(decoyId, owner, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.MadaraLimboGoneCode, at, new Quaternion(decoyId, owner, 0f, 0f));
 
         /// <summary>
         /// An id of 0.5 or less means no owner. The id is compared after rounding its float.
@@ -75,20 +75,20 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == (int)SpellEffectType.madaraLimbo)
+            if (t == Fx.MadaraLimboSpotCode)
             {
                 // The swirl, hit and end effects play only on the owner's client.
                 if (Mine(rotation.y)) Fx.MadaraLimboSwirl(position, rotation.x);
                 return;
             }
-            if (t == (int)SpellEffectType.madaraLimboClone)
+            if (t == Fx.MadaraLimboDressCode)
             {
                 // The clone effect plays for everyone, and the flag tells it whether this client
                 // owns the clone.
                 Fx.MadaraLimboClone((uint)Mathf.RoundToInt(rotation.x), rotation.y, Mine(rotation.w));
                 return;
             }
-            if (t == (int)SpellEffectType.madaraLimboHit)
+            if (t == Fx.MadaraLimboHitCode)
             {
                 if (Mine(rotation.z))
                 {
@@ -98,7 +98,7 @@ namespace JujutsuWand
                 }
                 return;
             }
-            if (t == (int)SpellEffectType.madaraLimboEnd)
+            if (t == Fx.MadaraLimboGoneCode)
             {
                 if (Mine(rotation.y)) Fx.MadaraShadowBurst(position + Vector3.up, 1.2f);
                 return;

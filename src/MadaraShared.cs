@@ -76,7 +76,7 @@ namespace JujutsuWand
                 MadaraSusanooRunner.Begin(this, casterPawn, t);
                 // Packs the pawn id, duration, fly speed and climb. A netId sent as a float stays
                 // exact only up to 16,777,216.
-                RpcPlayEffect(SpellEffectType.madaraSusanoo, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.MadaraSusanooCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, t,
                         Mathf.Clamp(Cfg.MadaraSusanooFlySpeed.Value, 1f, 40f),
                         Mathf.Clamp(Cfg.MadaraSusanooClimb.Value, 0.5f, 30f)));
@@ -87,16 +87,16 @@ namespace JujutsuWand
 
         // Called by the runner when Susanoo ends.
         public void SvEnd(uint pawnId, Vector3 at) =>
-            RpcPlayEffect(SpellEffectType.madaraSusanooEnd, at, new Quaternion(pawnId, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.MadaraSusanooEndCode, at, new Quaternion(pawnId, 0f, 0f, 0f));
 
         public void SvBlocked(Pawn pawn, uint attackerId) =>
-            RpcPlayEffect(SpellEffectType.madaraSusanooBlock, pawn.transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.MadaraSusanooBlockCode, pawn.transform.position,
                 new Quaternion(pawn.netId, attackerId, 0f, 0f));
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == (int)SpellEffectType.madaraSusanoo)
+            if (t == Fx.MadaraSusanooCode)
             {
                 Pawn pawn = Who.Named(rotation.x, NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null);
                 if (pawn == null) return;
@@ -104,12 +104,12 @@ namespace JujutsuWand
                     spellData == null ? default : spellData.customEvent);
                 return;
             }
-            if (t == (int)SpellEffectType.madaraSusanooEnd)
+            if (t == Fx.MadaraSusanooEndCode)
             {
                 Fx.MadaraSusanooEnd(Who.Named(rotation.x, null));
                 return;
             }
-            if (t == (int)SpellEffectType.madaraSusanooBlock)
+            if (t == Fx.MadaraSusanooBlockCode)
             {
                 Pawn pawn = Who.Named(rotation.x, null);
                 // The attacker id comes back through a float. A value of 0 means nothing was hit

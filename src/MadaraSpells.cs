@@ -67,7 +67,7 @@ namespace JujutsuWand
                 MadaraMeteorRunner runner = go.AddComponent<MadaraMeteorRunner>();
                 runner.Init(NetworkcasterIdentity, ground, fall, delay);
                 // Packs the fall time, the delay and the yaw in degrees.
-                RpcPlayEffect(SpellEffectType.madaraMeteor, ground, new Quaternion(fall, delay, heave, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.MadaraMeteorCode, ground, new Quaternion(fall, delay, heave, 0f));
                 Plugin.Log.LogInfo($"Heavenly Meteorite falling {Vector3.Distance(casterPawn.transform.position, ground):0}m away.");
             }
             catch (Exception e) { Plugin.Log.LogError("Heavenly Meteorite failed: " + e); }
@@ -75,7 +75,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == (int)SpellEffectType.madaraMeteor)
+            if ((int)effectType == Fx.MadaraMeteorCode)
             {
                 Vector3 at = position;
                 float fall = rotation.x, delay = rotation.y, heave = rotation.z;

@@ -40,7 +40,7 @@ namespace JujutsuWand
             W08Kit.Shape(head, PrimitiveType.Sphere, new Vector3(0f, -0.15f, 0.45f), new Vector3(0.55f, 0.4f, 0.5f), glow, mats);
             for (int i = 0; i < 4; i++) legs.Add(W08Kit.Line(transform, "leg" + i, 3));
             tail = W08Kit.Line(transform, "tail", 10);
-            mane = W08Kit.Line(transform, "mane", 24, closed: true);
+            mane = W08Kit.Line(transform, "mane", 24, loop: true);
             fire = Fx.NewParticles(transform, "fire", 400, -0.5f);
             Hook();
         }
@@ -138,7 +138,7 @@ namespace JujutsuWand
             this.dir = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector3.forward;
             this.radius = radius;
             life = 1f;
-            for (int k = 0; k < 3; k++) rings.Add(W08Kit.Line(transform, "ring" + k, 48, closed: true));
+            for (int k = 0; k < 3; k++) rings.Add(W08Kit.Line(transform, "ring" + k, 48, loop: true));
             sparks = Fx.NewParticles(transform, "sparks", 120, 0.2f);
             for (int i = 0; i < 60; i++)
             {
@@ -189,7 +189,7 @@ namespace JujutsuWand
             this.radius = radius;
             // Life is held between 0.5 s and 600 s whatever duration is passed.
             life = Mathf.Clamp(seconds, 0.5f, 600f);
-            ring = W08Kit.Line(transform, "ring", 40, closed: true);
+            ring = W08Kit.Line(transform, "ring", 40, loop: true);
             fire = Fx.NewParticles(transform, "fire", 300, -0.6f);
             Hook();
         }
@@ -245,7 +245,7 @@ namespace JujutsuWand
             // 3.4 s.
             life = 0.2f + every * this.waves + 1.2f;
 
-            for (int i = 0; i < this.waves; i++) rings.Add(W08Kit.Line(transform, "ring" + i, 64, closed: true));
+            for (int i = 0; i < this.waves; i++) rings.Add(W08Kit.Line(transform, "ring" + i, 64, loop: true));
             // Cracks reach the full span of all waves combined.
             float span = width * this.waves;
             for (int i = 0; i < 10; i++)

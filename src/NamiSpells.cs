@@ -255,7 +255,7 @@ namespace JujutsuWand {
                 Vector3[] corners;
                 kind = ExitRoute.Find(caster.transform, out corners);
                 // When this returns false, point stays Vector3.zero.
-                if (kind == ExitRoute.Kind.Blocked || corners == null || corners.Length == 0) return false;
+                if (kind == ExitRoute.Kind.None || corners == null || corners.Length == 0) return false;
                 const float Lookahead = 6f;
                 float remaining = Lookahead;
                 Vector3 from = caster.transform.position;

@@ -212,6 +212,14 @@ internal class ObitoIzanagiRunner : MonoBehaviour
         return true;
     }
 
+    /// <summary>Izanagi runs over this pawn and has not caught a death yet.</summary>
+    public static bool Watching(Pawn pawn) =>
+        pawn != null && Active.TryGetValue(pawn, out ObitoIzanagiRunner r) && r != null && !r.ended && !r.saved;
+
+    /// <summary>Izanagi has first claim on this pawn's death: watching, or a caught death awaits its rewind.</summary>
+    public static bool Pending(Pawn pawn) =>
+        pawn != null && Active.TryGetValue(pawn, out ObitoIzanagiRunner r) && r != null && !r.ended;
+
     /// <summary>The pin noticed a death hold: a death is in progress (server side).</summary>
     private void OnLockHeld()
     {

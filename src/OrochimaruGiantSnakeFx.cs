@@ -170,7 +170,7 @@ namespace JujutsuWand
             Material pupilM = Mat(new Color(0.02f, 0.02f, 0.02f, 1f), 0f);
             Material fang = Mat(new Color(0.96f, 0.95f, 0.88f, 1f), 0.2f);
             Material maw = Mat(new Color(0.75f, 0.12f, 0.15f, 1f), 0.15f);
-            foreach (Material m in new[] { body, belly, band, scute }) JiraiyaMeshes.Shiny(m, 0.55f);
+            foreach (Material m in new[] { body, belly, band, scute }) JiraiyaMeshes.Shiny(m, 0.55f, 0f);
 
             // Body segments, thickest near the front and tapering toward the tail, with darker
             // and banded rings mixed in.

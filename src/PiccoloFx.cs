@@ -118,7 +118,7 @@ namespace JujutsuWand
             sparks = Fx.NewParticles(transform, "sparks", 200, 0f);
             arcs = new LineRenderer[3];
             for (int i = 0; i < arcs.Length; i++)
-                arcs[i] = W17Fx.Line(transform, "arc" + i, 5, additive: false);
+                arcs[i] = W17Fx.Line(transform, "arc" + i, 5, soft: false);
             var orbGo = new GameObject("orb");
             orbGo.transform.SetParent(transform, false);
             orb = orbGo.AddComponent<W17OrbFx>().Build(Color.white, PiccoloFx.Yellow, 0.05f);
@@ -268,10 +268,10 @@ namespace JujutsuWand
         {
             this.pawn = pawn;
             this.target = target;
-            arm = W17Fx.Line(transform, "arm", 12, additive: false);
+            arm = W17Fx.Line(transform, "arm", 12, soft: false);
             arm.widthCurve = new AnimationCurve(                         // tapered
                 new Keyframe(0f, 1f), new Keyframe(0.85f, 0.75f), new Keyframe(1f, 1.1f));
-            cuff = W17Fx.Line(transform, "cuff", 2, additive: false);
+            cuff = W17Fx.Line(transform, "cuff", 2, soft: false);
             hand = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.28f, 0.22f, 0.32f),
                            Vector3.zero, W17Fx.Glow(PiccoloFx.Green)).transform;
             // Lifetime is 0.18 + 0.3 + 0.1 = 0.58 s, a backstop to the out-and-back cycle.
@@ -330,7 +330,7 @@ namespace JujutsuWand
             this.seconds = Mathf.Clamp(seconds, 0.3f, 30f);
             rings = new LineRenderer[3];
             for (int i = 0; i < rings.Length; i++)
-                rings[i] = W17Fx.Line(transform, "ring" + i, 32, additive: true);
+                rings[i] = W17Fx.Line(transform, "ring" + i, 32, soft: true);
             motes = Fx.NewParticles(transform, "motes", 200, -0.2f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -393,7 +393,7 @@ namespace JujutsuWand
             // The ring is lifted 0.08 m so it sits just above the point it was given.
             c = at + Vector3.up * 0.08f;
             this.radius = radius;
-            ring = W17Fx.Line(transform, "ring", 48, additive: true);
+            ring = W17Fx.Line(transform, "ring", 48, soft: true);
             W17Fx.Burst(c, new Color(0.6f, 0.52f, 0.42f, 1f), 30, radius, 0.25f, Life);
             Destroy(gameObject, Life + 0.05f);
         }

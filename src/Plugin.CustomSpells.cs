@@ -226,7 +226,7 @@ namespace JujutsuWand
             return m;
         }
 
-        protected LineRenderer Line(string name, int points, bool loop)
+        protected LineRenderer Line(string name, int points, bool loop = false)
         {
             LineRenderer lr = Fx.NewLine(transform, name);
             lr.sharedMaterial = Fx.SoftLine;
@@ -286,7 +286,7 @@ namespace JujutsuWand
         private float radius;
         private bool flat;
 
-        public static void Play(Vector3 at, float radius, Color color, Color color2, int sparksCount, bool flat = true)
+        public static void Play(Vector3 at, float radius, Color color, Color color2, int sparksCount = 20, bool flat = true)
         {
             // Without the line material no burst is played at all.
             if (Fx.LineMaterial == null) return;

@@ -143,6 +143,13 @@ namespace JujutsuWand
             return Mathf.Clamp(Cfg.MewtwoBoostDrainMultiplier.Value, 0f, 1f);
         }
 
+        /// <summary>Weakens this pawn's Mewtwo spells for 'seconds'; a new round lifts every drain.</summary>
+        public static void Add(Pawn pawn, float seconds)
+        {
+            if (!hooked) { hooked = true; RoundEvents.Started += Until.Clear; }
+            if (pawn != null) Until[pawn.netId] = Time.time + seconds;
+        }
+
         public static int Scale(int damage, float factor)
         {
             // Example: 25 at factor 0.5 gives 12.5, and RoundToInt rounds halves to even, so the

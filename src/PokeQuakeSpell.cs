@@ -39,7 +39,7 @@ public class PokeQuakeSpell : Spell
                 Cfg.QuakeEnemyDamage.Value,
                 Cfg.QuakePlayerDamage.Value,
                 Cfg.QuakePropDamage.Value,
-                pushForce: 10f, upwardBias: 0.8f);
+                force: 10f, lift: 0.8f);
 
             RpcPlayEffect(QuakeEffect, center, new Quaternion(radius, 0f, 0f, 0f));
             Plugin.Log.LogInfo($"Earthquake hit {hits} thing(s) within {radius:0.#}m.");

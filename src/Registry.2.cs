@@ -367,7 +367,7 @@ namespace JujutsuWand
         /// fallback. Otherwise the value is rounded: 42.0 looks up netId 42 and falls back when no
         /// pawn has it.
         /// </summary>
-        public static Pawn Named(float id, Pawn fallback)
+        public static Pawn Named(float id, Pawn fallback = null)
         {
             if (id > 0.5f)
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BepInEx.Logging;
 using Mirror;
 using UnityEngine;
+using YAPYAP;
 using Object = UnityEngine.Object;
 
 namespace JujutsuWand

@@ -59,7 +59,7 @@ internal class SaitamaSeriousFx : W20Fx
             float d = Mathf.Clamp01(reach - i * 0.08f);
             var c = from + dir * length * d;
             // Ring radius grows from 0.6 width at the start to 1.5 width at the far end.
-            Ring(rings[i], c, a, b, width * (0.6f + d * 0.9f));
+            Ring(rings[i], c, a, b, width * (0.6f + d * 0.9f), 0f);
             // Rings that have not started yet stay invisible.
             Fx.SetLine(rings[i], i % 2 == 0 ? SaitamaFx.Shock : SaitamaFx.Wind,
                 d > 0 ? 0.9f * (1f - k) : 0f, 0.14f * (1f - k) + 0.02f);

@@ -185,7 +185,7 @@ namespace JujutsuWand
             // The motes fly flat outward at 0.8 × radius per second with a little lift.
             for (var i = 0; i < 60; i++)
                 Fx.Emit(motes, c + Random.insideUnitSphere * 0.6f,
-                    Flat(Random.onUnitSphere).normalized * radius * 0.8f + Vector3.up * Random.Range(0f, 1f),
+                    DomainHelpers.Flat(Random.onUnitSphere).normalized * radius * 0.8f + Vector3.up * Random.Range(0f, 1f),
                     Random.Range(0.08f, 0.2f), Random.Range(0.8f, Life),
                     Random.value < 0.5f ? ShigarakiFx.DreadRed : ShigarakiFx.Mist);
             // Aura has a fixed life and needs no round hooks.

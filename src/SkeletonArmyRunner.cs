@@ -67,7 +67,7 @@ namespace JujutsuWand
                 foreach (float dist in new[] { 3.2f, 2.4f, 1.6f })
                 {
                     Vector3 p = caster.transform.position + want * dist;
-                    if (Combat.BlockedByWall(caster.transform.position + Vector3.up, p + Vector3.up, caster.transform))
+                    if (Combat.BlockedByWall(caster.transform.position + Vector3.up, p + Vector3.up, caster.transform, null))
                         continue;
                     // Spots within 1.2 m of one already taken are dropped, so fewer portals than
                     // count may open.
@@ -87,7 +87,7 @@ namespace JujutsuWand
             foreach (var spot in spots)
             {
                 runner.skeletons.Add(new Skeleton { Spot = spot });
-                spell.SvPortal(spot, OpenTime);
+                spell.SvHelperSpot(spot, OpenTime);
             }
             Plugin.Log.LogInfo($"Raise Dead: {spots.Count} portal(s) opening.");
             return spots.Count;
@@ -147,7 +147,7 @@ namespace JujutsuWand
             {
                 Vector3 away = caster != null ? (s.Spot - caster.transform.position).Flat() : Vector3.forward;
                 if (away.sqrMagnitude < 0.0001f) away = Vector3.forward;
-                var pawn = Decoys.Spawn(s.Spot, Quaternion.LookRotation(away), casterId, spell);
+                var pawn = Decoys.Spawn(s.Spot, Quaternion.LookRotation(away), casterId, spell, 0f);
                 // A skeleton that failed to spawn is marked Gone, so it never counts as standing.
                 if (pawn == null) { s.Gone = true; continue; }
                 s.Pawn = pawn;
@@ -159,7 +159,7 @@ namespace JujutsuWand
                     s.OnHit = () => me.WasHit = true;
                     pawn.Hurtbox.HitEvent += s.OnHit;
                 }
-                spell.SvSkeleton(pawn, left, RiseTime);
+                spell.SvHelperDress(pawn, left, RiseTime);
             }
         }
 
@@ -204,7 +204,7 @@ namespace JujutsuWand
                     continue;
                 }
                 // no enemy: keep the current prop while it is breakable and near, else find another
-                if (s.Prop == null || !Combat.IsBreakable(s.Prop) ||
+                if (s.Prop == null || !Combat.IsBreakable(s.Prop, Combat.BreakValuables) ||
                    (s.Prop.transform.position - at).sqrMagnitude > 16f * 16f)
                 {
                     s.Prop = null;
@@ -246,11 +246,11 @@ namespace JujutsuWand
                     Combat.HitNpc(s.Target, dmg, blowDir, 5f, casterId);
                     if (propDmg > 0) Combat.SmashObjects(casterId, mid, 1.4f, propDmg, 6f);
                     blows++;
-                    spell.SvSkeletonHit(mid, blowDir);
+                    spell.SvHelperHit(mid, blowDir);
                 }
                 else if (s.Prop != null && propDmg > 0)
                 {
-                    if (!Combat.IsBreakable(s.Prop)) { s.Prop = null; continue; }
+                    if (!Combat.IsBreakable(s.Prop, Combat.BreakValuables)) { s.Prop = null; continue; }
                     Vector3 c = Transmute.BoundsOf(s.Prop.gameObject).center;
                     Vector3 toTgt = (c - at).Flat();
                     // Reach at a prop is measured flat, ignoring height, from the bounds centre.
@@ -259,7 +259,7 @@ namespace JujutsuWand
                     Vector3 blowDir = (toTgt.normalized + Vector3.up * 0.2f).normalized;
                     Combat.SmashObjects(casterId, c, 1.1f, propDmg, 6f, false);
                     blows++;
-                    spell.SvSkeletonHit(Vector3.Lerp(at, c, OpenTime), blowDir);
+                    spell.SvHelperHit(Vector3.Lerp(at, c, OpenTime), blowDir);
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace JujutsuWand
                     // The handler is detached here while the pawn still exists, so a later hit
                     // cannot set WasHit on a skeleton already marked Gone.
                     if (s.OnHit != null && s.Pawn.Hurtbox != null) s.Pawn.Hurtbox.HitEvent -= s.OnHit;
-                    if (spell != null) spell.SvCrumble(s.Pawn.netId, s.Pawn.transform.position);
+                    if (spell != null) spell.SvHelperGone(s.Pawn.netId, s.Pawn.transform.position);
                     Decoys.Remove(s.Pawn);
                 }
             }

@@ -54,7 +54,7 @@ namespace JujutsuWand
                 NetworkPuppetProp prop = v.GetComponent<NetworkPuppetProp>();
                 // Shop items and props that are not Active are skipped. Valuables without a
                 // NetworkPuppetProp still count.
-                if (prop != null && (prop.IsShopItem || prop.CurrentState.state != PropState.Active)) continue;           // nothing for sale
+                if (prop != null && (prop.IsShopItem || prop.CurrentState.state != PropState.Idle)) continue;           // nothing for sale
                 float d = Vector3.Distance(v.transform.position, here);
                 // The distance band is measured to the valuable itself, not to the floor spot
                 // found beside it.

@@ -61,7 +61,7 @@ namespace JujutsuWand
             var who = CasterNamed(data.w);
             W11.Carry(who, end, Seconds);
             var trail = new GameObject("MOD_ZenitsuFlash").AddComponent<ZenitsuBoltTrailFx>();
-            trail.Init(position + Vector3.up, end + Vector3.up, width: 0.6f, lifetime: 1f);
+            trail.Init(position + Vector3.up, end + Vector3.up, size: 0.6f, seconds: 1f);
             Fx.PlaySound(Impact, end);
             return true;
         }
@@ -165,7 +165,7 @@ namespace JujutsuWand
             // 0.2 s give a 0.12 s carry.
             W11.Carry(caster, position, Mathf.Max(0.05f, data.z * 0.6f));
             var trail = new GameObject("MOD_ZenitsuSixfold").AddComponent<ZenitsuBoltTrailFx>();
-            trail.Init(from + Vector3.up, position + Vector3.up, width: 0.45f, lifetime: 0.7f);
+            trail.Init(from + Vector3.up, position + Vector3.up, size: 0.45f, seconds: 0.7f);
             Fx.PlaySound(Impact, position);
             return true;
         }

@@ -12,12 +12,12 @@ namespace JujutsuWand
         // Catalog.Data + fallback + rename + no spawn visuals
         public static T Add<T>(GameObject tpl, Catalog c, YAPYAP.SpellData fallback,
             string name, string key, int charges, float recharge, bool secret,
-            params string[] baseSpells) where T : YAPYAP.Spell
+            params string[] donors) where T : YAPYAP.Spell
         {
             T sp = tpl.AddComponent<T>();
             // Clones the catalog data for the base spells, or the fallback when that lookup gives
             // null, strips its visuals and registers the copy under T.
-            YAPYAP.SpellData d = SpellDataStore.StripVisuals(SpellDataStore.Clone(c.Data(baseSpells) ?? fallback, name, key, charges, recharge, 1f));
+            YAPYAP.SpellData d = SpellDataStore.StripVisuals(SpellDataStore.Clone(c.Data(donors) ?? fallback, name, key, charges, recharge, 1f));
             sp.spellData = d;
             sp.isSecret = secret;
             SpellDataStore.Set(typeof(T), d);
@@ -114,7 +114,7 @@ namespace JujutsuWand
             }
         }
 
-        public static LineRenderer Line(Transform parent, string name, int points, bool loop, bool soft = true)
+        public static LineRenderer Line(Transform parent, string name, int points, bool loop = false, bool soft = true)
         {
             LineRenderer lr = Fx.NewLine(parent, name);
             if (soft) lr.sharedMaterial = Fx.SoftLine;

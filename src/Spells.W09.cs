@@ -32,7 +32,7 @@ namespace JujutsuWand
             return PokeAim.WandTip(this, out v) ? v : fallback;
         }
 
-        protected void Sound(Vector3 at, bool impact)
+        protected void Sound(Vector3 at, bool impact = false)
         {
             if (spellData == null) return;
             Fx.PlaySound(impact ? spellData.impactEvent : spellData.startEvent, at);
@@ -186,7 +186,7 @@ namespace JujutsuWand
             return Decoys.OnFloor(from, 2f, out spot);
         }
 
-        public static LineRenderer Ring(Transform parent, string name, int points)
+        public static LineRenderer Ring(Transform parent, string name, int points = 48)
         {
             LineRenderer lr = Fx.NewLine(parent, name);
             lr.loop = true;

@@ -39,7 +39,7 @@ namespace JujutsuWand
                 ExitRoute.Kind kind = ExitRoute.Find(
                     NetworkcasterIdentity != null ? NetworkcasterIdentity.transform : casterPawn.transform,
                     out pts);
-                if (kind == ExitRoute.Kind.NoWay) noWay = true;
+                if (kind == ExitRoute.Kind.None) noWay = true;
                 else if (kind != ExitRoute.Kind.Game) route = pts;
             }
 

@@ -60,7 +60,7 @@ namespace JujutsuWand
                 {
                     // The capsule is gathered when the beam strikes, so whatever is on the line
                     // then is hit; start and end were fixed at cast.
-                    Collider[] cols = Combat.GatherCapsule(caster, start, end, width, false);
+                    System.Collections.Generic.List<Combat.Victim> cols = Combat.GatherCapsule(caster, start, end, width, false);
                     int hit = W06Kit.StrikeAll(cols, null, caster, start,
                         Mathf.Max(0, Cfg.UlquiorraOscurasEnemyDamage.Value),
                         Mathf.Max(0, Cfg.UlquiorraOscurasPlayerDamage.Value),

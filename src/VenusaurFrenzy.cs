@@ -193,7 +193,7 @@ namespace JujutsuWand
                             Mathf.Max(0, Cfg.VenusaurFrenzyEnemyDamage.Value),
                             Mathf.Max(0, Cfg.VenusaurFrenzyPlayerDamage.Value),
                             Mathf.Max(0, Cfg.VenusaurFrenzyPropDamage.Value),
-                            impulse: 6f))
+                            force: 6f))
                         {
                             hits++;
                         }

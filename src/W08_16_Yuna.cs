@@ -132,7 +132,7 @@ namespace JujutsuWand
 
             Vector3 at = Spot(caster, Time.time);
             NpcBehaviour foe = Combat.NearestEnemy(at, Mathf.Clamp(Cfg.YunoZephyrReach.Value, 2f, 60f),
-                closest: true, sourceRoot: caster.transform);
+                needSight: true, casterRoot: caster.transform);
             if (foe == null || foe.IsKilled)
                 return;
             Vector3 to = foe.CenterPosition;

@@ -262,8 +262,8 @@ namespace JujutsuWand
                 float reach = Mathf.Clamp(Cfg.YutaRikaReach.Value, 2f, 60f);
                 Vector3 eye = caster.transform.position + Vector3.up * 1.2f; // sight from eye height
 
-                NpcBehaviour npc = Combat.NearestEnemy(eye, reach, closest: true,
-                    sourceRoot: caster.transform);
+                NpcBehaviour npc = Combat.NearestEnemy(eye, reach, needSight: true,
+                    casterRoot: caster.transform);
                 if (npc != null)
                 {
                     Vector3 at = npc.CenterPosition;

@@ -178,7 +178,7 @@ namespace JujutsuWand
             {
                 if (v == null || !v.gameObject.activeInHierarchy) continue;
                 NetworkPuppetProp puppet = v.GetComponentInParent<NetworkPuppetProp>();
-                if (puppet != null && puppet.CurrentState.state != PropState.FREE) continue;
+                if (puppet != null && puppet.CurrentState.state != PropState.Idle) continue;
                 NetworkPhysicsPropDestroy prop = v.GetComponentInParent<NetworkPhysicsPropDestroy>();
                 if (prop != null && prop.isDestroyed) continue;
                 float sq = (v.transform.position - from).sqrMagnitude;

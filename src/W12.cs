@@ -325,7 +325,7 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.GiyuCalmSeconds.Value, 0.5f, 60f);
             // The guard is added on the server for the same span the runner lasts.
-            W12Guard.Add(casterPawn, "GiyuCalm", seconds);
+            W12Guard.Add(casterPawn, "GiyuCalm", seconds, 0f, null);
             new GameObject("MOD_GiyuCalm").AddComponent<GiyuCalmRunner>().Init(this, casterPawn, seconds);
             Send(CalmEffect, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds, Mathf.Clamp(Cfg.GiyuCalmReach.Value, 0.5f, 10f), 0f));

@@ -421,7 +421,7 @@ namespace JujutsuWand
             }
             // The exit counts only with a non-default outcome and a route of at least two points.
             if (route == null && ExitRoute.Find(NetworkcasterIdentity != null ? NetworkcasterIdentity.transform : casterPawn.transform,
-                    out Vector3[] toExit) != default(ExitRoute.Outcome) &&
+                    out Vector3[] toExit) != default(ExitRoute.Kind) &&
                 toExit != null && toExit.Length > 1)
             {
                 route = W10.Resample(toExit, 1.5f, 80);

@@ -63,7 +63,7 @@ public abstract class W14Spell : Spell
     }
 
     /// <summary>A spell's own cast/impact cue at a point.</summary>
-    internal void Sound(Vector3 at, bool impact)
+    internal void Sound(Vector3 at, bool impact = false)
     {
         if (spellData == null)
         {

@@ -36,7 +36,7 @@ namespace JujutsuWand
         }
 
         /// <summary>A solid material for flat shapes (a page, a border, a band).</summary>
-        protected Material Solid(Color c, float glow)
+        protected Material Solid(Color c, float glow = 0f)
         {
             Material m = Fx.Solid(c, glow, false);
             mats.Add(m);
@@ -44,7 +44,7 @@ namespace JujutsuWand
         }
 
         /// <summary>A line whose soft material reads as a glow being drawn rather than a ruled stroke.</summary>
-        protected LineRenderer Line(string name, int points, bool soft)
+        protected LineRenderer Line(string name, int points, bool soft = true)
         {
             LineRenderer lr = Fx.NewLine(transform, name);
             if (soft) lr.sharedMaterial = Fx.SoftLine;

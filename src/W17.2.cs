@@ -343,6 +343,18 @@ namespace JujutsuWand
             foreach (Boost b in list) if (b.Wand == wand) m *= b.Mult;
             return m;
         }
+
+        /// <summary>Adds a boost, or renews the one with the same wand and key; all boosts
+        /// end when a round starts or ends.</summary>
+        public static void Add(Pawn p, string wand, string key, float mult, float secs)
+        {
+            if (p == null) return;
+            if (!hooked) { hooked = true; RoundEvents.Started += Boosts.Clear; RoundEvents.Ended += Boosts.Clear; }
+            List<Boost> list;
+            if (!Boosts.TryGetValue(p, out list)) Boosts[p] = list = new List<Boost>();
+            list.RemoveAll(b => b.Wand == wand && b.Key == key);
+            list.Add(new Boost { Wand = wand, Key = key, Mult = mult, Until = Time.time + Mathf.Max(0f, secs) });
+        }
     }
 
     /// <summary>Shared visual helpers for this wave.</summary>

@@ -26,7 +26,7 @@ namespace JujutsuWand
         }
 
         // the shared spark shower for a beam or a burst
-        protected ParticleSystem Sparks(int max, float gravity) => sparks != null ? sparks : (sparks = Fx.NewParticles(transform, "sparks", max, gravity));
+        protected ParticleSystem Sparks(int max, float gravity = 0f) => sparks != null ? sparks : (sparks = Fx.NewParticles(transform, "sparks", max, gravity));
 
         protected void Begin(float seconds)
         {
@@ -64,6 +64,8 @@ namespace JujutsuWand
         protected static void Fade(Material m, Color c, float alpha) => Fx.SetColor(m, new Color(c.r, c.g, c.b, c.a * Mathf.Clamp01(alpha)));
 
         // points around a circle, wobbling and rotating - a ring that looks alive rather than a drawn circle
+        protected static void Circle(LineRenderer lr, Vector3 center, float radius) => Circle(lr, center, radius, Vector3.right, Vector3.forward, 0f, 0f);
+
         protected static void Circle(LineRenderer lr, Vector3 center, float radius, Vector3 a, Vector3 b, float wobble, float phase)
         {
             int n = lr.positionCount;

@@ -327,7 +327,7 @@ namespace JujutsuWand
     {
         static readonly Dictionary<Color, Material> Solids = new Dictionary<Color, Material>();
 
-        public static Material Solid(Color c, float glow)
+        public static Material Solid(Color c, float glow = 0f)
         {
             // Alpha is replaced by glow in the cache key, so colors that differ only in alpha
             // share one material. Cached materials are shared and are never destroyed here.
@@ -366,7 +366,7 @@ namespace JujutsuWand
         /// </summary>
         protected Material Tinted(Color c) { Material m = Fx.Tinted(c); if (m != null) mats.Add(m); return m; }
 
-        protected LineRenderer Line(string name, int points, bool loop, Transform parent = null)
+        protected LineRenderer Line(string name, int points, bool loop = false, Transform parent = null)
         {
             var l = Fx.NewLine(parent != null ? parent : transform, name);
             l.sharedMaterial = Fx.SoftLine;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Mirror;
+using YAPYAP;
 
 // ====================================================================
 //  YamiCloakSpell.cs - Dark Cloak: optical camouflage (server + clients).

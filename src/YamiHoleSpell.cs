@@ -99,8 +99,8 @@ namespace JujutsuWand
             if (hurtTick) nextHurt = Time.time + 1f;
 
             // -- enemies: held at the core, pulled from further out -----
-            NpcBehaviour[] npcs = Combat.FindEnemies(center, radius);
-            for (int i = 0; i < npcs.Length; i++)
+            List<NpcBehaviour> npcs = Combat.FindEnemies(center, radius);
+            for (int i = 0; i < npcs.Count; i++)
             {
                 NpcBehaviour npc = npcs[i];
                 if (npc == null || npc.IsKilled || Combat.IsFriendlyNpc(npc)) continue;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Mirror;
+using YAPYAP;
 
 // ====================================================================
 //  YamiOrdersSpell.cs - Captain's Orders: the party hits harder (server).

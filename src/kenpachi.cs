@@ -132,7 +132,7 @@ namespace JujutsuWand
             holder.AddComponent<KenpachiCrackFade>().Init(crack);
             Burst(to + Vector3.up * 0.3f, new Color(0.55f, 0.5f, 0.42f, 0.8f), 40, 4f, 0.35f, 0.9f, 0.5f);
             Burst(to + Vector3.up * 0.3f, edge, 20, 6f, 0.12f, 0.4f);
-            Shake(to, 16f, 0.45f);
+            Fx.Shake(to, 16f, 0.45f);
         }
 
         private void OnDestroy()
@@ -189,7 +189,7 @@ namespace JujutsuWand
                 tongue.positionCount = 6;
                 tongues.Add(tongue);
             }
-            Shake(feet, radius * 1.5f, 0.5f);
+            Fx.Shake(feet, radius * 1.5f, 0.5f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -355,7 +355,7 @@ namespace JujutsuWand
                 ring.positionCount = 40;
                 Ring(pawn.transform.position + Vector3.up * 0.1f, Vector3.up, 0.5f, 9f, KenpachiRed, 0.35f, 0.9f);
                 Burst(c, KenpachiRed, 60, 7f, 0.25f, 0.8f, 0f, KenpachiDark);
-                Shake(c, 20f, 0.6f);
+                Fx.Shake(c, 20f, 0.6f);
             }
             else
             {

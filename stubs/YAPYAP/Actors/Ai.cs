@@ -79,6 +79,9 @@ namespace YAPYAP
     /// <summary>A prop that is really a Mimic.</summary>
     public class MimicProp : MonoBehaviour { }
 
+    /// <summary>A launcher in the world that throws props.</summary>
+    public class LaunchProp : MonoBehaviour { }
+
     /// <summary>Treasure-room puzzles.</summary>
     public class TreasureRoomPuzzlePitch : MonoBehaviour { }
     public class TreasureRoomPuzzleOrbs : MonoBehaviour { }

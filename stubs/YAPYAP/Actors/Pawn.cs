@@ -234,7 +234,15 @@ namespace YAPYAP
         }
 
         public RendererMaterialSetup[] rendererSetups = new RendererMaterialSetup[0];
-        public List<Material> propertyRendererMappings = new List<Material>();
+        /// <summary>Which renderer material slots a costume colour property is written to.</summary>
+        [Serializable]
+        public class PropertyRendererMapping
+        {
+            public string propertyName;
+            public List<RendererMaterialSetup> targets = new List<RendererMaterialSetup>();
+        }
+
+        public List<PropertyRendererMapping> propertyRendererMappings = new List<PropertyRendererMapping>();
         public bool IsVisible { get; private set; } = true;
         public bool SkeletonVisual { get; private set; }
         public int Costume { get; private set; }

@@ -104,15 +104,15 @@ namespace YAPYAP
         /// <summary>A push scaled for the body's mass, so light things don't fly off and heavy ones still move.</summary>
         public static float GetMassClampedForce(float force, float mass) => force * Mathf.Clamp(mass, 0.5f, 5f);
 
-        public static GameObject SpawnNetworkPrefab(GameObject prefab, Vector3 position, Quaternion rotation, bool spawn)
+        public static GameObject SpawnNetworkPrefab(NetworkIdentity prefab, Vector3 position, Quaternion rotation, bool spawn)
         {
             return SpawnNetworkPrefab(prefab, position, rotation, prefab != null ? prefab.transform.localScale : Vector3.one, spawn);
         }
 
-        public static GameObject SpawnNetworkPrefab(GameObject prefab, Vector3 position, Quaternion rotation, Vector3 scale, bool spawn)
+        public static GameObject SpawnNetworkPrefab(NetworkIdentity prefab, Vector3 position, Quaternion rotation, Vector3 scale, bool spawn)
         {
             if (prefab == null) return null;
-            GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
+            GameObject go = UnityEngine.Object.Instantiate(prefab.gameObject, position, rotation);
             go.transform.localScale = scale;
             go.SetActive(true);
             if (spawn && NetworkServer.active && go.GetComponent<NetworkIdentity>() != null) NetworkServer.Spawn(go);

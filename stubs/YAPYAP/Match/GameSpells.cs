@@ -151,12 +151,12 @@ namespace YAPYAP
     public class LockSpell : Spell
     {
         public StatusSO statusLockedSO;
-        public float lockSeconds = 3f;
+        public float lockDuration = 3f;
         public float range = 10f;
 
         protected override void Awake()
         {
-            if (statusLockedSO == null) statusLockedSO = StatusSO.Create<StatusLocked>("Locked", lockSeconds);
+            if (statusLockedSO == null) statusLockedSO = StatusSO.Create<StatusLocked>("Locked", lockDuration);
             base.Awake();
         }
 
@@ -168,16 +168,32 @@ namespace YAPYAP
             List<NpcBehaviour> npcs = SpellTargets.NpcsAhead(origin, dir, range, 20f);
             if (npcs.Count > 0)
             {
-                npcs[0].OnHit(0, dir, true, NetworkcasterIdentity);
+                ProcessNpcLock(npcs[0].netIdentity, npcs[0]);
                 RpcPlayEffect(SpellEffectType.Impact, npcs[0].CenterPosition, Quaternion.identity);
                 return;
             }
             Pawn p = SpellTargets.PawnAhead(casterPawn, origin, dir, range, 20f);
             if (p != null && p.PawnStatus != null)
             {
-                p.PawnStatus.AddStatus(statusLockedSO, lockSeconds, 1f);
+                p.PawnStatus.AddStatus(statusLockedSO, lockDuration, 1f);
                 RpcPlayEffect(SpellEffectType.Impact, p.CenterPosition, Quaternion.identity);
             }
+        }
+
+        /// <summary>Locks a monster in place for lockDuration seconds (server side).</summary>
+        protected void ProcessNpcLock(NetworkIdentity id, NpcBehaviour npc)
+        {
+            if (npc == null || npc.IsKilled) return;
+            NpcToggler toggler = npc.npcToggler != null ? npc.npcToggler : npc.GetComponent<NpcToggler>();
+            if (toggler == null) { npc.OnHit(0, Vector3.zero, true, NetworkcasterIdentity); return; }
+            toggler.RpcLockNpc();
+            StartCoroutine(Unlock(toggler, lockDuration));
+        }
+
+        private static System.Collections.IEnumerator Unlock(NpcToggler toggler, float seconds)
+        {
+            yield return new WaitForSeconds(seconds);
+            if (toggler != null) toggler.RpcUnlockNpc();
         }
     }
 
@@ -186,6 +202,9 @@ namespace YAPYAP
     {
         public EventReference swapSfx;
         public float range = 20f;
+        public ParticleSystem[] swapParticles = new ParticleSystem[0];
+        public GameObject swapStartVFX;
+        public GameObject swapEndVFX;
 
         public override void OnSpellActivate()
         {
@@ -334,6 +353,9 @@ namespace YAPYAP
     public class ScoutSpell : Spell
     {
         public Material scoutMaterial;
+        public GameObject mindControlVFX;
+        public EventReference mindControlSfx;
+        public EventReference mindControlReleaseSfx;
     }
 
     /// <summary>One of the game's plain spells (a bolt, a shield, a light...): hurts the first

@@ -313,11 +313,11 @@ namespace YAPYAP
     {
         public Vector2 _moveInput;
         public bool _crouchInput;
-        public event Action<bool> OnSprintE;
+        public event Action<bool, InputProvider> OnSprintE;
 
         public void ExternalSetCrouchInput(bool crouch) => _crouchInput = crouch;
 
-        public void RaiseSprint(bool sprinting) => OnSprintE?.Invoke(sprinting);
+        public void RaiseSprint(bool sprinting) => OnSprintE?.Invoke(sprinting, this);
     }
 
     /// <summary>The local player's keys: the number keys pick an inventory slot.</summary>

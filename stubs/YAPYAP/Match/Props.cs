@@ -22,6 +22,8 @@ namespace YAPYAP
         Held = 1,
         Placed_Down = 2,
         Loose = 3,
+        Unpickup = Idle,   // lying about, picked up by no one (the same state as Idle)
+        IDLE = Idle,
     }
 
     /// <summary>A held prop's state and who holds it.</summary>

@@ -95,6 +95,23 @@ namespace YAPYAP
         }
 
         public float NetworklastCastTime { get => lastCastTime; set => lastCastTime = value; }
+        public bool NetworkisCasting { get => isCasting; set => isCasting = value; }
+
+        /// <summary>When the charges began coming back, and how many there were then.</summary>
+        [SyncVar] public double regenerationStartTime;
+        [SyncVar] public int chargesAtRegenStart;
+
+        /// <summary>Writing either moves the next charge to where that start and count put it.</summary>
+        public double NetworkregenerationStartTime { get => regenerationStartTime; set { regenerationStartTime = value; Reschedule(); } }
+        public int NetworkchargesAtRegenStart { get => chargesAtRegenStart; set { chargesAtRegenStart = value; Reschedule(); } }
+
+        // The next charge is due one delay plus one interval per charge already back since the start.
+        private void Reschedule()
+        {
+            if (spellData == null || currentCharges >= MaxCharges) return;
+            int back = Mathf.Max(0, (currentCharges - chargesAtRegenStart) / Mathf.Max(1, spellData.chargesRegenPerInterval));
+            nextRegenAt = (float)regenerationStartTime + spellData.chargeRegenDelay + Mathf.Max(0.05f, spellData.chargeRegenInterval) * (back + 1);
+        }
 
         public int MaxCharges => spellData != null ? Mathf.Max(1, spellData.charges) : 1;
         public bool HasInfiniteCharges => spellData != null && spellData.charges < 0;
@@ -128,13 +145,20 @@ namespace YAPYAP
             int max = MaxCharges;
             if (currentCharges >= max) { nextRegenAt = -1f; return; }
             float interval = Mathf.Max(0.05f, spellData.chargeRegenInterval);
-            if (nextRegenAt < 0f) nextRegenAt = Time.time + spellData.chargeRegenDelay + interval;
+            if (nextRegenAt < 0f) StartRegen();
             while (currentCharges < max && Time.time >= nextRegenAt)
             {
                 currentCharges = Mathf.Min(max, currentCharges + Mathf.Max(1, spellData.chargesRegenPerInterval));
                 nextRegenAt += interval;
             }
             if (currentCharges >= max) nextRegenAt = -1f;
+        }
+
+        private void StartRegen()
+        {
+            regenerationStartTime = Time.timeAsDouble;
+            chargesAtRegenStart = currentCharges;
+            nextRegenAt = Time.time + spellData.chargeRegenDelay + Mathf.Max(0.05f, spellData.chargeRegenInterval);
         }
 
         public void SetCurrentCharges(int charges)
@@ -176,7 +200,10 @@ namespace YAPYAP
                 bool wasFull = currentCharges >= MaxCharges;
                 currentCharges = Mathf.Max(0, currentCharges - cost);
                 if (wasFull || (spellData != null && spellData.chargeRegenDelay > 0f))
-                    nextRegenAt = Time.time + (spellData != null ? spellData.chargeRegenDelay + Mathf.Max(0.05f, spellData.chargeRegenInterval) : 1f);
+                {
+                    if (spellData != null) StartRegen();
+                    else nextRegenAt = Time.time + 1f;
+                }
             }
             lastCastTime = Time.time;
             isCasting = true;
@@ -212,6 +239,13 @@ namespace YAPYAP
         }
 
         /// <summary>Where the caster aims from, and which way.</summary>
+        /// <summary>Where the spell's effect starts: the caster's eyes, facing the aim.</summary>
+        protected void GetSpawnPositionRotation(ref Vector3 position, ref Quaternion rotation)
+        {
+            Aim(out position, out Vector3 direction);
+            rotation = Quaternion.LookRotation(direction);
+        }
+
         protected void Aim(out Vector3 origin, out Vector3 direction)
         {
             if (casterPawn != null) { origin = casterPawn.LookOrigin; direction = casterPawn.AimDirection; }
