@@ -48,7 +48,7 @@ public class PokeThunderSpell : Spell
             {
                 if (Cfg.FriendlyFire.Value)
                 {
-                    Combat.HitPlayer(hit.Player, Cfg.ThunderPlayerDamage.Value, 4f, aimDir, casterId, true);
+                    Combat.HitPlayer(hit.Player, Cfg.ThunderPlayerDamage.Value, 4f, aimDir, casterId);
                 }
                 what = "a player";
             }

@@ -20,7 +20,6 @@ namespace JujutsuWand
         /// </summary>
         public static readonly List<CustomWand> Wands = new List<CustomWand>
         {
-            /* joins as it compiles:
             new JujutsuWandDef(),
             new RonWandDef(),
             new PookacheeWandDef(),
@@ -69,7 +68,6 @@ namespace JujutsuWand
             new DenjiWandDef(),
             new PowerWandDef(), new NatsuWandDef(), new GrayWandDef(), new MobWandDef(),
             new ErenWandDef(), new JinwooWandDef(), new SaitamaWandDef()
-            */
         };
 
         // Every spare prefab of this mod, used to rebuild the spawnable-prefab list when it resets.
