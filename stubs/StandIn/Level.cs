@@ -18,6 +18,7 @@ namespace StandIn
         public ValuableObject Valuable;
         public Shop Shop;
         public InteractableSpawnItem Tree;
+        private NetworkPuppetWandProp dungeonWand;
         public RandomEntitySpawner LootSpot;
         public YapNetworkManager Manager;
         public GameManager Game;
@@ -85,6 +86,28 @@ namespace StandIn
             var level = new Level();
             level.Make();
             return level;
+        }
+
+        /// <summary>
+        /// Generates the dungeon once the server runs (as the game does after its start): a loot
+        /// spot with a wand on its list.
+        /// </summary>
+        public void GenerateDungeon()
+        {
+            if (LootSpot != null) return;
+            // A dungeon loot spot with a wand on its list.
+            var loot = new GameObject("LootSpot");
+            loot.transform.position = new Vector3(0f, 0f, 20f);
+            loot.AddComponent<NetworkIdentity>();
+            LootSpot = loot.AddComponent<RandomEntitySpawner>();
+            var table = ScriptableObject.CreateInstance<SpawnTable>();
+            table.name = "DungeonLoot";
+            table.Entities = new[]
+            {
+                new RandomEntitySpawner.SpawnEntity { prefab = dungeonWand.gameObject, chance = 1f },
+            };
+            LootSpot.spawnTable = table;
+            NetworkServer.Spawn(loot);
         }
 
         private NetworkIdentity SceneIdentity(GameObject go)
@@ -221,19 +244,7 @@ namespace StandIn
             Tree.Outline = branch.AddComponent<Outline>();
             branch.SetActive(true);
 
-            // A dungeon loot spot with a wand and potions on its list.
-            var loot = new GameObject("LootSpot");
-            loot.transform.position = new Vector3(0f, 0f, 20f);
-            SceneIdentity(loot);
-            LootSpot = loot.AddComponent<RandomEntitySpawner>();
-            var table = ScriptableObject.CreateInstance<SpawnTable>();
-            table.name = "DungeonLoot";
-            table.Entities = new[]
-            {
-                new RandomEntitySpawner.SpawnEntity { prefab = wandPrefabs[1].gameObject, chance = 0.5f },
-                new RandomEntitySpawner.SpawnEntity { prefab = potions[2].gameObject, chance = 0.5f, posOffset = new Vector3(0f, 0.5f, 0f) },
-            };
-            LootSpot.spawnTable = table;
+            dungeonWand = wandPrefabs[1];
 
             // The grimoire: one page per game wand.
             var book = new GameObject("Grimoire");

@@ -20,6 +20,7 @@ namespace StandIn
             level.Manager.Initialise();
             level.Voice.LoadLocalisationData();
             level.Manager.StartHost();
+            level.GenerateDungeon();
             NetworkServer.AddPlayerForConnection(NetworkServer.localConnection, level.Player.gameObject);
             Pawn.LocalInstance = level.Player;
             level.Game.AddPlayer(level.Player);
