@@ -340,12 +340,32 @@ namespace StandIn
                 data.voiceCommandKey = s.key;
                 data.charges = s.charges;
                 data.chargeRegenInterval = s.recharge;
+                // The game's projectile spells (Vento) and its decoy spell name what they spawn.
+                if (s.type == typeof(PushSpell)) data.objectToSpawnPrefab = MakeSpawnable(s.key + "_Projectile", false);
+                if (s.type == typeof(AIDecoySpell)) data.objectToSpawnPrefab = MakeSpawnable("PawnDecoy", true);
                 spell.spellData = data;
-                spell.SetCurrentCharges(s.charges);
                 list.Add(spell);
             }
             voice.spells = list.ToArray();
             return wand;
+        }
+
+        /// <summary>A network prefab a spell spawns: a flying projectile, or a decoy body (a pawn the AI walks).</summary>
+        private GameObject MakeSpawnable(string name, bool decoy)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(prefabHolder.transform, false);
+            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
+            id._assetId = AssetIdOf(name);
+            if (decoy)
+            {
+                go.AddComponent<AIInputProvider>();
+                go.AddComponent<PawnAIFollower>();
+                go.AddComponent<Pawn>().PlayerName = "Decoy";
+            }
+            else go.AddComponent<BaseProjectile>();
+            Manager.spawnPrefabs.Add(go);
+            return go;
         }
 
         private NetworkPuppetPropPotion MakePotion<T>(string prefabName, string item, int price, Color color) where T : PotionEffect

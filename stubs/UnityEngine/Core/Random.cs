@@ -11,7 +11,7 @@ namespace UnityEngine
             internal uint s0, s1, s2, s3;
         }
 
-        static State s_State = Seed(Environment.TickCount);
+        static State s_State = Seed(1); // a fixed start, so runs of the example host repeat
 
         static State Seed(int seed)
         {
