@@ -199,6 +199,8 @@ namespace StandIn
             var v = new GameObject("Golden Goblet");
             v.transform.position = new Vector3(3f, 0f, 8f);
             SceneIdentity(v);
+            // Loot is a breakable prop too, as the game's valuables are.
+            v.AddComponent<NetworkPhysicsPropDestroy>();
             Valuable = v.AddComponent<ValuableObject>();
 
             // The shop: a shelf of utilities (potions) and a shelf of wands.

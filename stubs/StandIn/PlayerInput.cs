@@ -49,6 +49,8 @@ namespace StandIn
         /// <summary>Uses what is in the local player's main hand.</summary>
         public static void UseHeld()
         {
+            // The use button is the fire input: the pawn's blackboard hears the press too.
+            if (Local != null && Local.Blackboard != null) Local.Blackboard.RaiseFireInputPressed();
             NetworkPuppetProp held = Local != null && Local.Inventory != null ? Local.Inventory.HeldProp : null;
             if (held == null) { Report.Say("inventory", (Local != null ? Local.PlayerName : "nobody") + " holds nothing to use"); return; }
             held.OnPropUsed(true);

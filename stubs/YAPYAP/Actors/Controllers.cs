@@ -61,7 +61,19 @@ namespace YAPYAP
         public ControllerGroundingComponent _groundingComponent = new ControllerGroundingComponent();
         public Vector3 _goalVel;
         public float _speed;
-        public float AdditiveWalkSpeed;
+        private float additiveWalkSpeed;
+        /// <summary>Added to the walk speed; a change is reported.</summary>
+        public float AdditiveWalkSpeed
+        {
+            get => additiveWalkSpeed;
+            set
+            {
+                if (Mathf.Approximately(value, additiveWalkSpeed)) return;
+                additiveWalkSpeed = value;
+                var who = GetComponent<Pawn>();
+                Report.Say("status", (who != null ? who.PlayerName : name) + " walk speed now " + (_settings.walkSpeed + value).ToString("0.##"));
+            }
+        }
         public float AdditiveSprintSpeed;
         public int InputLock;
         /// <summary>The wanted move direction in world space (x/z); set by the input side.</summary>

@@ -164,8 +164,16 @@ namespace YAPYAP
             Report.Say("status", Who + " max health now " + Network_maxHealth);
         }
 
-        public void SvIncreaseInvulnerableLocks() => InvulnerableLocks++;
-        public void SvDecreaseInvulnerableLocks() => InvulnerableLocks = Mathf.Max(0, InvulnerableLocks - 1);
+        public void SvIncreaseInvulnerableLocks()
+        {
+            if (InvulnerableLocks++ == 0) Report.Say("status", Who + " is invulnerable");
+        }
+
+        public void SvDecreaseInvulnerableLocks()
+        {
+            if (InvulnerableLocks == 1) Report.Say("status", Who + " can be hurt again");
+            InvulnerableLocks = Mathf.Max(0, InvulnerableLocks - 1);
+        }
 
         /// <summary>Client-side hit feedback.</summary>
         public void RpcOnHit(int damage) { }

@@ -62,7 +62,13 @@ namespace YAPYAP
         public float Speed
         {
             get => speed;
-            set { speed = value; if (Agent != null) Agent.speed = value; }
+            set
+            {
+                // A change after its start is reported (its first speed is set in Awake).
+                if (value != speed && speed > 0f) Report.Say("move", name + " now moves at " + value.ToString("0.##") + " (was " + speed.ToString("0.##") + ")");
+                speed = value;
+                if (Agent != null) Agent.speed = value;
+            }
         }
 
         public bool IsKinematic
@@ -288,10 +294,25 @@ namespace YAPYAP
     }
 
     /// <summary>A monster's state machine: the current state and whether it is paused.</summary>
-    public class NpcStateMachine : MonoBehaviour
+    public class NpcStateMachine : MonoBehaviour, IPlayerControllableNpc
     {
         public bool IsPaused;
         public object CurrentState;
+
+        /// <summary>True while a player steers this monster.</summary>
+        public bool IsPlayerControlled
+        {
+            get { var npc = GetComponent<NpcBehaviour>(); return npc != null && npc.ControllingPawn != null; }
+        }
+
+        /// <summary>Hands the monster to a player to steer (null gives it back to its own mind).</summary>
+        public void SetPlayerControlled(Pawn pawn)
+        {
+            var npc = GetComponent<NpcBehaviour>();
+            if (npc == null || npc.ControllingPawn == pawn) return;
+            npc.ControllingPawn = pawn;
+            Report.Say("status", npc.name + (pawn != null ? " is steered by " + pawn.name : " is back to its own mind"));
+        }
     }
 
     /// <summary>The stunned state.</summary>

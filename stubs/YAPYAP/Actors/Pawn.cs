@@ -123,6 +123,31 @@ namespace YAPYAP
             Report.Say("push", PlayerName + " pushed by " + impulse);
         }
 
+        /// <summary>Height the body last stood at, and whether it is now carried well above it.</summary>
+        private float groundY;
+        private bool airborne;
+
+        /// <summary>Tells when the body is carried a metre or more above where it stood, and when it comes down.</summary>
+        private void LateUpdate()
+        {
+            float y = transform.position.y;
+            var body = ControllerStateMachine != null ? ControllerStateMachine.Rigidbody : null;
+            float vy = body != null ? body.linearVelocity.y : 0f;
+            if (airborne)
+            {
+                if (y > groundY + 0.2f) return;
+                airborne = false;
+                Report.Say("move", PlayerName + " is back on the ground at " + transform.position);
+            }
+            else if (y > groundY + 1f)
+            {
+                airborne = true;
+                Report.Say("move", PlayerName + " rises into the air (" + (y - groundY).ToString("0.#") + "m up)");
+                return;
+            }
+            if (Mathf.Abs(vy) < 0.5f || y < groundY) groundY = y;
+        }
+
         public override string ToString() => PlayerName;
     }
 
@@ -218,7 +243,18 @@ namespace YAPYAP
         public bool IsSprinting;
         public bool IsCrouching;
         public bool IsRagdollMode;
-        public int IsHidingLocks;
+        private int isHidingLocks;
+        /// <summary>While above 0 monsters don't see the pawn; hiding and showing are reported.</summary>
+        public int IsHidingLocks
+        {
+            get => isHidingLocks;
+            set
+            {
+                if ((value > 0) != (isHidingLocks > 0))
+                    Report.Say("status", (GetComponent<Pawn>() != null ? GetComponent<Pawn>().PlayerName : name) + (value > 0 ? " is hidden from monsters" : " is seen by monsters again"));
+                isHidingLocks = value;
+            }
+        }
         public bool IsHiding => IsHidingLocks > 0;
     }
 

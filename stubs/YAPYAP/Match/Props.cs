@@ -64,6 +64,14 @@ namespace YAPYAP
             currentState.state = holder != null ? PropState.Held : PropState.Loose;
             currentState.InteractorIdentity = holder != null ? holder.netIdentity : null;
             currentState.Interactor = holder != null ? holder.GetComponent<PawnPropInteractions>() : null;
+            // A held prop is carried in the holder's right hand; a dropped one stays where it is.
+            if (holder != null)
+            {
+                transform.SetParent(holder.transform, false);
+                transform.localPosition = new Vector3(0.3f, 1.3f, 0.4f);
+                transform.localRotation = Quaternion.identity;
+            }
+            else transform.SetParent(null, true);
             OnHeldChanged(holder);
         }
 
