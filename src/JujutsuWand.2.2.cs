@@ -289,10 +289,13 @@ namespace JujutsuWand
                 // which spell is this list row? -- by its key, or by the key
                 // name hiding inside the text
                 int slot = baseSpells.FindIndex(s => s.Key == key);
-                // This is a substring match, and the first base spell whose key appears inside the
-                // row's key wins. A key like "X_DESC" therefore maps to spell "X". A spell key
-                // that is contained in another one can claim the wrong row.
-                if (slot < 0) slot = baseSpells.FindIndex(s => key.IndexOf(s.Key, StringComparison.Ordinal) >= 0);
+                // This is a substring match, and the longest base spell key that appears inside the
+                // row's key wins. A key like "X_DESC" therefore maps to spell "X", and "X_2_DESC"
+                // to "X_2" rather than "X".
+                if (slot < 0)
+                    for (int k = 0; k < baseSpells.Count; k++)
+                        if (key.IndexOf(baseSpells[k].Key, StringComparison.Ordinal) >= 0
+                            && (slot < 0 || baseSpells[k].Key.Length > baseSpells[slot].Key.Length)) slot = k;
                 if (slot < 0) continue; // rows that name no spell stay as they are
 
                 // the row's place counts among the page's spells of the same

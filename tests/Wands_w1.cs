@@ -70,7 +70,7 @@ namespace JujutsuWand.Tests
         [Fact]
         public void NenWand() => Wand("NenWand", "Nen Wand",
             "BUNGEE GUM|Bungee Gum|too close, charge returned", "GODSPEED|Godspeed|x2 speed",
-            "SPIRITUAL MESSAGE|Spiritual Message|guidance line",
+            "SPIRITUAL MESSAGE|Spiritual Message|copies running a",
             "HUNDRED TYPE GUANYIN BODHISATTVA|100-Type Guanyin Bodhisattva|Monster 1 took");
 
         [Fact]

@@ -1,6 +1,6 @@
 // Part of the stand-ins (see README.md): the game's small level, made in code: two players, a few
 // monsters in front of them, breakable props, a valuable, the shop, the beginner wand tree, a
-// dungeon loot spot, and the network manager with the game's spawnable wands and potions.
+// hub loot spot, a dungeon loot spot, and the network manager with the game's spawnable wands and potions.
 using System.Collections.Generic;
 using Mirror;
 using UnityEngine;
@@ -20,6 +20,7 @@ namespace StandIn
         public InteractableSpawnItem Tree;
         private NetworkPuppetWandProp dungeonWand;
         public RandomEntitySpawner LootSpot;
+        public RandomEntitySpawner HubLootSpot;
         public YapNetworkManager Manager;
         public GameManager Game;
         public VoiceManager Voice;
@@ -28,6 +29,8 @@ namespace StandIn
         public GrimoireController Grimoire;
 
         private ulong nextSceneId = 1;
+        /// <summary>The game's lit material, on its wands.</summary>
+        private readonly Material wandMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "M_WandWood" };
         private GameObject prefabHolder;
 
         /// <summary>The game's wands: prefab name, item name, price, and each spell (class, key, name, charges, recharge seconds).</summary>
@@ -205,7 +208,7 @@ namespace StandIn
 
             // The shop: a shelf of utilities (potions) and a shelf of wands.
             var shopGo = new GameObject("Shop");
-            shopGo.SetActive(false); // wakes once its shelves are set, as a loaded scene does
+            shopGo.SetActive(false); // wakes when the server spawns the scene's objects, as a loaded scene does
             shopGo.transform.position = new Vector3(-8f, 0f, 0f);
             SceneIdentity(shopGo);
             ShopListing[] utilities = MakeShelf(shopGo.transform, "Utility", 2, new Vector3(-8f, 1f, -2f));
@@ -228,7 +231,6 @@ namespace StandIn
             var all = new List<ShopListing>(utilities);
             all.AddRange(wandShelf);
             Shop.allListings = all.ToArray();
-            shopGo.SetActive(true);
 
             // The beginner wand tree: one branch that grows the Wand of Basics.
             var tree = new GameObject("BeginnerTree");
@@ -244,9 +246,16 @@ namespace StandIn
             Tree.activeHolderObj = holder;
             Tree.interactStr = "Break off the wand";
             Tree.Outline = branch.AddComponent<Outline>();
-            branch.SetActive(true);
+            // The branch wakes when the server spawns the scene's objects.
 
             dungeonWand = wandPrefabs[1];
+
+            // A loot spot of the hub itself (part of the scene), with a wand on its list.
+            var hubLoot = new GameObject("HubLootSpot");
+            hubLoot.transform.position = new Vector3(4f, 0f, -3f);
+            SceneIdentity(hubLoot);
+            HubLootSpot = hubLoot.AddComponent<RandomEntitySpawner>();
+            HubLootSpot.spawnEntities = new[] { new RandomEntitySpawner.SpawnEntity { prefab = wandPrefabs[2].gameObject, chance = 1f } };
 
             // The grimoire: one page per game wand.
             var book = new GameObject("Grimoire");
@@ -299,6 +308,11 @@ namespace StandIn
         private ShopListing[] MakeShelf(Transform shop, string label, int count, Vector3 start)
         {
             var listings = new ShopListing[count];
+            // The shelf board the items stand on, a spot longer at each end.
+            var board = new GameObject(label + "Shelf");
+            board.transform.SetParent(shop, false);
+            board.transform.position = start + new Vector3(0f, -0.05f, 0.5f * (count - 1));
+            board.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.1f, count + 2f);
             for (int i = 0; i < count; i++)
             {
                 var go = new GameObject(label + "Listing " + (i + 1));
@@ -325,6 +339,11 @@ namespace StandIn
             var tip = new GameObject("WandTip");
             tip.transform.SetParent(go.transform, false);
             tip.transform.localPosition = new Vector3(0f, 0f, 0.4f);
+            // The wand's model, drawn with the game's lit material.
+            var model = new GameObject("WandModel");
+            model.transform.SetParent(go.transform, false);
+            model.AddComponent<MeshFilter>();
+            model.AddComponent<MeshRenderer>().sharedMaterial = wandMaterial;
             NetworkPuppetWandProp wand = go.AddComponent<NetworkPuppetWandProp>();
             wand.purchasePrice = price;
             wand.itemData = new ItemData { localisationKey = "ITEM_" + prefabName.ToUpperInvariant() };
@@ -345,6 +364,15 @@ namespace StandIn
                 // The game's projectile spells (Vento) and its decoy spell name what they spawn.
                 if (s.type == typeof(PushSpell)) data.objectToSpawnPrefab = MakeSpawnable(s.key + "_Projectile", false);
                 if (s.type == typeof(AIDecoySpell)) data.objectToSpawnPrefab = MakeSpawnable("PawnDecoy", true);
+                // What the game's spell prefabs hold: the tempest's tornado, the lock's 'locked in
+                // place' status, the mine's explosion.
+                if (s.type == typeof(TornadoSpell)) data.objectToSpawnPrefab = MakeSpawnable("ProjectileTornado", false, typeof(ProjectileTornado));
+                if (spell is LockSpell lockSpell) lockSpell.statusLockedSO = StatusSO.Create<StatusLocked>("Locked", lockSpell.lockDuration);
+                if (spell is MineSpell mine)
+                {
+                    mine.ExplosionVfxPrefab = MakeEffect("VFX_Explosion");
+                    mine.ExplosionSfx = FMODUnity.EventReference.Find("event:/Spells/Explosion");
+                }
                 spell.spellData = data;
                 list.Add(spell);
             }
@@ -353,7 +381,7 @@ namespace StandIn
         }
 
         /// <summary>A network prefab a spell spawns: a flying projectile, or a decoy body (a pawn the AI walks).</summary>
-        private GameObject MakeSpawnable(string name, bool decoy)
+        private GameObject MakeSpawnable(string name, bool decoy, System.Type projectile = null)
         {
             var go = new GameObject(name);
             go.transform.SetParent(prefabHolder.transform, false);
@@ -365,8 +393,17 @@ namespace StandIn
                 go.AddComponent<PawnAIFollower>();
                 go.AddComponent<Pawn>().PlayerName = "Decoy";
             }
-            else go.AddComponent<BaseProjectile>();
+            else go.AddComponent(projectile ?? typeof(BaseProjectile));
             Manager.spawnPrefabs.Add(go);
+            return go;
+        }
+
+        /// <summary>An effect prefab (particles) a spell plays where it hits.</summary>
+        private GameObject MakeEffect(string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(prefabHolder.transform, false);
+            go.AddComponent<ParticleSystem>();
             return go;
         }
 
@@ -385,7 +422,7 @@ namespace StandIn
             return potion;
         }
 
-        /// <summary>A page of the grimoire: the wand's name, then each spell's name and words.</summary>
+        /// <summary>A page of the grimoire: the wand's name, then each spell's name, words and what it does.</summary>
         private GameObject MakePage(NetworkPuppetWandProp wand, string side)
         {
             var page = new GameObject(wand.name + "_" + side + "Page");
@@ -400,6 +437,11 @@ namespace StandIn
             {
                 AddText(page, s.spellData.voiceCommandKey + "_NAME", s.spellData.voiceCommandKey, false, false);
                 AddText(page, s.spellData.voiceCommandKey + "_SAY", s.spellData.voiceCommandKey, true, false);
+                Translator.Strings[s.spellData.voiceCommandKey] = s.spellData.spellName;
+                // What the spell does, under its words.
+                Translator.Strings[s.spellData.voiceCommandKey + "_DESC"] = s.spellData.spellName + ": " + s.spellData.charges
+                    + " charge(s), one back every " + s.spellData.chargeRegenInterval + " s.";
+                AddText(page, s.spellData.voiceCommandKey + "_DESC", s.spellData.voiceCommandKey + "_DESC", false, false);
             }
             return page;
         }

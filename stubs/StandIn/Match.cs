@@ -17,12 +17,16 @@ namespace StandIn
         public static void Host(Level level)
         {
             Current = level;
+            // The game's save, kept beside the loader's config (so a restart continues it).
+            level.Save.Open(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "yapyap.save"));
             level.Manager.Initialise();
             level.Voice.LoadLocalisationData();
             level.Manager.StartHost();
             level.GenerateDungeon();
             NetworkServer.AddPlayerForConnection(NetworkServer.localConnection, level.Player.gameObject);
             Pawn.LocalInstance = level.Player;
+            // The teammate plays on another machine: this one doesn't read keys for them.
+            if (level.Teammate.InputProvider != null) level.Teammate.InputProvider.enabled = false;
             level.Game.AddPlayer(level.Player);
             level.Game.AddPlayer(level.Teammate);
             InputManager.Instance.GetActionByInputTarget(InputTarget.Slot1).Enable();
@@ -40,6 +44,7 @@ namespace StandIn
             if (level.Tree != null) level.Tree.Regrow();
             level.Game.StartRound();
             if (level.LootSpot != null) level.LootSpot.Spawn();
+            if (level.HubLootSpot != null) level.HubLootSpot.Spawn();
         }
 
         public static void EndRound()

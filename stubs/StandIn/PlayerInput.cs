@@ -64,10 +64,16 @@ namespace StandIn
             if (input != null && key.Length == 1 && key[0] >= '1' && key[0] <= '3') input.PressSlotKey(key[0] - '1');
         }
 
-        /// <summary>Interacts with the named object: a thing to use, or a prop to pick up.</summary>
+        /// <summary>Interacts with the named object: a thing to use, a book to open, or a prop to pick up.</summary>
         public static bool Interact(string objectName)
         {
             if (Local == null) return false;
+            foreach (GrimoireController book in UnityEngine.Object.FindObjectsByType<GrimoireController>(FindObjectsSortMode.None))
+                if (book != null && string.Equals(book.name, objectName, StringComparison.OrdinalIgnoreCase))
+                {
+                    book.Open(Local);
+                    return true;
+                }
             foreach (Interactable it in UnityEngine.Object.FindObjectsByType<Interactable>(FindObjectsSortMode.None))
                 if (it != null && string.Equals(it.name, objectName, StringComparison.OrdinalIgnoreCase))
                 {

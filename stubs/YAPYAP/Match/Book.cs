@@ -64,6 +64,34 @@ namespace YAPYAP
 
         private void OnDestroy() { if (Instance == this) Instance = null; }
 
+        /// <summary>A player opens the grimoire: at the page of the wand in their hand (else the first page),
+        /// its two sides laid out on the book.</summary>
+        public void Open(Pawn reader)
+        {
+            if (!initialized) Initialize();
+            NetworkPuppetProp held = reader != null && reader.Inventory != null ? reader.Inventory.HeldProp : null;
+            BookPageRuntime page = _allPages.Find(p => held != null && p.PageData != null && p.PageData.AssociatedWand != null
+                && p.PageData.AssociatedWand.name == held.name);
+            if (page == null && _allPages.Count > 0) page = _allPages[0];
+            if (page == null) { Report.Say("book", name + " has no pages"); return; }
+            for (int i = transform.childCount - 1; i >= 0; i--) Destroy(transform.GetChild(i).gameObject);
+            var shown = new List<string>();
+            foreach (GameObject side in new[] { page.PageData.LeftPagePrefab, page.PageData.RightPagePrefab })
+            {
+                if (side == null) continue;
+                GameObject copy = Instantiate(side, transform);
+                copy.SetActive(true);
+                foreach (TMPro.TMP_Text t in copy.GetComponentsInChildren<TMPro.TMP_Text>(true))
+                {
+                    LocalisedTMP l = t.GetComponent<LocalisedTMP>();
+                    if (l != null) l.Refresh();
+                    if (!string.IsNullOrEmpty(t.text)) shown.Add(t.text.Replace("\n", " / "));
+                }
+            }
+            Report.Say("book", (reader != null ? reader.PlayerName : "someone") + " opens " + name + " at page " + (page.Id + 1)
+                + " of " + _allPages.Count + (page.Unlocked ? "" : " (locked)") + ": " + string.Join(" | ", shown));
+        }
+
         public void Unlock(NetworkPuppetWandProp wand)
         {
             foreach (BookPageRuntime page in _allPages)

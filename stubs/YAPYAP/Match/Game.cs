@@ -46,15 +46,37 @@ namespace YAPYAP
         }
     }
 
-    /// <summary>A key-value save.</summary>
+    /// <summary>A key-value save, kept in a file once one is opened (a line per key: key=value).</summary>
     public class SaveManager : MonoBehaviour
     {
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+        private string file;
 
         private void Awake() => Service.Register(this);
 
+        /// <summary>Reads the save file, if there is one, and keeps writing to it.</summary>
+        public void Open(string path)
+        {
+            file = path;
+            if (!System.IO.File.Exists(path)) return;
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                int eq = line.IndexOf('=');
+                if (eq > 0) values[line.Substring(0, eq)] = line.Substring(eq + 1);
+            }
+            Report.Say("save", "loaded " + values.Count + " saved values");
+        }
+
+        private void Write()
+        {
+            if (file == null) return;
+            var lines = new List<string>();
+            foreach (KeyValuePair<string, string> kv in values) lines.Add(kv.Key + "=" + kv.Value);
+            System.IO.File.WriteAllLines(file, lines);
+        }
+
         public bool TryGetString(string key, out string value) => values.TryGetValue(key, out value);
-        public void SetString(string key, string value) => values[key] = value ?? "";
+        public void SetString(string key, string value) { values[key] = value ?? ""; Write(); }
 
         public bool TryGetInt(string key, out int value)
         {
@@ -62,7 +84,7 @@ namespace YAPYAP
             return values.TryGetValue(key, out string s) && int.TryParse(s, out value);
         }
 
-        public void SetInt(string key, int value) => values[key] = value.ToString();
+        public void SetInt(string key, int value) { values[key] = value.ToString(); Write(); }
     }
 
     /// <summary>The match: players, rounds and the team's gold.</summary>

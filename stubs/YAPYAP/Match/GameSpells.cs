@@ -98,9 +98,12 @@ namespace YAPYAP
             if (!NetworkServer.active) return;
             Aim(out Vector3 origin, out Vector3 dir);
             activeSpawnedObjects.RemoveAll(t => t == null);
-            GameObject go = new GameObject("Tornado");
+            // The tornado the spell's data names (the game's tornado prefab), else a bare one.
+            GameObject go = spellData != null && spellData.objectToSpawnPrefab != null
+                ? UnityEngine.Object.Instantiate(spellData.objectToSpawnPrefab) : new GameObject("Tornado");
+            go.SetActive(true);
             go.transform.position = origin + dir * 1.5f;
-            ProjectileTornado tornado = go.AddComponent<ProjectileTornado>();
+            ProjectileTornado tornado = go.GetComponent<ProjectileTornado>() ?? go.AddComponent<ProjectileTornado>();
             tornado.Caster = NetworkcasterIdentity;
             tornado.spellData = spellData;
             tornado.ttl = lifetime;

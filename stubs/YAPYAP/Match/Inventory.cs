@@ -73,7 +73,9 @@ namespace YAPYAP
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnStartServer()
         {
-            while (Items.Count < 3) Items.Add(InventoryItem.Empty);
+            // The slots come back from the save when there is one.
+            if (!ServerTryRestoreFromKvp())
+                while (Items.Count < 3) Items.Add(InventoryItem.Empty);
             Changed();
         }
 
@@ -287,6 +289,7 @@ namespace YAPYAP
             if (inventorySlots == null) inventorySlots = new UIInventorySlot[0];
             for (int i = 0; i < inventorySlots.Length; i++)
                 if (inventorySlots[i] != null) inventorySlots[i].index = i;
+            Report.Say("hud", "inventory bar: " + inventorySlots.Length + " boxes");
             Refresh();
         }
 

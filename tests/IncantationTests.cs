@@ -1,0 +1,46 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace JujutsuWand.Tests
+{
+    /// <summary>Spoken phrases: their alternatives, words of no wand, and phrases changed in the .cfg.</summary>
+    public class IncantationTests
+    {
+        /// <summary>What the host printed from the first line that starts with this input on.</summary>
+        private static string After(string output, string input)
+        {
+            int at = output.IndexOf("> " + input);
+            Assert.True(at >= 0, output);
+            return output.Substring(at);
+        }
+
+        [Fact]
+        public void APhraseAndItsAlternativeEachCastAndWordsOfNoWandCastNothing()
+        {
+            string output = WandSession.Use("Saitama", "Saitama Wand",
+                new[] { "PURPLE MONKEY DISHWASHER", "NORMAL PUNCH", "/wait 20", "JUST A PUNCH" });
+            Assert.DoesNotContain("[cast]", After(output, "PURPLE MONKEY DISHWASHER").Split("> NORMAL PUNCH")[0]);
+            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", After(output, "NORMAL PUNCH").Split("> /wait")[0]);
+            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", After(output, "JUST A PUNCH"));
+        }
+
+        [Fact]
+        public void APhraseAndADamageChangedInTheConfigFileTakeEffectOnTheNextStart()
+        {
+            string dir = HostProcess.ConfigDir("[MapLoot]", "Wands = Saitama", "Chance = 1");
+            HostProcess.Run(dir);
+            string cfg = Path.Combine(dir, Plugin.Guid + ".cfg");
+            string text = File.ReadAllText(cfg);
+            text = Regex.Replace(text, @"(?m)^SaitamaNormalPunch = .*$", "SaitamaNormalPunch = HELLO THERE | GENERAL KENOBI");
+            text = Regex.Replace(text, @"(?m)^(\[SaitamaNormalPunch\][^\[]*?)EnemyDamage = \d+", "${1}EnemyDamage = 37");
+            File.WriteAllText(cfg, text);
+
+            string output = HostProcess.Run(dir, "/interact Saitama Wand", "/key 1", "NORMAL PUNCH", "GENERAL KENOBI");
+            Assert.DoesNotContain("[cast]", After(output, "NORMAL PUNCH").Split("> GENERAL KENOBI")[0]);
+            string cast = After(output, "GENERAL KENOBI");
+            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", cast);
+            Assert.Contains("[damage] Monster 1 took 37 from Player", cast);
+        }
+    }
+}
