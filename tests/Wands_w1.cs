@@ -47,8 +47,8 @@ namespace JujutsuWand.Tests
 
         [Fact]
         public void PookacheeWand() => Wand("PookacheeWand", "Pookachee",
-            "THUNDERBOLT|Thunderbolt|Monster 1 took", "FIRE BLAST|Fire Blast|was killed",
-            "HYPER BEAM|Hyper Beam|Hyper Beam ended", "EARTHQUAKE|Earthquake|Monster 2 took");
+            "EARTHQUAKE|Earthquake|Teammate took|Monster 3 took", "HYPER BEAM|Hyper Beam|Player is Locked|Monster 2 was killed",
+            "THUNDERBOLT|Thunderbolt|Monster 1 took", "FIRE BLAST|Fire Blast|was killed");
 
         [Fact]
         public void CrackWand() => Wand("CrackWand", "Crackwand",
@@ -135,10 +135,15 @@ namespace JujutsuWand.Tests
             "SEE ZERO|C0|Monster 3 was killed");
 
         [Fact]
-        public void MegumiWand() => Wand("MegumiWand", "Megumi Wand",
-            "DIVINE DOGS|Divine Dogs|chases Decoy", "SUMMON BIRD|Summon Bird|Monster 2 took",
-            "SUMMON ELEPHANT|Summon Elephant|Monster 3 took", "DOMAIN EXPANSION CHIMERA SHADOW GARDEN|Domain Expansion: Chimera Shadow Garden|Crate 2 broke",
-            "DIVINE GENERAL|Divine General|[heal] Decoy healed");
+        public void MegumiWand()
+        {
+            // The elephant lands where the player aims: only at the start is a monster straight
+            // ahead, and it throws the monsters out of the garden's reach, so it has its own run.
+            Wand("MegumiWand", "Megumi Wand", "SUMMON ELEPHANT|Summon Elephant|Monster 2 took 90");
+            Wand("MegumiWand", "Megumi Wand",
+                "SUMMON BIRD|Summon Bird|Monster 1 took 30", "DOMAIN EXPANSION CHIMERA SHADOW GARDEN|Domain Expansion: Chimera Shadow Garden|took 12",
+                "DIVINE DOGS|Divine Dogs|chases Decoy", "DIVINE GENERAL|Divine General|[heal] Decoy healed");
+        }
 
         [Fact]
         public void YutaWand() => Wand("YutaWand", "Yuta Wand",
@@ -159,8 +164,8 @@ namespace JujutsuWand.Tests
         [Fact]
         public void InoWand() => Wand("InoWand", "Ino Wand",
             "MIND CONTROL|Mind Control|is confused", "MIND TRANSMISSION|Mind Transmission|Monster 1 took",
-            "MEDICAL NINJUTSU|Medical Ninjutsu|charge returned", "MIND BODY SWITCH|Mind Body Switch|charge returned",
-            "CLEAN DISHES|Clean Dishes|is locked in place", "ANALYZE|Analyze|through walls");
+            "MEDICAL NINJUTSU|Medical Ninjutsu|charge returned", "CLEAN DISHES|Clean Dishes|is locked in place",
+            "MIND BODY SWITCH|Mind Body Switch|Monster 1 is steered by Player", "ANALYZE|Analyze|through walls");
 
         [Fact]
         public void KibaWand() => Wand("KibaWand", "Kiba Wand",

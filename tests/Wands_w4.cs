@@ -18,7 +18,7 @@ namespace JujutsuWand.Tests
             for (int s = 0; s < steps.Length; s++)
             {
                 string[] p = steps[s].Split('|');
-                int i = Array.FindIndex(blocks, at, b => b.StartsWith(p[0] + "\n"));
+                int i = Array.FindIndex(blocks, at, b => (b + "\n").StartsWith(p[0] + "\n"));
                 Assert.True(i >= 0, "no input " + p[0] + " in:\n" + output);
                 at = i + 1;
                 if (p.Length < 2) continue;
@@ -100,8 +100,9 @@ namespace JujutsuWand.Tests
         [Fact] public void Inosuke() => Run("Inosuke", "CRAZY CUTTING|Crazy Cutting|took 30", "PIERCING FANG|Piercing Fang",
             "BOAR CHARGE|Boar Charge|took 30", "SPATIAL AWARENESS|Spatial Awareness", "JOINT DISLOCATION|Joint Dislocation");
 
-        [Fact] public void Nezuko() => Run("Nezuko", "EXPLODING BLOOD|Exploding Blood|took 55", "SHRINK|Shrink|magic poof",
-            "AWAKENED FORM|Awakened Form|took", "PURIFYING FLAME|Purifying Flame", "DEMON KICK|Demon Kick");
+        // Awakened Form first: its burn (6 a tick) and Exploding Blood (55) both carry its 1.5 boost.
+        [Fact] public void Nezuko() => Run("Nezuko", "AWAKENED FORM|Awakened Form|took 9", "EXPLODING BLOOD|Exploding Blood|took 82",
+            "SHRINK|Shrink|magic poof", "PURIFYING FLAME|Purifying Flame", "DEMON KICK|Demon Kick");
 
         [Fact] public void Rengoku() => Run("Rengoku", "FLAME GUARD|Flame Guard|took 10", "FLAME TIGER|Flame Tiger",
             "UNKNOWING FIRE|Unknowing Fire|Player teleported", "SET YOUR HEART ABLAZE|Set Your Heart Ablaze", "REN GO KU|Rengoku|took");

@@ -7,11 +7,14 @@ namespace JujutsuWand.Tests
     public class Wands_w5
     {
         // Each entry is "Spell name" or "Spell name|text seen after that spell's cast line".
-        static void Check(string wand, string[] phrases, params string[] spells)
+        static void Check(string wand, string[] phrases, params string[] spells) => Check(wand, phrases, new string[0], spells);
+
+        // The same, with setting lines written into the .cfg first.
+        static void Check(string wand, string[] phrases, string[] settings, params string[] spells)
         {
             var lines = new System.Collections.Generic.List<string>();
             foreach (string p in phrases) { lines.Add(p); lines.Add("/wait 3"); }
-            string output = WandSession.Use(wand, (wand == "AllMight" ? "All Might" : wand) + " Wand", lines.ToArray());
+            string output = WandSession.Use(wand, (wand == "AllMight" ? "All Might" : wand) + " Wand", lines.ToArray(), settings);
             int at = 0;
             foreach (string s in spells)
             {
@@ -31,8 +34,11 @@ namespace JujutsuWand.Tests
             new[] { "LEG STANCE", "AIR TYPE", "CHAOTIC TYPE", "COMPASS NEEDLE", "ANNIHILATION TYPE" },
             "Leg Stance|[push] Monster", "Air Type|[push] Monster", "Chaotic Type|[push] Monster", "Compass Needle", "Annihilation Type|[push] Monster");
 
+        // The player can't turn here: at full force the Pistol throws both monsters in front far out of
+        // the Gatling's 7 m reach, so it is set to a light punch that leaves them in front.
         [Fact] public void Luffy() => Check("Luffy",
             new[] { "GUM GUM PISTOL", "GUM GUM GATLING", "GUM GUM ROCKET", "GUM GUM BALLOON", "GEAR SECOND" },
+            new[] { "[LuffyGumGumPistol]", "Force = 3" },
             "Gum-Gum Pistol|[push] Monster", "Gum-Gum Gatling|[push] Monster", "Gum-Gum Rocket|Gum-Gum Rocket: nothing to grab within reach, charge returned.", "Gum-Gum Balloon", "Gear Second|Gear Second for");
 
         [Fact] public void Zoro() => Check("Zoro",
@@ -49,7 +55,7 @@ namespace JujutsuWand.Tests
 
         [Fact] public void Usopp() => Check("Usopp",
             new[] { "EXPLOSIVE STAR", "TABASCO STAR", "SMOKE STAR", "POP GREEN", "GOD SHOT" },
-            "Explosive Star|[push] Monster", "Tabasco Star|Tabasco Star: no monster under the crosshair, charge returned.", "Smoke Star|Smoke Star: a", "Pop Green", "God Shot|[push] Monster");
+            "Explosive Star|[push] Monster", "Tabasco Star|[status] Monster 2 is locked in place", "Smoke Star|Smoke Star: a", "Pop Green", "God Shot|[push] Monster");
 
         [Fact] public void Chopper() => Check("Chopper",
             new[] { "HEAVY POINT", "HORN POINT", "DOCTOR", "WALK POINT", "MONSTER POINT" },
@@ -77,7 +83,7 @@ namespace JujutsuWand.Tests
 
         [Fact] public void Bakugo() => Check("Bakugo",
             new[] { "STUN GRENADE", "AP SHOT", "CLUSTER BLAST", "BLAST JUMP", "HOWITZER IMPACT" },
-            "Stun Grenade|[status] Monster", "AP Shot|[push] Monster", "Cluster Blast| pushed by", "Blast Jump", "Howitzer Impact");
+            "Stun Grenade|[status] Monster", "AP Shot|[push] Monster", "Cluster Blast| pushed by", "Blast Jump|[move] Player rises into the air", "Howitzer Impact|[vfx] VFX_Explosion at");
 
         [Fact] public void Todoroki() => Check("Todoroki",
             new[] { "FLASH FIRE FIST", "PROMINENCE BURN", "GLACIER", "ICE WALL", "HEAT WAVE" },
