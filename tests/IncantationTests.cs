@@ -26,6 +26,13 @@ namespace JujutsuWand.Tests
         }
 
         [Fact]
+        public void TheSoundsASpellPlaysShowInTheHostOutput()
+        {
+            string output = WandSession.Use("Naruto", "Naruto Wand", new[] { "RASEN GAN" });
+            Assert.Matches(@"\[sound\] event:/Spells/\S+ at \(", After(output, "RASEN GAN"));
+        }
+
+        [Fact]
         public void APhraseAndADamageChangedInTheConfigFileTakeEffectOnTheNextStart()
         {
             string dir = HostProcess.ConfigDir("[MapLoot]", "Wands = Saitama", "Chance = 1");

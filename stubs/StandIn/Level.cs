@@ -156,6 +156,9 @@ namespace StandIn
             foreach (var p in potions) Manager.spawnPrefabs.Add(p.gameObject);
 
             // The floor everything stands on.
+            // The game's audio service, which plays the sound events.
+            new GameObject("AudioManager").AddComponent<AudioManager>();
+
             var ground = new GameObject("Ground");
             ground.transform.position = new Vector3(0f, -0.5f, 10f);
             ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
@@ -361,6 +364,11 @@ namespace StandIn
                 data.voiceCommandKey = s.key;
                 data.charges = s.charges;
                 data.chargeRegenInterval = s.recharge;
+                // The spell's sound events, which the game's spells and the plug-in's effects play.
+                data.startEvent = FMODUnity.EventReference.Find("event:/Spells/" + s.key + "/Start");
+                data.castEvent = FMODUnity.EventReference.Find("event:/Spells/" + s.key + "/Cast");
+                data.impactEvent = FMODUnity.EventReference.Find("event:/Spells/" + s.key + "/Impact");
+                data.endEvent = FMODUnity.EventReference.Find("event:/Spells/" + s.key + "/End");
                 // The game's projectile spells (Vento) and its decoy spell name what they spawn.
                 if (s.type == typeof(PushSpell)) data.objectToSpawnPrefab = MakeSpawnable(s.key + "_Projectile", false);
                 if (s.type == typeof(AIDecoySpell)) data.objectToSpawnPrefab = MakeSpawnable("PawnDecoy", true);
