@@ -6,16 +6,13 @@ public class Outline : MonoBehaviour
 {
     private Renderer[] renderers = new Renderer[0];
 
-    /// <summary>How many times the smoothed normals were loaded for the outlined meshes.</summary>
-    public int SmoothNormalsLoaded { get; private set; }
-
     private void Awake()
     {
         renderers = GetComponentsInChildren<Renderer>();
     }
 
+    // Smoothed normals only change how the outline is drawn, and nothing is drawn here.
     private void LoadSmoothNormals()
     {
-        SmoothNormalsLoaded++;
     }
 }

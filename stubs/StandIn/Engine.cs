@@ -21,8 +21,5 @@ namespace StandIn
 
         /// <summary>Destroys every live object at once and resets the clock (tests call it between cases).</summary>
         public static void Reset() => UnityEngine.CoreWorld.Reset();
-
-        /// <summary>The number of live game objects (for tests and the example host).</summary>
-        public static int LiveObjectCount => UnityEngine.CoreWorld.LiveGameObjectCount;
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
         static readonly List<KeyValuePair<float, Object>> s_TimedDestroy = new List<KeyValuePair<float, Object>>();
 
         internal static IEnumerable<GameObject> LiveGameObjects() => s_GameObjects.ToArray();
-        internal static int LiveGameObjectCount => s_GameObjects.Count;
 
         internal static void RegisterGameObject(GameObject go) => s_GameObjects.Add(go);
         internal static void RegisterScriptable(ScriptableObject so) => s_Scriptables.Add(so);

@@ -141,9 +141,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => m_Triggers.Remove(id);
 
-        /// <summary>Stand-in extra: whether a trigger is set and not yet reset.</summary>
-        public bool IsTriggerSet(string name) => m_Triggers.Contains(StringToHash(name));
-
         public float GetLayerWeight(int layerIndex) => layerIndex == 0 ? 1f : m_LayerWeights.TryGetValue(layerIndex, out float w) ? w : 0f;
         public void SetLayerWeight(int layerIndex, float weight) => m_LayerWeights[layerIndex] = weight;
 
