@@ -8,129 +8,104 @@ namespace JujutsuWand.Tests
     /// </summary>
     public class Wands_w1
     {
-        /// <summary>
-        /// Says each spell ("PHRASE[;more input]|cast name|what follows|..."), 3 s apart, then checks
-        /// that the part of the output after each phrase has its cast line and each listed line.
-        /// </summary>
-        static void Wand(string shortName, string display, params string[] spells)
-        {
-            var lines = new System.Collections.Generic.List<string>();
-            foreach (string s in spells) { lines.AddRange(s.Split('|')[0].Split(';')); lines.Add("/wait 3"); }
-            string output = WandSession.Use(shortName, display, lines.ToArray());
-            foreach (string s in spells)
-            {
-                string[] p = s.Split('|');
-                int at = output.IndexOf("> " + p[0].Split(';')[0] + "\n", System.StringComparison.Ordinal);
-                Assert.True(at >= 0, output);
-                string part = output.Substring(at);
-                foreach (string next in spells)
-                {
-                    int n = part.IndexOf("> " + next.Split('|', ';')[0] + "\n", 2, System.StringComparison.Ordinal);
-                    if (n > 0) part = part.Substring(0, n);
-                }
-                Assert.Contains("[cast] " + p[1] + " [", part);
-                for (int i = 2; i < p.Length; i++) Assert.Contains(p[i], part);
-            }
-        }
-
         [Fact]
-        public void JujutsuWand() => Wand("JujutsuWand", "Jujutsu Wand",
+        public void JujutsuWand() => WandSession.Cast("JujutsuWand", "Jujutsu Wand",
             "SLICE|Slice|Monster 1 took", "COME RIKA|Come Rika|Rika summoned",
             "DOMAIN EXPANSION INFINITE VOID|Infinite Void|is locked in place",
             "DOMAIN EXPANSION MALEVOLENT SHRINE|Malevolent Shrine|[shake]",
             "DOMAIN EXPANSION COFFIN IRON MOUNTAIN|Coffin of the Iron Mountain|took");
 
         [Fact]
-        public void RonWand() => Wand("RonWand", "Potter Wand",
+        public void RonWand() => WandSession.Cast("RonWand", "Potter Wand",
             "EXPECT PATRONUS|Expecto Patronum|is stunned", "STUPEFY|Stupefy|[effect] Stupefy",
             "AVADA CADAVER|Avada Kedavra|Avada Kedavra");
 
         [Fact]
-        public void PookacheeWand() => Wand("PookacheeWand", "Pookachee",
+        public void PookacheeWand() => WandSession.Cast("PookacheeWand", "Pookachee",
             "EARTHQUAKE|Earthquake|Teammate took|Monster 3 took", "HYPER BEAM|Hyper Beam|Player is Locked|Monster 2 was killed",
             "THUNDERBOLT|Thunderbolt|Monster 1 took", "FIRE BLAST|Fire Blast|was killed");
 
         [Fact]
-        public void CrackWand() => Wand("CrackWand", "Crackwand",
+        public void CrackWand() => WandSession.Cast("CrackWand", "Crackwand",
             "CRACK HEAD HEALING|Crackhead Healing|[heal] Player", "CRACK PIPE|Crackpipe|Monster 1 took",
             "CRACK FLIGHT|Crack Flight|Crack Flight for");
 
         [Fact]
-        public void NarutoWand() => Wand("NarutoWand", "Naruto Wand",
+        public void NarutoWand() => WandSession.Cast("NarutoWand", "Naruto Wand",
             "RASEN GAN|Rasengan|Monster 1 took", "SHADOW CLONE JUTSU|Shadow Clone Jutsu|chases Decoy",
             "FLYING RAGIN|Flying Raijin|Player teleported", "REAPER DEATH SEAL|Reaper Death Seal|charge returned",
             "SAGE MODE|Sage Mode|[heal] Player healed 100", "SAGE OF SIX PATHS|Sage of Six Paths|orb(s)",
             "RASEN SHURIKEN|Rasenshuriken|Rasenshuriken hit");
 
         [Fact]
-        public void BleachWand() => Wand("BleachWand", "Bleach Wand",
+        public void BleachWand() => WandSession.Cast("BleachWand", "Bleach Wand",
             "ROAR ZA BEE MARU|Roar, Zabimaru|Monster 2 is stunned", "FLASH STEP|Flash Step|Player teleported",
             "GET SUGA TEN SHOW|Getsuga Tensho|Getsuga Tensho flew", "KURO HITS GHEE|Hado #90: Kurohitsugi|Kurohitsugi formed");
 
         [Fact]
-        public void NenWand() => Wand("NenWand", "Nen Wand",
+        public void NenWand() => WandSession.Cast("NenWand", "Nen Wand",
             "BUNGEE GUM|Bungee Gum|too close, charge returned", "GODSPEED|Godspeed|x2 speed",
             "SPIRITUAL MESSAGE|Spiritual Message|copies running a",
             "HUNDRED TYPE GUANYIN BODHISATTVA|100-Type Guanyin Bodhisattva|Monster 1 took");
 
         [Fact]
-        public void SasukeWand() => Wand("SasukeWand", "Sasuke Wand",
+        public void SasukeWand() => WandSession.Cast("SasukeWand", "Sasuke Wand",
             "CHEE DORY|Chidori|Monster 1 took", "SWAP|Rinnegan|Player teleported",
             "GEN JUTSU|Genjutsu|fighting illusions", "AMATERASU|Amaterasu|set Teammate alight",
             "CURSE MARK|Curse Mark|[heal] Player healed 100");
 
         [Fact]
-        public void Pokeyman2Wand() => Wand("Pokeyman2Wand", "Pokeyman2",
+        public void Pokeyman2Wand() => WandSession.Cast("Pokeyman2Wand", "Pokeyman2",
             "BODY SLAM|Body Slam|Monster 1 took", "GUNK SHOT|Gunk Shot|was killed",
             "TRICK ROOM|Trick Room|monsters x0.15 speed", "FLY|Fly|Fly for 60s");
 
         [Fact]
-        public void TransmutationWand() => Wand("TransmutationWand", "Transmutation Deluxe",
+        public void TransmutationWand() => WandSession.Cast("TransmutationWand", "Transmutation Deluxe",
             "MINI ME|Mini Me|magic poof", "SUPER SIZE|Super Size|Super Size (x2)",
             "COPY|Copy|charge returned", "DUPLICATE|Duplicate|charge returned");
 
         [Fact]
-        public void ShadowMagicianWand() => Wand("ShadowMagicianWand", "Shadow Magician Wand",
+        public void ShadowMagicianWand() => WandSession.Cast("ShadowMagicianWand", "Shadow Magician Wand",
             "HEAL PULSE|Heal Pulse|Heal Pulse reached", "REVIVE|Revive|no fallen player",
             "RAISE DEAD|Raise Dead|chases Decoy");
 
         [Fact]
-        public void SakuraWand() => Wand("SakuraWand", "Sakura Wand",
+        public void SakuraWand() => WandSession.Cast("SakuraWand", "Sakura Wand",
             "GROUND POUND|Ground Pound|Monster 1 is stunned", "MYSTICAL PALM|Mystical Palm|already at full health, charge returned",
             "SLUG HEAL|Slug Heal|Slug Heal: covering", "STRENGTH OF A HUNDRED SEAL|Strength of a Hundred Seal|infinite stamina");
 
         [Fact]
-        public void KakashiWand() => Wand("KakashiWand", "Kakashi Wand",
+        public void KakashiWand() => WandSession.Cast("KakashiWand", "Kakashi Wand",
             "LIGHTNING|Lightning|Monster 1 took", "SUMMONING NINJA HOUNDS|Summoning: Ninja Hounds|bite(s)",
             "SHARINGAN COPY|Sharingan Copy|Charge returned", "KAMUI|Kamui|Kamui swallowed");
 
         [Fact]
-        public void SaiWand() => Wand("SaiWand", "Sai Wand",
+        public void SaiWand() => WandSession.Cast("SaiWand", "Sai Wand",
             "SUPER BEASTS IMITATING DRAWING|Super Beasts Imitating Drawing|Monster 1 took",
             "INK SNAKES|Ink Snakes|is locked in place", "INK MICE|Ink Mice|revealed", "INK BIRD|Ink Bird|Ink Bird for");
 
         [Fact]
-        public void YamatoWand() => Wand("YamatoWand", "Yamato Wand",
+        public void YamatoWand() => WandSession.Cast("YamatoWand", "Yamato Wand",
             "WOOD STYLE PRISON|Wood Style Prison|is locked in place", "WOOD BARRAGE|Wood Barrage|Monster 1 took",
             "WOOD CLONE JUTSU|Wood Clone Jutsu|chases Decoy", "TAILED BEAST SUPPRESSION|Tailed Beast Suppression|locked in wood");
 
         [Fact]
-        public void JiraiyaWand() => Wand("JiraiyaWand", "Jiraiya Wand",
+        public void JiraiyaWand() => WandSession.Cast("JiraiyaWand", "Jiraiya Wand",
             "TOAD OIL FLAME BULLET|Toad Oil Flame Bullet|Monster 1 took", "NEEDLE JIZO|Needle Jizo|Monster 1 took",
             "TOAD SAGE MODE|Toad Sage Mode|[heal] Player healed", "SUMMONING GIANT TOAD|Summoning: Giant Toad|was killed");
 
         [Fact]
-        public void OrochimaruWand() => Wand("OrochimaruWand", "Orochimaru Wand",
+        public void OrochimaruWand() => WandSession.Cast("OrochimaruWand", "Orochimaru Wand",
             "STRIKING SHADOW SNAKES|Striking Shadow Snakes|Monster 1 took", "SWORD OF KUSANAGI|Sword of Kusanagi|stabbed",
             "CURSE MARK OF HEAVEN|Curse Mark of Heaven|cursed Monster", "SUMMONING GIANT SNAKE|Summoning: Giant Snake|was killed");
 
         [Fact]
-        public void GaaraWand() => Wand("GaaraWand", "Gaara Wand",
+        public void GaaraWand() => WandSession.Cast("GaaraWand", "Gaara Wand",
             "SAND COFFIN|Sand Coffin|Monster 1 is locked in place", "SHIELD OF SAND|Shield of Sand|Shield of Sand for",
             "SAND CLOUD|Sand Cloud|Sand Cloud for", "SAND TSUNAMI|Sand Tsunami|Sand Tsunami hit");
 
         [Fact]
-        public void DeidaraWand() => Wand("DeidaraWand", "Deidara Wand",
+        public void DeidaraWand() => WandSession.Cast("DeidaraWand", "Deidara Wand",
             "SEE ONE|C1|Monster 1 took", "CLAY BIRD|Clay Bird|Clay Bird for", "SEE THREE|C3|C3 dropping",
             "SEE ZERO|C0|Monster 3 was killed");
 
@@ -139,51 +114,51 @@ namespace JujutsuWand.Tests
         {
             // The elephant lands where the player aims: only at the start is a monster straight
             // ahead, and it throws the monsters out of the garden's reach, so it has its own run.
-            Wand("MegumiWand", "Megumi Wand", "SUMMON ELEPHANT|Summon Elephant|Monster 2 took 90");
-            Wand("MegumiWand", "Megumi Wand",
+            WandSession.Cast("MegumiWand", "Megumi Wand", "SUMMON ELEPHANT|Summon Elephant|Monster 2 took 90");
+            WandSession.Cast("MegumiWand", "Megumi Wand",
                 "SUMMON BIRD|Summon Bird|Monster 1 took 30", "DOMAIN EXPANSION CHIMERA SHADOW GARDEN|Domain Expansion: Chimera Shadow Garden|took 12",
                 "DIVINE DOGS|Divine Dogs|chases Decoy", "DIVINE GENERAL|Divine General|[heal] Decoy healed");
         }
 
         [Fact]
-        public void YutaWand() => Wand("YutaWand", "Yuta Wand",
+        public void YutaWand() => WandSession.Cast("YutaWand", "Yuta Wand",
             "CURSED KATANA|Cursed Katana|Player teleported", "DASH|Dash|x3 speed",
             "REVERSE CURSED TECHNIQUE|Reverse Cursed Technique|reached 2 player(s)", "COME RIKA|Come Rika|Monster 2 took");
 
         [Fact]
-        public void JogoWand() => Wand("JogoWand", "Jogo Wand",
+        public void JogoWand() => WandSession.Cast("JogoWand", "Jogo Wand",
             "EMBER INSECTS|Ember Insects|Monster 1 took", "VOLCANO ERUPTION|Volcano Eruption|1 volcano",
             "FIRE TORNADO|Fire Tornado|Monster 1 took", "DOMAIN EXPANSION COFFIN OF THE IRON MOUNTAIN|Coffin of the Iron Mountain|was killed");
 
         [Fact]
-        public void DagonWand() => Wand("DagonWand", "Dagon Wand",
+        public void DagonWand() => WandSession.Cast("DagonWand", "Dagon Wand",
             "WATER TORRENT|Water Torrent|Monster 1 took", "DEATH SWARM|Death Swarm|Crate 1 broke",
             "SHARK|Shark|charge returned", "DOMAIN EXPANSION HORIZON OF THE CAPTIVATING SKANDA|Horizon of the Captivating Skandha|Teammate took",
             "RIPTIDE|Riptide|Monster 3 took");
 
         [Fact]
-        public void InoWand() => Wand("InoWand", "Ino Wand",
+        public void InoWand() => WandSession.Cast("InoWand", "Ino Wand",
             "MIND CONTROL|Mind Control|is confused", "MIND TRANSMISSION|Mind Transmission|Monster 1 took",
             "MEDICAL NINJUTSU|Medical Ninjutsu|charge returned", "CLEAN DISHES|Clean Dishes|is locked in place",
             "MIND BODY SWITCH|Mind Body Switch|Monster 1 is steered by Player", "ANALYZE|Analyze|through walls");
 
         [Fact]
-        public void KibaWand() => Wand("KibaWand", "Kiba Wand",
+        public void KibaWand() => WandSession.Cast("KibaWand", "Kiba Wand",
             "FANG OVER FANG|Fang Over Fang|Monster 1 took", "MAN BEAST CLONE|Man Beast Clone|chases Decoy",
             "DYNAMIC MARKING|Dynamic Marking|shown through walls", "TWO HEADED WOLF|Two-Headed Wolf|was killed");
 
         [Fact]
-        public void HashiramaWand() => Wand("HashiramaWand", "Hashirama Wand",
+        public void HashiramaWand() => WandSession.Cast("HashiramaWand", "Hashirama Wand",
             "WOOD DRAGON|Wood Dragon|Monster 1 is locked in place", "DEEP FOREST|Deep Forest|Monster 2 is locked in place",
             "SAGE ART GATE OF GOD|Sage Art: Gate of God|Monster 2 took", "THOUSAND HANDS|Thousand Hands|Crate 2 broke");
 
         [Fact]
-        public void TobiramaWand() => Wand("TobiramaWand", "Tobirama Wand",
+        public void TobiramaWand() => WandSession.Cast("TobiramaWand", "Tobirama Wand",
             "WATER DRAGON BULLET|Water Dragon Bullet|Monster 1 took", "WATER FORMATION WALL|Water Formation Wall|Water Formation Wall for",
             "THUNDER GOD SLASH|Thunder God Slash|Player teleported", "WATER SHOCKWAVE|Water Shockwave|Crate 2 broke");
 
         [Fact]
-        public void HiruzenWand() => Wand("HiruzenWand", "Hiruzen Wand",
+        public void HiruzenWand() => WandSession.Cast("HiruzenWand", "Hiruzen Wand",
             "SUMMONING EMMA;/wait 2;/use|Summoning: Enma|Monster 1 took", "SHURIKEN SHADOW CLONE|Shuriken Shadow Clone|shuriken at",
             "DRAGON FLAME BULLET|Dragon Flame Bullet|Dragon Flame Bullet: burned", "REAPER DEATH SEAL|Reaper Death Seal|Reaper Death Seal");
     }
