@@ -64,6 +64,14 @@ namespace StandIn
             if (input != null && key.Length == 1 && key[0] >= '1' && key[0] <= '3') input.PressSlotKey(key[0] - '1');
         }
 
+        /// <summary>The local player turns right by this many degrees (left when negative); the view turns with the body.</summary>
+        public static void Turn(float degrees)
+        {
+            if (Local == null) return;
+            Local.transform.Rotate(0f, degrees, 0f, Space.World);
+            Report.Say("move", Local.PlayerName + " turned to face " + Local.transform.forward);
+        }
+
         /// <summary>Interacts with the named object: a thing to use, a book to open, or a prop to pick up.</summary>
         public static bool Interact(string objectName)
         {
