@@ -26,6 +26,18 @@ namespace JujutsuWand.Tests
         }
 
         [Fact]
+        public void ACastSpendsAChargeWithNoneLeftItIsRefusedAndTheChargeComesBackInItsTime()
+        {
+            // Normal Punch: 2 charges, 20 s each; one with nothing in reach gives its charge back.
+            WandSession.Cast("Saitama", "Saitama Wand",
+                "NORMAL PUNCH|Normal Punch|(1/2 charges left)|Monster 1 took",
+                "NORMAL PUNCH|Normal Punch|(0/2 charges left)|Monster 2 took",
+                "NORMAL PUNCH|Normal Punch|refused|(no charges: 0/2)",
+                "/wait 12",
+                "NORMAL PUNCH|Normal Punch|(0/2 charges left)|nothing in reach, charge returned");
+        }
+
+        [Fact]
         public void TheSoundsASpellPlaysShowInTheHostOutput()
         {
             string output = WandSession.Use("Naruto", "Naruto Wand", new[] { "RASEN GAN" });
