@@ -47,6 +47,26 @@ namespace StandIn
             if (level.HubLootSpot != null) level.HubLootSpot.Spawn();
         }
 
+        /// <summary>
+        /// The named monster strikes the player it is after with its melee hitbox, when within reach
+        /// (the stand-in's monsters never attack on their own, so a host line makes them).
+        /// </summary>
+        public static void MonsterAttack(string monsterName)
+        {
+            NpcBehaviour npc = null;
+            foreach (NpcBehaviour n in Object.FindObjectsByType<NpcBehaviour>(FindObjectsSortMode.None))
+                if (n != null && string.Equals(n.name, monsterName, System.StringComparison.OrdinalIgnoreCase)) npc = n;
+            Pawn target = npc != null && !npc.IsKilled ? npc.CurrentTargetPawn : null;
+            if (target == null || target.Hurtbox == null) { Report.Say("attack", monsterName + " has no one to strike"); return; }
+            Vector3 to = target.transform.position - npc.transform.position;
+            if (to.magnitude > 3f) { Report.Say("attack", npc.name + " is too far from " + target.PlayerName + " to strike"); return; }
+            Report.Say("attack", npc.name + " strikes " + target.PlayerName);
+            target.Hurtbox.OnHitboxHit(new HitboxBase.HitInfo
+            {
+                damage = 20, impactForce = 3f, forceDir = to.normalized, sourceTransform = npc.transform, ownerNetId = npc.netId,
+            });
+        }
+
         public static void EndRound()
         {
             if (Current == null) return;
