@@ -5,10 +5,10 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    // Flowing Red Scale: Stack: for a minute the caster is faster and tireless and shines blood red.
+    // Flowing Red Scale: Stack: for a minute the caster is faster, tireless, tougher and hits harder, and shines blood red.
     public class ChosoStackSpell : W09Spell
     {
-        private const float Seconds = 60f, Speed = 1.5f;
+        private const float Seconds = 60f, Speed = 1.5f, Taken = 0.5f, Power = 1.5f;
 
         public override void OnSpellActivate()
         {
@@ -16,6 +16,8 @@ namespace JujutsuWand
             if (!NetworkServer.active || casterPawn == null) return;
             try
             {
+                W16.Guard(casterPawn, "ChosoStack", Taken, Seconds);
+                OrochimaruCurseBoost.Add(casterPawn, Seconds, Power);
                 RpcPlayEffect((SpellEffectType)Fx.ChosoStackCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, Seconds, 0f, 0f));
             }
             catch (Exception ex) { Plugin.Log.LogError("Flowing Red Scale failed: " + ex); }

@@ -269,7 +269,7 @@ namespace JujutsuWand
                     {
                         // A floor may lie away from the ring point, so it is accepted at 70% of
                         // the minimum: with min 10 m, 7 m passes.
-                        if (DomainHelpers.Flat(floor - from).magnitude >= min * 0.7f)
+                        if (W07Kit.Flat(floor - from).magnitude >= min * 0.7f)
                         {
                             spot = floor;
                             return true;

@@ -15,8 +15,8 @@ namespace JujutsuWand
     public class JJKInfiniteVoidSpell : LockSpell
     {
         /// <summary>
-        /// The cast event is read by reflection and raised by hand, because this override does not
-        /// call base.OnSpellActivate.
+        /// The cast event is read by reflection and raised by hand, and the charge spent by hand,
+        /// because this override does not call base.OnSpellActivate.
         /// </summary>
         private static readonly FieldInfo OnSpellCastField = AccessTools.Field(typeof(Spell), "OnSpellCast");
 
@@ -52,6 +52,8 @@ namespace JujutsuWand
                 {
                     onSpellCast(this);
                 }
+                // Spend the cast's charge, as a normal cast would.
+                SetCurrentCharges(currentCharges - Mathf.Max(1, spellData != null ? spellData.chargePerCast : 1));
 
                 GetSpawnPositionRotation(ref position, ref rotation);
                 RpcPlayEffect(default(SpellEffectType), position, rotation);

@@ -39,12 +39,13 @@ public class SanjiDiableSpell : W13Spell
             int hit = 0;
             foreach (Combat.Victim v in Combat.GatherSphere(caster, centre, reach, Combat.BreakValuables))
             {
-                Vector3 toward = v.Point - centre; toward.y = 0f;
-                // Only the arc in front counts; anything right on top of Sanji is hit whatever the direction.
+                Vector3 toward = v.Point - from; toward.y = 0f;
+                // Only the arc in front of where the lunge began counts, so what Sanji lunged past is
+                // still kicked; anything right on top of that spot is hit whatever the direction.
                 if (toward.sqrMagnitude > 0.2f && Vector3.Dot(toward.normalized, dir) < cos) continue;
                 if (Combat.BlockedByWall(centre, v.Point, sanji != null ? sanji.transform : null, v.Root)) continue;
-                // Victims are pushed outward from Sanji, with a slight lift. A victim at the
-                // centre is pushed along the aim direction.
+                // Victims are pushed outward from where the lunge began, with a slight lift. A
+                // victim on that spot is pushed along the aim direction.
                 Vector3 push = (W13Kit.Flat(toward.sqrMagnitude > 0.01f ? toward : dir) + Vector3.up * 0.3f).normalized;
                 // A strike that does not land is not counted and does not burn.
                 if (!Combat.Strike(v, caster, push,

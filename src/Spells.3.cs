@@ -253,7 +253,7 @@ namespace JujutsuWand
                     {
                         if (n == null || n.IsKilled || Combat.IsProtectedNpc(n) || Combat.IsPlayerControlled(n))
                             continue;
-                        if (DomainHelpers.Flat(n.transform.position - spot).magnitude > radius) continue;
+                        if (W07Kit.Flat(n.transform.position - spot).magnitude > radius) continue;
                         if (Mathf.Abs(n.transform.position.y - spot.y) > 2f) continue;
                         Snap(n);
                         // Only the first qualifying enemy is caught.
@@ -539,7 +539,7 @@ namespace JujutsuWand
                 Vector3 d = pawn.transform.position - at;
                 // Covers a cylinder: within radius across the ground and up to 3 units above or
                 // below the centre.
-                if (Mathf.Abs(d.y) > 3f || DomainHelpers.Flat(d).magnitude > radius)
+                if (Mathf.Abs(d.y) > 3f || W07Kit.Flat(d).magnitude > radius)
                     continue;
                 healed += W10.Heal(pawn, perSecond);
             }

@@ -1,112 +1,132 @@
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace JujutsuWand.Tests
 {
     /// <summary>
     /// Wands of issue 13: each is taken from the dungeon loot, held, and every spell said
-    /// by its default phrase; each cast and one line of what it did to the level must show.
+    /// by its default phrase; each cast and a line of what it did to the level must show.
     /// </summary>
     public class Wands_13
     {
-        /// <summary>Says the phrases; every spell named must cast, and every pattern must show.</summary>
-        static void Cast(string wand, string display, string[] phrases, string[] spells, params string[] effects)
-        {
-            string output = WandSession.Use(wand, display, phrases);
-            foreach (string spell in spells)
-                Assert.True(Regex.IsMatch(output, @"\[cast\] " + Regex.Escape(spell) + @" \[\w+\] cast by Player \(\d+/\d+ charges left\)"), spell + " did not cast:\n" + output);
-            foreach (string effect in effects)
-                Assert.True(Regex.IsMatch(output, effect), "no /" + effect + "/ in:\n" + output);
-        }
-
-        const string MonsterHurt = @"\[damage\] Monster \d took [1-9]\d* from Player";
         [Fact]
-        public void MinatoWand() => Cast("Minato", "Minato Wand",
-            new[] { "FLYING RAGIN", "FLYING THUNDER GOD", "RASEN GAN", "REAPER DEATH SEAL", "FLASH RASEN GAN" },
-            new[] { "Rasengan", "Flash Rasengan", "Flying Thunder God", "Reaper Death Seal", "Flying Raijin" },
-            MonsterHurt, @"Flash Rasengan landed on Monster", @"your mark is on Monster \d", @"\[kill\] Monster \d was killed by Player",
-            @"\[move\] Player teleported to");
+        public void MinatoWand() => WandSession.Cast("Minato", "Minato Wand",
+            // the first saying marks the monster, the second teleports to it
+            "FLYING THUNDER GOD;FLYING THUNDER GOD|Flying Thunder God|[move] Player teleported to",
+            "REAPER DEATH SEAL|Reaper Death Seal|[kill] Monster 2 was killed by Player",
+            "RASEN GAN|Rasengan|[damage] Monster 1 took 55 from Player",
+            "FLASH RASEN GAN|Flash Rasengan|[move] Player teleported to|[damage] Monster 3 took 80 from Player",
+            "FLYING RAGIN|Flying Raijin|[move] Player teleported to");
 
         [Fact]
-        public void ItachiWand() => Cast("Itachi", "Itachi Wand",
-            new[] { "TOT SUKA BLADE", "TSUKI YOMI", "CROW CLONE", "SUSANO" },
-            new[] { "Totsuka Blade", "Dratavex", "Crow Clone", "Susanoo" },
-            @"\[status\] Monster \d was switched off", @"Dratavex: Monster \d trapped", @"\[vfx\] magic poof", @"Susanoo for \d+s");
+        public void ItachiWand() => WandSession.Cast("Itachi", "Itachi Wand",
+            // before Crow Clone lifts the player out of reach: a tenth of the blow lands, all of it goes back
+            "SUSANO;/wait 3;/attack Monster 2|Susanoo|[damage] Player took 2 from Monster 2|[damage] Monster 2 took 20 from Player",
+            "TOT SUKA BLADE|Totsuka Blade|[status] Monster 1 was switched off",
+            "TSUKI YOMI|Dratavex|[status] Monster 2 is locked in place|[damage] Monster 2 took 9 from Player",
+            "CROW CLONE;/key space 2|Crow Clone|[status] Player is invisible|[move] Player rises into the air");
 
         [Fact]
-        public void KisameWand() => Cast("Kisame", "Kisame Wand",
-            new[] { "SHARK BOMB", "WATER PRISON", "SAMA HADA", "EXPLODING WAVE", "SHARK SNEAK" },
-            new[] { "Shark Bomb", "Water Prison", "Samehada", "Exploding Wave", "Shark Sneak" },
-            @"Shark Bomb hit [1-9]", @"Water Prison trapped Monster \d", @"Samehada: the sword is out", @"\[kill\] Crate \d broke \(by Player\)",
-            @"\[status\] Player has infinite stamina");
+        public void KisameWand() => WandSession.Cast("Kisame", "Kisame Wand",
+            "SAMA HADA;/attack Monster 2;/use|Samehada|[damage] Monster 1 took 22 from Player|[heal] Player healed 20",
+            "WATER PRISON|Water Prison|[status] Monster 2 is locked in place|[damage] Monster 2 took 6 from Player",
+            "SHARK BOMB|Shark Bomb|[damage] Monster 2 took 55 from Player",
+            "EXPLODING WAVE|Exploding Wave|[damage] Monster 1 took 45 from Player",
+            "SHARK SNEAK|Shark Sneak|[status] Player has infinite stamina");
 
         [Fact]
-        public void SasoriWand() => Cast("Sasori", "Sasori Wand",
-            new[] { "POISON NEEDLE BARRAGE", "HIRU KO", "IRON SAND DRIZZLE", "PERFORMANCE OF A HUNDRED PUPPETS" },
-            new[] { "Poison Needle Barrage", "Hiruko", "Iron Sand Drizzle", "Performance of a Hundred Puppets" },
-            @"Poison Needle Barrage hit [1-9]", @"\[status\] Player walk speed now", @"Iron Sand Drizzle: ", @"Hundred Puppets: \d+ puppet", MonsterHurt);
+        public void SasoriWand() => WandSession.Cast("Sasori", "Sasori Wand",
+            // shorter poison, puppets and rain, so monsters are left to strike the player in Hiruko
+            new[] { "[SasoriPoisonNeedles]", "PoisonSeconds = 2", "[SasoriHundredPuppets]", "DurationSeconds = 2", "[SasoriIronSand]", "RainSeconds = 1" },
+            "POISON NEEDLE BARRAGE|Poison Needle Barrage|[damage] Monster 1 took 8 from Player|[damage] Monster 1 took 3 from Player",
+            "PERFORMANCE OF A HUNDRED PUPPETS|Performance of a Hundred Puppets|[damage] Monster 1 took 5 from Player",
+            "IRON SAND DRIZZLE|Iron Sand Drizzle|[damage] Monster 1 took 7 from Player",
+            "HIRU KO;/attack Monster 2|Hiruko|[status] Player walk speed now 2|[damage] Player took 4 from Monster 2|[damage] Monster 1 took 15 from Player");
 
         [Fact]
-        public void HidanWand() => Cast("Hidan", "Hidan Wand",
-            new[] { "JAH SHIN RITUAL", "SCYTHE THROW", "IMMORTALITY", "CUT SELF", "BAKER" },
-            new[] { "Jashin Ritual", "Scythe Throw", "Immortality", "Cut Self", "Baker" },
-            @"Jashin Ritual: linked to Monster \d", @"Scythe Throw hit [1-9]", @"\[damage\] Player took 50 from nobody",
-            @"\[status\] Player was kept alive at 1 health");
+        public void HidanWand() => WandSession.Cast("Hidan", "Hidan Wand",
+            // a wider circle, so the caster is still in it when the monsters have shoved him on
+            new[] { "[HidanJashinRitual]", "CircleRadius = 8" },
+            "JAH SHIN RITUAL;CUT SELF|Jashin Ritual|[damage] Monster 1 took 50 from Player",
+            "SCYTHE THROW|Scythe Throw|[damage] Monster 2 took 45 from Player",
+            "IMMORTALITY;/attack Monster 2;/attack Monster 2;/attack Monster 2|Immortality|[damage] Player took 20 from Monster 2 (health 10 -> 0)|[status] Player was kept alive at 1 health",
+            "CUT SELF|Cut Self|[damage] Player took 50 from nobody|[status] Player was kept alive at 1 health",
+            "BAKER|Baker|[status] Player was kept alive at 1 health");
 
         [Fact]
-        public void KakuzuWand() => Cast("Kakuzu", "Kakuzu Wand",
-            new[] { "HEART STEAL", "EARTH GRUDGE THREADS", "EARTH SPEAR", "MASK BEASTS" },
-            new[] { "Heart Steal", "Earth Grudge Threads", "Earth Spear", "Mask Beasts" },
-            @"\[heal\] Player healed", @"Earth Grudge Threads on Monster \d", @"Earth Spear: stone skin", @"Mask Beasts for \d+s", MonsterHurt);
+        public void KakuzuWand() => WandSession.Cast("Kakuzu", "Kakuzu Wand",
+            "GREED|Greed|[net] spawned Monster(Clone)|[damage] Monster 1 took 20 from Monster(Clone)",
+            "EARTH GRUDGE THREADS|Earth Grudge Threads|[damage] Monster 2 took 60 from Player",
+            "EARTH SPEAR;/attack Monster 2|Earth Spear|[damage] Player took 5 from Monster 2",
+            "HEART STEAL|Heart Steal|[kill] Monster 2 was killed by Player|[heal] Player healed 5",
+            "MASK BEASTS|Mask Beasts|[damage] Monster 3 took 20 from Player");
 
         [Fact]
-        public void PainWand() => Cast("Pain", "Pain Wand",
-            new[] { "ALMIGHTY PUSH", "UNIVERSAL PULL", "PLANETARY DEVASTATION", "SAMSARA OF HEAVENLY LIFE", "FLY", "/wait 10" },
-            new[] { "Almighty Push", "Universal Pull", "Planetary Devastation", "Samsara of Heavenly Life", "Fly" },
-            @"Almighty Push: threw [1-9]", @"Universal Pull: yanked [1-9]", @"Planetary Devastation: the ball crumbled .* trapping [1-9]",
-            @"Samsara of Heavenly Life: nobody has fallen, charge returned", @"Pain Wand Fly for \d+s");
+        public void PainWand() => WandSession.Cast("Pain", "Pain Wand",
+            // the push is strong enough to kill the teammate, so Samsara has someone to bring back
+            new[] { "[PainAlmightyPush]", "PlayerDamage = 100" },
+            "ALMIGHTY PUSH|Almighty Push|[damage] Monster 1 took 25 from Player|[kill] Teammate died",
+            "SAMSARA OF HEAVENLY LIFE;/wait 3|Samsara of Heavenly Life|[heal] Teammate was revived",
+            "UNIVERSAL PULL|Universal Pull|[damage] Monster 1 took 10 from Player",
+            "PLANETARY DEVASTATION;/wait 10|Planetary Devastation|[status] Monster 1 is locked in place|[damage] Monster 1 took 40 from Player",
+            "FLY;/key space 2|Fly|[move] Player rises into the air");
 
         [Fact]
-        public void KonanWand() => Cast("Konan", "Konan Wand",
-            new[] { "PAPER SHURIKEN", "PAPER WINGS", "PAPER DISPERSAL", "PAPER OCEAN" },
-            new[] { "Paper Shuriken", "Paper Wings", "Paper Dispersal", "Paper Ocean" },
-            @"Paper Shuriken: \d+ cut\(s\), [1-9]", @"Paper Wings for \d+s", @"\[status\] Player is hidden from monsters", @"\[kill\] Crate \d broke");
+        public void KonanWand() => WandSession.Cast("Konan", "Konan Wand",
+            "PAPER SHURIKEN|Paper Shuriken|[damage] Monster 1 took 13 from Player",
+            "PAPER OCEAN|Paper Ocean|[damage] Monster 3 took 22 from Player",
+            "PAPER WINGS;/key space 2|Paper Wings|[move] Player rises into the air",
+            "PAPER DISPERSAL|Paper Dispersal|[status] Player is invulnerable|[status] Player is hidden from monsters");
 
         [Fact]
-        public void ObitoWand() => Cast("Obito", "Obito Wand",
-            new[] { "KAMUI", "WARP", "IZA NAGI", "TEN TAILS JIN CHU RIKI" },
-            new[] { "Kamui", "Warp", "Izanagi", "Ten-Tails Jinchuriki" },
-            @"\[status\] Player is invulnerable", @"\[move\] Player teleported to", @"Izanagi: a death will be undone", @"Ten-Tails Jinchuriki: \d+ orb");
+        public void ObitoWand() => WandSession.Cast("Obito", "Obito Wand",
+            // five blows would kill; Izanagi undoes it, and /turn 180 faces the monsters now behind him
+            "IZA NAGI;/attack Monster 2;/attack Monster 2;/attack Monster 2;/attack Monster 2;/attack Monster 2;/turn 180|Izanagi|[status] Player was kept alive at 1 health|[heal] Player healed 99|[move] Player teleported to",
+            "KAMUI|Kamui|[status] Player is invulnerable|[status] Player is hidden from monsters",
+            "WARP|Warp|[move] Player teleported to",
+            // the second saying fires an orb
+            "TEN TAILS JIN CHU RIKI;TEN TAILS JIN CHU RIKI|Ten-Tails Jinchuriki|[damage] Monster 1 took 80 from Player");
 
         [Fact]
-        public void KillerBWand() => Cast("KillerB", "Killer B Wand",
-            new[] { "SEVEN SWORDS DANCE", "OCTOPUS INK", "OCTOPUS CLONE", "EIGHT TAILS TRANSFORMATION" },
-            new[] { "Seven Swords Dance", "Octopus Ink", "Octopus Clone", "Eight-Tails Transformation" },
-            MonsterHurt, @"Octopus Ink: inked [1-9]", @"\[net\] spawned PawnDecoy", @"Eight-Tails Transformation for \d+s");
+        public void KillerBWand() => WandSession.Cast("KillerB", "Killer B Wand",
+            // softer slams, so the monsters stay close enough to strike the beast
+            new[] { "[KillerBEightTails]", "KnockbackForce = 1" },
+            "OCTOPUS INK|Octopus Ink|[status] Monster 1 can't see anyone",
+            "EIGHT TAILS TRANSFORMATION;/attack Monster 1;EIGHT TAILS TRANSFORMATION|Eight-Tails Transformation|[status] Player is invisible|[damage] Monster 1 took 30 from Player|[damage] Player took 6 from Monster 1",
+            "SEVEN SWORDS DANCE|Seven Swords Dance|[damage] Monster 1 took 17 from Player",
+            "OCTOPUS CLONE|Octopus Clone|[net] spawned PawnDecoy|chases Decoy");
 
         [Fact]
-        public void GojoWand() => Cast("Gojo", "Gojo Wand",
-            new[] { "HOLLOW PURPLE", "AMPLIFIED BLUE", "REVERSAL RED", "DOMAIN EXPANSION INFINITE VOID", "FLY", "REVERSE CURSED TECHNIQUE" },
-            new[] { "Hollow Purple", "Amplified Blue", "Reversal Red", "Infinite Void", "Fly", "Reverse Cursed Technique" },
-            @"\[damage\] Monster \d took 250 from Player", @"Amplified Blue collapsed on [1-9]", @"Reversal Red: passed", @"\[status\] Monster \d is locked in place",
-            @"Gojo Wand Fly for \d+s");
+        public void GojoWand() => WandSession.Cast("Gojo", "Gojo Wand",
+            "DOMAIN EXPANSION INFINITE VOID|Infinite Void|[status] Monster 1 is locked in place|[status] Teammate is Locked",
+            "AMPLIFIED BLUE|Amplified Blue|[damage] Monster 1 took 35 from Player",
+            "REVERSAL RED|Reversal Red|[damage] Monster 1 took 25 from Player",
+            "HOLLOW PURPLE|Hollow Purple|[damage] Crate 1 took 1000 from Player",
+            "REVERSE CURSED TECHNIQUE|Reverse Cursed Technique|[heal] Teammate healed",
+            "FLY;/key space 2|Fly|[move] Player rises into the air");
 
         [Fact]
-        public void ChosoWand() => Cast("Choso", "Choso Wand",
-            new[] { "PIERCING BLOOD", "SUPERNOVA", "SLICING EXORCISM", "FLOWING RED SCALE STACK" },
-            new[] { "Piercing Blood", "Supernova", "Slicing Exorcism", "Flowing Red Scale: Stack" },
-            @"Piercing Blood hit [1-9]", @"Supernova hit [1-9]", @"Slicing Exorcism hit [1-9]", @"\[status\] Player walk speed now");
+        public void ChosoWand() => WandSession.Cast("Choso", "Choso Wand",
+            "PIERCING BLOOD|Piercing Blood|[damage] Monster 1 took 34 from Player",
+            "SUPERNOVA|Supernova|[damage] Monster 1 took 34 from Player",
+            // Stack halves a monster's 20 and lifts the next spell's 34 to 51
+            "FLOWING RED SCALE STACK;/attack Monster 1|Flowing Red Scale: Stack|[status] Player walk speed now 4.5|[damage] Player took 10 from Monster 1",
+            "SLICING EXORCISM|Slicing Exorcism|[damage] Monster 1 took 51 from Player");
 
         [Fact]
-        public void SukunaWand() => Cast("Sukuna", "Sukuna Wand",
-            new[] { "CLEAVE", "DISMANTLE", "FUGA", "/wait 3", "DOMAIN EXPANSION MALEVOLENT SHRINE", "FLY", "REVERSE CURSED TECHNIQUE" },
-            new[] { "Dismantle", "Cleave", "Fuga", "Malevolent Shrine", "Fly", "Reverse Cursed Technique" },
-            @"Dismantle: \d+m cut, [1-9]", @"Cleave: [1-9]", @"Fuga exploded", @"Malevolent Shrine: \d+m for", @"Sukuna Wand Fly for \d+s");
+        public void SukunaWand() => WandSession.Cast("Sukuna", "Sukuna Wand",
+            "CLEAVE|Cleave|[damage] Monster 1 took 50 from Player",
+            "FUGA|Fuga|[damage] Monster 2 took 150 from Player",
+            "DISMANTLE|Dismantle|[damage] Monster 1 took 45 from Player",
+            "DOMAIN EXPANSION MALEVOLENT SHRINE|Malevolent Shrine|[damage] Monster 3 took 12 from Player",
+            "REVERSE CURSED TECHNIQUE|Reverse Cursed Technique|[heal] Teammate healed",
+            "FLY;/key space 2|Fly|[move] Player rises into the air");
 
         [Fact]
-        public void GetoWand() => Cast("Geto", "Geto Wand",
-            new[] { "CURSE ABSORPTION", "RAINBOW DRAGON", "CURSED SPIRIT MANIPULATION", "MAXIMUM UZUMAKI", "/wait 3" },
-            new[] { "Curse Absorption", "Cursed Spirit Manipulation", "Maximum: Uzumaki", "Rainbow Dragon" },
-            @"Curse Absorption: absorbed \(1 stored\)", @"\[net\] spawned PawnDecoy", @"Maximum: Uzumaki with 1 curse", @"Rainbow Dragon rammed [1-9]");
+        public void GetoWand() => WandSession.Cast("Geto", "Geto Wand",
+            "CURSE ABSORPTION|Curse Absorption|[kill] Monster 1 was killed by Player",
+            "MAXIMUM UZUMAKI|Maximum: Uzumaki|[damage] Monster 2 took 95 from Player",
+            "CURSED SPIRIT MANIPULATION|Cursed Spirit Manipulation|[damage] Monster 3 took 30 from Player",
+            // Monster 3 stands by the teammate, a little right of the player's line
+            "/turn 6;RAINBOW DRAGON|Rainbow Dragon|[damage] Crate 2 took 150 from Player");
     }
 }

@@ -1,111 +1,129 @@
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace JujutsuWand.Tests
 {
     /// <summary>
-    /// Wands of issue 14: each is taken from the dungeon loot, held, and every spell said
-    /// by its default phrase; each cast and one line of what it did to the level must show.
+    /// The wands of issue 14, taken from the dungeon loot and held: each spell said by its
+    /// phrase casts and does what it should (or is refunded as its code says).
     /// </summary>
     public class Wands_14
     {
-        /// <summary>Says the phrases; every spell named must cast, and every pattern must show.</summary>
-        static void Cast(string wand, string display, string[] phrases, string[] spells, params string[] effects)
-        {
-            string output = WandSession.Use(wand, display, phrases);
-            foreach (string spell in spells)
-                Assert.True(Regex.IsMatch(output, @"\[cast\] " + Regex.Escape(spell) + @" \[\w+\] cast by Player \(\d+/\d+ charges left\)"), spell + " did not cast:\n" + output);
-            foreach (string effect in effects)
-                Assert.True(Regex.IsMatch(output, effect), "no /" + effect + "/ in:\n" + output);
-        }
-
-        const string MonsterHurt = @"\[damage\] Monster \d took [1-9]\d* from Player";
         [Fact]
-        public void MahitoWand() => Cast("Mahito", "Mahito Wand",
-            new[] { "IDLE TRANSFIGURATION", "TRANSFIGURED HUMANS", "POLYMORPHIC SOUL ISOMER", "DOMAIN EXPANSION SELF EMBODIMENT OF PERFECTION" },
-            new[] { "Idle Transfiguration", "Transfigured Humans", "Polymorphic Soul Isomer", "Self-Embodiment of Perfection" },
-            @"Idle Transfiguration: Monster \d reshaped", @"\[net\] spawned PawnDecoy", @"Polymorphic Soul Isomer: [1-9]", @"Self-Embodiment of Perfection: \d+m");
+        public void MahitoWand() => WandSession.Cast("Mahito", "Mahito Wand",
+            "IDLE TRANSFIGURATION|Idle Transfiguration|Monster 1 is locked in place",
+            "DOMAIN EXPANSION SELF EMBODIMENT OF PERFECTION|Self-Embodiment of Perfection|Monster 2 is locked in place",
+            "POLYMORPHIC SOUL ISOMER|Polymorphic Soul Isomer|[damage] Monster",
+            "TRANSFIGURED HUMANS|Transfigured Humans|[net] spawned PawnDecoy|took 25 from Player");
 
         [Fact]
-        public void HanamiWand() => Cast("Hanami", "Hanami Wand",
-            new[] { "CURSED BUDS", "FLOWER FIELD", "ROOT SPEARS", "DOMAIN EXPANSION CEREMONIAL SEA OF LIGHT" },
-            new[] { "Cursed Buds", "Flower Field", "Root Spears", "Ceremonial Sea of Light" },
-            @"Cursed Buds: [1-9]", @"Flower Field: [1-9] monster\(s\) dazed", @"Root Spears: [1-9] thing", @"Ceremonial Sea of Light: \d+m");
+        public void HanamiWand() => WandSession.Cast("Hanami", "Hanami Wand",
+            "ROOT SPEARS|Root Spears|took 45 from Player",
+            "FLOWER FIELD|Flower Field|Monster 1 is locked in place",
+            "DOMAIN EXPANSION CEREMONIAL SEA OF LIGHT|Ceremonial Sea of Light|took 8 from Player",
+            "CURSED BUDS|Cursed Buds|took 7 from Player");
 
         [Fact]
-        public void NaoyaWand() => Cast("Naoya", "Naoya Wand",
-            new[] { "PROJECTION SORCERY", "FRAME FREEZE", "SPEED STAB", "TWENTY FOUR FRAME BLITZ" },
-            new[] { "Projection Sorcery", "Frame Freeze", "Speed Stab", "24-Frame Blitz" },
-            @"Frame Freeze: Monster \d frozen", @"\[move\] Player teleported to", @"24-Frame Blitz: [1-9] frame", MonsterHurt);
+        public void NaoyaWand() => WandSession.Cast("Naoya", "Naoya Wand",
+            "FRAME FREEZE|Frame Freeze|Monster 1 is locked in place",
+            "SPEED STAB|Speed Stab|[move] Player teleported|took 45 from Player",
+            "TWENTY FOUR FRAME BLITZ|24-Frame Blitz|took 120 from Player",
+            // with no monster ahead the hops run down the aimed line
+            "/turn 90;PROJECTION SORCERY|Projection Sorcery|[move] Player teleported");
 
         [Fact]
-        public void ShikamaruWand() => Cast("Shikamaru", "Shikamaru Wand",
-            new[] { "SHADOW POSSESSION", "SHADOW NECK BIND", "SHADOW SEWING", "MASS SHADOW POSSESSION", "/wait 3" },
-            new[] { "Shadow Possession", "Shadow Neck Bind", "Shadow Sewing", "Mass Shadow Possession" },
-            @"Shadow Possession: caught Monster \d", @"Shadow Neck Bind: Monster \d", @"Shadow Sewing: [1-9] monster", @"\[kill\] Monster \d was killed by Player");
+        public void ShikamaruWand() => WandSession.Cast("Shikamaru", "Shikamaru Wand",
+            "SHADOW POSSESSION|Shadow Possession|Monster 1 is locked in place",
+            "SHADOW NECK BIND|Shadow Neck Bind|Monster 1 took 8 from Player",
+            "SHADOW SEWING|Shadow Sewing|took 10 from Player",
+            "MASS SHADOW POSSESSION|Mass Shadow Possession|was killed by Player");
 
         [Fact]
-        public void MadaraWand() => Cast("Madara", "Madara Wand",
-            new[] { "HEAVENLY METEORITE", "PERFECT SUSANO", "LIMBO", "INFINITE TSUKI YOMI" },
-            new[] { "Heavenly Meteorite", "Perfect Susanoo", "Limbo", "Infinite Dratavex" },
-            @"Heavenly Meteorite: first impact hit [1-9]", @"Perfect Susanoo for \d+s", @"\[net\] spawned PawnDecoy", @"Infinite Dratavex: [1-9] monster");
+        public void MadaraWand() => WandSession.Cast("Madara", "Madara Wand",
+            // a hit on the guarded player does a tenth and comes back on the monster
+            "PERFECT SUSANO;/attack Monster 1|Perfect Susanoo|Player can't be killed|Player took 2 from Monster 1|Monster 1 took 20 from Player",
+            "HEAVENLY METEORITE|Heavenly Meteorite|took 50 from Player",
+            "INFINITE TSUKI YOMI|Infinite Dratavex|is locked in place|took 8 from Player",
+            // Susanoo still carries the player: held jump lifts the rider
+            "LIMBO;/key space 2|Limbo|[net] spawned PawnDecoy|took 30 from Player|Player rises into the air");
 
         [Fact]
-        public void KarinWand() => Cast("Karin", "Karin Wand",
-            new[] { "ADAMANTINE SEALING CHAINS", "EYE OF KAGURA", "CHAKRA LOCK ON", "HEALING BITE" },
-            new[] { "Adamantine Sealing Chains", "Eye of Kagura", "Chakra Lock-On", "Healing Bite" },
-            @"Sealing Chains: holding [1-9]", @"Eye of Kagura: [1-9] monster", @"locked on to Monster \d", @"Healing Bite: no hurt player to heal, charge returned");
+        public void KarinWand() => WandSession.Cast("Karin", "Karin Wand",
+            new[] { "[KarinHealingBite]", "NearRadius = 12" },
+            // the hurt teammate stands about 10 m off, past the default 3 m near radius
+            "/attack Monster 3;HEALING BITE|Healing Bite|Teammate healed",
+            "ADAMANTINE SEALING CHAINS|Adamantine Sealing Chains|Monster 1 is locked in place",
+            "EYE OF KAGURA|Eye of Kagura|3 monster(s) sensed",
+            "CHAKRA LOCK ON|Chakra Lock-On|locked on to Monster");
 
         [Fact]
-        public void ZetsuWand() => Cast("Zetsu", "Zetsu Wand",
-            new[] { "SPORE TECHNIQUE", "MAYFLY", "MIMICRY", "WHITE ZET SUE ARMY" },
-            new[] { "Spore Technique", "Mayfly", "Mimicry", "White Zetsu Army" },
-            @"Spore Technique: [1-9] monster", @"\[status\] Player is hidden from monsters", @"Mimicry: you look like Monster \d", @"White Zetsu Army: [1-9]\d* figure");
+        public void ZetsuWand() => WandSession.Cast("Zetsu", "Zetsu Wand",
+            "SPORE TECHNIQUE|Spore Technique|Monster 1 took 2 from Player",
+            "MIMICRY|Mimicry|Player is hidden from monsters",
+            "MAYFLY|Mayfly|Player is invulnerable",
+            "WHITE ZET SUE ARMY|White Zetsu Army|figure(s) up");
 
         [Fact]
-        public void NamelessWand() => Cast("Nameless", "Wand Who Shall Not Be Named",
-            new[] { "SHATTER", "CREW SEE OH", "AVADA CADAVER", "IMPERIO", "HORCRUX" },
-            new[] { "Shatter", "Crucio", "Avada Kedavra", "Imperio", "Horcrux" },
-            @"Shatter: [1-9] fragile object", @"Crucio on Monster \d", @"Avada Kedavra hit its target", @"\[status\] Monster \d is steered by Player",
-            @"Horcrux: a locket was left here");
+        public void NamelessWand() => WandSession.Cast("Nameless", "Wand Who Shall Not Be Named",
+            new[] { "[NamelessImperio]", "Seconds = 4" },
+            "SHATTER|Shatter|Crate 1 broke",
+            "IMPERIO|Imperio|Monster 1 is steered by Player",
+            "AVADA CADAVER|Avada Kedavra|Monster 1 was killed by Player",
+            "CREW SEE OH|Crucio|Monster 2 took 9 from Player",
+            "NAH GINI|Nagini|took 30 from Player",
+            "HORCRUX|Horcrux|Player can't be killed");
 
         [Fact]
-        public void BellatrixWand() => Cast("Bellatrix", "Bellatrix Wand",
-            new[] { "IN SEND DIO", "SILVER DAGGER", "CACKLE", "MORS MORE DRE" },
-            new[] { "Incendio", "Silver Dagger", "Cackle", "Morsmordre" },
-            MonsterHurt, @"\[damage\] Monster \d took 30 from Player", @"\[move\] Monster \d chases Player", @"Morsmordre: [1-9] monster");
+        public void BellatrixWand() => WandSession.Cast("Bellatrix", "Bellatrix Wand",
+            new[] { "[BellatrixGeminio]", "Range = 30" },
+            "IN SEND DIO|Incendio|took 6 from Player",
+            "SILVER DAGGER|Silver Dagger|took 30 from Player",
+            "MORS MORE DRE|Morsmordre|Morsmordre over StartRoom",
+            "CACKLE|Cackle|chases Player",
+            // aimed down at Crate 1, 22 m ahead by now
+            "/turn -8;/look 4;GEMINI OH|Geminio|[net] spawned PropCrate(Clone)");
 
         [Fact]
-        public void MalfoyWand() => Cast("Malfoy", "Malfoy Wand",
-            new[] { "EVER TEA STATE UM", "SERPENT SORE TIA", "VANISHING CABINET", "DARKNESS POWDER", "FIEND FYRE" },
-            new[] { "Everte Statum", "Serpensortia", "Vanishing Cabinet", "Darkness Powder", "Fiendfyre" },
-            @"\[damage\] Monster \d took 25 from Player", @"\[damage\] Monster \d took 15 from Player", @"Vanishing Cabinet A placed",
-            @"\[status\] Player is hidden from monsters", @"\[damage\] Monster \d took 40 from Player");
+        public void MalfoyWand() => WandSession.Cast("Malfoy", "Malfoy Wand",
+            "EVER TEA STATE UM|Everte Statum|took 25 from Player",
+            "SERPENT SORE TIA|Serpensortia|took 15 from Player",
+            "VANISHING CABINET|Vanishing Cabinet|Cabinet A placed",
+            "/turn 180;VANISHING CABINET|Vanishing Cabinet|[move] Player teleported",
+            "DARKNESS POWDER|Darkness Powder|Player is hidden from monsters",
+            "FIEND FYRE|Fiendfyre|took 40 from Player");
 
         [Fact]
-        public void CharizardWand() => Cast("Charizard", "Charizard Wand",
-            new[] { "FLAMETHROWER", "DRAGON CLAW", "SMOKESCREEN", "SUNNY DAY", "BLAST BURN" },
-            new[] { "Flamethrower", "Dragon Claw", "Smokescreen", "Sunny Day", "Blast Burn" },
-            @"\[damage\] Monster \d took 8 from Player", @"\[damage\] Monster \d took 35 from Player", @"\[status\] Player is hidden from monsters",
-            @"Sunny Day for \d+s", @"Blast Burn hit [1-9]");
+        public void CharizardWand() => WandSession.Cast("Charizard", "Charizard Wand",
+            "FLAMETHROWER|Flamethrower|took 8 from Player",
+            "DRAGON CLAW|Dragon Claw|took 35 from Player",
+            "SMOKESCREEN|Smokescreen|Player is hidden from monsters",
+            "SUNNY DAY|Sunny Day|Sunny Day for 20s",
+            // the sun's fire bonus (x1.5) on Blast Burn's 80
+            "BLAST BURN|Blast Burn|took 120 from Player");
 
         [Fact]
-        public void GengarWand() => Cast("Gengar", "Gengar Wand",
-            new[] { "SHADOW BALL", "HYPNOSIS", "CURSE", "SHADOW SNEAK", "DESTINY BOND" },
-            new[] { "Shadow Ball", "Hypnosis", "Curse", "Shadow Sneak", "Destiny Bond" },
-            @"Shadow Ball hit [1-9]", @"Hypnosis: Monster \d falls asleep", @"\[damage\] Player lost 20", @"\[move\] Player teleported to", @"Destiny Bond for \d+s");
+        public void GengarWand() => WandSession.Cast("Gengar", "Gengar Wand",
+            "SHADOW BALL|Shadow Ball|took 55 from Player",
+            "HYPNOSIS|Hypnosis|is locked in place",
+            "CURSE|Curse|Player lost 20|took 8 from Player",
+            // sneaks away from the monsters, so Monster 1 can follow
+            "/turn 180;SHADOW SNEAK|Shadow Sneak|[move] Player teleported",
+            "DESTINY BOND;/attack Monster 1;/attack Monster 1;/attack Monster 1;/attack Monster 1|Destiny Bond|Player died|Monster 1 was killed by Player");
 
         [Fact]
-        public void LucarioWand() => Cast("Lucario", "Lucario Wand",
-            new[] { "AURA SPHERE", "FORCE PALM", "EXTREME SPEED", "DETECT", "AURA STAFF" },
-            new[] { "Aura Sphere", "Force Palm", "Extreme Speed", "Detect", "Aura Staff" },
-            @"\[damage\] Monster \d took 60 from Player", @"\[damage\] Monster \d took 45 from Player", @"Extreme Speed: dashed", @"\[damage\] Monster \d took 30 from Player");
+        public void LucarioWand() => WandSession.Cast("Lucario", "Lucario Wand",
+            "AURA SPHERE|Aura Sphere|took 60 from Player",
+            "FORCE PALM|Force Palm|took 45 from Player",
+            "EXTREME SPEED|Extreme Speed|[move] Player teleported|took 35 from Player",
+            // Monster 1 has caught up by then
+            "/wait 9;DETECT;/attack Monster 1|Detect|Player took no damage from Monster 1",
+            "AURA STAFF|Aura Staff|took 30 from Player");
 
         [Fact]
-        public void GyaradosWand() => Cast("Gyarados", "Gyarados Wand",
-            new[] { "INTIMIDATE", "HYDRO PUMP", "TWISTER", "WATERFALL", "DRAGON DANCE", "/wait 3" },
-            new[] { "Hydro Pump", "Twister", "Waterfall", "Dragon Dance", "Intimidate" },
-            @"Intimidate: [1-9] monster", @"\[damage\] Monster \d took 20 from Player", @"Twister caught [1-9]",
-            @"\[move\] Player rises into the air", @"\[status\] Player walk speed now");
+        public void GyaradosWand() => WandSession.Cast("Gyarados", "Gyarados Wand",
+            "INTIMIDATE|Intimidate|is locked in place",
+            "HYDRO PUMP|Hydro Pump|took 20 from Player",
+            "TWISTER|Twister|took 12 from Player",
+            "WATERFALL|Waterfall|Player rises into the air",
+            "DRAGON DANCE|Dragon Dance|Player walk speed now");
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 namespace JujutsuWand.Tests
@@ -6,103 +5,110 @@ namespace JujutsuWand.Tests
     /// <summary>Issue 15: each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
     public class Wands_15
     {
-        /// <summary>Says each phrase with 3 s between them and checks every expected line was printed.</summary>
-        private static void Cast(string wand, string[] phrases, params string[] expected)
-        {
-            string o = WandSession.Use(wand, wand + " Wand", phrases.SelectMany(p => new[] { p, "/wait 3" }).ToArray());
-            foreach (string e in expected) Assert.Contains(e, o);
-        }
-        [Fact] public void Alakazam() => Cast("Alakazam", new[] { "PSYCHIC", "FUTURE SIGHT", "TELEPORT", "REFLECT", "ALLY SWITCH" },
-            "Psychic [ALAKAZAM_PSYCHIC] cast by Player", "[status] Monster 1 is locked in place", "Monster 2 took 30 from Player",
-            "Future Sight [ALAKAZAM_FUTURE_SIGHT] cast", "Monster 1 was killed by Player",
-            "Teleport [ALAKAZAM_TELEPORT] cast", "[move] Player teleported to",
-            "Reflect [ALAKAZAM_REFLECT] cast", "Reflect: a 4 m glass wall",
-            "Ally Switch: no teammate in that direction, charge returned.");
+        [Fact] public void Alakazam() => WandSession.Cast("Alakazam", "Alakazam Wand",
+            "PSYCHIC|Psychic|[status] Monster 1 is locked in place|[damage] Monster 1 took 60 from Player",
+            "FUTURE SIGHT|Future Sight|[kill] Monster 1 was killed by Player",
+            // the teammate stands 14 degrees to the right of where the player now looks
+            "/turn 14;ALLY SWITCH|Ally Switch|[move] Player teleported to (2.00, 0.00, 0.00)|[move] Teammate teleported to",
+            "TELEPORT|Teleport|[move] Player teleported to",
+            "REFLECT|Reflect|[nav] MOD_AlakazamWall blocks the floor");
 
-        [Fact] public void Snorlax() => Cast("Snorlax", new[] { "HEAVY SLAM", "YAWN ATTACK", "BELLY DRUM", "REST NOW", "BLOCK THE WAY" },
-            "Heavy Slam [SNORLAX_HEAVY_SLAM] cast", "Monster 3 took 49 from Player",
-            "Yawn: no monster under the crosshair, charge returned.",
-            "[damage] Player lost 50 (health 100 -> 50)",
-            "Rest [SNORLAX_REST] cast", "[heal] Player",
-            "Block [SNORLAX_BLOCK] cast", "[vfx] magic poof");
+        [Fact] public void Snorlax() => WandSession.Cast("Snorlax", "Snorlax Wand",
+            "HEAVY SLAM|Heavy Slam|[move] Player rises into the air|[damage] Monster 2 took 70 from Player",
+            // the slam left Monster 2 at the player's left
+            "/turn -90;YAWN ATTACK|Yawn|[status] Monster 2 is locked in place",
+            "BLOCK THE WAY|Block|[push] Monster 2 pushed by",
+            "BELLY DRUM|Belly Drum|[damage] Player lost 50 (health 100 -> 50)",
+            "REST NOW|Rest|[heal] Player healed 50");
 
-        [Fact] public void Mewtwo() => Cast("Mewtwo", new[] { "PSY STRIKE", "CONFUSION", "PSYCHIC BARRIER", "RECOVER HEALTH", "PSYCHO BOOST" },
-            "Psystrike: 2 hit(s).", "Monster 1 took 65 from Player",
-            "Confusion [MEWTWO_CONFUSION] cast", "Monster 3 took 8 from Player",
-            "Barrier [MEWTWO_BARRIER] cast", "[status] Teammate is invulnerable",
-            "Recover: already at full health, charge returned.",
-            "Psycho Boost [MEWTWO_PSYCHO_BOOST] cast", "Crate 1 broke (by Player)");
+        [Fact] public void Mewtwo() => WandSession.Cast("Mewtwo", "Mewtwo Wand",
+            "PSY STRIKE|Psystrike|[damage] Monster 1 took 65 from Player",
+            "CONFUSION|Confusion|[status] Monster 3 is locked in place|[damage] Monster 3 took 8 from Player",
+            "PSYCHIC BARRIER|Barrier|[status] Player is invulnerable|[status] Teammate is invulnerable",
+            "/attack Monster 1;RECOVER HEALTH|Recover|[heal] Player healed 20 (health 80 -> 100)",
+            "PSYCHO BOOST|Psycho Boost|[kill] Monster 1 was killed by Player|[kill] Crate 1 broke");
 
-        [Fact] public void Gardevoir() => Cast("Gardevoir", new[] { "MOON BLAST", "DISARMING VOICE", "HEAL PULSE", "MAKE A WISH", "MISTY TERRAIN" },
-            "Moonblast: 2 hit(s).", "Monster 2 took 90 from Player",
-            "Disarming Voice [GARDEVOIR_DISARMING_VOICE] cast", "Disarming Voice: 1 hit(s).",
-            "Heal Pulse: no hurt teammate under the crosshair, charge returned.",
-            "Wish: comes true in 5s.", "Wish came true",
-            "Misty Terrain [GARDEVOIR_MISTY_TERRAIN] cast");
+        [Fact] public void Gardevoir() => WandSession.Cast("Gardevoir", "Gardevoir Wand",
+            "DISARMING VOICE|Disarming Voice|[damage] Monster 1 took 40 from Player|[damage] Teammate took 10 from Player",
+            "MOON BLAST|Moonblast|[kill] Monster 2 was killed by Player",
+            "/turn 26;HEAL PULSE|Heal Pulse|[heal] Teammate healed 10",
+            "/attack Monster 1;MAKE A WISH|Wish|[heal] Player healed 20 (health 80 -> 100)",
+            "MISTY TERRAIN;/attack Monster 1|Misty Terrain|[damage] Player took 10 from Monster 1");
 
-        [Fact] public void Jolteon() => Cast("Jolteon", new[] { "PIN MISSILE", "THUNDER WAVE", "AGILITY", "VOLT SWITCH", "DISCHARGE" },
-            "Pin Missile [JOLTEON_PIN_MISSILE] cast", "Monster 1 took 16 from Player",
-            "Thunder Wave: Monster 2 paralysed", "[status] Monster 2 is locked in place",
-            "Agility [JOLTEON_AGILITY] cast", "[status] Player walk speed now 6",
-            "Volt Switch: swapped places with Teammate.", "[move] Teammate teleported to",
-            "Discharge [JOLTEON_DISCHARGE] cast", "Crate 2 broke (by Player)");
+        [Fact] public void Jolteon() => WandSession.Cast("Jolteon", "Jolteon Wand",
+            "PIN MISSILE|Pin Missile|[damage] Monster 1 took 16 from Player",
+            "THUNDER WAVE|Thunder Wave|[status] Monster 2 is locked in place|[damage] Monster 2 took 3 from Player",
+            "AGILITY|Agility|[status] Player walk speed now 6",
+            "VOLT SWITCH|Volt Switch|[move] Player teleported to|[move] Teammate teleported to",
+            "DISCHARGE|Discharge|[kill] Monster 1 was killed by Player|[kill] Crate 2 broke");
 
-        [Fact] public void Blastoise() => Cast("Blastoise", new[] { "HYDRO CANNON", "SKULL BASH", "RAPID SPIN", "WITHDRAW", "RAIN DANCE" },
-            "Hydro Cannon [BLASTOISE_HYDRO_CANNON] cast", "Monster 1 took",
-            "Skull Bash [BLASTOISE_SKULL_BASH] cast", "[status] Player is invulnerable",
-            "Rapid Spin [BLASTOISE_RAPID_SPIN] cast", "Monster 3 took 30 from Player",
-            "Withdraw [BLASTOISE_WITHDRAW] cast", "Withdraw for 6s.",
-            "Rain Dance [BLASTOISE_RAIN_DANCE] cast", "monsters at 0.6 speed");
+        [Fact] public void Blastoise() => WandSession.Cast("Blastoise", "Blastoise Wand",
+            "HYDRO CANNON|Hydro Cannon|[damage] Monster 1 took 32 from Player",
+            "RAIN DANCE|Rain Dance|[move] Monster 1 now moves at 1.2 (was 2)",
+            "SKULL BASH|Skull Bash|[status] Player is invulnerable|[kill] Monster 1 was killed by Player",
+            "RAPID SPIN|Rapid Spin|[damage] Monster 3 took 30 from Player",
+            "WITHDRAW|Withdraw|[status] Player is invulnerable");
 
-        [Fact] public void Venusaur() => Cast("Venusaur", new[] { "SLEEP POWDER", "LEECH SEED", "VINE WHIP", "SOLAR BEAM", "FRENZY PLANT" },
-            "Sleep Powder [VENUSAUR_SLEEP_POWDER] cast", "[status] Monster 1 is locked in place",
-            "Leech Seed [VENUSAUR_LEECH_SEED] cast", "Vine Whip [VENUSAUR_VINE_WHIP] cast",
-            "Solar Beam [VENUSAUR_SOLAR_BEAM] cast", "Monster 2 was killed by Player",
-            "Frenzy Plant [VENUSAUR_FRENZY_PLANT] cast", "Monster 3 took 80 from Player");
+        [Fact] public void Venusaur() => WandSession.Cast("Venusaur", "Venusaur Wand",
+            "SLEEP POWDER|Sleep Powder|[status] Monster 1 is locked in place",
+            "LEECH SEED|Leech Seed|[damage] Monster 1 took 8 from Player",
+            "VINE WHIP|Vine Whip|[push] Monster 1 pushed by",
+            "FRENZY PLANT|Frenzy Plant|[damage] Monster 3 took 80 from Player|[status] Monster 3 is locked in place",
+            "SOLAR BEAM|Solar Beam|[kill] Monster 2 was killed by Player");
 
-        [Fact] public void Dragonite() => Cast("Dragonite", new[] { "DRAGON TAIL", "HURRICANE", "DRACO METEOR", "ROOST", "DRAGON RUSH" },
-            "Dragon Tail: Monster 1 flung", "Monster 1 took 35 from Player",
-            "Hurricane [DRAGONITE_HURRICANE] cast", "Monster 2 took 0 from Player",
-            "Draco Meteor [DRAGONITE_DRACO_METEOR] cast", "Monster 1 took 60 from Player",
-            "Roost [DRAGONITE_ROOST] cast", "Dragon Rush: 1 hit(s).");
+        [Fact] public void Dragonite() => WandSession.Cast("Dragonite", "Dragonite Wand",
+            "DRAGON TAIL|Dragon Tail|[damage] Monster 1 took 35 from Player",
+            "HURRICANE|Hurricane|[push] Monster 2 pushed by",
+            "DRACO METEOR|Draco Meteor|[damage] Monster 1 took 60 from Player",
+            "/attack Monster 2;ROOST|Roost|[status] Player is Locked for 2s|[heal] Player healed 1 (health 99 -> 100)",
+            "DRAGON RUSH|Dragon Rush|[damage] Monster 2 took 60 from Player");
 
-        [Fact] public void Garchomp() => Cast("Garchomp", new[] { "FISSURE", "EARTHQUAKE", "ROCK SLIDE", "DIG DOWN", "SANDSTORM" },
-            "Fissure under Monster 1.", "Monster 1 took 999 from Player",
-            "Earthquake [GARCHOMP_EARTHQUAKE] cast", "Monster 2 took 70 from Player",
-            "Rock Slide [GARCHOMP_ROCK_SLIDE] cast", "Monster 2 was killed by Player",
-            "Dig [GARCHOMP_DIG] cast", "[status] Player is hidden from monsters",
-            "Sandstorm [GARCHOMP_SANDSTORM] cast", "Sandstorm for 15s.");
+        [Fact] public void Garchomp() => WandSession.Cast("Garchomp", "Garchomp Wand",
+            "FISSURE|Fissure|[kill] Monster 1 was killed by Player",
+            "EARTHQUAKE|Earthquake|[damage] Monster 2 took 70 from Player",
+            "ROCK SLIDE|Rock Slide|[kill] Monster 2 was killed by Player",
+            "DIG DOWN|Dig|[status] Player is invulnerable|[status] Player is hidden from monsters",
+            "SANDSTORM|Sandstorm|[status] Player is hidden from monsters");
 
-        [Fact] public void Ditto() => Cast("Ditto", new[] { "TRANSFORM", "SUBSTITUTE", "MIMIC", "METRONOME", "SKETCH" },
-            "Transform [DITTO_TRANSFORM] cast", "[status] Player is hidden from monsters",
-            "Substitute [DITTO_SUBSTITUTE] cast", "[net] spawned PawnDecoy", "[move] Monster 1 chases Decoy",
-            "Mimic [DITTO_MIMIC] cast", "Metronome [DITTO_METRONOME] cast", "Sketch [DITTO_SKETCH] cast");
+        [Fact] public void Ditto() => WandSession.Cast("Ditto", "Ditto Wand",
+            "TRANSFORM|Transform|[status] Player is hidden from monsters",
+            "SUBSTITUTE|Substitute|[net] spawned PawnDecoy|chases Decoy",
+            // a spell of another wand cast nearby, for Mimic and Sketch to copy
+            "/interact TreeBranch 1;/key 2;VENTO;/key 1",
+            "MIMIC|Mimic|[cast] Vento [SPELL_BAS_VENTO] cast by Player",
+            "SKETCH|Sketch|Sketch copied Vento",
+            "SKETCH|Sketch|[cast] Vento [SPELL_BAS_VENTO] cast by Player",
+            "METRONOME|Metronome|Metronome picked");
 
-        [Fact] public void Eevee() => Cast("Eevee", new[] { "SWIFT", "QUICK ATTACK", "HELPING HAND", "BATON PASS", "EXTREME EVO BOOST" },
-            "Swift: 5 star(s) at 3 monster(s).", "Monster 3 took 15 from Player",
-            "Quick Attack [EEVEE_QUICK_ATTACK] cast", "Monster 1 took 40 from Player",
-            "Helping Hand: no teammate under the crosshair, charge returned.",
-            "Baton Pass: no teammate under the crosshair, charge returned.",
-            "Extreme Evoboost [EEVEE_EXTREME_EVOBOOST] cast", "[status] Player has infinite stamina");
+        [Fact] public void Eevee() => WandSession.Cast("Eevee", "Eevee Wand",
+            "EXTREME EVO BOOST|Extreme Evoboost|[status] Player walk speed now 6|[status] Player has infinite stamina",
+            "SWIFT|Swift|[damage] Monster 3 took 15 from Player|Borrowed spell: Swift",
+            "QUICK ATTACK|Quick Attack|[kill] Monster 2 was killed by Player",
+            // the teammate stands 5 degrees to the right of where the player now looks
+            "/turn 5;HELPING HAND|Helping Hand|Helping Hand on Teammate.",
+            "BATON PASS|Baton Pass|[move] Player teleported to (2.00, 0.00, 0.00)|[move] Teammate teleported to");
 
-        [Fact] public void Machamp() => Cast("Machamp", new[] { "DYNAMIC PUNCH", "SEISMIC TOSS", "BULK UP", "USE STRENGTH", "NO GUARD" },
-            "Dynamic Punch hit Monster 1 (confused).", "Monster 1 took 70 from Player",
-            "Seismic Toss [MACHAMP_SEISMIC_TOSS] cast", "Monster 2 took 90 from Player",
-            "Bulk Up [MACHAMP_BULK_UP] cast", "Strength [MACHAMP_STRENGTH] cast", "[status] Player walk speed now 3.9",
-            "No Guard [MACHAMP_NO_GUARD] cast");
+        // A short Bulk Up is over before No Guard; Strength shoves the monsters away, so it comes last.
+        [Fact] public void Machamp() => WandSession.Cast("Machamp", "Machamp Wand", new[] { "[MachampBulkUp]", "Seconds = 6" },
+            "DYNAMIC PUNCH|Dynamic Punch|[damage] Monster 1 took 70 from Player|[status] Monster 1 is locked in place",
+            "SEISMIC TOSS|Seismic Toss|[damage] Monster 2 took 90 from Player",
+            "BULK UP;/attack Monster 2|Bulk Up|[damage] Player took 10 from Monster 2",
+            "NO GUARD;/attack Monster 2|No Guard|[damage] Player took 40 from Monster 2",
+            "USE STRENGTH|Strength|[status] Player walk speed now 3.9|[status] Player has infinite stamina");
 
-        [Fact] public void Absol() => Cast("Absol", new[] { "NIGHT SLASH", "SUCKER PUNCH", "MEAN LOOK", "DISASTER SENSE", "PERISH SONG", "/wait 8" },
-            "Night Slash hit 2 thing(s).", "Monster 1 took 50 from Player",
-            "Sucker Punch: 45 to Monster 2.", "Monster 2 took 45 from Player",
-            "Mean Look [ABSOL_MEAN_LOOK] cast", "[status] Monster 2 is locked in place",
-            "Disaster Sense [ABSOL_DISASTER_SENSE] cast",
-            "Perish Song: 3 monster(s) will collapse in 10s.", "Monster 3 was killed by Player");
+        [Fact] public void Absol() => WandSession.Cast("Absol", "Absol Wand",
+            "NIGHT SLASH|Night Slash|[damage] Monster 1 took 50 from Player",
+            "SUCKER PUNCH|Sucker Punch|[damage] Monster 2 took 45 from Player",
+            "MEAN LOOK|Mean Look|[status] Monster 2 is locked in place",
+            "DISASTER SENSE|Disaster Sense|Disaster Sense for 15s",
+            "PERISH SONG;/wait 8|Perish Song|[kill] Monster 3 was killed by Player");
 
-        [Fact] public void Lugia() => Cast("Lugia", new[] { "AERO BLAST", "WHIRLWIND", "TAILWIND", "SAFEGUARD", "SKY ATTACK" },
-            "Aeroblast toward Monster 1.", "Monster 1 took 75 from Player",
-            "Whirlwind [LUGIA_WHIRLWIND] cast", "Monster 3 took 15 from Player",
-            "Tailwind [LUGIA_TAILWIND] cast", "[status] Player walk speed now 4.5",
-            "Safeguard [LUGIA_SAFEGUARD] cast",
-            "Sky Attack [LUGIA_SKY_ATTACK] cast", "[move] Player teleported to");
+        [Fact] public void Lugia() => WandSession.Cast("Lugia", "Lugia Wand",
+            "AERO BLAST|Aeroblast|[damage] Monster 1 took 75 from Player",
+            "WHIRLWIND|Whirlwind|[damage] Monster 3 took 15 from Player",
+            "TAILWIND|Tailwind|[status] Player walk speed now 4.5|[status] Player has infinite stamina",
+            // no push follows the hit: the veil takes the knockback out of it
+            "SAFEGUARD;/attack Monster 1|Safeguard|[damage] Player took 20 from Monster 1 (health 100 -> 80)\n> /wait 3",
+            "SKY ATTACK|Sky Attack|[move] Player teleported to|[kill] Monster 2 was killed by Player");
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 namespace JujutsuWand.Tests
@@ -6,99 +5,115 @@ namespace JujutsuWand.Tests
     /// <summary>Issue 16: each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
     public class Wands_16
     {
-        /// <summary>Says each phrase with 3 s between them and checks every expected line was printed.</summary>
-        private static void Cast(string wand, string[] phrases, params string[] expected)
-        {
-            string o = WandSession.Use(wand, wand + " Wand", phrases.SelectMany(p => new[] { p, "/wait 3" }).ToArray());
-            foreach (string e in expected) Assert.Contains(e, o);
-        }
-        [Fact] public void Byakuya() => Cast("Byakuya", new[] { "BEE YA KOO RAI", "SEN BON SAKURA", "SEN KAY", "OOT SOO SEMI", "BAN KAI" },
-            "Byakurai [BYAKUYA_BYAKURAI] cast", "Byakurai pierced 2 thing(s).",
-            "Senbonzakura [BYAKUYA_SENBONZAKURA] cast", "Senbonzakura ended",
-            "Senkei trapped Monster", "Utsusemi: dashed 7.5m, afterimage left.", "[net] spawned PawnDecoy",
-            "Senbonzakura Kageyoshi [BYAKUYA_KAGEYOSHI] cast", "Crate 1 broke (by Player)");
+        // A potion of vigour raises the player's max health, so a heal has room to show.
+        private const string Vigour = "/buy Potion of Vigour;/key 2;/use;/key 1";
 
-        [Fact] public void Toshiro() => Cast("Toshiro", new[] { "HYO RIN MARU", "ROKU EE HYO KET SOO", "ICE PATH", "HYO TEN HYAH KAH SO", "DAI GREN" },
-            "Hyorinmaru froze 2 monster(s).", "Monster 1 took 50 from Player",
-            "Rokui Hyoketsu locked Monster 1.", "Monster 1 took 20 from Player",
-            "Ice Path: 14.4m of ice", "[status] Player walk speed now 9",
-            "Hyoten Hyakkaso [TOSHIRO_HYOTEN_HYAKKASO] cast", "Monster 2 took 30 from Player",
-            "Daiguren Hyorinmaru [TOSHIRO_DAIGUREN] cast");
+        [Fact] public void Byakuya() => WandSession.Cast("Byakuya", "Byakuya Wand",
+            "BEE YA KOO RAI|Byakurai|[damage] Monster 1 took 55 from Player|[damage] Monster 2 took 55 from Player",
+            "SEN KAY|Senkei|[status] Monster 2 is locked in place",
+            "SEN BON SAKURA|Senbonzakura|[damage] Monster 2 took 7 from Player",
+            "OOT SOO SEMI|Utsusemi|[net] spawned PawnDecoy|[move] Player teleported to|[status] Player is hidden from monsters",
+            "BAN KAI|Senbonzakura Kageyoshi|[kill] Crate 1 broke (by Player)");
 
-        [Fact] public void Rukia() => Cast("Rukia", new[] { "FIRST DANCE WHITE MOON", "NEXT DANCE WHITE RIPPLE", "SIX RODS PRISON OF LIGHT", "TEN TAY CURA", "HAKKA NO TOGA MAY" },
-            "Tsukishiro froze 2 monster(s).", "Monster 1 took 30 from Player",
-            "Hakuren [RUKIA_HAKUREN] cast", "Monster 2 took 60 from Player",
-            "Rikujokoro pinned Monster 2.", "Tenteikura [RUKIA_TENTEIKURA] cast",
-            "Hakka no Togame froze 1 monster(s).", "Monster 1 took 120 from Player");
+        [Fact] public void Toshiro() => WandSession.Cast("Toshiro", "Toshiro Wand",
+            "HYO RIN MARU|Hyorinmaru|[damage] Monster 1 took 50 from Player|[status] Monster 2 is locked in place",
+            "ROKU EE HYO KET SOO|Rokui Hyoketsu|[status] Monster 1 is locked in place",
+            "ICE PATH|Ice Path|[status] Player walk speed now 9",
+            "HYO TEN HYAH KAH SO|Hyoten Hyakkaso|[status] Monster 2 is locked in place",
+            "DAI GREN|Daiguren Hyorinmaru|[status] Monster 2 is locked in place");
 
-        [Fact] public void Kenpachi() => Cast("Kenpachi", new[] { "NO ZARA SHE", "SPIRITUAL PRESSURE", "RING MY BELLS", "EYEPATCH OFF", "KEN PATCHY BAN KAI" },
-            "Nozarashi hit 2 thing(s)", "Monster 2 was killed by Player",
-            "Spiritual Pressure froze 1 monster(s).", "[status] Monster 3 is locked in place",
-            "Bells [KENPACHI_BELLS] cast", "[move] Monster 3 chases Player",
-            "Eyepatch Off [KENPACHI_EYEPATCH_OFF] cast", "[status] Player walk speed now 4.5",
-            "Kenpachi Bankai for 15s.", "Monster 3 was killed by Player");
+        [Fact] public void Rukia() => WandSession.Cast("Rukia", "Rukia Wand",
+            "FIRST DANCE WHITE MOON|Tsukishiro|[status] Monster 1 is locked in place|[damage] Monster 1 took 30 from Player",
+            "NEXT DANCE WHITE RIPPLE|Hakuren|[damage] Monster 2 took 60 from Player",
+            "SIX RODS PRISON OF LIGHT|Rikujokoro|[status] Monster 2 is locked in place",
+            // The markers over the other players are drawn on each screen only.
+            "TEN TAY CURA|Tenteikura",
+            "HAKKA NO TOGA MAY|Hakka no Togame|[status] Player is Locked for 3s|[kill] Monster 1 was killed by Player");
 
-        [Fact] public void Aizen() => Cast("Aizen", new[] { "BLACK COFFIN", "THUNDER ROAR CANNON", "MIRROR FLOWER WATER MOON", "DAN COO", "HOE GEO COO" },
-            "Kurohitsugi on Monster 1.", "Monster 1 took 110 from Player",
-            "Raikoho hit 1 thing(s).", "Monster 2 took 70 from Player",
-            "Kyoka Suigetsu for 12s.", "[net] spawned PawnDecoy",
-            "Danku [AIZEN_DANKU] cast", "Danku for 10s.",
-            "Hogyoku [AIZEN_HOGYOKU] cast");
+        [Fact] public void Kenpachi() => WandSession.Cast("Kenpachi", "Kenpachi Wand",
+            "NO ZARA SHE|Nozarashi|[kill] Monster 2 was killed by Player",
+            "SPIRITUAL PRESSURE|Spiritual Pressure|[status] Monster 3 is locked in place",
+            "RING MY BELLS|Bells|[move] Monster 3 chases Player",
+            "EYEPATCH OFF|Eyepatch Off|[status] Player walk speed now 4.5",
+            "KEN PATCHY BAN KAI|Bankai|[kill] Monster 3 was killed by Player");
 
-        [Fact] public void Yoruichi() => Cast("Yoruichi", new[] { "SHUN CO", "THUNDER BEAST", "CAT FORM", "GRAB AND GO", "THUNDER GODDESS" },
-            "Shunko [YORUICHI_SHUNKO] cast", "Monster 1 took 18 from Player",
-            "Raiju Senko: 11.4m dash, 1 hit.", "[move] Player teleported to",
-            "Cat Form [YORUICHI_CAT_FORM] cast", "[status] Player is hidden from monsters",
-            "Carry: no teammate to carry, charge returned.",
-            "Raiju Senkei for 20s.", "Monster 3 took 25 from Player");
+        [Fact] public void Aizen() => WandSession.Cast("Aizen", "Aizen Wand",
+            "DAN COO|Danku|[nav] MOD_AizenDanku blocks the floor",
+            "BLACK COFFIN|Kurohitsugi|[status] Monster 1 is locked in place|[kill] Monster 1 was killed by Player",
+            // Monster 2 strikes first, so Hogyoku has a wound to heal.
+            "/attack Monster 2;THUNDER ROAR CANNON|Raikoho|[damage] Monster 2 took 70 from Player",
+            "MIRROR FLOWER WATER MOON|Kyoka Suigetsu|[net] spawned PawnDecoy|[status] Player is hidden from monsters",
+            "HOE GEO COO;/key space 2|Hogyoku|[heal] Player healed 20 (health 80 -> 100)|[move] Player rises into the air");
 
-        [Fact] public void Urahara() => Cast("Urahara", new[] { "CRY BENNY HE MAY", "BIND BENNY HE MAY", "SPIRIT GATE", "DECOY BODY", "ARA TAH MAY" },
-            "Nake Benihime [URAHARA_NAKE_BENIHIME] cast", "Monster 1 took 65 from Player",
-            "Shibari Benihime tangled 2 monster(s).", "Monster 2 took 10 from Player",
-            "Gate 1 of 2 placed.", "[status] Decoy is invulnerable",
-            "Aratame: healed 2 player(s), held 3 monster(s)", "[status] Monster 3 is locked in place");
+        [Fact] public void Yoruichi() => WandSession.Cast("Yoruichi", "Yoruichi Wand",
+            "SHUN CO|Shunko|[damage] Monster 1 took 18 from Player",
+            "THUNDER BEAST|Raiju Senko|[kill] Monster 2 was killed by Player|[move] Player teleported to",
+            "CAT FORM|Cat Form|[status] Player walk speed now 4.8|[status] Player is hidden from monsters",
+            // The monsters push the player off from the teammate before the wand is in hand.
+            "GRAB AND GO|Carry|Carry: no teammate to carry, charge returned.",
+            "THUNDER GODDESS|Raiju Senkei|[status] Player walk speed now 8.4|[damage] Monster 3 took 25 from Player");
 
-        [Fact] public void Uryu() => Cast("Uryu", new[] { "LICHT REGEN", "SEELE SCHNEIDER", "HIREN KYAH KOO", "REISHI SENSE", "LETZ STIL" },
-            "Licht Regen: 24 arrows", "Monster 1 took 15 from Player",
-            "Seele Schneider [URYU_SEELE_SCHNEIDER] cast", "Seele Schneider exploded",
-            "Hirenkyaku: x2.2 speed", "[status] Player walk speed now 6.6",
-            "Reishi Sense: 3 monster(s) within 30m.",
-            "Letzt Stil for 20s.");
+        [Fact] public void Urahara() => WandSession.Cast("Urahara", "Urahara Wand",
+            "CRY BENNY HE MAY|Nake Benihime|[damage] Monster 1 took 65 from Player",
+            "BIND BENNY HE MAY|Shibari Benihime|[status] Monster 1 is locked in place",
+            "SPIRIT GATE|Gate|Gate 1 of 2 placed.",
+            "SPIRIT GATE|Gate|Gate 2 of 2 placed.|[move] Player teleported to",
+            "DECOY BODY|Decoy Body|[net] spawned PawnDecoy|[status] Player is hidden from monsters",
+            "ARA TAH MAY|Aratame|[status] Monster 3 is locked in place");
 
-        [Fact] public void Orihime() => Cast("Orihime", new[] { "SANTEN KESS SHUN", "SO TEN KISS SHUN", "KO TEN ZAN SHUN", "SHE TEN KO SHUN", "I REJECT" },
-            "Santen Kesshun: Player shielded from 3 hit(s)", "Soten Kisshun: 4m dome for 8s.",
-            "Koten Zanshun [ORIHIME_KOTEN_ZANSHUN] cast", "Monster 1 took 55 from Player",
-            "Shiten Koshun up for 10s.", "Rejection: nobody is down or hurt, charge returned.");
+        [Fact] public void Uryu() => WandSession.Cast("Uryu", "Uryu Wand",
+            "SEELE SCHNEIDER|Seele Schneider|[status] Monster 1 is locked in place|[damage] Monster 1 took 90 from Player",
+            "LICHT REGEN|Licht Regen|[damage] Monster 1 took 15 from Player",
+            "HIREN KYAH KOO|Hirenkyaku|[status] Player walk speed now 6.6|[status] Player has infinite stamina",
+            "REISHI SENSE|Reishi Sense|Ink Mice: Monster 3 revealed",
+            "LETZ STIL|Letzt Stil|[damage] Monster 3 took 30 from Player");
 
-        [Fact] public void Chad() => Cast("Chad", new[] { "EL DIRECTO", "PUNO KAI DOE", "BRASSO DERECHA", "GIANT TOSS", "LA MUERTE" },
-            "El Directo hit 2 thing(s).", "Monster 1 took 70 from Player",
-            "Puno Caido [CHAD_PUNO_CAIDO] cast", "Brazo Derecha for 8s.",
-            "Toss: no teammate within reach, charge returned.",
-            "La Muerte [CHAD_LA_MUERTE] cast", "Monster 3 took 160 from Player");
+        [Fact] public void Orihime() => WandSession.Cast("Orihime", "Orihime Wand",
+            "KO TEN ZAN SHUN|Koten Zanshun|[damage] Monster 1 took 55 from Player",
+            "SANTEN KESS SHUN;/attack Monster 2|Santen Kesshun|[damage] Player took no damage from Monster 2",
+            "SHE TEN KO SHUN;/attack Monster 2|Shiten Koshun|[damage] Monster 2 took 40 from Player",
+            "/attack Monster 1;I REJECT|Rejection|[heal] Player healed 20 (health 80 -> 100)",
+            "/attack Monster 2;SO TEN KISS SHUN|Soten Kisshun|[heal] Player healed 4 (health 80 -> 84)");
 
-        [Fact] public void Grimmjow() => Cast("Grimmjow", new[] { "CERO", "DES GARRON", "HIERRO", "PESQUISA", "GRIND PANTERA" },
-            "Cero hit 2 thing(s).", "Monster 1 took 75 from Player",
-            "Desgarron [GRIMMJOW_DESGARRON] cast", "Monster 3 took 50 from Player",
-            "Hierro for 15s.", "Pesquisa: 1 monster(s) within 35m.",
-            "Pantera for 30s.", "[status] Player walk speed now 4.8");
+        [Fact] public void Chad() => WandSession.Cast("Chad", "Chad Wand", new[] { "[ChadToss]", "Reach = 15" },
+            "PUNO KAI DOE|Puno Caido|[damage] Monster 1 took 25 from Player|[status] Monster 2 is locked in place",
+            // Monster 1, punched off to the left, comes back to the guarded front.
+            "/turn -90;BRASSO DERECHA;/wait 5;/attack Monster 1|Brazo Derecha|[damage] Player took no damage from Monster 1",
+            // The monsters push the player off from the teammate, out of the default reach.
+            "/turn 90;GIANT TOSS|Toss|[status] Teammate is invulnerable|Toss: threw Teammate",
+            // Monster 1 has come back to the player's left side.
+            "/turn -90;EL DIRECTO|El Directo|[damage] Monster 1 took 70 from Player",
+            "/turn 90;LA MUERTE|La Muerte|[kill] Monster 3 was killed by Player");
 
-        [Fact] public void Ulquiorra() => Cast("Ulquiorra", new[] { "LANZA DEL REL AHM PAGO", "BALA", "SHARED SIGHT", "REGENERATION", "CERO OSCURA" },
-            "Lanza del Relampago [ULQUIORRA_LANZA] cast", "Monster 1 took",
-            "Bala [ULQUIORRA_BALA] cast", "Shared Sight [ULQUIORRA_SHARED_SIGHT] cast",
-            "Regeneration: you're not hurt, charge returned.",
-            "Cero Oscuras [ULQUIORRA_CERO_OSCURAS] cast", "Monster 2 was killed by Player");
+        [Fact] public void Grimmjow() => WandSession.Cast("Grimmjow", "Grimmjow Wand",
+            // Hierro first: Cero throws the monsters off the floor.
+            "HIERRO;/attack Monster 1|Hierro|[damage] Player took 10 from Monster 1",
+            "DES GARRON|Desgarron|[damage] Monster 1 took 50 from Player",
+            "/turn 5;CERO|Cero|[damage] Monster 3 took 75 from Player",
+            "PESQUISA|Pesquisa|Ink Mice: Monster 3 revealed",
+            "GRIND PANTERA|Pantera|[status] Player walk speed now 4.8|[status] Player can jump 2 more time(s) in the air");
 
-        [Fact] public void Starrk() => Cast("Starrk", new[] { "SERO METRA YETTA", "WOLF PACK", "SIESTA TIME", "LILY NETTE", "LOS LOBOS" },
-            "Cero Metralleta hit 2 thing(s).", "Monster 1 took 12 from Player",
-            "Lobos: 3 wolves after 2 monster(s).", "Monster 3 took 45 from Player",
-            "Siesta: sleeping for 12s.", "[status] Player is hidden from monsters",
-            "Lilynette [STARRK_LILYNETTE] cast", "Los Lobos [STARRK_LOS_LOBOS] cast");
+        [Fact] public void Ulquiorra() => WandSession.Cast("Ulquiorra", "Ulquiorra Wand",
+            "BALA|Bala|[damage] Monster 1 took 14 from Player",
+            "SHARED SIGHT|Shared Sight|Ink Mice: Monster 1 revealed",
+            Vigour, "REGENERATION|Regeneration|[heal] Player healed 2",
+            "LANZA DEL REL AHM PAGO|Lanza del Relampago|[kill] Monster 1 was killed by Player",
+            "/wait 3", "CERO OSCURA|Cero Oscuras|[kill] Monster 3 was killed by Player");
 
-        [Fact] public void Gin() => Cast("Gin", new[] { "SHIN SO", "BHUTTO REN", "SNAP BACK", "SHED SKIN", "KAMI SHE KNEE NO YARI" },
-            "Shinso [GIN_SHINSO] cast", "Monster 1 took 55 from Player",
-            "Butoren [GIN_BUTOREN] cast", "Monster 2 took 14 from Player",
-            "Snap Back: no wall in range, charge returned.",
-            "Shed [GIN_SHED] cast", "[status] Player is invulnerable",
-            "Kamishini no Yari: 1 monster(s) cut and poisoned.");
+        [Fact] public void Starrk() => WandSession.Cast("Starrk", "Starrk Wand",
+            "SERO METRA YETTA|Cero Metralleta|[damage] Monster 1 took 12 from Player",
+            "WOLF PACK|Lobos|[damage] Monster 3 took 45 from Player",
+            // The way out is drawn by the plug-in's own route on each screen only.
+            "LILY NETTE|Lilynette",
+            "LOS LOBOS|Los Lobos|[kill] Monster 1 was killed by Player",
+            Vigour, "SIESTA TIME|Siesta|[status] Player is hidden from monsters|[heal] Player healed 4");
+
+        [Fact] public void Gin() => WandSession.Cast("Gin", "Gin Wand",
+            "SHIN SO|Shinso|[damage] Monster 1 took 55 from Player",
+            "BHUTTO REN|Butoren|[damage] Monster 2 took 14 from Player",
+            // The level has no wall for the blade to stick in.
+            "SNAP BACK|Snap Back|Snap Back: no wall in range, charge returned.",
+            "SHED SKIN|Shed|[status] Player is invulnerable|[status] Player is hidden from monsters",
+            "KAMI SHE KNEE NO YARI|Kamishini no Yari|[kill] Monster 2 was killed by Player");
     }
 }

@@ -1,74 +1,80 @@
-using System;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 17: each taken from the dungeon loot and every spell said.
-    /// A step "PHRASE|Spell|effect" says the phrase and expects the spell cast by the player and,
-    /// when given, the effect line before the next spell; a step without '|' is sent as it is.</summary>
+    /// <summary>Wands of issue 17: each taken from the dungeon loot and every spell said, checking what it did to the level.</summary>
     public class Wands_17
     {
-        static void Run(string shortName, params string[] steps)
-        {
-            string display = shortName == "RonBroken" ? "Ron's Broken Wand" : shortName + " Wand";
-            string output = WandSession.Use(shortName, display, Array.ConvertAll(steps, s => s.Split('|')[0]));
-            string[] blocks = output.Split("\n> ");
-            int at = 0;
-            for (int s = 0; s < steps.Length; s++)
-            {
-                string[] p = steps[s].Split('|');
-                int i = Array.FindIndex(blocks, at, b => (b + "\n").StartsWith(p[0] + "\n"));
-                Assert.True(i >= 0, "no input " + p[0] + " in:\n" + output);
-                at = i + 1;
-                if (p.Length < 2) continue;
-                string region = blocks[i];
-                for (int k = s + 1; k < steps.Length && !steps[k].Contains('|') && k - s < blocks.Length - i; k++)
-                    region += blocks[i + k - s];
-                Assert.Matches(@"\[cast\] " + Regex.Escape(p[1]) + @" \[\w+\] " + (p.Length > 2 && p[2] == "refused" ? "refused" : @"cast by Player \(\d+/"), region);
-                if (p.Length > 2) Assert.Contains(p[2], region);
-            }
-        }
-        [Fact] public void Shinji() => Run("Shinji", "SAKA NAH DAY|Sakanade|Monster 1 is locked in place", "SHACK A HO|Shakkaho|took 50",
-            "MASK CERO|Cero|took 35", "HOLLOW MASK|Hollow Mask", "SAKA SHIMA YOKO SHIMA|Sakashima Yokoshima|took 15");
+        [Fact] public void Shinji() => WandSession.Cast("Shinji", "Shinji Wand",
+            "SAKA NAH DAY|Sakanade|Monster 1 is locked in place", "SHACK A HO|Shakkaho|Monster 1 took 50", "MASK CERO|Cero|Monster 2 took 35",
+            "HOLLOW MASK|Hollow Mask|Player walk speed now 4.05", "SAKA SHIMA YOKO SHIMA|Sakashima Yokoshima|Monster 1 took 15");
 
-        [Fact] public void Mayuri() => Run("Mayuri", "ASHI SOGGY JIZO|Ashisogi Jizo|is locked in place", "BOMB DOLL|Bomb Doll|took 90",
-            "LIQUID BODY|Liquid Body", "SUPERHUMAN DRUG|Superhuman Drug", "GOLDEN JIZO|Golden Jizo|took 14");
+        [Fact] public void Mayuri() => WandSession.Cast("Mayuri", "Mayuri Wand",
+            "ASHI SOGGY JIZO|Ashisogi Jizo|Monster 1 is locked in place", "BOMB DOLL|Bomb Doll|Monster 1 took 90",
+            "LIQUID BODY|Liquid Body|Player is hidden from monsters", "SUPERHUMAN DRUG|Superhuman Drug|Monster 3 now moves at 0.5",
+            "GOLDEN JIZO|Golden Jizo|Monster 3 took 14");
 
-        [Fact] public void Asta() => Run("Asta", "BLACK METEORITE|Black Meteorite|took 70", "BULL THRUST|Bull Thrust|pushed by",
+        // Nothing in the level hits the player, so the guard has nothing to block; Ki Sense only draws arrows.
+        [Fact] public void Asta() => WandSession.Cast("Asta", "Asta Wand",
+            "BLACK METEORITE|Black Meteorite|Monster 1 took 70", "BULL THRUST|Bull Thrust|Monster 2 took 55",
             "ANTI MAGIC GUARD|Anti-Magic Guard", "KI SENSE|Ki Sense", "BLACK ASTA|Black Asta|Player has infinite stamina");
 
-        [Fact] public void Yuno() => Run("Yuno", "WIND BLADE SHOWER|Wind Blade Shower|took 18", "TORNADO FANG|Tornado Fang|pushed by",
-            "GUST|Gust", "SPIRIT DIVE|Spirit Dive", "SPIRIT OF ZEPHYR|Spirit of Zephyr|took 25", "/wait 3");
+        [Fact] public void Yuno() => WandSession.Cast("Yuno", "Yuno Wand",
+            "GUST|Gust|Monster 1 pushed by", "WIND BLADE SHOWER|Wind Blade Shower|Monster 1 took 18", "TORNADO FANG|Tornado Fang|Teammate pushed by",
+            "SPIRIT OF ZEPHYR|Spirit of Zephyr|Monster 1 took 25", "SPIRIT DIVE;/key space 2|Spirit Dive|Player rises into the air");
 
-        [Fact] public void Noelle() => Run("Noelle", "BUBBLE BREATH|Bubble Breath|Monster 1 is locked in place", "SEA DRAGONS ROAR|Sea Dragon's Roar|took 70",
-            "SEA DRAGONS CRADLE|Sea Dragon's Cradle", "VALKYRIE ARMOR|Valkyrie Armor", "DRAGONS LAIR|Dragon's Lair|took 18");
+        [Fact] public void Noelle() => WandSession.Cast("Noelle", "Noelle Wand",
+            "SEA DRAGONS CRADLE|Sea Dragon's Cradle|Monster 1 pushed by", "BUBBLE BREATH|Bubble Breath|Monster 2 is locked in place",
+            "SEA DRAGONS ROAR|Sea Dragon's Roar|Monster 2 took 70", "VALKYRIE ARMOR|Valkyrie Armor|Player walk speed now 3.9",
+            "DRAGONS LAIR|Dragon's Lair|Monster 1 took 18");
 
-        [Fact] public void Yami() => Run("Yami", "AVID YA SLASH|Avidya Slash|took 60", "BLACK HOLE|Black Hole|is locked in place",
-            "DARK CLOAK|Dark Cloak", "CAPTAINS ORDERS|Captain's Orders", "DIMENSION SLASH|Dimension Slash|took 180");
+        // The second Avidya Slash, under Captain's Orders, cuts 1.5 times harder.
+        [Fact] public void Yami() => WandSession.Cast("Yami", "Yami Wand",
+            "AVID YA SLASH|Avidya Slash|Monster 1 took 60", "BLACK HOLE|Black Hole|Monster 1 is locked in place",
+            "CAPTAINS ORDERS;AVID YA SLASH|Captain's Orders|Monster 1 took 90", "DARK CLOAK|Dark Cloak|Player is hidden from monsters",
+            "DIMENSION SLASH|Dimension Slash|Monster 2 took 180");
 
-        [Fact] public void Mereoleona() => Run("Mereoleona", "LEONINE ROAR|Leonine Roar|is locked in place", "LEO ROO GEE ENS|Leo Rugiens|took 75",
-            "MANA ZONE|Mana Zone", "VOLCANO|Volcano|shake", "CALI DOS BROCK KEY UM|Calidos Brachium");
+        [Fact] public void Mereoleona() => WandSession.Cast("Mereoleona", "Mereoleona Wand",
+            "MANA ZONE|Mana Zone|Monster 1 took 10", "LEONINE ROAR|Leonine Roar|Monster 1 is locked in place", "VOLCANO|Volcano|Monster 2 took 45",
+            "CALI DOS BROCK KEY UM|Calidos Brachium|Golden Goblet took 100", "LEO ROO GEE ENS|Leo Rugiens|Teammate took 25");
 
-        [Fact] public void Vanessa() => Run("Vanessa", "THREAD BIND|Thread Bind|Monster 1 is locked in place", "STRING CUT|String Cut|took 22",
-            "THREAD PULL|Thread Pull|no teammate under the crosshair, charge returned", "THREAD BRIDGE|Thread Bridge", "RED THREAD OF FATE|Red Thread of Fate");
+        // The thread pulls the teammate in front; the cut that would down him is turned aside.
+        [Fact] public void Vanessa() => WandSession.Cast("Vanessa", "Vanessa Wand",
+            new[] { "[VanessaStringCut]", "PlayerDamage = 100", "[VanessaRedThreadOfFate]", "Saves = 10" },
+            "THREAD BIND|Thread Bind|Monster 1 is locked in place", "STRING CUT|String Cut|Monster 2 took 22",
+            "/turn 6.8;THREAD PULL|Thread Pull|Teammate teleported", "RED THREAD OF FATE;STRING CUT|Red Thread of Fate|a hit that would have downed Teammate missed",
+            "THREAD BRIDGE|Thread Bridge|Thread Bridge: 14 m for 20s.");
 
-        [Fact] public void Charmy() => Run("Charmy", "DEVOURING MOUTH|Devouring Mouth|took 12", "SHEEP SLEEP|Sheep Sleep|is locked in place",
-            "SHEEP COOK|Sheep Cook", "COTTON CLOUD|Cotton Cloud", "DWARF GIANT|Dwarf Giant|magic poof");
+        [Fact] public void Charmy() => WandSession.Cast("Charmy", "Charmy Wand", new[] { "[CharmyDwarfGiant]", "StompRadius = 8" },
+            "SHEEP SLEEP|Sheep Sleep|Monster 1 is locked in place", "DEVOURING MOUTH|Devouring Mouth|Monster 1 took 12",
+            "DWARF GIANT|Dwarf Giant|Teammate took 10", "SHEEP COOK|Sheep Cook|Teammate healed 10",
+            "COTTON CLOUD;/key space 2|Cotton Cloud|Player rises into the air");
 
-        [Fact] public void Luck() => Run("Luck", "THUNDER CHAINS|Thunder Chains|Monster 3 is locked in place", "THUNDER GOD GLOVES|Thunder God's Gloves|took 15",
-            "THUNDER CRUMBLING ORB|Thunder Crumbling Orb|took 70", "THUNDER GOD BOOTS|Thunder God's Boots|infinite stamina", "THUNDER GOD ROAR|Thunder God's Roar|took 35", "/wait 3");
+        [Fact] public void Luck() => WandSession.Cast("Luck", "Luck Wand",
+            "THUNDER CHAINS|Thunder Chains|Monster 3 is locked in place", "THUNDER GOD GLOVES|Thunder God's Gloves|Monster 1 took 15",
+            "THUNDER CRUMBLING ORB|Thunder Crumbling Orb|Monster 2 took 70", "THUNDER GOD BOOTS|Thunder God's Boots|Player walk speed now 6",
+            "THUNDER GOD ROAR|Thunder God's Roar|Monster 3 took 35");
 
-        [Fact] public void Finral() => Run("Finral", "SPATIAL CUT|Spatial Cut|took 80", "DROP GATE|Drop Gate|charge returned",
-            "MARK GATE|Mark Gate", "TEAM GATE|Team Gate|Teammate teleported", "EXIT GATE|Exit Gate|Player teleported to (0.00, 0.00, 32.00)");
+        // Mark Gate's second saying brings the player back from the exit; the teammate never steps into Team Gate's gate.
+        [Fact] public void Finral() => WandSession.Cast("Finral", "Finral Wand",
+            "SPATIAL CUT|Spatial Cut|Monster 1 took 80", "DROP GATE|Drop Gate|Monster 1 is locked in place|Drop Gate: Monster 1 sent",
+            "MARK GATE|Mark Gate|Mark Gate: spot marked.", "EXIT GATE|Exit Gate|Player teleported to (0.00, 0.00, 32.00)",
+            "MARK GATE|Mark Gate|Player teleported to (0.00, 0.00, -", "TEAM GATE|Team Gate|Team Gate: 1 gate(s) open");
 
-        [Fact] public void Gauche() => Run("Gauche", "REFLECT RAY|Reflect Ray|took 45", "MIRROR SHIELD|Mirror Shield",
-            "MIRROR CLONE|Mirror Clone|spawned PawnDecoy", "MIRROR SCOUT|Mirror Scout", "ENDLESS REFLECTION|Endless Reflection|took 25");
+        // Nothing in the level attacks the player, so the mirror has nothing to send back.
+        [Fact] public void Gauche() => WandSession.Cast("Gauche", "Gauche Wand",
+            "REFLECT RAY|Reflect Ray|Monster 1 took 45", "MIRROR SHIELD|Mirror Shield", "MIRROR CLONE|Mirror Clone|Monster 1 chases Decoy",
+            "MIRROR SCOUT|Mirror Scout|Ink Mice: Monster 1 revealed", "ENDLESS REFLECTION|Endless Reflection|Monster 1 took 25");
 
-        [Fact] public void Julius() => Run("Julius", "TIME BOMB|Time Bomb|took 90", "/wait 3", "CHRONO STASIS|Chrono Stasis|is locked in place",
-            "TIME ACCELERATION|Time Acceleration", "CHRONO ANNA STASIS|Chrono Anastasis|charge returned", "TIME STOP|Time Stop|is locked in place");
+        // Nobody was hurt, so Chrono Anastasis has nothing to rewind.
+        [Fact] public void Julius() => WandSession.Cast("Julius", "Julius Wand",
+            "TIME BOMB|Time Bomb|Monster 1 took 90", "CHRONO STASIS|Chrono Stasis|is locked in place",
+            "TIME ACCELERATION|Time Acceleration|Player walk speed now 4.5", "CHRONO ANNA STASIS|Chrono Anastasis|charge returned",
+            "TIME STOP|Time Stop|Monster 3 is locked in place");
 
-        [Fact] public void Mimosa() => Run("Mimosa", "THORN WHIP|Thorn Whip|took 45", "PLANT TRAP|Plant Trap|is locked in place",
-            "HEALING CLOAK|Healing Cloak", "FLOWER GUIDE|Flower Guide", "SANCTUARY|Sanctuary");
+        [Fact] public void Mimosa() => WandSession.Cast("Mimosa", "Mimosa Wand", new[] { "[MimosaSanctuary]", "Radius = 12" },
+            "THORN WHIP|Thorn Whip|Monster 1 took 45", "PLANT TRAP|Plant Trap|Monster 2 is locked in place",
+            "/turn 16.6;THORN WHIP|Thorn Whip|Teammate took 15", "HEALING CLOAK|Healing Cloak|Teammate healed 6",
+            "/wait 6;THORN WHIP;SANCTUARY|Sanctuary|Teammate healed 5", "FLOWER GUIDE|Flower Guide|Flower Guide: leading to Golden Goblet");
     }
 }

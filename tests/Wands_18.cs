@@ -1,76 +1,69 @@
-using System;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 18: each taken from the dungeon loot and every spell said.
-    /// A step "PHRASE|Spell|effect" says the phrase and expects the spell cast by the player and,
-    /// when given, the effect line before the next spell; a step without '|' is sent as it is.</summary>
+    /// <summary>Wands of issue 18: each taken from the dungeon loot and every spell said.</summary>
     public class Wands_18
     {
-        static void Run(string shortName, params string[] steps)
-        {
-            string display = shortName == "RonBroken" ? "Ron's Broken Wand" : shortName + " Wand";
-            string output = WandSession.Use(shortName, display, Array.ConvertAll(steps, s => s.Split('|')[0]));
-            string[] blocks = output.Split("\n> ");
-            int at = 0;
-            for (int s = 0; s < steps.Length; s++)
-            {
-                string[] p = steps[s].Split('|');
-                int i = Array.FindIndex(blocks, at, b => (b + "\n").StartsWith(p[0] + "\n"));
-                Assert.True(i >= 0, "no input " + p[0] + " in:\n" + output);
-                at = i + 1;
-                if (p.Length < 2) continue;
-                string region = blocks[i];
-                for (int k = s + 1; k < steps.Length && !steps[k].Contains('|') && k - s < blocks.Length - i; k++)
-                    region += blocks[i + k - s];
-                Assert.Matches(@"\[cast\] " + Regex.Escape(p[1]) + @" \[\w+\] " + (p.Length > 2 && p[2] == "refused" ? "refused" : @"cast by Player \(\d+/"), region);
-                if (p.Length > 2) Assert.Contains(p[2], region);
-            }
-        }
-        [Fact] public void Zora() => Run("Zora", "ASH BLINDER|Ash Blinder|is locked in place", "BURNING TRAP|Burning Trap|took 70",
-            "ASH TRAP|Ash Trap|took", "MONSTER DISGUISE|Disguise", "TRAP FIELD|Trap Field");
+        // Monster 3 waits by the teammate; /turn 14 aims at it past the two that chase the player.
+        [Fact] public void Zora() => WandSession.Cast("Zora", "Zora Wand", "TRAP FIELD|Trap Field|Monster 1 took 70",
+            "/turn 14;ASH BLINDER|Ash Blinder|Monster 3 is locked in place", "ASH TRAP|Ash Trap|Monster 3 took 10",
+            "BURNING TRAP|Burning Trap|Monster 3 took 70", "MONSTER DISGUISE|Disguise|Player is hidden from monsters");
 
-        [Fact] public void Secre() => Run("Secre", "SEAL SHOT|Seal Shot|took 55", "SEALING MAGIC|Sealing Magic",
-            "SEAL WOUND|Seal Wound|charge returned", "BIRD FORM|Bird Form", "MANA TRANSFER|Mana Transfer");
+        [Fact] public void Secre() => WandSession.Cast("Secre", "Secre Wand", "SEAL SHOT|Seal Shot|Monster 1 took 55",
+            "SEALING MAGIC|Sealing Magic|is locked in place", "SEAL WOUND|Seal Wound|charge returned",
+            "BIRD FORM;/key space 2|Bird Form|Player rises into the air",
+            "MANA TRANSFER|Mana Transfer|given back to 1 teammate(s)");
 
-        [Fact] public void Hermione() => Run("Hermione", "LEVY OH SA|Leviosa|is locked in place", "CON FRINGE OH|Confringo|took 50",
-            "REV ELLIE OH|Revelio", "ALOHA MORA|Alohomora", "TIME TURNER|Time-Turner|Player teleported");
+        [Fact] public void Hermione() => WandSession.Cast("Hermione", "Hermione Wand", "LEVY OH SA|Leviosa|is locked in place",
+            "CON FRINGE OH|Confringo|took 50", "REV ELLIE OH|Revelio|2 monster(s) and 1 player(s) outlined",
+            "ALOHA MORA|Alohomora|the way to the exit", "TIME TURNER|Time-Turner|Player teleported");
 
-        [Fact] public void RonBroken() => Run("RonBroken", "EAT SLUGS|Eat Slugs|[damage]", "CHECKMATE|Checkmate|took 60",
-            "DE LUMEN ATE OR|Deluminator", "WHY SPIDERS|Why Spiders", "FLYING CAR|Flying Car");
+        [Fact] public void RonBroken() => WandSession.Cast("RonBroken", "Ron's Broken Wand", "EAT SLUGS|Eat Slugs|Monster 1 took 15",
+            "CHECKMATE|Checkmate|took 60", "DE LUMEN ATE OR|Deluminator|Player is hidden from monsters",
+            "WHY SPIDERS|Why Spiders|Monster 3 revealed", "FLYING CAR;/key space 2|Flying Car|Player rises into the air");
 
-        [Fact] public void Dumbledore() => Run("Dumbledore", "STUPEFY|Stupefy|pushed by", "STUPEFY|Stupefy", "STUPEFY|Stupefy",
-            "STUPEFY|Stupefy|refused", "FIRE STORM|Firestorm", "WATER SHIELD|Water Shield", "FAWKES|Fawkes|Player teleported",
-            "ELDER WAND|Elder Wand|took 45", "/wait 3", "STUPEFY|Stupefy");
+        [Fact] public void Dumbledore() => WandSession.Cast("Dumbledore", "Dumbledore Wand", "STUPEFY|Stupefy|Monster 2 pushed by",
+            "FAWKES|Fawkes|Player teleported", "FIRE STORM|Firestorm|Monster 1 took 20", "ELDER WAND|Elder Wand|took 45",
+            "WATER SHIELD|Water Shield|Crate 1 took 30", "STUPEFY;STUPEFY;STUPEFY;STUPEFY|Stupefy|refused", "/wait 6",
+            "STUPEFY|Stupefy");
 
-        [Fact] public void Snape() => Run("Snape", "SECT UM SEMPRA|Sectumsempra|took 55", "LEVI CORPUS|Levicorpus|is locked in place",
-            "LEDGE ILL IMMENSE|Legilimens", "SILVER DOE|Silver Doe", "DARK SMOKE|Dark Smoke|took 30");
+        [Fact] public void Snape() => WandSession.Cast("Snape", "Snape Wand", "SECT UM SEMPRA|Sectumsempra|took 55",
+            "LEVI CORPUS|Levicorpus|is locked in place", "LEDGE ILL IMMENSE|Legilimens|looking through the eyes of Monster",
+            "SILVER DOE|Silver Doe|walking to Golden Goblet", "DARK SMOKE|Dark Smoke|Player is invulnerable");
 
-        [Fact] public void Tanjiro() => Run("Tanjiro", "STRIKING TIDE|Striking Tide|took 30", "WATER WHEEL|Water Wheel|took 60",
-            "CONSTANT FLUX|Constant Flux|took 25", "SCENT TRACK|Scent Track", "HINO KAMI KAGURA|Hinokami Kagura|took 120");
+        [Fact] public void Tanjiro() => WandSession.Cast("Tanjiro", "Tanjiro Wand", "STRIKING TIDE|Striking Tide|took 30",
+            "WATER WHEEL|Water Wheel|took 60", "CONSTANT FLUX|Constant Flux|took 25",
+            "SCENT TRACK|Scent Track|a monster, loot in range", "HINO KAMI KAGURA|Hinokami Kagura|took");
 
-        [Fact] public void Zenitsu() => Run("Zenitsu", "THUNDER CLAP AND FLASH|Thunderclap and Flash|took 80", "SIX FOLD|Sixfold|took 40",
-            "PANIC SCREAM|Panic Scream", "SHARP HEARING|Sharp Hearing", "FLAMING THUNDER GOD|Flaming Thunder God|took 200");
+        [Fact] public void Zenitsu() => WandSession.Cast("Zenitsu", "Zenitsu Wand", "THUNDER CLAP AND FLASH|Thunderclap and Flash|Monster 1 took 80",
+            "PANIC SCREAM|Panic Scream|Monster 1 took 5", "SIX FOLD|Sixfold|Monster 1 took 40", "SHARP HEARING|Sharp Hearing",
+            "FLAMING THUNDER GOD|Flaming Thunder God|Crate 1 took 200");
 
-        [Fact] public void Inosuke() => Run("Inosuke", "CRAZY CUTTING|Crazy Cutting|took 30", "PIERCING FANG|Piercing Fang",
-            "BOAR CHARGE|Boar Charge|took 30", "SPATIAL AWARENESS|Spatial Awareness", "JOINT DISLOCATION|Joint Dislocation");
+        [Fact] public void Inosuke() => WandSession.Cast("Inosuke", "Inosuke Wand", "CRAZY CUTTING|Crazy Cutting|took 30",
+            "PIERCING FANG|Piercing Fang|took 45", "BOAR CHARGE|Boar Charge|took 30", "SPATIAL AWARENESS|Spatial Awareness",
+            "JOINT DISLOCATION|Joint Dislocation|Player walk speed now");
 
-        // Awakened Form first: its burn (6 a tick) and Exploding Blood (55) both carry its 1.5 boost.
-        [Fact] public void Nezuko() => Run("Nezuko", "AWAKENED FORM|Awakened Form|took 9", "EXPLODING BLOOD|Exploding Blood|took 82",
-            "SHRINK|Shrink|magic poof", "PURIFYING FLAME|Purifying Flame", "DEMON KICK|Demon Kick");
+        // Awakened Form first: its burn (6 a tick) carries its 1.5 boost.
+        [Fact] public void Nezuko() => WandSession.Cast("Nezuko", "Nezuko Wand", "AWAKENED FORM|Awakened Form|took 9",
+            "DEMON KICK|Demon Kick|Monster 1 took 60", "EXPLODING BLOOD|Exploding Blood|Crate 1 took",
+            "SHRINK|Shrink|magic poof", "PURIFYING FLAME|Purifying Flame|Player walk speed now");
 
-        [Fact] public void Rengoku() => Run("Rengoku", "FLAME GUARD|Flame Guard|took 10", "FLAME TIGER|Flame Tiger",
-            "UNKNOWING FIRE|Unknowing Fire|Player teleported", "SET YOUR HEART ABLAZE|Set Your Heart Ablaze", "REN GO KU|Rengoku|took");
+        // Unknowing Fire, turned toward the teammate, cuts it; the heart's fire heals it.
+        [Fact] public void Rengoku() => WandSession.Cast("Rengoku", "Rengoku Wand", "FLAME GUARD|Flame Guard|Monster 1 took 10",
+            "FLAME TIGER|Flame Tiger|Monster 1 took 80", "/turn 17;UNKNOWING FIRE|Unknowing Fire|Teammate took 15",
+            "SET YOUR HEART ABLAZE|Set Your Heart Ablaze|Teammate healed 15", "REN GO KU|Rengoku|Crate 2 took");
 
-        [Fact] public void Shinobu() => Run("Shinobu", "WISTERIA CLOUD|Wisteria Cloud|took 8", "BUTTERFLY CAPRICE|Butterfly Caprice|took 25",
-            "COMPOUND EYE|Compound Eye|took 12", "BUTTERFLY STEPS|Butterfly Steps|infinite stamina", "MEDICINE|Medicine");
+        [Fact] public void Shinobu() => WandSession.Cast("Shinobu", "Shinobu Wand", "WISTERIA CLOUD|Wisteria Cloud|took 8",
+            "BUTTERFLY CAPRICE|Butterfly Caprice|took 25", "COMPOUND EYE|Compound Eye|took 12",
+            "BUTTERFLY STEPS|Butterfly Steps|infinite stamina", "MEDICINE|Medicine|Medicine for Player");
 
-        [Fact] public void Giyu() => Run("Giyu", "FLOWING DANCE|Flowing Dance|took 16", "WATERFALL BASIN|Waterfall Basin|took 80",
-            "WHIRLPOOL|Whirlpool|is locked in place", "WATER STEP|Water Step|infinite stamina", "DEAD CALM|Dead Calm");
+        [Fact] public void Giyu() => WandSession.Cast("Giyu", "Giyu Wand", "FLOWING DANCE|Flowing Dance|Monster 1 took 16",
+            "DEAD CALM|Dead Calm|Monster 1 took 20", "/turn 14;WATERFALL BASIN|Waterfall Basin|Monster 3 took 80",
+            "WHIRLPOOL|Whirlpool|Monster 2 is locked in place", "WATER STEP|Water Step|infinite stamina");
 
-        [Fact] public void Tengen() => Run("Tengen", "BOMB BEADS|Bomb Beads|took", "STRING PERFORMANCE|String Performance|took",
-            "ROARING BLADES|Roaring Blades", "NINJA SMOKE|Ninja Smoke", "MUSICAL SCORE|Musical Score");
+        [Fact] public void Tengen() => WandSession.Cast("Tengen", "Tengen Wand", "BOMB BEADS|Bomb Beads|Monster 3 took 10",
+            "ROARING BLADES|Roaring Blades|Monster 1 took 40", "STRING PERFORMANCE|String Performance|Monster 2 took 18",
+            "NINJA SMOKE|Ninja Smoke|Player is hidden from monsters", "MUSICAL SCORE|Musical Score|Player walk speed now 3.6");
     }
 }

@@ -2,86 +2,113 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 19: each is taken from the dungeon loot, every spell's phrase is said
-    /// (3 s apart) and each cast is checked, in order, with a line after it showing what it did.</summary>
+    /// <summary>Wands of issue 19: each is taken from the dungeon loot and every spell's phrase is said,
+    /// each step checked for its cast and a line showing what it did to the level.</summary>
     public class Wands_19
     {
-        // Each entry is "Spell name" or "Spell name|text seen after that spell's cast line".
-        static void Check(string wand, string[] phrases, params string[] spells) => Check(wand, phrases, new string[0], spells);
+        [Fact] public void Muichiro() => WandSession.Cast("Muichiro", "Muichiro Wand",
+            "LINGERING MIST|Lingering Mist|[status] Monster 1 is locked in place",
+            "SHIFTING FLOW|Shifting Flow|[damage] Monster 1 took",
+            "SEA OF CLOUDS|Sea of Clouds|[damage] Golden Goblet took",
+            "MIST CLOAK|Mist Cloak|[status] Player is hidden from monsters",
+            "OBSCURING CLOUDS|Obscuring Clouds|[damage] Monster 3 took");
 
-        // The same, with setting lines written into the .cfg first.
-        static void Check(string wand, string[] phrases, string[] settings, params string[] spells)
-        {
-            var lines = new System.Collections.Generic.List<string>();
-            foreach (string p in phrases) { lines.Add(p); lines.Add("/wait 3"); }
-            string output = WandSession.Use(wand, (wand == "AllMight" ? "All Might" : wand) + " Wand", lines.ToArray(), settings);
-            int at = 0;
-            foreach (string s in spells)
-            {
-                string[] part = s.Split('|');
-                at = output.IndexOf("[cast] " + part[0] + " [", at, System.StringComparison.Ordinal);
-                Assert.True(at >= 0, "No cast of " + part[0] + ":\n" + output);
-                Assert.Contains("cast by Player", output.Substring(at, output.IndexOf('\n', at) - at));
-                if (part.Length > 1) Assert.True(output.IndexOf(part[1], at, System.StringComparison.Ordinal) > at, "No '" + part[1] + "' after " + part[0] + ":\n" + output);
-            }
-        }
-        [Fact] public void Muichiro() => Check("Muichiro",
-            new[] { "LINGERING MIST", "SHIFTING FLOW", "SEA OF CLOUDS", "MIST CLOAK", "OBSCURING CLOUDS" },
-            "Lingering Mist|[status] Monster", "Shifting Flow|[push] Monster", "Sea of Clouds", "Mist Cloak|Mist Cloak on", "Obscuring Clouds|[push] Monster");
+        [Fact] public void Akaza() => WandSession.Cast("Akaza", "Akaza Wand",
+            "LEG STANCE|Leg Stance|[damage] Monster 1 took",
+            "AIR TYPE|Air Type|[damage] Monster 2 took",
+            "CHAOTIC TYPE|Chaotic Type|[damage] Monster 1 took",
+            // The compass only draws needles toward the monsters: nothing in the level changes.
+            "COMPASS NEEDLE|Compass Needle",
+            "ANNIHILATION TYPE|Annihilation Type|[damage] Monster 3 took");
 
-        [Fact] public void Akaza() => Check("Akaza",
-            new[] { "LEG STANCE", "AIR TYPE", "CHAOTIC TYPE", "COMPASS NEEDLE", "ANNIHILATION TYPE" },
-            "Leg Stance|[push] Monster", "Air Type|[push] Monster", "Chaotic Type|[push] Monster", "Compass Needle", "Annihilation Type|[push] Monster");
+        // A light Pistol leaves the monsters in reach; the Balloon bounces Monster 1 away, the Gatling
+        // finishes Monster 2 and the Rocket then grabs Monster 3.
+        [Fact] public void Luffy() => WandSession.Cast("Luffy", "Luffy Wand", new[] { "[LuffyGumGumPistol]", "Force = 3" },
+            "GUM GUM PISTOL|Gum-Gum Pistol|[damage] Monster 1 took",
+            "GUM GUM BALLOON;/attack Monster 1|Gum-Gum Balloon|[damage] Monster 1 took 25 from Player",
+            "GUM GUM GATLING|Gum-Gum Gatling|[kill] Monster 2 was killed",
+            "/turn 14;GUM GUM ROCKET|Gum-Gum Rocket|[move] Player rises into the air",
+            "GEAR SECOND|Gear Second|[status] Player walk speed now");
 
-        // The player can't turn here: at full force the Pistol throws both monsters in front far out of
-        // the Gatling's 7 m reach, so it is set to a light punch that leaves them in front.
-        [Fact] public void Luffy() => Check("Luffy",
-            new[] { "GUM GUM PISTOL", "GUM GUM GATLING", "GUM GUM ROCKET", "GUM GUM BALLOON", "GEAR SECOND" },
-            new[] { "[LuffyGumGumPistol]", "Force = 3" },
-            "Gum-Gum Pistol|[push] Monster", "Gum-Gum Gatling|[push] Monster", "Gum-Gum Rocket|Gum-Gum Rocket: nothing to grab within reach, charge returned.", "Gum-Gum Balloon", "Gear Second|Gear Second for");
+        [Fact] public void Zoro() => WandSession.Cast("Zoro", "Zoro Wand",
+            "THIRTY SIX POUND PHOENIX|36 Pound Phoenix|[damage] Monster 2 took",
+            "TATSU MAKI|Tatsumaki|[damage] Monster 1 took",
+            "ONI GIRI|Oni Giri|[kill] Monster 2 was killed",
+            "ASURA|Asura|[damage] Monster 3 took",
+            "GOT LOST|Lost|[move] Player teleported to");
 
-        [Fact] public void Zoro() => Check("Zoro",
-            new[] { "ASURA", "ONI GIRI", "THIRTY SIX POUND PHOENIX", "TATSU MAKI", "GOT LOST" },
-            "Asura|[push] Monster", "Oni Giri|[push] Monster", "36 Pound Phoenix", "Tatsumaki|[damage] Teammate took", "Lost|[move] Player teleported to");
+        [Fact] public void Sanji() => WandSession.Cast("Sanji", "Sanji Wand",
+            "DIABLE JAMBE|Diable Jambe|[damage] Monster 1 took",
+            "CON CA SAY|Concasse|[damage] Monster 3 took",
+            // The extra jumps need the jump key pressed in mid-air: each host input runs 2 s, longer than a jump.
+            "SKY WALK|Sky Walk",
+            "COOKING TIME|Cooking|[heal] Teammate healed",
+            "IF REET JAMBE|Ifrit Jambe|[status] Player walk speed now");
 
-        [Fact] public void Sanji() => Check("Sanji",
-            new[] { "DIABLE JAMBE", "CON CA SAY", "SKY WALK", "COOKING TIME", "IF REET JAMBE" },
-            "Diable Jambe", "Concasse|[damage] Teammate took", "Sky Walk", "Cooking|[heal] Teammate healed", "Ifrit Jambe|[push] Monster");
+        [Fact] public void Nami() => WandSession.Cast("Nami", "Nami Wand",
+            "RAIN TEMPO|Rain Tempo|[move] Monster 1 now moves at",
+            "THUNDERBOLT TEMPO|Thunderbolt Tempo|[damage] Monster 1 took",
+            "MIRAGE TEMPO|Mirage Tempo|[net] spawned PawnDecoy|[status] Player is hidden from monsters",
+            "NAVIGATOR|Navigator|Navigator: pointing the way to the exit",
+            "ZEUS BREEZE TEMPO|Zeus Breeze Tempo|[damage] Monster 1 took");
 
-        [Fact] public void Nami() => Check("Nami",
-            new[] { "THUNDERBOLT TEMPO", "RAIN TEMPO", "MIRAGE TEMPO", "NAVIGATOR", "ZEUS BREEZE TEMPO" },
-            "Thunderbolt Tempo|[push] Monster", "Rain Tempo|Rain Tempo: a", "Mirage Tempo|Mirage Tempo: hidden for", "Navigator|Navigator: pointing the way to the exit", "Zeus Breeze Tempo|[push] Monster");
+        // The monsters push the player backward onto the pad planted behind him.
+        [Fact] public void Usopp() => WandSession.Cast("Usopp", "Usopp Wand",
+            "/turn 180;POP GREEN;/wait 3|Pop Green|[move] Player rises into the air",
+            "/turn 180;EXPLOSIVE STAR|Explosive Star|[damage] Monster 1 took",
+            "GOD SHOT|God Shot|[kill] Monster 1 was killed",
+            "TABASCO STAR|Tabasco Star|[status] Monster 2 is locked in place",
+            "SMOKE STAR|Smoke Star|[status] Player is hidden from monsters");
 
-        [Fact] public void Usopp() => Check("Usopp",
-            new[] { "EXPLOSIVE STAR", "TABASCO STAR", "SMOKE STAR", "POP GREEN", "GOD SHOT" },
-            "Explosive Star|[push] Monster", "Tabasco Star|[status] Monster 2 is locked in place", "Smoke Star|Smoke Star: a", "Pop Green", "God Shot|[push] Monster");
+        // Without the fist's knockback the stomps keep the monsters close and the teammate stays in reach.
+        [Fact] public void Chopper() => WandSession.Cast("Chopper", "Chopper Wand", new[] { "[ChopperHeavyPoint]", "KnockbackForce = 0" },
+            "MONSTER POINT|Monster Point|[damage] Monster 1 took",
+            "HORN POINT|Horn Point|[damage] Teammate took",
+            "/turn 45;DOCTOR|Doctor|[heal] Teammate healed",
+            "HEAVY POINT|Heavy Point|[damage] Monster 3 took",
+            "WALK POINT|Walk Point|[status] Player has infinite stamina");
 
-        [Fact] public void Chopper() => Check("Chopper",
-            new[] { "HEAVY POINT", "HORN POINT", "DOCTOR", "WALK POINT", "MONSTER POINT" },
-            "Heavy Point|[push] Monster", "Horn Point|[push] Monster", "Doctor|Doctor: healed Player by", "Walk Point|[status] Player has infinite stamina", "Monster Point|[vfx] magic poof at");
+        [Fact] public void Robin() => WandSession.Cast("Robin", "Robin Wand",
+            "FLEUR CLUTCH|Clutch|[damage] Monster 1 took",
+            "CIEN FLEUR|Cien Fleur|[status] Monster 1 is locked in place",
+            "OJOS FLEUR|Ojos Fleur|Ink Mice: Monster 3 revealed",
+            "GIGANTE MANO|Gigante Mano|[kill] Monster 1 was killed",
+            "ALAS FLEUR;/key space 2|Alas|[move] Player rises into the air");
 
-        [Fact] public void Robin() => Check("Robin",
-            new[] { "FLEUR CLUTCH", "CIEN FLEUR", "OJOS FLEUR", "ALAS FLEUR", "GIGANTE MANO" },
-            "Clutch|[push] Monster", "Cien Fleur|[status] Monster", "Ojos Fleur|[status] Monster", "Alas", "Gigante Mano|[push] Monster");
+        [Fact] public void Ace() => WandSession.Cast("Ace", "Ace Wand",
+            "FIRE PILLAR|Fire Pillar|[damage] Monster 2 took",
+            "FIRE FIST|Fire Fist|[damage] Monster 1 took",
+            "FIRE FLIES|Fire Flies|[damage] Monster 3 took",
+            "/turn 14;GREAT FLAME COMMANDMENT|Great Flame Commandment|[damage] Crate 1 took",
+            "FLAME BODY|Flame Body|[status] Player is invulnerable");
 
-        [Fact] public void Ace() => Check("Ace",
-            new[] { "GREAT FLAME COMMANDMENT", "FIRE FIST", "FIRE FLIES", "FIRE PILLAR", "FLAME BODY" },
-            "Great Flame Commandment|[push] Monster", "Fire Fist", "Fire Flies|[push] Monster", "Fire Pillar", "Flame Body|Flame Body for");
+        [Fact] public void Law() => WandSession.Cast("Law", "Law Wand",
+            "COUNTER SHOCK|Counter Shock|[damage] Monster 1 took",
+            "ROOM TAKT|Room Takt|[status] Monster 1 is locked in place",
+            "SHAMBLES|Shambles|[move] Player teleported to",
+            "ROOM SCAN|Room Scan|[value] Golden Goblet shows its value",
+            "/turn 120;GAMMA KNIFE|Gamma Knife|[damage] Monster 3 took");
 
-        [Fact] public void Law() => Check("Law",
-            new[] { "COUNTER SHOCK", "ROOM TAKT", "SHAMBLES", "ROOM SCAN", "GAMMA KNIFE" },
-            "Counter Shock|[push] Monster", "Room Takt|[status] Monster", "Shambles|[move] Player teleported to", "Room Scan|[value] Golden Goblet shows its value", "Gamma Knife|Gamma Knife: no target under the crosshair, charge returned.");
+        [Fact] public void Brook() => WandSession.Cast("Brook", "Brook Wand",
+            "SOUL SOLID|Soul Solid|[status] Monster 1 is locked in place",
+            "YA HA ZOO GIRI|Yahazu Giri|[damage] Monster 1 took",
+            "SOUL WALK|Soul Walk|[value] Golden Goblet shows its value",
+            "SOUL SONG|Soul Song|[status] Player walk speed now",
+            "SOUL KING CONCERT|Soul King Concert|[status] Monster 3 is locked in place");
 
-        [Fact] public void Brook() => Check("Brook",
-            new[] { "SOUL SOLID", "YA HA ZOO GIRI", "SOUL WALK", "SOUL SONG", "SOUL KING CONCERT" },
-            "Soul Solid|[push] Monster", "Yahazu Giri|[move] Player teleported to", "Soul Walk|[value] Golden Goblet shows its value", "Soul Song", "Soul King Concert|[status] Monster");
+        [Fact] public void Deku() => WandSession.Cast("Deku", "Deku Wand", new[] { "[DekuBlackwhip]", "Range = 60" },
+            "DETROIT SMASH|Detroit Smash|[damage] Monster 1 took",
+            "DELAWARE SMASH|Delaware Smash|[kill] Monster 1 was killed",
+            "FULL COWL|Full Cowl|[status] Player has infinite stamina",
+            "ONE HUNDRED PERCENT|100% Smash|[damage] Player lost|[kill] Monster 3 was killed",
+            // The wall far to the player's left, in the whip's reach once its range is 60 m.
+            "/turn -90;BLACK WHIP|Black Whip|[move] Player was carried");
 
-        [Fact] public void Deku() => Check("Deku",
-            new[] { "DETROIT SMASH", "DELAWARE SMASH", "FULL COWL", "BLACK WHIP", "ONE HUNDRED PERCENT" },
-            "Detroit Smash|[damage] Teammate took", "Delaware Smash|[push] Monster", "Full Cowl|[status] Player has infinite stamina", "Black Whip|Black Whip: nothing to grab within reach, charge returned.", "100% Smash|[damage] Player lost");
-
-        [Fact] public void Bakugo() => Check("Bakugo",
-            new[] { "STUN GRENADE", "AP SHOT", "CLUSTER BLAST", "BLAST JUMP", "HOWITZER IMPACT" },
-            "Stun Grenade|[status] Monster", "AP Shot|[push] Monster", "Cluster Blast| pushed by", "Blast Jump|[move] Player rises into the air", "Howitzer Impact|[vfx] VFX_Explosion at");
+        [Fact] public void Bakugo() => WandSession.Cast("Bakugo", "Bakugo Wand",
+            "STUN GRENADE|Stun Grenade|[status] Monster 1 is locked in place",
+            "AP SHOT|AP Shot|[damage] Monster 1 took",
+            "CLUSTER BLAST|Cluster Blast|[damage] Monster 3 took",
+            "BLAST JUMP|Blast Jump|[move] Player rises into the air",
+            "HOWITZER IMPACT|Howitzer Impact|[vfx] VFX_Explosion at");
     }
 }

@@ -2,75 +2,97 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 21: each is taken from the dungeon loot, every spell's phrase is said
-    /// (3 s apart) and each cast is checked, in order, with a line after it showing what it did.</summary>
+    /// <summary>Wands of issue 21: each is taken from the dungeon loot and every spell's phrase is said,
+    /// with a line after it showing what it did to the level.</summary>
     public class Wands_21
     {
-        // Each entry is "Spell name" or "Spell name|text seen after that spell's cast line".
-        static void Check(string wand, string[] phrases, params string[] spells) => Check(wand, phrases, new string[0], spells);
+        [Fact] public void Gon() => WandSession.Cast("Gon", "Gon Wand",
+            "JAN KEN PAPER|Paper|[damage] Monster 1 took 60",
+            "JAN KEN SCISSORS|Scissors|[damage] Monster 1 took 35",
+            "JAN KEN ROCK|Rock|[damage] Monster 2 took 110",
+            "ZET SUE|Zetsu|[status] Player is hidden from monsters",
+            "ADULT FORM|Adult Form|[status] Player walk speed now 3.9");
 
-        // The same, with setting lines written into the .cfg first.
-        static void Check(string wand, string[] phrases, string[] settings, params string[] spells)
-        {
-            var lines = new System.Collections.Generic.List<string>();
-            foreach (string p in phrases) { lines.Add(p); lines.Add("/wait 3"); }
-            string output = WandSession.Use(wand, (wand == "AllMight" ? "All Might" : wand) + " Wand", lines.ToArray(), settings);
-            int at = 0;
-            foreach (string s in spells)
-            {
-                string[] part = s.Split('|');
-                at = output.IndexOf("[cast] " + part[0] + " [", at, System.StringComparison.Ordinal);
-                Assert.True(at >= 0, "No cast of " + part[0] + ":\n" + output);
-                Assert.Contains("cast by Player", output.Substring(at, output.IndexOf('\n', at) - at));
-                if (part.Length > 1) Assert.True(output.IndexOf(part[1], at, System.StringComparison.Ordinal) > at, "No '" + part[1] + "' after " + part[0] + ":\n" + output);
-            }
-        }
-        [Fact] public void Gon() => Check("Gon",
-            new[] { "JAN KEN PAPER", "JAN KEN SCISSORS", "JAN KEN ROCK", "ZET SUE", "ADULT FORM" },
-            "Paper|[push] Monster", "Scissors|[push] Monster", "Rock|[push] Monster", "Zetsu", "Adult Form|[vfx] magic poof at");
+        [Fact] public void Kurapika() => WandSession.Cast("Kurapika", "Kurapika Wand",
+            "JUDGMENT CHAIN|Judgment Chain|[damage] Monster 1 took 70",
+            "CHAIN JAIL|Chain Jail|[status] Monster 2 is locked in place",
+            "/attack Monster 1;HOLY CHAIN|Holy Chain|[heal] Player healed 20",
+            // the pendulum is only drawn: the plug-in's line tells where it points
+            "DOWSING CHAIN|Dowsing Chain|Dowsing Chain points to loot.",
+            "EMPEROR TIME|Emperor Time|[damage] Monster 1 took 30");
 
-        [Fact] public void Kurapika() => Check("Kurapika",
-            new[] { "JUDGMENT CHAIN", "CHAIN JAIL", "HOLY CHAIN", "DOWSING CHAIN", "EMPEROR TIME" },
-            "Judgment Chain|[push] Monster", "Chain Jail|[status] Monster", "Holy Chain|[status] Monster", "Dowsing Chain|Dowsing Chain points to loot.", "Emperor Time|[push] Monster");
+        [Fact] public void Edward() => WandSession.Cast("Edward", "Edward Wand",
+            "STONE SPIKES|Stone Spikes|[damage] Monster 1 took 55",
+            "EARTH HANDS|Earth Hands|[status] Monster 2 is locked in place",
+            "/attack Monster 1;REPAIR;/attack Monster 1|Repair|[heal] Player healed 20|Player took 14 from Monster 1",
+            "ALCHEMY WALL|Alchemy Wall|[nav] MOD_EdwardWall blocks the floor",
+            "PHILOSOPHERS STONE;STONE SPIKES|Philosopher's Stone|took 165 from Player");
 
-        [Fact] public void Edward() => Check("Edward",
-            new[] { "STONE SPIKES", "EARTH HANDS", "ALCHEMY WALL", "REPAIR", "PHILOSOPHERS STONE" },
-            "Stone Spikes|[push] Monster", "Earth Hands|[status] Monster", "Alchemy Wall|Alchemy Wall for", "Repair|Repair: Player healed", "Philosopher's Stone|Philosopher's Stone: Edward spells x");
+        [Fact] public void Roy() => WandSession.Cast("Roy", "Roy Wand",
+            "SMOTHER|Smother|[damage] Monster 1 took 6",
+            "FINGER SNAP|Snap|[damage] Monster 2 took 55",
+            "FLAME LANE|Flame Lane|[damage] Monster 2 took 45",
+            // the flare is a light drawn over the caster (its marker shows to other players only)
+            "SIGNAL FLARE|Flare|SPELL_BAS_TORCH/Cast at",
+            "FLAME ALCHEMIST|Flame Alchemy|[damage] Monster 3 took 90");
 
-        [Fact] public void Roy() => Check("Roy",
-            new[] { "FINGER SNAP", "FLAME LANE", "SMOTHER", "SIGNAL FLARE", "FLAME ALCHEMIST" },
-            "Snap|[push] Monster", "Flame Lane|[push] Monster", "Smother|Smother: no monster under the crosshair, charge returned.", "Flare", "Flame Alchemy|[push] Monster");
+        [Fact] public void Denji() => WandSession.Cast("Denji", "Denji Wand", new[] { "[DenjiChainGrapple]", "Range = 60" },
+            "/attack Monster 1;BLOOD DRINK|Blood Drink|[heal] Player healed 20",
+            "CHAINSAW|Chainsaw|[damage] Monster 1 took 14",
+            "REV IT UP|Rev It Up|[status] Monster 2 is locked in place",
+            "SAW DEVIL|Saw Devil|[status] Player walk speed now 3.9",
+            // the level's wall stands 45 m to the left, past the chain's default reach
+            "/turn -90;CHAIN GRAPPLE|Chain Grapple|[move] Player was carried");
 
-        [Fact] public void Denji() => Check("Denji",
-            new[] { "CHAINSAW", "REV IT UP", "CHAIN GRAPPLE", "BLOOD DRINK", "SAW DEVIL" },
-            "Chainsaw|[push] Monster", "Rev It Up|[push] Monster", "Chain Grapple|Chain Grapple: nothing within reach to hook, charge returned.", "Blood Drink|Blood Drink: you're already at full health, charge returned.", "Saw Devil|[push] Monster");
+        [Fact] public void Power() => WandSession.Cast("Power", "Power Wand",
+            "BLOOD HAMMER|Blood Hammer|[damage] Monster 1 took 85",
+            "BLOOD SPEAR|Blood Spear|[damage] Monster 3 took 30",
+            "BLOOD SHIELD;/attack Monster 2|Blood Shield|Player took no damage from Monster 2",
+            "BLOOD BOND|Blood Bond|[status] Monster 2 is locked in place",
+            "BLOOD DEVIL|Blood Devil|[damage] Monster 2 took 40");
 
-        [Fact] public void Power() => Check("Power",
-            new[] { "BLOOD HAMMER", "BLOOD SPEAR", "BLOOD SHIELD", "BLOOD BOND", "BLOOD DEVIL" },
-            "Blood Hammer|[push] Monster", "Blood Spear|[push] Monster", "Blood Shield", "Blood Bond|[status] Monster", "Blood Devil|[damage] Monster");
+        [Fact] public void Natsu() => WandSession.Cast("Natsu", "Natsu Wand",
+            "/attack Monster 1;EAT FLAMES|Flame Eating|[heal] Player healed 20",
+            "WING SLASH|Fire Dragon's Wing Slash|[damage] Monster 1 took 30",
+            "IRON FIST|Fire Dragon's Iron Fist|[move] Player was carried|[damage] Teammate took 25",
+            "FIRE DRAGONS ROAR|Fire Dragon's Roar|[damage] Monster 2 took 14",
+            "DRAGON FORCE|Dragon Force|[status] Player walk speed now 3.9|[damage] Monster 1 took 8");
 
-        [Fact] public void Natsu() => Check("Natsu",
-            new[] { "WING SLASH", "FIRE DRAGONS ROAR", "IRON FIST", "EAT FLAMES", "DRAGON FORCE" },
-            "Fire Dragon's Wing Slash|[push] Monster", "Fire Dragon's Roar|Fire Dragon's Roar for", "Fire Dragon's Iron Fist|[damage] Teammate took", "Flame Eating|Flame Eating: you're already at full health, charge returned.", "Dragon Force|[damage] Monster");
+        [Fact] public void Gray() => WandSession.Cast("Gray", "Gray Wand",
+            "ICE MAKE SHIELD;/attack Monster 1|Ice Make: Shield|Player took no damage from Monster 1",
+            "ICE MAKE LANCE|Ice Make: Lance|[damage] Monster 1 took 18",
+            "ICE MAKE FLOOR|Ice Make: Floor|[damage] Monster 2 took 8",
+            // the bridge is a deck to walk on: nothing in the level reports it
+            "ICE MAKE BRIDGE|Ice Make: Bridge|Ice Make: Bridge, 14 m",
+            "ICE DEVIL SLAYER;ICE MAKE LANCE|Ice Devil Slayer|[damage] Monster 2 took 36");
 
-        [Fact] public void Gray() => Check("Gray",
-            new[] { "ICE MAKE LANCE", "ICE MAKE FLOOR", "ICE MAKE SHIELD", "ICE MAKE BRIDGE", "ICE DEVIL SLAYER" },
-            "Ice Make: Lance|[push] Monster", "Ice Make: Floor|[status] Monster", "Ice Make: Shield|[status] Monster", "Ice Make: Bridge|Ice Make: Bridge", "Ice Devil Slayer|Ice Devil Slayer for");
+        [Fact] public void Mob() => WandSession.Cast("Mob", "Mob Wand",
+            "PSYCHIC CRUSH|Psychic Crush|[damage] Monster 1 took 90",
+            "/turn -90;PSYCHIC PUSH|Psychic Push|[damage] Monster 1 took 20",
+            "ONE HUNDRED PERCENT|??? 100%|[damage] Monster 2 took 130",
+            "BARRIER|Barrier|[status] Player is invulnerable",
+            "LEVITATE;/key space 2|Levitate|[move] Player rises into the air");
 
-        [Fact] public void Mob() => Check("Mob",
-            new[] { "PSYCHIC CRUSH", "PSYCHIC PUSH", "LEVITATE", "BARRIER", "ONE HUNDRED PERCENT" },
-            "Psychic Crush|[status] Monster", "Psychic Push|[push] Monster", "Levitate|Levitate for", "Barrier|Barrier on", "??? 100%");
+        [Fact] public void Eren() => WandSession.Cast("Eren", "Eren Wand", new[] { "[ErenManeuverGear]", "Range = 60" },
+            "BLADE SPIN|Blade Spin|[damage] Monster 1 took 35",
+            "THUNDER SPEAR|Thunder Spear|[damage] Monster 2 took 95",
+            "SMOKE SIGNAL|Smoke Signal|[text] 'label' under 'marker' shows \"Player's signal",
+            "TITAN SHIFT|Titan Shift|[vfx] magic poof at",
+            // the level's wall stands 45 m to the left, past the gear's default reach
+            "/turn -90;MANEUVER GEAR|Maneuver Gear|[move] Player was carried");
 
-        [Fact] public void Eren() => Check("Eren",
-            new[] { "BLADE SPIN", "THUNDER SPEAR", "MANEUVER GEAR", "SMOKE SIGNAL", "TITAN SHIFT" },
-            "Blade Spin|[push] Monster", "Thunder Spear|[push] Monster", "Maneuver Gear|Maneuver Gear: nothing to hook onto in range, charge returned.", "Smoke Signal|[text] 'label' under 'marker' shows \"Player's signal", "Titan Shift|[vfx] magic poof at");
+        [Fact] public void Jinwoo() => WandSession.Cast("Jinwoo", "Jinwoo Wand",
+            "RULERS AUTHORITY|Ruler's Authority|[damage] Monster 1 took 50",
+            "DAGGER RUSH|Dagger Rush|[move] Player was carried|[damage] Monster 2 took 32",
+            "STEALTH|Stealth|[status] Player is invisible",
+            "SHADOW EXCHANGE;/wait 2;SHADOW EXCHANGE|Shadow Exchange|[move] Player teleported to",
+            "ARISE|Arise|[damage] Monster 3 took 25");
 
-        [Fact] public void Jinwoo() => Check("Jinwoo",
-            new[] { "RULERS AUTHORITY", "DAGGER RUSH", "STEALTH", "SHADOW EXCHANGE", "ARISE" },
-            "Ruler's Authority|[push] Monster", "Dagger Rush|[push] Monster", "Stealth|Stealth for", "Shadow Exchange|Shadow Exchange: shadow left for", "Arise|[push] Monster");
-
-        [Fact] public void Saitama() => Check("Saitama",
-            new[] { "NORMAL PUNCH", "CONSECUTIVE NORMAL PUNCHES", "SERIOUS SIDE HOPS", "BARGAIN SENSE", "SERIOUS PUNCH" },
-            "Normal Punch|[push] Monster", "Consecutive Normal Punches|[push] Monster", "Serious Side Hops|Serious Side Hops for", "Bargain Sense|[text] 'label' under 'marker' shows \"Bargain!", "Serious Punch|[damage] Teammate took");
+        [Fact] public void Saitama() => WandSession.Cast("Saitama", "Saitama Wand",
+            "NORMAL PUNCH|Normal Punch|[damage] Monster 1 took 100",
+            "CONSECUTIVE NORMAL PUNCHES|Consecutive Normal Punches|[damage] Monster 2 took 6",
+            "SERIOUS SIDE HOPS|Serious Side Hops|[status] Player is invulnerable",
+            "BARGAIN SENSE|Bargain Sense|[text] 'label' under 'marker' shows \"Bargain!",
+            "SERIOUS PUNCH|Serious Punch|[damage] Monster 3 took 999");
     }
 }

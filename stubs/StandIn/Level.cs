@@ -1,6 +1,7 @@
 // Part of the stand-ins (see README.md): the game's small level, made in code: two players, a few
 // monsters in front of them, breakable props, a valuable, the shop, the beginner wand tree, a
-// hub loot spot, a dungeon loot spot, and the network manager with the game's spawnable wands and potions.
+// hub loot spot, a dungeon loot spot, and the network manager with the game's spawnable wands, potions
+// and the monster and prop prefabs the level's monsters and props are placed from.
 using System.Collections.Generic;
 using Mirror;
 using UnityEngine;
@@ -154,6 +155,10 @@ namespace StandIn
                 MakePotion<PotionEffectHeal>("PropPotionHeal", "Potion of Healing", 30, new Color(0.3f, 1f, 0.4f, 1f)),
             };
             foreach (var p in potions) Manager.spawnPrefabs.Add(p.gameObject);
+            // The game's monster prefab the level's monsters are placed from.
+            NetworkIdentity monsterPrefab = MakeMonster("Monster");
+            // The game's prop prefabs the level's crates and goblet are placed from.
+            NetworkIdentity cratePrefab = MakeProp("PropCrate", false), gobletPrefab = MakeProp("PropGoldenGoblet", true);
 
             // The floor everything stands on.
             // The game's audio service, which plays the sound events.
@@ -162,6 +167,10 @@ namespace StandIn
             var ground = new GameObject("Ground");
             ground.transform.position = new Vector3(0f, -0.5f, 10f);
             ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+            // A wall near the floor's left edge, for what hooks onto or stops at something solid.
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(-45f, 3f, 10f);
+            wall.AddComponent<BoxCollider>().size = new Vector3(1f, 6f, 100f);
 
             // The match.
             var gm = new GameObject("GameManager");
@@ -192,19 +201,20 @@ namespace StandIn
             {
                 var m = new GameObject("Monster " + (i + 1));
                 m.transform.position = new Vector3(-2f + 2f * i, 0f, 6f + i);
-                SceneIdentity(m);
+                // A placed copy of the monster prefab keeps the prefab's asset id, as a scene object made from a prefab does.
+                SceneIdentity(m)._assetId = monsterPrefab.assetId;
                 Monsters.Add(m.AddComponent<NpcBehaviour>());
             }
             for (int i = 0; i < 2; i++)
             {
                 var p = new GameObject("Crate " + (i + 1));
                 p.transform.position = new Vector3(-3f + 6f * i, 0f, 4f);
-                SceneIdentity(p);
+                SceneIdentity(p)._assetId = cratePrefab.assetId;
                 Props.Add(p.AddComponent<NetworkPhysicsPropDestroy>());
             }
             var v = new GameObject("Golden Goblet");
             v.transform.position = new Vector3(3f, 0f, 8f);
-            SceneIdentity(v);
+            SceneIdentity(v)._assetId = gobletPrefab.assetId;
             // Loot is a breakable prop too, as the game's valuables are.
             v.AddComponent<NetworkPhysicsPropDestroy>();
             Valuable = v.AddComponent<ValuableObject>();
@@ -290,6 +300,12 @@ namespace StandIn
                 slots.Add(s.AddComponent<UIInventorySlot>());
             }
             Hud.inventorySlots = slots.ToArray();
+
+            // A locked door at the back of the start room; it has no collider, so nothing bumps into it.
+            var door = new GameObject("Door");
+            door.transform.position = new Vector3(0f, 1f, -5f);
+            SceneIdentity(door);
+            door.AddComponent<LockableDoor>().lockState.locked = true;
         }
 
         private Pawn MakePawn(string name, int id, Vector3 at)
@@ -413,6 +429,53 @@ namespace StandIn
             go.transform.SetParent(prefabHolder.transform, false);
             go.AddComponent<ParticleSystem>();
             return go;
+        }
+
+        /// <summary>A monster prefab as the game ships one: its kind's state machine, and a skinned body under an animator with its clips.</summary>
+        private NetworkIdentity MakeMonster(string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(prefabHolder.transform, false);
+            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
+            id._assetId = AssetIdOf(name);
+            go.AddComponent<NpcStateMachine>();
+            var model = new GameObject("Model");
+            model.transform.SetParent(go.transform, false);
+            var hips = new GameObject("Hips");
+            hips.transform.SetParent(model.transform, false);
+            hips.transform.localPosition = new Vector3(0f, 0.9f, 0f);
+            var body = new GameObject("Body");
+            body.transform.SetParent(model.transform, false);
+            SkinnedMeshRenderer skin = body.AddComponent<SkinnedMeshRenderer>();
+            skin.sharedMesh = new Mesh { name = name + "Body", bounds = new Bounds(new Vector3(0f, 0.9f, 0f), new Vector3(0.8f, 1.8f, 0.6f)) };
+            skin.rootBone = hips.transform;
+            skin.bones = new[] { hips.transform };
+            skin.sharedMaterial = wandMaterial;
+            Animator anim = model.AddComponent<Animator>();
+            var clips = new List<AnimationClip>();
+            foreach (string c in new[] { "Idle", "Walk", "Attack", "Death" })
+            {
+                var clip = new AnimationClip { name = name + "_" + c, wrapMode = c == "Idle" || c == "Walk" ? WrapMode.Loop : WrapMode.Once };
+                clip.SetCurve("Hips", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0.9f, 1f, 0.9f));
+                clips.Add(clip);
+            }
+            anim.runtimeAnimatorController = new RuntimeAnimatorController { name = name + "Controller", animationClips = clips.ToArray() };
+            go.AddComponent<NpcBehaviour>().Animator = anim;
+            Manager.spawnPrefabs.Add(go);
+            return id;
+        }
+
+        /// <summary>A breakable prop prefab (a valuable when asked), registered with the network manager.</summary>
+        private NetworkIdentity MakeProp(string name, bool valuable)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(prefabHolder.transform, false);
+            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
+            id._assetId = AssetIdOf(name);
+            go.AddComponent<NetworkPhysicsPropDestroy>();
+            if (valuable) go.AddComponent<ValuableObject>();
+            Manager.spawnPrefabs.Add(go);
+            return id;
         }
 
         private NetworkPuppetPropPotion MakePotion<T>(string prefabName, string item, int price, Color color) where T : PotionEffect

@@ -56,9 +56,11 @@ namespace StandIn
             held.OnPropUsed(true);
         }
 
-        /// <summary>Presses a key ("1".."0" pick slots; the game reads 1 to 3, the rest go to the keyboard).</summary>
+        /// <summary>Presses a key ("1".."0" pick slots; the game reads 1 to 3, the rest go to the keyboard); "space 2" holds it for 2 s.</summary>
         public static void PressKey(string key)
         {
+            string[] held = key.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (held.Length == 2) { Keyboard.Hold(held[0], float.Parse(held[1], System.Globalization.CultureInfo.InvariantCulture)); return; }
             Keyboard.Press(key);
             PlayerInputProvider input = Local != null ? Local.InputProvider : null;
             if (input != null && key.Length == 1 && key[0] >= '1' && key[0] <= '3') input.PressSlotKey(key[0] - '1');
@@ -70,6 +72,14 @@ namespace StandIn
             if (Local == null) return;
             Local.transform.Rotate(0f, degrees, 0f, Space.World);
             Report.Say("move", Local.PlayerName + " turned to face " + Local.transform.forward);
+        }
+
+        /// <summary>The local player's aim tilts this many degrees below the body's forward (above when negative; 0 aims with the body again).</summary>
+        public static void Look(float degrees)
+        {
+            if (Local == null) return;
+            Local.AimDirection = degrees == 0f ? Vector3.zero : Quaternion.AngleAxis(degrees, Local.transform.right) * Local.transform.forward;
+            Report.Say("move", Local.PlayerName + " aims along " + Local.AimDirection);
         }
 
         /// <summary>Interacts with the named object: a thing to use, a book to open, or a prop to pick up.</summary>

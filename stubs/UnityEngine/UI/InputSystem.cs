@@ -39,7 +39,7 @@ namespace UnityEngine.InputSystem
     /// <summary>
     /// The keyboard. The stand-in host presses a key with <see cref="Press(Key)"/>: the key is down
     /// during the frame it was pressed in (Time.frameCount) and the next one, which is the frame that
-    /// sees it as "pressed this frame"; the frame after that sees it released.
+    /// sees it as "pressed this frame"; the frame after that sees it released (<see cref="Hold"/> keeps it down longer).
     /// </summary>
     public class Keyboard : InputDevice
     {
@@ -79,8 +79,23 @@ namespace UnityEngine.InputSystem
         {
             if (key == Key.None) return;
             s_PressedAt[key] = Time.frameCount;
+            s_HeldFrames.Remove(key);
             Report.Say("input", "key " + s_Current[key].name + " pressed");
         }
+
+        static readonly Dictionary<Key, int> s_HeldFrames = new Dictionary<Key, int>();
+
+        /// <summary>Stand-in host: presses the named key and keeps it down for this many seconds.</summary>
+        public static void Hold(string keyName, float seconds)
+        {
+            Key key;
+            if (!TryParseKey(keyName, out key)) throw new ArgumentException("no key named '" + keyName + "'");
+            s_PressedAt[key] = Time.frameCount;
+            s_HeldFrames[key] = (int)Math.Round(seconds / StandIn.Engine.FrameTime);
+            Report.Say("input", "key " + s_Current[key].name + " held for " + seconds + "s");
+        }
+
+        static int Held(Key key) => s_HeldFrames.TryGetValue(key, out int n) ? n : 0;
 
         /// <summary>Stand-in host: presses the key named as in binding paths ("5", "space", "e") or as in <see cref="Key"/>.</summary>
         public static void Press(string keyName)
@@ -100,7 +115,7 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>Forgets every press (between test cases).</summary>
-        public static void ReleaseAll() => s_PressedAt.Clear();
+        public static void ReleaseAll() { s_PressedAt.Clear(); s_HeldFrames.Clear(); }
 
         /// <summary>The frame the key was last pressed in; a press from before the clock was reset is forgotten.</summary>
         static bool PressedAt(Key key, int frame, out int at)
@@ -111,9 +126,9 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        internal static bool Down(Key key, int frame) => PressedAt(key, frame, out int at) && frame <= at + 1;
+        internal static bool Down(Key key, int frame) => PressedAt(key, frame, out int at) && frame <= at + 1 + Held(key);
         internal static bool DownEdge(Key key, int frame) => PressedAt(key, frame, out int at) && frame == at + 1;
-        internal static bool UpEdge(Key key, int frame) => PressedAt(key, frame, out int at) && frame == at + 2;
+        internal static bool UpEdge(Key key, int frame) => PressedAt(key, frame, out int at) && frame == at + 2 + Held(key);
 
         // ------------------------------------------------------------ controls
 

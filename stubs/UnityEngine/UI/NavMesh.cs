@@ -213,7 +213,13 @@ namespace UnityEngine.AI
         public Vector3 size { get; set; } = Vector3.one;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public bool carving { get; set; }
+        bool m_Carving;
+        /// <summary>Turning carving on cuts the obstacle out of the floor's paths; that is reported.</summary>
+        public bool carving
+        {
+            get => m_Carving;
+            set { if (value && !m_Carving) StandIn.Report.Say("nav", transform.root.name + " blocks the floor: monsters' paths go round it"); m_Carving = value; }
+        }
         public bool carveOnlyStationary { get; set; } = true;
         public Vector3 velocity { get; set; }
 

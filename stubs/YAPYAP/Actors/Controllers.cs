@@ -112,6 +112,17 @@ namespace YAPYAP
     /// <summary>Jumping, including extra jumps in the air.</summary>
     public class ControllerJumpComponent : MonoBehaviour
     {
-        public int AdditiveMaxInAirJumpCount;
+        private int additiveMaxInAirJumpCount;
+        /// <summary>Extra jumps in the air; a change is reported.</summary>
+        public int AdditiveMaxInAirJumpCount
+        {
+            get => additiveMaxInAirJumpCount;
+            set
+            {
+                if (value == additiveMaxInAirJumpCount) return;
+                additiveMaxInAirJumpCount = value;
+                Report.Say("status", name + " can jump " + value + " more time(s) in the air");
+            }
+        }
     }
 }

@@ -55,8 +55,17 @@ namespace YAPYAP
         /// <summary>Hits are ignored until this time (Time.time).</summary>
         public float InvulnerableTime;
         public int InvulnerableLocks;
-        /// <summary>While above 0, a killing hit leaves 1 health instead (and raises DeathInvulnerableTriggeredEvent).</summary>
-        public int DeathInvulnerableLocks;
+        /// <summary>While above 0, a killing hit leaves 1 health instead (and raises DeathInvulnerableTriggeredEvent); turning on and off is reported.</summary>
+        public int DeathInvulnerableLocks
+        {
+            get => deathLocks;
+            set
+            {
+                if ((deathLocks > 0) != (value > 0)) Report.Say("status", Who + (value > 0 ? " can't be killed" : " can be killed again"));
+                deathLocks = value;
+            }
+        }
+        private int deathLocks;
         public bool IsDead { get; private set; }
         /// <summary>The pawn this hurtbox belongs to.</summary>
         public Pawn pawn;
@@ -115,7 +124,8 @@ namespace YAPYAP
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnHitboxHit(HitboxBase.HitInfo hitInfo)
         {
-            OnHit(hitInfo.damage, hitInfo.impactForce, hitInfo.forceDir, hitInfo.status, false, true, false, hitInfo.ownerNetId);
+            if (!OnHit(hitInfo.damage, hitInfo.impactForce, hitInfo.forceDir, hitInfo.status, false, true, false, hitInfo.ownerNetId))
+                Report.Say("damage", Who + " took no damage from " + NameOf(hitInfo.ownerNetId) + " (hit did not land)");
         }
 
         /// <summary>Kills the player (server side).</summary>

@@ -230,12 +230,15 @@ namespace YAPYAP
 
         public void SetDefaultRanges()
         {
+            if (_searchRange < 1f) Report.Say("status", name + " can see again");
             TargetSearchRange = DefaultSearchRange;
             TargetLoseRange = DefaultLoseRange;
         }
 
+        /// <summary>Narrows or widens how far it notices players; going blind (under 1m) is reported.</summary>
         public void SetOverrideRanges(float search, float lose)
         {
+            if (search < 1f && _searchRange >= 1f) Report.Say("status", name + " can't see anyone");
             TargetSearchRange = search;
             TargetLoseRange = lose;
         }

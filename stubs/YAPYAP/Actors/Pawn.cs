@@ -133,6 +133,7 @@ namespace YAPYAP
             float y = transform.position.y;
             var body = ControllerStateMachine != null ? ControllerStateMachine.Rigidbody : null;
             float vy = body != null ? body.linearVelocity.y : 0f;
+            TellCarry(body);
             if (airborne)
             {
                 if (y > groundY + 0.2f) return;
@@ -146,6 +147,20 @@ namespace YAPYAP
                 return;
             }
             if (Mathf.Abs(vy) < 0.5f || y < groundY) groundY = y;
+        }
+
+        /// <summary>Where a carry faster than a sprint (a dash, a pull, a throw) began, while it lasts.</summary>
+        private Vector3? carriedFrom;
+
+        /// <summary>Tells where such a carry ended and how far it took the body.</summary>
+        private void TellCarry(Rigidbody body)
+        {
+            Vector3 v = body != null ? body.linearVelocity : Vector3.zero;
+            float flat = Mathf.Sqrt(v.x * v.x + v.z * v.z);
+            if (carriedFrom == null) { if (flat > 8f) carriedFrom = transform.position; return; }
+            if (flat > 3f) return;
+            Report.Say("move", PlayerName + " was carried " + Vector3.Distance(carriedFrom.Value, transform.position).ToString("0.#") + "m to " + transform.position);
+            carriedFrom = null;
         }
 
         public override string ToString() => PlayerName;
@@ -298,7 +313,12 @@ namespace YAPYAP
             if (i >= 0) overrides.RemoveAt(i);
         }
 
-        public void SetVisibility(bool visible) => IsVisible = visible;
+        /// <summary>Shows or hides the body; a change is reported.</summary>
+        public void SetVisibility(bool visible)
+        {
+            if (visible != IsVisible) Report.Say("status", name + (visible ? " can be seen again" : " is invisible"));
+            IsVisible = visible;
+        }
         public void SetPawnSkeletonVisual(bool on) => SkeletonVisual = on;
         public void ApplyCostume(int costumeId) => Costume = costumeId;
     }

@@ -190,8 +190,31 @@ namespace YAPYAP
             return CurrentCharges >= Mathf.Max(1, cost);
         }
 
-        /// <summary>Spends the charge and starts the spell (server side).</summary>
+        /// <summary>Starts the spell (server side); the base activation spends the charge and tells of the cast.</summary>
         public void CastSpell()
+        {
+            lastCastTime = Time.time;
+            isCasting = true;
+            castTold = false;
+            SetCastData();
+            OnSpellActivate();
+            if (!castTold) Report.Say("cast", Describe() + " cast by " + CasterName() + " (" + currentCharges + "/" + MaxCharges + " charges left)");
+        }
+
+        private bool castTold;
+
+        /// <summary>Ends a cast that is running.</summary>
+        public void StopSpell()
+        {
+            if (!isCasting) return;
+            isCasting = false;
+            OnSpellDeactivate();
+        }
+
+        public virtual void SetCastData() { }
+
+        /// <summary>Spends the cast's charge and raises the cast event; an override that skips it casts for free.</summary>
+        public virtual void OnSpellActivate()
         {
             Recharge();
             if (!HasInfiniteCharges)
@@ -205,25 +228,10 @@ namespace YAPYAP
                     else nextRegenAt = Time.time + 1f;
                 }
             }
-            lastCastTime = Time.time;
-            isCasting = true;
-            SetCastData();
+            castTold = true;
             Report.Say("cast", Describe() + " cast by " + CasterName() + " (" + currentCharges + "/" + MaxCharges + " charges left)");
             OnSpellCast?.Invoke(this);
-            OnSpellActivate();
         }
-
-        /// <summary>Ends a cast that is running.</summary>
-        public void StopSpell()
-        {
-            if (!isCasting) return;
-            isCasting = false;
-            OnSpellDeactivate();
-        }
-
-        public virtual void SetCastData() { }
-
-        public virtual void OnSpellActivate() { }
 
         public virtual void OnSpellDeactivate() { }
 
