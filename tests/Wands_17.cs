@@ -14,10 +14,11 @@ namespace JujutsuWand.Tests
             "LIQUID BODY|Liquid Body|Player is hidden from monsters", "SUPERHUMAN DRUG|Superhuman Drug|Monster 3 now moves at 0.5",
             "GOLDEN JIZO|Golden Jizo|Monster 3 took 14");
 
-        // Nothing in the level hits the player, so the guard has nothing to block; Ki Sense only draws arrows.
+        // Ki Sense only draws arrows at the caster's feet: nothing in the level changes.
         [Fact] public void Asta() => WandSession.Cast("Asta", "Asta Wand",
+            "ANTI MAGIC GUARD;/wait 2;/attack Monster 1|Anti-Magic Guard|Player took no damage from Monster 1",
             "BLACK METEORITE|Black Meteorite|Monster 1 took 70", "BULL THRUST|Bull Thrust|Monster 2 took 55",
-            "ANTI MAGIC GUARD|Anti-Magic Guard", "KI SENSE|Ki Sense", "BLACK ASTA|Black Asta|Player has infinite stamina");
+            "KI SENSE|Ki Sense", "BLACK ASTA|Black Asta|Player has infinite stamina");
 
         [Fact] public void Yuno() => WandSession.Cast("Yuno", "Yuno Wand",
             "GUST|Gust|Monster 1 pushed by", "WIND BLADE SHOWER|Wind Blade Shower|Monster 1 took 18", "TORNADO FANG|Tornado Fang|Teammate pushed by",
@@ -55,21 +56,20 @@ namespace JujutsuWand.Tests
             "THUNDER CRUMBLING ORB|Thunder Crumbling Orb|Monster 2 took 70", "THUNDER GOD BOOTS|Thunder God's Boots|Player walk speed now 6",
             "THUNDER GOD ROAR|Thunder God's Roar|Monster 3 took 35");
 
-        // Mark Gate's second saying brings the player back from the exit; the teammate never steps into Team Gate's gate.
-        [Fact] public void Finral() => WandSession.Cast("Finral", "Finral Wand",
+        // Mark Gate's second saying brings the player back from the exit; a 2 m step-in reach puts the teammate in Team Gate's gate.
+        [Fact] public void Finral() => WandSession.Cast("Finral", "Finral Wand", new[] { "[FinralTeamGate]", "StepInRadius = 2" },
             "SPATIAL CUT|Spatial Cut|Monster 1 took 80", "DROP GATE|Drop Gate|Monster 1 is locked in place|Drop Gate: Monster 1 sent",
             "MARK GATE|Mark Gate|Mark Gate: spot marked.", "EXIT GATE|Exit Gate|Player teleported to (0.00, 0.00, 32.00)",
-            "MARK GATE|Mark Gate|Player teleported to (0.00, 0.00, -", "TEAM GATE|Team Gate|Team Gate: 1 gate(s) open");
+            "MARK GATE|Mark Gate|Player teleported to (0.00, 0.00, -", "TEAM GATE|Team Gate|Teammate teleported");
 
-        // Nothing in the level attacks the player, so the mirror has nothing to send back.
         [Fact] public void Gauche() => WandSession.Cast("Gauche", "Gauche Wand",
-            "REFLECT RAY|Reflect Ray|Monster 1 took 45", "MIRROR SHIELD|Mirror Shield", "MIRROR CLONE|Mirror Clone|Monster 1 chases Decoy",
+            "REFLECT RAY|Reflect Ray|Monster 1 took 45",
+            "MIRROR SHIELD;/attack Monster 1|Mirror Shield|Player took no damage from Monster 1|Monster 1 took 50", "MIRROR CLONE|Mirror Clone|Monster 1 chases Decoy",
             "MIRROR SCOUT|Mirror Scout|Ink Mice: Monster 1 revealed", "ENDLESS REFLECTION|Endless Reflection|Monster 1 took 25");
 
-        // Nobody was hurt, so Chrono Anastasis has nothing to rewind.
         [Fact] public void Julius() => WandSession.Cast("Julius", "Julius Wand",
             "TIME BOMB|Time Bomb|Monster 1 took 90", "CHRONO STASIS|Chrono Stasis|is locked in place",
-            "TIME ACCELERATION|Time Acceleration|Player walk speed now 4.5", "CHRONO ANNA STASIS|Chrono Anastasis|charge returned",
+            "TIME ACCELERATION|Time Acceleration|Player walk speed now 4.5", "/attack Monster 2;CHRONO ANNA STASIS|Chrono Anastasis|Player healed 20",
             "TIME STOP|Time Stop|Monster 3 is locked in place");
 
         [Fact] public void Mimosa() => WandSession.Cast("Mimosa", "Mimosa Wand", new[] { "[MimosaSanctuary]", "Radius = 12" },

@@ -11,7 +11,7 @@ namespace JujutsuWand.Tests
             "BURNING TRAP|Burning Trap|Monster 3 took 70", "MONSTER DISGUISE|Disguise|Player is hidden from monsters");
 
         [Fact] public void Secre() => WandSession.Cast("Secre", "Secre Wand", "SEAL SHOT|Seal Shot|Monster 1 took 55",
-            "SEALING MAGIC|Sealing Magic|is locked in place", "SEAL WOUND|Seal Wound|charge returned",
+            "SEALING MAGIC|Sealing Magic|is locked in place", "/attack Monster 2;SEAL WOUND|Seal Wound|Player healed 20",
             "BIRD FORM;/key space 2|Bird Form|Player rises into the air",
             "MANA TRANSFER|Mana Transfer|given back to 1 teammate(s)");
 
@@ -24,8 +24,9 @@ namespace JujutsuWand.Tests
             "WHY SPIDERS|Why Spiders|Monster 3 revealed", "FLYING CAR;/key space 2|Flying Car|Player rises into the air");
 
         [Fact] public void Dumbledore() => WandSession.Cast("Dumbledore", "Dumbledore Wand", "STUPEFY|Stupefy|Monster 2 pushed by",
-            "FAWKES|Fawkes|Player teleported", "FIRE STORM|Firestorm|Monster 1 took 20", "ELDER WAND|Elder Wand|took 45",
-            "WATER SHIELD|Water Shield|Crate 1 took 30", "STUPEFY;STUPEFY;STUPEFY;STUPEFY|Stupefy|refused", "/wait 6",
+            "WATER SHIELD;/wait 1;/attack Monster 2|Water Shield|Player took no damage from Monster 2|Monster 1 took 30",
+            "FAWKES|Fawkes|Player teleported", "FIRE STORM|Firestorm|Monster 3 took 20", "ELDER WAND|Elder Wand|took 45",
+            "STUPEFY;STUPEFY;STUPEFY;STUPEFY|Stupefy|refused", "/wait 6",
             "STUPEFY|Stupefy");
 
         [Fact] public void Snape() => WandSession.Cast("Snape", "Snape Wand", "SECT UM SEMPRA|Sectumsempra|took 55",
@@ -47,16 +48,16 @@ namespace JujutsuWand.Tests
         // Awakened Form first: its burn (6 a tick) carries its 1.5 boost.
         [Fact] public void Nezuko() => WandSession.Cast("Nezuko", "Nezuko Wand", "AWAKENED FORM|Awakened Form|took 9",
             "DEMON KICK|Demon Kick|Monster 1 took 60", "EXPLODING BLOOD|Exploding Blood|Crate 1 took",
-            "SHRINK|Shrink|magic poof", "PURIFYING FLAME|Purifying Flame|Player walk speed now");
+            "SHRINK;/attack Monster 3|Shrink|magic poof", "/turn 7.2;PURIFYING FLAME|Purifying Flame|Teammate healed 20");
 
-        // Unknowing Fire, turned toward the teammate, cuts it; the heart's fire heals it.
+        // Unknowing Fire, turned toward the teammate, cuts it; the heart's fire heals it and makes Rengoku hit 1.3 times harder (390, not 300).
         [Fact] public void Rengoku() => WandSession.Cast("Rengoku", "Rengoku Wand", "FLAME GUARD|Flame Guard|Monster 1 took 10",
             "FLAME TIGER|Flame Tiger|Monster 1 took 80", "/turn 17;UNKNOWING FIRE|Unknowing Fire|Teammate took 15",
-            "SET YOUR HEART ABLAZE|Set Your Heart Ablaze|Teammate healed 15", "REN GO KU|Rengoku|Crate 2 took");
+            "SET YOUR HEART ABLAZE|Set Your Heart Ablaze|Teammate healed 15", "REN GO KU|Rengoku|Crate 2 took 390");
 
         [Fact] public void Shinobu() => WandSession.Cast("Shinobu", "Shinobu Wand", "WISTERIA CLOUD|Wisteria Cloud|took 8",
-            "BUTTERFLY CAPRICE|Butterfly Caprice|took 25", "COMPOUND EYE|Compound Eye|took 12",
-            "BUTTERFLY STEPS|Butterfly Steps|infinite stamina", "MEDICINE|Medicine|Medicine for Player");
+            "BUTTERFLY CAPRICE;/attack Monster 2|Butterfly Caprice|took 25", "COMPOUND EYE|Compound Eye|took 12",
+            "BUTTERFLY STEPS|Butterfly Steps|infinite stamina", "MEDICINE|Medicine|Player healed 20");
 
         [Fact] public void Giyu() => WandSession.Cast("Giyu", "Giyu Wand", "FLOWING DANCE|Flowing Dance|Monster 1 took 16",
             "DEAD CALM|Dead Calm|Monster 1 took 20", "/turn 14;WATERFALL BASIN|Waterfall Basin|Monster 3 took 80",
