@@ -10,10 +10,12 @@ namespace JujutsuWand.Tests
             "/turn 14;ASH BLINDER|Ash Blinder|Monster 3 is locked in place", "ASH TRAP|Ash Trap|Monster 3 took 10",
             "BURNING TRAP|Burning Trap|Monster 3 took 70", "MONSTER DISGUISE|Disguise|Player is hidden from monsters");
 
-        [Fact] public void Secre() => WandSession.Cast("Secre", "Secre Wand", "SEAL SHOT|Seal Shot|Monster 1 took 55",
+        // Mana Transfer first, while the teammate's wand (one charge short on each spell) still lacks its Tempest charge.
+        [Fact] public void Secre() => WandSession.Cast("Secre", "Secre Wand",
+            "MANA TRANSFER|Mana Transfer|[charges] Teammate's Tempest [SPELL_BAS_TEMPEST] now has 2/2 charges",
+            "SEAL SHOT|Seal Shot|Monster 1 took 55",
             "SEALING MAGIC|Sealing Magic|is locked in place", "/attack Monster 2;SEAL WOUND|Seal Wound|Player healed 20",
-            "BIRD FORM;/key space 2|Bird Form|Player rises into the air",
-            "MANA TRANSFER|Mana Transfer|given back to 1 teammate(s)");
+            "BIRD FORM;/key space 2|Bird Form|Player rises into the air");
 
         [Fact] public void Hermione() => WandSession.Cast("Hermione", "Hermione Wand", "LEVY OH SA|Leviosa|is locked in place",
             "CON FRINGE OH|Confringo|took 50", "REV ELLIE OH|Revelio|2 monster(s) and 1 player(s) outlined",

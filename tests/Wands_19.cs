@@ -40,8 +40,8 @@ namespace JujutsuWand.Tests
         [Fact] public void Sanji() => WandSession.Cast("Sanji", "Sanji Wand",
             "DIABLE JAMBE|Diable Jambe|[damage] Monster 1 took",
             "CON CA SAY|Concasse|[damage] Monster 3 took",
-            // The extra jumps need the jump key pressed in mid-air: each host input runs 2 s, longer than a jump.
-            "SKY WALK|Sky Walk",
+            // Up Dog (the tree's Wand of Basics) lands in 1.2 s; a space press 0.5 s into it is a Sky Walk jump, so he lands later.
+            "SKY WALK;/interact TreeBranch 1;/key 2;/key space after 2.5;UPDOG;/wait 1;/key 1|Sky Walk|/wait 1\n[move] Player is back on the ground",
             "COOKING TIME|Cooking|[heal] Teammate healed",
             "IF REET JAMBE|Ifrit Jambe|[status] Player walk speed now");
 

@@ -20,6 +20,7 @@ namespace StandIn
         public Shop Shop;
         public InteractableSpawnItem Tree;
         private NetworkPuppetWandProp dungeonWand;
+        private NetworkPuppetWandProp teammateWand;
         public RandomEntitySpawner LootSpot;
         public RandomEntitySpawner HubLootSpot;
         public YapNetworkManager Manager;
@@ -112,6 +113,20 @@ namespace StandIn
             };
             LootSpot.spawnTable = table;
             NetworkServer.Spawn(loot);
+        }
+
+        /// <summary>
+        /// Once the server runs, the teammate holds a Wand of Basics, spawned and picked up into the
+        /// selected slot as the game's pickup does, each of its spells one charge short.
+        /// </summary>
+        public void ArmTeammate()
+        {
+            GameObject go = Object.Instantiate(teammateWand.gameObject);
+            go.name = teammateWand.name;
+            NetworkServer.Spawn(go);
+            var wand = go.GetComponent<NetworkPuppetWandProp>();
+            foreach (Spell s in ((VoiceSpell)wand.Spell).spells) s.SetCurrentCharges(s.MaxCharges - 1);
+            Teammate.Inventory.ServerTryPickup(wand);
         }
 
         private NetworkIdentity SceneIdentity(GameObject go)
@@ -262,6 +277,7 @@ namespace StandIn
             // The branch wakes when the server spawns the scene's objects.
 
             dungeonWand = wandPrefabs[1];
+            teammateWand = wandPrefabs[0];
 
             // A loot spot of the hub itself (part of the scene), with a wand on its list.
             var hubLoot = new GameObject("HubLootSpot");

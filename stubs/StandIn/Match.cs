@@ -23,6 +23,7 @@ namespace StandIn
             level.Voice.LoadLocalisationData();
             level.Manager.StartHost();
             level.GenerateDungeon();
+            level.ArmTeammate();
             NetworkServer.AddPlayerForConnection(NetworkServer.localConnection, level.Player.gameObject);
             Pawn.LocalInstance = level.Player;
             // The teammate plays on another machine: this one doesn't read keys for them.

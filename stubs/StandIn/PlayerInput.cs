@@ -56,14 +56,21 @@ namespace StandIn
             held.OnPropUsed(true);
         }
 
-        /// <summary>Presses a key ("1".."0" pick slots; the game reads 1 to 3, the rest go to the keyboard); "space 2" holds it for 2 s.</summary>
+        /// <summary>Presses a key ("1".."0" pick slots; the game reads 1 to 3, the rest go to the keyboard); "space 2" holds it for 2 s; "space after 2.5" presses it 2.5 s from now.</summary>
         public static void PressKey(string key)
         {
             string[] held = key.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (held.Length == 3 && held[1] == "after" && Local != null) { Local.StartCoroutine(PressAfter(held[0], float.Parse(held[2], System.Globalization.CultureInfo.InvariantCulture))); return; }
             if (held.Length == 2) { Keyboard.Hold(held[0], float.Parse(held[1], System.Globalization.CultureInfo.InvariantCulture)); return; }
             Keyboard.Press(key);
             PlayerInputProvider input = Local != null ? Local.InputProvider : null;
             if (input != null && key.Length == 1 && key[0] >= '1' && key[0] <= '3') input.PressSlotKey(key[0] - '1');
+        }
+
+        private static System.Collections.IEnumerator PressAfter(string key, float seconds)
+        {
+            yield return new WaitForSeconds(seconds);
+            Keyboard.Press(key);
         }
 
         /// <summary>The local player turns right by this many degrees (left when negative); the view turns with the body.</summary>

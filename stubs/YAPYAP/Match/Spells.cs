@@ -164,8 +164,12 @@ namespace YAPYAP
         public void SetCurrentCharges(int charges)
         {
             chargesSet = true;
+            int was = currentCharges;
             currentCharges = Mathf.Clamp(charges, 0, MaxCharges);
             if (currentCharges >= MaxCharges) nextRegenAt = -1f;
+            // Another player's wand: its charges were set from outside (e.g. given by the local player).
+            if (currentCharges != was && casterPawn != null && casterPawn != Pawn.LocalInstance)
+                Report.Say("charges", casterPawn.PlayerName + "'s " + Describe() + " now has " + currentCharges + "/" + MaxCharges + " charges");
         }
 
         /// <summary>Sets (or clears) who casts this spell.</summary>
