@@ -44,10 +44,11 @@ namespace JujutsuWand.Tests
             "ROAR ZA BEE MARU|Roar, Zabimaru|Teammate took 25", "FLASH STEP|Flash Step|Player teleported");
 
         [Fact]
-        public void NenWand() => WandSession.Cast("NenWand", "Nen Wand",
-            "BUNGEE GUM|Bungee Gum|too close, charge returned", "GODSPEED|Godspeed|Player walk speed now 6",
-            "SPIRITUAL MESSAGE|Spiritual Message|copies running a",
-            "HUNDRED TYPE GUANYIN BODHISATTVA|100-Type Guanyin Bodhisattva|Monster 1 took 60");
+        public void NenWand() => WandSession.Cast("NenWand", "Nen Wand", new[] { "[BungeeGum]", "Range = 70" },
+            "GODSPEED|Godspeed|Player walk speed now 6", "SPIRITUAL MESSAGE|Spiritual Message|copies running a",
+            "HUNDRED TYPE GUANYIN BODHISATTVA|100-Type Guanyin Bodhisattva|Monster 1 took 60",
+            // Guanyin threw Monster 2 to the floor's far right; the gum reaches it there.
+            "/turn 46;BUNGEE GUM|Bungee Gum|Monster 2 took 30 from Player");
 
         [Fact]
         public void SasukeWand() => WandSession.Cast("SasukeWand", "Sasuke Wand",
@@ -82,6 +83,7 @@ namespace JujutsuWand.Tests
         [Fact]
         public void KakashiWand() => WandSession.Cast("KakashiWand", "Kakashi Wand",
             "LIGHTNING|Lightning|Monster 1 took 34", "SUMMONING NINJA HOUNDS|Summoning: Ninja Hounds|Monster 1 took 6",
+            // It copies another player's last cast; no other player casts here.
             "SHARINGAN COPY|Sharingan Copy|Charge returned", "KAMUI|Kamui|Monster 2 was killed");
 
         [Fact]

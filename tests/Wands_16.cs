@@ -47,10 +47,10 @@ namespace JujutsuWand.Tests
 
         [Fact] public void Yoruichi() => WandSession.Cast("Yoruichi", "Yoruichi Wand",
             "SHUN CO|Shunko|[damage] Monster 1 took 18 from Player",
-            "THUNDER BEAST|Raiju Senko|[kill] Monster 2 was killed by Player|[move] Player teleported to",
+            // Aimed a little right, the dash ends beside the teammate, so Carry has one within 3 m.
+            "/turn 10;THUNDER BEAST|Raiju Senko|[kill] Monster 2 was killed by Player|[move] Player teleported to",
             "CAT FORM|Cat Form|[status] Player walk speed now 4.8|[status] Player is hidden from monsters",
-            // The monsters push the player off from the teammate before the wand is in hand.
-            "GRAB AND GO|Carry|Carry: no teammate to carry, charge returned.",
+            "GRAB AND GO|Carry|[move] Teammate teleported to",
             "THUNDER GODDESS|Raiju Senkei|[status] Player walk speed now 8.4|[damage] Monster 3 took 25 from Player");
 
         [Fact] public void Urahara() => WandSession.Cast("Urahara", "Urahara Wand",
@@ -108,12 +108,12 @@ namespace JujutsuWand.Tests
             "LOS LOBOS|Los Lobos|[kill] Monster 1 was killed by Player",
             Vigour, "SIESTA TIME|Siesta|[status] Player is hidden from monsters|[heal] Player healed 4");
 
-        [Fact] public void Gin() => WandSession.Cast("Gin", "Gin Wand",
+        [Fact] public void Gin() => WandSession.Cast("Gin", "Gin Wand", new[] { "[GinSnapBack]", "Range = 50" },
             "SHIN SO|Shinso|[damage] Monster 1 took 55 from Player",
             "BHUTTO REN|Butoren|[damage] Monster 2 took 14 from Player",
-            // The level has no wall for the blade to stick in.
-            "SNAP BACK|Snap Back|Snap Back: no wall in range, charge returned.",
             "SHED SKIN|Shed|[status] Player is invulnerable|[status] Player is hidden from monsters",
-            "KAMI SHE KNEE NO YARI|Kamishini no Yari|[kill] Monster 2 was killed by Player");
+            "KAMI SHE KNEE NO YARI|Kamishini no Yari|[kill] Monster 2 was killed by Player",
+            // The wall is 45 m off to the left.
+            "/turn -90;SNAP BACK|Snap Back|[move] Player was carried");
     }
 }
