@@ -11,7 +11,7 @@ namespace ExampleHost
 {
     public static class Program
     {
-        const string Help = "Say words to cast; or /buy <listing>, /use, /key <key>, /interact <object>, /turn <degrees>, /look <degrees>, /attack <monster>, /wait <seconds>, /endround, /startround, /quit";
+        const string Help = "Say words to cast; or /buy <listing>, /use, /key <key>, /interact <object>, /turn <degrees>, /look <degrees>, /attack <monster>, /teammate <words>, /wait <seconds>, /endround, /startround, /quit";
 
         public static int Main(string[] args)
         {
@@ -60,6 +60,7 @@ namespace ExampleHost
                 case "/turn": PlayerInput.Turn(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                 case "/look": PlayerInput.Look(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                 case "/attack": Match.MonsterAttack(rest); break;
+                case "/teammate": PlayerInput.Say(rest, Match.Current.Teammate); break;
                 case "/wait": Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return;
                 case "/endround": Match.EndRound(); break;
                 case "/startround": Match.StartRound(); break;

@@ -82,9 +82,10 @@ namespace JujutsuWand.Tests
 
         [Fact]
         public void KakashiWand() => WandSession.Cast("KakashiWand", "Kakashi Wand",
-            "LIGHTNING|Lightning|Monster 1 took 34", "SUMMONING NINJA HOUNDS|Summoning: Ninja Hounds|Monster 1 took 6",
-            // It copies another player's last cast; no other player casts here.
-            "SHARINGAN COPY|Sharingan Copy|Charge returned", "KAMUI|Kamui|Monster 2 was killed");
+            "LIGHTNING|Lightning|Monster 1 took 34",
+            // the copy casts the teammate's Vento from the player
+            "/teammate VENTO;SHARINGAN COPY|Sharingan Copy|copying Vento|[damage] Monster 2 took 10 from Player",
+            "SUMMONING NINJA HOUNDS|Summoning: Ninja Hounds|Monster 1 took 6", "KAMUI|Kamui|Monster 2 was killed");
 
         [Fact]
         public void SaiWand() => WandSession.Cast("SaiWand", "Sai Wand",

@@ -84,8 +84,8 @@ namespace JujutsuWand.Tests
             "EXTREME EVO BOOST|Extreme Evoboost|[status] Player walk speed now 6|[status] Player has infinite stamina",
             "SWIFT|Swift|[damage] Monster 3 took 15 from Player|Borrowed spell: Swift",
             "QUICK ATTACK|Quick Attack|[kill] Monster 2 was killed by Player",
-            // the teammate stands 5 degrees to the right of where the player now looks
-            "/turn 5;HELPING HAND|Helping Hand|Helping Hand on Teammate.",
+            // the teammate stands 5 degrees to the right of where the player now looks; its Vento then casts twice
+            "/turn 5;HELPING HAND;/teammate VENTO|Helping Hand|Helping Hand on Teammate.|[damage] Crate 2 took 10 from Teammate (health 20 -> 10)",
             "BATON PASS|Baton Pass|[move] Player teleported to (2.00, 0.00, 0.00)|[move] Teammate teleported to");
 
         // A short Bulk Up is over before No Guard; Strength shoves the monsters away, so it comes last.

@@ -13,12 +13,12 @@ namespace StandIn
     {
         private static Pawn Local => Pawn.LocalInstance;
 
-        /// <summary>The local player says these words; the recogniser passes them to the held wand.</summary>
-        public static bool Say(string words)
+        /// <summary>The local player (or the given speaker) says these words; the recogniser passes them to the held wand.</summary>
+        public static bool Say(string words, Pawn speaker = null)
         {
             VoiceManager vm = VoiceManager.Instance;
             if (vm == null) { Report.Say("voice", "no voice system is running"); return false; }
-            return vm.Hear(Local, words);
+            return vm.Hear(speaker ?? Local, words);
         }
 
         /// <summary>Buys a listing, named by its item (e.g. "Wand of Basics" or a prefab name) or its number.</summary>
