@@ -73,11 +73,12 @@ namespace JujutsuWand.Tests
             "BARRIER|Barrier|[status] Player is invulnerable",
             "LEVITATE;/key space 2|Levitate|[move] Player rises into the air");
 
-        [Fact] public void Eren() => WandSession.Cast("Eren", "Eren Wand", new[] { "[ErenManeuverGear]", "Range = 60" },
+        [Fact] public void Eren() => WandSession.Cast("Eren", "Eren Wand", new[] { "[ErenManeuverGear]", "Range = 60", "[ErenTitanShift]", "ShiftRadius = 10" },
             "BLADE SPIN|Blade Spin|[damage] Monster 1 took 35",
             "THUNDER SPEAR|Thunder Spear|[damage] Monster 2 took 95",
             "SMOKE SIGNAL|Smoke Signal|[text] 'label' under 'marker' shows \"Player's signal",
-            "TITAN SHIFT|Titan Shift|[vfx] magic poof at",
+            // by now the monsters left stand past the blast's default 5 m
+            "TITAN SHIFT|Titan Shift|[damage] Monster 3 took 40|[vfx] magic poof at",
             // the level's wall stands 45 m to the left, past the gear's default reach
             "/turn -90;MANEUVER GEAR|Maneuver Gear|[move] Player was carried");
 
