@@ -181,8 +181,6 @@ namespace JujutsuWand
                         borrowed.spellData != null ? borrowed.spellData.chargePerCast : 1));
                 }
                 borrowed.NetworklastCastTime = 0;   // same-frame repeats: don't let the cooldown eat one
-                // The voice host's Initialize doesn't reach its spells; the borrowed one casts for the caster too.
-                borrowed.Initialize(pawn.netIdentity);
                 if (!borrowed.CanCast())
                 {
                     JujutsuWand.Plugin.Log.LogInfo("Borrowed " + label + ": it can't be cast right now.");

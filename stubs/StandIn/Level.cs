@@ -364,13 +364,19 @@ namespace StandIn
             return listings;
         }
 
+        /// <summary>A new prefab under the prefab holder, with its network identity and asset id.</summary>
+        private GameObject NewPrefab(string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(prefabHolder.transform, false);
+            go.AddComponent<NetworkIdentity>()._assetId = AssetIdOf(name);
+            return go;
+        }
+
         private NetworkPuppetWandProp MakeWand(string prefabName, string item, int price,
             (System.Type type, string key, string name, int charges, float recharge)[] spells)
         {
-            var go = new GameObject(prefabName);
-            go.transform.SetParent(prefabHolder.transform, false);
-            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
-            id._assetId = AssetIdOf(prefabName);
+            GameObject go = NewPrefab(prefabName);
             var tip = new GameObject("WandTip");
             tip.transform.SetParent(go.transform, false);
             tip.transform.localPosition = new Vector3(0f, 0f, 0.4f);
@@ -423,10 +429,7 @@ namespace StandIn
         /// <summary>A network prefab a spell spawns: a flying projectile, or a decoy body (a pawn the AI walks).</summary>
         private GameObject MakeSpawnable(string name, bool decoy, System.Type projectile = null)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(prefabHolder.transform, false);
-            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
-            id._assetId = AssetIdOf(name);
+            GameObject go = NewPrefab(name);
             if (decoy)
             {
                 go.AddComponent<AIInputProvider>();
@@ -450,10 +453,7 @@ namespace StandIn
         /// <summary>A monster prefab as the game ships one: its kind's state machine, and a skinned body under an animator with its clips.</summary>
         private NetworkIdentity MakeMonster(string name)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(prefabHolder.transform, false);
-            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
-            id._assetId = AssetIdOf(name);
+            GameObject go = NewPrefab(name);
             go.AddComponent<NpcStateMachine>();
             var model = new GameObject("Model");
             model.transform.SetParent(go.transform, false);
@@ -478,28 +478,22 @@ namespace StandIn
             anim.runtimeAnimatorController = new RuntimeAnimatorController { name = name + "Controller", animationClips = clips.ToArray() };
             go.AddComponent<NpcBehaviour>().Animator = anim;
             Manager.spawnPrefabs.Add(go);
-            return id;
+            return go.GetComponent<NetworkIdentity>();
         }
 
         /// <summary>A breakable prop prefab (a valuable when asked), registered with the network manager.</summary>
         private NetworkIdentity MakeProp(string name, bool valuable)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(prefabHolder.transform, false);
-            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
-            id._assetId = AssetIdOf(name);
+            GameObject go = NewPrefab(name);
             go.AddComponent<NetworkPhysicsPropDestroy>();
             if (valuable) go.AddComponent<ValuableObject>();
             Manager.spawnPrefabs.Add(go);
-            return id;
+            return go.GetComponent<NetworkIdentity>();
         }
 
         private NetworkPuppetPropPotion MakePotion<T>(string prefabName, string item, int price, Color color) where T : PotionEffect
         {
-            var go = new GameObject(prefabName);
-            go.transform.SetParent(prefabHolder.transform, false);
-            NetworkIdentity id = go.AddComponent<NetworkIdentity>();
-            id._assetId = AssetIdOf(prefabName);
+            GameObject go = NewPrefab(prefabName);
             NetworkPuppetPropPotion potion = go.AddComponent<NetworkPuppetPropPotion>();
             potion.purchasePrice = price;
             potion.mainColor = color;

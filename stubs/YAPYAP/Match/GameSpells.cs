@@ -404,6 +404,13 @@ namespace YAPYAP
         private Spell channelling;
         private float channelEnd;
 
+        /// <summary>The voice wand's caster casts its spells too.</summary>
+        public override void Initialize(NetworkIdentity caster)
+        {
+            base.Initialize(caster);
+            foreach (Spell s in spells) if (s != null) s.Initialize(caster);
+        }
+
         public override bool IsInstantCast => true;
 
         /// <summary>The held spells, the longest phrases first so a longer phrase wins over a part of it.</summary>

@@ -112,11 +112,7 @@ namespace YAPYAP
             Spell.SetWandHeld(holder != null);
             if (Spell is VoiceSpell voice && voice.spells != null)
                 foreach (Spell s in voice.spells)
-                {
-                    if (s == null) continue;
-                    s.Initialize(holder != null ? holder.netIdentity : null);
-                    s.SetWandHeld(holder != null);
-                }
+                    if (s != null) s.SetWandHeld(holder != null);
         }
 
         /// <summary>Using a wand that isn't a voice wand casts its one spell.</summary>

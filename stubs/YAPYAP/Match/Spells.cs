@@ -173,7 +173,7 @@ namespace YAPYAP
         }
 
         /// <summary>Sets (or clears) who casts this spell.</summary>
-        public void Initialize(NetworkIdentity caster)
+        public virtual void Initialize(NetworkIdentity caster)
         {
             NetworkcasterIdentity = caster;
             isInitialized = caster != null;
@@ -202,10 +202,16 @@ namespace YAPYAP
             castTold = false;
             SetCastData();
             OnSpellActivate();
-            if (!castTold) Report.Say("cast", Describe() + " cast by " + CasterName() + " (" + currentCharges + "/" + MaxCharges + " charges left)");
+            if (!castTold) TellCast();
         }
 
         private bool castTold;
+
+        private void TellCast()
+        {
+            castTold = true;
+            Report.Say("cast", Describe() + " cast by " + CasterName() + " (" + currentCharges + "/" + MaxCharges + " charges left)");
+        }
 
         /// <summary>Ends a cast that is running.</summary>
         public void StopSpell()
@@ -232,8 +238,7 @@ namespace YAPYAP
                     else nextRegenAt = Time.time + 1f;
                 }
             }
-            castTold = true;
-            Report.Say("cast", Describe() + " cast by " + CasterName() + " (" + currentCharges + "/" + MaxCharges + " charges left)");
+            TellCast();
             OnSpellCast?.Invoke(this);
         }
 
