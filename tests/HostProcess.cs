@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Xunit;
 
 namespace JujutsuWand.Tests
 {
@@ -16,6 +17,14 @@ namespace JujutsuWand.Tests
             if (cfgLines.Length > 0)
                 File.WriteAllLines(Path.Combine(dir, Plugin.Guid + ".cfg"), cfgLines);
             return dir;
+        }
+
+        /// <summary>What the host printed from the first line that starts with this input on.</summary>
+        public static string After(string output, string input)
+        {
+            int at = output.IndexOf("> " + input);
+            Assert.True(at >= 0, output);
+            return output.Substring(at);
         }
 
         /// <summary>Everything the host printed for these input lines; "/quit" is added at the end.</summary>

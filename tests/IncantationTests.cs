@@ -7,22 +7,14 @@ namespace JujutsuWand.Tests
     /// <summary>Spoken phrases: their alternatives, words of no wand, and phrases changed in the .cfg.</summary>
     public class IncantationTests
     {
-        /// <summary>What the host printed from the first line that starts with this input on.</summary>
-        private static string After(string output, string input)
-        {
-            int at = output.IndexOf("> " + input);
-            Assert.True(at >= 0, output);
-            return output.Substring(at);
-        }
-
         [Fact]
         public void APhraseAndItsAlternativeEachCastAndWordsOfNoWandCastNothing()
         {
             string output = WandSession.Use("Saitama", "Saitama Wand",
                 new[] { "PURPLE MONKEY DISHWASHER", "NORMAL PUNCH", "/wait 20", "JUST A PUNCH" });
-            Assert.DoesNotContain("[cast]", After(output, "PURPLE MONKEY DISHWASHER").Split("> NORMAL PUNCH")[0]);
-            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", After(output, "NORMAL PUNCH").Split("> /wait")[0]);
-            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", After(output, "JUST A PUNCH"));
+            Assert.DoesNotContain("[cast]", HostProcess.After(output, "PURPLE MONKEY DISHWASHER").Split("> NORMAL PUNCH")[0]);
+            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", HostProcess.After(output, "NORMAL PUNCH").Split("> /wait")[0]);
+            Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", HostProcess.After(output, "JUST A PUNCH"));
         }
 
         [Fact]
@@ -41,7 +33,7 @@ namespace JujutsuWand.Tests
         public void TheSoundsASpellPlaysShowInTheHostOutput()
         {
             string output = WandSession.Use("Naruto", "Naruto Wand", new[] { "RASEN GAN" });
-            Assert.Matches(@"\[sound\] event:/Spells/\S+ at \(", After(output, "RASEN GAN"));
+            Assert.Matches(@"\[sound\] event:/Spells/\S+ at \(", HostProcess.After(output, "RASEN GAN"));
         }
 
         [Fact]
@@ -56,8 +48,8 @@ namespace JujutsuWand.Tests
             File.WriteAllText(cfg, text);
 
             string output = HostProcess.Run(dir, "/interact Saitama Wand", "/key 1", "NORMAL PUNCH", "GENERAL KENOBI");
-            Assert.DoesNotContain("[cast]", After(output, "NORMAL PUNCH").Split("> GENERAL KENOBI")[0]);
-            string cast = After(output, "GENERAL KENOBI");
+            Assert.DoesNotContain("[cast]", HostProcess.After(output, "NORMAL PUNCH").Split("> GENERAL KENOBI")[0]);
+            string cast = HostProcess.After(output, "GENERAL KENOBI");
             Assert.Contains("[cast] Normal Punch [SAITAMA_NORMAL_PUNCH] cast by Player", cast);
             Assert.Contains("[damage] Monster 1 took 37 from Player", cast);
         }

@@ -5,19 +5,11 @@ namespace JujutsuWand.Tests
     /// <summary>The shared spell parts' rules, as a player sees them in the example host.</summary>
     public class RuleTests
     {
-        /// <summary>What the host printed from the first line that starts with this input on.</summary>
-        private static string After(string output, string input)
-        {
-            int at = output.IndexOf("> " + input);
-            Assert.True(at >= 0, output);
-            return output.Substring(at);
-        }
-
         [Fact]
         public void ABlastSparesTeammatesAndValuablesOnlyWhenTheSettingsSaySo()
         {
             string[] pound = { "GROUND POUND" };
-            string off = After(WandSession.Use("Sakura", "Sakura Wand", pound,
+            string off = HostProcess.After(WandSession.Use("Sakura", "Sakura Wand", pound,
                 "[General]", "FriendlyFire = false", "SpellsBreakValuables = false", "[GroundPound]", "Radius = 30"), "GROUND POUND");
             Assert.Contains("[kill] Crate 1 broke (by Player)", off);
             Assert.DoesNotContain("Teammate took", off);
@@ -34,11 +26,11 @@ namespace JujutsuWand.Tests
             string burn = WandSession.Use("Ace", "Ace Wand", new[] { "FIRE PILLAR", "/endround", "/wait 3" },
                 "[AceFireFist]", "BurnSeconds = 20");
             Assert.Contains("[damage] Monster 2 took 4 from Player", burn);
-            Assert.DoesNotContain("[damage]", After(burn, "/wait 3"));
+            Assert.DoesNotContain("[damage]", HostProcess.After(burn, "/wait 3"));
 
             string room = WandSession.Use("Pokeyman2", "Pokeyman2", new[] { "TRICK ROOM", "/endround" });
             Assert.Contains("[move] Monster 1 now moves at 0.3 (was 2)", room);
-            Assert.Contains("[move] Monster 1 now moves at 2 (was 0.3)", After(room, "/endround"));
+            Assert.Contains("[move] Monster 1 now moves at 2 (was 0.3)", HostProcess.After(room, "/endround"));
         }
 
         [Fact]
@@ -49,11 +41,11 @@ namespace JujutsuWand.Tests
                 "[GroundPound]", "Charges = 3", "Radius = 30", "PlayerDamage = 99",
                 "[SlugHeal]", "Radius = 30", "HealthPerSecond = 1", "MaxSeconds = 6");
             Assert.Contains("[damage] Teammate took 99 from Player (health 100 -> 1)", output);
-            string shielded = After(output, "SLUG HEAL");
+            string shielded = HostProcess.After(output, "SLUG HEAL");
             shielded = shielded.Substring(0, shielded.IndexOf("> /wait 4"));
             Assert.DoesNotContain("Teammate took", shielded);
             Assert.DoesNotContain("Teammate died", shielded);
-            Assert.Contains("[kill] Teammate died", After(output, "/wait 4"));
+            Assert.Contains("[kill] Teammate died", HostProcess.After(output, "/wait 4"));
         }
 
         [Fact]
