@@ -88,8 +88,7 @@ namespace UnityEngine.InputSystem
         /// <summary>Stand-in host: presses the named key and keeps it down for this many seconds.</summary>
         public static void Hold(string keyName, float seconds)
         {
-            Key key;
-            if (!TryParseKey(keyName, out key)) throw new ArgumentException("no key named '" + keyName + "'");
+            Key key = KeyNamed(keyName);
             s_PressedAt[key] = Time.frameCount;
             s_HeldFrames[key] = (int)Math.Round(seconds / StandIn.Engine.FrameTime);
             Report.Say("input", "key " + s_Current[key].name + " held for " + seconds + "s");
@@ -98,11 +97,13 @@ namespace UnityEngine.InputSystem
         static int Held(Key key) => s_HeldFrames.TryGetValue(key, out int n) ? n : 0;
 
         /// <summary>Stand-in host: presses the key named as in binding paths ("5", "space", "e") or as in <see cref="Key"/>.</summary>
-        public static void Press(string keyName)
+        public static void Press(string keyName) => Press(KeyNamed(keyName));
+
+        static Key KeyNamed(string keyName)
         {
             Key key;
             if (!TryParseKey(keyName, out key)) throw new ArgumentException("no key named '" + keyName + "'");
-            Press(key);
+            return key;
         }
 
         public static bool TryParseKey(string keyName, out Key key)
