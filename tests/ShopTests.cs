@@ -61,11 +61,15 @@ namespace JujutsuWand.Tests
         [Fact]
         public void TheTreeGrowsAListedWandPickedByTheRound()
         {
-            string output = HostProcess.Run(
-                HostProcess.ConfigDir("[BeginnerTree]", "WindWandBranches = 0", "Wands = Crackwand, Pookachee, Naruto, Sasuke"),
-                "/interact TreeBranch 1", "/endround", "/startround", "/interact TreeBranch 1", "/endround", "/startround", "/interact TreeBranch 1");
+            string output = HostProcess.Run(HostProcess.ConfigDir(), "/interact TreeBranch 1", "/interact TreeBranch 2",
+                "/interact TreeBranch 3", "/interact TreeBranch 4", "/interact TreeBranch 5", "/interact TreeBranch 6");
+            string[] listed = { "Wand of Basics", "Potter Wand", "Crackwand", "Pookachee", "Transmutation Deluxe", "Shadow Magician Wand" };
+            for (int i = 0; i < 6; i++) Assert.Contains("[interact] Player took " + listed[i] + " from TreeBranch " + (i + 1), output);
+            output = HostProcess.Run(
+                HostProcess.ConfigDir("[BeginnerTree]", "WindWandBranches = 5", "Wands = Crackwand, Pookachee, Naruto, Sasuke"),
+                "/interact TreeBranch 6", "/endround", "/startround", "/interact TreeBranch 6", "/endround", "/startround", "/interact TreeBranch 6");
             var grown = new HashSet<string>();
-            foreach (Match m in Regex.Matches(output, @"\[interact\] Player took (.+) from TreeBranch 1")) grown.Add(m.Groups[1].Value);
+            foreach (Match m in Regex.Matches(output, @"\[interact\] Player took (.+) from TreeBranch 6")) grown.Add(m.Groups[1].Value);
             Assert.True(grown.Count >= 2, output);
             Assert.DoesNotContain("Wand of Basics", string.Join(",", grown));
         }

@@ -18,7 +18,7 @@ namespace StandIn
         public List<NetworkPhysicsPropDestroy> Props = new List<NetworkPhysicsPropDestroy>();
         public ValuableObject Valuable;
         public Shop Shop;
-        public InteractableSpawnItem Tree;
+        public List<InteractableSpawnItem> Tree = new List<InteractableSpawnItem>();
         private NetworkPuppetWandProp dungeonWand;
         private NetworkPuppetWandProp teammateWand;
         public RandomEntitySpawner LootSpot;
@@ -260,21 +260,26 @@ namespace StandIn
             all.AddRange(wandShelf);
             Shop.allListings = all.ToArray();
 
-            // The beginner wand tree: one branch that grows the Wand of Basics.
+            // The beginner wand tree: six branches up its trunk, each growing the Wand of Basics.
             var tree = new GameObject("BeginnerTree");
             tree.transform.position = new Vector3(6f, 0f, 2f);
-            var branch = new GameObject("TreeBranch 1");
-            branch.SetActive(false);
-            branch.transform.SetParent(tree.transform, false);
-            SceneIdentity(branch);
-            var holder = new GameObject("BranchWand");
-            holder.transform.SetParent(branch.transform, false);
-            Tree = branch.AddComponent<InteractableSpawnItem>();
-            Tree.networkPrefab = wandPrefabs[0].GetComponent<NetworkIdentity>();
-            Tree.activeHolderObj = holder;
-            Tree.interactStr = "Break off the wand";
-            Tree.Outline = branch.AddComponent<Outline>();
-            // The branch wakes when the server spawns the scene's objects.
+            for (int i = 0; i < 6; i++)
+            {
+                var branch = new GameObject("TreeBranch " + (i + 1));
+                branch.SetActive(false);
+                branch.transform.SetParent(tree.transform, false);
+                branch.transform.localPosition = new Vector3(0f, 0.4f * i, 0f);
+                SceneIdentity(branch);
+                var holder = new GameObject("BranchWand");
+                holder.transform.SetParent(branch.transform, false);
+                var spawner = branch.AddComponent<InteractableSpawnItem>();
+                spawner.networkPrefab = wandPrefabs[0].GetComponent<NetworkIdentity>();
+                spawner.activeHolderObj = holder;
+                spawner.interactStr = "Break off the wand";
+                spawner.Outline = branch.AddComponent<Outline>();
+                Tree.Add(spawner);
+            }
+            // The branches wake when the server spawns the scene's objects.
 
             dungeonWand = wandPrefabs[1];
             teammateWand = wandPrefabs[0];

@@ -42,7 +42,7 @@ namespace StandIn
         {
             Level level = Current;
             if (level == null) return;
-            if (level.Tree != null) level.Tree.Regrow();
+            foreach (InteractableSpawnItem branch in level.Tree) branch.Regrow();
             level.Game.StartRound();
             if (level.LootSpot != null) level.LootSpot.Spawn();
             if (level.HubLootSpot != null) level.HubLootSpot.Spawn();
