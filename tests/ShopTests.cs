@@ -73,12 +73,13 @@ namespace JujutsuWand.Tests
         [Fact]
         public void TheGrimoireOpensAtTheHeldWandsPageWithItsSecretSpellsHidden()
         {
-            string output = WandSession.Use("Jujutsu", "Jujutsu Wand", new[] { "/interact Grimoire" });
-            Match page = Regex.Match(output, @"\[book\] Player opens Grimoire at page \d+ of \d+.*: Jujutsu Wand \|.*");
+            string output = WandSession.Use("Jujutsu", "Jujutsu Wand", new[] { "/interact Grimoire", "/key 2", "/interact Grimoire" });
+            Match page = Regex.Match(output, @"\[book\] Player opens Grimoire at page \d+ of \d+: Jujutsu Wand \|.*");
             Assert.True(page.Success, output);
             Assert.Contains("BOOGIE WOOGIE", page.Value);
             Assert.Contains("Clap to swap places", page.Value);
             Assert.DoesNotContain("DOMAIN EXPANSION", page.Value);
+            Assert.Matches(@"\[book\] Player opens Grimoire at page 1 of \d+ \(locked\)", output);
         }
     }
 }

@@ -176,6 +176,9 @@ namespace YAPYAP
             Items[slot] = new InventoryItem(prop);
             prop.SetHolder(Owner);
             Note("added", prop, slot);
+            // The grimoire is this machine's: a wand the local player takes unlocks its page.
+            if (prop is NetworkPuppetWandProp wand && Owner == Pawn.LocalInstance && GrimoireController.Instance != null)
+                GrimoireController.Instance.Unlock(wand);
             Changed();
             if (!_suppressPersist) ServerSerializeToKvp();
             return true;
