@@ -44,11 +44,11 @@ namespace JujutsuWand.Tests
             "ROAR ZA BEE MARU|Roar, Zabimaru|Teammate took 25", "FLASH STEP|Flash Step|Player teleported");
 
         [Fact]
-        public void NenWand() => WandSession.Cast("NenWand", "Nen Wand", new[] { "[BungeeGum]", "Range = 70" },
-            "GODSPEED|Godspeed|Player walk speed now 6", "SPIRITUAL MESSAGE|Spiritual Message|copies running a",
+        public void NenWand() => Assert.DoesNotContain("no body to copy", WandSession.Cast("NenWand", "Nen Wand", new[] { "[BungeeGum]", "Range = 70" },
+            "GODSPEED|Godspeed|Player walk speed now 6", "SPIRITUAL MESSAGE|Spiritual Message|copies run with the 'Player_Run' animation|copies are animated|copies running a",
             "HUNDRED TYPE GUANYIN BODHISATTVA|100-Type Guanyin Bodhisattva|Monster 1 took 60",
             // Guanyin threw Monster 2 to the floor's far right; the gum reaches it there.
-            "/turn 46;BUNGEE GUM|Bungee Gum|Monster 2 took 30 from Player");
+            "/turn 46;BUNGEE GUM|Bungee Gum|Monster 2 took 30 from Player"));
 
         [Fact]
         public void SasukeWand() => WandSession.Cast("SasukeWand", "Sasuke Wand",

@@ -337,6 +337,8 @@ namespace StandIn
             pawn.PlayerId = "PLAYER" + id;
             if (pawn.Inventory == null) pawn.Inventory = go.GetComponent<PawnInventory>();
             if (pawn.InputProvider == null) pawn.InputProvider = go.GetComponent<PlayerInputProvider>();
+            // The player's body, its view's animator running it.
+            pawn.View.AnimatorTransform = MakeBody(go, name, "Idle", "Run").transform;
             return pawn;
         }
 
@@ -455,6 +457,15 @@ namespace StandIn
         {
             GameObject go = NewPrefab(name);
             go.AddComponent<NpcStateMachine>();
+            Animator anim = MakeBody(go, name, "Idle", "Walk", "Attack", "Death");
+            go.AddComponent<NpcBehaviour>().Animator = anim;
+            Manager.spawnPrefabs.Add(go);
+            return go.GetComponent<NetworkIdentity>();
+        }
+
+        /// <summary>A body as the game's players and monsters have one: a model with its hips, a skinned body, and an animator whose controller holds the clips named.</summary>
+        private Animator MakeBody(GameObject go, string name, params string[] clipNames)
+        {
             var model = new GameObject("Model");
             model.transform.SetParent(go.transform, false);
             var hips = new GameObject("Hips");
@@ -469,16 +480,14 @@ namespace StandIn
             skin.sharedMaterial = wandMaterial;
             Animator anim = model.AddComponent<Animator>();
             var clips = new List<AnimationClip>();
-            foreach (string c in new[] { "Idle", "Walk", "Attack", "Death" })
+            foreach (string c in clipNames)
             {
-                var clip = new AnimationClip { name = name + "_" + c, wrapMode = c == "Idle" || c == "Walk" ? WrapMode.Loop : WrapMode.Once };
+                var clip = new AnimationClip { name = name + "_" + c, wrapMode = c == "Idle" || c == "Walk" || c == "Run" ? WrapMode.Loop : WrapMode.Once };
                 clip.SetCurve("Hips", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0.9f, 1f, 0.9f));
                 clips.Add(clip);
             }
             anim.runtimeAnimatorController = new RuntimeAnimatorController { name = name + "Controller", animationClips = clips.ToArray() };
-            go.AddComponent<NpcBehaviour>().Animator = anim;
-            Manager.spawnPrefabs.Add(go);
-            return go.GetComponent<NetworkIdentity>();
+            return anim;
         }
 
         /// <summary>A breakable prop prefab (a valuable when asked), registered with the network manager.</summary>
