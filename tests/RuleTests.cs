@@ -34,6 +34,25 @@ namespace JujutsuWand.Tests
         }
 
         [Fact]
+        public void TheLookSettingsChooseTheGamesPoofCreatureAndShadingOrTheModsOwn()
+        {
+            // Geto absorbs Monster 1 (it vanishes in a poof), then releases it as a cursed spirit.
+            string[] summon = { "CURSE ABSORPTION", "CURSED SPIRIT MANIPULATION" };
+            string on = WandSession.Use("Geto", "Geto Wand", summon, "[Look]", "GameShading = true", "GameEffects = true", "GameCreatures = true");
+            Assert.Contains("Summoning smoke: the game's 'VFX_MagicPoof'.", on);
+            Assert.Contains("[vfx] VFX_MagicPoof at", on);
+            Assert.Contains("Game creatures: copied the game's npc ('Monster'", on);
+            Assert.DoesNotContain("Solid models use the game's URP Lit shader.", on);
+
+            string off = WandSession.Use("Geto", "Geto Wand", summon, "[Look]", "GameShading = false", "GameEffects = false", "GameCreatures = false");
+            Assert.Contains("Curse Absorption: absorbed", off);
+            Assert.DoesNotContain("[vfx] VFX_MagicPoof", off);
+            Assert.Contains("Cursed Spirit Manipulation: releasing npc", off);
+            Assert.DoesNotContain("Game creatures: copied", off);
+            Assert.Contains("Solid models use the game's URP Lit shader.", off);
+        }
+
+        [Fact]
         public void ADeathShieldKeepsATeammateAliveThroughALethalHitUntilItEnds()
         {
             string output = WandSession.Use("Sakura", "Sakura Wand",

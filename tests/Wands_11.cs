@@ -30,12 +30,13 @@ namespace JujutsuWand.Tests
             "/attack Monster 1;CRACK HEAD HEALING|Crackhead Healing|Player healed 10 (health 80 -> 90)", "CRACK PIPE|Crackpipe|Monster 1 took 50",
             "CRACK SPEED|Crackspeed|Player walk speed now 6", "CRACK FLIGHT;/key space 1|Crack Flight|Player rises into the air");
 
+        // The seal comes before the clones, which lure Monster 1 away.
         [Fact]
         public void NarutoWand() => WandSession.Cast("NarutoWand", "Naruto Wand",
             "RASEN GAN|Rasengan|Monster 1 took 55", "SAGE OF SIX PATHS|Sage of Six Paths",
             "SAGE OF SIX PATHS|Sage of Six Paths|Monster 2 took 80", "/turn 14;RASEN SHURIKEN|Rasenshuriken|Monster 3 was killed",
-            "/turn -14;REAPER DEATH SEAL|Reaper Death Seal|charge returned", "SHADOW CLONE JUTSU|Shadow Clone Jutsu|spawned PawnDecoy",
-            "/turn -90;REAPER DEATH SEAL|Reaper Death Seal|Monster 1 was killed", "SAGE MODE|Sage Mode|[heal] Player healed 100",
+            "/turn -14;REAPER DEATH SEAL|Reaper Death Seal|charge returned", "/turn -90;REAPER DEATH SEAL|Reaper Death Seal|Monster 1 was killed",
+            "SHADOW CLONE JUTSU|Shadow Clone Jutsu|spawned PawnDecoy", "SAGE MODE|Sage Mode|[heal] Player healed 100",
             "FLYING RAGIN|Flying Raijin|Player teleported");
 
         [Fact]

@@ -62,10 +62,10 @@ namespace JujutsuWand.Tests
 
         [Fact]
         public void InoWand() => WandSession.Cast("InoWand", "Ino Wand",
-            "MIND TRANSMISSION|Mind Transmission|Monster 1 revealed", "MIND CONTROL|Mind Control|Monster 2 took 25",
+            "MIND TRANSMISSION|Mind Transmission|Monster 1 revealed", "MIND CONTROL|Mind Control|Monster 2 took 25|[sound] event:/Spells/SPELL_WIP_MIND_CONTROL/Impact",
             "MEDICAL NINJUTSU|Medical Ninjutsu|charge returned",
             "/attack Monster 1;MEDICAL NINJUTSU|Medical Ninjutsu|Player healed 2", "CLEAN DISHES|Clean Dishes|Monster 1 is locked in place",
-            "MIND BODY SWITCH|Mind Body Switch|Monster 1 is steered by Player", "ANALYZE|Analyze|Monster 3 revealed");
+            "MIND BODY SWITCH|Mind Body Switch|Monster 1 is steered by Player|[sound] event:/Spells/MindControl at|[vfx] VFX_MindControl at", "ANALYZE|Analyze|Monster 3 revealed");
 
         [Fact]
         public void KibaWand() => WandSession.Cast("KibaWand", "Kiba Wand",

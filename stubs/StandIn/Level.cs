@@ -34,6 +34,8 @@ namespace StandIn
         /// <summary>The game's lit material, on its wands.</summary>
         private readonly Material wandMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "M_WandWood" };
         private GameObject prefabHolder;
+        /// <summary>The game's magic poof, an effect prefab the decoy pawn's view and the mimic spell share.</summary>
+        private GameObject magicPoof;
 
         /// <summary>The game's wands: prefab name, item name, price, and each spell (class, key, name, charges, recharge seconds).</summary>
         private static readonly (string prefab, string item, int price, (System.Type type, string key, string name, int charges, float recharge)[] spells)[] Wands =
@@ -150,6 +152,7 @@ namespace StandIn
         {
             prefabHolder = new GameObject("GamePrefabs");
             prefabHolder.SetActive(false);
+            magicPoof = MakeEffect("VFX_MagicPoof");
 
             // The save, the voice system, the network manager and its prefabs.
             Save = new GameObject("SaveManager").AddComponent<SaveManager>();
@@ -419,6 +422,15 @@ namespace StandIn
                     mine.ExplosionVfxPrefab = MakeEffect("VFX_Explosion");
                     mine.ExplosionSfx = FMODUnity.EventReference.Find("event:/Spells/Explosion");
                 }
+                // The mimic spell's poof is the magic poof the decoy pawn's view plays; the game's
+                // mind control (a scout spell) holds its glow and its take and release sounds.
+                if (spell is MimicAllySpell mimic) mimic.mimicVFX = magicPoof;
+                if (spell is ScoutSpell scout && s.key == "SPELL_WIP_MIND_CONTROL")
+                {
+                    scout.mindControlVFX = MakeEffect("VFX_MindControl");
+                    scout.mindControlSfx = FMODUnity.EventReference.Find("event:/Spells/MindControl");
+                    scout.mindControlReleaseSfx = FMODUnity.EventReference.Find("event:/Spells/MindControlRelease");
+                }
                 spell.spellData = data;
                 list.Add(spell);
             }
@@ -434,6 +446,8 @@ namespace StandIn
             {
                 go.AddComponent<AIInputProvider>();
                 go.AddComponent<PawnAIFollower>();
+                // The decoy pawn's view, with the magic poof it plays when it appears or goes.
+                go.AddComponent<PawnView>()._magicPoofVfxPrefab = magicPoof;
                 go.AddComponent<Pawn>().PlayerName = "Decoy";
             }
             else go.AddComponent(projectile ?? typeof(BaseProjectile));
