@@ -99,7 +99,7 @@ namespace YAPYAP
                     && page.PageData.AssociatedWand.name == wand.name && !page.Unlocked)
                 {
                     page.Unlocked = true;
-                    Report.Say("book", "grimoire page unlocked: " + page.PageData.Title);
+                    Report.Say("book", "grimoire page unlocked: " + Translator.Translate(page.PageData.Title));
                 }
         }
     }
