@@ -437,7 +437,7 @@ namespace JujutsuWand
             Vector3 here = pawn.transform.position;
             // A stomp needs at least 0.6 units of horizontal travel (0.36 = 0.6²) since the last
             // one, as well as the interval.
-            if (DomainHelpers.Flat(here - lastStomp).sqrMagnitude < 0.36f) return;
+            if (W07Kit.Flat(here - lastStomp).sqrMagnitude < 0.36f) return;
             nextStomp = Time.time + Mathf.Clamp(Cfg.PiccoloGiantStompInterval.Value, 0.2f, 10f);
             lastStomp = here;
             float radius = Mathf.Clamp(Cfg.PiccoloGiantStompRadius.Value, 0.5f, 10f);

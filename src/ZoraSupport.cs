@@ -138,7 +138,7 @@ namespace JujutsuWand
                 foreach (var npc in Combat.FindEnemies(spot + Vector3.up * 0.8f, trigger + 1f))
                 {
                     if (npc == null || npc.IsKilled || Combat.IsPlayerControlled(npc)) continue;
-                    float d = DomainHelpers.Flat(npc.transform.position - spot).magnitude;
+                    float d = W07Kit.Flat(npc.transform.position - spot).magnitude;
                     if (d > trigger) continue;
                     if (Mathf.Abs(npc.transform.position.y - spot.y) > 2f) continue;
                     Fire(npc);

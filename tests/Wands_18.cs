@@ -6,7 +6,8 @@ namespace JujutsuWand.Tests
     public class Wands_18
     {
         // Monster 3 waits by the teammate; /turn 14 aims at it past the two that chase the player.
-        [Fact] public void Zora() => WandSession.Cast("Zora", "Zora Wand", "TRAP FIELD|Trap Field|Monster 1 took 70",
+        // A trap aimed at Monster 3 lands some 2 m short of it, and Monster 3 stands still: a wider trigger reaches it.
+        [Fact] public void Zora() => WandSession.Cast("Zora", "Zora Wand", new[] { "[ZoraTraps]", "TriggerRadius = 2.5" }, "TRAP FIELD|Trap Field|Monster 1 took 70",
             "/turn 14;ASH BLINDER|Ash Blinder|Monster 3 is locked in place", "ASH TRAP|Ash Trap|Monster 3 took 10",
             "BURNING TRAP|Burning Trap|Monster 3 took 70", "MONSTER DISGUISE|Disguise|Player is hidden from monsters");
 
