@@ -10,6 +10,7 @@ internal class AbsolCrescentFx : MonoBehaviour
 {
     LineRenderer body, edge;
     Vector3[] pts;
+    Vector3 lead;
     float t;
     bool crit;
     const float Sweep = 0.12f;
@@ -47,6 +48,7 @@ internal class AbsolCrescentFx : MonoBehaviour
 
         edge = Fx.NewLine(transform, "edge");
         edge.positionCount = n;
+        lead = fwd * Sweep;
         edge.widthCurve = body.widthCurve;
 
         for (int i = 0; i < n; i++)
@@ -75,6 +77,11 @@ internal class AbsolCrescentFx : MonoBehaviour
 
         body.positionCount = shown;
         edge.positionCount = shown;
+        for (int i = 0; i < shown; i++)
+        {
+            body.SetPosition(i, pts[i]);
+            edge.SetPosition(i, pts[i] + lead);
+        }
 
         Fx.SetLine(body, Fx.AbsolDark, 0.9f * fade, 0.55f);
         Fx.SetLine(edge, crit ? Fx.AbsolRed : Fx.AbsolEdge, fade, 0.1f);
