@@ -63,7 +63,7 @@ internal class AnimSpeed : MonoBehaviour
                 // Restoring before Destroy matters: LateUpdate stops with the component, and
                 // nothing else would put the speed back.
                 s.anim.speed = s.original;
-                Destroy(s);
+                DestroyImmediate(s);
             }
             else
             {
