@@ -67,9 +67,9 @@ internal class AstaBlackFx : W07Anim
             feathers[i].localRotation = Quaternion.Euler(
                 Mathf.Sin(t * 3f + i) * 4f, 0, 20 + i * 18f + Mathf.Sin(t * 2f) * 5f);
 
-        // The count is rounded up, so every frame with time passing emits at least one puff. At
-        // 120 fps, first person gets 0.125 rounded to 1, about 120 puffs a second, not 15.
-        int n = Mathf.CeilToInt(dt * (firstPerson ? 15f : 60f));
+        // The count is rounded at random, so the average rate holds at any frame rate. At
+        // 120 fps, first person gets 0.125, a puff on about one frame in eight, about 15 a second.
+        int n = Mathf.FloorToInt(dt * (firstPerson ? 15f : 60f) + Random.value);
         for (int j = 0; j < n; j++)
             Fx.Emit(aura, pawn.transform.position + new Vector3(
                     Random.Range(-0.45f, 0.45f), Random.Range(0.0f, 1.9f), Random.Range(-0.45f, 0.45f)),
