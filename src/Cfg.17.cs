@@ -82,7 +82,7 @@ namespace JujutsuWand
             MadaraDratavexRecharge = c.Bind("MadaraInfiniteDratavex", "RechargeSeconds", 180f, "Seconds for the charge to come back. No monsters in range gives it back.");
             MadaraDratavexRadius = c.Bind("MadaraInfiniteDratavex", "Radius", 40f, "Every monster this close to you is caught (meters).");
             MadaraDratavexDuration = c.Bind("MadaraInfiniteDratavex", "DurationSeconds", 10f, "How long the caught monsters can't move.");
-            MadaraDratavexMaxTrapped = c.Bind("MadaraInfiniteDratavex", "MaxMonsters", Cfg.CurrentSettingsVersion, "Most monsters caught at once (the nearest ones, 1-12).");
+            MadaraDratavexMaxTrapped = c.Bind("MadaraInfiniteDratavex", "MaxMonsters", 12, "Most monsters caught at once (the nearest ones, 1-12).");
             MadaraDratavexCrosses = c.Bind("MadaraInfiniteDratavex", "Crosses", 1,
                 "Copies of each caught monster bound to crosses beside it (0-2). Only drawn for monsters near you, to keep the frame rate up.");
             // At one sword every 1.2 s over 10 s, each caught monster takes about 8 swords,
