@@ -132,8 +132,7 @@ namespace JujutsuWand
                     Vector3 at = renderer != null ? renderer.bounds.center : valuable.transform.position;
                     if ((at - origin).sqrMagnitude > lootRadius * lootRadius) { continue; }
                     GameObject marker = new GameObject("loot");
-                    // Parenting the markers to this object means they are destroyed along with it.
-                    marker.transform.SetParent(transform, true);
+                    // The markers stay in world space, unparented, and are destroyed in OnDestroy.
                     marker.transform.position = at + Vector3.up * 0.6f;
                     LineRenderer ring = Fx.NewLine(marker.transform, "ring");
                     ring.sharedMaterial = Fx.SoftLine;
@@ -173,6 +172,11 @@ namespace JujutsuWand
             // destroyed.
             RoundEvents.Started -= Kill;
             RoundEvents.Ended -= Kill;
+            foreach (GameObject marker in markers)
+            {
+                if (marker != null) { Object.Destroy(marker); }
+            }
+            markers.Clear();
         }
     }
 }
