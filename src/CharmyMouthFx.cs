@@ -113,6 +113,12 @@ namespace JujutsuWand
                         Fx.Emit(fluff, at, Random.insideUnitSphere * 3f, Random.Range(0.1f, 0.25f), 0.8f,
                             Fx.CharmyCotton);
                     }
+                    // The burst is detached so it outlives the mouth for its own lifetime, at full
+                    // scale rather than the shrunken mouth's.
+                    fluff.transform.SetParent(null, true);
+                    fluff.transform.localScale = Vector3.one;
+                    Object.Destroy(fluff.gameObject, 0.8f);
+                    fluff = null;
                 }
                 // The final fluff burst is emitted before the object goes.
                 Object.Destroy(gameObject, 0.01f);
