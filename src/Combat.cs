@@ -597,10 +597,16 @@ internal static class Combat
         public Vector3 Point;
         public Transform Root;
         /// <summary>
-        /// The victim key matches the object added to Gather's seen set, so two records for one
-        /// object never coexist.
+        /// The victim key matches the object added to Gather's seen set (a player's pawn, not
+        /// one of its hurtboxes), so two records for one object never coexist.
         /// </summary>
-        public Object Key => Npc != null ? Npc : Player != null ? (Object)Player : Prop != null ? (Object)Prop : Body;
+        public Object Key => Npc != null ? Npc : Player != null ? PlayerKey(Player) : Prop != null ? (Object)Prop : Body;
+
+        private static Object PlayerKey(PawnHurtbox hurtbox)
+        {
+            var pawn = hurtbox.GetComponentInParent<Pawn>();
+            return pawn != null ? (Object)pawn : hurtbox;
+        }
     }
 
     /// <summary>Sphere sweep: every NPC, player, prop and rigidbody touching the sphere,
@@ -642,7 +648,7 @@ internal static class Combat
                 if (hurtbox.netIdentity == caster) continue;
                 var pawn = hurtbox.GetComponentInParent<Pawn>();
                 if (pawn != null && pawn.IsDead) continue;
-                if (seen.Add(hurtbox))
+                if (seen.Add(pawn != null ? (Object)pawn : hurtbox))
                     out_.Add(new Victim { Player = hurtbox, Point = col.bounds.center, Root = pawn != null ? pawn.transform : hurtbox.transform });
                 continue;
             }
