@@ -370,7 +370,7 @@ namespace JujutsuWand {
 				// for good.
 				float flash = Mathf.Clamp01(t / 0.1f) * (1f - Mathf.Clamp01((t - 0.45f) / 0.5f));
 				Fx.SetColor(floodMat, new Color(0.2f, 0.55f, 0.9f, 0.6f * flash));
-				if (flash <= 0f && flood.gameObject.activeSelf) flood.gameObject.SetActive(false);
+				if (flash <= 0f && t > 0.45f && flood.gameObject.activeSelf) flood.gameObject.SetActive(false);
 			}
 			// The shock ring and outward gusts run only during the first 0.6 s, the same bound End
 			// clamps to.
