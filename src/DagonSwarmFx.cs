@@ -125,7 +125,7 @@ namespace JujutsuWand
                             UnityEngine.Random.Range(0.04f, 0.09f), UnityEngine.Random.Range(0.3f, 0.6f), Fx.DagonFoam);
                 }
 
-                bool fresh = !s.C.Root.gameObject.activeSelf;
+                bool fresh = !s.C.Root.gameObject.activeSelf && (s.GoneAt < 0f || s.GoneAt == t);
                 if (fresh)
                 {
                     s.C.Root.gameObject.SetActive(true);
