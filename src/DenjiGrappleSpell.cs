@@ -30,7 +30,6 @@ public class DenjiGrappleSpell : W19Spell
             // A monster's center sits deeper than a surface point, so the pull stops twice as far
             // back.
             stopShort = 1.6f;
-            W19.HitNpc(hit.Npc, Mathf.Max(0, Cfg.DenjiGrappleDamage.Value), -dir, 2f, NetworkcasterIdentity);
         }
         else if (hit.Player != null) { Refund("the chain hit a player"); return; }
         else if (hit.Obstacle == null) { Refund("nothing within reach to hook"); return; }
@@ -44,6 +43,8 @@ public class DenjiGrappleSpell : W19Spell
         if (dist < 1.5f) { Refund("already there"); return; }
         // Checked along the line from the eye to the hooked point.
         if (Combat.LockedDoorBetween(eye, end)) { Refund("a locked door is in the way"); return; }
+        if (hit.Npc != null && !hit.Npc.IsKilled)
+            W19.HitNpc(hit.Npc, Mathf.Max(0, Cfg.DenjiGrappleDamage.Value), -dir, 2f, NetworkcasterIdentity);
 
         float speedMul = Mathf.Clamp(Cfg.DenjiGrappleSpeed.Value, 3f, 45f);
         // Every client plays the chain and the pull. `to` packs as x,z, with
