@@ -73,6 +73,8 @@ namespace JujutsuWand
             // a zero or negative duration never ends it on the first frame.
             fx.duration = Mathf.Clamp(duration, 0.5f, 600f);
             fx.thirdPerson = thirdPerson;
+            // Takes over a tag the replaced effect hid, since that effect no longer restores it.
+            fx.nameHidden = old != null && old.nameHidden;
             fx.anchor = new GameObject("anchor").transform;
             fx.anchor.SetParent(fx.transform, false);
             fx.anchor.position = pawn.transform.position;
