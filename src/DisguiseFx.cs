@@ -56,6 +56,7 @@ namespace JujutsuWand
             // Duration is held between 0.5 and 600 seconds.
             fx.duration = Mathf.Clamp(duration, 0.5f, 600f);
             fx.thirdPerson = thirdPerson;
+            if (existing != null) fx.nameHidden = existing.nameHidden;
             fx.anchor = new GameObject("anchor").transform;
             fx.anchor.SetParent(fx.transform, false);
             fx.anchor.position = pawn.transform.position;
