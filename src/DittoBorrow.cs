@@ -170,6 +170,7 @@ namespace JujutsuWand
                     return false;
                 }
                 // A reused copy may still be channelling an earlier cast.
+                borrow.stops.RemoveAll(p => p.Key == borrowed);
                 if (borrowed.IsCasting)
                 {
                     borrowed.StopSpell();
