@@ -205,7 +205,7 @@ namespace JujutsuWand
                 int cut = 0;
                 // The gather sphere sits half the reach ahead and is larger than needed. The
                 // checks below trim it to a flat 65° wedge of length reach.
-                foreach (var victim in Combat.GatherSphere(caster, center + fwd * reach * 0.5f, reach * 0.75f, Combat.BreakValuables))
+                foreach (var victim in Combat.GatherSphere(caster, center + fwd * reach * 0.5f, reach, Combat.BreakValuables))
                 {
                     Vector3 toTarget = victim.Point - center;
                     toTarget.y = 0f;
