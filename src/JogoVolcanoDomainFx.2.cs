@@ -122,7 +122,7 @@ namespace JujutsuWand
                 Vector3 final = center + outward * (this.radius + 0.4f);
                 // LookRotation faces the slab's front inward; the lean about the tangent then tips
                 // its top outward.
-                slab.rotation = Quaternion.AngleAxis(-lean, tangent) * Quaternion.LookRotation(-outward, Vector3.up);
+                slab.rotation = Quaternion.AngleAxis(lean, tangent) * Quaternion.LookRotation(-outward, Vector3.up);
                 Fx.Part(slab, PrimitiveType.Cube, new Vector3(0f, rise * 0.5f, 0f), new Vector3(width, rise, thick),
                     new Vector3(0f, 0f, UnityEngine.Random.Range(-4f, 4f)), rockMat);
                 if (UnityEngine.Random.value < 0.45f)
