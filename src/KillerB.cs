@@ -154,7 +154,10 @@ namespace JujutsuWand
             // One whirl per pawn: a running effect is destroyed before the new one replaces it in
             // the map.
             if (Active.TryGetValue(pawn, out old) && old != null)
+            {
+                old.RestoreModel();
                 UnityEngine.Object.Destroy(old.gameObject);
+            }
             KillerBSwordsFx fx = new GameObject("MOD_KillerBSwords").AddComponent<KillerBSwordsFx>();
             fx.Init(pawn, duration, radius);
             Active[pawn] = fx;
