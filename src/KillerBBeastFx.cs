@@ -66,6 +66,8 @@ namespace JujutsuWand
             GameObject go = new GameObject("MOD_KillerBBeast");
             KillerBBeastFx fx = go.AddComponent<KillerBBeastFx>();
             fx.Init(pawn, duration);
+            if (prev != null && prev.replaced)
+                fx.nameHidden |= prev.nameHidden;
             Active[pawn] = fx;
             PawnScaleFx.Apply(pawn, size, duration);
             VoiceFx.Apply(pawn, -0.9f, 0.25f, duration);
@@ -212,7 +214,7 @@ namespace JujutsuWand
                     ThirdPersonHold.Release(pawn, ViewKey);
                 if (pawn != null)
                 {
-                    Vector3 at = transform.position + Vector3.up * 1.5f;
+                    Vector3 at = pawn.transform.position + Vector3.up * 1.5f;
                     if (!Fx.GamePoof(at, 1.6f))
                         Fx.Poof(at, default(FMODUnity.EventReference));
                 }
