@@ -40,7 +40,7 @@ namespace JujutsuWand
             KillerBSwordsFx prior;
             // Destroy is deferred, so the new entry is stored before the prior's OnDestroy runs.
             // That OnDestroy then leaves the new entry alone.
-            if (Active.TryGetValue(pawn, out prior) && prior != null) Destroy(prior.gameObject);
+            if (Active.TryGetValue(pawn, out prior) && prior != null) { prior.RestoreModel(); Destroy(prior.gameObject); }
 
             var go = new GameObject("MOD_KillerBSwords");
             var fx = go.AddComponent<KillerBSwordsFx>();
