@@ -464,14 +464,15 @@ namespace JujutsuWand
             }
             if (flaring)
             {
+                bool burst = flareT == 0f;
                 flareT += dt;
                 if (glow != null)
                 {
                     glow.intensity = Mathf.Lerp(12f, 1.2f, Mathf.Clamp01(flareT / 0.9f));
                 }
-                // True only on the first frame or so of the flare, so the burst fires once, not
+                // True only on the first frame of the flare, so the burst fires once, not
                 // every frame.
-                if (flareT < 0.05f)
+                if (burst)
                 {
                     Fx.Sparkle(model.position + Vector3.up * 2.2f * size, Color.white, 2.2f * size);
                     // A burst of shadows over the head.
