@@ -329,7 +329,7 @@ namespace JujutsuWand
                     // Smoothstep rise: 0.9 below the spot at e = 0, up to the spot at e = 1,
                     // slowing at both ends.
                     dog.Root.position = dog.Spot + UnityEngine.Vector3.down * 0.9f * (1f - e * e * (3f - 2f * e));
-                    dog.Root.rotation = UnityEngine.Quaternion.Euler(-35f * (1f - e), 0f, 0f) * faceMuzzle;
+                    dog.Root.rotation = faceMuzzle * UnityEngine.Quaternion.Euler(-35f * (1f - e), 0f, 0f);
                     legSwing = Mathf.Sin(t * 30f + dog.Phase) * 40f;
                     // Dirt is emitted with probability dt·30 each frame, averaging about 30 bursts
                     // a second at any frame rate. At 60 fps that is a 0.5 chance per frame.
@@ -346,7 +346,7 @@ namespace JujutsuWand
                     // halfway.
                     float e = s * s * (3f - 2f * s);
                     dog.Root.position = UnityEngine.Vector3.Lerp(dog.Spot, muzzlePoint, e) + UnityEngine.Vector3.up * Mathf.Sin(s * Mathf.PI) * 0.45f;
-                    dog.Root.rotation = UnityEngine.Quaternion.Euler(-20f * Mathf.Sin(s * Mathf.PI), 0f, 0f) * faceMuzzle;
+                    dog.Root.rotation = faceMuzzle * UnityEngine.Quaternion.Euler(-20f * Mathf.Sin(s * Mathf.PI), 0f, 0f);
                     legSwing = -45f;
                 }
                 else
