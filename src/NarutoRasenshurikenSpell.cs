@@ -53,7 +53,7 @@ namespace JujutsuWand
                     Mathf.Max(0, Cfg.RasenshurikenEnemyDamage.Value), Mathf.Max(0, Cfg.RasenshurikenPlayerDamage.Value),
                     Mathf.Max(0, Cfg.RasenshurikenPropDamage.Value), 22f, "Rasenshuriken");
                 // the start point, travel time and burst radius ride along in the rotation
-                RpcPlayEffect(RasenshurikenBlades, hit, new Quaternion(start.x, start.y, start.z, travel + radius * 1000f));
+                RpcPlayEffect(RasenshurikenBlades, hit, new Quaternion(start.x, start.y, start.z, travel + Mathf.Round(radius * 10f) * 1000f));
             }
             catch (Exception e) { Plugin.Log.LogError("Rasenshuriken failed: " + e); }
         }
@@ -63,8 +63,9 @@ namespace JujutsuWand
             if (effectType == RasenshurikenBlades)
             {
                 // Splitting w back apart needs travel below 1000, which the 8 s clamp keeps.
-                float radius = Mathf.Floor(rotation.w / 1000f);
-                float travel = rotation.w - radius * 1000f;
+                float radiusTenths = Mathf.Floor(rotation.w / 1000f);
+                float radius = radiusTenths / 10f;
+                float travel = rotation.w - radiusTenths * 1000f;
                 Vector3 from = PokeAim.StartPoint(this, new Vector3(rotation.x, rotation.y, rotation.z));
                 Fx.Rasenshuriken(from, position, travel, Mathf.Max(1f, radius), spellData != null ? spellData.impactEvent : default(EventReference));
                 return;
