@@ -27,6 +27,7 @@ internal class RikaFx : MonoBehaviour
     private Vector3 pos;
     private Quaternion rot;
     private bool placed;
+    private Vector3 lastAnchor;
     private int strikeArm;
     private Vector3 strikeTarget;
     private bool strikeLanded;
@@ -143,6 +144,7 @@ internal class RikaFx : MonoBehaviour
         this.spell = spell;
         this.caster = caster;
         this.size = size;
+        lastAnchor = caster.position;
         endsAt = Time.time + duration;
 
         Material skin = SolidMat(Fx.RikaSkin, 0.45f);
@@ -257,7 +259,7 @@ internal class RikaFx : MonoBehaviour
         float dt = Time.deltaTime;
         t += dt;
 
-        // Losing the caster starts the departure. Positioning then anchors on her own last pos.
+        // Losing the caster starts the departure. Positioning then anchors on the caster's last position.
         if (caster == null)
         {
             Leave();
@@ -280,7 +282,11 @@ internal class RikaFx : MonoBehaviour
 
         // Scale includes fit, so everything shrinks under low ceilings.
         float scale = size * fit;
-        Vector3 anchor = caster != null ? caster.position : pos;
+        if (caster != null)
+        {
+            lastAnchor = caster.position;
+        }
+        Vector3 anchor = lastAnchor;
         Vector3 castFwd = caster != null ? DomainHelpers.Flat(caster.forward) : (rot * Vector3.forward);
         Vector3 side = Vector3.Cross(Vector3.up, castFwd).normalized;
         float inStrike = Time.time - strikeStart;
