@@ -108,8 +108,8 @@ namespace JujutsuWand
                 // Zero turns the player flash off on every client. The flash is only possible with
                 // friendly fire on.
                 float fr=Cfg.FriendlyFire.Value?Mathf.Clamp(Cfg.BakugoStunPlayerFlashSeconds.Value,0,5):0;
-                // x is the radius, y is the flash seconds and z is this spell's netId.
-                RpcPlayEffect((SpellEffectType)20903,p,new Quaternion(r,fr,(float)netIdentity.netId,0));
+                // x is the radius, y is the flash seconds and z is the caster's netId.
+                RpcPlayEffect((SpellEffectType)20903,p,new Quaternion(r,fr,(float)NetworkcasterIdentity.netId,0));
                 Plugin.Log.LogInfo("Stun Grenade dazed "+count+" monster(s).");
             }catch(Exception e){Plugin.Log.LogError("Stun Grenade failed: "+e);}
         }
