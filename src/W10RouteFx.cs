@@ -242,6 +242,11 @@ namespace JujutsuWand
                 int shown = Mathf.Max(2, Mathf.CeilToInt(pts.Length * grow));
                 line.positionCount = shown;
                 glow.positionCount = shown;
+                for (int i = 0; i < shown; i++)
+                {
+                    line.SetPosition(i, pts[i] + Vector3.up * 0.15f);
+                    glow.SetPosition(i, pts[i] + Vector3.up * 0.15f);
+                }
                 float pulse = 0.75f + Mathf.Sin(t * 4f) * 0.25f;
                 Fx.SetLine(line, GoldPale, 0.9f * fade, 0.05f);
                 Fx.SetLine(glow, Gold, 0.45f * fade * pulse, 0.35f);
