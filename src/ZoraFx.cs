@@ -370,8 +370,9 @@ namespace JujutsuWand
                 // is deferred, so the old disguise's OnDestroy runs afterwards. It removes the
                 // entry only while it still points at this instance, which keeps the new disguise
                 // registered.
-                if (Active.TryGetValue(pawn, out var f) && f == this) Active.Remove(pawn);
-                if (pawn.isLocalPlayer) ThirdPersonHold.Release(pawn, "ZoraDisguise");
+                bool current = Active.TryGetValue(pawn, out var f) && f == this;
+                if (current) Active.Remove(pawn);
+                if (current && pawn.isLocalPlayer) ThirdPersonHold.Release(pawn, "ZoraDisguise");
                 // A puff where the disguise ends.
                 if (Fx.LineMaterial != null)
                     Fx.GamePoof(pawn.transform.position + Vector3.up, 0.8f);
