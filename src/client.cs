@@ -121,7 +121,7 @@ namespace JujutsuWand
             NamelessSnakeFx old;
             // Destroy is deferred, so the old snake's OnDestroy runs after the new one is stored
             // under the same castId. Its me == this check then leaves the new entry alone.
-            if (Active.TryGetValue(castId, out old) && old != null) { Destroy(old.gameObject); }
+            if (Active.TryGetValue(castId, out old) && old != null) { old.GiveViewBack(); Destroy(old.gameObject); }
             NamelessSnakeFx s = new GameObject("MOD_NamelessSnake").AddComponent<NamelessSnakeFx>();
             s.Init(caster, castId, speed, seconds, at);
             Active[castId] = s;
