@@ -64,6 +64,7 @@ namespace JujutsuWand
             duration = Mathf.Clamp(duration, 1f, 600f);
             var fx = new GameObject("MOD_KillerBBeast").AddComponent<KillerBBeastFx>();
             fx.Init(pawn, duration);
+            if (old != null && old.nameHidden) fx.nameHidden = true;
             Active[pawn] = fx;
             PawnScaleFx.Apply(pawn, size, duration);
             VoiceFx.Apply(pawn, -0.9f, 0.25f, duration);
