@@ -121,7 +121,7 @@ namespace JujutsuWand
             GyaradosTwisterSeconds      = c.Bind("GyaradosTwister", "Seconds", 8f, "How long the twister wanders.");
             GyaradosTwisterRadius       = c.Bind("GyaradosTwister", "Radius", 4f, "How far it reaches to suck monsters in (meters).");
             GyaradosTwisterSpeed        = c.Bind("GyaradosTwister", "Speed", 2.5f, "How fast it moves toward monsters (meters per second).");
-            GyaradosTwisterEnemyDamage  = c.Bind("GyaradosTwister", "EnemyDamage", CurrentSettingsVersion, "Damage every half second to each monster caught in it.");
+            GyaradosTwisterEnemyDamage  = c.Bind("GyaradosTwister", "EnemyDamage", 12, "Damage every half second to each monster caught in it.");
             // Damage comes every half second, so the 8 s default gives 16 ticks. At 4 per tick,
             // another player in the twister takes up to 64.
             GyaradosTwisterPlayerDamage = c.Bind("GyaradosTwister", "PlayerDamage", 4, "Damage every half second to other players in it when FriendlyFire is on.");
