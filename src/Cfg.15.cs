@@ -53,7 +53,7 @@ static partial class Cfg
         KisameSamehadaArc            = c.Bind("KisameSamehada", "ArcDegrees",         150f,  "How wide a swing sweeps in front of you (degrees).");
         KisameSamehadaSwingSeconds   = c.Bind("KisameSamehada", "SecondsBetweenSwings", 0.6f, "Shortest time between two swings.");
         KisameSamehadaEnemyDamage    = c.Bind("KisameSamehada", "EnemyDamage",        22,    "Damage to each monster a swing hits.");
-        KisameSamehadaPlayerDamage   = c.Bind("KisameSamehada", "PlayerDamage",       CurrentSettingsVersion, "Damage to each other player a swing hits when FriendlyFire is on (never you).");
+        KisameSamehadaPlayerDamage   = c.Bind("KisameSamehada", "PlayerDamage",       12, "Damage to each other player a swing hits when FriendlyFire is on (never you).");
         KisameSamehadaPropDamage     = c.Bind("KisameSamehada", "PropDamage",         45,    "Damage to each breakable object a swing hits.");
         KisameSamehadaForce          = c.Bind("KisameSamehada", "KnockbackForce",     8f,    "How hard a swing knocks things back.");
         // Healing is capped per swing, not per target. At 0.5, a monster hit for 22 returns 11, so
@@ -285,7 +285,7 @@ static partial class Cfg
         LawTaktEnemyDamage   = c.Bind("LawTakt", "EnemyDamage",    45,   "Damage to each monster when it lands (also stuns).");
         LawTaktObjectSpeed   = c.Bind("LawTakt", "ObjectSpeed",    14f,  "How fast loose objects are flung (meters per second). Breakables that slam into walls shatter.");
         // Monsters and loose objects share this one limit.
-        LawTaktMaxThings     = c.Bind("LawTakt", "MaxThings",      CurrentSettingsVersion, "The most monsters plus objects one cast can lift.");
+        LawTaktMaxThings     = c.Bind("LawTakt", "MaxThings",      12, "The most monsters plus objects one cast can lift.");
 
         LawShamblesCharges   = c.Bind("LawShambles", "Charges",        2,    "Max charges.");
         LawShamblesRecharge  = c.Bind("LawShambles", "RechargeSeconds", 30f, "Seconds for each used charge to come back. Nothing to swap with gives the charge back.");
