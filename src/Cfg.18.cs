@@ -158,7 +158,7 @@ namespace JujutsuWand
             MereoleonaFistsSpeed = c.Bind("MereoleonaCalidosBrachium", "Speed", 24f, "How fast they fly (meters per second).");
             MereoleonaFistsRadius = c.Bind("MereoleonaCalidosBrachium", "BlastRadius", 2.2f, "Size of each fist's blast (meters).");
             MereoleonaFistsEnemyDamage = c.Bind("MereoleonaCalidosBrachium", "EnemyDamage", 35, "Damage of each fist to monsters in its blast.");
-            MereoleonaFistsPlayerDamage = c.Bind("MereoleonaCalidosBrachium", "PlayerDamage", CurrentSettingsVersion, "Damage of each fist to other players when FriendlyFire is on (never you).");
+            MereoleonaFistsPlayerDamage = c.Bind("MereoleonaCalidosBrachium", "PlayerDamage", 12, "Damage of each fist to other players when FriendlyFire is on (never you).");
             MereoleonaFistsPropDamage = c.Bind("MereoleonaCalidosBrachium", "PropDamage", 100, "Damage of each fist to breakable objects.");
 
             MereoleonaLionCharges = c.Bind("MereoleonaLeoRugiens", "Charges", 1, "Max charges.");
@@ -315,7 +315,7 @@ namespace JujutsuWand
             MimosaTrapRange = c.Bind("MimosaPlantTrap", "Range", 25f, "How far away you can grow the plant (meters).");
             // With defaults a held monster is bitten about 6 s / 1 s = 6 times.
             MimosaTrapHoldSeconds = c.Bind("MimosaPlantTrap", "HoldSeconds", 6f, "How long the plant holds a monster in its jaws.");
-            MimosaTrapBiteDamage = c.Bind("MimosaPlantTrap", "BiteDamage", CurrentSettingsVersion, "Damage each bite does while it holds the monster.");
+            MimosaTrapBiteDamage = c.Bind("MimosaPlantTrap", "BiteDamage", 12, "Damage each bite does while it holds the monster.");
             MimosaTrapBiteEvery = c.Bind("MimosaPlantTrap", "BiteEverySeconds", 1f, "Seconds between bites.");
             // WaitSeconds only matters when the bud is aimed at the floor. TriggerRadius below is
             // the snap distance for that waiting bud.
