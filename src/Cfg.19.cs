@@ -259,7 +259,7 @@ internal static partial class Cfg
         // of their shards land on a single monster.
         NamelessShatterMaxObjects = c.Bind("NamelessShatter", "MaxObjects", 40, "Most objects broken at once.");
         NamelessShatterShardRange = c.Bind("NamelessShatter", "ShardRange", 8f, "Shards from each broken object fly at monsters this close to it (meters).");
-        NamelessShatterShardDamage = c.Bind("NamelessShatter", "ShardDamage", CurrentSettingsVersion, "Damage each object's shards do to a monster.");
+        NamelessShatterShardDamage = c.Bind("NamelessShatter", "ShardDamage", 12, "Damage each object's shards do to a monster.");
         NamelessShatterMaxHitsPerMonster = c.Bind("NamelessShatter", "MaxHitsPerMonster", 4, "Most shard hits one monster takes from one cast.");
         // Per its description this switch also needs General SpellsBreakValuables on. It only
         // applies on the host.
