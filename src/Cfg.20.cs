@@ -232,7 +232,7 @@ namespace JujutsuWand
             // awakened form.
             NezukoAwakenDamageBoost = c.Bind("NezukoAwakenedForm", "DamageBoost", 1.5f, "Your hits on monsters and objects do this much more damage.");
             NezukoAwakenBurnRadius = c.Bind("NezukoAwakenedForm", "BurnRadius", 2.5f, "Monsters this close to you burn (meters).");
-            NezukoAwakenBurnDamage = c.Bind("NezukoAwakenedForm", "BurnDamagePerSecond", CurrentSettingsVersion, "Damage per second to monsters that close.");
+            NezukoAwakenBurnDamage = c.Bind("NezukoAwakenedForm", "BurnDamagePerSecond", 12, "Damage per second to monsters that close.");
             NezukoAwakenSecret    = c.Bind("NezukoAwakenedForm", "Secret", true, "Hide Awakened Form from the wand's spell list (it still works by voice).");
         }
 
