@@ -75,7 +75,7 @@ namespace JujutsuWand
             RoyAlchemyCharges   = c.Bind<int>  ("RoyFlameAlchemy", "Charges",       1,    "Max charges.");
             RoyAlchemyRecharge  = c.Bind<float>("RoyFlameAlchemy", "RechargeSeconds", 150f, "Seconds for the charge to come back.");
             RoyAlchemyRange     = c.Bind<float>("RoyFlameAlchemy", "Range",         30f,  "Every monster you can see within this distance gets a pillar of fire (meters).");
-            RoyAlchemyMax       = c.Bind<int>  ("RoyFlameAlchemy", "MaxMonsters",   CurrentSettingsVersion, "The most pillars one cast makes.");
+            RoyAlchemyMax       = c.Bind<int>  ("RoyFlameAlchemy", "MaxMonsters",   12, "The most pillars one cast makes.");
             RoyAlchemyEnemyDamage = c.Bind<int>("RoyFlameAlchemy", "EnemyDamage",   90,   "Damage from each pillar (and it keeps burning).");
             RoyAlchemyPropDamage  = c.Bind<int>("RoyFlameAlchemy", "PropDamage",    100,  "Damage to breakable objects caught in a pillar.");
             RoyAlchemyRadius    = c.Bind<float>("RoyFlameAlchemy", "PillarRadius",  1.5f, "Width of each pillar (meters).");
