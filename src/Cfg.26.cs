@@ -79,7 +79,7 @@ namespace JujutsuWand
             // With the default 0.7, about 147 of the 210 default slashes go for a monster. The 0
             // to 1 range is only stated in the description. Bind does not enforce it.
             SukunaShrineAimAtMonsters       = c.Bind("SukunaShrine", "AimAtMonsters",        0.7f, "Share of slashes that go for a monster (the rest land at random), 0 to 1.");
-            SukunaShrineSlashEnemyDamage    = c.Bind("SukunaShrine", "SlashEnemyDamage",     CurrentSettingsVersion, "Damage each slash does to a monster.");
+            SukunaShrineSlashEnemyDamage    = c.Bind("SukunaShrine", "SlashEnemyDamage",     12, "Damage each slash does to a monster.");
             SukunaShrineSlashPlayerDamage   = c.Bind("SukunaShrine", "SlashPlayerDamage",    4,    "Damage each slash does to another player when FriendlyFire is on (never you).");
             SukunaShrineSlashPropDamage     = c.Bind("SukunaShrine", "SlashPropDamage",      60,   "Damage each slash does to breakable objects.");
             SukunaShrineBreakValuables      = c.Bind("SukunaShrine", "BreakValuables",       false, "Host only. Let the shrine's slashes break valuables (loot) too. Off by default so a whole area of loot isn't shredded; furniture still breaks. General SpellsBreakValuables must also be on.");
@@ -194,7 +194,7 @@ namespace JujutsuWand
             TengenRoaringRange          = c.Bind("TengenRoaring", "Range",            9f,   "How far the last one lands (meters). Walls stop them.");
             TengenRoaringRadius         = c.Bind("TengenRoaring", "BlastRadius",      2f,   "Size of each explosion (meters).");
             TengenRoaringEnemyDamage    = c.Bind("TengenRoaring", "EnemyDamage",      40,   "Damage of each explosion to monsters.");
-            TengenRoaringPlayerDamage   = c.Bind("TengenRoaring", "PlayerDamage",     CurrentSettingsVersion, "Damage of each explosion to other players when FriendlyFire is on.");
+            TengenRoaringPlayerDamage   = c.Bind("TengenRoaring", "PlayerDamage",     12, "Damage of each explosion to other players when FriendlyFire is on.");
             TengenRoaringPropDamage     = c.Bind("TengenRoaring", "PropDamage",       120,  "Damage of each explosion to breakable objects.");
 
             TengenStringCharges         = c.Bind("TengenStringPerformance", "Charges",          1,    "Max charges.");
