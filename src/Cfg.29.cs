@@ -266,7 +266,7 @@ namespace JujutsuWand
                                         "Seconds for the charge to come back. No monsters in range gives it back.");
             ZetsuSporeRadius = c.Bind("ZetsuSporeTechnique", "Radius", 20f,
                                       "Spores latch onto every monster this close to you (meters).");
-            ZetsuSporeMaxMonsters = c.Bind("ZetsuSporeTechnique", "MaxMonsters", CurrentSettingsVersion,
+            ZetsuSporeMaxMonsters = c.Bind("ZetsuSporeTechnique", "MaxMonsters", 12,
                                            "Most monsters the spores latch onto (the nearest ones).");
             // Worked example: 2 damage every 3 s takes 50 ticks, 150 s, to take away 100 health.
             // That only completes if the reveal lasts that long, which 0 (the rest of the round)
