@@ -97,7 +97,7 @@ namespace JujutsuWand
             AmaterasuCharges = c.Bind("Amaterasu", "Charges", 1, "Max charges.");
             AmaterasuRecharge = c.Bind("Amaterasu", "RechargeSeconds", 40f, "Seconds for the charge to come back. Missing gives it back.");
             AmaterasuRange = c.Bind("Amaterasu", "Range", 40f, "How far away the target can be (meters).");
-            AmaterasuEnemyDps = c.Bind("Amaterasu", "EnemyDamagePerSecond", CurrentSettingsVersion, "Burn damage per second to a monster (it burns until it dies).");
+            AmaterasuEnemyDps = c.Bind("Amaterasu", "EnemyDamagePerSecond", 12, "Burn damage per second to a monster (it burns until it dies).");
             AmaterasuPropDps = c.Bind("Amaterasu", "PropDamagePerSecond", 25, "Burn damage per second to an object (it burns until it breaks).");
             // The 8-second player burn in this description is fixed text. Changing how long
             // players burn elsewhere would leave it stale.
