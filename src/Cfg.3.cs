@@ -69,7 +69,7 @@ internal static partial class Cfg
         AbsolPerishRecharge = c.Bind("AbsolPerishSong", "RechargeSeconds", 180f, "Seconds for the charge to come back. No monster in range gives the charge back.");
         AbsolPerishRadius = c.Bind("AbsolPerishSong", "Radius", 18f, "Every monster within this distance hears the song (meters; walls don't stop it).");
         AbsolPerishSeconds = c.Bind("AbsolPerishSong", "Seconds", 10f, "How long after the song the monsters that heard it collapse.");
-        AbsolPerishMaxMonsters = c.Bind("AbsolPerishSong", "MaxMonsters", CurrentSettingsVersion, "The most monsters one song can doom (nearest first).");
+        AbsolPerishMaxMonsters = c.Bind("AbsolPerishSong", "MaxMonsters", 12, "The most monsters one song can doom (nearest first).");
         // True only hides Perish Song from the spell list. Saying the phrase still casts it.
         AbsolPerishSecret = c.Bind("AbsolPerishSong", "Secret", true, "Hide Perish Song from the wand's spell list (it still works by voice).");
     }
