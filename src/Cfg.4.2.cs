@@ -234,7 +234,7 @@ namespace JujutsuWand
             HashiramaForestRecharge   = c.Bind("HashiramaDeepForest", "RechargeSeconds", 60f, "Seconds for the charge to come back.");
             HashiramaForestRange      = c.Bind("HashiramaDeepForest", "Range", 22f, "How far away the middle of the forest can be (where you aim; meters).");
             HashiramaForestRadius     = c.Bind("HashiramaDeepForest", "Radius", 9f, "How far the forest spreads from its middle (meters).");
-            HashiramaForestTrees      = c.Bind("HashiramaDeepForest", "Trees", CurrentSettingsVersion, "Most trees that grow (fewer where there's no room).");
+            HashiramaForestTrees      = c.Bind("HashiramaDeepForest", "Trees", 12, "Most trees that grow (fewer where there's no room).");
             HashiramaForestSeconds    = c.Bind("HashiramaDeepForest", "DurationSeconds", 20f, "How long the trees stand before sinking back into the floor.");
             HashiramaForestTangleSeconds = c.Bind("HashiramaDeepForest", "TangleSeconds", 5f, "How long monsters inside the forest are held by the branches.");
             HashiramaForestTangleDamage  = c.Bind("HashiramaDeepForest", "TangleDamage", 15, "Damage to each monster the branches catch.");
@@ -355,7 +355,7 @@ namespace JujutsuWand
             // At the default 30 meters per second, the thrown shuriken reaches the 4-meter split
             // point in about 0.13 seconds.
             HiruzenShurikenSpeed = c.Bind("ShurikenShadowClone", "Speed", 30f, "How fast the shuriken fly (meters per second).");
-            HiruzenShurikenEnemyDamage = c.Bind("ShurikenShadowClone", "EnemyDamage", CurrentSettingsVersion, "Damage each shuriken does to a monster (several can hit the same one).");
+            HiruzenShurikenEnemyDamage = c.Bind("ShurikenShadowClone", "EnemyDamage", 12, "Damage each shuriken does to a monster (several can hit the same one).");
             HiruzenShurikenPlayerDamage = c.Bind("ShurikenShadowClone", "PlayerDamage", 5, "Damage each shuriken does to other players when FriendlyFire is on (never you).");
             HiruzenShurikenPropDamage = c.Bind("ShurikenShadowClone", "PropDamage", 25, "Damage each shuriken does to breakable objects.");
 
