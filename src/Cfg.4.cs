@@ -227,7 +227,7 @@ namespace JujutsuWand
             // Steps count hops away from the object the stream lit. With 3, fire can reach
             // something three objects removed and no further.
             BellatrixSpreadDepth     = c.Bind("BellatrixIncendio", "SpreadSteps", 3, "How many times fire can pass from object to object away from where the stream lit it.");
-            BellatrixMaxBurning      = c.Bind("BellatrixIncendio", "MaxBurningObjects", CurrentSettingsVersion, "The most objects burning at once (so a room full of furniture can't burn forever).");
+            BellatrixMaxBurning      = c.Bind("BellatrixIncendio", "MaxBurningObjects", 12, "The most objects burning at once (so a room full of furniture can't burn forever).");
 
             BellatrixDaggerCharges   = c.Bind("BellatrixSilverDagger", "Charges", 3, "Max charges.");
             BellatrixDaggerRecharge  = c.Bind("BellatrixSilverDagger", "RechargeSeconds", 12f, "Seconds for each used charge to come back. Picking the dagger up gives one back straight away.");
