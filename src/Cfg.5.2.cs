@@ -277,7 +277,7 @@ internal static partial class Cfg
                 "Burn damage to monsters every half second.");
             JogoTornadoPlayerDamage = c.Bind("FireTornado", "PlayerDamage", 4,
                 "Burn damage to other players every half second when FriendlyFire is on (never you).");
-            JogoTornadoPropDamage = c.Bind<int>("FireTornado", "PropDamage", CurrentSettingsVersion,
+            JogoTornadoPropDamage = c.Bind<int>("FireTornado", "PropDamage", 12,
                 "Burn damage to breakable objects every half second.");
             // The section here is "JogoDomain", not the "JogoCoffinOfTheIronMountain" key used for
             // its phrase.
@@ -300,7 +300,7 @@ internal static partial class Cfg
                 "Size of each geyser (meters).");
             JogoDomainGeyserDamage = c.Bind("JogoDomain", "GeyserDamage", 30,
                 "Damage each geyser does to monsters. Also throws them up.");
-            JogoDomainGeyserPlayerDamage = c.Bind<int>("JogoDomain", "GeyserPlayerDamage", CurrentSettingsVersion,
+            JogoDomainGeyserPlayerDamage = c.Bind<int>("JogoDomain", "GeyserPlayerDamage", 12,
                 "Damage each geyser does to other players when FriendlyFire is on (never you).");
             JogoDomainGeyserPropDamage = c.Bind("JogoDomain", "GeyserPropDamage", 50,
                 "Damage each geyser does to breakable objects.");
