@@ -247,7 +247,7 @@ namespace JujutsuWand
             MegumiGardenRadius = c.Bind("ChimeraShadowGarden", "Radius", 14f, "Size of the flooded floor (meters).");
             MegumiGardenAttackInterval = c.Bind("ChimeraShadowGarden", "SecondsBetweenAttacks", 1.5f,
                 "How often shadow beasts burst out at each monster inside.");
-            MegumiGardenDamage = c.Bind("ChimeraShadowGarden", "Damage", CurrentSettingsVersion, "Damage of each shadow beast attack (also stuns).");
+            MegumiGardenDamage = c.Bind("ChimeraShadowGarden", "Damage", 12, "Damage of each shadow beast attack (also stuns).");
             MegumiGardenPropDamage = c.Bind("ChimeraShadowGarden", "PropDamage", 30, "Damage to breakable objects next to a monster that gets attacked.");
             MegumiGardenSinkSpeed = c.Bind("ChimeraShadowGarden", "SunkSpeedMultiplier", 2.2f,
                 "Crouch inside the domain to sink into the shadow: hidden and unhurtable, moving this many times faster. Stand up to resurface.");
