@@ -222,7 +222,7 @@ namespace JujutsuWand
             GarchompSlideRocks = c.Bind("GarchompRockSlide", "Rocks", 6, "How many boulders fall.");
             GarchompSlideRockRadius = c.Bind("GarchompRockSlide", "RockRadius", 1.6f, "How big an area each boulder hits (meters).");
             GarchompSlideEnemyDamage = c.Bind("GarchompRockSlide", "EnemyDamage", 30, "Damage of each boulder to monsters (also stuns). A monster can be hit by several.");
-            GarchompSlidePlayerDamage = c.Bind("GarchompRockSlide", "PlayerDamage", CurrentSettingsVersion, "Damage of each boulder to other players when FriendlyFire is on.");
+            GarchompSlidePlayerDamage = c.Bind("GarchompRockSlide", "PlayerDamage", 12, "Damage of each boulder to other players when FriendlyFire is on.");
             GarchompSlidePropDamage = c.Bind("GarchompRockSlide", "PropDamage", 120, "Damage of each boulder to objects.");
 
             // The same phrase both starts the dig and, while underground, ends it early at no
