@@ -201,7 +201,7 @@ namespace JujutsuWand
                 "How high above you the orb floats (meters; lower under a low ceiling).");
             PainPlanetaryReleaseDamage = c.Bind("PainPlanetaryDevastation", "ReleaseDamage", 40,
                 "Damage to each trapped monster when the ball crumbles and drops it.");
-            PainPlanetaryMaxMonsters = c.Bind("PainPlanetaryDevastation", "MaxMonsters", CurrentSettingsVersion,
+            PainPlanetaryMaxMonsters = c.Bind("PainPlanetaryDevastation", "MaxMonsters", 12,
                 "Most monsters one ball can trap.");
             PainPlanetaryMaxObjects = c.Bind("PainPlanetaryDevastation", "MaxObjects", 24,
                 "Most loose objects one ball can pick up.");
