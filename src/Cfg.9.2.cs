@@ -107,7 +107,7 @@ namespace JujutsuWand
             WoodBarrageCharges = c.Bind("WoodBarrage", "Charges", 2, "Max charges.");
             WoodBarrageRecharge = c.Bind("WoodBarrage", "RechargeSeconds", 20f, "Seconds for each used charge to come back. Nothing nearby gives the charge back.");
             WoodBarrageRadius = c.Bind("WoodBarrage", "Radius", 12f, "Monsters and breakable objects within this distance of you get a tree under them (meters).");
-            WoodBarrageMaxTargets = c.Bind("WoodBarrage", "MaxTargets", CurrentSettingsVersion, "Most trees one cast grows (monsters first, nearest first).");
+            WoodBarrageMaxTargets = c.Bind("WoodBarrage", "MaxTargets", 12, "Most trees one cast grows (monsters first, nearest first).");
             WoodBarrageEnemyDamage = c.Bind("WoodBarrage", "EnemyDamage", 45, "Damage to each monster (also stuns and knocks it up).");
             WoodBarragePlayerDamage = c.Bind("WoodBarrage", "PlayerDamage", 20, "Damage to other players when FriendlyFire is on (never you).");
             WoodBarragePropDamage = c.Bind("WoodBarrage", "PropDamage", 70, "Damage to each breakable object.");
