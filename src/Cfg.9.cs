@@ -96,7 +96,7 @@ namespace JujutsuWand
             // Like all of this spell's values, these sit under the section "GojoBlue", while the
             // phrase key is "GojoAmplifiedBlue". Sections and keys need not match field or phrase
             // names, and existing files rely on them as written.
-            GojoBlueEnemyDamage = c.Bind("GojoBlue", "EnemyDamagePerSecond", CurrentSettingsVersion, "Damage each second to every monster caught in the pull.");
+            GojoBlueEnemyDamage = c.Bind("GojoBlue", "EnemyDamagePerSecond", 12, "Damage each second to every monster caught in the pull.");
             GojoBlueCrushDamage = c.Bind("GojoBlue", "CrushDamage", 35, "Extra damage to every monster still in the pull when it collapses (also stuns).");
             GojoBluePlayerDamage = c.Bind("GojoBlue", "PlayerDamage", 15, "Damage to other players caught when it collapses, when FriendlyFire is on (never you).");
             GojoBluePropDamage = c.Bind("GojoBlue", "PropDamage", 80, "Damage to breakable objects caught when it collapses.");
@@ -159,7 +159,7 @@ namespace JujutsuWand
             GokuKamehamehaBeamSeconds = c.Bind("GokuKamehameha", "BeamSeconds", 1.2f, "How long the beam pours out (it follows your aim).");
             GokuKamehamehaRange = c.Bind("GokuKamehameha", "Range", 30f, "How far the beam reaches (meters).");
             GokuKamehamehaWidth = c.Bind("GokuKamehameha", "Width", 0.9f, "How thick the beam is (meters).");
-            GokuKamehamehaEnemyDamage = c.Bind("GokuKamehameha", "EnemyDamage", CurrentSettingsVersion, "Damage to each monster in the beam, every 0.15 s.");
+            GokuKamehamehaEnemyDamage = c.Bind("GokuKamehameha", "EnemyDamage", 12, "Damage to each monster in the beam, every 0.15 s.");
             // Going by the 0.15 s tick in these descriptions, a 1.2 s beam hits 8 times. A player
             // held in it throughout takes 4 × 8 = 32, and a prop takes 60 × 8 = 480.
             GokuKamehamehaPlayerDamage = c.Bind("GokuKamehameha", "PlayerDamage", 4, "Damage to other players in the beam every 0.15 s (FriendlyFire on).");
