@@ -109,7 +109,7 @@ namespace JujutsuWand
         // Each stab adds a dose, so the default 6 stabs reach the default MaxDoses of 6 in a
         // single combo.
         ShinobuEyeStabs          = c.Bind("ShinobuCompoundEye", "Stabs",          6,   "How many stabs in the combo (each adds a dose of poison).");
-        ShinobuEyeEnemyDamage    = c.Bind("ShinobuCompoundEye", "EnemyDamage",    CurrentSettingsVersion, "Damage of each stab.");
+        ShinobuEyeEnemyDamage    = c.Bind("ShinobuCompoundEye", "EnemyDamage",    12, "Damage of each stab.");
 
         ShinobuStepsCharges      = c.Bind("ShinobuButterflySteps", "Charges",        1,    "Max charges.");
         ShinobuStepsRecharge     = c.Bind("ShinobuButterflySteps", "RechargeSeconds", 60f,  "Seconds for the charge to come back.");
@@ -270,7 +270,7 @@ namespace JujutsuWand
         StarrkMetrallaRange       = c.Bind("StarrkCeroMetralleta", "Range",             35f, "How far each cero flies (meters).");
         StarrkMetrallaSpread      = c.Bind("StarrkCeroMetralleta", "SpreadDegrees",     7f,  "How far each shot can stray from the crosshair (degrees).");
         StarrkMetrallaRadius      = c.Bind("StarrkCeroMetralleta", "BlastRadius",       1.6f,"Size of each little explosion (meters).");
-        StarrkMetrallaEnemyDamage = c.Bind("StarrkCeroMetralleta", "EnemyDamage",       CurrentSettingsVersion, "Damage of each cero to monsters it catches.");
+        StarrkMetrallaEnemyDamage = c.Bind("StarrkCeroMetralleta", "EnemyDamage",       12, "Damage of each cero to monsters it catches.");
         StarrkMetrallaPlayerDamage= c.Bind("StarrkCeroMetralleta", "PlayerDamage",      5,   "Damage of each cero to other players when FriendlyFire is on.");
         StarrkMetrallaPropDamage  = c.Bind("StarrkCeroMetralleta", "PropDamage",        40,  "Damage of each cero to breakable objects.");
 
