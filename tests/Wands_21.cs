@@ -38,6 +38,8 @@ namespace JujutsuWand.Tests
 
         [Fact] public void Denji() => WandSession.Cast("Denji", "Denji Wand", new[] { "[DenjiChainGrapple]", "Range = 60" },
             "/attack Monster 1;BLOOD DRINK|Blood Drink|[heal] Player healed 20",
+            // the monster it hooks stands too close to pull to: the charge comes back, and the monster is not hurt
+            "CHAIN GRAPPLE|Chain Grapple|charges left)\n[Info   :Custom Wands] Chain Grapple: already there, charge returned.",
             "CHAINSAW|Chainsaw|[damage] Monster 1 took 14",
             "REV IT UP|Rev It Up|[status] Monster 2 is locked in place",
             "SAW DEVIL|Saw Devil|[status] Player walk speed now 3.9",
