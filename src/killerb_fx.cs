@@ -199,7 +199,7 @@ namespace JujutsuWand
                     ThirdPersonHold.Release(pawn, ViewKey);
                 if (pawn != null)
                 {
-                    Vector3 c = transform.position + Vector3.up * 1.5f;
+                    Vector3 c = pawn.transform.position + Vector3.up * 1.5f;
                     if (!Fx.GamePoof(c, 1.6f)) Fx.Poof(c);
                 }
             }
