@@ -87,13 +87,14 @@ namespace JujutsuWand.Tests
             "TEN TAILS JIN CHU RIKI;TEN TAILS JIN CHU RIKI|Ten-Tails Jinchuriki|[damage] Monster 1 took 80 from Player");
 
         [Fact]
-        public void KillerBWand() => WandSession.Cast("KillerB", "Killer B Wand",
+        public void KillerBWand() => Assert.DoesNotContain("VFX_MagicPoof at (0.00, 1.50, 0.00)", WandSession.Cast("KillerB", "Killer B Wand",
             // softer slams, so the monsters stay close enough to strike the beast
             new[] { "[KillerBEightTails]", "KnockbackForce = 1" },
             "OCTOPUS INK|Octopus Ink|[status] Monster 1 can't see anyone",
+            // the second saying changes back, with a puff where the player stands, not at the world's origin
             "EIGHT TAILS TRANSFORMATION;/attack Monster 1;EIGHT TAILS TRANSFORMATION|Eight-Tails Transformation|[status] Player is invisible|[damage] Monster 1 took 30 from Player|[damage] Player took 6 from Monster 1",
             "SEVEN SWORDS DANCE|Seven Swords Dance|[damage] Monster 1 took 17 from Player",
-            "OCTOPUS CLONE|Octopus Clone|[net] spawned PawnDecoy|chases Decoy");
+            "OCTOPUS CLONE|Octopus Clone|[net] spawned PawnDecoy|chases Decoy"));
 
         [Fact]
         public void GojoWand() => WandSession.Cast("Gojo", "Gojo Wand",
