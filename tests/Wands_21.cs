@@ -13,6 +13,10 @@ namespace JujutsuWand.Tests
             "ZET SUE|Zetsu|[status] Player is hidden from monsters",
             "ADULT FORM|Adult Form|[status] Player walk speed now 3.9");
 
+        // a long Scissors reaches Monster 3, by the teammate, near the wedge's edge 50 degrees to the left
+        [Fact] public void GonScissorsReach() => WandSession.Cast("Gon", "Gon Wand", new[] { "[GonScissors]", "Reach = 12" },
+            "/turn -50;JAN KEN SCISSORS|Scissors|[damage] Monster 3 took 35");
+
         [Fact] public void Kurapika() => WandSession.Cast("Kurapika", "Kurapika Wand",
             "JUDGMENT CHAIN|Judgment Chain|[damage] Monster 1 took 70",
             "CHAIN JAIL|Chain Jail|[status] Monster 2 is locked in place",
