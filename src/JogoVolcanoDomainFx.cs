@@ -111,7 +111,7 @@ namespace JujutsuWand
                 slab.SetParent(transform, false);
                 Vector3 final = center + outward * (this.radius + 0.4f);
                 // The slab faces the centre, then leans back about its side axis by the tilt.
-                slab.rotation = Quaternion.AngleAxis(-tilt, side) * Quaternion.LookRotation(-outward, Vector3.up);
+                slab.rotation = Quaternion.AngleAxis(tilt, side) * Quaternion.LookRotation(-outward, Vector3.up);
                 Fx.Part(slab, PrimitiveType.Cube, new Vector3(0f, height * 0.5f, 0f),
                     new Vector3(w, height, thick), new Vector3(0f, 0f, UnityEngine.Random.Range(-4f, 4f)), rockMat);
                 if (UnityEngine.Random.value < 0.45f)
