@@ -457,13 +457,14 @@ namespace JujutsuWand
             }
             if (flare)
             {
+                bool burst = flareT == 0f;
                 flareT += dt;
                 if (glow != null)
                 {
                     // The light falls from 12 back to the 1.2 baseline over the 0.9 s flare.
                     glow.intensity = Mathf.Lerp(12f, 1.2f, Mathf.Clamp01(flareT / 0.9f));
                 }
-                if (flareT < 0.05f)
+                if (burst)
                 {
                     // The flare opens with a burst of white light.
                     Fx.Sparkle(model.position + Vector3.up * 2.2f * size, Color.white, 2.2f * size);
