@@ -41,6 +41,7 @@ namespace JujutsuWand
         private Vector3 pos;
         private Quaternion rot;
         private bool placed;
+        private Vector3 lastAnchor;
 
         private class Arm
         {
@@ -163,6 +164,7 @@ namespace JujutsuWand
             this.spell = spell;
             this.caster = caster;
             this.size = size;
+            lastAnchor = caster.position;
             endsAt = Time.time + duration;
 
             Material skin = SolidMat(Fx.RikaSkin, 0.45f);
@@ -284,8 +286,8 @@ namespace JujutsuWand
         {
             float dt = Time.deltaTime;
             t += dt;
-            // Losing the caster starts the sink-out; pos and rot then stand in for the caster's
-            // position and facing.
+            // Losing the caster starts the sink-out; the caster's last position and her own rot
+            // then stand in for the caster's position and facing.
             if (caster == null) Leave();
             if (!leaving && Time.time >= endsAt) Leave();
             if (leaving)
@@ -301,7 +303,8 @@ namespace JujutsuWand
             }
             // fit is the ceiling shrink factor from the previous frame.
             float scale = size * fit;
-            Vector3 anchor = caster != null ? caster.position : pos;
+            if (caster != null) lastAnchor = caster.position;
+            Vector3 anchor = lastAnchor;
             Vector3 forward = caster != null ? DomainHelpers.Flat(caster.forward) : rot * Vector3.forward;
             Vector3 right = Vector3.Cross(Vector3.up, forward).normalized;
 
