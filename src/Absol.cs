@@ -136,7 +136,7 @@ namespace JujutsuWand
                     // lands unboosted.
                     float mult = attacking ? Mathf.Clamp(Cfg.AbsolSuckerAttackMultiplier.Value, 1f, 10f) : 1f;
                     int dmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.AbsolSuckerEnemyDamage.Value) * mult);
-                    Kit04.Hit(npc, dmg, aim, attacking ? 12f : 5f, caster, true);
+                    ToshiroKit.Hit(npc, dmg, aim, attacking ? 12f : 5f, caster, true);
                     RpcPlayEffect(FxSucker, hit.Point,
                                   new Quaternion(dir.x, dir.y, dir.z, attacking ? 1f : 0f));
                     Plugin.Log.LogInfo("Sucker Punch: " + dmg + " to " + npc.name + (attacking ? " (caught it attacking)" : "") + ".");
@@ -152,7 +152,7 @@ namespace JujutsuWand
                 else
                 {
                     // Nothing under the crosshair: keep the charge.
-                    Kit04.Refund(this, "Sucker Punch", "no monster under the crosshair");
+                    ToshiroKit.Refund(this, "Sucker Punch", "no monster under the crosshair");
                 }
             }
             catch (Exception e) { Plugin.Log.LogError("Sucker Punch failed: " + e); }

@@ -19,7 +19,7 @@ internal class AbsolClawFx : MonoBehaviour
     {
         Vector3 forward = to - from;
 
-        Kit04.Axes(forward, out Vector3 side, out Vector3 up);
+        ToshiroKit.Axes(forward, out Vector3 side, out Vector3 up);
 
         // Three streaks, i = -1, 0, 1. The middle one runs straight; the outer ones spread from
         // 0.08 to 0.35 to the side and tilt up or down.
@@ -36,11 +36,11 @@ internal class AbsolClawFx : MonoBehaviour
 
         // The slash and bursts are fired once here. This object fades only the streaks.
         Fx.Slash(to, forward, Fx.AbsolEdge, boosted ? Fx.AbsolRed : Fx.AbsolDark, 0.9f, 3, 3);
-        Kit04.Burst(to, 30, 4f, 0.18f, 0.5f, Fx.AbsolDark, new Color(0.05f, 0.02f, 0.08f, 1f), 0f, 0f);
+        ToshiroKit.Burst(to, 30, 4f, 0.18f, 0.5f, Fx.AbsolDark, new Color(0.05f, 0.02f, 0.08f, 1f), 0f, 0f);
 
         if (boosted)
         {
-            Kit04.Burst(to, 25, 6f, 0.08f, 0.4f, Fx.AbsolRed, new Color(1f, 0.5f, 0.4f, 1f), 0f, 0f);
+            ToshiroKit.Burst(to, 25, 6f, 0.08f, 0.4f, Fx.AbsolRed, new Color(1f, 0.5f, 0.4f, 1f), 0f, 0f);
         }
     }
 

@@ -20,7 +20,7 @@ internal class AbsolCrescentFx : MonoBehaviour
     {
         this.crit = crit;
 
-        Kit04.Axes(fwd, out Vector3 side, out Vector3 up);
+        ToshiroKit.Axes(fwd, out Vector3 side, out Vector3 up);
         // Tilted so the arc rises at one end and dips at the other, following sin(a).
         Vector3 normal = (up + side * 0.35f).normalized;
 
@@ -60,7 +60,7 @@ internal class AbsolCrescentFx : MonoBehaviour
         if (crit)
         {
             // The crit flash sits at 0.6 of reach along the swing.
-            Kit04.Flash(center + fwd * reach * 0.6f, 0.7f, new Color(1f, 0.1f, 0.15f, 0.5f), 0.3f);
+            ToshiroKit.Flash(center + fwd * reach * 0.6f, 0.7f, new Color(1f, 0.1f, 0.15f, 0.5f), 0.3f);
         }
     }
 

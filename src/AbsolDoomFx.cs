@@ -48,8 +48,8 @@ internal class AbsolDoomFx : MonoBehaviour
             // without it.
             if (npc != null && progress >= 0.95f)
             {
-                Kit04.Burst(npc.CenterPosition, 50, 3f, 0.3f, 0.9f, new Color(0.05f, 0.02f, 0.08f, 1f), Fx.AbsolDark, -0.2f, 0f);
-                Kit04.Flash(npc.CenterPosition, 1.2f, new Color(0.1f, 0f, 0.15f, 0.8f), 0.5f);
+                ToshiroKit.Burst(npc.CenterPosition, 50, 3f, 0.3f, 0.9f, new Color(0.05f, 0.02f, 0.08f, 1f), Fx.AbsolDark, -0.2f, 0f);
+                ToshiroKit.Flash(npc.CenterPosition, 1.2f, new Color(0.1f, 0f, 0.15f, 0.8f), 0.5f);
             }
 
             Destroy(gameObject);

@@ -34,7 +34,7 @@ namespace JujutsuWand
                 NpcBehaviour npc = hit.Npc;
                 if (npc == null || Combat.IsProtectedNpc(npc))
                 {
-                    Kit04.Refund(this, "Mean Look",
+                    ToshiroKit.Refund(this, "Mean Look",
                         npc == null ? "no monster under the crosshair" : "that monster can't be trapped");
                     return;
                 }
@@ -42,7 +42,7 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.AbsolMeanLookSeconds.Value, 1f, 120f);
                 Vector3 center = npc.transform.position;
                 // When no floor is found, the monster's own position stays the centre.
-                if (Kit04.Floor(center, out Vector3 f)) center = f; // hold it planted
+                if (ToshiroKit.Floor(center, out Vector3 f)) center = f; // hold it planted
                 AbsolMeanLookRunner.Begin(npc, center, radius, seconds);
                 // The netId travels in a float and is read back with RoundToInt. A float holds
                 // integers exactly only up to 16,777,216.
@@ -129,8 +129,8 @@ namespace JujutsuWand
             // Put it back 1.8 m inside the ring on the side it left, but at least 0.5 m from the
             // centre: radius 10 → 8.2 m, radius 2 → 0.5 m. With no floor there, use the centre;
             // with neither, wait for the next check.
-            if (!Kit04.Floor(center + dir * Mathf.Max(0.5f, radius - 1.8f), out dest)
-                && !Kit04.Floor(center, out dest)) return;
+            if (!ToshiroKit.Floor(center + dir * Mathf.Max(0.5f, radius - 1.8f), out dest)
+                && !ToshiroKit.Floor(center, out dest)) return;
             try
             {
                 // The move happens only when NpcHold.Add returns true. Failures are swallowed so
@@ -193,7 +193,7 @@ namespace JujutsuWand
         {
             if (effectType == FxSense) // Disaster Sense
             {
-                Fx.AbsolSense(Who.Named(rotation.x, Kit04.Caster(this)), rotation.y, rotation.z);
+                Fx.AbsolSense(Who.Named(rotation.x, ToshiroKit.Caster(this)), rotation.y, rotation.z);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(FMODUnity.EventReference), position);
                 return;
             }
@@ -242,7 +242,7 @@ namespace JujutsuWand
                 if (found.Count > cap) found.RemoveRange(cap, found.Count - cap);
                 // Checked after filtering; the cap is at least 1, so only the filter can empty the
                 // list. The charge is then refunded.
-                if (found.Count == 0) { Kit04.Refund(this, "Perish Song", "no monster within earshot"); return; }
+                if (found.Count == 0) { ToshiroKit.Refund(this, "Perish Song", "no monster within earshot"); return; }
                 // There is no per-monster registry, so repeated casts each run their own countdown
                 // on a copy of the list.
                 AbsolPerishRunner.Begin(NetworkcasterIdentity, found, seconds);
@@ -316,7 +316,7 @@ namespace JujutsuWand
                 try
                 {
                     // 100000 damage with 0 knockback: the collapse is a single hit with no push.
-                    Kit04.Hit(npc, 100000, Vector3.down, 0f, caster, true);
+                    ToshiroKit.Hit(npc, 100000, Vector3.down, 0f, caster, true);
                     felled++;
                 }
                 catch (Exception e)

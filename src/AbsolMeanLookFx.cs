@@ -23,7 +23,7 @@ internal class AbsolMeanLookFx : MonoBehaviour
     {
         this.npc = npc;
         // Raised 0.06 so the rings are not buried in the floor surface.
-        this.center = Kit04.FloorAt(center) + Vector3.up * 0.06f;
+        this.center = ToshiroKit.FloorAt(center) + Vector3.up * 0.06f;
         this.radius = radius;
         // The mark lasts between 0.5 and 60 s whatever is asked.
         until = Time.time + Mathf.Clamp(seconds, 0.5f, 60f);
@@ -33,9 +33,9 @@ internal class AbsolMeanLookFx : MonoBehaviour
 
         eye = new GameObject("eye").transform;
         eye.SetParent(transform, false);
-        Kit04.Glow(eye, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.7f, 0.28f, 0.08f), Vector3.zero, new Color(0.08f, 0.02f, 0.1f, 0.85f), mats);
-        Kit04.Glow(eye, PrimitiveType.Sphere, new Vector3(0f, 0f, -0.03f), new Vector3(0.24f, 0.24f, 0.08f), Vector3.zero, new Color(1f, 0.12f, 0.2f, 1f), mats);
-        Kit04.Glow(eye, PrimitiveType.Sphere, new Vector3(0f, 0f, -0.05f), new Vector3(0.06f, 0.2f, 0.06f), Vector3.zero, new Color(0f, 0f, 0f, 1f), mats);
+        ToshiroKit.Glow(eye, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.7f, 0.28f, 0.08f), Vector3.zero, new Color(0.08f, 0.02f, 0.1f, 0.85f), mats);
+        ToshiroKit.Glow(eye, PrimitiveType.Sphere, new Vector3(0f, 0f, -0.03f), new Vector3(0.24f, 0.24f, 0.08f), Vector3.zero, new Color(1f, 0.12f, 0.2f, 1f), mats);
+        ToshiroKit.Glow(eye, PrimitiveType.Sphere, new Vector3(0f, 0f, -0.05f), new Vector3(0.06f, 0.2f, 0.06f), Vector3.zero, new Color(0f, 0f, 0f, 1f), mats);
 
         // A round change removes the mark. OnDestroy removes these handlers.
         RoundEvents.Started += Kill;
@@ -108,6 +108,6 @@ internal class AbsolMeanLookFx : MonoBehaviour
         RoundEvents.Started -= Kill;
         RoundEvents.Ended -= Kill;
         // Frees the materials the glow parts collected in mats.
-        Kit04.FreeMats(mats);
+        ToshiroKit.FreeMats(mats);
     }
 }

@@ -91,7 +91,7 @@ internal class AbsolSenseFx : MonoBehaviour
 
             dir.Normalize();
 
-            Kit04.Axes(dir, out Vector3 side, out Vector3 _);
+            ToshiroKit.Axes(dir, out Vector3 side, out Vector3 _);
 
             // 0 at the edge of reach, 1 at the head. Size goes from 0.18 to 0.4 accordingly.
             float closeness = 1f - Mathf.Clamp01(dist / this.radius);

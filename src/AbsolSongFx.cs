@@ -25,7 +25,7 @@ internal class AbsolSongFx : MonoBehaviour
         for (int i = 0; i < 3; i++)
         {
             // Rings are spawned once, at heights 0.5, 1 and 1.5, lasting 1.2, 1.6 and 2.0.
-            Kit04.Ring(center + Vector3.up * (0.5f + i * 0.5f), 0.4f, radius, new Color(0.3f, 0.1f, 0.45f, 0.8f), 0.12f, 1.2f + i * 0.4f);
+            ToshiroKit.Ring(center + Vector3.up * (0.5f + i * 0.5f), 0.4f, radius, new Color(0.3f, 0.1f, 0.45f, 0.8f), 0.12f, 1.2f + i * 0.4f);
         }
 
         RoundEvents.Started += Kill;

@@ -53,8 +53,8 @@ internal sealed class AbsolWandDef : CustomWand
 
     protected override GameObject PickBase(Catalog catalog)
     {
-        // All candidate base models go to Kit04.WandBase as one list.
-        return Kit04.WandBase(catalog, new string[] { "PropWandOfIllusions", "PropWandOfTelekinesis", "PropWandOfBasics" });
+        // All candidate base models go to ToshiroKit.WandBase as one list.
+        return ToshiroKit.WandBase(catalog, new string[] { "PropWandOfIllusions", "PropWandOfTelekinesis", "PropWandOfBasics" });
     }
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -68,15 +68,15 @@ internal sealed class AbsolWandDef : CustomWand
         }
         // Each spell gets its own list of game spells; the shared fallback covers a spell whose
         // own list finds nothing.
-        var slash = Kit04.AddSpell<AbsolSlashSpell>(tpl, c, fallback, "Night Slash", KeySlash, Cfg.AbsolSlashCharges.Value, Cfg.AbsolSlashRecharge.Value,
+        var slash = ToshiroKit.AddSpell<AbsolSlashSpell>(tpl, c, fallback, "Night Slash", KeySlash, Cfg.AbsolSlashCharges.Value, Cfg.AbsolSlashRecharge.Value,
             new string[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" });
-        var sucker = Kit04.AddSpell<AbsolSuckerSpell>(tpl, c, fallback, "Sucker Punch", KeySucker, Cfg.AbsolSuckerCharges.Value, Cfg.AbsolSuckerRecharge.Value,
+        var sucker = ToshiroKit.AddSpell<AbsolSuckerSpell>(tpl, c, fallback, "Sucker Punch", KeySucker, Cfg.AbsolSuckerCharges.Value, Cfg.AbsolSuckerRecharge.Value,
             new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" });
-        var meanLook = Kit04.AddSpell<AbsolMeanLookSpell>(tpl, c, fallback, "Mean Look", KeyMeanLook, Cfg.AbsolMeanLookCharges.Value, Cfg.AbsolMeanLookRecharge.Value,
+        var meanLook = ToshiroKit.AddSpell<AbsolMeanLookSpell>(tpl, c, fallback, "Mean Look", KeyMeanLook, Cfg.AbsolMeanLookCharges.Value, Cfg.AbsolMeanLookRecharge.Value,
             new string[] { "SPELL_TEL_TELE_LOCK", "SPELL_ICE_LOCK_FROST" });
-        var sense = Kit04.AddSpell<AbsolSenseSpell>(tpl, c, fallback, "Disaster Sense", KeySense, Cfg.AbsolSenseCharges.Value, Cfg.AbsolSenseRecharge.Value,
+        var sense = ToshiroKit.AddSpell<AbsolSenseSpell>(tpl, c, fallback, "Disaster Sense", KeySense, Cfg.AbsolSenseCharges.Value, Cfg.AbsolSenseRecharge.Value,
             new string[] { "SPELL_ARC_ASTRAL_EYES", "SPELL_WIP_DETECT", "SPELL_ILU_SCOUT" });
-        var perish = Kit04.AddSpell<AbsolPerishSpell>(tpl, c, fallback, "Perish Song", KeyPerish, Cfg.AbsolPerishCharges.Value, Cfg.AbsolPerishRecharge.Value,
+        var perish = ToshiroKit.AddSpell<AbsolPerishSpell>(tpl, c, fallback, "Perish Song", KeyPerish, Cfg.AbsolPerishCharges.Value, Cfg.AbsolPerishRecharge.Value,
             new string[] { "SPELL_ILU_ECHO_ME", "SPELL_BLS_AEGIS" });
         // Only the last spell can be made secret by config.
         perish.isSecret = Cfg.AbsolPerishSecret.Value;

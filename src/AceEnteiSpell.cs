@@ -43,7 +43,7 @@ namespace JujutsuWand
                 // Pawn and caster are taken now, because the throw runs only after the charge
                 // delay.
                 Send(20505, pawn.transform.position, new Quaternion(pawn.netId, charge, 0, 0));
-                W14Later.Run(charge, delegate { Throw(pawn, caster); });
+                OnePieceLater.Run(charge, delegate { Throw(pawn, caster); });
             }
             catch (System.Exception e) { Plugin.Log.LogError("Great Flame Commandment failed: " + e); }
         }
@@ -66,7 +66,7 @@ namespace JujutsuWand
                    Mathf.Max(0, Cfg.AceEnteiEnemyDamage.Value), Mathf.Max(0, Cfg.AceEnteiPlayerDamage.Value),
                    Mathf.Max(0, Cfg.AceEnteiPropDamage.Value), 20f, "Great Flame Commandment");
             // right after the blast the area burns
-            W14Later.Run(travel + 0.05f, delegate { AceBurn.Area(this, target, radius, caster); });
+            OnePieceLater.Run(travel + 0.05f, delegate { AceBurn.Area(this, target, radius, caster); });
             // Radius in tenths times 100 plus travel time: radius 3 and 1.5 s pack to 3001.5.
             Send(20506, target, new Quaternion(start.x, start.y, start.z, travel + Mathf.Round(radius * 10) * 100));
         }

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // Ace (w12): firefly flames, the searing wall and the charging sun.
 
     // Small orange flames dancing around for a moment, then converging into the selected target.
-    internal class AceFireflyFx : W14Anim
+    internal class AceFireflyFx : OnePieceAnim
     {
         private NpcBehaviour npc;
         private Vector3 from;
@@ -33,8 +33,8 @@ namespace JujutsuWand
             // With no target the flame still gets an end point, 5 units forward.
             last = npc != null ? npc.CenterPosition : from + Vector3.forward * 5f;
             body = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.12f, Vector3.zero,
-                W14Fx.Solid(Fx.AceCore)).transform;
-            W14Fx.AddLight(body.gameObject, Fx.AceFlame, 2.5f, 1.5f);
+                OnePieceFx.Solid(Fx.AceCore)).transform;
+            OnePieceFx.AddLight(body.gameObject, Fx.AceFlame, 2.5f, 1.5f);
             trail = Fx.NewParticles(transform, "trail", 120, -0.2f);
             body.position = from;
         }
@@ -75,7 +75,7 @@ namespace JujutsuWand
             // The flame ends at the delay even if the hover phase has not finished.
             if (t >= delay)
             {
-                W14Fx.Burst(last, 0.8f, Fx.AceCore, Fx.AceFlame, 16);
+                OnePieceFx.Burst(last, 0.8f, Fx.AceCore, Fx.AceFlame, 16);
                 if (body != null)
                 {
                     Destroy(body.gameObject);
@@ -94,7 +94,7 @@ namespace JujutsuWand
     }
 
     // Tandem's searing barrier: a hedge of flames perpendicular to the allies' forward, persisting briefly.
-    internal class AceWallFx : W14Anim
+    internal class AceWallFx : OnePieceAnim
     {
         private Vector3 center;
         private Vector3 side;
@@ -122,7 +122,7 @@ namespace JujutsuWand
             transform.position = center;
             fire = Fx.NewParticles(transform, "fire", 900, -0.8f);
 
-            Light created = W14Fx.AddLight(gameObject, Fx.AceFlame, width * 1.5f, 3f);
+            Light created = OnePieceFx.AddLight(gameObject, Fx.AceFlame, width * 1.5f, 3f);
             if (created != null)
             {
                 transform.position = center + Vector3.up * 1.2f;
@@ -166,7 +166,7 @@ namespace JujutsuWand
     }
 
     // Supernova: a hanging fire sun over the caster that gathers flames for the charge time.
-    internal class AceSun : W14Anim
+    internal class AceSun : OnePieceAnim
     {
         public const float Height = 2.8f;
 
@@ -184,13 +184,13 @@ namespace JujutsuWand
             this.charge = Mathf.Max(0.1f, charge);
             sun = new GameObject("sun").transform;
             sun.SetParent(transform, false);
-            Fx.Part(sun, PrimitiveType.Sphere, Vector3.zero, Vector3.one, Vector3.zero, W14Fx.Solid(Fx.AceCore));
+            Fx.Part(sun, PrimitiveType.Sphere, Vector3.zero, Vector3.one, Vector3.zero, OnePieceFx.Solid(Fx.AceCore));
             Fx.Part(sun, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 1.35f, Vector3.zero,
                 OwnedMaterials.Own(this, Fx.Tinted(new Color(1f, 0.45f, 0.08f, 0.45f))));
             // Starts at 0.1 to match the start of the size lerp.
             sun.localScale = Vector3.one * 0.1f;
             corona = Fx.NewParticles(transform, "corona", 500, -0.3f);
-            light = W14Fx.AddLight(sun.gameObject, Fx.AceFlame, 8f, 1f);
+            light = OnePieceFx.AddLight(sun.gameObject, Fx.AceFlame, 8f, 1f);
         }
 
         /// <summary>

@@ -9,16 +9,16 @@ namespace JujutsuWand;
 /// sparks; on arrival it bursts, leaves a ring of fire on the ground, and shakes the area.
 /// With a fist, knuckles are added to the front of the ball.
 /// </summary>
-internal class AceFireballFx : W14Anim
+internal class AceFireballFx : OnePieceAnim
 {
-    W14Spell spell;
+    OnePieceSpell spell;
     Vector3 from, to;
     float travel, radius, size;
     Transform ball;
     ParticleSystem flames;
     Light light;
 
-    public void Init(W14Spell spell, Vector3 from, Vector3 to, float travel, float radius, float size, bool fist)
+    public void Init(OnePieceSpell spell, Vector3 from, Vector3 to, float travel, float radius, float size, bool fist)
     {
         Hook();
 
@@ -38,7 +38,7 @@ internal class AceFireballFx : W14Anim
         // A zero-length flight falls back to facing forward.
         ball.rotation = Quaternion.LookRotation(dir.sqrMagnitude > 1e-4f ? dir.normalized : Vector3.forward);
 
-        Material core = W14Fx.Solid(Fx.AceCore, 1f);
+        Material core = OnePieceFx.Solid(Fx.AceCore, 1f);
         Material aura = OwnedMaterials.Own(this, Fx.Tinted(new Color(1f, 0.5f, 0.1f, 0.55f)));
 
         Fx.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.45f * size, Vector3.zero, core);
@@ -55,7 +55,7 @@ internal class AceFireballFx : W14Anim
         }
 
         this.flames = Fx.NewParticles(transform, "flames", 400, -0.5f);
-        this.light = W14Fx.AddLight(ball.gameObject, Fx.AceFlame, 6f * size, 2.5f);
+        this.light = OnePieceFx.AddLight(ball.gameObject, Fx.AceFlame, 6f * size, 2.5f);
     }
 
     void Update()
@@ -92,9 +92,9 @@ internal class AceFireballFx : W14Anim
         }
 
         // Impact: burst, ground ring, poof, and shake for whoever is nearby.
-        W14Fx.Burst(to, radius, Fx.AceCore, Fx.AceFlame, Mathf.RoundToInt(40f * Mathf.Sqrt(size)));
+        OnePieceFx.Burst(to, radius, Fx.AceCore, Fx.AceFlame, Mathf.RoundToInt(40f * Mathf.Sqrt(size)));
         // The ground is looked for from 0.3 above the landing point.
-        W14Fx.Ring(Combat.GroundBelow(to + (Vector3.up * 0.3f), null, 4f), radius, 0.5f, Fx.AceFlame, 0.2f * size);
+        OnePieceFx.Ring(Combat.GroundBelow(to + (Vector3.up * 0.3f), null, 4f), radius, 0.5f, Fx.AceFlame, 0.2f * size);
         Fx.GamePoof(to, radius * 0.4f);
         // The shake reaches four times the blast radius.
         Fx.Shake(to, radius * 4f, 0.2f * size);

@@ -15,7 +15,7 @@ namespace JujutsuWand
             // Data.z carries the fly's index along the volley, so only the first fly plays the
             // sound.
             if (code != 20502) return false;
-            Fx.AceFirefly(W14Kit.NpcById(data.x), position, data.y, Mathf.RoundToInt(data.z));
+            Fx.AceFirefly(OnePieceKit.NpcById(data.x), position, data.y, Mathf.RoundToInt(data.z));
             if (data.z < 0.5f) Sound(position);
             return true;
         }
@@ -29,7 +29,7 @@ namespace JujutsuWand
                 Vector3 me = casterPawn.transform.position + Vector3.up * 1.2f;
                 float reach = Mathf.Clamp(Cfg.AceFliesReach.Value, 2, 60);
                 List<NpcBehaviour> monsters = new List<NpcBehaviour>();
-                foreach (NpcBehaviour npc in W14Kit.Monsters(me, reach))
+                foreach (NpcBehaviour npc in OnePieceKit.Monsters(me, reach))
                     // only monsters not hidden behind a wall
                     if (!Combat.BlockedByWall(me, npc.CenterPosition, casterPawn.transform, npc.transform)) monsters.Add(npc);
                 if (monsters.Count == 0) { Refund("Fire Flies", "no monster in sight"); return; }
@@ -50,11 +50,11 @@ namespace JujutsuWand
                     // Later flies and farther monsters land later: fly i = 2 at a monster 6 m away
                     // lands after 0.6 + 0.24 + 0.5 = 1.34 s.
                     float delay = 0.6f + i * 0.12f + Vector3.Distance(me, npc.CenterPosition) / 12f;
-                    W14Later.Run(delay, delegate()
+                    OnePieceLater.Run(delay, delegate()
                     {
                         // By landing time the monster may have died or been removed.
                         if (npc == null || npc.IsKilled) return;
-                        W14Kit.Hit(npc, dmg, Vector3.up, 3f, caster, true);
+                        OnePieceKit.Hit(npc, dmg, Vector3.up, 3f, caster, true);
                     });
                     Send(20502, me, new Quaternion(npc.netId, delay, i, 0));
                 }

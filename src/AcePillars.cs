@@ -22,7 +22,7 @@ namespace JujutsuWand
             if (!NetworkServer.active || casterPawn == null) return;
             try
             {
-                Vector3 flat = W14Kit.FlatAim(casterPawn);
+                Vector3 flat = OnePieceKit.FlatAim(casterPawn);
                 Vector3 eye = casterPawn.transform.position + Vector3.up;
                 // The wall stands 0.3 m short of the first obstacle within 2.5 m, but never closer
                 // than 1 m, and then drops to a floor found within 4 m below.
@@ -95,7 +95,7 @@ namespace JujutsuWand
                     // Monsters are hit and set burning; props take three times the damage instead.
                     if (v.Npc != null)
                     {
-                        W14Kit.Hit(v.Npc, dmg, d, push, caster, false);
+                        OnePieceKit.Hit(v.Npc, dmg, d, push, caster, false);
                         AceBurn.Apply(spell, v.Npc, caster);
                     }
                     else if (v.Prop != null) Combat.DamageProp(v.Prop, dmg * 3, d * push, caster);

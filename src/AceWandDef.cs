@@ -50,8 +50,8 @@ internal sealed class AceWandDef : CustomWand
 
     protected override GameObject PickBase(Catalog catalog)
     {
-        // W14Kit.Base gets every candidate base model as one list.
-        return W14Kit.Base(catalog, new string[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
+        // OnePieceKit.Base gets every candidate base model as one list.
+        return OnePieceKit.Base(catalog, new string[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
     }
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -67,16 +67,16 @@ internal sealed class AceWandDef : CustomWand
         // body get null.
         var blast = c.Data(new string[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
 
-        var fist = W14Kit.Add<AceFistSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_BALLS", "SPELL_FIR_TONGUE" },
+        var fist = OnePieceKit.Add<AceFistSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_BALLS", "SPELL_FIR_TONGUE" },
             "Fire Fist", KeyFist, Cfg.AceFistCharges.Value, Cfg.AceFistRecharge.Value, blast, false);
-        var flies = W14Kit.Add<AceFliesSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_BALLS", "SPELL_ARC_LUX_ANA" },
+        var flies = OnePieceKit.Add<AceFliesSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_BALLS", "SPELL_ARC_LUX_ANA" },
             "Fire Flies", KeyFlies, Cfg.AceFliesCharges.Value, Cfg.AceFliesRecharge.Value, blast, false);
-        var pillar = W14Kit.Add<AcePillarSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_TONGUE", "SPELL_FIR_MINE" },
+        var pillar = OnePieceKit.Add<AcePillarSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_TONGUE", "SPELL_FIR_MINE" },
             "Fire Pillar", KeyPillar, Cfg.AcePillarCharges.Value, Cfg.AcePillarRecharge.Value, null, false);
-        var body = W14Kit.Add<AceBodySpell>(tpl, c, fallback, new string[] { "SPELL_BLS_AEGIS", "SPELL_FIR_BALLS" },
+        var body = OnePieceKit.Add<AceBodySpell>(tpl, c, fallback, new string[] { "SPELL_BLS_AEGIS", "SPELL_FIR_BALLS" },
             "Flame Body", KeyBody, Cfg.AceBodyCharges.Value, Cfg.AceBodyRecharge.Value, null, false);
         // The last argument is the secret flag; only this spell reads it from config.
-        var entei = W14Kit.Add<AceEnteiSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST" },
+        var entei = OnePieceKit.Add<AceEnteiSpell>(tpl, c, fallback, new string[] { "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST" },
             "Great Flame Commandment", KeyEntei, Cfg.AceEnteiCharges.Value, Cfg.AceEnteiRecharge.Value, blast, Cfg.AceEnteiSecret.Value);
 
         // Sets the spell order the wand offers; all five built spells must appear.

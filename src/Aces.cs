@@ -22,7 +22,7 @@ namespace JujutsuWand
         private static readonly Dictionary<NpcBehaviour, AceBurn> Active = new Dictionary<NpcBehaviour, AceBurn>();
 
         /// <summary>Sets alight for a few seconds: ticks until the burn ends or the NPC dies.</summary>
-        public static void Apply(W14Spell spell, NpcBehaviour npc, NetworkIdentity caster)
+        public static void Apply(OnePieceSpell spell, NpcBehaviour npc, NetworkIdentity caster)
         {
             int perTick = Mathf.Max(0, Cfg.AceBurnDamage.Value);
             float seconds = Mathf.Clamp(Cfg.AceBurnSeconds.Value, 0f, 20f);
@@ -61,9 +61,9 @@ namespace JujutsuWand
         }
 
         /// <summary>Ignites every NPC inside a blast.</summary>
-        public static void Area(W14Spell spell, Vector3 at, float radius, NetworkIdentity caster)
+        public static void Area(OnePieceSpell spell, Vector3 at, float radius, NetworkIdentity caster)
         {
-            foreach (NpcBehaviour npc in W14Kit.Monsters(at, radius))
+            foreach (NpcBehaviour npc in OnePieceKit.Monsters(at, radius))
                 Apply(spell, npc, caster);
         }
 
@@ -78,7 +78,7 @@ namespace JujutsuWand
             }
             if (Time.time < next) return;
             next = Time.time + 0.5f; // twice a second; a fireball already hit with the full blast
-            W14Kit.Hit(npc, perTick, Vector3.up, 0f, caster, false);
+            OnePieceKit.Hit(npc, perTick, Vector3.up, 0f, caster, false);
         }
 
         private void OnDestroy()
@@ -92,7 +92,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Shared half of every Ace kit spell: the kit's own FX sub-codes.</summary>
-    public abstract class AceSpell : W14Spell
+    public abstract class AceSpell : OnePieceSpell
     {
         /// <summary>Play one Ace FX code on every client; true when this class knows it.</summary>
         protected abstract bool PlayAce(int code, Vector3 position, Quaternion data);
@@ -102,7 +102,7 @@ namespace JujutsuWand
             // The burn code is handled here, before PlayAce, so every Ace spell can show flames.
             if (code == AceBurn.FxAceBurn)
             {
-                Fx.AceFlames(W14Kit.NpcById(data.x), data.y);
+                Fx.AceFlames(OnePieceKit.NpcById(data.x), data.y);
                 return true;
             }
             return PlayAce(code, position, data);
@@ -142,7 +142,7 @@ namespace JujutsuWand
                            Mathf.Max(0, Cfg.AceFistPropDamage.Value),
                            12f, "Fire Fist");
                 // Once the blast has landed, set every monster near it alight.
-                W14Later.Run(delay + 0.05f, delegate { AceBurn.Area(this, to, radius, caster); });
+                OnePieceLater.Run(delay + 0.05f, delegate { AceBurn.Area(this, to, radius, caster); });
 
                 // w packs the travel time below 100 and the radius, in tenths, above it.
                 Send(FxAceFist, to, new Quaternion(start.x, start.y, start.z,

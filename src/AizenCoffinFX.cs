@@ -49,12 +49,12 @@ namespace JujutsuWand
                 }
             }
 
-            wallMat = W05Draw.Mat(new Color(Fx.AizenBlack.r, Fx.AizenBlack.g, Fx.AizenBlack.b, 0.95f));
-            spearMat = W05Draw.Mat(Fx.AizenPurple);
+            wallMat = SoulReaperDraw.Mat(new Color(Fx.AizenBlack.r, Fx.AizenBlack.g, Fx.AizenBlack.b, 0.95f));
+            spearMat = SoulReaperDraw.Mat(Fx.AizenPurple);
             for (int i = 0; i < 5; i++)
             {
                 // Pieces start at zero scale, and Update sizes them.
-                walls[i] = W05Draw.Piece(transform, PrimitiveType.Cube, Vector3.zero, Vector3.zero, Vector3.zero, wallMat);
+                walls[i] = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, Vector3.zero, Vector3.zero, Vector3.zero, wallMat);
             }
 
             for (int i = 0; i < 4; i++)
@@ -185,7 +185,7 @@ namespace JujutsuWand
                 Vector3 dir = Random.onUnitSphere;
                 // Halving the vertical part makes spears come mostly from the sides.
                 dir.y *= 0.5f;
-                Transform spear = W05Draw.Piece(transform, PrimitiveType.Cube, Vector3.zero,
+                Transform spear = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, Vector3.zero,
                     new Vector3(0.07f, 0.07f, 1.4f), Vector3.zero, spearMat);
                 spear.localRotation = Quaternion.LookRotation(dir.normalized);
                 spears.Add(spear);
@@ -193,9 +193,9 @@ namespace JujutsuWand
 
             Vector3 center = feet + Vector3.up * height * 0.5f;
             Fx.PlaySound(impact, center);
-            W05Draw.Burst(center, Fx.AizenBlack, 60, 5f, 0.18f, 0.8f, 0.6f, Fx.AizenPurple);
-            W05Draw.Ring(center, Vector3.up, 0.4f, half * 3f, Fx.AizenPurple, 0.15f, 0.5f);
-            W05Draw.Shake(center, 14f, 0.3f);
+            SoulReaperDraw.Burst(center, Fx.AizenBlack, 60, 5f, 0.18f, 0.8f, 0.6f, Fx.AizenPurple);
+            SoulReaperDraw.Ring(center, Vector3.up, 0.4f, half * 3f, Fx.AizenPurple, 0.15f, 0.5f);
+            SoulReaperDraw.Shake(center, 14f, 0.3f);
         }
 
         private void OnDestroy()
@@ -229,20 +229,20 @@ namespace JujutsuWand
         public void Init(Vector3 feet, bool big)
         {
             transform.position = feet + Vector3.up * Life;
-            mat = W05Draw.Mat(new Color(Fx.AizenGlass.r, Fx.AizenGlass.g, Fx.AizenGlass.b, 0.8f));
+            mat = SoulReaperDraw.Mat(new Color(Fx.AizenGlass.r, Fx.AizenGlass.g, Fx.AizenGlass.b, 0.8f));
             int count = big ? 34 : 18;
             for (int i = 0; i < count; i++)
             {
                 float s = Random.Range(0.08f, 0.22f);
-                Transform shard = W05Draw.Piece(transform, PrimitiveType.Cube, Random.insideUnitSphere * 0.3f,
+                Transform shard = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, Random.insideUnitSphere * 0.3f,
                     new Vector3(s, s * Random.Range(0.6f, 1.6f), 0.01f), Random.insideUnitSphere * 180f, mat);
                 shards.Add(shard);
                 vel.Add(Random.onUnitSphere * Random.Range(1.5f, big ? 5f : 3f) + Vector3.up);
                 spin.Add(Random.insideUnitSphere * 600f);
             }
 
-            W05Draw.Ring(feet + Vector3.up * 0.05f, Vector3.up, 0.2f, big ? 4f : 2.5f, new Color(0.6f, 0.8f, 1f), 0.08f, 1f);
-            W05Draw.Ring(feet + Vector3.up * 0.05f, Vector3.up, 0.1f, big ? 2.5f : 1.5f, new Color(0.6f, 0.8f, 1f), 0.05f, 1.2f);
+            SoulReaperDraw.Ring(feet + Vector3.up * 0.05f, Vector3.up, 0.2f, big ? 4f : 2.5f, new Color(0.6f, 0.8f, 1f), 0.08f, 1f);
+            SoulReaperDraw.Ring(feet + Vector3.up * 0.05f, Vector3.up, 0.1f, big ? 2.5f : 1.5f, new Color(0.6f, 0.8f, 1f), 0.05f, 1.2f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -336,8 +336,8 @@ namespace JujutsuWand
             // regardless, so the wall still blocks.
             if (Fx.LineMaterial != null)
             {
-                paneMat = W05Draw.Mat(new Color(Fx.AizenGlass.r, Fx.AizenGlass.g, Fx.AizenGlass.b, 0.16f));
-                pane = W05Draw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, height * 0.5f, 0f),
+                paneMat = SoulReaperDraw.Mat(new Color(Fx.AizenGlass.r, Fx.AizenGlass.g, Fx.AizenGlass.b, 0.16f));
+                pane = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, height * 0.5f, 0f),
                     new Vector3(width, height, 0.04f), Vector3.zero, paneMat);
                 frame = Fx.NewLine(transform, "frame");
                 frame.sharedMaterial = Fx.SoftLine;
@@ -362,7 +362,7 @@ namespace JujutsuWand
                     grid.Add(v);
                 }
 
-                W05Draw.Burst(floor + Vector3.up * height * 0.5f, Fx.AizenGlass, 30, 2f, 0.1f, 0.6f);
+                SoulReaperDraw.Burst(floor + Vector3.up * height * 0.5f, Fx.AizenGlass, 30, 2f, 0.1f, 0.6f);
             }
 
             RoundEvents.Started += Kill;
@@ -384,7 +384,7 @@ namespace JujutsuWand
             {
                 if (Fx.LineMaterial != null)
                 {
-                    W05Draw.Burst(transform.position + Vector3.up * height * 0.5f, Fx.AizenGlass, 40, 3f, 0.08f, 0.6f, 0.5f);
+                    SoulReaperDraw.Burst(transform.position + Vector3.up * height * 0.5f, Fx.AizenGlass, 40, 3f, 0.08f, 0.6f, 0.5f);
                 }
 
                 Destroy(gameObject);
@@ -445,12 +445,12 @@ namespace JujutsuWand
         {
             this.pawn = pawn;
             until = Time.time + seconds;
-            mat = W05Draw.Mat(new Color(Fx.AizenWing.r, Fx.AizenWing.g, Fx.AizenWing.b, 0.92f));
+            mat = SoulReaperDraw.Mat(new Color(Fx.AizenWing.r, Fx.AizenWing.g, Fx.AizenWing.b, 0.92f));
             left = Wing(-1f);
             right = Wing(1f);
             motes = Fx.NewParticles(transform, "motes", 120, -0.05f);
             // The pawn must not be null here.
-            W05Draw.Burst(pawn.transform.position + Vector3.up, Fx.AizenWing, 50, 4f, 0.12f, 0.9f, 0f);
+            SoulReaperDraw.Burst(pawn.transform.position + Vector3.up, Fx.AizenWing, 50, 4f, 0.12f, 0.9f, 0f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -470,7 +470,7 @@ namespace JujutsuWand
                 pivot.SetParent(root, false);
                 // -side mirrors the fan for the left and right wings.
                 pivot.localRotation = Quaternion.Euler(0f, 0f, -side * angle);
-                W05Draw.Piece(pivot, PrimitiveType.Sphere, new Vector3(0f, length * 0.5f, 0f),
+                SoulReaperDraw.Piece(pivot, PrimitiveType.Sphere, new Vector3(0f, length * 0.5f, 0f),
                     new Vector3(0.16f, length, 0.03f), Vector3.zero, mat);
             }
 
@@ -493,7 +493,7 @@ namespace JujutsuWand
             {
                 if (pawn != null && Fx.LineMaterial != null)
                 {
-                    W05Draw.Burst(pawn.transform.position + Vector3.up * 1.3f, Fx.AizenWing, 30, 2.5f, 0.1f, 0.8f, -0.2f);
+                    SoulReaperDraw.Burst(pawn.transform.position + Vector3.up * 1.3f, Fx.AizenWing, 30, 2.5f, 0.1f, 0.8f, -0.2f);
                 }
 
                 Destroy(gameObject);
@@ -505,7 +505,7 @@ namespace JujutsuWand
             left.gameObject.SetActive(!firstPerson);
             right.gameObject.SetActive(!firstPerson);
             Vector3 shoulders = Bones.Position(pawn, HumanBodyBones.Chest);
-            Vector3 forward = W05.Flat(Bones.Facing(pawn));
+            Vector3 forward = SoulReaperShared.Flat(Bones.Facing(pawn));
             transform.position = shoulders - forward * 0.18f + Vector3.up * 0.1f;
             transform.rotation = Quaternion.LookRotation(forward);
             // The beat swings plus or minus 22° around a 35° opening, with opposite signs to

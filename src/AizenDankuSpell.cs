@@ -5,7 +5,7 @@ namespace JujutsuWand
 {
     // Danku: raises a wall of light on the floor in front of the caster, across his aim.
     // ToF 16205: facing degrees, seconds, width, height.
-        public class AizenDankuSpell : W05Spell
+        public class AizenDankuSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Danku"; } }
         protected override void Cast()
@@ -13,14 +13,14 @@ namespace JujutsuWand
             Vector3 eye, fwd;
             Aim(out eye, out fwd);
             Transform me = casterPawn.transform;
-            Vector3 flat = W05.Flat(fwd);
+            Vector3 flat = SoulReaperShared.Flat(fwd);
             float reach = Mathf.Clamp(Cfg.AizenDankuDistance.Value, 1, 10);
             Vector3 eye_ = me.position + Vector3.up;
             // The probe starts 1 m above the feet and reaches 0.3 m past reach. The wall stands
             // 0.3 m short of any obstacle, and with under 1.2 m free the cast is refunded.
             float free = Combat.FreeDistance(eye_, flat, reach + 0.3f, 0.3f, me);
             Vector3 c; Vector3 at = eye_ + flat * Mathf.Min(reach, free - 0.3f);
-            if (free < 1.2f || !W05.Floor(at, out c)) { Refund("no room in front of you"); return; }
+            if (free < 1.2f || !SoulReaperShared.Floor(at, out c)) { Refund("no room in front of you"); return; }
             float seconds = Mathf.Clamp(Cfg.AizenDankuSeconds.Value, 1, 60);
             float width = Mathf.Clamp(Cfg.AizenDankuWidth.Value, 1, 12);
             float height = Mathf.Clamp(Cfg.AizenDankuHeight.Value, 1, 8);

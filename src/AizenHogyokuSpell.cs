@@ -6,14 +6,14 @@ namespace JujutsuWand
 {
     // Hogyoku: heals the caster fully, shows wings on him and lets him fly for a while.
     // ToF 16206: seconds, speed, climb, caster id.
-        public class AizenHogyokuSpell : W05Spell
+        public class AizenHogyokuSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Hogyoku"; } }
         protected override void Cast()
         {
             Pawn me = casterPawn;
             // Healing by the full maximum health fills him from any level.
-            if (me.Hurtbox != null) W05.Heal(me, me.Hurtbox.MaxHealth);
+            if (me.Hurtbox != null) SoulReaperShared.Heal(me, me.Hurtbox.MaxHealth);
             float seconds = Mathf.Clamp(Cfg.AizenHogyokuSeconds.Value, 2, 120);
             me.NotifyTeleported();
                 // The caster's netId goes in w, since x to z carry seconds, speed and climb.

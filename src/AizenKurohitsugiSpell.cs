@@ -6,7 +6,7 @@ namespace JujutsuWand
 {
     // Kurohitsugi: holds the monster under the crosshair in place for a moment, then hits it.
     // ToF 16201 — monster netId, hold seconds, -, -
-        public class AizenKurohitsugiSpell : W05Spell
+        public class AizenKurohitsugiSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Kurohitsugi"; } }
         protected override void Cast()
@@ -26,12 +26,12 @@ namespace JujutsuWand
             NpcHold.Add(npc, holdKey, seconds + 0.2f);
             NetworkIdentity caster = NetworkcasterIdentity;
             int dmg = Mathf.Max(0, Cfg.AizenKurohitsugiEnemyDamage.Value);
-            W05.Later(seconds, delegate
+            SoulReaperShared.Later(seconds, delegate
             {
                 // After the wait the monster may be dead or gone, or the host may have stopped.
                 if (!NetworkServer.active || npc == null || npc.IsKilled) return;
                 NpcHold.Release(npc, holdKey);
-                W05.HitMonster(npc, dmg, Vector3.up, 0f, caster, true);
+                SoulReaperShared.HitMonster(npc, dmg, Vector3.up, 0f, caster, true);
             });
             Send(16201, npc.transform.position, new Quaternion(npc.netId, seconds, 0, 0));
             Plugin.Log.LogInfo("Kurohitsugi on " + npc.name + ".");

@@ -7,7 +7,7 @@ namespace JujutsuWand
     // Kyoka Suigetsu: the caster is hidden for a while and an invulnerable decoy runs off ahead,
     // drawing the monsters around onto itself. When time runs out the decoy goes and he shows again.
     // ToF 16203: caster id, seconds, _, _ — 16204: end, caster id.
-    public class AizenKyokaSpell : W05Spell
+    public class AizenKyokaSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Kyoka Suigetsu"; } }
         protected override void Cast()
@@ -20,7 +20,7 @@ namespace JujutsuWand
             float lure = Mathf.Clamp(Cfg.AizenKyokaLureRadius.Value, 3, 80);
             float dash = Mathf.Clamp(Cfg.AizenKyokaRunDistance.Value, 3, 60);
             Vector3 body = me.transform.position;
-            Vector3 flat = W05.Flat(fwd);
+            Vector3 flat = SoulReaperShared.Flat(fwd);
             // Spawn may return null. The caster is then still hidden and the timer still runs,
             // just without a decoy or goal object.
             Pawn decoy = Decoys.Spawn(body, Quaternion.LookRotation(flat), caster, this, 0f);
@@ -31,7 +31,7 @@ namespace JujutsuWand
                 try { if (decoy.Hurtbox != null) decoy.Hurtbox.SvIncreaseInvulnerableLocks(); }
                 catch (System.Exception) { }
                 Vector3 away;
-                W05.DashPoint(me, flat, dash, out away);
+                SoulReaperShared.DashPoint(me, flat, dash, out away);
                 // A bare object gives the decoy a point to run to, and it is destroyed when the
                 // timer ends.
                 goal = new GameObject("MOD_AizenIllusionGoal").transform;
@@ -43,15 +43,15 @@ namespace JujutsuWand
             // Next starts at 0, so the first pull happens at once and then once a second. Monsters
             // within the full lure radius of the caster and half of it around the decoy are turned
             // onto the decoy.
-            W05Timed.Start("AizenKyoka" + me.netId, me, seconds, delegate(W05Timed t)
+            SoulReaperTimed.Start("AizenKyoka" + me.netId, me, seconds, delegate(SoulReaperTimed t)
             {
                 if (decoy == null || decoy.IsDead || t.Age < next) return;
                 next = t.Age + 1f;
                 foreach (NpcBehaviour m in Combat.FindEnemies(me.transform.position, lure))
-                    W05.Aggro(m, decoy.netIdentity);
+                    SoulReaperShared.Aggro(m, decoy.netIdentity);
                 foreach (NpcBehaviour m in Combat.FindEnemies(decoy.transform.position, lure * 0.5f))
-                    W05.Aggro(m, decoy.netIdentity);
-            }, delegate(W05Timed t)
+                    SoulReaperShared.Aggro(m, decoy.netIdentity);
+            }, delegate(SoulReaperTimed t)
             {
                 // With the decoy gone, the clearing plays where the caster stood at cast time.
                 Vector3 at = decoy != null ? decoy.transform.position : body;

@@ -6,7 +6,7 @@ namespace JujutsuWand
     // Raikoho: a wide line of lightning from the wand tip to the first wall (or the range limit)
     // that strikes everything on it, with an optional blast where it stops.
     // ToF 16202: end position, hand xyz, (width*10 * 100 + blast radius).
-    public class AizenRaikohoSpell : W05Spell
+    public class AizenRaikohoSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Raikoho"; } }
         protected override void Cast()
@@ -42,7 +42,7 @@ namespace JujutsuWand
             if (blast > 0.1f)
             {
                 Vector3 at = end - fwd * 0.3f;   // just short of the wall face
-                W05.Later(0.05f, delegate
+                SoulReaperShared.Later(0.05f, delegate
                 {
                     Combat.BlastArea(caster, at, blast,
                         Mathf.Max(0, Cfg.AizenRaikohoBlastDamage.Value),

@@ -50,29 +50,29 @@ internal sealed class AizenWandDef : CustomWand
 
     protected override GameObject PickBase(Catalog catalog)
     {
-        // All candidate base models are handed to W05Setup.PickBase as one list.
-        return W05Setup.PickBase(catalog, new string[] { "PropWandOfIllusions", "PropWandOfMinorArcanes", "PropWandOfBasics" });
+        // All candidate base models are handed to SoulReaperSetup.PickBase as one list.
+        return SoulReaperSetup.PickBase(catalog, new string[] { "PropWandOfIllusions", "PropWandOfMinorArcanes", "PropWandOfBasics" });
     }
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
         // The wand's name is passed along with the lookup; a null result ends setup here with
         // false.
-        var fallback = W05Setup.Fallback(c, "Aizen Wand");
+        var fallback = SoulReaperSetup.Fallback(c, "Aizen Wand");
         if (fallback == null) return false;
 
         // The bool after the recharge is the secret flag; it is false for every spell except the
         // Hogyoku.
-        var kurohitsugi = W05Setup.Add<AizenKurohitsugiSpell>(tpl, c, fallback, "Kurohitsugi", KeyKurohitsugi, Cfg.AizenKurohitsugiCharges.Value, Cfg.AizenKurohitsugiRecharge.Value, false,
+        var kurohitsugi = SoulReaperSetup.Add<AizenKurohitsugiSpell>(tpl, c, fallback, "Kurohitsugi", KeyKurohitsugi, Cfg.AizenKurohitsugiCharges.Value, Cfg.AizenKurohitsugiRecharge.Value, false,
             new string[] { "SPELL_TEL_TELE_LOCK", "SPELL_TEL_TELE_BLAST" });
-        var raikoho = W05Setup.Add<AizenRaikohoSpell>(tpl, c, fallback, "Raikoho", KeyRaikoho, Cfg.AizenRaikohoCharges.Value, Cfg.AizenRaikohoRecharge.Value, false,
+        var raikoho = SoulReaperSetup.Add<AizenRaikohoSpell>(tpl, c, fallback, "Raikoho", KeyRaikoho, Cfg.AizenRaikohoCharges.Value, Cfg.AizenRaikohoRecharge.Value, false,
             new string[] { "SPELL_ARC_LUX_ANA", "SPELL_FIR_BALLS" });
-        var kyoka = W05Setup.Add<AizenKyokaSpell>(tpl, c, fallback, "Kyoka Suigetsu", KeyKyoka, Cfg.AizenKyokaCharges.Value, Cfg.AizenKyokaRecharge.Value, false,
+        var kyoka = SoulReaperSetup.Add<AizenKyokaSpell>(tpl, c, fallback, "Kyoka Suigetsu", KeyKyoka, Cfg.AizenKyokaCharges.Value, Cfg.AizenKyokaRecharge.Value, false,
             new string[] { "SPELL_ILL_DECOY", "SPELL_ILU_POOF" });
-        var danku = W05Setup.Add<AizenDankuSpell>(tpl, c, fallback, "Danku", KeyDanku, Cfg.AizenDankuCharges.Value, Cfg.AizenDankuRecharge.Value, false,
+        var danku = SoulReaperSetup.Add<AizenDankuSpell>(tpl, c, fallback, "Danku", KeyDanku, Cfg.AizenDankuCharges.Value, Cfg.AizenDankuRecharge.Value, false,
             new string[] { "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA" });
         // Only the Hogyoku takes its secret flag from config.
-        var hogyoku = W05Setup.Add<AizenHogyokuSpell>(tpl, c, fallback, "Hogyoku", KeyHogyoku, Cfg.AizenHogyokuCharges.Value, Cfg.AizenHogyokuRecharge.Value, Cfg.AizenHogyokuSecret.Value,
+        var hogyoku = SoulReaperSetup.Add<AizenHogyokuSpell>(tpl, c, fallback, "Hogyoku", KeyHogyoku, Cfg.AizenHogyokuCharges.Value, Cfg.AizenHogyokuRecharge.Value, Cfg.AizenHogyokuSecret.Value,
             new string[] { "SPELL_BLS_MERCI", "SPELL_BAS_UPDOG" });
 
         // This order is the order of the wand's spells; each built spell must be listed once.

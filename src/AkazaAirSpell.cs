@@ -5,7 +5,7 @@ namespace JujutsuWand
 {
     // Air Type: a shot of air from the hand to the crosshair that blasts where it arrives.
     // ToF 19701: start xyz, (travel seconds + radius*10 * 1000)
-        public class AkazaAirSpell : W13Spell
+        public class AkazaAirSpell : SanjiKitSpell
     {
         protected override string Label { get { return "Air Type"; } }
         protected override void Cast()

@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// landing on an enemy in front of the caster while an aura surrounds
     /// them; a final shockwave around the caster closes the flurry.
     /// </summary>
-    public class AkazaAnnihilationSpell : W13Spell
+    public class AkazaAnnihilationSpell : SanjiKitSpell
     {
         private const int AkazaAnnihilationChannel = 19705;
         private const int AkazaAnnihilationBlowChannel = 19706;
@@ -35,20 +35,20 @@ namespace JujutsuWand
             // The aura is sent before the first blow, lasting the whole flurry.
             Send(AkazaAnnihilationChannel, pawn.transform.position,
                 new Quaternion(pawn.netId, seconds, radius, 0f));
-            W13Repeat.Run("AkazaAnnihilation", 0.1f, every, seconds - every, i =>
+            SanjiKitRepeat.Run("AkazaAnnihilation", 0.1f, every, seconds - every, i =>
             {
                 if (pawn == null || pawn.IsDead) return false;
                 Vector3 at = pawn.transform.position + Vector3.up;
                 // The cone is gathered again for every blow, so enemies that walk in or die change
                 // the list between blows.
-                List<NpcBehaviour> inCone = W13Kit.InCone(at, pawn.transform.forward,
+                List<NpcBehaviour> inCone = SanjiKit.InCone(at, pawn.transform.forward,
                     radius, 180f, pawn.transform);
                 // An empty cone still uses up the blow, and landed counts only blows that hit.
                 if (inCone.Count == 0) return true; // nothing to hit this blow
                 // Indexing by blow number modulo the count rotates the blows through the enemies
                 // in the cone.
                 NpcBehaviour v = inCone[i % inCone.Count];
-                Vector3 dir = W13Kit.Flat(v.CenterPosition - at);
+                Vector3 dir = SanjiKit.Flat(v.CenterPosition - at);
                 Combat.HitNpc(v, blowDmg, dir, 3f, id);
                 landed++;
                 Send(AkazaAnnihilationBlowChannel, v.CenterPosition,
@@ -61,7 +61,7 @@ namespace JujutsuWand
                 Vector3 at = pawn.transform.position + Vector3.up * 0.8f;
                 float finalRadius = Mathf.Clamp(Cfg.AkazaAnnihilationFinalRadius.Value, 1f, 20f);
                 // Players take 0 damage from the final shockwave.
-                int boomed = W13Kit.Burst(id, at, finalRadius,
+                int boomed = SanjiKit.Burst(id, at, finalRadius,
                     Mathf.Max(0, Cfg.AkazaAnnihilationFinalDamage.Value), 0,
                     Mathf.Max(0, Cfg.AkazaAnnihilationPropDamage.Value), 22f, 0.5f);
                 Send(AkazaAnnihilationFinalChannel, at,

@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// a burst that strikes enemies, players and props within the radius and
     /// pushes them away.
     /// </summary>
-    public class AkazaChaosSpell : W13Spell
+    public class AkazaChaosSpell : SanjiKitSpell
     {
         private const int AkazaChaosChannel = 19702;
 
@@ -26,14 +26,14 @@ namespace JujutsuWand
             int total = 0;
             // The span passed is every * (waves - 1), so 5 waves 0.4 s apart span 1.6 s, and a
             // single wave gives a span of 0.
-            W13Repeat.Run("AkazaChaos", 0.05f, every, every * (waves - 1), i =>
+            SanjiKitRepeat.Run("AkazaChaos", 0.05f, every, every * (waves - 1), i =>
             {
                 // The caster is captured at cast time, so waves stop landing once that pawn is
                 // gone or dead.
                 if (pawn == null || pawn.IsDead) return false;
                 // Damage and force are reread from config on every wave, while radius, wave count
                 // and spacing stay fixed from the cast.
-                total += W13Kit.Burst(id, pawn.transform.position + Vector3.up, radius,
+                total += SanjiKit.Burst(id, pawn.transform.position + Vector3.up, radius,
                     Mathf.Max(0, Cfg.AkazaChaosEnemyDamage.Value),
                     Mathf.Max(0, Cfg.AkazaChaosPlayerDamage.Value),
                     Mathf.Max(0, Cfg.AkazaChaosPropDamage.Value),

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// COMPASS NEEDLE — for a number of seconds the caster senses what lives
     /// within the configured range around them.
     /// </summary>
-    public class AkazaCompassSpell : W13Spell
+    public class AkazaCompassSpell : SanjiKitSpell
     {
         private const int AkazaCompassChannel = 19704;
 

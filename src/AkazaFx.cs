@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 /// A frost shot flying from the hand to its target. Where it lands there are ice flecks, a
 /// burst of rings and the impact sound.
-internal class AkazaAirFx : W13Fx
+internal class AkazaAirFx : SanjiKitFx
 {
     Vector3 from, to;
     float travel, radius;
@@ -34,15 +34,15 @@ internal class AkazaAirFx : W13Fx
         // Falls back to world forward when both ends coincide, since a zero vector has no
         // direction.
         var fwd = look.sqrMagnitude > 0.0001f ? look.normalized : Vector3.forward;
-        W13Kit.Axes(fwd, out var right, out var up);
+        SanjiKit.Axes(fwd, out var right, out var up);
         float p = Mathf.Clamp01(t / travel);
         var pos = Vector3.Lerp(from, to, p);
         if (p < 1f)
         {
             float rr = Mathf.Lerp(0.15f, 0.45f, p);
-            W13Kit.Circle(ring, pos, rr, right, up, t * 12f, 0f, 0);
-            W13Kit.Circle(ring2, pos - fwd * 0.6f, rr * 0.7f, right, up, -t * 12f, 0f, 0);
-            W13Kit.Straight(trail, Vector3.Lerp(from, pos, 0.5f), pos);
+            SanjiKit.Circle(ring, pos, rr, right, up, t * 12f, 0f, 0);
+            SanjiKit.Circle(ring2, pos - fwd * 0.6f, rr * 0.7f, right, up, -t * 12f, 0f, 0);
+            SanjiKit.Straight(trail, Vector3.Lerp(from, pos, 0.5f), pos);
             Fx.SetLine(ring, AkazaColors.Pale, 0.9f, 0.06f);
             Fx.SetLine(ring2, AkazaColors.Ice, 0.6f, 0.05f);
             Fx.SetLine(trail, AkazaColors.Ice, 0.25f, 0.25f);
@@ -70,8 +70,8 @@ internal class AkazaAirFx : W13Fx
         Fx.SetLine(trail, AkazaColors.Ice, 0f, 0f);
         // The outer ring spreads to 1.4 × radius and the inner one to radius; with radius 2 that
         // is 2.8 and 2.
-        W13Kit.Circle(burst, to, Mathf.Lerp(0.2f, radius * 1.4f, b), right, up, 0f, 0f);
-        W13Kit.Circle(burst2, to, Mathf.Lerp(0.1f, radius, b), right, up, 0.5f, 0f);
+        SanjiKit.Circle(burst, to, Mathf.Lerp(0.2f, radius * 1.4f, b), right, up, 0f, 0f);
+        SanjiKit.Circle(burst2, to, Mathf.Lerp(0.1f, radius, b), right, up, 0.5f, 0f);
         Fx.SetLine(burst, AkazaColors.Pale, 1f - b, 0.08f);
         Fx.SetLine(burst2, AkazaColors.Rose, (1f - b) * 0.7f, 0.06f);
         return true;
@@ -80,7 +80,7 @@ internal class AkazaAirFx : W13Fx
 
 /// A flurry of blows in waves — pale and rose streaks bursting out around the victim, with an
 /// ice ring spreading from each wave.
-internal class AkazaFlurryFx : W13Fx
+internal class AkazaFlurryFx : SanjiKitFx
 {
     Pawn pawn;
     Vector3 at;
@@ -133,19 +133,19 @@ internal class AkazaFlurryFx : W13Fx
             // radius.
             float rr = Mathf.Lerp(0.3f, radius * 0.7f, age / 0.22f);
             var outer = c + dirs[i] * rr;
-            W13Kit.Straight(streaks[i], outer, outer + dirs[i] * 1.2f);
+            SanjiKit.Straight(streaks[i], outer, outer + dirs[i] * 1.2f);
             Fx.SetLine(streaks[i], i % 3 == 0 ? AkazaColors.Rose : AkazaColors.Pale, a, 0.12f);
         }
         // ringBorn starts at -10 s, so the ring has zero alpha until the first wave.
         float rt = t - ringBorn;
-        W13Kit.Circle(ring, c - Vector3.up * 0.6f, Mathf.Lerp(0.4f, radius, Mathf.Clamp01(rt / 0.25f)), Vector3.right, Vector3.forward, 0f, 0f);
+        SanjiKit.Circle(ring, c - Vector3.up * 0.6f, Mathf.Lerp(0.4f, radius, Mathf.Clamp01(rt / 0.25f)), Vector3.right, Vector3.forward, 0f, 0f);
         Fx.SetLine(ring, AkazaColors.Ice, rt < 0.3f ? 1f - rt / 0.3f : 0f, 0.09f);
         return true;
     }
 }
 
 /// Sweep Kick — a pale crescent slicing out from the user, dust at its edge.
-internal class AkazaKickFx : W13Fx
+internal class AkazaKickFx : SanjiKitFx
 {
     Vector3 origin, fwd;
     float reach, arc;
@@ -153,7 +153,7 @@ internal class AkazaKickFx : W13Fx
     ParticleSystem dust;
     public void Init(Vector3 origin, Vector3 dir, float reach, float arc)
     {
-        this.origin = origin - Vector3.up * 0.25f; fwd = W13Kit.Flat(dir);
+        this.origin = origin - Vector3.up * 0.25f; fwd = SanjiKit.Flat(dir);
         // The arc is clamped to 20–360 degrees, then kept in radians.
         this.reach = Mathf.Max(1f, reach); this.arc = Mathf.Clamp(arc, 20f, 360f) * Mathf.Deg2Rad;
         // 0.2 s of sweep plus the 0.4 s fade.
@@ -169,8 +169,8 @@ internal class AkazaKickFx : W13Fx
         // The sweep is centred on π/2, which with the right/fwd basis is straight ahead; a 90° arc
         // runs from 45° to 135°.
         float a0 = Mathf.PI / 2f - arc * 0.5f, a1 = a0 + arc * p;
-        W13Kit.Arc(trail, origin, reach * 0.9f, right, fwd, a0, a1);
-        W13Kit.Arc(inner, origin, reach * 0.6f, right, fwd, a0, a1);
+        SanjiKit.Arc(trail, origin, reach * 0.9f, right, fwd, a0, a1);
+        SanjiKit.Arc(inner, origin, reach * 0.6f, right, fwd, a0, a1);
         float a = p < 1f ? 1f : 1f - Mathf.Clamp01((t - 0.2f) / 0.4f);
         Fx.SetLine(trail, AkazaColors.Ice, a, 0.14f);
         Fx.SetLine(inner, AkazaColors.Pale, a * 0.7f, 0.06f);
@@ -188,7 +188,7 @@ internal class AkazaKickFx : W13Fx
 
 /// Frozen Compass — a spinning ice sigil on the feet and needles pointing to the nearest enemies
 /// within range, pale until the danger is close.
-internal class AkazaCompassFx : W13Fx
+internal class AkazaCompassFx : SanjiKitFx
 {
     Pawn pawn;
     float seconds, range;
@@ -233,7 +233,7 @@ internal class AkazaCompassFx : W13Fx
             Fx.SetLine(L, AkazaColors.Pale, vis * 0.85f, 0.035f);
         }
         // The rim sits just outside the 1.1 spoke length.
-        W13Kit.Circle(rim, c, 1.1f * 1.08f, Vector3.right, Vector3.forward, 0f, 0f);
+        SanjiKit.Circle(rim, c, 1.1f * 1.08f, Vector3.right, Vector3.forward, 0f, 0f);
         Fx.SetLine(rim, AkazaColors.Ice, vis * 0.6f, 0.03f);
         // Targets are re-ranked every half second, not every frame.
         if (Time.time >= nextScan)
@@ -272,7 +272,7 @@ internal class AkazaCompassFx : W13Fx
 }
 
 /// An aura of ice and rose rings rising around the user, with ice sparks drifting upward.
-internal class AkazaAuraFx : W13Fx
+internal class AkazaAuraFx : SanjiKitFx
 {
     Pawn pawn;
     float seconds;
@@ -297,7 +297,7 @@ internal class AkazaAuraFx : W13Fx
             // Offsets of i/3 spread the three rings evenly; each rises 2.2 and narrows from 0.7 to
             // 0.4 every 0.625 s.
             float phase = Mathf.Repeat(t * 1.6f + i / (float)rings.Count, 1f);
-            W13Kit.Circle(rings[i], c + Vector3.up * (phase * 2.2f), 0.7f - phase * 0.3f,
+            SanjiKit.Circle(rings[i], c + Vector3.up * (phase * 2.2f), 0.7f - phase * 0.3f,
                 Vector3.right, Vector3.forward, t * 6f, 0.1f, 6);
             Fx.SetLine(rings[i], i == 1 ? AkazaColors.Rose : AkazaColors.Ice, vis * (1f - phase), 0.05f);
         }
@@ -314,7 +314,7 @@ internal class AkazaAuraFx : W13Fx
 
 /// Rings and ice spikes where a hit lands — lying flat for large hits, facing the camera for
 /// small ones.
-internal class AkazaImpactFx : W13Fx
+internal class AkazaImpactFx : SanjiKitFx
 {
     Vector3 at;
     float size;
@@ -336,18 +336,18 @@ internal class AkazaImpactFx : W13Fx
         var facing = cam != null ? (at - cam.transform.position).normalized : Vector3.forward;
         // Large hits use world up so the rings lie flat; small ones face the main camera, or world
         // forward when there is none.
-        W13Kit.Axes(size > 2f ? Vector3.up : facing, out var right, out var up);
+        SanjiKit.Axes(size > 2f ? Vector3.up : facing, out var right, out var up);
         // The growth eases out: k = 0.5 gives about 0.71.
         float grow = Mathf.Sin(k * Mathf.PI * 0.5f);
-        W13Kit.Circle(ring, at, Mathf.Lerp(0.1f, size, grow), right, up, 0f, 0f);
-        W13Kit.Circle(ring2, at, Mathf.Lerp(0.05f, size * 0.6f, grow), right, up, 0.3f, 0f);
+        SanjiKit.Circle(ring, at, Mathf.Lerp(0.1f, size, grow), right, up, 0f, 0f);
+        SanjiKit.Circle(ring2, at, Mathf.Lerp(0.05f, size * 0.6f, grow), right, up, 0.3f, 0f);
         Fx.SetLine(ring, AkazaColors.Pale, 1f - k, 0.07f + size * 0.01f);
         Fx.SetLine(ring2, AkazaColors.Rose, (1f - k) * 0.8f, 0.05f);
         for (int i = 0; i < spikes.Count; i++)
         {
             var d = dirs[i] * size * (0.2f * grow);
             // At full growth and size 1 a spike spans from 0.2 to 1.2 out from the hit point.
-            W13Kit.Straight(spikes[i], at + d, at + dirs[i] * size * (0.4f + grow * 0.8f));
+            SanjiKit.Straight(spikes[i], at + d, at + dirs[i] * size * (0.4f + grow * 0.8f));
             Fx.SetLine(spikes[i], AkazaColors.Ice, 1f - k, 0.06f);
         }
         return true;

@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// enemy or player in the arc that no wall shields is struck, and the
     /// enemies that survive are held in place for a while.
     /// </summary>
-    public class AkazaLegSpell : W13Spell
+    public class AkazaLegSpell : SanjiKitSpell
     {
         private const int AkazaLegChannel = 19703;
 
@@ -18,7 +18,7 @@ namespace JujutsuWand
         protected override void Cast()
         {
             Vector3 origin = casterPawn.transform.position + Vector3.up * 0.4f;
-            Vector3 forward = W13Kit.FlatAim(casterPawn);
+            Vector3 forward = SanjiKit.FlatAim(casterPawn);
             float reach = Mathf.Clamp(Cfg.AkazaLegReach.Value, 1f, 12f);
             float arc = Mathf.Clamp(Cfg.AkazaLegArc.Value, 20f, 360f);
             // Victims are kept when the dot with forward is at least the cosine of half the arc,
@@ -39,7 +39,7 @@ namespace JujutsuWand
                 if (Combat.BlockedByWall(origin, v.Point, casterPawn.transform, v.Root)) continue;
                 // When the victim sits almost straight above or below, the flat offset is too
                 // short to give a direction, so the push uses forward instead.
-                Vector3 dir = (W13Kit.Flat(to.sqrMagnitude > 0.01f ? to : forward) + Vector3.up * 0.5f)
+                Vector3 dir = (SanjiKit.Flat(to.sqrMagnitude > 0.01f ? to : forward) + Vector3.up * 0.5f)
                     .normalized;
                 if (Combat.Strike(v, NetworkcasterIdentity, dir,
                     Mathf.Max(0, Cfg.AkazaLegEnemyDamage.Value),

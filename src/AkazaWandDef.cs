@@ -47,7 +47,7 @@ namespace JujutsuWand
         };
 
         protected override GameObject PickBase(Catalog catalog)
-            => W13Kit.PickBase(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
+            => SanjiKit.PickBase(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -61,20 +61,20 @@ namespace JujutsuWand
             }
             // The first four spells are never secret. Only Annihilation Type takes its secret flag
             // from config.
-            AkazaAirSpell air = W13Kit.Add<AkazaAirSpell>(tpl, c, src, "Air Type", KeyAir,
+            AkazaAirSpell air = SanjiKit.Add<AkazaAirSpell>(tpl, c, src, "Air Type", KeyAir,
                 Cfg.AkazaAirCharges.Value, Cfg.AkazaAirRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            AkazaChaosSpell chaos = W13Kit.Add<AkazaChaosSpell>(tpl, c, src, "Chaotic Type", KeyChaos,
+            AkazaChaosSpell chaos = SanjiKit.Add<AkazaChaosSpell>(tpl, c, src, "Chaotic Type", KeyChaos,
                 Cfg.AkazaChaosCharges.Value, Cfg.AkazaChaosRecharge.Value, false,
                 "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
-            AkazaLegSpell leg = W13Kit.Add<AkazaLegSpell>(tpl, c, src, "Leg Stance", KeyLeg,
+            AkazaLegSpell leg = SanjiKit.Add<AkazaLegSpell>(tpl, c, src, "Leg Stance", KeyLeg,
                 Cfg.AkazaLegCharges.Value, Cfg.AkazaLegRecharge.Value, false,
                 "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
-            AkazaCompassSpell compass = W13Kit.Add<AkazaCompassSpell>(tpl, c, src, "Compass Needle", KeyCompass,
+            AkazaCompassSpell compass = SanjiKit.Add<AkazaCompassSpell>(tpl, c, src, "Compass Needle", KeyCompass,
                 Cfg.AkazaCompassCharges.Value, Cfg.AkazaCompassRecharge.Value, false,
                 "SPELL_ILU_SCOUT", "SPELL_BLS_AEGIS");
             // The Cfg values are read once, here, when the template is built.
-            AkazaAnnihilationSpell annihilation = W13Kit.Add<AkazaAnnihilationSpell>(tpl, c, src,
+            AkazaAnnihilationSpell annihilation = SanjiKit.Add<AkazaAnnihilationSpell>(tpl, c, src,
                 "Annihilation Type", KeyAnnihilation, Cfg.AkazaAnnihilationCharges.Value,
                 Cfg.AkazaAnnihilationRecharge.Value, Cfg.AkazaAnnihilationSecret.Value,
                 "SPELL_BAS_TEMPEST", "SPELL_FIR_MINE");

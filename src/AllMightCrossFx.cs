@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>detroit smash: two crossing wax-blue bolts and a white flash at the impact point.</summary>
-    internal class AllMightCrossFx : W16Anim
+    internal class AllMightCrossFx : HeroAnim
     {
         private readonly LineRenderer[] cores = new LineRenderer[2];
         private readonly LineRenderer[] glows = new LineRenderer[2];
@@ -39,7 +39,7 @@ namespace JujutsuWand
                 }
             }
 
-            W16Draw.Burst(at, Fx.MightWhite, 20, 3.5f, 0.1f, 0.4f, 0f, Fx.MightGold);
+            HeroDraw.Burst(at, Fx.MightWhite, 20, 3.5f, 0.1f, 0.4f, 0f, Fx.MightGold);
             Begin(0.45f);
         }
 

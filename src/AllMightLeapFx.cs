@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>detroit smash: a gold air trail that hangs in the air behind the jump, fading a beat after landing.</summary>
-    internal class AllMightLeapFx : W16Anim
+    internal class AllMightLeapFx : HeroAnim
     {
         private const int Keep = 20;
 

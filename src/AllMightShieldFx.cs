@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>detroit smash: a faint gold bubble over the caster, left out of the caster's own first-person view.</summary>
-    internal class AllMightShieldFx : W16Anim
+    internal class AllMightShieldFx : HeroAnim
     {
         private Pawn pawn;
         private Transform bubble;
@@ -18,7 +18,7 @@ namespace JujutsuWand
             // Only the local player in first person gets no bubble. The timer still runs and the
             // object still follows the pawn.
             if (!pawn.isLocalPlayer || !Bones.InFirstPerson(pawn))
-                bubble = W16Draw.Piece(transform, PrimitiveType.Sphere, Vector3.up * 1f, new Vector3(1.5f, 2.2f, 1.5f), Vector3.zero, mat);
+                bubble = HeroDraw.Piece(transform, PrimitiveType.Sphere, Vector3.up * 1f, new Vector3(1.5f, 2.2f, 1.5f), Vector3.zero, mat);
 
             // Duration is kept between 0.3 s and 30 s.
             Begin(Mathf.Clamp(seconds, 0.3f, 30f));

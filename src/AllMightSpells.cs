@@ -22,7 +22,7 @@ namespace JujutsuWand;
 /// <summary>
 /// TEXAS SMASH is a long punch with high knockback.
 /// </summary>
-public class AllMightTexasSpell : W16Spell
+public class AllMightTexasSpell : HeroSpell
 {
     private const int TexasCode = 21501;
 
@@ -40,7 +40,7 @@ public class AllMightTexasSpell : W16Spell
         float free = Combat.FreeDistance(start, flat, reach, width * 0.4f, t);
         Vector3 end = start + flat * Mathf.Max(1f, free);
 
-        W16Util.Sweep(NetworkcasterIdentity, start, end, width,
+        HeroUtil.Sweep(NetworkcasterIdentity, start, end, width,
             Mathf.Max(0, Cfg.AllMightTexasEnemyDamage.Value), Mathf.Max(0, Cfg.AllMightTexasPlayerDamage.Value), Mathf.Max(0, Cfg.AllMightTexasPropDamage.Value),
             Mathf.Clamp(Cfg.AllMightTexasForce.Value, 0f, 60f), 0.25f);
         // The caster's netId travels as a float in x, and Named(q.x) resolves it on clients.
@@ -59,7 +59,7 @@ public class AllMightTexasSpell : W16Spell
 /// <summary>
 /// CAROLINA SMASH sends a close wind punch direct where the caster is aiming.
 /// </summary>
-public class AllMightCarolinaSpell : W16Spell
+public class AllMightCarolinaSpell : HeroSpell
 {
     private const int CarolinaCode = 21502;
 
@@ -69,12 +69,12 @@ public class AllMightCarolinaSpell : W16Spell
     {
         Vector3 aim, flat; Aim(out aim, out flat);
         float reach = Mathf.Clamp(Cfg.AllMightCarolinaReach.Value, 1f, 10f);
-        Vector3 fwd = W16.Flat(flat);
+        Vector3 fwd = HeroKit.Flat(flat);
         // The sphere is centred 0.6×reach ahead with radius 0.6×reach, so it covers from the
         // caster out to 1.2×reach. For reach 5 the centre is 3 m ahead and the sphere covers 0–6
         // m.
         Vector3 c = casterPawn.transform.position + Vector3.up * 1.1f + fwd * reach * 0.6f;
-        W16Util.Smash(NetworkcasterIdentity, c, reach * 0.6f,
+        HeroUtil.Smash(NetworkcasterIdentity, c, reach * 0.6f,
             Mathf.Max(0, Cfg.AllMightCarolinaEnemyDamage.Value), Mathf.Max(0, Cfg.AllMightCarolinaPlayerDamage.Value), Mathf.Max(0, Cfg.AllMightCarolinaPropDamage.Value),
             7f, 0.2f);
         // x,z of the flat direction go in x,y; reach in z; netId in w. The receiver rebuilds the
@@ -94,7 +94,7 @@ public class AllMightCarolinaSpell : W16Spell
 /// NOW I AM HERE finds the team mate most in need and arrives beside them.
 /// A flat space near them is found by shifting the arrival so the player lands beside rather than inside.
 /// </summary>
-public class AllMightHereSpell : W16Spell
+public class AllMightHereSpell : HeroSpell
 {
     private const int HereCode = 21503;
     private const int StreakCode = 21504;
@@ -109,7 +109,7 @@ public class AllMightHereSpell : W16Spell
         Vector3 from = casterPawn.transform.position;
         foreach (Pawn p in ShadowHelpers.Players())
         {
-            if (!W16Util.IsMate(casterPawn, p) || p.Hurtbox == null) continue;
+            if (!HeroUtil.IsMate(casterPawn, p) || p.Hurtbox == null) continue;
             float d = Vector3.Distance(p.transform.position, from);
             if (d > reach) continue;
             // Health fraction is 0–1, and a MaxHealth of 0 counts as full health.
@@ -123,7 +123,7 @@ public class AllMightHereSpell : W16Spell
 
         // Points from the target toward the caster, so the near side is tried first, then both
         // sides, then the far side.
-        Vector3 dir = W16.Flat(from - target.transform.position);
+        Vector3 dir = HeroKit.Flat(from - target.transform.position);
         Vector3 dest = target.transform.position;
         bool found = false;
         foreach (Vector3 s in new[] { dir, Vector3.Cross(Vector3.up, dir), -Vector3.Cross(Vector3.up, dir), -dir })
@@ -173,7 +173,7 @@ public class AllMightHereSpell : W16Spell
 }
 
 /// <summary>SMILE BRIGHT is a wide heal and morale pulse for the caster and nearby players.</summary>
-public class AllMightSmileSpell : W16Spell
+public class AllMightSmileSpell : HeroSpell
 {
     private const int SmileCode = 21505;
 
@@ -193,7 +193,7 @@ public class AllMightSmileSpell : W16Spell
             // The caster is always included, whatever the radius. Squared distances avoid a square
             // root.
             if (p != casterPawn && (p.transform.position - center).sqrMagnitude > radius * radius) continue;
-            W16.Heal(p, heal);
+            HeroKit.Heal(p, heal);
             if (shield > 0f) KirishimaSteady.Add(p, "AllMightSmile", shield);
             count++;
         }
@@ -212,7 +212,7 @@ public class AllMightSmileSpell : W16Spell
 /// <summary>
 /// UNITED STATES OF SMASH leaps first and then falls.
 /// </summary>
-public class AllMightUnitedSpell : W16Spell
+public class AllMightUnitedSpell : HeroSpell
 {
     private const int UnitedCode = 21506;
     private const int CraterCode = 21507;
@@ -226,7 +226,7 @@ public class AllMightUnitedSpell : W16Spell
         Vector3 land = casterPawn.transform.position;
         Vector3 near;
         // A leap of 1 m or less, or a failed DashPoint, lands where the caster already stands.
-        if (jump > 1f && W16.DashPoint(casterPawn, flat, jump, out near)) land = near;
+        if (jump > 1f && HeroKit.DashPoint(casterPawn, flat, jump, out near)) land = near;
 
         // Apex height is the headroom above the path midpoint, probed from 1.8 m up, minus 0.4 m,
         // clamped to 0.3–3.5 m.
@@ -243,12 +243,12 @@ public class AllMightUnitedSpell : W16Spell
         int propDmg = Mathf.Max(0, Cfg.AllMightUnitedPropDamage.Value);
         float force = Mathf.Clamp(Cfg.AllMightUnitedForce.Value, 0f, 80f);
         float arrive = 0.9f;
-        W16.Later(arrive, delegate
+        HeroKit.Later(arrive, delegate
         {
             // The smash lands where the caster actually is at 0.9 s. It falls back to the planned
             // point if the pawn is gone.
             Vector3 at = self != null ? self.transform.position : land;
-            W16Util.Smash(caster, at + Vector3.up * 0.6f, radius, npcDmg, plDmg, propDmg, force, 0.6f);
+            HeroUtil.Smash(caster, at + Vector3.up * 0.6f, radius, npcDmg, plDmg, propDmg, force, 0.6f);
             // Damage is already applied here, so a failing effect broadcast is ignored.
             try { RpcPlayEffect((SpellEffectType)CraterCode, at, new Quaternion(radius, 0f, 0f, 0f)); }
             catch (Exception) { }
@@ -284,14 +284,14 @@ internal static class AllMightLeap
         float half = Mathf.Max(0.15f, air * 0.5f);
         // The rise speed covers the distance to the apex within the half, with a floor of 4. Its
         // duration overlaps the fall by 0.1 s.
-        W16Mover.Begin(p, mid, Mathf.Max(4f, up / half), half + 0.1f);
-        W16.Later(half, delegate
+        HeroMover.Begin(p, mid, Mathf.Max(4f, up / half), half + 0.1f);
+        HeroKit.Later(half, delegate
         {
             // The pawn may have died or been destroyed during the rise.
             if (p == null || p.IsDead) return;
             // The fall runs 20% faster than needed and at least 6. For air 0.9 with a 3 m drop:
             // 3/0.45×1.2 ≈ 8.
-            W16Mover.Begin(p, land + Vector3.up * 0.1f, Mathf.Max(6f, down / (air - half) * 1.2f), air - half + 0.3f);
+            HeroMover.Begin(p, land + Vector3.up * 0.1f, Mathf.Max(6f, down / (air - half) * 1.2f), air - half + 0.3f);
         });
     }
 }

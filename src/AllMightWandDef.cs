@@ -48,31 +48,31 @@ namespace JujutsuWand
         };
 
         protected override GameObject PickBase(Catalog catalog)
-            => W16Setup.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
+            => HeroSetup.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // No message is logged in this method when src is null; Setup just returns false
             // before adding any spell.
-            SpellData src = W16Setup.Fallback(c, "AllMight Wand");
+            SpellData src = HeroSetup.Fallback(c, "AllMight Wand");
             if (src == null) return false;
             // Texas Smash and Carolina Smash pass the same two ids in the same order. They differ
             // only in class, name, key and config values.
-            AllMightTexasSpell texas = W16Setup.Add<AllMightTexasSpell>(tpl, c, src, "Texas Smash",
+            AllMightTexasSpell texas = HeroSetup.Add<AllMightTexasSpell>(tpl, c, src, "Texas Smash",
                 KeyTexas, Cfg.AllMightTexasCharges.Value, Cfg.AllMightTexasRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            AllMightCarolinaSpell carolina = W16Setup.Add<AllMightCarolinaSpell>(tpl, c, src, "Carolina Smash",
+            AllMightCarolinaSpell carolina = HeroSetup.Add<AllMightCarolinaSpell>(tpl, c, src, "Carolina Smash",
                 KeyCarolina, Cfg.AllMightCarolinaCharges.Value, Cfg.AllMightCarolinaRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            AllMightHereSpell here = W16Setup.Add<AllMightHereSpell>(tpl, c, src, "Now I Am Here",
+            AllMightHereSpell here = HeroSetup.Add<AllMightHereSpell>(tpl, c, src, "Now I Am Here",
                 KeyHere, Cfg.AllMightHereCharges.Value, Cfg.AllMightHereRecharge.Value, false,
                 "SPELL_ARC_BLINK", "SPELL_BLS_AEGIS");
-            AllMightSmileSpell smile = W16Setup.Add<AllMightSmileSpell>(tpl, c, src, "Smile Bright",
+            AllMightSmileSpell smile = HeroSetup.Add<AllMightSmileSpell>(tpl, c, src, "Smile Bright",
                 KeySmile, Cfg.AllMightSmileCharges.Value, Cfg.AllMightSmileRecharge.Value, false,
                 "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS");
             // Only United States Of Smash takes its secret flag from config. The other four always
             // pass false.
-            AllMightUnitedSpell united = W16Setup.Add<AllMightUnitedSpell>(tpl, c, src, "United States Of Smash",
+            AllMightUnitedSpell united = HeroSetup.Add<AllMightUnitedSpell>(tpl, c, src, "United States Of Smash",
                 KeyUnited, Cfg.AllMightUnitedCharges.Value, Cfg.AllMightUnitedRecharge.Value,
                 Cfg.AllMightUnitedSecret.Value, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
             // This replaces the VoiceSpell's spell array with exactly these five, in this order.

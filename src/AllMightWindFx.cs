@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>detroit smash: a wax-blue wind wall that marches forward in shells, each shell a ring of chasing streaks.</summary>
-    internal class AllMightWindFx : W16Anim
+    internal class AllMightWindFx : HeroAnim
     {
         private Vector3 start;
         private Vector3 end;
@@ -42,8 +42,8 @@ namespace JujutsuWand
             for (int i = 0; i < arcs; i++)
                 streaks.Add(Line("streak" + i, 2, true));
 
-            W16Draw.Burst(start + fwd * 0.6f, Fx.MightGold, 24, 4f, 0.12f, 0.4f, 0f, Fx.MightWhite);
-            W16Draw.Shape(PrimitiveType.Sphere, start + fwd * 0.7f, Quaternion.identity, Vector3.one * 0.3f, Vector3.one * 1.4f, new Color(1f, 0.9f, 0.5f, 0.7f), 0.25f, 0.2f);
+            HeroDraw.Burst(start + fwd * 0.6f, Fx.MightGold, 24, 4f, 0.12f, 0.4f, 0f, Fx.MightWhite);
+            HeroDraw.Shape(PrimitiveType.Sphere, start + fwd * 0.7f, Quaternion.identity, Vector3.one * 0.3f, Vector3.one * 1.4f, new Color(1f, 0.9f, 0.5f, 0.7f), 0.25f, 0.2f);
 
             Begin(0.7f);
         }

@@ -7,7 +7,7 @@ namespace JujutsuWand;
 
 /// <summary>Swirling black vapour and a feather wing around the wielder. In third person the wing
 /// shows and the plume is dense; in first person the wing is hidden and the plume thinned.</summary>
-internal class AstaBlackFx : W07Anim
+internal class AstaBlackFx : MayuriAnim
 {
     private readonly List<Transform> feathers = new();
     private Transform wing;

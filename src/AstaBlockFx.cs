@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     /// <summary>a parry: a tight ink ring and a few sparks kicked off the impact point. The block itself reads louder than the impact, so this stays small.</summary>
-    internal class AstaBlockFx : W07Anim
+    internal class AstaBlockFx : MayuriAnim
     {
         private LineRenderer ring;
         private Vector3 at;

@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>adjutant blade: a dark blade held up in front of the wielder with smoke wisps rising off it; hidden in the wielder's own first-person view.</summary>
-    internal class AstaGuardFx : W07Anim
+    internal class AstaGuardFx : MayuriAnim
     {
         private Pawn pawn;
         private Transform blade;

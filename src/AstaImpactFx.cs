@@ -4,7 +4,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     /// <summary>rending blow: shards snapping up off the floor, a crater, and ink cracks racing out from under the feet.</summary>
-    internal class AstaImpactFx : W07Anim
+    internal class AstaImpactFx : MayuriAnim
     {
         private readonly List<LineRenderer> cracks = new List<LineRenderer>();
         private Vector3 floor;

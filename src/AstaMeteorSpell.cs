@@ -40,7 +40,7 @@ public class AstaMeteorSpell : Spell
 
         try
         {
-            Vector3 flat = W07Kit.FlatAim(casterPawn);
+            Vector3 flat = MayuriKit.FlatAim(casterPawn);
             float leap = Mathf.Clamp(Cfg.AstaMeteorLeap.Value, 0f, 12f);
             // Marked before the runner starts moving the pawn.
             casterPawn.NotifyTeleported();

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     /// <summary>the shockwave: one ring spreading out and fading.</summary>
-    internal class AstaPulseFx : W07Anim
+    internal class AstaPulseFx : MayuriAnim
     {
         private LineRenderer ring;
         private Vector3 at;

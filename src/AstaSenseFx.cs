@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>close range: little arrows on the ground around the wielder, pointing toward the nearest live enemies in range.</summary>
-    internal class AstaSenseFx : W07Anim
+    internal class AstaSenseFx : MayuriAnim
     {
         private Pawn pawn;
         private float range;
@@ -58,7 +58,7 @@ namespace JujutsuWand
                     continue;
                 }
 
-                Vector3 off = W07Kit.Flat(e.CenterPosition - me);
+                Vector3 off = MayuriKit.Flat(e.CenterPosition - me);
                 float d = off.magnitude;
                 // An enemy within 0.5 on the ground plane has no reliable direction, so it gets no
                 // arrow.

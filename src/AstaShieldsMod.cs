@@ -53,14 +53,14 @@ namespace JujutsuWand
         {
             // Only unblocked hits on this pawn with a nonzero attacker are considered.
             if(hit==null||hit.Pawn!=pawn||hit.Blocked||hit.AttackerId==0)return;
-            Vector3 from=W07Kit.Flat(hit.SourcePosition-pawn.transform.position);
+            Vector3 from=MayuriKit.Flat(hit.SourcePosition-pawn.transform.position);
             // A source at the pawn's own flat position gives no direction, so that hit passes
             // through.
             if(from.sqrMagnitude<0.0001f)return;
             // The degrees setting is a side angle from the aim: 90 blocks the whole front half and
             // 180 blocks every direction.
             float dot=Mathf.Cos(Mathf.Clamp(Cfg.AstaGuardDegrees.Value,5,180)*0.0174532925f);
-            if(Vector3.Dot(from.normalized,W07Kit.FlatAim(pawn))<dot)return;
+            if(Vector3.Dot(from.normalized,MayuriKit.FlatAim(pawn))<dot)return;
             hit.Blocked=true;
             // Blocking always applies; only the block effect is throttled to one every 0.2 s.
             if(Time.time<nextFx||spell==null)return;nextFx=Time.time+.2f;

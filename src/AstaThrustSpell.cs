@@ -39,10 +39,10 @@ public class AstaThrustSpell : Spell
 
         try
         {
-            Vector3 flat = W07Kit.FlatAim(casterPawn);
+            Vector3 flat = MayuriKit.FlatAim(casterPawn);
             Vector3 origin = casterPawn.transform.position;
             float reach = Mathf.Clamp(Cfg.AstaThrustDistance.Value, 1f, 30f);
-            Vector3 dest = W07Kit.ReachAlong(origin, flat, reach, casterPawn.transform);
+            Vector3 dest = MayuriKit.ReachAlong(origin, flat, reach, casterPawn.transform);
             float speed = Mathf.Clamp(Cfg.AstaThrustSpeed.Value, 4f, 50f);
             // Travel time plus 0.25 s, clamped to 0.2–3 s. For 10 m at 20 m/s this gives 0.75 s.
             float duration = Mathf.Clamp(Vector3.Distance(origin, dest) / speed + 0.25f, 0.2f, 3f);
@@ -67,7 +67,7 @@ public class AstaThrustSpell : Spell
             Pawn p = Who.Named(rotation.x, null);
             if (p == null) return;
             // Only the caster's own client drives the rush movement.
-            if (p.isLocalPlayer) W07Mover.Begin(p, position, rotation.y, rotation.z);
+            if (p.isLocalPlayer) MayuriMover.Begin(p, position, rotation.y, rotation.z);
             Fx.AstaThrust(p, rotation.z, spellData != null ? spellData.impactEvent : default);
             return;
         }

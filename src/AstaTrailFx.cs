@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>sprint and gale: a dark smoke trace behind the dash, with drifting light lines.</summary>
-    internal class AstaTrailFx : W07Anim
+    internal class AstaTrailFx : MayuriAnim
     {
         private Pawn pawn;
         private bool streaks;

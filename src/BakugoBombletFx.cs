@@ -4,7 +4,7 @@ using UnityEngine;
 namespace JujutsuWand;
 
 /// <summary>Flies from the thrower to the landing spot, then blows.</summary>
-internal class BakugoBombletFx : W15Anim
+internal class BakugoBombletFx : LawKitAnim
 {
     private Vector3 from;
     private Vector3 to;

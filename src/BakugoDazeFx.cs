@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand;
 
 /// <summary>Four little gold stars circling a punched NPC's head.</summary>
-internal class BakugoDazeFx : W15Anim
+internal class BakugoDazeFx : LawKitAnim
 {
     private readonly List<Transform> stars = new();
     private NpcBehaviour npc;
@@ -15,7 +15,7 @@ internal class BakugoDazeFx : W15Anim
     {
         // Every daze lasts at least 0.3 seconds.
         Begin(Mathf.Max(0.3f, seconds));
-        npc = W15.Npc(npcId);
+        npc = LawKit.Npc(npcId);
         transform.position = at;
 
         mat = Mat(Fx.BakugoYellow);

@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 /// <summary>Spiral of yellow and orange ribbons wrapped around the wielder while travelling,
 /// then a big blast at the landing spot.</summary>
-internal class BakugoHowitzerFx : W15Anim
+internal class BakugoHowitzerFx : LawKitAnim
 {
     private readonly List<LineRenderer> spirals = new();
     private Transform follow;
@@ -81,9 +81,9 @@ internal class BakugoHowitzerFx : W15Anim
             burst = true;
             foreach (var lr in spirals) lr.enabled = false;
 
-            W15.Boom(land + Vector3.up * 0.5f, 5f);
+            LawKit.Boom(land + Vector3.up * 0.5f, 5f);
             Fx.BakugoBlast(land + Vector3.up * 0.5f, radius * 0.6f, small: true);
-            W15Fx.Ring(land + Vector3.up * 0.15f, Vector3.up, Fx.BakugoOrange, radius, 0.6f, 0.4f);
+            LawKitFx.Ring(land + Vector3.up * 0.15f, Vector3.up, Fx.BakugoOrange, radius, 0.6f, 0.4f);
             // Shake reaches three times the blast radius.
             Fx.Shake(land, radius * 3f, 0.6f);
             Fx.PlaySound(impact, land);

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand;
 
 /// <summary>Sparks and smoke kicked up behind a moving Bakugo.</summary>
-internal class BakugoTrailFx : W15Anim
+internal class BakugoTrailFx : LawKitAnim
 {
     private Transform follow;
     private ParticleSystem ps;

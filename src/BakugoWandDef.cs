@@ -51,7 +51,7 @@ namespace JujutsuWand
         /// Elements is named first here, while the other wands list Telekinesis or Basics first.
         /// </summary>
         protected override GameObject PickBase(Catalog catalog)
-            => W15.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+            => LawKit.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -69,21 +69,21 @@ namespace JujutsuWand
 
             // Each spell gets the shared src plus its own pair of ids. Only the pair changes from
             // spell to spell.
-            BakugoApShotSpell ap = W15.Add<BakugoApShotSpell>(tpl, c, src,
+            BakugoApShotSpell ap = LawKit.Add<BakugoApShotSpell>(tpl, c, src,
                 new string[] { "SPELL_FIR_BALLS", "SPELL_FIR_TONGUE" }, "AP Shot", KeyAp,
                 Cfg.BakugoApCharges.Value, Cfg.BakugoApRecharge.Value, bomb, false);
-            BakugoClusterSpell cluster = W15.Add<BakugoClusterSpell>(tpl, c, src,
+            BakugoClusterSpell cluster = LawKit.Add<BakugoClusterSpell>(tpl, c, src,
                 new string[] { "SPELL_FIR_BALLS", "SPELL_FIR_MINE" }, "Cluster Blast", KeyCluster,
                 Cfg.BakugoClusterCharges.Value, Cfg.BakugoClusterRecharge.Value, bomb, false);
-            BakugoStunGrenadeSpell stun = W15.Add<BakugoStunGrenadeSpell>(tpl, c, src,
+            BakugoStunGrenadeSpell stun = LawKit.Add<BakugoStunGrenadeSpell>(tpl, c, src,
                 new string[] { "SPELL_ARC_LUX_ANA", "SPELL_FIR_MINE" }, "Stun Grenade", KeyStun,
                 Cfg.BakugoStunCharges.Value, Cfg.BakugoStunRecharge.Value, bomb, false);
-            BakugoBlastJumpSpell jump = W15.Add<BakugoBlastJumpSpell>(tpl, c, src,
+            BakugoBlastJumpSpell jump = LawKit.Add<BakugoBlastJumpSpell>(tpl, c, src,
                 new string[] { "SPELL_BAS_UPDOG", "SPELL_FIR_MINE" }, "Blast Jump", KeyJump,
                 Cfg.BakugoJumpCharges.Value, Cfg.BakugoJumpRecharge.Value, bomb, false);
             // Howitzer Impact is the only spell whose secret flag comes from config. The other
             // four always pass false.
-            BakugoHowitzerSpell howitzer = W15.Add<BakugoHowitzerSpell>(tpl, c, src,
+            BakugoHowitzerSpell howitzer = LawKit.Add<BakugoHowitzerSpell>(tpl, c, src,
                 new string[] { "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST" }, "Howitzer Impact", KeyHowitzer,
                 Cfg.BakugoHowitzerCharges.Value, Cfg.BakugoHowitzerRecharge.Value, bomb,
                 Cfg.BakugoHowitzerSecret.Value);

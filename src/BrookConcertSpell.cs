@@ -63,11 +63,11 @@ namespace JujutsuWand
                     Fx.BrookNotes(caster != null ? caster.transform : null, position,
                         Mathf.Min(rotation.y, 8f), 2f);
                     // Two rings at different heights spread out with the music.
-                    W15Fx.Ring(position + Vector3.up * 0.2f, Vector3.up,
+                    LawKitFx.Ring(position + Vector3.up * 0.2f, Vector3.up,
                         new Color(1f, 0.85f, 0.45f, 1f), rotation.x, 1.6f, 0.25f);
                     // The second ring covers 0.7 of the radius, so the two rings spread at
                     // different sizes.
-                    W15Fx.Ring(position + Vector3.up * 0.6f, Vector3.up,
+                    LawKitFx.Ring(position + Vector3.up * 0.6f, Vector3.up,
                         new Color(0.75f, 0.6f, 1f, 1f), rotation.x * 0.7f, 2.2f, 0.18f);
                     Fx.PlaySound(spellData == null
                         ? default(FMODUnity.EventReference) : spellData.castEvent, position);

@@ -48,7 +48,7 @@ namespace JujutsuWand
                 float seconds = rotation.y;
                 float speed = rotation.z;
                 Fx.BrookNotes(caster != null ? caster.transform : null, position, seconds, 1f);
-                foreach (YAPYAP.Pawn p in W15.PlayersNear(position, radius))
+                foreach (YAPYAP.Pawn p in LawKit.PlayersNear(position, radius))
                 {
                     // Each client boosts only its own local player. Players near the point on
                     // other machines boost themselves when their copy of this RPC arrives.

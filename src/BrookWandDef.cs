@@ -14,7 +14,7 @@ namespace JujutsuWand
         protected override Type KeepSpellType => null;
 
         /// <summary>
-        /// Each key must match across Phrases, SpellAbout and its W15.Add call in Setup.
+        /// Each key must match across Phrases, SpellAbout and its LawKit.Add call in Setup.
         /// </summary>
         public const string KeyCut = "BROOK_YAHAZU_GIRI";
         public const string KeySolid = "BROOK_SOUL_SOLID";
@@ -49,11 +49,11 @@ namespace JujutsuWand
         }
 
         protected override UnityEngine.GameObject PickBase(Catalog catalog) =>
-            W15.Base(catalog, "PropWandOfBasics", "PropWandOfElements", "PropWandOfTelekinesis");
+            LawKit.Base(catalog, "PropWandOfBasics", "PropWandOfElements", "PropWandOfTelekinesis");
 
         protected override bool Setup(UnityEngine.GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
         {
-            // This check runs before any W15.Add call, so a failed setup returns false without
+            // This check runs before any LawKit.Add call, so a failed setup returns false without
             // adding spells.
             YAPYAP.SpellData fallback = c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST", "SPELL_FIR_MINE");
             if (fallback == null) { Plugin.Log.LogError("Brook Wand: couldn't find any of the game's spells to base it on."); return false; }
@@ -63,15 +63,15 @@ namespace JujutsuWand
 
             // Each call gets its own pair of spell names plus the shared, non-null fallback. The
             // final flag is false for every spell except the concert, which takes it from config.
-            BrookYahazuSpell y = W15.Add<BrookYahazuSpell>(tpl, c, fallback,
+            BrookYahazuSpell y = LawKit.Add<BrookYahazuSpell>(tpl, c, fallback,
                 new[] { "SPELL_ARC_BLINK", "SPELL_BAS_VENTO" }, "Yahazu Giri", KeyCut, Cfg.BrookCutCharges.Value, Cfg.BrookCutRecharge.Value, bl, false);
-            BrookSoulSolidSpell s = W15.Add<BrookSoulSolidSpell>(tpl, c, fallback,
+            BrookSoulSolidSpell s = LawKit.Add<BrookSoulSolidSpell>(tpl, c, fallback,
                 new[] { "SPELL_ICE_LOCK_FROST", "SPELL_BAS_VENTO" }, "Soul Solid", KeySolid, Cfg.BrookSolidCharges.Value, Cfg.BrookSolidRecharge.Value, bl, false);
-            BrookSoulWalkSpell wlk = W15.Add<BrookSoulWalkSpell>(tpl, c, fallback,
+            BrookSoulWalkSpell wlk = LawKit.Add<BrookSoulWalkSpell>(tpl, c, fallback,
                 new[] { "SPELL_ILU_SCOUT", "SPELL_ARC_ASTRAL_EYES" }, "Soul Walk", KeyWalk, Cfg.BrookWalkCharges.Value, Cfg.BrookWalkRecharge.Value, null, false);
-            BrookSoulSongSpell g = W15.Add<BrookSoulSongSpell>(tpl, c, fallback,
+            BrookSoulSongSpell g = LawKit.Add<BrookSoulSongSpell>(tpl, c, fallback,
                 new[] { "SPELL_BLS_MERCI", "SPELL_ILU_ECHO_ME" }, "Soul Song", KeySong, Cfg.BrookSongCharges.Value, Cfg.BrookSongRecharge.Value, null, false);
-            BrookConcertSpell con = W15.Add<BrookConcertSpell>(tpl, c, fallback,
+            BrookConcertSpell con = LawKit.Add<BrookConcertSpell>(tpl, c, fallback,
                 new[] { "SPELL_ILU_ECHO_ME", "SPELL_BLS_MERCI" }, "Soul King Concert", KeyConcert, Cfg.BrookConcertCharges.Value, Cfg.BrookConcertRecharge.Value, null, Cfg.BrookConcertSecret.Value);
 
             // This array sets the order the wand holds its spells. Each spell created above

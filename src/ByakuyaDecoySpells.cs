@@ -112,7 +112,7 @@ namespace JujutsuWand
             // Every client runs this. Other effect types fall through to the base handler.
             if (effectType == EffectTypes.ByakuyaKageyoshi)
             {
-                Fx.ByakuyaKageyoshi(Who.Named(rotation.x, Kit04.Caster(this)), rotation.y, rotation.z);
+                Fx.ByakuyaKageyoshi(Who.Named(rotation.x, ToshiroKit.Caster(this)), rotation.y, rotation.z);
                 // Without spell data an empty event reference is passed.
                 Fx.PlaySound(spellData == null ? new FMODUnity.EventReference() : spellData.castEvent, position);
                 return;

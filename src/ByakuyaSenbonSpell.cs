@@ -78,7 +78,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == SenbonFx)
             {
-                YAPYAP.Pawn caster = Who.Named(rotation.x, Kit04.Caster(this));
+                YAPYAP.Pawn caster = Who.Named(rotation.x, ToshiroKit.Caster(this));
                 // Unpacks w: 1512 gives 1.5 from the hundreds and 12 from the remainder.
                 float speed = Mathf.Floor(rotation.w / 100f) / 10f;
                 float seconds = rotation.w - Mathf.Floor(rotation.w / 100f) * 100f;

@@ -29,10 +29,10 @@ namespace JujutsuWand
                 YAPYAP.NpcBehaviour target = Combat.CastForMonster(NetworkcasterIdentity, netIdentity,
                     eye, aim, Mathf.Clamp(Cfg.ByakuyaSenkeiRange.Value, 2f, 60f), 0.8f).Npc;
                 // With no monster under the crosshair, the cast is refunded and nothing is sent.
-                if (target == null) { Kit04.Refund(this, "Senkei", "no monster under the crosshair"); return; }
+                if (target == null) { ToshiroKit.Refund(this, "Senkei", "no monster under the crosshair"); return; }
                 float seconds = Mathf.Clamp(Cfg.ByakuyaSenkeiSeconds.Value, 0.5f, 60f);
                 // Damage lands first. The monster is held only if it survived.
-                Kit04.Hit(target, Cfg.ByakuyaSenkeiEnemyDamage.Value, Vector3.up, 0f, NetworkcasterIdentity, true);
+                ToshiroKit.Hit(target, Cfg.ByakuyaSenkeiEnemyDamage.Value, Vector3.up, 0f, NetworkcasterIdentity, true);
                 bool trapped = !target.IsKilled &&
                     NpcHold.Add(target, "ByakuyaSenkei#" + target.netId, seconds);
                 // An untrapped target still shows the sword effect for 0.8 s. The sword count is

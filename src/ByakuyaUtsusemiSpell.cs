@@ -50,7 +50,7 @@ namespace JujutsuWand
                     if (!Combat.LockedDoorBetween(shoulder, floor + Vector3.up)) { dest = floor; break; }
                 }
                 // A move under 1 unit counts as no dash and is refunded.
-                if ((dest - start).sqrMagnitude < 1f) { Kit04.Refund(this, "Utsusemi", "no room to dash"); return; }
+                if ((dest - start).sqrMagnitude < 1f) { ToshiroKit.Refund(this, "Utsusemi", "no room to dash"); return; }
                 // The decoy is spawned at the start before the teleport, so it stands where the
                 // caster was.
                 YAPYAP.Pawn body = Decoys.Spawn(start, casterPawn.transform.rotation,
@@ -79,7 +79,7 @@ namespace JujutsuWand
                 // The unpack gives 0.045 / 0.9 * 100 = 5 seconds. The 0.05 check below skips hide
                 // times near zero.
                 float hideSeconds = (rotation.w - enc) / 0.9f * 100f;
-                YAPYAP.Pawn caster = Who.Named(enc, Kit04.Caster(this));
+                YAPYAP.Pawn caster = Who.Named(enc, ToshiroKit.Caster(this));
                 if (caster != null && caster.isLocalPlayer && hideSeconds > 0.05f)
                     LocalHide.Add(caster, "ByakuyaUtsusemi", hideSeconds);
                 Fx.ByakuyaUtsusemi(new Vector3(rotation.x, rotation.y, rotation.z), position);

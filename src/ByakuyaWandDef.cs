@@ -48,26 +48,26 @@ namespace JujutsuWand
         }
 
         protected override UnityEngine.GameObject PickBase(Catalog catalog) =>
-            Kit04.WandBase(catalog, "PropWandOfBlessed", "PropWandOfMinorArcanes", "PropWandOfBasics");
+            ToshiroKit.WandBase(catalog, "PropWandOfBlessed", "PropWandOfMinorArcanes", "PropWandOfBasics");
 
         protected override bool Setup(UnityEngine.GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
         {
-            // This check runs before any Kit04.AddSpell call, so a failed setup returns false
+            // This check runs before any ToshiroKit.AddSpell call, so a failed setup returns false
             // without adding spells.
             YAPYAP.SpellData fallback = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO", "SPELL_BLS_AEGIS", "SPELL_FIR_MINE");
             if (fallback == null) { Plugin.Log.LogError("Byakuya Wand: couldn't find any of the game's spells to base it on."); return false; }
 
             // Each call gets the shared fallback, non-null past the check above, plus two spell
             // names of its own.
-            ByakuyaSenbonSpell senbon = Kit04.AddSpell<ByakuyaSenbonSpell>(tpl, c, fallback, "Senbonzakura", KeySenbon,
+            ByakuyaSenbonSpell senbon = ToshiroKit.AddSpell<ByakuyaSenbonSpell>(tpl, c, fallback, "Senbonzakura", KeySenbon,
                 Cfg.ByakuyaSenbonCharges.Value, Cfg.ByakuyaSenbonRecharge.Value, "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
-            ByakuyaByakuraiSpell byakurai = Kit04.AddSpell<ByakuyaByakuraiSpell>(tpl, c, fallback, "Byakurai", KeyByakurai,
+            ByakuyaByakuraiSpell byakurai = ToshiroKit.AddSpell<ByakuyaByakuraiSpell>(tpl, c, fallback, "Byakurai", KeyByakurai,
                 Cfg.ByakuyaByakuraiCharges.Value, Cfg.ByakuyaByakuraiRecharge.Value, "SPELL_ARC_LUX_ANA", "SPELL_TEL_TELE_BLAST");
-            ByakuyaSenkeiSpell senkei = Kit04.AddSpell<ByakuyaSenkeiSpell>(tpl, c, fallback, "Senkei", KeySenkei,
+            ByakuyaSenkeiSpell senkei = ToshiroKit.AddSpell<ByakuyaSenkeiSpell>(tpl, c, fallback, "Senkei", KeySenkei,
                 Cfg.ByakuyaSenkeiCharges.Value, Cfg.ByakuyaSenkeiRecharge.Value, "SPELL_TEL_TELE_LOCK", "SPELL_ICE_LOCK_FROST");
-            ByakuyaUtsusemiSpell utsusemi = Kit04.AddSpell<ByakuyaUtsusemiSpell>(tpl, c, fallback, "Utsusemi", KeyUtsusemi,
+            ByakuyaUtsusemiSpell utsusemi = ToshiroKit.AddSpell<ByakuyaUtsusemiSpell>(tpl, c, fallback, "Utsusemi", KeyUtsusemi,
                 Cfg.ByakuyaUtsusemiCharges.Value, Cfg.ByakuyaUtsusemiRecharge.Value, "SPELL_ARC_BLINK", "SPELL_ILL_DECOY");
-            ByakuyaKageyoshiSpell kageyoshi = Kit04.AddSpell<ByakuyaKageyoshiSpell>(tpl, c, fallback, "Senbonzakura Kageyoshi", KeyKageyoshi,
+            ByakuyaKageyoshiSpell kageyoshi = ToshiroKit.AddSpell<ByakuyaKageyoshiSpell>(tpl, c, fallback, "Senbonzakura Kageyoshi", KeyKageyoshi,
                 Cfg.ByakuyaKageyoshiCharges.Value, Cfg.ByakuyaKageyoshiRecharge.Value, "SPELL_BAS_TEMPEST", "SPELL_BLS_AEGIS");
             // Set after AddSpell returns, so Kageyoshi is the only spell here with a config-driven
             // secret flag.

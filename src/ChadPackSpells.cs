@@ -41,7 +41,7 @@ namespace JujutsuWand
                 Vector3 point = hit.Found ? hit.Point : (hit.Point - aimDir * 0.3f);
 
                 // The punch is drawn from 0.6 in front of the chest.
-                Vector3 punchFrom = W06Kit.Chest(casterPawn) + aimDir * 0.6f;
+                Vector3 punchFrom = OrihimeKit.Chest(casterPawn) + aimDir * 0.6f;
                 // Flight time is distance over speed. 30 m at speed 40 gives 0.75 s. It is capped
                 // at 4 s, which must stay under 10 for the packing below.
                 float seconds = Mathf.Clamp(Vector3.Distance(punchFrom, point) / Mathf.Clamp(Cfg.ChadDirectoSpeed.Value, 5f, 120f), 0.05f, 4f);
@@ -49,7 +49,7 @@ namespace JujutsuWand
 
                 // Point, radius and caster are fixed at cast time. The damage settings are read
                 // when the punch lands, and negatives become 0.
-                W06Later.Run(seconds, "El Directo", delegate
+                OrihimeLater.Run(seconds, "El Directo", delegate
                 {
                     int hurt = Combat.BlastArea(caster, point, radius,
                         Mathf.Max(0, Cfg.ChadDirectoEnemyDamage.Value),
@@ -125,7 +125,7 @@ namespace JujutsuWand
 
                 // The sphere is centred 0.6 above the caster's feet.
                 List<Combat.Victim> victims = Combat.GatherSphere(caster, ground + Vector3.up * 0.6f, radius, false);
-                int hurt = W06Kit.StrikeAll(victims, null, caster, ground,
+                int hurt = OrihimeKit.StrikeAll(victims, null, caster, ground,
                     Mathf.Max(0, Cfg.ChadPunoEnemyDamage.Value),
                     Mathf.Max(0, Cfg.ChadPunoPlayerDamage.Value),
                     Mathf.Max(0, Cfg.ChadPunoPropDamage.Value),
@@ -221,7 +221,7 @@ namespace JujutsuWand
         {
             if (effectType == EffectTypes.ChadBrazo)
             {
-                Fx.ChadBrazo(Who.Named(rotation.x, W06Kit.CasterOf(this)), rotation.y);
+                Fx.ChadBrazo(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
                 return;
             }
 
@@ -380,7 +380,7 @@ namespace JujutsuWand
             {
                 float reach = Mathf.Clamp(Cfg.ChadTossReach.Value, 1f, 15f);
 
-                Pawn target = W06Kit.AimedTeammate(casterPawn, NetworkcasterIdentity, reach + 1f, 0.7f);
+                Pawn target = OrihimeKit.AimedTeammate(casterPawn, NetworkcasterIdentity, reach + 1f, 0.7f);
 
                 // As a fallback, the nearest teammate within reach and in front is taken. A dot of
                 // at least 0.3 means within about 72.5° of facing, and the distance is measured in
@@ -392,7 +392,7 @@ namespace JujutsuWand
 
                     foreach (Pawn mate in ShadowHelpers.Players())
                     {
-                        if (!W06Kit.IsMate(mate, casterPawn)) continue;
+                        if (!OrihimeKit.IsMate(mate, casterPawn)) continue;
 
                         Vector3 offset = mate.transform.position - casterPawn.transform.position;
                         if (offset.magnitude > reach) continue;
@@ -409,7 +409,7 @@ namespace JujutsuWand
                 if (target == null)
                 {
                     // With no teammate the spell is refunded.
-                    W06Kit.Refund(this, "Toss", "no teammate within reach");
+                    OrihimeKit.Refund(this, "Toss", "no teammate within reach");
                     return;
                 }
 
@@ -426,7 +426,7 @@ namespace JujutsuWand
                 // The floor probe starts 0.8 short of the aimed point, back along the aim.
                 if (!Decoys.OnFloor(aimed.Point - aimDir * 0.8f, 4f, out landing))
                 {
-                    W06Kit.Refund(this, "Toss", "no floor to land on where you aimed");
+                    OrihimeKit.Refund(this, "Toss", "no floor to land on where you aimed");
                     return;
                 }
 
@@ -477,7 +477,7 @@ namespace JujutsuWand
                 // Only the thrown player flies - everyone else just sees the effect.
                 if (thrown.isLocalPlayer)
                 {
-                    W06ArcFlight.Begin(thrown, position, rotation.z, rotation.y);
+                    ChadArcFlight.Begin(thrown, position, rotation.z, rotation.y);
                 }
 
                 // The thrower may resolve to null if its pawn is not found.
@@ -516,7 +516,7 @@ namespace JujutsuWand
                 if (direction.sqrMagnitude < 0.01f) direction = Vector3.forward;
 
                 float reach = Mathf.Clamp(Cfg.ChadMuerteRadius.Value, 1f, 15f);
-                Vector3 chest = W06Kit.Chest(casterPawn);
+                Vector3 chest = OrihimeKit.Chest(casterPawn);
                 // The centre moves forward up to 80% of reach, stopping at obstacles, but never
                 // less than 1 m. A reach of 10 allows up to 8 m.
                 float max = Combat.FreeDistance(chest, direction, reach * 0.8f, 0.5f, casterPawn.transform);
@@ -526,7 +526,7 @@ namespace JujutsuWand
                 // The sphere uses the full reach, so the caster's chest always lies inside it.
                 List<Combat.Victim> burst = Combat.GatherSphere(caster, center, reach, false);
 
-                int hurt = W06Kit.StrikeAll(burst, null, caster, chest,
+                int hurt = OrihimeKit.StrikeAll(burst, null, caster, chest,
                     Mathf.Max(0, Cfg.ChadMuerteEnemyDamage.Value),
                     Mathf.Max(0, Cfg.ChadMuertePlayerDamage.Value),
                     Mathf.Max(0, Cfg.ChadMuertePropDamage.Value),

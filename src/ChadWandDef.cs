@@ -53,7 +53,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W06Kit.PickBase(catalog, new string[] { "PropWandOfDestruction", "PropWandOfTelekinesis",
+            return OrihimeKit.PickBase(catalog, new string[] { "PropWandOfDestruction", "PropWandOfTelekinesis",
                 "PropWandOfBasics" });
         }
 
@@ -74,16 +74,16 @@ namespace JujutsuWand
 
             // Each spell tries its own donors first, and the `?? fallback` ensures AddSpell always
             // gets spell data.
-            var directo = W06Kit.AddSpell<ChadDirectoSpell>(tpl, c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO") ?? fallback,
+            var directo = OrihimeKit.AddSpell<ChadDirectoSpell>(tpl, c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO") ?? fallback,
                 "El Directo", KeyDirecto, Cfg.ChadDirectoCharges.Value, Cfg.ChadDirectoRecharge.Value, punchLook);
-            var puno = W06Kit.AddSpell<ChadPunoSpell>(tpl, c.Data("SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST") ?? fallback,
+            var puno = OrihimeKit.AddSpell<ChadPunoSpell>(tpl, c.Data("SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST") ?? fallback,
                 "Puno Caido", KeyPuno, Cfg.ChadPunoCharges.Value, Cfg.ChadPunoRecharge.Value, boomLook);
-            var brazo = W06Kit.AddSpell<ChadBrazoSpell>(tpl, c.Data("SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA") ?? fallback,
+            var brazo = OrihimeKit.AddSpell<ChadBrazoSpell>(tpl, c.Data("SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA") ?? fallback,
                 "Brazo Derecha", KeyBrazo, Cfg.ChadBrazoCharges.Value, Cfg.ChadBrazoRecharge.Value, punchLook);
             // Toss passes no look at all.
-            var toss = W06Kit.AddSpell<ChadTossSpell>(tpl, c.Data("SPELL_TEL_TELE_FLOAT", "SPELL_BAS_UPDOG") ?? fallback,
+            var toss = OrihimeKit.AddSpell<ChadTossSpell>(tpl, c.Data("SPELL_TEL_TELE_FLOAT", "SPELL_BAS_UPDOG") ?? fallback,
                 "Toss", KeyToss, Cfg.ChadTossCharges.Value, Cfg.ChadTossRecharge.Value, null);
-            var muerte = W06Kit.AddSpell<ChadMuerteSpell>(tpl, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST") ?? fallback,
+            var muerte = OrihimeKit.AddSpell<ChadMuerteSpell>(tpl, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST") ?? fallback,
                 "La Muerte", KeyMuerte, Cfg.ChadMuerteCharges.Value, Cfg.ChadMuerteRecharge.Value, boomLook);
             // This is set after AddSpell, so the config value replaces whatever the helper left in
             // isSecret.

@@ -85,9 +85,9 @@ namespace JujutsuWand
         {
             t += Time.deltaTime;
             Vector3 here;
-            // It follows the target while W09.Center reports it, otherwise it holds the last known
+            // It follows the target while CharmyShared.Center reports it, otherwise it holds the last known
             // position.
-            if (W09.Center(id, out here)) { at = here; }
+            if (CharmyShared.Center(id, out here)) { at = here; }
             transform.position = at;
             Camera cam = Camera.main;
             if (cam != null)

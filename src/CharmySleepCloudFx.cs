@@ -21,7 +21,7 @@ namespace JujutsuWand
             this.radius = radius;
             transform.position = at;
             puffs = Fx.NewParticles(transform, "puffs", 400, 0.02f);
-            ring = W09.Ring(transform, "ring", 40);
+            ring = CharmyShared.Ring(transform, "ring", 40);
             ring.sharedMaterial = Fx.SoftLine;
             for (int i = 0; i < 70; i++)
             {
@@ -47,8 +47,8 @@ namespace JujutsuWand
             if (t >= Life) { Object.Destroy(gameObject); return; }
             float life = t / Life;
             Vector3 right, fwd;
-            W09.Flat(out right, out fwd);
-            W09.SetRing(ring, transform.position + Vector3.up * 0.06f, right, fwd,
+            CharmyShared.Flat(out right, out fwd);
+            CharmyShared.SetRing(ring, transform.position + Vector3.up * 0.06f, right, fwd,
                 radius * Mathf.Lerp(0.6f, 1f, Mathf.Sqrt(life)), t * 0.4f);
             // Ring alpha rises and falls with sin, peaking at 0.8 halfway through, at 1.3 s.
             Fx.SetLine(ring, Fx.CharmyCotton, Mathf.Sin(life * Mathf.PI) * 0.8f, 0.25f);

@@ -50,8 +50,8 @@ namespace JujutsuWand
 
         private void Update()
         {
-            bool within = W09.Center(id, out Vector3 at);
-            NpcBehaviour npc = W09.Npc(id);
+            bool within = CharmyShared.Center(id, out Vector3 at);
+            NpcBehaviour npc = CharmyShared.Npc(id);
             // A killed NPC counts as absent, so no more Z's spawn over it.
             if (npc != null && npc.IsKilled) { within = false; }
             if (within && Time.time < until && Time.time >= nextZ)
@@ -67,7 +67,7 @@ namespace JujutsuWand
                 transform.position = at + Vector3.up * 0.7f;
             }
             Vector3 right, up;
-            W09.ViewAxes(transform.position, out right, out up);
+            CharmyShared.ViewAxes(transform.position, out right, out up);
             // Iterating backwards lets RemoveAt drop items without skipping any.
             for (int i = zs.Count - 1; i >= 0; i--)
             {

@@ -9,7 +9,7 @@ using DomainHelpers = JujutsuWand.DomainHelpers;
 
 namespace JujutsuWand
 {
-    public class CharmyMouthSpell : W09Spell
+    public class CharmyMouthSpell : CharmySpellBase
     {
         internal const int CharmyMouthFx = 18001;
 
@@ -26,7 +26,7 @@ namespace JujutsuWand
                 Combat.TargetHit h = Combat.CastForTarget(caster, netIdentity, from, dir,
                                                           Mathf.Clamp(Cfg.CharmyMouthRange.Value, 2f, 60f), 0.8f);
                 // A target id of 0 means no NPC or player was hit.
-                uint target = W09.IdOf(h, out Vector3 at);
+                uint target = CharmyShared.IdOf(h, out Vector3 at);
                 YAPYAP.NetworkPhysicsPropDestroy tree = null;
                 if (target == 0)
                 {
@@ -44,7 +44,7 @@ namespace JujutsuWand
                     {
                         target = tree.netId;
                         // The effect is placed on the prop's centre rather than on the cast point.
-                        W09.Center(target, out at);
+                        CharmyShared.Center(target, out at);
                     }
                 }
                 // With nothing to bite, the cast is refunded.

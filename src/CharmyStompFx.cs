@@ -15,7 +15,7 @@ namespace JujutsuWand
             this.radius = radius;
             // The ground probe starts 0.4 above at, and the rings sit 0.05 above the ground.
             transform.position = Combat.GroundBelow(at + Vector3.up * 0.4f) + Vector3.up * 0.05f;
-            ring = W09.Ring(transform, "ring", 48); inner = W09.Ring(transform, "inner", 40);
+            ring = CharmyShared.Ring(transform, "ring", 48); inner = CharmyShared.Ring(transform, "inner", 40);
             ring.sharedMaterial = Fx.SoftLine;
             dust = Fx.NewParticles(transform, "dust", 200, 0.4f);
             for (int i = 0; i < 40; i++)
@@ -39,12 +39,12 @@ namespace JujutsuWand
             t += Time.deltaTime;
             if (t >= Life) { Object.Destroy(gameObject); return; }
             float f = t / Life;
-            W09.Flat(out Vector3 u, out Vector3 n);
+            CharmyShared.Flat(out Vector3 u, out Vector3 n);
             // The square root front-loads the expansion: half the radius is reached at f 0.25,
             // which is 0.15 s.
-            W09.SetRing(ring, transform.position, u, n, radius * Mathf.Sqrt(f), 0f);
+            CharmyShared.SetRing(ring, transform.position, u, n, radius * Mathf.Sqrt(f), 0f);
             // Life also serves as the size ratio here, so the inner ring tops out at 0.6 × radius.
-            W09.SetRing(inner, transform.position, u, n, radius * Life * Mathf.Sqrt(f), 0f);
+            CharmyShared.SetRing(inner, transform.position, u, n, radius * Life * Mathf.Sqrt(f), 0f);
             Fx.SetLine(ring, Fx.CharmyCotton, 1f - f, 0.5f);
             Fx.SetLine(inner, Fx.CharmyPink, (1f - f) * 0.7f, 0.15f);
         }

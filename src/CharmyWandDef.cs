@@ -5,7 +5,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Five voice spells, all built through W09Setup.Add, which keeps each donor's own impact sound
+    /// Five voice spells, all built through CharmySetup.Add, which keeps each donor's own impact sound
     /// if it has one.
     /// </summary>
     internal sealed class CharmyWandDef : CustomWand
@@ -74,19 +74,19 @@ namespace JujutsuWand
                 return false;
             }
 
-            var mouth = W09Setup.Add<CharmyMouthSpell>(tpl, c, fallback, "Devouring Mouth", KeyMouth,
+            var mouth = CharmySetup.Add<CharmyMouthSpell>(tpl, c, fallback, "Devouring Mouth", KeyMouth,
                 Cfg.CharmyMouthCharges.Value, Cfg.CharmyMouthRecharge.Value,
                 "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST");
-            var sleep = W09Setup.Add<CharmySleepSpell>(tpl, c, fallback, "Sheep Sleep", KeySleep,
+            var sleep = CharmySetup.Add<CharmySleepSpell>(tpl, c, fallback, "Sheep Sleep", KeySleep,
                 Cfg.CharmySleepCharges.Value, Cfg.CharmySleepRecharge.Value,
                 "SPELL_ILU_POOF", "SPELL_BAS_TEMPEST");
-            var cook = W09Setup.Add<CharmyCookSpell>(tpl, c, fallback, "Sheep Cook", KeyCook,
+            var cook = CharmySetup.Add<CharmyCookSpell>(tpl, c, fallback, "Sheep Cook", KeyCook,
                 Cfg.CharmyCookCharges.Value, Cfg.CharmyCookRecharge.Value,
                 "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS");
-            var cloud = W09Setup.Add<CharmyCloudSpell>(tpl, c, fallback, "Cotton Cloud", KeyCloud,
+            var cloud = CharmySetup.Add<CharmyCloudSpell>(tpl, c, fallback, "Cotton Cloud", KeyCloud,
                 Cfg.CharmyCloudCharges.Value, Cfg.CharmyCloudRecharge.Value,
                 "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG");
-            var giant = W09Setup.Add<CharmyGiantSpell>(tpl, c, fallback, "Dwarf Giant", KeyGiant,
+            var giant = CharmySetup.Add<CharmyGiantSpell>(tpl, c, fallback, "Dwarf Giant", KeyGiant,
                 Cfg.CharmyGiantCharges.Value, Cfg.CharmyGiantRecharge.Value,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_TEMPEST");
             // Only Dwarf Giant reads a secret flag. It is applied after Add, so the config value
@@ -103,7 +103,7 @@ namespace JujutsuWand
     /// This is the shared build step for Charmy's spells. ChosoWandDef repeats the same steps
     /// inline.
     /// </summary>
-    internal static class W09Setup
+    internal static class CharmySetup
     {
         // Clone a spell (from its donors else fallback), strip its visuals, and register it.
         // Returns it assigned.

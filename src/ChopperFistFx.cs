@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     // Chopper — Black Pill Fist: a furry fist thrown out and pulled back, with a puff of fur on impact.
-    internal class ChopperFistFx : W14Anim
+    internal class ChopperFistFx : OnePieceAnim
     {
         private Transform fist;
         private Vector3 from, to;
@@ -14,7 +14,7 @@ namespace JujutsuWand
         {
             Hook();
             this.from = from; this.to = to;
-            Material mat = W14Fx.Solid(Fx.ChopperFur), dark = W14Fx.Solid(Fx.ChopperFurDark);
+            Material mat = OnePieceFx.Solid(Fx.ChopperFur), dark = OnePieceFx.Solid(Fx.ChopperFurDark);
             fist = new GameObject("fist").transform; fist.SetParent(transform, false);
             // When flat is near zero, this falls back to forward so LookRotation never gets a zero
             // vector.
@@ -35,7 +35,7 @@ namespace JujutsuWand
             if (t < 0.12f) { float f = t / 0.12f; fist.position = Vector3.Lerp(from, to, f); fist.localScale = Vector3.one * Mathf.Lerp(0.3f, 1.2f, f); return; }
             // The hit flag makes the impact run once. The position is snapped to to because the
             // last lerp frame can stop short of f 1.
-            if (!hit) { hit = true; fist.position = to; W14Fx.Burst(to, 1.3f, Fx.ChopperDust, Fx.ChopperFur, 26); for (int i = 0; i < 24; i++) Fx.Emit(fur, to + Random.insideUnitSphere * 0.4f, Random.insideUnitSphere * 3f, Random.Range(0.04f, 0.08f), 0.6f, Fx.ChopperFur); Fx.Shake(to, 8f, 0.25f); }
+            if (!hit) { hit = true; fist.position = to; OnePieceFx.Burst(to, 1.3f, Fx.ChopperDust, Fx.ChopperFur, 26); for (int i = 0; i < 24; i++) Fx.Emit(fur, to + Random.insideUnitSphere * 0.4f, Random.insideUnitSphere * 3f, Random.Range(0.04f, 0.08f), 0.6f, Fx.ChopperFur); Fx.Shake(to, 8f, 0.25f); }
             // rf stays at 0 until 0.25 s, holding the fist at to. It then retracts over 0.3 s, and
             // the object is destroyed at 0.55 s.
             float rf = Mathf.Clamp01((t - 0.25f) / 0.3f);

@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Chopper — noble steed: a dust trail kicked up at his feet while he gallops.
-    internal class ChopperGallopFx : W14Anim
+    internal class ChopperGallopFx : OnePieceAnim
     {
         private Pawn pawn;
         private float until;

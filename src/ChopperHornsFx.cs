@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     // Chopper — horns: huge cream antlers sweeping out in the line of the cast with a dust trail.
-    internal class ChopperHornsFx : W14Anim
+    internal class ChopperHornsFx : OnePieceAnim
     {
         private Transform horns;
         private Vector3 start, end;
@@ -17,7 +17,7 @@ namespace JujutsuWand
             // nearly coincide.
             Vector3 d = end - start; d.y = 0f;
             if (d.sqrMagnitude < 1e-4f) d = Vector3.forward;
-            Material mat = W14Fx.Solid(new Color(0.88f, 0.8f, 0.62f, 1f), 0.1f); // cream antler
+            Material mat = OnePieceFx.Solid(new Color(0.88f, 0.8f, 0.62f, 1f), 0.1f); // cream antler
             horns = new GameObject("horns").transform; horns.SetParent(transform, false);
             horns.rotation = Quaternion.LookRotation(d.normalized);
             // Runs for side = -1 then 1, mirroring the offset and yaw of the two antlers.

@@ -5,7 +5,7 @@ namespace JujutsuWand
 {
     // Chopper — pill: a spinning two-tone pill drops onto the target's head, then bursts in a green heal flash
     // that clings to the target for a moment.
-    internal class ChopperPillFx : W14Anim
+    internal class ChopperPillFx : OnePieceAnim
     {
         private Pawn target;
         private Transform pill;
@@ -17,7 +17,7 @@ namespace JujutsuWand
             Hook();
             this.target = target; this.at = at;
             pill = new GameObject("pill").transform; pill.SetParent(transform, false);
-            Material red = W14Fx.Solid(new Color(1f, 0.45f, 0.6f, 1f), 0.3f), white = W14Fx.Solid(new Color(0.97f, 0.97f, 0.95f, 1f), 0.3f);
+            Material red = OnePieceFx.Solid(new Color(1f, 0.45f, 0.6f, 1f), 0.3f), white = OnePieceFx.Solid(new Color(0.97f, 0.97f, 0.95f, 1f), 0.3f);
             Fx.Part(pill, PrimitiveType.Capsule, new Vector3(0, 0.12f, 0), new Vector3(0.22f, 0.15f, 0.22f), Vector3.zero, red);
             Fx.Part(pill, PrimitiveType.Capsule, new Vector3(0, -0.12f, 0), new Vector3(0.22f, 0.15f, 0.22f), Vector3.zero, white);
             pill.rotation = Quaternion.Euler(0f, 0f, 70f);
@@ -42,8 +42,8 @@ namespace JujutsuWand
                 // done makes the burst and cling run once; after that, Update only advances t.
                 done = true; Object.Destroy(pill.gameObject);
                 // The burst is placed 1.2 above the target's feet.
-                W14Fx.Burst(Head() - Vector3.up * 0.9f, 1f, new Color(0.6f, 1f, 0.6f, 1f), new Color(0.2f, 0.9f, 0.45f, 1f), 30);
-                if (target != null) W14ClingFx.On(target.transform, 1.5f, new Color(0.5f, 1f, 0.55f, 1f), new Color(1f, 1f, 1f, 1f), 30f, 1f, 0.08f);
+                OnePieceFx.Burst(Head() - Vector3.up * 0.9f, 1f, new Color(0.6f, 1f, 0.6f, 1f), new Color(0.2f, 0.9f, 0.45f, 1f), 30);
+                if (target != null) OnePieceClingFx.On(target.transform, 1.5f, new Color(0.5f, 1f, 0.55f, 1f), new Color(1f, 1f, 1f, 1f), 30f, 1f, 0.08f);
                 Object.Destroy(gameObject, 0.2f);
             }
         }

@@ -47,7 +47,7 @@ namespace JujutsuWand
         protected override GameObject PickBase(Catalog catalog)
         {
             // Base prefabs are tried in this order of preference.
-            return W14Kit.Base(catalog, new[] { "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements" });
+            return OnePieceKit.Base(catalog, new[] { "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements" });
         }
 
         protected override bool Setup(GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
@@ -60,16 +60,16 @@ namespace JujutsuWand
             var punchLook = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
             // In each call the donor array is tried before fallback. The last argument is the
             // secret flag.
-            var heavy = W14Kit.Add<ChopperHeavySpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
+            var heavy = OnePieceKit.Add<ChopperHeavySpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
                 "Heavy Point", KeyHeavy, Cfg.ChopperHeavyCharges.Value, Cfg.ChopperHeavyRecharge.Value, punchLook, false);
-            var horn = W14Kit.Add<ChopperHornSpell>(tpl, c, fallback, new[] { "SPELL_ARC_BLINK", "SPELL_BAS_VENTO" },
+            var horn = OnePieceKit.Add<ChopperHornSpell>(tpl, c, fallback, new[] { "SPELL_ARC_BLINK", "SPELL_BAS_VENTO" },
                 "Horn Point", KeyHorn, Cfg.ChopperHornCharges.Value, Cfg.ChopperHornRecharge.Value, punchLook, false);
-            var doctor = W14Kit.Add<ChopperDoctorSpell>(tpl, c, fallback, new[] { "SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA" },
+            var doctor = OnePieceKit.Add<ChopperDoctorSpell>(tpl, c, fallback, new[] { "SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA" },
                 "Doctor", KeyDoctor, Cfg.ChopperDoctorCharges.Value, Cfg.ChopperDoctorRecharge.Value, null, false);
-            var walk = W14Kit.Add<ChopperWalkSpell>(tpl, c, fallback, new[] { "SPELL_BAS_UPDOG", "SPELL_ARC_BLINK" },
+            var walk = OnePieceKit.Add<ChopperWalkSpell>(tpl, c, fallback, new[] { "SPELL_BAS_UPDOG", "SPELL_ARC_BLINK" },
                 "Walk Point", KeyWalk, Cfg.ChopperWalkCharges.Value, Cfg.ChopperWalkRecharge.Value, null, false);
             // Monster Point is the only spell whose secret flag comes from config.
-            var monster = W14Kit.Add<ChopperMonsterSpell>(tpl, c, fallback, new[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" },
+            var monster = OnePieceKit.Add<ChopperMonsterSpell>(tpl, c, fallback, new[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" },
                 "Monster Point", KeyMonster, Cfg.ChopperMonsterCharges.Value, Cfg.ChopperMonsterRecharge.Value, punchLook,
                 Cfg.ChopperMonsterSecret.Value);
 

@@ -7,7 +7,7 @@ namespace JujutsuWand
 {
     // Piercing Blood: a beam of compressed blood along the aim that strikes everything on its
     // line up to the first wall.
-    public class ChosoPiercingSpell : W09Spell
+    public class ChosoPiercingSpell : CharmySpellBase
     {
         private const float Range = 40f, Width = 0.35f;
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
 {
     // Slicing Exorcism: spinning blood discs fly out in a fan along the aim; each thing on a disc's
     // path up to a wall is struck once.
-    public class ChosoSlicingSpell : W09Spell
+    public class ChosoSlicingSpell : CharmySpellBase
     {
         private const float Range = 25f, Spread = 20f, Speed = 24f, Width = 0.5f;
 

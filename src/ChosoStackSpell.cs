@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Flowing Red Scale: Stack: for a minute the caster is faster, tireless, tougher and hits harder, and shines blood red.
-    public class ChosoStackSpell : W09Spell
+    public class ChosoStackSpell : CharmySpellBase
     {
         private const float Seconds = 60f, Speed = 1.5f, Taken = 0.5f, Power = 1.5f;
 
@@ -16,7 +16,7 @@ namespace JujutsuWand
             if (!NetworkServer.active || casterPawn == null) return;
             try
             {
-                W16.Guard(casterPawn, "ChosoStack", Taken, Seconds);
+                HeroKit.Guard(casterPawn, "ChosoStack", Taken, Seconds);
                 OrochimaruCurseBoost.Add(casterPawn, Seconds, Power);
                 RpcPlayEffect((SpellEffectType)Fx.ChosoStackCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, Seconds, 0f, 0f));
             }
@@ -27,7 +27,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == Fx.ChosoStackCode)
             {
-                NetworkIdentity id = W09.Identity((uint)Mathf.RoundToInt(rotation.x));
+                NetworkIdentity id = CharmyShared.Identity((uint)Mathf.RoundToInt(rotation.x));
                 Pawn pawn = id != null ? id.GetComponent<Pawn>() : null;
                 if (pawn == null) return;
                 Sound(position);

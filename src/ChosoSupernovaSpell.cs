@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Supernova: blood orbs gather round the caster, then burst, striking everything around.
-    public class ChosoSupernovaSpell : W09Spell
+    public class ChosoSupernovaSpell : CharmySpellBase
     {
         private const int Orbs = 8;
         private const float Delay = 0.8f, OrbDistance = 1.6f, Radius = 6f;

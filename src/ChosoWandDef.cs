@@ -68,7 +68,7 @@ namespace JujutsuWand
             var piercing = tpl.AddComponent<ChosoPiercingSpell>();
             var pierData = SpellDataStore.StripVisuals(SpellDataStore.Clone(c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO") ?? fallback,
                 "Piercing Blood", KeyPiercing, Cfg.ChosoPiercingCharges.Value, Cfg.ChosoPiercingRecharge.Value, 1f));
-            // Unlike W09Setup.Add, this always replaces the clone's impact sound when coreLook has
+            // Unlike CharmySetup.Add, this always replaces the clone's impact sound when coreLook has
             // one, even if the donor already had its own.
             if (coreLook != null && !coreLook.impactEvent.IsNull) pierData.impactEvent = coreLook.impactEvent;
             piercing.spellData = pierData;

@@ -525,7 +525,7 @@ namespace JujutsuWand
         public static void Splash(Vector3 at, int count, float speed, float size)
         {
             // The upward push scales with speed at 0.6×.
-            W19Puff.At(at, count, speed, size, 0.7f, BloodDark, BloodBright, 1.6f, Vector3.up * speed * 0.6f);
+            EdwardKitPuff.At(at, count, speed, size, 0.7f, BloodDark, BloodBright, 1.6f, Vector3.up * speed * 0.6f);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace JujutsuWand
 
             // Presses on the ground are ordinary jumps and cost nothing. So do presses while the
             // body is kinematic.
-            if (!W13Kit.JumpPressedThisFrame(jump) || body.isKinematic || Grounded())
+            if (!SanjiKit.JumpPressedThisFrame(jump) || body.isKinematic || Grounded())
             {
                 return;
             }
@@ -111,7 +111,7 @@ namespace JujutsuWand
         }
     }
 
-    public class SanjiSkySpell : W13Spell
+    public class SanjiSkySpell : SanjiKitSpell
     {
         private const int SkyCode = 20003;
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// <summary>
     /// A meal for players near the caster. Plates appear at 1.2 s and healing lands at 1.9 s.
     /// </summary>
-    public class SanjiCookSpell : W13Spell
+    public class SanjiCookSpell : SanjiKitSpell
     {
         private const int CookCode = 20004;
         private const int PlateCode = 20005;
@@ -29,7 +29,7 @@ namespace JujutsuWand
 
             // Everyone near the caster is fixed the moment it is cast; walking
             // away afterwards still gets the meal.
-            List<Pawn> guests = W13Kit.PlayersNear(center, radius);
+            List<Pawn> guests = SanjiKit.PlayersNear(center, radius);
             // The caster always eats, even with a radius of 0.
             if (!guests.Contains(caster))
             {
@@ -37,7 +37,7 @@ namespace JujutsuWand
             }
 
             Send(CookCode, center, new Quaternion(caster.netId, 0f, 0f, 0f));
-            W13Repeat.Run("SanjiCook", 1.2f, 1f, 0f, delegate (int index)
+            SanjiKitRepeat.Run("SanjiCook", 1.2f, 1f, 0f, delegate (int index)
             {
                 // If the caster is gone, the plates appear over the spot where it was cast.
                 Vector3 at = caster != null ? caster.transform.position : center;
@@ -56,12 +56,12 @@ namespace JujutsuWand
                 return false;
             }, null);
 
-            W13Repeat.Run("SanjiCookHeal", 1.9f, 1f, 0f, delegate (int index)
+            SanjiKitRepeat.Run("SanjiCookHeal", 1.9f, 1f, 0f, delegate (int index)
             {
                 foreach (Pawn guest in guests)
                 {
                     // Every guest fixed at cast time is healed by the same amount.
-                    W13Kit.Heal(guest, health);
+                    SanjiKit.Heal(guest, health);
                 }
 
                 Plugin.Log.LogInfo("Cooking fed " + guests.Count + " player(s).");
@@ -82,7 +82,7 @@ namespace JujutsuWand
             if (code == PlateCode)
             {
                 // The id here is the guest's, so it is looked up directly instead of as a caster.
-                Pawn pawn = W13Kit.ById<Pawn>(W13Kit.Id(data.x));
+                Pawn pawn = SanjiKit.ById<Pawn>(SanjiKit.Id(data.x));
                 if (pawn != null)
                 {
                     new GameObject("MOD_SanjiPlateFx").AddComponent<SanjiPlateFx>().Init(position, pawn);
@@ -95,7 +95,7 @@ namespace JujutsuWand
         }
     }
 
-    public class SanjiIfritSpell : W13Spell
+    public class SanjiIfritSpell : SanjiKitSpell
     {
         private const int IfritCode = 20006;
         private const int KickCode = 20007;
@@ -119,7 +119,7 @@ namespace JujutsuWand
             // The first kick comes at 0.2 s and runs for seconds - 0.2, so kicks end with the
             // boost. Returning true keeps it going when no enemy is in reach; the run stops only
             // on death or timeout.
-            W13Repeat.Run("SanjiIfrit", 0.2f, every, seconds - 0.2f, delegate (int index)
+            SanjiKitRepeat.Run("SanjiIfrit", 0.2f, every, seconds - 0.2f, delegate (int index)
             {
                 if (me == null || me.IsDead)
                 {
@@ -136,10 +136,10 @@ namespace JujutsuWand
 
                 Vector3 hit = target.CenterPosition;
                 // Player damage is 0, so kicks never hurt players.
-                W13Kit.Burst(caster, hit, radius,
+                SanjiKit.Burst(caster, hit, radius,
                     Mathf.Max(0, Cfg.SanjiIfritEnemyDamage.Value), 0,
                     Mathf.Max(0, Cfg.SanjiIfritPropDamage.Value), 12f, 0.4f, null);
-                W13Burn.Apply(target, caster, 5, 2f);
+                SanjiKitBurn.Apply(target, caster, 5, 2f);
                 kicks++;
                 // A message goes out for each landed kick; misses send nothing.
                 Send(KickCode, hit, new Quaternion(me.netId, radius, 0f, 0f));

@@ -29,7 +29,7 @@ namespace JujutsuWand
                 // or a locked door is in between.
                 if (free >= reach - 0.05f || free < 1.5f || Combat.LockedDoorBetween(from, from + dir * free))
                 {
-                    W15.Refund(this, "Black Whip", "nothing to grab within reach");
+                    LawKit.Refund(this, "Black Whip", "nothing to grab within reach");
                     return;
                 }
 
@@ -62,7 +62,7 @@ namespace JujutsuWand
                 float rate = Mathf.Clamp(Vector3.Distance(caster.transform.position, target) / Mathf.Max(1f, speed), 0.1f, 4f);
 
                 // The 0.6s add covers the whip's own travel out to the surface, so the pull and the whip arrive together.
-                if (caster.isLocalPlayer) W15Mover.Begin(caster, target, speed, rate + 0.6f, default);
+                if (caster.isLocalPlayer) LawKitMover.Begin(caster, target, speed, rate + 0.6f, default);
                 Fx.DekuWhip(caster.transform, position, rate + 0.3f);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : new FMODUnity.EventReference(), position);
                 return;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace JujutsuWand
 {
-    internal class DekuPunchFx : W15Anim
+    internal class DekuPunchFx : LawKitAnim
     {
         private readonly List<LineRenderer> rings = new List<LineRenderer>();
         private readonly List<LineRenderer> streaks = new List<LineRenderer>();
@@ -39,16 +39,16 @@ namespace JujutsuWand
                 // Each streak keeps a fixed offset across dir, 0.2–0.9 width from the axis.
                 streakOff.Add((a * Mathf.Cos(th) + b * Mathf.Sin(th)) * this.width * Random.Range(0.2f, 0.9f));
             }
-            W15Fx.Flash(from + dir * 0.4f, new Color(0.6f, 1f, 0.7f, 0.9f), 0.9f * scale, 0.25f);
+            LawKitFx.Flash(from + dir * 0.4f, new Color(0.6f, 1f, 0.7f, 0.9f), 0.9f * scale, 0.25f);
             // Example: scale 1 gives 5 bolts.
             int bolts = 3 + Mathf.RoundToInt(scale * 2f);
             for (int i = 0; i < bolts; i++)
             {
                 var s = from + dir * Random.Range(0f, 0.6f);
                 var e = Vector3.Lerp(from, to, Random.Range(0.3f, 1f)) + (a * Random.Range(-1f, 1f) + b * Random.Range(-1f, 1f)) * this.width * 0.5f;
-                W15Fx.Bolt(s, e, DekuShared.Green, 0.07f * scale, 0.3f);
+                LawKitFx.Bolt(s, e, DekuShared.Green, 0.07f * scale, 0.3f);
             }
-            W15Fx.Sparks(from + dir * 0.5f, DekuShared.Green, Mathf.RoundToInt(20 * scale), 6f, 0.09f, 0.5f, 0.5f);
+            LawKitFx.Sparks(from + dir * 0.5f, DekuShared.Green, Mathf.RoundToInt(20 * scale), 6f, 0.09f, 0.5f, 0.5f);
         }
 
         protected override void Tick(float k)
@@ -89,7 +89,7 @@ namespace JujutsuWand
     /// A ball travels at 60 m/s, with travel time clamped to 0.05–0.4 s (12 m gives 0.2 s), then
     /// bursts once at the target.
     /// </summary>
-    internal class DekuAirFx : W15Anim
+    internal class DekuAirFx : LawKitAnim
     {
         private Vector3 from, to;
         private float radius;
@@ -142,9 +142,9 @@ namespace JujutsuWand
                 ball.gameObject.SetActive(false);
                 swirl.enabled = false;
                 var dir = (to - from).normalized;
-                W15Fx.Ring(to, dir, new Color(0.85f, 1f, 0.9f), radius * 1.6f, 0.4f, 0.2f);
-                W15Fx.Flash(to, new Color(0.9f, 1f, 0.95f, 0.6f), radius * 1.4f, 0.3f);
-                W15Fx.Sparks(to, Color.white, 16, 6f, 0.08f, 0.4f, 0.5f);
+                LawKitFx.Ring(to, dir, new Color(0.85f, 1f, 0.9f), radius * 1.6f, 0.4f, 0.2f);
+                LawKitFx.Flash(to, new Color(0.9f, 1f, 0.95f, 0.6f), radius * 1.4f, 0.3f);
+                LawKitFx.Sparks(to, Color.white, 16, 6f, 0.08f, 0.4f, 0.5f);
                 Fx.PlaySound(impact, to);
             }
         }
@@ -154,7 +154,7 @@ namespace JujutsuWand
     /// Bursts a bolt and 3 sparks every 0.08–0.18 s around the followed transform, and ends early
     /// if that transform is destroyed.
     /// </summary>
-    internal class DekuAuraFx : W15Anim
+    internal class DekuAuraFx : LawKitAnim
     {
         private Transform follow;
         private Color c;
@@ -177,7 +177,7 @@ namespace JujutsuWand
             if (t < next) return;
             next = t + Random.Range(0.08f, 0.18f);
             var p = follow.position + Vector3.up * Random.Range(0.3f, 1.7f) + Random.insideUnitSphere * 0.35f;
-            W15Fx.Bolt(p, p + Random.onUnitSphere * Random.Range(0.25f, 0.55f), c, 0.04f, 0.12f);
+            LawKitFx.Bolt(p, p + Random.onUnitSphere * Random.Range(0.25f, 0.55f), c, 0.04f, 0.12f);
             for (int i = 0; i < 3; i++) Fx.Emit(sparks, p, Random.onUnitSphere * 1.2f, 0.05f, 0.3f, c);
         }
     }
@@ -186,7 +186,7 @@ namespace JujutsuWand
     /// Four dark tendrils shoot from above the followed transform to the grab point in 0.12 s, then
     /// wobble until they fade.
     /// </summary>
-    internal class DekuWhipFx : W15Anim
+    internal class DekuWhipFx : LawKitAnim
     {
         private static readonly Color Dark = new Color(0.04f, 0.04f, 0.06f, 1f);
         private readonly List<LineRenderer> tendrils = new List<LineRenderer>();
@@ -204,7 +204,7 @@ namespace JujutsuWand
                 tendrils.Add(Line("tendril" + i, Fx.LineMaterial, 16, false));
                 seeds.Add(Random.value * 10f);
             }
-            W15Fx.Sparks(grab, new Color(0.2f, 0.2f, 0.25f), 10, 3f, 0.1f, 0.4f, 0.5f);
+            LawKitFx.Sparks(grab, new Color(0.2f, 0.2f, 0.25f), 10, 3f, 0.1f, 0.4f, 0.5f);
         }
 
         protected override void Tick(float k)

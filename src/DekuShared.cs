@@ -19,15 +19,15 @@ namespace JujutsuWand
             // The line starts at chest height above the feet, not at the aim origin; only the aim
             // direction is used.
             from = pawn.transform.position + Vector3.up * 1.2f;
-            to = W15.ClearTo(from, from + dir * length, Mathf.Min(0.5f, width * 0.5f), 0.2f, pawn.transform);
+            to = LawKit.ClearTo(from, from + dir * length, Mathf.Min(0.5f, width * 0.5f), 0.2f, pawn.transform);
 
             int n = 0;
             // The hit line runs 0.3 m past the cleared end point, so something touching the
             // surface is still struck.
-            foreach (var v in W15.Along(caster, from, to + dir * 0.3f, width))
+            foreach (var v in LawKit.Along(caster, from, to + dir * 0.3f, width))
             {
                 Vector3 away = (dir + Vector3.up * 0.25f).normalized;
-                if (W15.Strike(v, caster, away, npc, player, prop, force)) n++;
+                if (LawKit.Strike(v, caster, away, npc, player, prop, force)) n++;
             }
             return n;
         }
@@ -108,10 +108,10 @@ namespace JujutsuWand
                 int prop = Mathf.Max(0, Cfg.DekuDelawarePropDamage.Value);
                 float force = Mathf.Clamp(Cfg.DekuDelawareForce.Value, 0f, 150f);
 
-                foreach (var v in W15.Around(caster, end, box))
+                foreach (var v in LawKit.Around(caster, end, box))
                 {
                     Vector3 away = (dir + Vector3.up * 0.3f).normalized;
-                    W15.Strike(v, caster, away, npc, player, prop, force);
+                    LawKit.Strike(v, caster, away, npc, player, prop, force);
                 }
 
                 // The burst starts from the wand tip when there is one.
@@ -254,7 +254,7 @@ namespace JujutsuWand
                 var v = body.linearVelocity; v.y += boost; body.linearVelocity = v;
                 // Disarmed after one boost, so each press adds velocity exactly once.
                 armed = false;
-                W15Mover.Safe(pawn, 3f);
+                LawKitMover.Safe(pawn, 3f);
             }
             wasPressed = pressed;
         }

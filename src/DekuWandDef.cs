@@ -11,7 +11,7 @@ namespace JujutsuWand
     internal sealed class DekuWandDef : CustomWand
     {
         /// <summary>
-        /// Each key must match across Phrases, SpellAbout and the W15.Add calls in Setup.
+        /// Each key must match across Phrases, SpellAbout and the LawKit.Add calls in Setup.
         /// </summary>
         public const string KeyDetroit = "DEKU_DETROIT_SMASH", KeyDelaware = "DEKU_DELAWARE_SMASH",
                             KeyCowl = "DEKU_FULL_COWL", KeyWhip = "DEKU_BLACKWHIP",
@@ -51,7 +51,7 @@ namespace JujutsuWand
         protected override UnityEngine.GameObject PickBase(Catalog catalog)
         {
             // The order of preference is Basics, then Telekinesis, then Elements.
-            return W15.Base(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
+            return LawKit.Base(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
         }
 
         protected override bool Setup(UnityEngine.GameObject tpl, VoiceSpell voice, Catalog c)
@@ -63,13 +63,13 @@ namespace JujutsuWand
 
             // Detroit and Delaware share detroitSrc as their ninth argument, while Cowl and Whip
             // pass null there. The last argument is the secret flag.
-            DekuDetroitSpell detroitComp = W15.Add<DekuDetroitSpell>(tpl, c, recipe, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" }, "Detroit Smash", KeyDetroit, Cfg.DekuDetroitCharges.Value, Cfg.DekuDetroitRecharge.Value, detroitSrc, false);
-            DekuDelawareSpell delawareComp = W15.Add<DekuDelawareSpell>(tpl, c, recipe, new string[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" }, "Delaware Smash", KeyDelaware, Cfg.DekuDelawareCharges.Value, Cfg.DekuDelawareRecharge.Value, detroitSrc, false);
-            DekuFullCowlSpell cowlComp = W15.Add<DekuFullCowlSpell>(tpl, c, recipe, new string[] { "SPELL_FIR_LEGS", "SPELL_BAS_UPDOG" }, "Full Cowl", KeyCowl, Cfg.DekuCowlCharges.Value, Cfg.DekuCowlRecharge.Value, null, false);
-            DekuBlackwhipSpell whipComp = W15.Add<DekuBlackwhipSpell>(tpl, c, recipe, new string[] { "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK" }, "Black Whip", KeyWhip, Cfg.DekuWhipCharges.Value, Cfg.DekuWhipRecharge.Value, null, false);
+            DekuDetroitSpell detroitComp = LawKit.Add<DekuDetroitSpell>(tpl, c, recipe, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" }, "Detroit Smash", KeyDetroit, Cfg.DekuDetroitCharges.Value, Cfg.DekuDetroitRecharge.Value, detroitSrc, false);
+            DekuDelawareSpell delawareComp = LawKit.Add<DekuDelawareSpell>(tpl, c, recipe, new string[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" }, "Delaware Smash", KeyDelaware, Cfg.DekuDelawareCharges.Value, Cfg.DekuDelawareRecharge.Value, detroitSrc, false);
+            DekuFullCowlSpell cowlComp = LawKit.Add<DekuFullCowlSpell>(tpl, c, recipe, new string[] { "SPELL_FIR_LEGS", "SPELL_BAS_UPDOG" }, "Full Cowl", KeyCowl, Cfg.DekuCowlCharges.Value, Cfg.DekuCowlRecharge.Value, null, false);
+            DekuBlackwhipSpell whipComp = LawKit.Add<DekuBlackwhipSpell>(tpl, c, recipe, new string[] { "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK" }, "Black Whip", KeyWhip, Cfg.DekuWhipCharges.Value, Cfg.DekuWhipRecharge.Value, null, false);
             // Only 100% Smash reads its secret flag from config. Its ninth argument tries MINE
             // before TELE_BLAST, the reverse of its own candidate order.
-            DekuHundredSpell hundredComp = W15.Add<DekuHundredSpell>(tpl, c, recipe, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_FIR_MINE" }, "100% Smash", KeyHundred, Cfg.DekuHundredCharges.Value, Cfg.DekuHundredRecharge.Value, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST"), Cfg.DekuHundredSecret.Value);
+            DekuHundredSpell hundredComp = LawKit.Add<DekuHundredSpell>(tpl, c, recipe, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_FIR_MINE" }, "100% Smash", KeyHundred, Cfg.DekuHundredCharges.Value, Cfg.DekuHundredRecharge.Value, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST"), Cfg.DekuHundredSecret.Value);
 
             // This replaces the voice spell list, so only these five remain on it, in this order.
             voice.spells = new Spell[] { detroitComp, delawareComp, cowlComp, whipComp, hundredComp };

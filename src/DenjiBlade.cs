@@ -23,9 +23,9 @@ namespace JujutsuWand
             Root = new GameObject("saw").transform;
             Root.SetParent(parent, false);
 
-            Material mat = W19Mat.Solid(DenjiFx.Steel, 0.10f);
-            Material dark = W19Mat.Solid(DenjiFx.SteelDark, 0f);
-            Material housing = W19Mat.Solid(DenjiFx.Housing, 0.05f);
+            Material mat = EdwardKitMat.Solid(DenjiFx.Steel, 0.10f);
+            Material dark = EdwardKitMat.Solid(DenjiFx.SteelDark, 0f);
+            Material housing = EdwardKitMat.Solid(DenjiFx.Housing, 0.05f);
 
             // 本体の板
             Strip(Fx.Part(Root, PrimitiveType.Cube, new Vector3(0f, 0f, length * 0.5f),

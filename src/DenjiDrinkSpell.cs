@@ -5,7 +5,7 @@ namespace JujutsuWand;
 
 /// <summary>Blood Drink - instant self-heal. Cast over a full bar refunds
 /// instead of eating a cooldown for nothing.</summary>
-public class DenjiDrinkSpell : W19Spell
+public class DenjiDrinkSpell : EdwardKitSpell
 {
     private const int DrinkEffect = 22804;
 
@@ -13,7 +13,7 @@ public class DenjiDrinkSpell : W19Spell
 
     protected override void Cast()
     {
-        int healed = W19.Heal(casterPawn, Mathf.Max(0, Cfg.DenjiDrinkHeal.Value));
+        int healed = EdwardKit.Heal(casterPawn, Mathf.Max(0, Cfg.DenjiDrinkHeal.Value));
         // A result of 0 or less is treated as a full bar. The cast is refunded, so it costs
         // nothing.
         if (healed <= 0) { Refund("you're already at full health"); return; }

@@ -7,7 +7,7 @@ namespace JujutsuWand;
 /// <summary>Saw Devil Form: a timed power-up on the caster - a damage pulse
 /// around them, reduced damage taken and, applied by the owning client only,
 /// a speed boost.</summary>
-public class DenjiFormSpell : W19Spell
+public class DenjiFormSpell : EdwardKitSpell
 {
     private const int FormEffect = 22805;
 
@@ -21,7 +21,7 @@ public class DenjiFormSpell : W19Spell
         new GameObject("MOD_DenjiForm").AddComponent<DenjiFormRunner>()
             .Init(casterPawn, NetworkcasterIdentity, seconds);
         // reduced damage taken for the duration of the form
-        W19Guard.Add(casterPawn, "DenjiForm", seconds,
+        EdwardKitGuard.Add(casterPawn, "DenjiForm", seconds,
             Mathf.Clamp01(Cfg.DenjiFormDamageTaken.Value));
         // Packs caster netId, seconds, speed multiplier and pulse radius into x, y, z, w.
         Send(FormEffect, casterPawn.transform.position,
@@ -88,7 +88,7 @@ internal class DenjiFormRunner : MonoBehaviour
         {
             // Players are never struck, and their damage below is also 0.
             if (v.Player != null) continue;
-            Vector3 dir = W19.Flat(v.Point - center);
+            Vector3 dir = EdwardKit.Flat(v.Point - center);
             if (v.Npc != null) v.Npc.CollisionHitThisFrame = false;
             // The knockback is flattened, with a slight upward lift.
             Combat.Strike(v, caster, (dir + Vector3.up * 0.2f).normalized,

@@ -7,7 +7,7 @@ namespace JujutsuWand;
 /// <summary>Chain grapple: fling the chain and pull yourself along the
 /// straight line to whatever it hooked (monster or prop), stopping a step
 /// short.</summary>
-public class DenjiGrappleSpell : W19Spell
+public class DenjiGrappleSpell : EdwardKitSpell
 {
     private const int GrappleEffect = 22803;
 
@@ -44,7 +44,7 @@ public class DenjiGrappleSpell : W19Spell
         // Checked along the line from the eye to the hooked point.
         if (Combat.LockedDoorBetween(eye, end)) { Refund("a locked door is in the way"); return; }
         if (hit.Npc != null && !hit.Npc.IsKilled)
-            W19.HitNpc(hit.Npc, Mathf.Max(0, Cfg.DenjiGrappleDamage.Value), -dir, 2f, NetworkcasterIdentity);
+            EdwardKit.HitNpc(hit.Npc, Mathf.Max(0, Cfg.DenjiGrappleDamage.Value), -dir, 2f, NetworkcasterIdentity);
 
         float speedMul = Mathf.Clamp(Cfg.DenjiGrappleSpeed.Value, 3f, 45f);
         // Every client plays the chain and the pull. `to` packs as x,z, with

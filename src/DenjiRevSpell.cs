@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 /// <summary>Revving burst: every monster nearby and in line of sight takes
 /// damage and is knocked away, then briefly held in place.</summary>
-public class DenjiRevSpell : W19Spell
+public class DenjiRevSpell : EdwardKitSpell
 {
     private const int RevEffect = 22802;
 
@@ -25,9 +25,9 @@ public class DenjiRevSpell : W19Spell
             // Monsters behind walls are skipped entirely.
             if (Combat.BlockedByWall(from + Vector3.up,
                     npc.CenterPosition, casterPawn.transform, npc.transform)) continue;
-            Vector3 dir = W19.Flat(npc.transform.position - from);
+            Vector3 dir = EdwardKit.Flat(npc.transform.position - from);
             // protected monsters take the hit but are not knocked back
-            W19.HitNpc(npc, Mathf.Max(0, Cfg.DenjiRevDamage.Value),
+            EdwardKit.HitNpc(npc, Mathf.Max(0, Cfg.DenjiRevDamage.Value),
                 (dir + Vector3.up * 0.4f).normalized,
                 Combat.IsProtectedNpc(npc) ? 0f : Mathf.Clamp(Cfg.DenjiRevForce.Value, 0f, 60f),
                 NetworkcasterIdentity);
@@ -37,7 +37,7 @@ public class DenjiRevSpell : W19Spell
                 NpcBehaviour held = npc;
                 // The hold starts 0.45 s after the hit, so the monster may be killed or gone by
                 // then and is checked again.
-                W19Later.Run(0.45f, () =>
+                EdwardKitLater.Run(0.45f, () =>
                 {
                     if (held != null && !held.IsKilled)
                         NpcHold.Add(held, "DenjiRev" + held.netId, stun);

@@ -8,7 +8,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // 電鋸 1 ─ 天切り：両腕の電鋸が前方へ一直線。
-    internal class DenjiArmSawFx : W19Fx
+    internal class DenjiArmSawFx : EdwardKitFx
     {
         private Pawn pawn;
         private DenjiBlade left;
@@ -103,7 +103,7 @@ namespace JujutsuWand
     }
 
     // 電鋸 2 ─ 掃除:煙のドームと衝撃波
-    internal class DenjiRevFx : W19Fx
+    internal class DenjiRevFx : EdwardKitFx
     {
         private Transform caster;
         private Vector3 at;
@@ -145,7 +145,7 @@ namespace JujutsuWand
 
             Fx.PlaySound(impact, at);
             // Shake reaches twice the effect radius.
-            W19.Shake(at, radius * 2f, 0.45f);
+            EdwardKit.Shake(at, radius * 2f, 0.45f);
         }
 
         protected override void Tick(float k)
@@ -171,7 +171,7 @@ namespace JujutsuWand
     }
 
     // 脊髄剥き 1 ─ 引っ掛かり:鎖が伸びて引っ掛かる
-    internal class DenjiChainFx : W19Fx
+    internal class DenjiChainFx : EdwardKitFx
     {
         private Transform caster;
         private Vector3 hook;
@@ -192,8 +192,8 @@ namespace JujutsuWand
             // Links and hook hide in the final 0.1 s.
             life = 0.15f + travel + 0.15f;
 
-            Material steel = W19Mat.Solid(DenjiFx.Steel, 0.1f);
-            Material dark = W19Mat.Solid(DenjiFx.SteelDark, 0f);
+            Material steel = EdwardKitMat.Solid(DenjiFx.Steel, 0.1f);
+            Material dark = EdwardKitMat.Solid(DenjiFx.SteelDark, 0f);
             // Fixed pool of 70 links. At 0.18 m each, lengths past about 12.6 m keep 70 links and
             // spread them wider.
             for (int i = 0; i < 70; i++)
@@ -250,14 +250,14 @@ namespace JujutsuWand
             if (!clanged && grow >= 1f)
             {
                 clanged = true;
-                W19Puff.At(hook, 14, 3f, 0.04f, 0.4f, DenjiFx.Spark, Color.white);
+                EdwardKitPuff.At(hook, 14, 3f, 0.04f, 0.4f, DenjiFx.Spark, Color.white);
                 Fx.PlaySound(impact, hook);
             }
         }
     }
 
     // 特殊能力 ─ 血の霧と二重の波紋
-    internal class DenjiDrinkFx : W19Fx
+    internal class DenjiDrinkFx : EdwardKitFx
     {
         private Transform target;
         private Vector3 at;
@@ -319,7 +319,7 @@ namespace JujutsuWand
     }
 
     // 試運転 ─ 全開:刃が体から生えて回り続ける
-    internal class DenjiFormFx : W19Fx
+    internal class DenjiFormFx : EdwardKitFx
     {
         private Pawn pawn;
         private DenjiBlade head, left, right;
@@ -342,7 +342,7 @@ namespace JujutsuWand
             right = new DenjiBlade(transform, 1.0f, 0.18f);
             sparks = Fx.NewParticles(transform, "sparks", 300, 1.0f);
             // pawn must be non-null when Init is called; only Tick checks for null.
-            W19Puff.At(pawn.transform.position + Vector3.up, 30, 3f, 0.05f, 0.5f, DenjiFx.Spark, Color.white);
+            EdwardKitPuff.At(pawn.transform.position + Vector3.up, 30, 3f, 0.05f, 0.5f, DenjiFx.Spark, Color.white);
         }
 
         protected override void Tick(float k)

@@ -7,7 +7,7 @@ namespace JujutsuWand;
 
 /// <summary>Chainsaw Man's signature spell: a chainsaw arm held out in front
 /// of the caster for a few seconds, shredding whatever sits at its tip.</summary>
-public class DenjiSawSpell : W19Spell
+public class DenjiSawSpell : EdwardKitSpell
 {
     private const int SawEffect = 22801;
 
@@ -83,7 +83,7 @@ internal class DenjiSawRunner : MonoBehaviour
         // m, just into the wall.
         Vector3 tip = eye + dir * Mathf.Min(reach, lane + 0.3f);
         float radius = Mathf.Clamp(Cfg.DenjiSawRadius.Value, 0.3f, 4f);
-        W19.Strike(Combat.GatherSphere(caster, tip, radius, Combat.BreakValuables),
+        EdwardKit.Strike(Combat.GatherSphere(caster, tip, radius, Combat.BreakValuables),
             caster, dir,
             Mathf.Max(0, Cfg.DenjiSawEnemyDamage.Value),
             Mathf.Max(0, Cfg.DenjiSawPlayerDamage.Value),

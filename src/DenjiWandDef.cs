@@ -11,7 +11,7 @@ namespace JujutsuWand
     internal sealed class DenjiWandDef : CustomWand
     {
         /// <summary>
-        /// Each key must match across Phrases, SpellAbout and the W19.Add calls in Setup.
+        /// Each key must match across Phrases, SpellAbout and the EdwardKit.Add calls in Setup.
         /// </summary>
         public const string KeySaw = "DENJI_CHAINSAW", KeyRev = "DENJI_REV",
                             KeyGrapple = "DENJI_CHAIN_GRAPPLE", KeyDrink = "DENJI_BLOOD_DRINK",
@@ -51,7 +51,7 @@ namespace JujutsuWand
         protected override UnityEngine.GameObject PickBase(Catalog catalog)
         {
             // Basics, Telekinesis and Elements are the same preference order the Deku Wand uses.
-            return W19.PickBase(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
+            return EdwardKit.PickBase(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
         }
 
         protected override bool Setup(UnityEngine.GameObject tpl, VoiceSpell voice, Catalog c)
@@ -63,13 +63,13 @@ namespace JujutsuWand
 
             // The boolean is the secret flag. The trailing names are the preferred source spells
             // in order, with recipe passed in alongside them.
-            DenjiSawSpell sawComp = W19.Add<DenjiSawSpell>(tpl, c, recipe, "Chainsaw", KeySaw, Cfg.DenjiSawCharges.Value, Cfg.DenjiSawRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            DenjiRevSpell revComp = W19.Add<DenjiRevSpell>(tpl, c, recipe, "Rev It Up", KeyRev, Cfg.DenjiRevCharges.Value, Cfg.DenjiRevRecharge.Value, false, "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
-            DenjiGrappleSpell grappleComp = W19.Add<DenjiGrappleSpell>(tpl, c, recipe, "Chain Grapple", KeyGrapple, Cfg.DenjiGrappleCharges.Value, Cfg.DenjiGrappleRecharge.Value, false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK");
-            DenjiDrinkSpell drinkComp = W19.Add<DenjiDrinkSpell>(tpl, c, recipe, "Blood Drink", KeyDrink, Cfg.DenjiDrinkCharges.Value, Cfg.DenjiDrinkRecharge.Value, false, "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS");
+            DenjiSawSpell sawComp = EdwardKit.Add<DenjiSawSpell>(tpl, c, recipe, "Chainsaw", KeySaw, Cfg.DenjiSawCharges.Value, Cfg.DenjiSawRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
+            DenjiRevSpell revComp = EdwardKit.Add<DenjiRevSpell>(tpl, c, recipe, "Rev It Up", KeyRev, Cfg.DenjiRevCharges.Value, Cfg.DenjiRevRecharge.Value, false, "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
+            DenjiGrappleSpell grappleComp = EdwardKit.Add<DenjiGrappleSpell>(tpl, c, recipe, "Chain Grapple", KeyGrapple, Cfg.DenjiGrappleCharges.Value, Cfg.DenjiGrappleRecharge.Value, false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK");
+            DenjiDrinkSpell drinkComp = EdwardKit.Add<DenjiDrinkSpell>(tpl, c, recipe, "Blood Drink", KeyDrink, Cfg.DenjiDrinkCharges.Value, Cfg.DenjiDrinkRecharge.Value, false, "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS");
             // Saw Devil is the only spell here whose secret flag comes from config; all the others
             // pass false.
-            DenjiFormSpell formComp = W19.Add<DenjiFormSpell>(tpl, c, recipe, "Saw Devil", KeyForm, Cfg.DenjiFormCharges.Value, Cfg.DenjiFormRecharge.Value, Cfg.DenjiFormSecret.Value, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_TEMPEST");
+            DenjiFormSpell formComp = EdwardKit.Add<DenjiFormSpell>(tpl, c, recipe, "Saw Devil", KeyForm, Cfg.DenjiFormCharges.Value, Cfg.DenjiFormRecharge.Value, Cfg.DenjiFormSecret.Value, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_TEMPEST");
 
             // This replaces the voice spell list, so only these five remain on it.
             voice.spells = new Spell[] { sawComp, revComp, grappleComp, drinkComp, formComp };

@@ -109,7 +109,7 @@ namespace JujutsuWand
             Vector3 p = pawn.transform.position;
             // The floor on dt prevents dividing by zero on a zero-length frame.
             float dt = Mathf.Max(Time.deltaTime, 0.0001f);
-            Vector3 vel = W07Kit.Flat((p - lastPos) / dt);
+            Vector3 vel = MayuriKit.Flat((p - lastPos) / dt);
             lastPos = p;
             anchor.position = p;
 

@@ -439,7 +439,7 @@ namespace JujutsuWand
                 Vector3 destination;
                 // The push destination is used only when one is found and it changes height by
                 // less than 6 m; otherwise the monster stays put.
-                if (Kit04.PushDestination(target, dir, force, t, out destination) && Mathf.Abs(destination.y - from.y) < 6f)
+                if (ToshiroKit.PushDestination(target, dir, force, t, out destination) && Mathf.Abs(destination.y - from.y) < 6f)
                     at = destination;
                 VenusaurKit.Hit(target, Mathf.Max(0, Cfg.DragoniteTailEnemyDamage.Value), (dir + Vector3.up * 0.3f).normalized, 10f, true, base.NetworkcasterIdentity);
                 // Moves only a survivor, and only when the landing point is over 1 m away.

@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal class DumbledoreFirestormFx : W08Fx
+    internal class DumbledoreFirestormFx : NoelleFxBase
     {
         private static readonly Color Core = new Color(1f, 0.9f, 0.45f, 1f);
         private static readonly Color Flame = new Color(1f, 0.45f, 0.08f, 1f);
@@ -24,9 +24,9 @@ namespace JujutsuWand
             this.follow = follow;
             this.radius = radius;
             life = seconds;
-            ring = W08Kit.Line(transform, "ring", 48, true, true);
+            ring = NoelleKit.Line(transform, "ring", 48, true, true);
             for (int i = 0; i < tails.Length; i++)
-                tails[i] = W08Kit.Line(transform, "tail" + i, 12, false, true);
+                tails[i] = NoelleKit.Line(transform, "tail" + i, 12, false, true);
             embers = Fx.NewParticles(transform, "embers", 400, -0.4f);
             Hook();
         }
@@ -39,7 +39,7 @@ namespace JujutsuWand
             float edge = Mathf.Clamp01(t / 0.3f) * Mathf.Clamp01((life - t) / 0.5f);
             Vector3 at = follow.position + Vector3.up * 0.9f;
             // The ring sits 0.7 below `at`, which is 0.2 above the followed transform.
-            W08Kit.Circle(ring, at - Vector3.up * 0.7f, radius, Vector3.right, Vector3.forward, t, 0.06f, 5);
+            NoelleKit.Circle(ring, at - Vector3.up * 0.7f, radius, Vector3.right, Vector3.forward, t, 0.06f, 5);
             Fx.SetLine(ring, Flame, edge * 0.45f, 0.18f);
             for (int i = 0; i < tails.Length; i++)
             {
@@ -66,7 +66,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class DumbledoreWaterSphereFx : W08Fx
+    internal class DumbledoreWaterSphereFx : NoelleFxBase
     {
         private static readonly Color Water = new Color(0.35f, 0.7f, 1f, 1f);
         private static readonly Color Foam = new Color(0.85f, 0.95f, 1f, 1f);
@@ -79,13 +79,13 @@ namespace JujutsuWand
         {
             this.follow = follow;
             life = seconds;
-            ball = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 2.4f,
+            ball = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 2.4f,
                 new Color(Water.r, Water.g, Water.b, 0.3f), mats).transform;
             // This is the first entry of mats after Shape runs. If the list is empty, tinting is
             // skipped.
             mat = mats.Count > 0 ? mats[0] : null;
             for (int i = 0; i < currents.Length; i++)
-                currents[i] = W08Kit.Line(transform, "current" + i, 40, true, true);
+                currents[i] = NoelleKit.Line(transform, "current" + i, 40, true, true);
             Hook();
         }
 
@@ -99,20 +99,20 @@ namespace JujutsuWand
             // nothing over 0.35 s.
             ball.localScale = new Vector3(2.4f + breath, 2.5f - breath, 2.4f + breath) * grow;
             if (mat != null)
-                W08Kit.Tint(mat, Water, 0.3f + Mathf.Sin(t * 3f) * 0.05f);
+                NoelleKit.Tint(mat, Water, 0.3f + Mathf.Sin(t * 3f) * 0.05f);
             for (int i = 0; i < currents.Length; i++)
             {
                 // Each current spins at a different rate, so the three rings don't stay aligned.
                 Quaternion r = Quaternion.Euler(t * (50f + i * 30f), i * 60f, t * 40f);
                 // A radius of 1.25 keeps the currents just outside the 2.4-wide sphere, whose
                 // radius is 1.2.
-                W08Kit.Circle(currents[i], transform.position, 1.25f * grow, r * Vector3.right, r * Vector3.forward, t * 2f, 0.05f, 4);
+                NoelleKit.Circle(currents[i], transform.position, 1.25f * grow, r * Vector3.right, r * Vector3.forward, t * 2f, 0.05f, 4);
                 Fx.SetLine(currents[i], i == 1 ? Foam : Water, 0.65f, 0.05f);
             }
         }
     }
 
-    internal class DumbledoreWaterBurstFx : W08Fx
+    internal class DumbledoreWaterBurstFx : NoelleFxBase
     {
         private static readonly Color Water = new Color(0.35f, 0.7f, 1f, 1f);
         private LineRenderer ring;
@@ -125,8 +125,8 @@ namespace JujutsuWand
             // The radius is at least 1, so the rings are always visible.
             this.radius = Mathf.Max(1f, radius);
             life = 0.8f;
-            ring = W08Kit.Line(transform, "ring", 48, true, true);
-            ring2 = W08Kit.Line(transform, "ring2", 48, true, true);
+            ring = NoelleKit.Line(transform, "ring", 48, true, true);
+            ring2 = NoelleKit.Line(transform, "ring2", 48, true, true);
             ParticleSystem ps = Fx.NewParticles(transform, "drops", 160, 1.5f);
             for (int i = 0; i < 120; i++)
             {
@@ -144,14 +144,14 @@ namespace JujutsuWand
             // This is an ease-out of k: k = 0.5 gives e = 0.75, so the rings expand fast and then
             // slow down.
             float e = 1f - (1f - k) * (1f - k);
-            W08Kit.Circle(ring, transform.position, radius * e, Vector3.right, Vector3.forward, 0f, 0.05f, 7);
-            W08Kit.Circle(ring2, transform.position - Vector3.up * 0.8f, radius * e * 0.85f, Vector3.right, Vector3.forward, 0f, 0f, 0);
+            NoelleKit.Circle(ring, transform.position, radius * e, Vector3.right, Vector3.forward, 0f, 0.05f, 7);
+            NoelleKit.Circle(ring2, transform.position - Vector3.up * 0.8f, radius * e * 0.85f, Vector3.right, Vector3.forward, 0f, 0f, 0);
             Fx.SetLine(ring, Water, 1f - k, 0.3f * (1f - k) + 0.05f);
             Fx.SetLine(ring2, Color.white, (1f - k) * 0.6f, 0.12f);
         }
     }
 
-    internal class DumbledoreFawkesFx : W08Fx
+    internal class DumbledoreFawkesFx : NoelleFxBase
     {
         private static readonly Color Gold = new Color(1f, 0.82f, 0.3f, 1f);
         private static readonly Color Flame = new Color(1f, 0.38f, 0.05f, 1f);
@@ -172,9 +172,9 @@ namespace JujutsuWand
             fire = Fx.NewParticles(transform, "fire", 600, -0.6f);
             bird = new GameObject("bird").transform;
             bird.SetParent(transform, false);
-            wingL = W08Kit.Line(bird, "wl", 5, false, true);
-            wingR = W08Kit.Line(bird, "wr", 5, false, true);
-            tail = W08Kit.Line(bird, "tail", 4, false, true);
+            wingL = NoelleKit.Line(bird, "wl", 5, false, true);
+            wingR = NoelleKit.Line(bird, "wr", 5, false, true);
+            tail = NoelleKit.Line(bird, "tail", 4, false, true);
             // Wing and tail points are local to the bird, so they move and turn with its
             // transform.
             foreach (LineRenderer lr in new[] { wingL, wingR, tail })
@@ -232,7 +232,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class DumbledoreElderWandFx : W08Fx
+    internal class DumbledoreElderWandFx : NoelleFxBase
     {
         private static readonly Color Bone = new Color(0.78f, 0.74f, 0.66f, 1f);
         private static readonly Color Glow = new Color(0.75f, 0.85f, 1f, 1f);
@@ -254,7 +254,7 @@ namespace JujutsuWand
             Fx.Part(wand, PrimitiveType.Cylinder, new Vector3(0f, 0f, 0.03f), new Vector3(0.035f, 0.13f, 0.035f), new Vector3(90f, 0f, 0f), bone);
             Fx.Part(wand, PrimitiveType.Sphere, new Vector3(0f, 0f, 0.17f), Vector3.one * 0.05f, Vector3.zero, bone);
             Fx.Part(wand, PrimitiveType.Cylinder, new Vector3(0f, 0f, 0.3f), new Vector3(0.025f, 0.12f, 0.025f), new Vector3(90f, 0f, 0f), bone);
-            halo = W08Kit.Line(transform, "halo", 24, true, true);
+            halo = NoelleKit.Line(transform, "halo", 24, true, true);
             sparks = Fx.NewParticles(transform, "sparks", 100, 0f);
             Hook();
         }
@@ -264,7 +264,7 @@ namespace JujutsuWand
             // The effect ends early if the caster is gone or dead.
             if (caster == null || caster.IsDead) { Kill(); return; }
             Vector3 at = DumbledoreElderRunner.WandPoint(caster.transform, Time.time);
-            Vector3 fwd = W08Kit.Flat(caster.transform.forward);
+            Vector3 fwd = NoelleKit.Flat(caster.transform.forward);
             // The wand body is placed 0.42 back along flat forward from the wand point, so the
             // glow and sparks sit near its far end.
             wand.position = at - fwd * 0.42f;
@@ -273,7 +273,7 @@ namespace JujutsuWand
             wand.rotation = Quaternion.LookRotation(fwd + Vector3.up * 0.25f) * Quaternion.Euler(0f, 0f, t * 30f);
             // The glow fades in over 0.4 s and out over the last 0.6 s.
             float glow = Mathf.Clamp01((life - t) / 0.6f) * Mathf.Clamp01(t / 0.4f);
-            W08Kit.Circle(halo, at, 0.12f + Mathf.Sin(t * 6f) * 0.03f, Vector3.right, Vector3.up, t * 3f, 0f, 0);
+            NoelleKit.Circle(halo, at, 0.12f + Mathf.Sin(t * 6f) * 0.03f, Vector3.right, Vector3.up, t * 3f, 0f, 0);
             Fx.SetLine(halo, Glow, glow * 0.8f, 0.04f);
             if (UnityEngine.Random.value < 0.4f)
                 Fx.Emit(sparks, at, UnityEngine.Random.insideUnitSphere * 0.4f, 0.05f, 0.4f, Glow);

@@ -91,21 +91,21 @@ namespace JujutsuWand
 
             // Falls back to Aero's data when neither fire nor tempest spell is found.
             SpellData firestormBase = c.Data("SPELL_FIR_MINE", "SPELL_BAS_TEMPEST") ?? aeroData;
-            var firestorm = W08Kit.Add<DumbledoreFirestormSpell>(tpl, c, firestormBase, "Firestorm", KeyFirestorm, Cfg.DumbledoreFirestormCharges.Value, Cfg.DumbledoreFirestormRecharge.Value, false,
+            var firestorm = NoelleKit.Add<DumbledoreFirestormSpell>(tpl, c, firestormBase, "Firestorm", KeyFirestorm, Cfg.DumbledoreFirestormCharges.Value, Cfg.DumbledoreFirestormRecharge.Value, false,
                 donors: new[] { "SPELL_BAS_TEMPEST", "SPELL_FIR_MINE" });
 
-            var water = W08Kit.Add<DumbledoreWaterShieldSpell>(tpl, c, aeroData, "Water Shield", KeyWater, Cfg.DumbledoreWaterShieldCharges.Value, Cfg.DumbledoreWaterShieldRecharge.Value, false,
+            var water = NoelleKit.Add<DumbledoreWaterShieldSpell>(tpl, c, aeroData, "Water Shield", KeyWater, Cfg.DumbledoreWaterShieldCharges.Value, Cfg.DumbledoreWaterShieldRecharge.Value, false,
                 donors: new[] { "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA" });
             SpellData shove = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
             // Overwrites the shield's impact sound whenever a shove sound exists. The other wands'
             // thump only fills an empty impact sound.
             if (shove != null && !shove.impactEvent.IsNull) water.spellData.impactEvent = shove.impactEvent;
 
-            var fawkes = W08Kit.Add<DumbledoreFawkesSpell>(tpl, c, aeroData, "Fawkes", KeyFawkes, Cfg.DumbledoreFawkesCharges.Value, Cfg.DumbledoreFawkesRecharge.Value, false,
+            var fawkes = NoelleKit.Add<DumbledoreFawkesSpell>(tpl, c, aeroData, "Fawkes", KeyFawkes, Cfg.DumbledoreFawkesCharges.Value, Cfg.DumbledoreFawkesRecharge.Value, false,
                 donors: new[] { "SPELL_ARC_BLINK", "SPELL_FIR_MINE" });
 
             // Only the Elder Wand's secret flag comes from config; the other three pass false.
-            var elder = W08Kit.Add<DumbledoreElderWandSpell>(tpl, c, aeroData, "Elder Wand", KeyElder, Cfg.DumbledoreElderWandCharges.Value, Cfg.DumbledoreElderWandRecharge.Value, Cfg.DumbledoreElderWandSecret.Value,
+            var elder = NoelleKit.Add<DumbledoreElderWandSpell>(tpl, c, aeroData, "Elder Wand", KeyElder, Cfg.DumbledoreElderWandCharges.Value, Cfg.DumbledoreElderWandRecharge.Value, Cfg.DumbledoreElderWandSecret.Value,
                 donors: new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" });
 
             // Aero, now Stupefy, sits fourth, between Fawkes and the Elder Wand.

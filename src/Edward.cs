@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// Raises a wall in front of the caster. The wall's yaw, lifetime, width and height travel to
     /// every client packed into one Quaternion.
     /// </summary>
-    public class EdwardWallSpell : W19Spell
+    public class EdwardWallSpell : EdwardKitSpell
     {
         protected override string Label { get { return "Alchemy Wall"; } }
 
@@ -21,7 +21,7 @@ namespace JujutsuWand
             Vector3 forward;
             Aim(out origin, out forward);
             Transform caster = casterPawn.transform;
-            Vector3 facing = W19.Flat(forward);
+            Vector3 facing = EdwardKit.Flat(forward);
             float distance = Mathf.Clamp(Cfg.EdwardWallDistance.Value, 1f, 10f);
             Vector3 eyes = caster.position + Vector3.up;
             // The room it may stand in: a wall wedged into a wall is no use to anyone.
@@ -36,7 +36,7 @@ namespace JujutsuWand
             // For example, distance 6 with room 3 puts the wall at 2.6. With room 6.4 or more it
             // stands at the full 6.
             float until = Mathf.Min(distance, room - 0.4f);
-            Vector3 where = W19.Floor(eyes + facing * until, caster);
+            Vector3 where = EdwardKit.Floor(eyes + facing * until, caster);
             // The 1 to 120 clamp comes before the EdwardShared.Longer factor, so that factor is
             // not held by it.
             float seconds = Mathf.Clamp(Cfg.EdwardWallSeconds.Value, 1f, 120f) * EdwardShared.Longer(casterPawn, 0.5f);
@@ -60,21 +60,21 @@ namespace JujutsuWand
         }
     }
 
-    public class EdwardRepairSpell : W19Spell
+    public class EdwardRepairSpell : EdwardKitSpell
     {
         protected override string Label { get { return "Repair"; } }
 
         protected override void Cast()
         {
             // With no teammate under the crosshair the caster repairs themself.
-            Pawn target = W19.AimedTeammate(this, casterPawn, Mathf.Clamp(Cfg.EdwardRepairRange.Value, 2f, 60f)) ?? casterPawn;
+            Pawn target = EdwardKit.AimedTeammate(this, casterPawn, Mathf.Clamp(Cfg.EdwardRepairRange.Value, 2f, 60f)) ?? casterPawn;
             float scale = EdwardShared.Mult(casterPawn);
             // A negative configured heal counts as 0 before the EdwardShared.Mult scale.
-            int healed = W19.Heal(target, Mathf.RoundToInt(Mathf.Max(0, Cfg.EdwardRepairHeal.Value) * scale));
+            int healed = EdwardKit.Heal(target, Mathf.RoundToInt(Mathf.Max(0, Cfg.EdwardRepairHeal.Value) * scale));
             float plating = Mathf.Clamp(Cfg.EdwardRepairArmorSeconds.Value, 0f, 60f);
             // With 0 plating no guard is added, but the effect is still sent with y = 0.
             if (plating > 0f)
-                W19Guard.Add(target, "EdwardRepair", plating, Mathf.Clamp01(Cfg.EdwardRepairArmorDamage.Value));
+                EdwardKitGuard.Add(target, "EdwardRepair", plating, Mathf.Clamp01(Cfg.EdwardRepairArmorDamage.Value));
             Send(22605, target.transform.position, new Quaternion(target.netId, plating, 0f, 0f));
             Plugin.Log.LogInfo(string.Format("Repair: {0} healed {1}, plated for {2:0}s.", target.PlayerName, healed, plating));
         }
@@ -85,14 +85,14 @@ namespace JujutsuWand
             Fx.PlaySound(CastSound, pos);
             // The target may not resolve on this client. The circle then falls back to the sent
             // position, and the plating gets no transform to follow.
-            Pawn target = W19.ById<Pawn>(W19.Id(q.x));
+            Pawn target = EdwardKit.ById<Pawn>(EdwardKit.Id(q.x));
             EdwardFx.Circle(target != null ? target.transform.position : pos, 1.4f, 1.4f, EdwardFx.Blue);
             new GameObject("MOD_EdwardRepair").AddComponent<EdwardPlatingFx>().Init(target != null ? target.transform : null, pos, q.y);
             return true;
         }
     }
 
-    public class EdwardStoneSpell : W19Spell
+    public class EdwardStoneSpell : EdwardKitSpell
     {
         protected override string Label { get { return "Philosopher's Stone"; } }
 
@@ -100,7 +100,7 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.EdwardStoneSeconds.Value, 1f, 120f);
             float multiplier = Mathf.Clamp(Cfg.EdwardStoneMultiplier.Value, 1f, 10f);
-            W19Power.Set(casterPawn, "Edward", seconds, multiplier);
+            EdwardKitPower.Set(casterPawn, "Edward", seconds, multiplier);
             Send(22606, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
             Plugin.Log.LogInfo(string.Format("Philosopher's Stone: Edward spells x{0:0.#} for {1:0}s.", multiplier, seconds));
         }

@@ -8,7 +8,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // 异能板 — 上钉子、出地刺
-    internal class EdwardSpikesFx : W19Fx
+    internal class EdwardSpikesFx : EdwardKitFx
     {
         /// <summary>
         /// These three lists are parallel, one entry per spike at the same index.
@@ -32,8 +32,8 @@ namespace JujutsuWand
             // The crackle begins 0.6 ahead of the caster, slightly above ground.
             start = casterPos + dir * 0.6f + Vector3.up * 0.05f;
             end = casterPos + dir * length;
-            Material stone = W19Mat.Solid(EdwardFx.Stone);
-            Material dark = W19Mat.Solid(EdwardFx.StoneDark);
+            Material stone = EdwardKitMat.Solid(EdwardFx.Stone);
+            Material dark = EdwardKitMat.Solid(EdwardFx.StoneDark);
             // At least one spike, even when length is under 1.2. Example: length 6 and spacing 1
             // give floor(4.8)+1 = 5 spikes, at 1.2, 2.2 … 5.2 from the caster.
             int count = Mathf.Max(1, Mathf.FloorToInt((length - 1.2f) / Mathf.Max(0.5f, spacing)) + 1);
@@ -91,9 +91,9 @@ namespace JujutsuWand
                 if (p >= 0f && !puffed[i])
                 {
                     puffed[i] = true;
-                    W19Puff.At(sp.position + Vector3.up * 0.2f, 10, 2.2f, 0.18f, 0.7f, EdwardFx.Dust, EdwardFx.StoneDark, 0.4f, Vector3.up * 1.5f);
+                    EdwardKitPuff.At(sp.position + Vector3.up * 0.2f, 10, 2.2f, 0.18f, 0.7f, EdwardFx.Dust, EdwardFx.StoneDark, 0.4f, Vector3.up * 1.5f);
                     if (boosted)
-                        W19Puff.At(sp.position + Vector3.up * 0.5f, 6, 2.5f, 0.07f, 0.5f, EdwardFx.Red, Color.white, 0f, Vector3.up);
+                        EdwardKitPuff.At(sp.position + Vector3.up * 0.5f, 6, 2.5f, 0.07f, 0.5f, EdwardFx.Red, Color.white, 0f, Vector3.up);
                     // Each spike puffs once as it starts, but the impact sound plays only once for
                     // the whole row.
                     if (!sounded) { sounded = true; Fx.PlaySound(impact, sp.position); }
@@ -103,7 +103,7 @@ namespace JujutsuWand
     }
 
     // 领域 — 脚下两圈线 + 星光
-    internal class EdwardCircleFx : W19Fx
+    internal class EdwardCircleFx : EdwardKitFx
     {
         private LineRenderer outer;
         private LineRenderer inner;
@@ -173,7 +173,7 @@ namespace JujutsuWand
     }
 
     // 地手 — 两只石手从地里出来抓住目标
-    internal class EdwardHandsFx : W19Fx
+    internal class EdwardHandsFx : EdwardKitFx
     {
         private readonly List<Transform> hands = new List<Transform>();
         private readonly List<Transform> fingers = new List<Transform>();
@@ -195,7 +195,7 @@ namespace JujutsuWand
             baseY = transform.position.y;
 
             float size = 1f;
-            NpcBehaviour nb = W19.ById<NpcBehaviour>(npcId);
+            NpcBehaviour nb = EdwardKit.ById<NpcBehaviour>(npcId);
             if (nb != null)
             {
                 Bounds b = Transmute.BoundsOf(nb.gameObject);
@@ -204,8 +204,8 @@ namespace JujutsuWand
                 size = Mathf.Clamp(Mathf.Max(b.size.x, b.size.z) * 0.9f, 0.7f, 2.5f);
             }
 
-            Material mStone = W19Mat.Solid(EdwardFx.Stone);
-            Material mDark = W19Mat.Solid(EdwardFx.StoneDark);
+            Material mStone = EdwardKitMat.Solid(EdwardFx.Stone);
+            Material mDark = EdwardKitMat.Solid(EdwardFx.StoneDark);
             // 两只手，相对而立
             for (int p = 0; p < 2; p++)
             {
@@ -240,7 +240,7 @@ namespace JujutsuWand
                 }
                 hands.Add(hand);
             }
-            W19Puff.At(transform.position + Vector3.up * 0.2f, 18, 2.5f, 0.2f, 0.9f, EdwardFx.Dust, EdwardFx.StoneDark, 0.3f, Vector3.up * 1.2f);
+            EdwardKitPuff.At(transform.position + Vector3.up * 0.2f, 18, 2.5f, 0.2f, 0.9f, EdwardFx.Dust, EdwardFx.StoneDark, 0.3f, Vector3.up * 1.2f);
             Fx.PlaySound(impact, transform.position);
         }
 
@@ -287,7 +287,7 @@ namespace JujutsuWand
             if (crush > 0f && !crumbled)
             {
                 crumbled = true;
-                W19Puff.At(transform.position + Vector3.up * 0.6f, 22, 3f, 0.16f, 0.9f, EdwardFx.Dust, EdwardFx.Stone, 1f, Vector3.up);
+                EdwardKitPuff.At(transform.position + Vector3.up * 0.6f, 22, 3f, 0.16f, 0.9f, EdwardFx.Dust, EdwardFx.Stone, 1f, Vector3.up);
                 Fx.PlaySound(impact, transform.position);
             }
         }
@@ -340,8 +340,8 @@ namespace JujutsuWand
             {
                 body = new GameObject("stone").transform;
                 body.SetParent(transform, false);
-                Material stone = W19Mat.Solid(EdwardFx.Stone);
-                Material dark = W19Mat.Solid(EdwardFx.StoneDark);
+                Material stone = EdwardKitMat.Solid(EdwardFx.Stone);
+                Material dark = EdwardKitMat.Solid(EdwardFx.StoneDark);
                 // Strip count is width / 0.9, rounded and kept in 2..14. Example: width 4 gives 4
                 // strips of 1.0, each widened by 2% so no gaps show.
                 int strips = Mathf.Clamp(Mathf.RoundToInt(width / 0.9f), 2, 14);
@@ -367,8 +367,8 @@ namespace JujutsuWand
                 crackle.positionCount = 12;
 
                 // 升起那一下扬尘
-                W19Puff.At(floor + Vector3.up * 0.3f, 30, 3f, 0.3f, 1.1f, EdwardFx.Dust, EdwardFx.StoneDark, 0.3f, Vector3.up * 0.8f);
-                W19.Shake(floor, 10f, 0.25f);
+                EdwardKitPuff.At(floor + Vector3.up * 0.3f, 30, 3f, 0.3f, 1.1f, EdwardFx.Dust, EdwardFx.StoneDark, 0.3f, Vector3.up * 0.8f);
+                EdwardKit.Shake(floor, 10f, 0.25f);
             }
             // 回合结束一律撤掉，否则上一局的墙会残留在房间里
             RoundEvents.Started += Kill;
@@ -402,7 +402,7 @@ namespace JujutsuWand
                 if (box != null) UnityEngine.Object.Destroy(box);
                 if (obstacle != null) UnityEngine.Object.Destroy(obstacle);
                 if (body != null)
-                    W19Puff.At(transform.position + Vector3.up * 0.3f, 20, 2.5f, 0.25f, 0.9f, EdwardFx.Dust, EdwardFx.StoneDark, 0.3f, Vector3.up);
+                    EdwardKitPuff.At(transform.position + Vector3.up * 0.3f, 20, 2.5f, 0.25f, 0.9f, EdwardFx.Dust, EdwardFx.StoneDark, 0.3f, Vector3.up);
             }
             if (body != null)
             {
@@ -432,7 +432,7 @@ namespace JujutsuWand
     }
 
     // 装甲 — 贴在目标身上的方片甲
-    internal class EdwardPlatingFx : W19Fx
+    internal class EdwardPlatingFx : EdwardKitFx
     {
         // 再蓝一点，跟石头金属灰区分开
         private static readonly Color Steel = new Color(0.75f, 0.8f, 0.86f, 1f);
@@ -449,7 +449,7 @@ namespace JujutsuWand
             this.at = at;
             // At least 1.4 s, so assembly (1.1 s) finishes before the fade.
             life = Mathf.Max(1.4f, armorSeconds);
-            Material mat = W19Mat.Solid(Steel, 0.15f);
+            Material mat = EdwardKitMat.Solid(Steel, 0.15f);
             // 六片方片甲，从外圈转着收拢贴住
             for (int i = 0; i < 6; i++)
             {
@@ -458,7 +458,7 @@ namespace JujutsuWand
             }
             ring = Line("ring", 32, loop: true);
             glints = Fx.NewParticles(transform, "glints", 80, -0.3f);
-            W19Puff.At(Center() + Vector3.up * 0.2f, 24, 1.8f, 0.07f, 0.8f, EdwardFx.Blue, Color.white, -0.2f, Vector3.up);
+            EdwardKitPuff.At(Center() + Vector3.up * 0.2f, 24, 1.8f, 0.07f, 0.8f, EdwardFx.Blue, Color.white, -0.2f, Vector3.up);
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace JujutsuWand
     }
 
     // 石灵 — 绑在目标身上的一颗红色石灵
-    internal class EdwardStoneFx : W19Fx
+    internal class EdwardStoneFx : EdwardKitFx
     {
         private Transform target;
         private Transform orb;
@@ -538,7 +538,7 @@ namespace JujutsuWand
                 // 头侧飘着，慢慢转
                 orb.position = head + target.right * 0.45f + target.forward * 0.35f + Vector3.up * (0.25f + Mathf.Sin(t * 3f) * 0.05f);
                 orb.localScale = Vector3.one * (0.2f + Mathf.Sin(t * 9f) * 0.03f);
-                W19Fx.Fade(orbMat, Color.Lerp(EdwardFx.Red, Color.white, 0.2f + Mathf.Sin(t * 9f) * 0.15f), 0.95f * a);
+                EdwardKitFx.Fade(orbMat, Color.Lerp(EdwardFx.Red, Color.white, 0.2f + Mathf.Sin(t * 9f) * 0.15f), 0.95f * a);
             }
             // 脚边一道细环作底座标记
             if (ring != null)

@@ -49,8 +49,8 @@ namespace JujutsuWand
         protected override GameObject PickBase(Catalog catalog)
         {
             // Same candidate wands, in the same order, as the other fresh wands, but the search
-            // itself is done by W19.PickBase.
-            return W19.PickBase(catalog, new[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
+            // itself is done by EdwardKit.PickBase.
+            return EdwardKit.PickBase(catalog, new[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -60,22 +60,22 @@ namespace JujutsuWand
             SpellData fallback = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO", "SPELL_BLS_AEGIS");
             if (fallback == null) { Plugin.Log.LogError("Edward Wand: couldn't find any of the game's spells to base it on."); return false; }
 
-            // W19.Add takes no thump sound. The bool before the donors is the secret flag, false
+            // EdwardKit.Add takes no thump sound. The bool before the donors is the secret flag, false
             // for every spell except Philosopher's Stone.
-            var spikes = W19.Add<EdwardSpikesSpell>(tpl, c, fallback, "Stone Spikes", KeySpikes, Cfg.EdwardSpikesCharges.Value, Cfg.EdwardSpikesRecharge.Value, false,
+            var spikes = EdwardKit.Add<EdwardSpikesSpell>(tpl, c, fallback, "Stone Spikes", KeySpikes, Cfg.EdwardSpikesCharges.Value, Cfg.EdwardSpikesRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
 
-            var hands = W19.Add<EdwardHandsSpell>(tpl, c, fallback, "Earth Hands", KeyHands, Cfg.EdwardHandsCharges.Value, Cfg.EdwardHandsRecharge.Value, false,
+            var hands = EdwardKit.Add<EdwardHandsSpell>(tpl, c, fallback, "Earth Hands", KeyHands, Cfg.EdwardHandsCharges.Value, Cfg.EdwardHandsRecharge.Value, false,
                 "SPELL_TEL_TELE_LOCK", "SPELL_TEL_TELE_BLAST");
 
-            var wall = W19.Add<EdwardWallSpell>(tpl, c, fallback, "Alchemy Wall", KeyWall, Cfg.EdwardWallCharges.Value, Cfg.EdwardWallRecharge.Value, false,
+            var wall = EdwardKit.Add<EdwardWallSpell>(tpl, c, fallback, "Alchemy Wall", KeyWall, Cfg.EdwardWallCharges.Value, Cfg.EdwardWallRecharge.Value, false,
                 "SPELL_BLS_AEGIS", "SPELL_TEL_TELE_BLAST");
 
-            var repair = W19.Add<EdwardRepairSpell>(tpl, c, fallback, "Repair", KeyRepair, Cfg.EdwardRepairCharges.Value, Cfg.EdwardRepairRecharge.Value, false,
+            var repair = EdwardKit.Add<EdwardRepairSpell>(tpl, c, fallback, "Repair", KeyRepair, Cfg.EdwardRepairCharges.Value, Cfg.EdwardRepairRecharge.Value, false,
                 "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS");
 
             // Only Philosopher's Stone, the last slot, can be hidden, as the config chooses.
-            var stone = W19.Add<EdwardStoneSpell>(tpl, c, fallback, "Philosopher's Stone", KeyStone, Cfg.EdwardStoneCharges.Value, Cfg.EdwardStoneRecharge.Value, Cfg.EdwardStoneSecret.Value,
+            var stone = EdwardKit.Add<EdwardStoneSpell>(tpl, c, fallback, "Philosopher's Stone", KeyStone, Cfg.EdwardStoneCharges.Value, Cfg.EdwardStoneRecharge.Value, Cfg.EdwardStoneSecret.Value,
                 "SPELL_FIR_MINE", "SPELL_BLS_BUB_ANA");
 
             // The array order is the order the five spells sit on the wand.

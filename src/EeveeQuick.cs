@@ -54,7 +54,7 @@ namespace JujutsuWand
                 bool struck = target.Npc != null || target.Player != null;
                 if (struck)
                     destination = caster.position + dir * Mathf.Max(0f,
-                        W07Kit.Flat(target.Point - caster.position).magnitude - 0.8f);
+                        MayuriKit.Flat(target.Point - caster.position).magnitude - 0.8f);
                 else
                     destination = caster.position + dir * Mathf.Max(0.3f,
                         Combat.FreeDistance(chest, dir, range, 0.35f, caster) - 0.5f);

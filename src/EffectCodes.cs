@@ -77,7 +77,7 @@ namespace JujutsuWand
         public const SpellEffectType SnakesDone = (SpellEffectType)Fx.SaiSnakesEndCode;
     }
 
-    internal static class Vx
+    internal static class KakashiEffects
     {
         // The Kamui dimension's message (target, caster, in/out, stay), read as Fx.Kind.KakashiKamuiEnd.
         public const SpellEffectType KakashiKamui = (SpellEffectType)Fx.KakashiDimensionCode;

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // A cloth band from the caster's hand, in two forms. The slam: the band streaks to the target,
     // coils into a spiral round it and lands with a dust ring, a burst, a camera shake and the
     // impact sound. The swing: the band runs from his hand to an anchor while he swings.
-    internal class EraserheadClothFx : W16Anim
+    internal class EraserheadClothFx : HeroAnim
     {
         private Pawn caster;
         private Transform npc;
@@ -88,8 +88,8 @@ namespace JujutsuWand
                 slammed = true;
                 // Lands at the npc's feet, not at the raised aim point.
                 Vector3 p = npc != null ? npc.position : at;
-                W16Draw.Ring(p + Vector3.up * 0.05f, Vector3.up, 0.2f, 2f, new Color(0.7f, 0.65f, 0.6f, 1f), 0.15f, 0.45f);
-                W16Draw.Burst(p + Vector3.up * 0.2f, new Color(0.6f, 0.56f, 0.52f, 0.8f), 18, 3f, 0.15f, 0.6f, 2f);
+                HeroDraw.Ring(p + Vector3.up * 0.05f, Vector3.up, 0.2f, 2f, new Color(0.7f, 0.65f, 0.6f, 1f), 0.15f, 0.45f);
+                HeroDraw.Burst(p + Vector3.up * 0.2f, new Color(0.6f, 0.56f, 0.52f, 0.8f), 18, 3f, 0.15f, 0.6f, 2f);
                 Fx.Shake(p, 8f, 0.2f);
                 Fx.PlaySound(impact, p);
             }

@@ -6,7 +6,7 @@ namespace JujutsuWand
     // Goggles on the head, except for the local player seen in first person. The local
     // player also gets a lamp ahead of the camera. Enemies in range are marked once a
     // second for as long as this lasts.
-    internal class EraserheadGogglesFx : W16Anim
+    internal class EraserheadGogglesFx : HeroAnim
     {
         public void Init(Pawn pawn, float seconds, float radius)
         {
@@ -21,9 +21,9 @@ namespace JujutsuWand
                 Material strap = Solid(new Color(0.2f, 0.2f, 0.22f, 1f), 0.05f);
                 goggles = new GameObject("goggles").transform;
                 goggles.SetParent(transform, false);
-                W16Draw.Piece(goggles, PrimitiveType.Cube, Vector3.zero,
+                HeroDraw.Piece(goggles, PrimitiveType.Cube, Vector3.zero,
                     new Vector3(0.2f, 0.05f, 0.03f), Vector3.zero, strap);
-                W16Draw.Piece(goggles, PrimitiveType.Cube, new Vector3(0f, 0f, 0.015f),
+                HeroDraw.Piece(goggles, PrimitiveType.Cube, new Vector3(0f, 0f, 0.015f),
                     new Vector3(0.17f, 0.035f, 0.02f), Vector3.zero, lens);
             }
 

@@ -10,7 +10,7 @@ namespace JujutsuWand
 {
     // Cloth Slam - grabs the monster under the crosshair and slams it into the
     // ground a moment later.
-    public class EraserheadSlamSpell : W16Spell
+    public class EraserheadSlamSpell : HeroSpell
     {
         const int SlamFx = 21401;
 
@@ -35,11 +35,11 @@ namespace JujutsuWand
             // The hold is taken only on unprotected monsters. Its 0.9s outlasts the 0.5s delay, so
             // the monster stays put until the slam. It is released only if it was taken.
             var held = !Combat.IsProtectedNpc(npc) && NpcHold.Add(npc, key, 0.9f);
-            W16.Later(0.5f, () =>
+            HeroKit.Later(0.5f, () =>
             {
                 // After the delay the monster may be dead or destroyed; then nothing is hit.
                 if (npc == null || npc.IsKilled) return;
-                W16.HitMonster(npc, dmg, Vector3.down, 3f, W16Util.Live(caster), true);
+                HeroKit.HitMonster(npc, dmg, Vector3.down, 3f, HeroUtil.Live(caster), true);
                 if (held) NpcHold.Release(npc, key);
             }, false);
             // x and y carry the caster and monster netIds as floats and are rounded back in OnFx.
@@ -49,14 +49,14 @@ namespace JujutsuWand
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
             if (code != SlamFx) return false;
-            var n = W16Util.NpcById((uint)Mathf.RoundToInt(q.y));
+            var n = HeroUtil.NpcById((uint)Mathf.RoundToInt(q.y));
             Fx.EraserheadSlam(Named(q.x), n != null ? n.transform : null, pos, CastSound, Impact);
             return true;
         }
     }
 
     // Erase - stops a monster where it is until the caster looks away.
-    public class EraserheadEraseSpell : W16Spell
+    public class EraserheadEraseSpell : HeroSpell
     {
         internal const int StareFx = 21402;
         internal const int StareEndFx = 21403;
@@ -80,7 +80,7 @@ namespace JujutsuWand
             var seconds = Mathf.Clamp(Cfg.EraserheadEraseMaxSeconds.Value, 0.5f, 60f);
             EraserheadStare.Begin(this, casterPawn, npc, range,
                 Mathf.Clamp(Cfg.EraserheadEraseCone.Value, 2f, 60f), seconds);
-            Send(StareFx, W16Util.Center(npc), new Quaternion(casterPawn.netId, npc.netId, seconds, 0f));
+            Send(StareFx, HeroUtil.Center(npc), new Quaternion(casterPawn.netId, npc.netId, seconds, 0f));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
@@ -146,12 +146,12 @@ namespace JujutsuWand
         bool InSight(NpcBehaviour n, Vector3 origin, Vector3 dir)
         {
             if (n == null || n.IsKilled) return false;
-            var to = W16Util.Center(n) - origin;
+            var to = HeroUtil.Center(n) - origin;
             // Squared distance avoids a square root; a range of 80 compares against 6400.
             if (to.sqrMagnitude > range * range) return false;
             // cone is a half-angle in degrees, so 30 covers a 60° wide view.
             if (Vector3.Angle(dir, to) > cone) return false;
-            return !Combat.BlockedByWall(origin, W16Util.Center(n), caster.transform, n.transform);
+            return !Combat.BlockedByWall(origin, HeroUtil.Center(n), caster.transform, n.transform);
         }
 
         void Update()
@@ -186,7 +186,7 @@ namespace JujutsuWand
 
             // Cone mode has no grace and no end on losing sight. A monster is simply no longer
             // renewed and its 0.4s hold runs out.
-            foreach (var n in W16Util.Monsters(origin, range, false, caster.transform))
+            foreach (var n in HeroUtil.Monsters(origin, range, false, caster.transform))
             {
                 if (Combat.IsPlayerControlled(n)) continue;
                 if (!InSight(n, origin, dir)) continue;
@@ -220,7 +220,7 @@ namespace JujutsuWand
 
     // Capture Swing - a wall for the cloth to catch on, then the caster swings
     // up there.
-    public class EraserheadSwingSpell : W16Spell
+    public class EraserheadSwingSpell : HeroSpell
     {
         const int SwingFx = 21404;
 
@@ -258,7 +258,7 @@ namespace JujutsuWand
         // below the anchor.
         internal static Vector3 SwingEnd(Vector3 anchor, Vector3 dir, bool top)
         {
-            var flatDir = W16.Flat(dir);
+            var flatDir = HeroKit.Flat(dir);
             // Below a wall the caster hangs 0.7m back along dir and 1m under the anchor. On a top
             // they land 0.3m back horizontally and 0.15m above.
             if (!top) return anchor - dir.normalized * 0.7f - Vector3.up * 1f;
@@ -275,10 +275,10 @@ namespace JujutsuWand
             // Clients take the direction from the pawn's chest height to the anchor, not the
             // server's aim direction.
             var toAnchor = pos - (pawn.transform.position + Vector3.up * 1.5f);
-            var flat = W16.Flat(toAnchor);
+            var flat = HeroKit.Flat(toAnchor);
             // Only the owning client moves its pawn; every client plays the visual.
             if (pawn.isLocalPlayer)
-                W16Mover.Begin(pawn, SwingEnd(pos, toAnchor, top), q.y, q.z,
+                HeroMover.Begin(pawn, SwingEnd(pos, toAnchor, top), q.y, q.z,
                     flat * 3f + Vector3.up * (top ? 0.5f : 2.5f));
             Fx.EraserheadSwing(pawn, pos, q.z, CastSound);
             return true;
@@ -286,7 +286,7 @@ namespace JujutsuWand
     }
 
     // Goggles On - a timed goggles effect on the caster, with a radius.
-    public class EraserheadGogglesSpell : W16Spell
+    public class EraserheadGogglesSpell : HeroSpell
     {
         const int GogglesFx = 21405;
 
@@ -310,7 +310,7 @@ namespace JujutsuWand
     }
 
     // Nobody Moves - stops every monster in view.
-    public class EraserheadAllSpell : W16Spell
+    public class EraserheadAllSpell : HeroSpell
     {
         protected override string Label => "Nobody Moves";
 
@@ -321,7 +321,7 @@ namespace JujutsuWand
             var seconds = Mathf.Clamp(Cfg.EraserheadAllMaxSeconds.Value, 0.5f, 60f);
             EraserheadStare.BeginCone(this, casterPawn, range, cone, seconds);
             Send(EraserheadEraseSpell.StareFx, casterPawn.transform.position,
-                new Quaternion(casterPawn.netId, 0f, seconds, W16Util.Pack(cone, range)));
+                new Quaternion(casterPawn.netId, 0f, seconds, HeroUtil.Pack(cone, range)));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
@@ -329,7 +329,7 @@ namespace JujutsuWand
             if (code == EraserheadEraseSpell.StareFx)
             {
                 float cone, range;
-                W16Util.Unpack(q.w, out cone, out range);
+                HeroUtil.Unpack(q.w, out cone, out range);
                 Fx.EraserheadStare(Named(q.x), 0u, q.z, cone, range, CastSound);
                 return true;
             }

@@ -9,7 +9,7 @@ namespace JujutsuWand
     // While the stare lasts, the caster's eyes glow red on his head, every monster in his cone
     // (or the single locked-on monster) gets a pulsing red ring round its feet, and the caster's
     // own screen gets a red veil. One per caster; gone when he dies or it runs out.
-    internal class EraserheadStareFx : W16Anim
+    internal class EraserheadStareFx : HeroAnim
     {
         /// <summary>
         /// At most one stare per caster. End does not touch this; OnDestroy drops the entry.
@@ -59,8 +59,8 @@ namespace JujutsuWand
                 Material red = Solid(Fx.EraserRed);
                 eyes = new GameObject("eyes").transform;
                 eyes.SetParent(transform, false);
-                W16Draw.Piece(eyes, PrimitiveType.Sphere, new Vector3(0.05f, 0f, 0f), new Vector3(0.05f, 0.03f, 0.02f), Vector3.zero, red);
-                W16Draw.Piece(eyes, PrimitiveType.Sphere, new Vector3(-0.05f, 0f, 0f), new Vector3(0.05f, 0.03f, 0.02f), Vector3.zero, red);
+                HeroDraw.Piece(eyes, PrimitiveType.Sphere, new Vector3(0.05f, 0f, 0f), new Vector3(0.05f, 0.03f, 0.02f), Vector3.zero, red);
+                HeroDraw.Piece(eyes, PrimitiveType.Sphere, new Vector3(-0.05f, 0f, 0f), new Vector3(0.05f, 0.03f, 0.02f), Vector3.zero, red);
             }
             if (caster.isLocalPlayer)
             {
@@ -124,11 +124,11 @@ namespace JujutsuWand
                     Vector3 origin;
                     Vector3 dir;
                     PokeAim.Get(caster, out origin, out dir);
-                    foreach (NpcBehaviour m in W16Util.Monsters(origin, range, false, caster.transform))
+                    foreach (NpcBehaviour m in HeroUtil.Monsters(origin, range, false, caster.transform))
                     {
-                        Vector3 to = W16Util.Center(m) - origin;
+                        Vector3 to = HeroUtil.Center(m) - origin;
                         // cone is a half-angle in degrees from the aim: 30 marks a 60° wedge.
-                        if (Vector3.Angle(dir, to) <= cone && !Combat.BlockedByWall(origin, W16Util.Center(m), caster.transform, m.transform))
+                        if (Vector3.Angle(dir, to) <= cone && !Combat.BlockedByWall(origin, HeroUtil.Center(m), caster.transform, m.transform))
                             seen.Add(m);
                     }
                 }

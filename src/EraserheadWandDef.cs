@@ -49,20 +49,20 @@ internal sealed class EraserheadWandDef : CustomWand
         { KeyAll,     "Every monster you can see is frozen while you keep looking their way." },
     };
 
-    protected override GameObject PickBase(Catalog catalog) => W16Setup.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
+    protected override GameObject PickBase(Catalog catalog) => HeroSetup.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
         // Without fallback data a trick whose donors are missing would have no base, so setup
         // stops and returns false.
-        var fallback = W16Setup.Fallback(c, "Eraserhead Wand");  if (fallback == null) return false;
+        var fallback = HeroSetup.Fallback(c, "Eraserhead Wand");  if (fallback == null) return false;
 
-        var slam   = W16Setup.Add<EraserheadSlamSpell>  (tpl, c, fallback, "Cloth Slam", KeySlam,    Cfg.EraserheadSlamCharges.Value,   Cfg.EraserheadSlamRecharge.Value,   false, "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST");
-        var erase  = W16Setup.Add<EraserheadEraseSpell> (tpl, c, fallback, "Erase",       KeyErase,   Cfg.EraserheadEraseCharges.Value,  Cfg.EraserheadEraseRecharge.Value,  false, "SPELL_TEL_TELE_LOCK", "SPELL_ILU_SCOUT");
-        var swing  = W16Setup.Add<EraserheadSwingSpell> (tpl, c, fallback, "Capture Swing", KeySwing,  Cfg.EraserheadSwingCharges.Value,  Cfg.EraserheadSwingRecharge.Value,  false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK");
-        var goggles= W16Setup.Add<EraserheadGogglesSpell>(tpl, c, fallback, "Goggles On",  KeyGoggles, Cfg.EraserheadGogglesCharges.Value, Cfg.EraserheadGogglesRecharge.Value, false, "SPELL_ILU_SCOUT", "SPELL_BAS_VENTO");
+        var slam   = HeroSetup.Add<EraserheadSlamSpell>  (tpl, c, fallback, "Cloth Slam", KeySlam,    Cfg.EraserheadSlamCharges.Value,   Cfg.EraserheadSlamRecharge.Value,   false, "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST");
+        var erase  = HeroSetup.Add<EraserheadEraseSpell> (tpl, c, fallback, "Erase",       KeyErase,   Cfg.EraserheadEraseCharges.Value,  Cfg.EraserheadEraseRecharge.Value,  false, "SPELL_TEL_TELE_LOCK", "SPELL_ILU_SCOUT");
+        var swing  = HeroSetup.Add<EraserheadSwingSpell> (tpl, c, fallback, "Capture Swing", KeySwing,  Cfg.EraserheadSwingCharges.Value,  Cfg.EraserheadSwingRecharge.Value,  false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK");
+        var goggles= HeroSetup.Add<EraserheadGogglesSpell>(tpl, c, fallback, "Goggles On",  KeyGoggles, Cfg.EraserheadGogglesCharges.Value, Cfg.EraserheadGogglesRecharge.Value, false, "SPELL_ILU_SCOUT", "SPELL_BAS_VENTO");
         // Only this trick takes its secret flag from settings. The other four always pass false.
-        var all    = W16Setup.Add<EraserheadAllSpell>   (tpl, c, fallback, "Nobody Moves",KeyAll,    Cfg.EraserheadAllCharges.Value,    Cfg.EraserheadAllRecharge.Value,    Cfg.EraserheadAllSecret.Value, "SPELL_TEL_TELE_LOCK", "SPELL_ILU_SCOUT");
+        var all    = HeroSetup.Add<EraserheadAllSpell>   (tpl, c, fallback, "Nobody Moves",KeyAll,    Cfg.EraserheadAllCharges.Value,    Cfg.EraserheadAllRecharge.Value,    Cfg.EraserheadAllSecret.Value, "SPELL_TEL_TELE_LOCK", "SPELL_ILU_SCOUT");
 
         // The wand gets exactly these five tricks. Adding one here also needs its own key, phrase
         // and description.

@@ -69,14 +69,14 @@ namespace JujutsuWand
             Fx.Zap(sky, at + Vector3.up * 0.5f);
             Fx.Zap(sky + UnityEngine.Random.insideUnitSphere,
                 at + Vector3.up * 1.5f);
-            W20BurstFx.Play(at + Vector3.up * 0.1f, 5f, Bolt, Spark, 50, true);
+            JinwooKitBurstFx.Play(at + Vector3.up * 0.1f, 5f, Bolt, Spark, 50, true);
             Fx.GamePoof(at + Vector3.up, 2f);
         }
     }
 
     // Two blades turning around the body, each with a trail of the arc it swept; it
     // fades out after the spin.
-    internal class ErenSpinFx : W20Fx
+    internal class ErenSpinFx : JinwooKitFx
     {
         public void Init(Pawn pawn, int turns, float radius)
         {

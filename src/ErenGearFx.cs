@@ -6,7 +6,7 @@ namespace JujutsuWand
 {
     // Releasing: two cables stream from the sides of the body and go tense at the anchor,
     // and puffs of gas come off the back.
-    internal class ErenGearFx : W20Fx
+    internal class ErenGearFx : JinwooKitFx
     {
         public void Init(Pawn pawn, Vector3 anchor, float time)
         {
@@ -17,7 +17,7 @@ namespace JujutsuWand
             left = Line("left", 2, false);
             right = Line("right", 2, false);
             gas = Fx.NewParticles(transform, "gas", 80, -0.05f);
-            W20BurstFx.Play(anchor, 0.4f, ErenFx.Steel, ErenFx.Spark, 8, false);
+            JinwooKitBurstFx.Play(anchor, 0.4f, ErenFx.Steel, ErenFx.Spark, 8, false);
             Hook();
         }
 

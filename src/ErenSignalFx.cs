@@ -5,7 +5,7 @@ namespace JujutsuWand
 {
     // The signal flare: it climbs over the spot, pops at its full height, and then a
     // column of smoke hangs there, thinning out over the last seconds.
-    internal class ErenSignalFx : W20Fx
+    internal class ErenSignalFx : JinwooKitFx
     {
         public void Init(Vector3 at, float seconds, float head)
         {
@@ -36,7 +36,7 @@ namespace JujutsuWand
                 {
                     popped = true;
                     flare.gameObject.SetActive(false);
-                    W20BurstFx.Play(top, 1.5f, ErenFx.Smoke, ErenFx.Spark, 24, false);
+                    JinwooKitBurstFx.Play(top, 1.5f, ErenFx.Smoke, ErenFx.Spark, 24, false);
                 }
             }
             if (smoke == null || Time.time < nextPuff) return;

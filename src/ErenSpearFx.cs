@@ -6,7 +6,7 @@ namespace JujutsuWand
 {
     // The thunder spear. It flies from one point to the other trailing smoke, then sticks
     // in its target, and its lamp blinks until the fuse runs out.
-    internal class ErenSpearFx : W20Fx
+    internal class ErenSpearFx : JinwooKitFx
     {
         public void Init(Vector3 from, Vector3 to, float travel, uint stuckId, float fuse)
         {
@@ -42,7 +42,7 @@ namespace JujutsuWand
             spear.rotation = dir.sqrMagnitude > 0.0001f
                 ? Quaternion.LookRotation(dir.normalized) : Quaternion.identity;
 
-            NpcBehaviour v = W20Kit.Npc(stuckId);
+            NpcBehaviour v = JinwooKit.Npc(stuckId);
             if (v != null)
             {
                 // The landing point is kept in the target's local frame, so the stuck spear turns
@@ -66,7 +66,7 @@ namespace JujutsuWand
                 // Once flight time is up, the spear rides the target. If the target is gone or
                 // killed, it stays at the landing point.
                 stuck = true;
-                NpcBehaviour v = W20Kit.Npc(stuckId);
+                NpcBehaviour v = JinwooKit.Npc(stuckId);
                 head = v != null && !v.IsKilled
                     ? v.transform.position + v.transform.rotation * stuckOffset : to;
             }

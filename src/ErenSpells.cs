@@ -61,7 +61,7 @@ namespace JujutsuWand
 
                 // Damage is dealt only here, on the server, once both flight and fuse have run
                 // out.
-                W20Kit.After(flight + fuse, () =>
+                JinwooKit.After(flight + fuse, () =>
                 {
                     // Track a live enemy as it moves: land where it is now, not where
                     // it was when this was cast.
@@ -107,7 +107,7 @@ namespace JujutsuWand
 
             if (code == SpearBoom)
             {
-                W20BurstFx.Play(position, rotation.x, ErenFx.Blast, ErenFx.Spark, 40, false);
+                JinwooKitBurstFx.Play(position, rotation.x, ErenFx.Blast, ErenFx.Spark, 40, false);
                 // The poof is half the radius and the shake four times it, so a 6 m blast gives 3
                 // and 24.
                 Fx.GamePoof(position, rotation.x * 0.5f);
@@ -153,7 +153,7 @@ namespace JujutsuWand
                 // under 1.5 m is too close. Both cases refund the cast instead of pulling.
                 if (hookDist >= range - 0.05f || hookDist < 1.5f)
                 {
-                    W20Kit.Refund(this, "Maneuver Gear",
+                    JinwooKit.Refund(this, "Maneuver Gear",
                         hookDist < 1.5f ? "too close to hook" : "nothing to hook onto in range");
                     return;
                 }
@@ -179,7 +179,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == GearPull)
             {
-                var pawn = W20Kit.CasterOf(this, rotation.x);
+                var pawn = JinwooKit.CasterOf(this, rotation.x);
                 if (pawn == null)
                     return;
 
@@ -210,7 +210,7 @@ namespace JujutsuWand
                 // Only the owning client moves its pawn. Every other client only plays the
                 // effects.
                 if (pawn.isLocalPlayer)
-                    W07Mover.Begin(pawn, end, speed, seconds);
+                    MayuriMover.Begin(pawn, end, speed, seconds);
                 ErenFx.Gear(pawn, position, seconds);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default, pawn.transform.position);
                 return;
@@ -263,13 +263,13 @@ namespace JujutsuWand
         {
             if ((int)effectType == SignalFlare)
             {
-                var pawn = W20Kit.CasterOf(this, rotation.x);
+                var pawn = JinwooKit.CasterOf(this, rotation.x);
                 // Falls back to "Signal" when this client can't find the caster, so the label
                 // still shows.
                 var who = pawn != null ? pawn.PlayerName : "Signal";
                 ErenFx.Signal(position, rotation.y, rotation.z);
                 // The marker sits 2 m above the spot and lasts as long as the flare.
-                W20ScreenMarker.Show(position + Vector3.up * 2f, null, who + "'s signal",
+                JinwooKitScreenMarker.Show(position + Vector3.up * 2f, null, who + "'s signal",
                     ErenFx.Smoke, rotation.y);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default, position);
                 return;
@@ -335,7 +335,7 @@ namespace JujutsuWand
             var code = (int)effectType;
             if (code == TitanOn)
             {
-                var pawn = W20Kit.CasterOf(this, rotation.x);
+                var pawn = JinwooKit.CasterOf(this, rotation.x);
                 ErenFx.Lightning(position);
                 if (pawn != null)
                 {
@@ -349,7 +349,7 @@ namespace JujutsuWand
 
             if (code == TitanStomp)
             {
-                W20BurstFx.Play(position + Vector3.up * 0.1f, rotation.x,
+                JinwooKitBurstFx.Play(position + Vector3.up * 0.1f, rotation.x,
                     ErenFx.Dust, ErenFx.Smoke * 0.6f, 16, true);
                 Fx.Shake(position, 10f, 0.35f);
                 return;
@@ -357,7 +357,7 @@ namespace JujutsuWand
 
             if (code == TitanOff)
             {
-                var pawn = W20Kit.CasterOf(this, rotation.x);
+                var pawn = JinwooKit.CasterOf(this, rotation.x);
                 if (pawn != null)
                     PawnScaleFx.End(pawn);
                 return;
@@ -459,7 +459,7 @@ namespace JujutsuWand
             var pos = pawn.transform.position;
 
             // Only while actually walking — standing still doesn't stomp.
-            var moved = W20Kit.Flat(pos - lastPos).magnitude;
+            var moved = JinwooKit.Flat(pos - lastPos).magnitude;
             lastPos = pos;
             // Needs 0.8 m of flat travel per second of interval: a 2 s interval needs 1.6 m since
             // the last check.

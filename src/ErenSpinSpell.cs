@@ -38,7 +38,7 @@ namespace JujutsuWand
                 {
                     // Swing i starts 0.12 + 0.22·i seconds after the cast: with three swings, at
                     // 0.12, 0.34 and 0.56s.
-                    W20Kit.After(0.12f + i * 0.22f, delegate
+                    JinwooKit.After(0.12f + i * 0.22f, delegate
                     {
                         // Swings stop once the caster dies or is gone.
                         if (my == null || my.IsDead) return;
@@ -46,7 +46,7 @@ namespace JujutsuWand
                         foreach (var v in Combat.GatherSphere(caster, center, radius, Combat.BreakValuables))
                         {
                             if (Combat.BlockedByWall(center, v.Point, my.transform, v.Root)) continue;
-                            Vector3 dir = W20Kit.Flat(v.Point - center);
+                            Vector3 dir = JinwooKit.Flat(v.Point - center);
                             // A target straight above or below the center has no flat direction,
                             // so the caster's facing is used.
                             if (dir.sqrMagnitude < 0.0001f) dir = my.transform.forward;
@@ -76,7 +76,7 @@ namespace JujutsuWand
         {
             if (effectType == SpinEffect)
             {
-                var pawn = W20Kit.CasterOf(this, rotation.x);
+                var pawn = JinwooKit.CasterOf(this, rotation.x);
                 // The swing count travels as a float and is rounded back.
                 if (pawn != null) ErenFx.Spin(pawn, Mathf.RoundToInt(rotation.y), rotation.z);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(global::FMODUnity.EventReference), position);

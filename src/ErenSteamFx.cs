@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Steam rising off the body while the Wall Alarm runs, scaled to the pawn's size.
-    internal class ErenSteamFx : W20Fx
+    internal class ErenSteamFx : JinwooKitFx
     {
         public void Init(Pawn pawn, float seconds)
         {

@@ -44,7 +44,7 @@ internal sealed class ErenWandDef : CustomWand
         { KeyTitan,  "Lightning strikes and you rise as a towering titan for a while." },
     };
 
-    protected override GameObject PickBase(Catalog catalog) => W20Kit.PickBase(catalog);
+    protected override GameObject PickBase(Catalog catalog) => JinwooKit.PickBase(catalog);
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -54,15 +54,15 @@ internal sealed class ErenWandDef : CustomWand
         // false.
         if (f == null) { Plugin.Log.LogError("Eren Wand: couldn't find any of the game's spells to base it on."); return false; }
 
-        var spin   = W20Kit.Add<ErenSpinSpell>  (tpl, c, f, "Blade Spin",     KeySpin,   Cfg.ErenSpinCharges.Value,   Cfg.ErenSpinRecharge.Value,   false, "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
-        var spear  = W20Kit.Add<ErenSpearSpell> (tpl, c, f, "Thunder Spear",  KeySpear,  Cfg.ErenSpearCharges.Value,  Cfg.ErenSpearRecharge.Value,  false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
+        var spin   = JinwooKit.Add<ErenSpinSpell>  (tpl, c, f, "Blade Spin",     KeySpin,   Cfg.ErenSpinCharges.Value,   Cfg.ErenSpinRecharge.Value,   false, "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
+        var spear  = JinwooKit.Add<ErenSpearSpell> (tpl, c, f, "Thunder Spear",  KeySpear,  Cfg.ErenSpearCharges.Value,  Cfg.ErenSpearRecharge.Value,  false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
         // Neither of this trick's donors is in the fallback list. If both are absent, it is cloned
         // from whichever fallback spell was found.
-        var gear   = W20Kit.Add<ErenGearSpell>  (tpl, c, f, "Maneuver Gear",  KeyGear,   Cfg.ErenGearCharges.Value,   Cfg.ErenGearRecharge.Value,   false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK");
-        var signal = W20Kit.Add<ErenSignalSpell>(tpl, c, f, "Smoke Signal",   KeySignal, Cfg.ErenSignalCharges.Value, Cfg.ErenSignalRecharge.Value, false, "SPELL_ILU_SCOUT", "SPELL_BAS_TEMPEST");
+        var gear   = JinwooKit.Add<ErenGearSpell>  (tpl, c, f, "Maneuver Gear",  KeyGear,   Cfg.ErenGearCharges.Value,   Cfg.ErenGearRecharge.Value,   false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_BLINK");
+        var signal = JinwooKit.Add<ErenSignalSpell>(tpl, c, f, "Smoke Signal",   KeySignal, Cfg.ErenSignalCharges.Value, Cfg.ErenSignalRecharge.Value, false, "SPELL_ILU_SCOUT", "SPELL_BAS_TEMPEST");
         // Titan Shift is the only trick whose secret flag comes from settings. The other four pass
         // false.
-        var titan  = W20Kit.Add<ErenTitanSpell> (tpl, c, f, "Titan Shift",    KeyTitan,  Cfg.ErenTitanCharges.Value,  Cfg.ErenTitanRecharge.Value,  Cfg.ErenTitanSecret.Value, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
+        var titan  = JinwooKit.Add<ErenTitanSpell> (tpl, c, f, "Titan Shift",    KeyTitan,  Cfg.ErenTitanCharges.Value,  Cfg.ErenTitanRecharge.Value,  Cfg.ErenTitanSecret.Value, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
 
         // The array holds the five tricks built above. Each one needs a matching entry in Phrases
         // and SpellAbout.

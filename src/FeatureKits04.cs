@@ -296,7 +296,7 @@ namespace JujutsuWand
                 // The four values ride in a Quaternion: target id, caster id (0 when the caster is
                 // gone), kind (0 pulled in, 1 brought back) and the clamped stay time.
                 if (spell != null && target != null)
-                    spell.RpcPlayEffect(Vx.KakashiKamui, target.transform.position,
+                    spell.RpcPlayEffect(KakashiEffects.KakashiKamui, target.transform.position,
                         new Quaternion(target.netId, caster != null ? caster.netId : 0u, kind,
                             Mathf.Clamp(Cfg.KakashiKamuiDimensionSeconds.Value, 3f, 600f)));
             }
@@ -601,7 +601,7 @@ namespace JujutsuWand
         }
     }
 
-    internal static class Kit04
+    internal static class ToshiroKit
     {
         /// <summary>
         /// A charge never used isn't spent: the charge comes back, with the note why the cast
@@ -693,7 +693,7 @@ namespace JujutsuWand
         /// </summary>
         public static void After(float seconds, System.Action action)
         {
-            new GameObject("MOD_K04After").AddComponent<Kit04After>().Init(seconds, action);
+            new GameObject("MOD_K04After").AddComponent<ToshiroKitAfter>().Init(seconds, action);
         }
 
         /// <summary>
@@ -780,7 +780,7 @@ namespace JujutsuWand
             }
             // Particles live up to 1.2 × life, so the holder outlasts them; with a life of 1 it
             // expires at 1.6 s.
-            hold.AddComponent<Kit04Expire>().Init(life * 1.4f + 0.2f);
+            hold.AddComponent<ToshiroKitExpire>().Init(life * 1.4f + 0.2f);
         }
 
         /// <summary>
@@ -792,7 +792,7 @@ namespace JujutsuWand
                 return;
             GameObject g = new GameObject("MOD_K04Ring");
             // A zero normal means the default, so the ring lies flat.
-            g.AddComponent<Kit04RingFx>().Init(center, from, to, color, width, life, normal == default(Vector3) ? Vector3.up : normal);
+            g.AddComponent<ToshiroKitRingFx>().Init(center, from, to, color, width, life, normal == default(Vector3) ? Vector3.up : normal);
         }
 
         /// <summary>
@@ -802,7 +802,7 @@ namespace JujutsuWand
         {
             if (Fx.LineMaterial == null)
                 return;
-            new GameObject("MOD_K04Flash").AddComponent<Kit04FlashFx>().Init(at, radius, color, life);
+            new GameObject("MOD_K04Flash").AddComponent<ToshiroKitFlashFx>().Init(at, radius, color, life);
         }
 
         /// <summary>

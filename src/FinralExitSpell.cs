@@ -43,7 +43,7 @@ public class FinralExitSpell : FinralSpellBase
                 from + DomainHelpers.Flat(casterPawn.transform.forward).normalized * 1.2f, 1.6f, 0, yaw + 180f);
             // the door at the exit shows a beat later, then the travellers arrive together
             FinralExitSpell spell = this;
-            W09Later.Run(0.7f, () =>
+            CharmyLater.Run(0.7f, () =>
             {
                 if (spell != null) FinralGates.Open(spell, FinralGates.NewId(), exit, 1.6f, 0, yaw + 180f);
                 for (int i = 0; i < going.Count; i++)

@@ -57,8 +57,8 @@ namespace JujutsuWand
             disc = Fx.Part(frame, PrimitiveType.Sphere, Vector3.zero,
                 new Vector3(width, height, 0.04f), Vector3.zero, voidMat).transform;
 
-            rim = W09.Ring(frame, "rim", 48);
-            inner = W09.Ring(frame, "inner", 40);
+            rim = CharmyShared.Ring(frame, "rim", 48);
+            inner = CharmyShared.Ring(frame, "inner", 40);
             swirl = Fx.NewLine(frame, "swirl");
             swirl.positionCount = 40;
             rim.sharedMaterial = Fx.SoftLine;

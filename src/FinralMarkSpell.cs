@@ -220,7 +220,7 @@ internal class FinralTeamRunner : MonoBehaviour
                 if (g.Closed) continue;
                 // Horizontal distance is checked against the 0.3–4 radius, and the height
                 // difference may be at most 2.
-                if (W07Kit.Flat(pp - g.At).sqrMagnitude > radius * radius) continue;
+                if (MayuriKit.Flat(pp - g.At).sqrMagnitude > radius * radius) continue;
                 if (Mathf.Abs(pp.y - g.At.y) > 2f) continue;
                 sentAt[p] = Time.time;
                 // Any player may use any open gate, not just the mate it was opened beside.

@@ -92,7 +92,7 @@ namespace JujutsuWand
         }
     }
 
-    public abstract class FinralSpellBase : W09Spell
+    public abstract class FinralSpellBase : CharmySpellBase
     {
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
@@ -145,7 +145,7 @@ namespace JujutsuWand
                 }
                 else if (target.Player != null)
                 {
-                    W09.Center(W09.IdOf(target, out _), out at);
+                    CharmyShared.Center(CharmyShared.IdOf(target, out _), out at);
                     var pawn = target.Player.GetComponentInParent<Pawn>();
                     var victim = new Combat.Victim { Player = target.Player, Point = at };
                     // Root is the player's pawn when one is found above the hit collider, else the
@@ -165,7 +165,7 @@ namespace JujutsuWand
                     // Props that are already broken or carried in an inventory are skipped.
                     if (prop != null && !prop.isDestroyed && !prop.IsInInventory())
                     {
-                        W09.Center(prop.netId, out at);
+                        CharmyShared.Center(prop.netId, out at);
                         Combat.DamageProp(prop, Mathf.Max(0, Cfg.FinralCutPropDamage.Value), dir, caster);
                         hit = true;
                     }
@@ -235,11 +235,11 @@ namespace JujutsuWand
 
                 // A monster killed or destroyed during the wait isn't moved, and no far gate
                 // opens.
-                W09Later.Run(0.55f, () =>
+                CharmyLater.Run(0.55f, () =>
                 {
                     if (npc == null || npc.IsKilled)
                         return;
-                    W09.WarpNpc(npc, dest);
+                    CharmyShared.WarpNpc(npc, dest);
                     NpcHold.Release(npc, holdKey);
                     FinralGates.Open(self, FinralGates.NewId(), dest + Vector3.up * 0.04f,
                         1.00f, FinralGates.Floor, 0f);
@@ -269,7 +269,7 @@ namespace JujutsuWand
                     {
                         // A floor may lie away from the ring point, so it is accepted at 70% of
                         // the minimum: with min 10 m, 7 m passes.
-                        if (W07Kit.Flat(floor - from).magnitude >= min * 0.7f)
+                        if (MayuriKit.Flat(floor - from).magnitude >= min * 0.7f)
                         {
                             spot = floor;
                             return true;

@@ -64,12 +64,12 @@ internal sealed class FinralWandDef : CustomWand
         var f = c.Data("SPELL_ARC_BLINK", "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST", "SPELL_BLS_AEGIS");
         if (f == null) { Plugin.Log.LogError("Finral Wand: couldn't find any of the game's spells to base it on."); return false; }
 
-        var cut  = W09Setup.Add<FinralCutSpell> (tpl, c, f, "Spatial Cut", KeyCut,  Cfg.FinralCutCharges.Value,  Cfg.FinralCutRecharge.Value,  "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-        var drop = W09Setup.Add<FinralDropSpell>(tpl, c, f, "Drop Gate",   KeyDrop, Cfg.FinralDropCharges.Value, Cfg.FinralDropRecharge.Value, "SPELL_ARC_SWAP",          "SPELL_ARC_BLINK");
-        var mark = W09Setup.Add<FinralMarkSpell>(tpl, c, f, "Mark Gate",   KeyMark, Cfg.FinralMarkCharges.Value, Cfg.FinralMarkRecharge.Value, "SPELL_ARC_BLINK",          "SPELL_ARC_TELE_PORT_ANA");
-        var team = W09Setup.Add<FinralTeamSpell>(tpl, c, f, "Team Gate",   KeyTeam, Cfg.FinralTeamCharges.Value, Cfg.FinralTeamRecharge.Value, "SPELL_ARC_TELE_PORT_ANA", "SPELL_ARC_BLINK");
-        var exit = W09Setup.Add<FinralExitSpell>(tpl, c, f, "Exit Gate",   KeyExit, Cfg.FinralExitCharges.Value, Cfg.FinralExitRecharge.Value, "SPELL_ARC_TELE_PORT_ANA", "SPELL_ARC_BLINK");
-        // W09Setup.Add takes no secret flag, so the exit gate's flag is set on the built spell
+        var cut  = CharmySetup.Add<FinralCutSpell> (tpl, c, f, "Spatial Cut", KeyCut,  Cfg.FinralCutCharges.Value,  Cfg.FinralCutRecharge.Value,  "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
+        var drop = CharmySetup.Add<FinralDropSpell>(tpl, c, f, "Drop Gate",   KeyDrop, Cfg.FinralDropCharges.Value, Cfg.FinralDropRecharge.Value, "SPELL_ARC_SWAP",          "SPELL_ARC_BLINK");
+        var mark = CharmySetup.Add<FinralMarkSpell>(tpl, c, f, "Mark Gate",   KeyMark, Cfg.FinralMarkCharges.Value, Cfg.FinralMarkRecharge.Value, "SPELL_ARC_BLINK",          "SPELL_ARC_TELE_PORT_ANA");
+        var team = CharmySetup.Add<FinralTeamSpell>(tpl, c, f, "Team Gate",   KeyTeam, Cfg.FinralTeamCharges.Value, Cfg.FinralTeamRecharge.Value, "SPELL_ARC_TELE_PORT_ANA", "SPELL_ARC_BLINK");
+        var exit = CharmySetup.Add<FinralExitSpell>(tpl, c, f, "Exit Gate",   KeyExit, Cfg.FinralExitCharges.Value, Cfg.FinralExitRecharge.Value, "SPELL_ARC_TELE_PORT_ANA", "SPELL_ARC_BLINK");
+        // CharmySetup.Add takes no secret flag, so the exit gate's flag is set on the built spell
         // afterwards. It is the only trick that can be secret.
         exit.isSecret = Cfg.FinralExitSecret.Value;
 

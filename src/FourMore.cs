@@ -14,7 +14,7 @@ namespace JujutsuWand
 
     // GOHAN - MASENKO: after a windup, a blast goes off at the aim point. Tweaks: windup seconds, range,
     //   blast radius, enemy damage, player damage, prop damage, knock-back force. Crashes are caught.
-    public class GohanMasenkoSpell : W18Spell
+    public class GohanMasenkoSpell : FriezaKitSpell
     {
         /// <summary>
         /// Matched by value in the RPC handler, with Roar as 22102.
@@ -44,7 +44,7 @@ namespace JujutsuWand
 
                 // The point and every damage value are fixed at cast time. The blast lands where
                 // the aim was, even if the monster has moved during the windup.
-                W18.Later(windup, () => W18.Blast(caster, point, radius, npcDamage, playerDamage, propDamage, force, 0.4f, true));
+                FriezaKit.Later(windup, () => FriezaKit.Blast(caster, point, radius, npcDamage, playerDamage, propDamage, force, 0.4f, true));
                 // This is sent at cast time, not after the windup, and the payload order is x =
                 // windup, y = radius, z = caster netId.
                 Send(MasenkoEffect, point, new Quaternion(windup, radius, casterPawn.netId, 0f));
@@ -62,7 +62,7 @@ namespace JujutsuWand
     // GOHAN - HIDDEN ROAR: knocks every monster around the caster back and, if set, holds it for a moment
     //   after; objects around the caster are smashed too. Tweaks cover the roar radius, damage, force and
     //   stun. Crashes are caught.
-    public class GohanRoarSpell : W18Spell
+    public class GohanRoarSpell : FriezaKitSpell
     {
         const int RoarEffect = 22102;
 
@@ -87,14 +87,14 @@ namespace JujutsuWand
                     if (npc == null || npc.IsKilled || Combat.IsPlayerControlled(npc)) continue;
                     // A wall between the caster's chest and the monster shields it.
                     if (Combat.BlockedByWall(from + Vector3.up, npc.CenterPosition, casterPawn.transform, npc.transform)) continue;
-                    Vector3 away = W18.Flat(npc.transform.position - from);
+                    Vector3 away = FriezaKit.Flat(npc.transform.position - from);
                     // The push is flat and away from the caster, with a 0.35 upward lift.
-                    W18.HitFresh(npc, npcDamage, away + Vector3.up * 0.35f, force, true, caster);
+                    FriezaKit.HitFresh(npc, npcDamage, away + Vector3.up * 0.35f, force, true, caster);
                     struck.Add(npc);
                     // The hold starts 0.4 s after the hit and is skipped if the monster died or is
                     // gone by then. Each closure captures its own npc, because foreach gives a
                     // fresh variable on each pass.
-                    if (stun > 0f) W18.Later(0.4f, () => { if (npc != null && !npc.IsKilled) NpcHold.Add(npc, "GohanRoar", stun); });
+                    if (stun > 0f) FriezaKit.Later(0.4f, () => { if (npc != null && !npc.IsKilled) NpcHold.Add(npc, "GohanRoar", stun); });
                 }
                 // ...then anything around it crumbles.
                 Combat.SmashObjects(caster, from + Vector3.up, radius * 0.6f, 0, force * 0.5f, false);

@@ -13,7 +13,7 @@ namespace JujutsuWand;
 //   - server:  the runner flies the ball, crushes what it touches, then blasts
 //   - clients: draw the ball from the start effect and the explosion from the boom
 
-public class FriezaBallSpell : W18Spell
+public class FriezaBallSpell : FriezaKitSpell
 {
     private const YAPYAP.SpellEffectType EfFriezaBall = (YAPYAP.SpellEffectType)Fx.FriezaBallCode;
     private const YAPYAP.SpellEffectType EfFriezaBallBoom = (YAPYAP.SpellEffectType)Fx.FriezaBallBoomCode;
@@ -33,7 +33,7 @@ public class FriezaBallSpell : W18Spell
             Vector3 origin = casterPawn.transform.position
                 + Vector3.up * (1.8f + Mathf.Clamp(up - 0.6f, 0.4f, 1.6f));
             float range = Mathf.Clamp(Cfg.FriezaBallRange.Value, 3f, 100f);
-            float free = W18.Reach(origin, dir, range, 0.8f, casterPawn.transform);
+            float free = FriezaKit.Reach(origin, dir, range, 0.8f, casterPawn.transform);
             Vector3 end = origin + dir * free;
             float speed = Mathf.Clamp(Cfg.FriezaBallSpeed.Value, 1f, 40f);
             // The 0.1 floor keeps the runner's division by travel non-zero. Free 20 at speed 10
@@ -132,7 +132,7 @@ internal class FriezaBallRunner : MonoBehaviour
                 {
                     // Pushes along the flight line, tilted slightly up.
                     Vector3 dir = (end - start).normalized + Vector3.up * 0.2f;
-                    if (v.Npc != null) W18.HitFresh(v.Npc, enemy, dir, 10f, true, caster);
+                    if (v.Npc != null) FriezaKit.HitFresh(v.Npc, enemy, dir, 10f, true, caster);
                     else Combat.Strike(v, caster, dir, enemy, Mathf.Max(0, Cfg.FriezaBallPlayerDamage.Value) / 2,
                         Mathf.Max(0, Cfg.FriezaBallPropDamage.Value), 10f);
                 }
@@ -141,7 +141,7 @@ internal class FriezaBallRunner : MonoBehaviour
         // The final frame still runs the crush check above before the blast.
         if (k >= 1f)
         {
-            int hit = W18.Blast(caster, end, radius,
+            int hit = FriezaKit.Blast(caster, end, radius,
                 Mathf.Max(0, Cfg.FriezaBallEnemyDamage.Value),
                 Mathf.Max(0, Cfg.FriezaBallPlayerDamage.Value),
                 Mathf.Max(0, Cfg.FriezaBallPropDamage.Value),

@@ -5,7 +5,7 @@ namespace JujutsuWand
     // Frieza's death beam, from one point to where it lands. Two lines - the pink and
     // the white core - and a burst where it lands. The line stays where it was laid and
     // just fades and thins away.
-    internal class FriezaBeamFx : W18Fx
+    internal class FriezaBeamFx : FriezaKitFx
     {
         public void Init(Vector3 from, Vector3 to, float width)
         {
@@ -19,7 +19,7 @@ namespace JujutsuWand
             outer.SetPosition(1, to);
             inner.SetPosition(0, from);
             inner.SetPosition(1, to);
-            W18Burst.At(to, 0.5f, Fx.FriezaPink, 12);
+            FriezaKitBurst.At(to, 0.5f, Fx.FriezaPink, 12);
         }
 
         protected override void Tick(float k)

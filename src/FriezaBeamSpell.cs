@@ -7,7 +7,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-public class FriezaBeamSpell : W18Spell
+public class FriezaBeamSpell : FriezaKitSpell
 {
     /// <summary>
     /// These numeric ids lie outside the named values. Each must differ from the others and from
@@ -24,10 +24,10 @@ public class FriezaBeamSpell : W18Spell
             PokeAim.Get(casterPawn, out Vector3 origin, out Vector3 dir);
             float range = Mathf.Clamp(Cfg.FriezaBeamRange.Value, 3f, 120f);
             float width = Mathf.Clamp(Cfg.FriezaBeamWidth.Value, 0.05f, 3f);
-            float reach = W18.Reach(origin, dir, range, 0.1f, casterPawn.transform);
+            float reach = FriezaKit.Reach(origin, dir, range, 0.1f, casterPawn.transform);
             Vector3 end = origin + dir * reach;
             // Negative damage settings are raised to 0. The returned count is only logged.
-            int pierced = W18.Pierce(NetworkcasterIdentity, origin, end, width,
+            int pierced = FriezaKit.Pierce(NetworkcasterIdentity, origin, end, width,
                 Mathf.Max(0, Cfg.FriezaBeamEnemyDamage.Value),
                 Mathf.Max(0, Cfg.FriezaBeamPlayerDamage.Value),
                 Mathf.Max(0, Cfg.FriezaBeamPropDamage.Value), 6f, true);
@@ -57,7 +57,7 @@ public class FriezaBeamSpell : W18Spell
     }
 }
 
-public class FriezaSaucerSpell : W18Spell
+public class FriezaSaucerSpell : FriezaKitSpell
 {
     private const SpellEffectType SaucerEffect = (SpellEffectType)22202;
     private const SpellEffectType SaucerEndEffect = (SpellEffectType)22203;
@@ -113,7 +113,7 @@ public class FriezaSaucerSpell : W18Spell
                 // falls back to the local config speed.
                 Vector3 velocity = new Vector3(rotation.x, rotation.y, rotation.z);
                 float length = velocity.magnitude;
-                Fx.FriezaSaucer(PokeAim.StartPoint(this, position), length > 0.0001f ? velocity / length : velocity, W18.Id(rotation.w),
+                Fx.FriezaSaucer(PokeAim.StartPoint(this, position), length > 0.0001f ? velocity / length : velocity, FriezaKit.Id(rotation.w),
                     length >= 1.5f ? Mathf.Clamp(length, 2f, 60f)
                         : Mathf.Clamp(Cfg.FriezaSaucerSpeed.Value, 2f, 60f),
                     Mathf.Clamp(Cfg.FriezaSaucerSeconds.Value, 0.5f, 15f));
@@ -224,7 +224,7 @@ internal class FriezaSaucerRunner : MonoBehaviour
         if (tracking && (target.CenterPosition - pos).sqrMagnitude < 0.9f * 0.9f)
         {
             if (seen.Add(target))
-                W18.HitFresh(target, npcDmg, dir + Vector3.up * 0.2f, 8f, true, caster);
+                FriezaKit.HitFresh(target, npcDmg, dir + Vector3.up * 0.2f, 8f, true, caster);
             Finish(true);
         }
     }
@@ -235,7 +235,7 @@ internal class FriezaSaucerRunner : MonoBehaviour
         foreach (Combat.Victim victim in Combat.GatherCapsule(caster, lastCut, pos, 0.55f, Combat.BreakValuables))
         {
             if (!seen.Add(victim.Key)) continue;
-            if (victim.Npc != null) W18.HitFresh(victim.Npc, npcDmg, dir, 6f, true, caster);
+            if (victim.Npc != null) FriezaKit.HitFresh(victim.Npc, npcDmg, dir, 6f, true, caster);
             else Combat.Strike(victim, caster, dir, npcDmg, playerDmg, propDmg, 6f);
         }
         lastCut = pos;
@@ -254,7 +254,7 @@ internal class FriezaSaucerRunner : MonoBehaviour
     }
 }
 
-public class FriezaTelekinesisSpell : W18Spell
+public class FriezaTelekinesisSpell : FriezaKitSpell
 {
     private const SpellEffectType LiftEffect = (SpellEffectType)22204;
     private const SpellEffectType SlamEffect = (SpellEffectType)22205;
@@ -270,17 +270,17 @@ public class FriezaTelekinesisSpell : W18Spell
             NpcBehaviour target = Combat.CastForMonster(NetworkcasterIdentity, netIdentity, origin, dir, maxDist, 0.8f).Npc;
             if (target == null || Combat.IsProtectedNpc(target) || Combat.IsPlayerControlled(target))
             {
-                W18.Refund(this, "Telekinesis: no monster under the crosshair that can be lifted");
+                FriezaKit.Refund(this, "Telekinesis: no monster under the crosshair that can be lifted");
                 return;
             }
             float lift = Mathf.Clamp(Cfg.FriezaTelekinesisLiftSeconds.Value, 0.1f, 5f);
             FriezaTelekinesisRunner runner = new GameObject("MOD_FriezaTelekinesis").AddComponent<FriezaTelekinesisRunner>();
             // If Init refuses the target, the runner's object is destroyed here and the cast
             // refunded.
-            if (!runner.Init(this, NetworkcasterIdentity, target, W18.Flat(dir), lift))
+            if (!runner.Init(this, NetworkcasterIdentity, target, FriezaKit.Flat(dir), lift))
             {
                 Destroy(runner.gameObject);
-                W18.Refund(this, "Telekinesis: that monster can't be held");
+                FriezaKit.Refund(this, "Telekinesis: that monster can't be held");
                 return;
             }
             // x carries the target's netId and y the effect length, which is the lift time plus
@@ -296,12 +296,12 @@ public class FriezaTelekinesisSpell : W18Spell
         switch (effectType)
         {
             case LiftEffect:
-                Fx.FriezaTelekinesis(W18.Id(rotation.x), position, rotation.y);
+                Fx.FriezaTelekinesis(FriezaKit.Id(rotation.x), position, rotation.y);
                 // With no spell data, a default EventReference is passed.
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
                 return;
             case SlamEffect:
-                W18Burst.At(position + Vector3.up * 0.3f, 1.6f, Fx.FriezaPurple, 30);
+                FriezaKitBurst.At(position + Vector3.up * 0.3f, 1.6f, Fx.FriezaPurple, 30);
                 PlayImpact(position);
                 return;
         }

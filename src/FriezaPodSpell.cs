@@ -8,7 +8,7 @@ namespace JujutsuWand;
 // The caster rides a hovering pod for a while. The server only fires the effect; the
 // caster's own client does the flying.
 
-public class FriezaPodSpell : W18Spell
+public class FriezaPodSpell : FriezaKitSpell
 {
     private const YAPYAP.SpellEffectType EfFriezaPod = (YAPYAP.SpellEffectType)Fx.FriezaPodCode;
 

@@ -78,7 +78,7 @@ internal class FriezaTelekinesisRunner : MonoBehaviour
         {
             // Eases in and out. The sine adds a wobble of up to 0.04.
             float p = Mathf.SmoothStep(0f, 1f, t / lift);
-            W18.MoveNpc(npc, Vector3.Lerp(ground, top, p) + Vector3.up * (Mathf.Sin(t * 12f) * 0.04f));
+            FriezaKit.MoveNpc(npc, Vector3.Lerp(ground, top, p) + Vector3.up * (Mathf.Sin(t * 12f) * 0.04f));
             return;
         }
 
@@ -105,7 +105,7 @@ internal class FriezaTelekinesisRunner : MonoBehaviour
         // through.
         float k = Mathf.Clamp01((t - lift) / ThrowSeconds);
         Vector3 at = Vector3.Lerp(top, landing, k * k) + Vector3.up * (Mathf.Sin(k * Mathf.PI) * 0.5f);
-        W18.MoveNpc(npc, at);
+        FriezaKit.MoveNpc(npc, at);
         if (k >= 1f) Land();
     }
 
@@ -113,14 +113,14 @@ internal class FriezaTelekinesisRunner : MonoBehaviour
     {
         if (done) return;
         done = true;
-        W18.MoveNpc(npc, landing);
+        FriezaKit.MoveNpc(npc, landing);
         // Drops the lift hold before the stun hold is taken under its own key. OnDestroy does not
         // release the stun, because done is set.
         NpcHold.Release(npc, Key);
 
         // The real hit, on landing.
         int dmg = Mathf.Max(0, Cfg.FriezaTelekinesisEnemyDamage.Value);
-        W18.HitFresh(npc, dmg, dir + Vector3.down * ThrowSeconds, 0f, true, caster);
+        FriezaKit.HitFresh(npc, dmg, dir + Vector3.down * ThrowSeconds, 0f, true, caster);
 
         float stun = Mathf.Clamp(Cfg.FriezaTelekinesisStunSeconds.Value, 0f, 10f);
         if (stun > 0f) NpcHold.Add(npc, Key + "Stun", stun);
@@ -141,7 +141,7 @@ internal class FriezaTelekinesisRunner : MonoBehaviour
         if (npc != null && held && !done)
         {
             // A dead NPC is not moved, but its hold is still released.
-            if (!npc.IsKilled) W18.MoveNpc(npc, ground);
+            if (!npc.IsKilled) FriezaKit.MoveNpc(npc, ground);
             NpcHold.Release(npc, Key);
         }
     }

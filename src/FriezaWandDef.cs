@@ -45,20 +45,20 @@ internal sealed class FriezaWandDef : CustomWand
         { KeyBall,        "A slow, giant ball of energy that crushes what it rolls through and then explodes." },
     };
 
-    protected override GameObject PickBase(Catalog catalog) => W18Setup.PickBase(catalog);
+    protected override GameObject PickBase(Catalog catalog) => FriezaKitSetup.PickBase(catalog);
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
         // A null fallback means no trick could be given a base, so setup stops and returns false.
-        var fallback = W18Setup.Fallback(c, "Frieza Wand");                     if (fallback == null) return false;
+        var fallback = FriezaKitSetup.Fallback(c, "Frieza Wand");                     if (fallback == null) return false;
 
         // Each trick is built from one of the game's own spells:
-        var beam      = W18Setup.Add<FriezaBeamSpell>      (tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },   "Death Beam",  KeyBeam,        Cfg.FriezaBeamCharges.Value,        Cfg.FriezaBeamRecharge.Value, false, false);
-        var saucer    = W18Setup.Add<FriezaSaucerSpell>    (tpl, c, fallback, new[] { "SPELL_BAS_VENTO",      "SPELL_TEL_TELE_BLAST" }, "Death Saucer", KeySaucer,      Cfg.FriezaSaucerCharges.Value,      Cfg.FriezaSaucerRecharge.Value, false, false);
-        var telekinesis = W18Setup.Add<FriezaTelekinesisSpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_LOCK",   "SPELL_TEL_TELE_BLAST" }, "Telekinesis",  KeyTelekinesis, Cfg.FriezaTelekinesisCharges.Value, Cfg.FriezaTelekinesisRecharge.Value, false, false);
-        var pod       = W18Setup.Add<FriezaPodSpell>       (tpl, c, fallback, new[] { "SPELL_BAS_UPDOG",      "SPELL_TEL_FLOAT_DOG" },   "Hover Pod",   KeyPod,         Cfg.FriezaPodCharges.Value,         Cfg.FriezaPodRecharge.Value, false, false);
+        var beam      = FriezaKitSetup.Add<FriezaBeamSpell>      (tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },   "Death Beam",  KeyBeam,        Cfg.FriezaBeamCharges.Value,        Cfg.FriezaBeamRecharge.Value, false, false);
+        var saucer    = FriezaKitSetup.Add<FriezaSaucerSpell>    (tpl, c, fallback, new[] { "SPELL_BAS_VENTO",      "SPELL_TEL_TELE_BLAST" }, "Death Saucer", KeySaucer,      Cfg.FriezaSaucerCharges.Value,      Cfg.FriezaSaucerRecharge.Value, false, false);
+        var telekinesis = FriezaKitSetup.Add<FriezaTelekinesisSpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_LOCK",   "SPELL_TEL_TELE_BLAST" }, "Telekinesis",  KeyTelekinesis, Cfg.FriezaTelekinesisCharges.Value, Cfg.FriezaTelekinesisRecharge.Value, false, false);
+        var pod       = FriezaKitSetup.Add<FriezaPodSpell>       (tpl, c, fallback, new[] { "SPELL_BAS_UPDOG",      "SPELL_TEL_FLOAT_DOG" },   "Hover Pod",   KeyPod,         Cfg.FriezaPodCharges.Value,         Cfg.FriezaPodRecharge.Value, false, false);
         // Only the Death Ball's secret flag comes from settings.
-        var ball      = W18Setup.Add<FriezaBallSpell>      (tpl, c, fallback, new[] { "SPELL_FIR_MINE",       "SPELL_TEL_TELE_BLAST" }, "Death Ball",   KeyBall,        Cfg.FriezaBallCharges.Value,        Cfg.FriezaBallRecharge.Value, Cfg.FriezaBallSecret.Value, false);
+        var ball      = FriezaKitSetup.Add<FriezaBallSpell>      (tpl, c, fallback, new[] { "SPELL_FIR_MINE",       "SPELL_TEL_TELE_BLAST" }, "Death Ball",   KeyBall,        Cfg.FriezaBallCharges.Value,        Cfg.FriezaBallRecharge.Value, Cfg.FriezaBallSecret.Value, false);
 
         // The five tricks built above. Each key must also appear in Phrases and SpellAbout.
         voice.spells = new Spell[] { beam, saucer, telekinesis, pod, ball };

@@ -309,7 +309,7 @@ namespace JujutsuWand
             PlaySound(sound, at);
             if (LineMaterial == null) return;
             // If the id is not found, the effect gets a null transform along with `at`.
-            NpcBehaviour npc = W16Util.NpcById(npcId);
+            NpcBehaviour npc = HeroUtil.NpcById(npcId);
             new GameObject("MOD_TokoyamiGrab").AddComponent<TokoyamiGrabFx>().Init(npc != null ? npc.transform : null,
                 at, seconds, caster);
         }
@@ -355,13 +355,13 @@ namespace JujutsuWand
         public static void ToshiroFreeze(uint npcId, Vector3 at, float seconds)
         {
             if (LineMaterial == null) return;
-            new GameObject("MOD_ToshiroIce").AddComponent<ToshiroIceFx>().Init(Kit04.Npc(npcId), at, seconds);
+            new GameObject("MOD_ToshiroIce").AddComponent<ToshiroIceFx>().Init(ToshiroKit.Npc(npcId), at, seconds);
         }
 
         public static void ToshiroPillars(uint npcId, Vector3 at, float seconds)
         {
             if (LineMaterial == null) return;
-            new GameObject("MOD_ToshiroPillars").AddComponent<ToshiroPillarsFx>().Init(Kit04.Npc(npcId), at, seconds);
+            new GameObject("MOD_ToshiroPillars").AddComponent<ToshiroPillarsFx>().Init(ToshiroKit.Npc(npcId), at, seconds);
         }
 
         public static void ToshiroSnow(Vector3 center, float radius, float seconds)
@@ -373,7 +373,7 @@ namespace JujutsuWand
         public static void ToshiroFlower(uint npcId, Vector3 at, float seconds)
         {
             if (LineMaterial == null) return;
-            new GameObject("MOD_ToshiroFlower").AddComponent<ToshiroFlowerFx>().Init(Kit04.Npc(npcId), at, seconds);
+            new GameObject("MOD_ToshiroFlower").AddComponent<ToshiroFlowerFx>().Init(ToshiroKit.Npc(npcId), at, seconds);
         }
 
         public static void ToshiroBankai(Pawn pawn, float seconds)
@@ -393,7 +393,7 @@ namespace JujutsuWand
         {
             // The particle count grows with size: 20 + 15*size rounded, so size 1 gives 35 and
             // size 2 gives 50. There is no material check at this level.
-            Kit04.Burst(at, Mathf.RoundToInt(20f + size * 15f), 4f + size, 0.1f, 0.7f, IceCore, IceBlue, 0.8f, 1.0f);
+            ToshiroKit.Burst(at, Mathf.RoundToInt(20f + size * 15f), 4f + size, 0.1f, 0.7f, IceCore, IceBlue, 0.8f, 1.0f);
         }
 
         // === GOJO ===
@@ -535,16 +535,16 @@ namespace JujutsuWand
             if (LineMaterial == null) return;
             // The ring at the start point grows while the one at the destination shrinks, so the
             // pair reads as entering at `from` and leaving at `to`.
-            W05Draw.Ring(from + Vector3.up * 1.1f, Vector3.up, 0.2f, 1.6f, UraharaGateGlow, 0.1f, 0.5f);
-            W05Draw.Ring(to + Vector3.up * 1.1f, Vector3.up, 1.6f, 0.2f, UraharaGateGlow, 0.1f, 0.5f);
-            W05Draw.Burst(to + Vector3.up, UraharaGateGlow, 25, 2.5f, 0.1f, 0.6f);
+            SoulReaperDraw.Ring(from + Vector3.up * 1.1f, Vector3.up, 0.2f, 1.6f, UraharaGateGlow, 0.1f, 0.5f);
+            SoulReaperDraw.Ring(to + Vector3.up * 1.1f, Vector3.up, 1.6f, 0.2f, UraharaGateGlow, 0.1f, 0.5f);
+            SoulReaperDraw.Burst(to + Vector3.up, UraharaGateGlow, 25, 2.5f, 0.1f, 0.6f);
         }
 
         public static void UraharaStepOut(Vector3 feet)
         {
             if (LineMaterial == null) return;
-            W05Draw.Shape(PrimitiveType.Capsule, feet + Vector3.up * 0.95f, Quaternion.identity, new Vector3(0.6f, 0.95f, 0.6f), new Vector3(0.9f, 1.05f, 0.9f), new Color(UraharaGateGlow.r, UraharaGateGlow.g, UraharaGateGlow.b, 0.45f), 0.6f, 0.2f);
-            W05Draw.Burst(feet + Vector3.up, UraharaGateGlow, 20, 1.5f, 0.12f, 0.6f);
+            SoulReaperDraw.Shape(PrimitiveType.Capsule, feet + Vector3.up * 0.95f, Quaternion.identity, new Vector3(0.6f, 0.95f, 0.6f), new Vector3(0.9f, 1.05f, 0.9f), new Color(UraharaGateGlow.r, UraharaGateGlow.g, UraharaGateGlow.b, 0.45f), 0.6f, 0.2f);
+            SoulReaperDraw.Burst(feet + Vector3.up, UraharaGateGlow, 20, 1.5f, 0.12f, 0.6f);
         }
 
         public static void UraharaBoom(Vector3 at, float radius)
@@ -555,10 +555,10 @@ namespace JujutsuWand
             if (LineMaterial == null) return;
             // Radii below 1 are raised to 1, so the sphere still grows to at least 2 across and
             // the ring to 1.3.
-            W05Draw.Shape(PrimitiveType.Sphere, at + Vector3.up * 0.8f, Quaternion.identity, Vector3.one * 0.4f, Vector3.one * Mathf.Max(1f, radius) * 2f, new Color(1f, 0.55f, 0.25f, 0.6f), 0.35f, 0.1f);
-            W05Draw.Burst(at + Vector3.up * 0.8f, new Color(1f, 0.6f, 0.2f, 1f), 60, 7f, 0.2f, 0.6f, 0.4f, new Color(0.25f, 0.2f, 0.2f, 1f));
-            W05Draw.Ring(at + Vector3.up * 0.1f, Vector3.up, 0.4f, Mathf.Max(1f, radius) * 1.3f, UraharaHot, 0.2f, 0.45f);
-            W05Draw.Shake(at, 16f, 0.45f);
+            SoulReaperDraw.Shape(PrimitiveType.Sphere, at + Vector3.up * 0.8f, Quaternion.identity, Vector3.one * 0.4f, Vector3.one * Mathf.Max(1f, radius) * 2f, new Color(1f, 0.55f, 0.25f, 0.6f), 0.35f, 0.1f);
+            SoulReaperDraw.Burst(at + Vector3.up * 0.8f, new Color(1f, 0.6f, 0.2f, 1f), 60, 7f, 0.2f, 0.6f, 0.4f, new Color(0.25f, 0.2f, 0.2f, 1f));
+            SoulReaperDraw.Ring(at + Vector3.up * 0.1f, Vector3.up, 0.4f, Mathf.Max(1f, radius) * 1.3f, UraharaHot, 0.2f, 0.45f);
+            SoulReaperDraw.Shake(at, 16f, 0.45f);
         }
 
         public static void UraharaAratame(Vector3 feet, float radius)
@@ -567,15 +567,15 @@ namespace JujutsuWand
             // The radius is held to 1–40 so the rings and shake stay within bounds.
             float r = Mathf.Clamp(radius, 1f, 40f);
             // Giant crimson shock ring expanding outward
-            W05Draw.Ring(feet + Vector3.up * 0.08f, Vector3.up, 0.5f, r, UraharaCrimson, 0.3f, 1.4f);
+            SoulReaperDraw.Ring(feet + Vector3.up * 0.08f, Vector3.up, 0.5f, r, UraharaCrimson, 0.3f, 1.4f);
             // Inner white wave front racing ahead
-            W05Draw.Ring(feet + Vector3.up * 0.08f, Vector3.up, r, r * 0.95f, Color.white, 0.1f, 1.6f);
+            SoulReaperDraw.Ring(feet + Vector3.up * 0.08f, Vector3.up, r, r * 0.95f, Color.white, 0.1f, 1.6f);
             // Vertical light pillar at the player
-            W05Draw.Shape(PrimitiveType.Cylinder, feet + Vector3.up * 3f, Quaternion.identity, new Vector3(0.3f, 3f, 0.3f), new Vector3(1.8f, 3f, 1.8f), new Color(1f, 0.9f, 0.9f, 0.35f), 1f, 0.3f);
+            SoulReaperDraw.Shape(PrimitiveType.Cylinder, feet + Vector3.up * 3f, Quaternion.identity, new Vector3(0.3f, 3f, 0.3f), new Vector3(1.8f, 3f, 1.8f), new Color(1f, 0.9f, 0.9f, 0.35f), 1f, 0.3f);
             // Ground-burst shards spewing outward in every direction
-            W05Draw.Burst(feet + Vector3.up, UraharaCrimson, 60, 5f, 0.12f, 1.2f, -0.3f, Color.white);
+            SoulReaperDraw.Burst(feet + Vector3.up, UraharaCrimson, 60, 5f, 0.12f, 1.2f, -0.3f, Color.white);
             // The shake reach scales with the clamped radius: r 40 gives 60.
-            W05Draw.Shake(feet, r * 1.5f, 0.25f);
+            SoulReaperDraw.Shake(feet, r * 1.5f, 0.25f);
         }
 
 

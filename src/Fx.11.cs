@@ -29,20 +29,20 @@ namespace JujutsuWand
         {
             PlaySound(sound, at);
             if (LineMaterial == null) return;
-            NpcBehaviour npc = W16Util.NpcById(npcId);
+            NpcBehaviour npc = HeroUtil.NpcById(npcId);
             // The touch burst gets a default reference because this mark's sound already played
             // above.
             UrarakaTouch(at, new EventReference());
             if (npc != null) UrarakaWeightlessGlow(npc.transform, seconds, 1.2f);
-            if (caster != null) W16Draw.Bolt(Bones.Hand(caster, false), at, UrarakaPink, 0.03f, 0.25f, 0.08f);
+            if (caster != null) HeroDraw.Bolt(Bones.Hand(caster, false), at, UrarakaPink, 0.03f, 0.25f, 0.08f);
         }
 
         public static void UrarakaCrash(Vector3 at, float radius, EventReference sound)
         {
             PlaySound(sound, at);
             if (LineMaterial == null) return;
-            W16Draw.Ring(at + Vector3.up * 0.05f, Vector3.up, 0.3f, radius * 1.6f, new Color(0.7f, 0.62f, 0.55f, 1f), 0.25f, 0.5f);
-            W16Draw.Burst(at + Vector3.up * 0.2f, new Color(0.62f, 0.56f, 0.5f, 0.8f), 24, 3.5f, 0.22f, 0.7f, 2f);
+            HeroDraw.Ring(at + Vector3.up * 0.05f, Vector3.up, 0.3f, radius * 1.6f, new Color(0.7f, 0.62f, 0.55f, 1f), 0.25f, 0.5f);
+            HeroDraw.Burst(at + Vector3.up * 0.2f, new Color(0.62f, 0.56f, 0.5f, 0.8f), 24, 3.5f, 0.22f, 0.7f, 2f);
             Shake(at, 10f, 0.25f);
         }
 
@@ -50,8 +50,8 @@ namespace JujutsuWand
         {
             PlaySound(sound, at);
             if (LineMaterial == null) return;
-            W16Draw.Burst(at, UrarakaPink, 16, 1.6f, 0.09f, 0.6f, -0.6f, UrarakaPale);
-            W16Draw.Ring(at, Vector3.up, 0.1f, 0.8f, UrarakaPink, 0.05f, 0.45f);
+            HeroDraw.Burst(at, UrarakaPink, 16, 1.6f, 0.09f, 0.6f, -0.6f, UrarakaPale);
+            HeroDraw.Ring(at, Vector3.up, 0.1f, 0.8f, UrarakaPink, 0.05f, 0.45f);
         }
 
         public static void UrarakaWeightlessGlow(Transform target, float seconds, float size)
@@ -88,7 +88,7 @@ namespace JujutsuWand
             // Explode sits before the material check, so it runs even when no visuals are drawn.
             UryuSeeleFx.Explode(at);
             if (LineMaterial == null) return;
-            W06BurstFx.Spawn(at, Mathf.Clamp(radius, 0.5f, 12f), Color.white, UryuBlue, 0.7f);
+            OrihimeBurstFx.Spawn(at, Mathf.Clamp(radius, 0.5f, 12f), Color.white, UryuBlue, 0.7f);
             new GameObject("MOD_UryuShards").AddComponent<UryuShardsFx>().Init(at, radius);
         }
 
@@ -137,35 +137,35 @@ namespace JujutsuWand
 
         // ---- Usopp ----
 
-        public static void UsoppPellet(W14Spell spell, Vector3 from, Vector3 to, float travel, UsoppPelletKind kind, float radius)
+        public static void UsoppPellet(OnePieceSpell spell, Vector3 from, Vector3 to, float travel, UsoppPelletKind kind, float radius)
         {
-            // The Usopp effects are gated on W14Fx.On instead of the line material.
-            if (!W14Fx.On) return;
+            // The Usopp effects are gated on OnePieceFx.On instead of the line material.
+            if (!OnePieceFx.On) return;
             new GameObject("MOD_UsoppPellet").AddComponent<UsoppPelletFx>().Init(spell, from, to, travel, kind, radius);
         }
 
         public static void UsoppTabascoFlail(NpcBehaviour npc, Vector3 at, float seconds)
         {
-            if (!W14Fx.On) return;
-            W14Fx.Burst(at, 1f, new Color(1f, 0.35f, 0.1f, 1f), new Color(0.9f, 0.05f, 0.05f, 1f), 22);
+            if (!OnePieceFx.On) return;
+            OnePieceFx.Burst(at, 1f, new Color(1f, 0.35f, 0.1f, 1f), new Color(0.9f, 0.05f, 0.05f, 1f), 22);
             if (npc != null)
             {
                 // Two layers are attached to the same transform for the same duration, each with
                 // its own colors and parameters.
-                W14ClingFx.On(npc.transform, seconds, new Color(1f, 0.25f, 0.08f, 1f), new Color(1f, 0.6f, 0.2f, 1f), 30f, 1.4f, 0.12f);
-                W14ClingFx.On(npc.transform, seconds, new Color(0.95f, 0.95f, 0.95f, 0.6f), new Color(0.8f, 0.8f, 0.8f, 0.4f), 12f, 2f, 0.35f);
+                OnePieceClingFx.On(npc.transform, seconds, new Color(1f, 0.25f, 0.08f, 1f), new Color(1f, 0.6f, 0.2f, 1f), 30f, 1.4f, 0.12f);
+                OnePieceClingFx.On(npc.transform, seconds, new Color(0.95f, 0.95f, 0.95f, 0.6f), new Color(0.8f, 0.8f, 0.8f, 0.4f), 12f, 2f, 0.35f);
             }
         }
 
         public static void UsoppSmoke(Vector3 center, float radius, float seconds)
         {
-            if (!W14Fx.On) return;
+            if (!OnePieceFx.On) return;
             new GameObject("MOD_UsoppSmokeFx").AddComponent<UsoppSmokeFx>().Init(center, radius, seconds);
         }
 
         public static void UsoppGodShot(Vector3 from, Vector3 to)
         {
-            if (!W14Fx.On) return;
+            if (!OnePieceFx.On) return;
             new GameObject("MOD_UsoppGodShot").AddComponent<UsoppGodShotFx>().Init(from, to);
         }
 
@@ -267,11 +267,11 @@ namespace JujutsuWand
             new GameObject("MOD_YoruichiLightning").AddComponent<YoruichiLightningFx>().Init(pawn, Mathf.Clamp(seconds, 0.5f, 60f), Mathf.Clamp(radius, 0.5f, 10f), beast);
             // Beast mode doubles the burst from 35 to 70 particles and raises its speed from 4 to
             // 7. It also adds a wide ring and a shake.
-            W05Draw.Burst(pawn.transform.position + Vector3.up, beast ? YoruichiGold : YoruichiBolt, beast ? 70 : 35, beast ? 7f : 4f, 0.1f, 0.5f, 0f);
+            SoulReaperDraw.Burst(pawn.transform.position + Vector3.up, beast ? YoruichiGold : YoruichiBolt, beast ? 70 : 35, beast ? 7f : 4f, 0.1f, 0.5f, 0f);
             if (beast)
             {
-                W05Draw.Ring(pawn.transform.position + Vector3.up * 0.1f, Vector3.up, 0.5f, 8f, YoruichiGold, 0.25f, 0.7f);
-                W05Draw.Shake(pawn.transform.position, 18f, 0.5f);
+                SoulReaperDraw.Ring(pawn.transform.position + Vector3.up * 0.1f, Vector3.up, 0.5f, 8f, YoruichiGold, 0.25f, 0.7f);
+                SoulReaperDraw.Shake(pawn.transform.position, 18f, 0.5f);
             }
         }
 
@@ -283,9 +283,9 @@ namespace JujutsuWand
             for (int i = 0; i < 3; i++)
             {
                 Vector3 dir = Random.onUnitSphere;
-                W05Draw.Bolt(center + dir * 0.3f, center + dir * radius * Random.Range(0.8f, 1.2f), YoruichiBolt, 0.03f, 0.15f, 0.15f);
+                SoulReaperDraw.Bolt(center + dir * 0.3f, center + dir * radius * Random.Range(0.8f, 1.2f), YoruichiBolt, 0.03f, 0.15f, 0.15f);
             }
-            W05Draw.Burst(center, YoruichiBolt, 10, 4f, 0.06f, 0.25f);
+            SoulReaperDraw.Burst(center, YoruichiBolt, 10, 4f, 0.06f, 0.25f);
         }
 
         public static void YoruichiStreak(Vector3 start, Vector3 end, float width, bool beast)
@@ -298,10 +298,10 @@ namespace JujutsuWand
             // 2.4-wide beam.
             Beam(from, to, new Color(YoruichiBolt.r, YoruichiBolt.g, YoruichiBolt.b, 0.7f), Mathf.Clamp(width, 0.3f, 8f) * 0.3f, 0.25f);
             for (int i = 0; i < (beast ? 4 : 2); i++)
-                W05Draw.Bolt(from + Random.insideUnitSphere * 0.3f, to + Random.insideUnitSphere * 0.3f, beast ? YoruichiGold : YoruichiBolt, 0.04f, 0.3f, 0.3f);
-            W05Draw.Shape(PrimitiveType.Capsule, start + Vector3.up * 0.95f, Quaternion.identity, new Vector3(0.5f, 0.9f, 0.5f), new Vector3(0.65f, 1.0f, 0.65f), new Color(0.12f, 0.1f, 0.18f, 0.5f), 0.45f, 0.1f);
+                SoulReaperDraw.Bolt(from + Random.insideUnitSphere * 0.3f, to + Random.insideUnitSphere * 0.3f, beast ? YoruichiGold : YoruichiBolt, 0.04f, 0.3f, 0.3f);
+            SoulReaperDraw.Shape(PrimitiveType.Capsule, start + Vector3.up * 0.95f, Quaternion.identity, new Vector3(0.5f, 0.9f, 0.5f), new Vector3(0.65f, 1.0f, 0.65f), new Color(0.12f, 0.1f, 0.18f, 0.5f), 0.45f, 0.1f);
             if (beast) new GameObject("MOD_YoruichiBeast").AddComponent<YoruichiBeastFx>().Init(from, to);
-            W05Draw.Burst(to, YoruichiBolt, beast ? 40 : 15, 5f, 0.08f, 0.35f, 0f);
+            SoulReaperDraw.Burst(to, YoruichiBolt, beast ? 40 : 15, 5f, 0.08f, 0.35f, 0f);
         }
 
         public static void YoruichiCat(Pawn pawn, float seconds)
@@ -314,19 +314,19 @@ namespace JujutsuWand
         public static void YoruichiStrike(Vector3 from, Vector3 to)
         {
             if (LineMaterial == null) return;
-            W05Draw.Bolt(from, to, YoruichiGold, 0.06f, 0.22f, 0.4f);
-            W05Draw.Burst(to, YoruichiGold, 14, 4f, 0.08f, 0.3f, 0f, Color.white);
+            SoulReaperDraw.Bolt(from, to, YoruichiGold, 0.06f, 0.22f, 0.4f);
+            SoulReaperDraw.Burst(to, YoruichiGold, 14, 4f, 0.08f, 0.3f, 0f, Color.white);
         }
 
         public static void YoruichiClap(Vector3 feet, float radius)
         {
             if (LineMaterial == null) return;
-            W05Draw.Ring(feet + Vector3.up * 0.15f, Vector3.up, 0.5f, radius, YoruichiGold, 0.3f, 0.45f);
-            W05Draw.Ring(feet + Vector3.up, Vector3.up, 0.3f, radius * 0.8f, Color.white, 0.12f, 0.35f);
-            W05Draw.Shape(PrimitiveType.Sphere, feet + Vector3.up, Quaternion.identity, Vector3.one * 0.5f, Vector3.one * radius * 1.6f, new Color(1f, 0.95f, 0.7f, 0.35f), 0.3f, 0.05f);
+            SoulReaperDraw.Ring(feet + Vector3.up * 0.15f, Vector3.up, 0.5f, radius, YoruichiGold, 0.3f, 0.45f);
+            SoulReaperDraw.Ring(feet + Vector3.up, Vector3.up, 0.3f, radius * 0.8f, Color.white, 0.12f, 0.35f);
+            SoulReaperDraw.Shape(PrimitiveType.Sphere, feet + Vector3.up, Quaternion.identity, Vector3.one * 0.5f, Vector3.one * radius * 1.6f, new Color(1f, 0.95f, 0.7f, 0.35f), 0.3f, 0.05f);
             // The shake reach is three times the clap radius. A radius of 4 shakes within 12
             // units.
-            W05Draw.Shake(feet, radius * 3f, 0.35f);
+            SoulReaperDraw.Shake(feet, radius * 3f, 0.35f);
         }
 
         // ---- Yuta ----
@@ -504,7 +504,7 @@ namespace JujutsuWand
             }
             // Flames attach only for a positive duration, so a zero or negative seconds value
             // means no lingering burn.
-            if (seconds > 0f) W10FlamesFx.Attach(npcId, seconds, ZoraEmberHot, ZoraEmber);
+            if (seconds > 0f) HermioneFlamesFx.Attach(npcId, seconds, ZoraEmberHot, ZoraEmber);
         }
 
         public static void ZoraAshCloud(Vector3 at, float radius, float seconds)

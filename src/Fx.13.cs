@@ -21,11 +21,11 @@ namespace JujutsuWand
             this.c = c;
             transform.position = at;
             // OnDestroy destroys mat, so Mat has to return a material that nothing else uses.
-            mat = W05Draw.Mat(c);
+            mat = SoulReaperDraw.Mat(c);
             for (int i = 0; i < 14; i++)
             {
                 Vector3 r = UnityEngine.Random.onUnitSphere * UnityEngine.Random.Range(1f, 1.8f);
-                Transform b = W05Draw.Piece(transform, PrimitiveType.Cube, r, Vector3.one * UnityEngine.Random.Range(0.06f, 0.14f), UnityEngine.Random.insideUnitSphere * 180f, mat);
+                Transform b = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, r, Vector3.one * UnityEngine.Random.Range(0.06f, 0.14f), UnityEngine.Random.insideUnitSphere * 180f, mat);
                 blocks.Add(b);
                 starts.Add(r);
             }
@@ -46,7 +46,7 @@ namespace JujutsuWand
             t += Time.deltaTime;
             if (t >= Life)
             {
-                W05Draw.Burst(transform.position, c, 12, 1.5f, 0.08f, 0.4f);
+                SoulReaperDraw.Burst(transform.position, c, 12, 1.5f, 0.08f, 0.4f);
                 Destroy(gameObject);
                 return;
             }
@@ -78,7 +78,7 @@ namespace JujutsuWand
     /// All rocks rise together, hover until their own drop time from the plan, fall, then shrink
     /// away after landing.
     /// </summary>
-    internal class UrarakaMeteorFx : W16Anim
+    internal class UrarakaMeteorFx : HeroAnim
     {
         private UnityEngine.Vector3 center;
         private float height;
@@ -155,8 +155,8 @@ namespace JujutsuWand
                         p.Landed = true;
                         p.LandedAt = t;
                         p.T.position = ground;
-                        W16Draw.Burst(ground, new UnityEngine.Color(0.6f, 0.55f, 0.5f, 0.8f), 10, 2.2f, 0.14f, 0.5f, 2f);
-                        W16Draw.Ring(ground - UnityEngine.Vector3.up * p.R.Size * 0.35f, UnityEngine.Vector3.up, 0.1f, 1.1f,
+                        HeroDraw.Burst(ground, new UnityEngine.Color(0.6f, 0.55f, 0.5f, 0.8f), 10, 2.2f, 0.14f, 0.5f, 2f);
+                        HeroDraw.Ring(ground - UnityEngine.Vector3.up * p.R.Size * 0.35f, UnityEngine.Vector3.up, 0.1f, 1.1f,
                             Fx.UrarakaPink, 0.06f, 0.35f);
                         // Only the 1st, 4th, 7th and so on landing plays a sound, which keeps many
                         // close landings from stacking impacts.
@@ -186,7 +186,7 @@ namespace JujutsuWand
             public float LandedAt;
         }
     }
-    internal class UrarakaGlowFx : W16Anim
+    internal class UrarakaGlowFx : HeroAnim
     {
         private UnityEngine.Transform target;
         private float size;
@@ -233,7 +233,7 @@ namespace JujutsuWand
             }
         }
     }
-    internal class UrarakaFieldFx : W16Anim
+    internal class UrarakaFieldFx : HeroAnim
     {
         private UnityEngine.Vector3 center;
         private float radius;
@@ -251,7 +251,7 @@ namespace JujutsuWand
             inner = Line("inner", 64, true);
             inner.loop = true;
             motes = Fx.NewParticles(base.transform, "motes", 400, -0.25f);
-            W16Draw.Burst(center + UnityEngine.Vector3.up, Fx.UrarakaPink, 40, 4f, 0.12f, 0.8f, -0.5f, Fx.UrarakaPale);
+            HeroDraw.Burst(center + UnityEngine.Vector3.up, Fx.UrarakaPink, 40, 4f, 0.12f, 0.8f, -0.5f, Fx.UrarakaPale);
             // The extra 0.5 s is the fade-out window used in Tick.
             Begin(seconds + 0.5f);
         }

@@ -212,7 +212,7 @@ namespace JujutsuWand
             if (LineMaterial == null)
                 return;
             new GameObject("MOD_AbsolMeanLook").AddComponent<AbsolMeanLookFx>()
-                .Init(Kit04.Npc(npcId), center, radius, seconds);
+                .Init(ToshiroKit.Npc(npcId), center, radius, seconds);
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace JujutsuWand
             if (LineMaterial == null || pawn == null)
                 return;
             // The pulse shows wherever this runs; the sense only for the local player.
-            Kit04.Ring(pawn.transform.position + Vector3.up * 0.1f, 0.3f, 4f, AbsolDark, 0.25f, 0.8f);
+            ToshiroKit.Ring(pawn.transform.position + Vector3.up * 0.1f, 0.3f, 4f, AbsolDark, 0.25f, 0.8f);
             // isLocalPlayer is Mirror's flag for the player this machine controls, so every
             // machine sees the pulse but only the caster's machine gets the sense.
             if (pawn.isLocalPlayer)
@@ -242,7 +242,7 @@ namespace JujutsuWand
         public static void AbsolPerishMark(uint npcId, float seconds)
         {
             // No mark is made when the id gives no body on this machine.
-            NpcBehaviour npc = Kit04.Npc(npcId);
+            NpcBehaviour npc = ToshiroKit.Npc(npcId);
             if (LineMaterial == null || npc == null)
                 return;
             new GameObject("MOD_AbsolDoom").AddComponent<AbsolDoomFx>().Init(npc, seconds);
@@ -252,17 +252,17 @@ namespace JujutsuWand
 
         public static void AceFlames(NpcBehaviour npc, float seconds)
         {
-            // The Ace effects are gated on W14Fx.On rather than on LineMaterial.
-            if (!W14Fx.On || npc == null)
+            // The Ace effects are gated on OnePieceFx.On rather than on LineMaterial.
+            if (!OnePieceFx.On || npc == null)
                 return;
-            W14ClingFx.On(npc.transform, seconds, AceFlame, AceDeep, 40f, 1.5f, 0.22f);
+            OnePieceClingFx.On(npc.transform, seconds, AceFlame, AceDeep, 40f, 1.5f, 0.22f);
         }
 
         /// <summary>The fireball flying from one point to another and blowing up there.</summary>
-        public static void AceFireball(W14Spell spell, Vector3 from, Vector3 to, float travel,
+        public static void AceFireball(OnePieceSpell spell, Vector3 from, Vector3 to, float travel,
             float radius, float size, bool fist)
         {
-            if (!W14Fx.On)
+            if (!OnePieceFx.On)
                 return;
             new GameObject("MOD_AceFireball").AddComponent<AceFireballFx>()
                 .Init(spell, from, to, travel, radius, size, fist);
@@ -271,7 +271,7 @@ namespace JujutsuWand
         /// <summary>One firefly, sent from a point to a body after a delay.</summary>
         public static void AceFirefly(NpcBehaviour npc, Vector3 from, float delay, int index)
         {
-            if (!W14Fx.On)
+            if (!OnePieceFx.On)
                 return;
             new GameObject("MOD_AceFirefly").AddComponent<AceFireflyFx>()
                 .Init(npc, from, delay, index);
@@ -280,7 +280,7 @@ namespace JujutsuWand
         /// <summary>The flame wall, for its length.</summary>
         public static void AceWall(Vector3 center, Vector3 flat, float width, float seconds)
         {
-            if (!W14Fx.On)
+            if (!OnePieceFx.On)
                 return;
             new GameObject("MOD_AceWall").AddComponent<AceWallFx>().Init(center, flat, width, seconds);
         }
@@ -290,19 +290,19 @@ namespace JujutsuWand
         /// </summary>
         public static void AceBody(Pawn pawn, float seconds)
         {
-            if (!W14Fx.On || pawn == null)
+            if (!OnePieceFx.On || pawn == null)
                 return;
             // The burst sits a metre up, at the body's middle rather than its feet.
-            W14Fx.Burst(pawn.transform.position + Vector3.up, 1.2f, AceCore, AceFlame, 30);
+            OnePieceFx.Burst(pawn.transform.position + Vector3.up, 1.2f, AceCore, AceFlame, 30);
             // Two layers of flame clinging to the body.
-            W14ClingFx.On(pawn.transform, seconds, AceFlame, AceCore, 60f, 1.6f, 0.26f);
-            W14ClingFx.On(pawn.transform, seconds, AceDeep, AceFlame, 25f, 2.2f, 0.4f);
+            OnePieceClingFx.On(pawn.transform, seconds, AceFlame, AceCore, 60f, 1.6f, 0.26f);
+            OnePieceClingFx.On(pawn.transform, seconds, AceDeep, AceFlame, 25f, 2.2f, 0.4f);
         }
 
         /// <summary>The sun growing over the caster as it charges.</summary>
         public static void AceSunGrow(Pawn pawn, float charge)
         {
-            if (!W14Fx.On || pawn == null)
+            if (!OnePieceFx.On || pawn == null)
                 return;
             new GameObject("MOD_AceSun").AddComponent<AceSun>().Init(pawn, charge);
         }
@@ -331,24 +331,24 @@ namespace JujutsuWand
 
             // Three jittered forks of the bolt.
             for (int i = 0; i < 3; i++)
-                W05Draw.Bolt(from + UnityEngine.Random.insideUnitSphere * w * 0.15f,
+                SoulReaperDraw.Bolt(from + UnityEngine.Random.insideUnitSphere * w * 0.15f,
                     to + UnityEngine.Random.insideUnitSphere * w * 0.2f,
                     AizenBolt, 0.05f + i * 0.02f, 0.35f + i * 0.08f, 0.25f * w);
             // The beam's width follows the clamped width: 0.45 × w.
             Beam(from, to, new Color(1f, 0.95f, 0.7f, 0.8f), w * 0.45f, 0.3f);
 
             // The strike.
-            W05Draw.Burst(to, AizenBolt, 50, 7f, 0.14f, 0.5f, 0f, Color.white);
+            SoulReaperDraw.Burst(to, AizenBolt, 50, 7f, 0.14f, 0.5f, 0f, Color.white);
             // A blast of 0.1 or less gets only the strike burst and shake, with no ring or sphere.
             if (blast > 0.1f)
             {
                 // The ring reaches 1.3 × blast. A Unity sphere primitive is 1 unit across, so
                 // scaling it to 2 × blast gives a sphere of radius blast.
-                W05Draw.Ring(to, Vector3.up, 0.3f, blast * 1.3f, AizenBolt, 0.18f, 0.5f);
-                W05Draw.Shape(PrimitiveType.Sphere, to, Quaternion.identity,
+                SoulReaperDraw.Ring(to, Vector3.up, 0.3f, blast * 1.3f, AizenBolt, 0.18f, 0.5f);
+                SoulReaperDraw.Shape(PrimitiveType.Sphere, to, Quaternion.identity,
                     Vector3.one * 0.3f, Vector3.one * blast * 2f, new Color(1f, 0.92f, 0.6f, 0.6f), 0.35f, 0.1f);
             }
-            W05Draw.Shake(to, 15f, 0.35f);
+            SoulReaperDraw.Shake(to, 15f, 0.35f);
 
             // Sparks strung along the bolt.
             Vector3 v = to - from;
@@ -356,7 +356,7 @@ namespace JujutsuWand
             // bolt gives 12 × 3 = 36 particles, and a 100 m bolt is capped at 40 × 3 = 120.
             int sparks = Mathf.Clamp(Mathf.RoundToInt(v.magnitude), 2, 40);
             ParticleSystem ps = NewParticles(
-                W05Draw.Holder("AizenSparks", from, 0.8f).transform, "sparks", 200, 0.6f);
+                SoulReaperDraw.Holder("AizenSparks", from, 0.8f).transform, "sparks", 200, 0.6f);
             // Each spark lands at a random point between the two ends and flies out at 2.5 in a
             // random direction. About 60% are the bolt colour and the rest are white.
             for (int i = 0; i < sparks * 3; i++)
@@ -467,8 +467,8 @@ namespace JujutsuWand
             PlaySound(sound, at);
             if (LineMaterial == null)
                 return;
-            W16Draw.Burst(at + Vector3.up, MightGold, 30, 5f, 0.12f, 0.6f, 0f, MightWhite);
-            W16Draw.Ring(at + Vector3.up * 0.05f, Vector3.up, 0.3f, 3f, MightGold, 0.12f, 0.5f);
+            HeroDraw.Burst(at + Vector3.up, MightGold, 30, 5f, 0.12f, 0.6f, 0f, MightWhite);
+            HeroDraw.Ring(at + Vector3.up * 0.05f, Vector3.up, 0.3f, 3f, MightGold, 0.12f, 0.5f);
             Shake(at, 8f, 0.2f);
             // Each shielded pawn gets its own shield object, and only when shield is above zero.
             if (mate != null && shield > 0f)
@@ -482,8 +482,8 @@ namespace JujutsuWand
         {
             if (LineMaterial == null)
                 return;
-            W16Draw.Bolt(from + Vector3.up, to + Vector3.up, MightGold, 0.12f, 0.35f, 0.05f);
-            W16Draw.Burst(from + Vector3.up, MightWhite, 14, 3f, 0.1f, 0.4f, 0f, MightGold);
+            HeroDraw.Bolt(from + Vector3.up, to + Vector3.up, MightGold, 0.12f, 0.35f, 0.05f);
+            HeroDraw.Burst(from + Vector3.up, MightWhite, 14, 3f, 0.1f, 0.4f, 0f, MightGold);
         }
 
         /// <summary>The smile: rings of gold light out to the radius and a burst over every living player inside it.</summary>
@@ -492,9 +492,9 @@ namespace JujutsuWand
             PlaySound(sound, at);
             if (LineMaterial == null)
                 return;
-            W16Draw.Ring(at + Vector3.up * 0.1f, Vector3.up, 0.4f, radius, MightGold, 0.15f, 0.8f);
-            W16Draw.Ring(at + Vector3.up * 0.6f, Vector3.up, 0.2f, radius * 0.7f, MightWhite, 0.08f, 0.6f);
-            W16Draw.Burst(at + Vector3.up * 1.6f, MightGold, 40, 3f, 0.1f, 1f, -0.6f, MightWhite);
+            HeroDraw.Ring(at + Vector3.up * 0.1f, Vector3.up, 0.4f, radius, MightGold, 0.15f, 0.8f);
+            HeroDraw.Ring(at + Vector3.up * 0.6f, Vector3.up, 0.2f, radius * 0.7f, MightWhite, 0.08f, 0.6f);
+            HeroDraw.Burst(at + Vector3.up * 1.6f, MightGold, 40, 3f, 0.1f, 1f, -0.6f, MightWhite);
             foreach (Pawn q in ShadowHelpers.Players())
             {
                 if (q == null || q.IsDead)
@@ -503,7 +503,7 @@ namespace JujutsuWand
                 // player exactly on the edge still gets a burst.
                 if ((q.transform.position - at).sqrMagnitude > radius * radius)
                     continue;
-                W16Draw.Burst(q.transform.position + Vector3.up * 1.3f, MightGold, 12, 1.5f, 0.08f, 0.7f, -0.8f,
+                HeroDraw.Burst(q.transform.position + Vector3.up * 1.3f, MightGold, 12, 1.5f, 0.08f, 0.7f, -0.8f,
                     MightWhite);
             }
         }
@@ -514,8 +514,8 @@ namespace JujutsuWand
             PlaySound(sound, p.transform.position);
             if (LineMaterial == null)
                 return;
-            W16Draw.Ring(p.transform.position + Vector3.up * 0.05f, Vector3.up, 0.2f, 2f, MightWind, 0.1f, 0.4f);
-            W16Draw.Burst(p.transform.position, new Color(0.65f, 0.6f, 0.55f, 0.8f), 18, 3f, 0.12f, 0.5f, 2f);
+            HeroDraw.Ring(p.transform.position + Vector3.up * 0.05f, Vector3.up, 0.2f, 2f, MightWind, 0.1f, 0.4f);
+            HeroDraw.Burst(p.transform.position, new Color(0.65f, 0.6f, 0.55f, 0.8f), 18, 3f, 0.12f, 0.5f, 2f);
             new GameObject("MOD_AllMightLeap").AddComponent<AllMightLeapFx>().Init(p, air);
         }
 
@@ -616,7 +616,7 @@ namespace JujutsuWand
             // A thin yellow core drawn over the wide orange beam. The core fades first, at 0.22 s
             // against 0.3 s.
             Beam(from, to, BakugoYellow, 0.07f, 0.22f);
-            W15Fx.Flash(from, BakugoYellow, 0.5f, 0.15f);
+            LawKitFx.Flash(from, BakugoYellow, 0.5f, 0.15f);
         }
 
         /// <summary>One blast — small, or a full one with the boom.</summary>
@@ -625,12 +625,12 @@ namespace JujutsuWand
             // The full blast's boom runs before the material check, so it happens even without
             // visuals.
             if (!small)
-                W15.Boom(at, 4f);
+                LawKit.Boom(at, 4f);
             if (LineMaterial == null)
                 return;
-            W15Fx.Flash(at, new Color(1f, 0.7f, 0.3f, 0.85f), radius * 1.4f, small ? 0.25f : 0.35f);
-            W15Fx.Sparks(at, BakugoOrange, small ? 14 : 30, small ? 5f : 8f, 0.12f, 0.6f, 0.5f);
-            W15Fx.Ring(at, Vector3.up, BakugoYellow, radius * 1.5f, 0.35f, 0.15f);
+            LawKitFx.Flash(at, new Color(1f, 0.7f, 0.3f, 0.85f), radius * 1.4f, small ? 0.25f : 0.35f);
+            LawKitFx.Sparks(at, BakugoOrange, small ? 14 : 30, small ? 5f : 8f, 0.12f, 0.6f, 0.5f);
+            LawKitFx.Ring(at, Vector3.up, BakugoYellow, radius * 1.5f, 0.35f, 0.15f);
         }
 
         /// <summary>One small bomb flying from the cast to its mark.</summary>
@@ -647,9 +647,9 @@ namespace JujutsuWand
             if (LineMaterial == null)
                 return;
             // The flash is capped at 6 while the ring still spreads to the full radius.
-            W15Fx.Flash(at, new Color(1f, 1f, 1f, 0.95f), Mathf.Min(radius, 6f), 0.35f);
-            W15Fx.Ring(at, Vector3.up, Color.white, radius, 0.4f, 0.25f);
-            W15Fx.Sparks(at, Color.white, 30, 9f, 0.1f, 0.5f, 0.5f);
+            LawKitFx.Flash(at, new Color(1f, 1f, 1f, 0.95f), Mathf.Min(radius, 6f), 0.35f);
+            LawKitFx.Ring(at, Vector3.up, Color.white, radius, 0.4f, 0.25f);
+            LawKitFx.Sparks(at, Color.white, 30, 9f, 0.1f, 0.5f, 0.5f);
         }
 
         /// <summary>The daze on the body it fell on, for its length.</summary>

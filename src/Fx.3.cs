@@ -255,7 +255,7 @@ namespace JujutsuWand
             // The sound needs a caster position but not the material.
             PlaySound(sound, caster.transform.position);
             if (LineMaterial == null) return;
-            EraserheadStareFx.Start(caster, W16Util.NpcById(npcId), seconds, cone, range);
+            EraserheadStareFx.Start(caster, HeroUtil.NpcById(npcId), seconds, cone, range);
         }
 
         public static void EraserheadStareEnd(Pawn caster)
@@ -294,7 +294,7 @@ namespace JujutsuWand
             // hitTarget is read as a flag. Above 0.5 gives burst size 1.2, anything else gives
             // 0.7.
             FriezaSaucerFx.EndNear(at);
-            W18Burst.At(at, hitTarget > 0.5f ? 1.2f : 0.7f, FriezaPink, 24);
+            FriezaKitBurst.At(at, hitTarget > 0.5f ? 1.2f : 0.7f, FriezaPink, 24);
         }
 
         public static void FriezaTelekinesis(uint npcId, Vector3 at, float seconds)

@@ -116,7 +116,7 @@ namespace JujutsuWand
         {
             if (LineMaterial == null) return;
             var go = new GameObject("MOD_GohanFatherSonBeam");
-            go.AddComponent<W18BeamFx>().Init(eye, end, width, GohanBlue, new Color(0.9f, 0.97f, 1f, 1f), 0.9f);
+            go.AddComponent<FriezaKitBeamFx>().Init(eye, end, width, GohanBlue, new Color(0.9f, 0.97f, 1f, 1f), 0.9f);
         }
 
         // ===== Gojo ================================================================
@@ -186,7 +186,7 @@ namespace JujutsuWand
         {
             if (LineMaterial == null) return;
             // The aura burst shows whether or not a crater is dug.
-            W18Burst.At(at, radius, GonAura, 36);
+            FriezaKitBurst.At(at, radius, GonAura, 36);
             if (crater)
                 new GameObject("MOD_GonCrater").AddComponent<GonCraterFx>().Init(new Vector3(at.x, floorY, at.z), radius);
             else
@@ -212,7 +212,7 @@ namespace JujutsuWand
         {
             if (LineMaterial == null || pawn == null) return;
             // The gather burst is one unit above the feet, about chest height.
-            W18Burst.At(pawn.transform.position + Vector3.up, 2f, GonAura, 40);
+            FriezaKitBurst.At(pawn.transform.position + Vector3.up, 2f, GonAura, 40);
             var go = new GameObject("MOD_GonAdultAura");
             // Gon reuses Gohan's ki aura with a gold tint.
             go.AddComponent<GohanKiAuraFx>().Init(pawn, seconds, new Color(1f, 0.8f, 0.3f, 1f));
@@ -252,7 +252,7 @@ namespace JujutsuWand
         {
             PlaySound(impact, at);
             if (LineMaterial == null) return;
-            W06BurstFx.Spawn(at, 0.35f, Color.white, GrimmjowSteel, 0.25f);
+            OrihimeBurstFx.Spawn(at, 0.35f, Color.white, GrimmjowSteel, 0.25f);
         }
 
         public static void GrimmjowPesquisa(YAPYAP.Pawn caster, Vector3 at, float radius, float seconds)
@@ -501,7 +501,7 @@ namespace JujutsuWand
         public static void HermioneConfringo(Vector3 from, Vector3 to, float travel, EventReference impact)
         {
             // Neither the bolt nor the delayed burst checks the line material.
-            W10BoltFx.Fly(W10BoltFx.Kind.Fire, from, to, travel, HermioneFireHot,
+            HermioneBoltFx.Fly(HermioneBoltFx.Kind.Fire, from, to, travel, HermioneFireHot,
                 HermioneFireDeep, 0.16f);
             var b = new GameObject("MOD_HermioneConfringoBurst");
             // The burst is given the travel time so it can land when the bolt arrives.

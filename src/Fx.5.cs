@@ -390,7 +390,7 @@ namespace JujutsuWand
             if (guard != null) PlaySound(impact, guard.transform.position);
             if (LineMaterial == null) return;
             KirishimaLinkFx.Flash(mate);
-            if (guard != null) W16Draw.Burst(guard.transform.position + Vector3.up * 1.2f, KirishimaRed, 12, 2.5f, 0.08f, 0.35f, 0f, KirishimaRock);
+            if (guard != null) HeroDraw.Burst(guard.transform.position + Vector3.up * 1.2f, KirishimaRed, 12, 2.5f, 0.08f, 0.35f, 0f, KirishimaRock);
         }
 
         // ================= KISAME =================
@@ -529,7 +529,7 @@ namespace JujutsuWand
         {
             if (LineMaterial == null) return;
             // The rise time has a floor of 0.1 s so the orb never travels in zero time.
-            W18Shot.Fly(from, burst, Mathf.Max(0.1f, rise), KrillinKi, 0.45f, 1.4f);
+            FriezaKitShot.Fly(from, burst, Mathf.Max(0.1f, rise), KrillinKi, 0.45f, 1.4f);
         }
 
         /// <summary>
@@ -549,11 +549,11 @@ namespace JujutsuWand
         {
             if (LineMaterial == null) return;
             new GameObject("MOD_KrillinFlare").AddComponent<KrillinFlareFx>().Init(eye, radius);
-            Pawn pl = W18Local.LocalPawn();
+            Pawn pl = FriezaKitLocal.LocalPawn();
             // Squared distances are compared to avoid a square root. With radius 5, any local pawn
             // within 25 squared units is flashed. The caster and dead players are never flashed.
             if (pl != null && pl != caster && !pl.IsDead && (pl.transform.position - eye).sqrMagnitude <= radius * radius)
-                W18ScreenFlash.Show(new Color(1f, 1f, 0.92f, 1f), 1.4f);
+                FriezaKitScreenFlash.Show(new Color(1f, 1f, 0.92f, 1f), 1.4f);
         }
 
         /// <summary>
@@ -573,7 +573,7 @@ namespace JujutsuWand
         public static void KurapikaJudgment(Pawn caster, Vector3 to, bool struck)
         {
             if (LineMaterial == null) return;
-            new GameObject("MOD_KurapikaJudgment").AddComponent<KurapikaChainFx>().Init(caster, to, 0, KurapikaChainFx.End.Spike, 0.15f, 0.2f, 0.2f, W18.Solid(KurapikaSteel, 0.1f), KurapikaSteel, struck);
+            new GameObject("MOD_KurapikaJudgment").AddComponent<KurapikaChainFx>().Init(caster, to, 0, KurapikaChainFx.End.Spike, 0.15f, 0.2f, 0.2f, FriezaKit.Solid(KurapikaSteel, 0.1f), KurapikaSteel, struck);
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace JujutsuWand
         public static void KurapikaJail(Pawn caster, uint npcId, Vector3 at, float seconds)
         {
             if (LineMaterial == null) return;
-            new GameObject("MOD_KurapikaJailShot").AddComponent<KurapikaChainFx>().Init(caster, at, npcId, KurapikaChainFx.End.Ball, 0.15f, 0.1f, 0.25f, W18.Solid(KurapikaSteel, 0.1f), KurapikaSteel, false);
+            new GameObject("MOD_KurapikaJailShot").AddComponent<KurapikaChainFx>().Init(caster, at, npcId, KurapikaChainFx.End.Ball, 0.15f, 0.1f, 0.25f, FriezaKit.Solid(KurapikaSteel, 0.1f), KurapikaSteel, false);
             new GameObject("MOD_KurapikaJail").AddComponent<KurapikaWrapFx>().Init(npcId, at, seconds);
         }
 
@@ -595,10 +595,10 @@ namespace JujutsuWand
             // The chain is drawn only to another pawn. It aims one unit above the given point and
             // follows the target by its netId.
             if (target != null && target != caster)
-                new GameObject("MOD_KurapikaHoly").AddComponent<KurapikaChainFx>().Init(caster, at + Vector3.up, target.netId, KurapikaChainFx.End.Ball, 0.2f, 0.35f, 0.25f, W18.Solid(KurapikaHolyGlow, 0.6f), KurapikaHolyGlow, false);
+                new GameObject("MOD_KurapikaHoly").AddComponent<KurapikaChainFx>().Init(caster, at + Vector3.up, target.netId, KurapikaChainFx.End.Ball, 0.2f, 0.35f, 0.25f, FriezaKit.Solid(KurapikaHolyGlow, 0.6f), KurapikaHolyGlow, false);
             // The burst goes one unit above the target when there is one, and otherwise one unit
             // above the given point.
-            W18Burst.At(target != null ? target.transform.position + Vector3.up : at + Vector3.up, 0.9f, KurapikaHolyGlow, 24);
+            FriezaKitBurst.At(target != null ? target.transform.position + Vector3.up : at + Vector3.up, 0.9f, KurapikaHolyGlow, 24);
             // The healing aura is tied to the target's transform, so it moves with the target.
             if (target != null) Aura(AuraStyle.Healing, target.transform, 2f);
         }
@@ -620,7 +620,7 @@ namespace JujutsuWand
         public static void KurapikaEmperor(Pawn pawn, float seconds)
         {
             if (LineMaterial == null || pawn == null) return;
-            W18Burst.At(pawn.transform.position + Vector3.up, 1.5f, KurapikaRed, 30);
+            FriezaKitBurst.At(pawn.transform.position + Vector3.up, 1.5f, KurapikaRed, 30);
             new GameObject("MOD_KurapikaEmperorAura").AddComponent<GohanKiAuraFx>().Init(pawn, seconds, new Color(1f, 0.25f, 0.3f, 1f));
         }
 
@@ -630,7 +630,7 @@ namespace JujutsuWand
         public static void KurapikaEmperorStrike(Pawn caster, uint npcId, Vector3 at)
         {
             if (LineMaterial == null) return;
-            new GameObject("MOD_KurapikaEmperorStrike").AddComponent<KurapikaChainFx>().Init(caster, at, npcId, KurapikaChainFx.End.Spike, 0.12f, 0.15f, 0.2f, W18.Solid(new Color(0.85f, 0.4f, 0.45f, 1f), 0.3f), KurapikaRed, true);
+            new GameObject("MOD_KurapikaEmperorStrike").AddComponent<KurapikaChainFx>().Init(caster, at, npcId, KurapikaChainFx.End.Spike, 0.12f, 0.15f, 0.2f, FriezaKit.Solid(new Color(0.85f, 0.4f, 0.45f, 1f), 0.3f), KurapikaRed, true);
         }
 
         /// <summary>
@@ -642,10 +642,10 @@ namespace JujutsuWand
             // All parts scale with size. With size 1, the side rails sit 0.55 apart and are 1
             // long, the end bars are 0.55 wide at z = ±0.5, and every bar is 0.16 thick.
             float rail = size * 0.55f, span = size, t = size * 0.16f;
-            W18.Part(n, PrimitiveType.Cube, new Vector3(rail * 0.5f, 0f, 0f), new Vector3(t, t, span), Vector3.zero, mat);
-            W18.Part(n, PrimitiveType.Cube, new Vector3(-rail * 0.5f, 0f, 0f), new Vector3(t, t, span), Vector3.zero, mat);
-            W18.Part(n, PrimitiveType.Cube, new Vector3(0f, 0f, span * 0.5f), new Vector3(rail, t, t), Vector3.zero, mat);
-            W18.Part(n, PrimitiveType.Cube, new Vector3(0f, 0f, -span * 0.5f), new Vector3(rail, t, t), Vector3.zero, mat);
+            FriezaKit.Part(n, PrimitiveType.Cube, new Vector3(rail * 0.5f, 0f, 0f), new Vector3(t, t, span), Vector3.zero, mat);
+            FriezaKit.Part(n, PrimitiveType.Cube, new Vector3(-rail * 0.5f, 0f, 0f), new Vector3(t, t, span), Vector3.zero, mat);
+            FriezaKit.Part(n, PrimitiveType.Cube, new Vector3(0f, 0f, span * 0.5f), new Vector3(rail, t, t), Vector3.zero, mat);
+            FriezaKit.Part(n, PrimitiveType.Cube, new Vector3(0f, 0f, -span * 0.5f), new Vector3(rail, t, t), Vector3.zero, mat);
             return n;
         }
 
@@ -658,12 +658,12 @@ namespace JujutsuWand
         {
             if (LineMaterial == null) return;
             Color blue = new Color(0.65f, 0.85f, 1f, 1f);
-            W15Fx.Bolt(from, at, blue, 0.12f, 0.25f);
+            LawKitFx.Bolt(from, at, blue, 0.12f, 0.25f);
             for (int i = 0; i < 5; i++)
-                W15Fx.Bolt(at, at + UnityEngine.Random.onUnitSphere * radius * UnityEngine.Random.Range(0.6f, 1.2f), blue, 0.06f, 0.3f);
+                LawKitFx.Bolt(at, at + UnityEngine.Random.onUnitSphere * radius * UnityEngine.Random.Range(0.6f, 1.2f), blue, 0.06f, 0.3f);
             // The flash is drawn a little wider than the radius, at 1.2 ×.
-            W15Fx.Flash(at, new Color(0.8f, 0.92f, 1f, 0.8f), radius * 1.2f, 0.25f);
-            W15Fx.Sparks(at, blue, 26, 7f, 0.1f, 0.5f, 0.5f);
+            LawKitFx.Flash(at, new Color(0.8f, 0.92f, 1f, 0.8f), radius * 1.2f, 0.25f);
+            LawKitFx.Sparks(at, blue, 26, 7f, 0.1f, 0.5f, 0.5f);
         }
 
         /// <summary>

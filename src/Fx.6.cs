@@ -148,7 +148,7 @@ internal static partial class Fx
         if (LineMaterial == null) return;
         // Players are read once at cast time: one trail per living player, and dead or null
         // entries are skipped.
-        foreach (Pawn pawn in Kit04.Players())
+        foreach (Pawn pawn in ToshiroKit.Players())
         {
             if (pawn == null || pawn.IsDead) continue;
             GameObject go = new GameObject("MOD_LugiaTailwind");
@@ -160,7 +160,7 @@ internal static partial class Fx
     public static void LugiaSafeguard(float seconds)
     {
         if (LineMaterial == null) return;
-        foreach (Pawn pawn in Kit04.Players())
+        foreach (Pawn pawn in ToshiroKit.Players())
         {
             if (pawn == null || pawn.IsDead) continue;
             GameObject go = new GameObject("MOD_LugiaSafeguard");
@@ -195,7 +195,7 @@ internal static partial class Fx
         if (LineMaterial == null) return;
         GameObject go = new GameObject("MOD_MachampPunch");
         go.AddComponent<MachampFistFx>().Init(from, to);
-        NpcBehaviour npc = Kit04.Npc(npcId);
+        NpcBehaviour npc = ToshiroKit.Npc(npcId);
         if (npc != null && dazed > 0f)
         {
             GameObject s = new GameObject("MOD_MachampStars");
@@ -206,9 +206,9 @@ internal static partial class Fx
     // Seismic Toss: the lifted body gets a trail + dust.
     public static void MachampTossLift(uint npcId, float seconds)
     {
-        NpcBehaviour npc = Kit04.Npc(npcId);
+        NpcBehaviour npc = ToshiroKit.Npc(npcId);
         if (LineMaterial == null || npc == null) return;
-        Kit04.Burst(npc.transform.position + Vector3.up * 0.2f, 24, 3f, 0.25f, 0.7f,
+        ToshiroKit.Burst(npc.transform.position + Vector3.up * 0.2f, 24, 3f, 0.25f, 0.7f,
             MachampDust, new Color(0.45f, 0.40f, 0.35f, 0.6f), 0.4f, 1.5f);
         GameObject go = new GameObject("MOD_MachampTossTrail");
         go.AddComponent<MachampTrailFx>().Init(npc.transform, seconds);
@@ -222,11 +222,11 @@ internal static partial class Fx
         if (LineMaterial == null) return;
         // The rings are raised by different small amounts so they sit apart from the floor and
         // from each other. For radius 4 the outer ring spans 5.2 units and the inner 3.2.
-        Kit04.Ring(at + Vector3.up * 0.08f, 0.3f, radius * 1.3f,
+        ToshiroKit.Ring(at + Vector3.up * 0.08f, 0.3f, radius * 1.3f,
             MachampDust, 0.35f, 0.6f);
-        Kit04.Ring(at + Vector3.up * 0.12f, 0.2f, radius * 0.8f,
+        ToshiroKit.Ring(at + Vector3.up * 0.12f, 0.2f, radius * 0.8f,
             MachampFist, 0.15f, 0.4f);
-        Kit04.Burst(at + Vector3.up * 0.3f, 60, 6f, 0.3f, 0.9f,
+        ToshiroKit.Burst(at + Vector3.up * 0.3f, 60, 6f, 0.3f, 0.9f,
             MachampDust, new Color(0.35f, 0.30f, 0.25f, 0.6f), 0.6f, 2f);
         GameObject go = new GameObject("MOD_MachampCracks");
         go.AddComponent<MachampCracksFx>().Init(at, radius);
@@ -251,7 +251,7 @@ internal static partial class Fx
     {
         if (LineMaterial == null || pawn == null) return;
         MachampAuraFx.Start(pawn, "noguard", seconds, new Color(0.9f, 0.05f, 0.08f, 1f), 1.1f);
-        Kit04.Flash(pawn.transform.position + Vector3.up, 1.6f,
+        ToshiroKit.Flash(pawn.transform.position + Vector3.up, 1.6f,
             new Color(1f, 0.1f, 0.1f, 0.5f), 0.4f);
     }
 

@@ -306,46 +306,46 @@ namespace JujutsuWand
 
         // ---------------- Nami ----------------
 
-        public static void NamiThunder(W14Spell spell, Vector3 floor, float height, float delay, float radius)
+        public static void NamiThunder(OnePieceSpell spell, Vector3 floor, float height, float delay, float radius)
         {
-            // Nami effects depend on W14Fx.On instead of LineMaterial.
-            if (!W14Fx.On) return;
+            // Nami effects depend on OnePieceFx.On instead of LineMaterial.
+            if (!OnePieceFx.On) return;
             new GameObject("MOD_NamiThunder").AddComponent<NamiThunderFx>().Init(spell, floor, height, delay, radius);
         }
 
         public static void NamiRain(Vector3 floor, float radius, float seconds, float height)
         {
-            if (!W14Fx.On) return;
+            if (!OnePieceFx.On) return;
             // The cloud spans three quarters of the rain radius: radius 8 gives a cloud of 6.
-            W14CloudFx.Make(floor, null, height, radius * 0.75f, seconds,
+            OnePieceCloudFx.Make(floor, null, height, radius * 0.75f, seconds,
                 new Color(0.6f, 0.64f, 0.72f, 0.8f), new Color(0.3f, 0.33f, 0.4f, 0.9f), radius);
             new GameObject("MOD_NamiPuddle").AddComponent<NamiPuddleFx>().Init(floor, radius, seconds);
         }
 
         public static void NamiMirageShimmer(Vector3 at, bool vanish)
         {
-            if (!W14Fx.On) return;
+            if (!OnePieceFx.On) return;
             new GameObject("MOD_NamiShimmer").AddComponent<NamiShimmerFx>().Init(at, vanish);
         }
 
         public static void NamiCompass(Pawn pawn, Vector3 point, float seconds)
         {
-            if (!W14Fx.On || pawn == null) return;
+            if (!OnePieceFx.On || pawn == null) return;
             NamiCompassFx.Point(pawn, point, seconds);
         }
 
         public static void NamiZeusCloud(Pawn pawn, float seconds)
         {
-            if (!W14Fx.On || pawn == null) return;
+            if (!OnePieceFx.On || pawn == null) return;
             NamiZeusClouds.Start(pawn, seconds);
         }
 
         public static void NamiZeusZap(Pawn pawn, Vector3 target)
         {
-            if (!W14Fx.On) return;
+            if (!OnePieceFx.On) return;
             Vector3 head = NamiZeusClouds.Where(pawn, target + Vector3.up * 4f);
             Zap(head, target);
-            W14Fx.Burst(target, 1.2f, NamiBolt, NamiBoltGlow, 18);
+            OnePieceFx.Burst(target, 1.2f, NamiBolt, NamiBoltGlow, 18);
         }
 
         // ---------------- Naoya ----------------

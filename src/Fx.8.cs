@@ -77,8 +77,8 @@ internal static partial class Fx
         OrihimePanelsFx.End(casterId, true);
         if (LineMaterial == null) return;
         Beam(shield, to, OrihimeGold, 0.18f, 0.35f);
-        W06BurstFx.Spawn(to, 1f, OrihimeWarm, OrihimeGold, 0.45f);
-        W06BurstFx.Spawn(shield, 0.6f, Color.white, OrihimeGold, 0.35f);
+        OrihimeBurstFx.Spawn(to, 1f, OrihimeWarm, OrihimeGold, 0.45f);
+        OrihimeBurstFx.Spawn(shield, 0.6f, Color.white, OrihimeGold, 0.35f);
     }
 
     public static void OrihimeShitenEnd(uint casterId)
@@ -677,8 +677,8 @@ internal static partial class Fx
 
     public static void RobinArms(NpcBehaviour npc, Vector3 at, float seconds, bool ring)
     {
-        // Robin's effects are gated on W14Fx.On, not on LineMaterial.
-        if (!W14Fx.On) return;
+        // Robin's effects are gated on OnePieceFx.On, not on LineMaterial.
+        if (!OnePieceFx.On) return;
         var go = new GameObject("MOD_RobinArms");
         var fx = go.AddComponent<RobinArmsFx>();
         fx.Init(npc, at, seconds, ring);
@@ -686,7 +686,7 @@ internal static partial class Fx
 
     public static void RobinEye(Vector3 at, float seconds, float yaw)
     {
-        if (!W14Fx.On) return;
+        if (!OnePieceFx.On) return;
         var go = new GameObject("MOD_RobinEye");
         var fx = go.AddComponent<RobinEyeFx>();
         fx.Init(at, seconds, yaw);
@@ -694,15 +694,15 @@ internal static partial class Fx
 
     public static void RobinWings(Pawn pawn, float seconds)
     {
-        if (!W14Fx.On || pawn == null) return;
+        if (!OnePieceFx.On || pawn == null) return;
         var go = new GameObject("MOD_RobinWings");
         var fx = go.AddComponent<RobinWingsFx>();
         fx.Init(pawn, seconds);
     }
 
-    public static void RobinHands(W14Spell spell, Vector3 floor, float radius, float delay, Vector3 flat)
+    public static void RobinHands(OnePieceSpell spell, Vector3 floor, float radius, float delay, Vector3 flat)
     {
-        if (!W14Fx.On) return;
+        if (!OnePieceFx.On) return;
         var go = new GameObject("MOD_RobinHands");
         var fx = go.AddComponent<RobinHandsFx>();
         fx.Init(spell, floor, radius, delay, flat);
@@ -711,7 +711,7 @@ internal static partial class Fx
     /// One of Robin's arms: a pale arm with a palm, fingers and a thumb, hanging from its shoulder.
     public static Transform RobinArm(Transform parent, float length, float thick)
     {
-        Material m = W14Fx.Solid(RobinSkin, 0.05f);
+        Material m = OnePieceFx.Solid(RobinSkin, 0.05f);
         var arm = new GameObject("arm").transform;
         arm.SetParent(parent, false);
         // The cylinder is 2 units tall with y scale length*0.5, so centring it at length*0.5 makes

@@ -12,8 +12,8 @@ namespace JujutsuWand
 
         public static void RobinPetals(Vector3 at, float spread, int count)
         {
-            if (!W14Fx.On) return;
-            W14Fx.Burst(at, spread, RobinPetal, RobinPetalDeep, count);
+            if (!OnePieceFx.On) return;
+            OnePieceFx.Burst(at, spread, RobinPetal, RobinPetalDeep, count);
         }
 
         // ======================================================== Patronus
@@ -206,7 +206,7 @@ namespace JujutsuWand
         public static void RukiaTenteikura(Pawn caster, Vector3 at, float seconds)
         {
             // The player markers are shown before the material check, for 1 to 300 seconds.
-            W05PlayerMarkers.Show(Mathf.Clamp(seconds, 1f, 300f), RukiaKido);
+            SoulReaperPlayerMarkers.Show(Mathf.Clamp(seconds, 1f, 300f), RukiaKido);
             if (LineMaterial == null) return;
             // Without a caster, the seal appears 1.2 above the target point.
             Vector3 hand = caster != null ? Bones.Hand(caster, false) : at + Vector3.up * 1.2f;
@@ -214,7 +214,7 @@ namespace JujutsuWand
             RukiaSealFx fx = go.AddComponent<RukiaSealFx>();
             fx.Init(hand);
             // The ring is lifted 0.08 so it sits above the ground.
-            W05Draw.Ring(at + Vector3.up * 0.08f, Vector3.up, 0.3f, 14f, RukiaKido, 0.12f, 1.4f);
+            SoulReaperDraw.Ring(at + Vector3.up * 0.08f, Vector3.up, 0.3f, 14f, RukiaKido, 0.12f, 1.4f);
         }
 
         public static void RukiaHakka(Pawn caster, Vector3 center, float radius, float freeze, EventReference impact)
@@ -416,7 +416,7 @@ namespace JujutsuWand
         public static void SecreShot(Vector3 from, Vector3 to, float travel, EventReference impact)
         {
             // The bolt is drawn with no material check.
-            W10BoltFx.Fly(W10BoltFx.Kind.Seal, from, to, travel, SecreWhite, SecreViolet, 0.12f);
+            HermioneBoltFx.Fly(HermioneBoltFx.Kind.Seal, from, to, travel, SecreWhite, SecreViolet, 0.12f);
             GameObject stamp = new GameObject("MOD_SecreShotSound");
             // A separate object is given the target point, the travel time and the impact sound.
             HermioneDelayedBurst delayed = stamp.AddComponent<HermioneDelayedBurst>();
@@ -428,7 +428,7 @@ namespace JujutsuWand
             // The sound plays before any check, so it is heard even if the NPC cannot be found.
             PlaySound(sound, at);
             if (LineMaterial == null) return;
-            Transform anchor = W10.TransformById(npcId);
+            Transform anchor = HermioneShared.TransformById(npcId);
             // If the NPC is not spawned here, no seal is drawn.
             if (anchor == null) return;
             GameObject go = new GameObject("MOD_SecreSeal");

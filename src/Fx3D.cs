@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand {
     // a blood hammer rises over the caster and crashes down on the spot
-    internal class PowerHammerFx : W19Fx {
+    internal class PowerHammerFx : EdwardKitFx {
         private Transform caster;
         private Vector3 at;
         private float yaw, radius, swing;
@@ -27,8 +27,8 @@ namespace JujutsuWand {
             // ends at swing + 0.65.
             life = this.swing + 1.1f;
 
-            Material mat = W19Mat.Solid(PowerFx.Blood, 0.25f);
-            Material dark = W19Mat.Solid(PowerFx.BloodDark, 0.1f);
+            Material mat = EdwardKitMat.Solid(PowerFx.Blood, 0.25f);
+            Material dark = EdwardKitMat.Solid(PowerFx.BloodDark, 0.1f);
             // built along +Z; grip at the pivot origin.
             hammer = new GameObject("hammer").transform;
             hammer.SetParent(transform, false);
@@ -77,7 +77,7 @@ namespace JujutsuWand {
                 slammed = true;
                 PowerFx.Splash(at + Vector3.up * 0.2f, 40, radius * 1.2f, 0.12f);
                 Fx.PlaySound(impact, at);
-                W19.Shake(at, radius * 4f, 0.5f);
+                EdwardKit.Shake(at, radius * 4f, 0.5f);
             }
             if (slammed && ring != null) {
                 // the ring widens to the full radius over 0.4s while its alpha and width thin out.
@@ -95,7 +95,7 @@ namespace JujutsuWand {
     }
 
     // spear: a needle from caster to target, then either impales (flesh) or stands proud and shrinks away
-    internal class PowerSpearFx : W19Fx {
+    internal class PowerSpearFx : EdwardKitFx {
         private Vector3 from, to;
         private float travel;
         private bool flesh;
@@ -117,8 +117,8 @@ namespace JujutsuWand {
 
             spear = new GameObject("spear").transform;
             spear.SetParent(transform, false);
-            Shape(spear, PrimitiveType.Cylinder, new Vector3(0f, 0f, -0.45f), new Vector3(0.06f, 0.45f, 0.06f), new Vector3(90f, 0f, 0f), W19Mat.Solid(PowerFx.Blood, 0.2f));
-            Shape(spear, PrimitiveType.Cube, new Vector3(0f, 0f, 0.05f), new Vector3(0.1f, 0.1f, 0.3f), new Vector3(0f, 0f, 45f), W19Mat.Solid(PowerFx.BloodBright, 0.4f));
+            Shape(spear, PrimitiveType.Cylinder, new Vector3(0f, 0f, -0.45f), new Vector3(0.06f, 0.45f, 0.06f), new Vector3(90f, 0f, 0f), EdwardKitMat.Solid(PowerFx.Blood, 0.2f));
+            Shape(spear, PrimitiveType.Cube, new Vector3(0f, 0f, 0.05f), new Vector3(0.1f, 0.1f, 0.3f), new Vector3(0f, 0f, 45f), EdwardKitMat.Solid(PowerFx.BloodBright, 0.4f));
             Vector3 d = to - from;
             // from and to can coincide, and LookRotation needs a nonzero direction.
             spear.rotation = d.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(d.normalized) : Quaternion.identity;
@@ -144,7 +144,7 @@ namespace JujutsuWand {
     }
 
     // dome of blood around the owner, blood dripping off it; pops with a splash at the end
-    internal class PowerShieldFx : W19Fx {
+    internal class PowerShieldFx : EdwardKitFx {
         private Transform target;
         private Vector3 at;
         private Transform dome;
@@ -174,7 +174,7 @@ namespace JujutsuWand {
                 dome.position = center;
                 // the dome breathes by 2% on top of the 0.25s growth.
                 dome.localScale = Vector3.one * 2.6f * grow * (1f + Mathf.Sin(t * 5f) * 0.02f);
-                W19Fx.Fade(domeMat, PowerFx.Blood, 0.28f * fade);
+                EdwardKitFx.Fade(domeMat, PowerFx.Blood, 0.28f * fade);
             }
             for (int s = 0; s < 3; s++) {
                 LineRenderer lr = ripples[s];
@@ -206,7 +206,7 @@ namespace JujutsuWand {
     }
 
     // blood threads from the ground around the target bind it: drawn taut, then fading
-    internal class PowerBondFx : W19Fx {
+    internal class PowerBondFx : EdwardKitFx {
         private uint id;
         private Vector3 at;
         private readonly List<LineRenderer> threads = new List<LineRenderer>();
@@ -226,7 +226,7 @@ namespace JujutsuWand {
             // the fade.
             hold = Mathf.Max(0.3f, seconds);
             life = this.delay + hold + 0.3f;
-            NpcBehaviour bNpc = W19.ById<NpcBehaviour>(id);
+            NpcBehaviour bNpc = EdwardKit.ById<NpcBehaviour>(id);
             if (bNpc != null) {
                 Bounds b = Transmute.BoundsOf(bNpc.gameObject);
                 // thread spread follows the target's bounds; if no npc is found for the id, size
@@ -245,7 +245,7 @@ namespace JujutsuWand {
         }
 
         protected override void Tick(float k) {
-            NpcBehaviour npc = W19.ById<NpcBehaviour>(id);
+            NpcBehaviour npc = EdwardKit.ById<NpcBehaviour>(id);
             // a missing or killed target leaves the threads aimed at a fixed point one size above
             // at.
             Vector3 toP = npc != null && !npc.IsKilled ? npc.CenterPosition : at + Vector3.up * size;
@@ -280,7 +280,7 @@ namespace JujutsuWand {
     }
 
     // a blood cloud gathers overhead and rains down over a wide circle
-    internal class PowerRainFx : W19Fx {
+    internal class PowerRainFx : EdwardKitFx {
         private Vector3 center;
         private float radius, rain;
         private ParticleSystem cloud, drops;

@@ -560,8 +560,8 @@ internal static partial class Fx
     {
         // The tint shows only when the local viewer is within the radius, and it doesn't need the
         // line material.
-        if (W09.LocalWithin(at, radius))
-            W09ScreenTint.Show(new Color(0.55f, 0.52f, 0.48f, 0.28f), seconds);
+        if (CharmyShared.LocalWithin(at, radius))
+            CharmyScreenTint.Show(new Color(0.55f, 0.52f, 0.48f, 0.28f), seconds);
         if (LineMaterial == null) return;
         new GameObject("MOD_JuliusStop").AddComponent<JuliusStopFx>().Init(at, radius, seconds);
     }

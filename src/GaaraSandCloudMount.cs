@@ -193,7 +193,7 @@ namespace JujutsuWand
         float maxHeight, heightCap;
         float floorY;
         readonly float[] columnNoise = new float[Columns];
-        readonly List<Mound2> mounds = new List<Mound2>();
+        readonly List<SandMound> mounds = new List<SandMound>();
         readonly List<Material> mats = new List<Material>();
         float t;
         float nextProbe, nextShake, nextMound;
@@ -525,7 +525,7 @@ namespace JujutsuWand
                     new Vector3(0f, Random.Range(0f, 360f), 0f), Random.value < 0.5f ? moundMat : moundMat2);
                 o.transform.position = at;
                 // it rises over a fraction of a second and sits there
-                mounds.Add(new Mound2 { T = o.transform, Born = t, Size = size });
+                mounds.Add(new SandMound { T = o.transform, Born = t, Size = size });
             }
         }
 
@@ -556,7 +556,7 @@ namespace JujutsuWand
             foreach (var m in mats) if (m != null) Destroy(m);
         }
 
-        class Mound2
+        class SandMound
         {
             public Transform T;
             public float Born;

@@ -38,7 +38,7 @@ namespace JujutsuWand
             new Vector2(0.98f, 0.76f), new Vector2(1f, 0.58f), new Vector2(0.85f, 0.46f)
         };
 
-        private class Mound2
+        private class SandMound
         {
             public Transform T;
             public float Born;
@@ -74,7 +74,7 @@ namespace JujutsuWand
         private Material moundMat2;
         private Transform caster;
         private readonly float[] columnNoise = new float[Columns];
-        private readonly List<Mound2> mounds = new List<Mound2>();
+        private readonly List<SandMound> mounds = new List<SandMound>();
         private readonly List<Material> mats = new List<Material>();
 
         public void Init(Vector3 start, Vector3 dir, float travel, float width, float seconds, EventReference sound, Transform caster)
@@ -362,7 +362,7 @@ namespace JujutsuWand
                 // Mounds start at zero scale. UpdateMounds grows them.
                 GameObject part = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.zero, new Vector3(0f, UnityEngine.Random.Range(0f, 360f), 0f), UnityEngine.Random.value < 0.5f ? moundMat : moundMat2);
                 part.transform.position = at;
-                mounds.Add(new Mound2 { T = part.transform, Born = t, Size = size });
+                mounds.Add(new SandMound { T = part.transform, Born = t, Size = size });
             }
         }
 
@@ -370,7 +370,7 @@ namespace JujutsuWand
         {
             for (int i = mounds.Count - 1; i >= 0; i--)
             {
-                Mound2 m = mounds[i];
+                SandMound m = mounds[i];
                 // Mounds destroyed elsewhere are dropped from the list.
                 if (m.T == null)
                 {

@@ -315,7 +315,7 @@ namespace JujutsuWand
     /// Reflect Ray, a beam that bounces off walls. Everything along each leg is struck once, until
     /// the reach or the bounces run out.
     /// </summary>
-    public class GaucheRaySpell : W09Spell
+    public class GaucheRaySpell : CharmySpellBase
     {
         private const SpellEffectType RayEffect = (SpellEffectType)18301;
 
@@ -340,7 +340,7 @@ namespace JujutsuWand
                 for (int seg = 0; seg <= bounces && left > 0.2f; seg++)
                 {
                     Vector3 end, normal;
-                    bool wall = W09.WallHit(from, toward, left, 0.1f, casterPawn.transform, out end, out normal);
+                    bool wall = CharmyShared.WallHit(from, toward, left, 0.1f, casterPawn.transform, out end, out normal);
                     foreach (Combat.Victim v in Combat.GatherCapsule(caster, from, end, width, false))
                     {
                         // A thing crossed by two legs is struck only once, because the set is
@@ -390,7 +390,7 @@ namespace JujutsuWand
     /// Mirror Shield: for the spell's seconds the caster's next hit is blocked, and the NPC that
     /// dealt it is struck back and, unless protected, knocked away and stunned.
     /// </summary>
-    public class GaucheShieldSpell : W09Spell
+    public class GaucheShieldSpell : CharmySpellBase
     {
         private const SpellEffectType ShieldEffect = (SpellEffectType)18302;
         internal const SpellEffectType ShatterEffect = (SpellEffectType)18303;
@@ -540,7 +540,7 @@ namespace JujutsuWand
     /// Mirror Clone: an invulnerable decoy of the caster spawned just in front of them, sent toward
     /// the aimed spot short of any wall, drawing nearby enemies until its time runs out.
     /// </summary>
-    public class GaucheCloneSpell : W09Spell
+    public class GaucheCloneSpell : CharmySpellBase
     {
         private const SpellEffectType CloneEffect = (SpellEffectType)18304;
         internal const SpellEffectType CloneDownEffect = (SpellEffectType)18305;

@@ -13,7 +13,7 @@ namespace JujutsuWand
     // At a set interval one of them fires a beam at a random living monster
     // within range of the caster. A mirror with a wall between it and the
     // monster can't fire; the next one round the ring is tried instead.
-    public class GaucheEndlessSpell : W09Spell
+    public class GaucheEndlessSpell : CharmySpellBase
     {
         const int RingEffect = 18308;
         internal const int BeamEffect = 18309;

@@ -78,7 +78,7 @@ namespace JujutsuWand
             glow = Fx.NewLine(transform, "glow");
             glow.sharedMaterial = Fx.SoftLine;
             core = Fx.NewLine(transform, "core");
-            flash = W09.Ring(transform, "flash");
+            flash = CharmyShared.Ring(transform, "flash");
             flash.enabled = false;
             glow.enabled = false;
             core.enabled = false;
@@ -131,10 +131,10 @@ namespace JujutsuWand
             if (flash.enabled)
             {
                 Vector3 fwd, up;
-                W09.ViewAxes(to, out fwd, out up);
+                CharmyShared.ViewAxes(to, out fwd, out up);
                 // The flash ring widens from 0.2 to 0.8 as fade goes from 0 to 1, while its alpha
                 // falls to 0.
-                W09.SetRing(flash, to, fwd, up, 0.2f + fade * 0.6f, 0f);
+                CharmyShared.SetRing(flash, to, fwd, up, 0.2f + fade * 0.6f, 0f);
                 Fx.SetLine(flash, Color.white, 1f - fade, 0.06f);
             }
         }
@@ -311,7 +311,7 @@ namespace JujutsuWand
         {
             this.id = id;
             until = Time.time + seconds;
-            for (int i = 0; i < 3; i++) rings.Add(W09.Ring(transform, "ring"));
+            for (int i = 0; i < 3; i++) rings.Add(CharmyShared.Ring(transform, "ring"));
             glints = Fx.NewParticles(transform, "glints", 200);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -321,7 +321,7 @@ namespace JujutsuWand
         private void Update()
         {
             t += Time.deltaTime;
-            NetworkIdentity o = W09.Identity(id);
+            NetworkIdentity o = CharmyShared.Identity(id);
             if (o == null || Time.time >= until)
             {
                 Destroy(gameObject);
@@ -329,14 +329,14 @@ namespace JujutsuWand
             }
             Vector3 at = o.transform.position;
             Vector3 fwd, up;
-            W09.Flat(out fwd, out up);
+            CharmyShared.Flat(out fwd, out up);
             for (int i = 0; i < rings.Count; i++)
             {
                 // Three rings offset by a third of a cycle each. Every ring climbs from 0 to 2
                 // over 1.25s and then wraps; alpha sin(rise/2·π) is zero at both ends, which hides
                 // the wrap.
                 float rise = Mathf.Repeat(t * 0.8f + i / 3f, 1f) * 2f;
-                W09.SetRing(rings[i], at + Vector3.up * rise, fwd, up, 0.45f, 0f);
+                CharmyShared.SetRing(rings[i], at + Vector3.up * rise, fwd, up, 0.45f, 0f);
                 Fx.SetLine(rings[i], Fx.GaucheGlass, Mathf.Sin(rise / 2f * Mathf.PI) * 0.8f, 0.04f);
             }
             if (Random.value < 0.4f)
@@ -371,7 +371,7 @@ namespace JujutsuWand
             var handle = Fx.Solid(Fx.GaucheFrame, 0.2f);
             mats.Add(handle);
             Fx.Part(mirror, PrimitiveType.Cylinder, new Vector3(0, -0.38f, 0), new Vector3(0.06f, 0.14f, 0.06f), Vector3.zero, handle);
-            pulse = W09.Ring(transform, "pulse", 48);
+            pulse = CharmyShared.Ring(transform, "pulse", 48);
             pulse.sharedMaterial = Fx.SoftLine;
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -400,8 +400,8 @@ namespace JujutsuWand
                 // alpha drops from 0.6 to 0.
                 float beat = Mathf.Repeat((t - fly) / 1.5f, 1f);
                 Vector3 fwd, up;
-                W09.Flat(out fwd, out up);
-                W09.SetRing(pulse, transform.position, fwd, up, 0.4f + beat * 6f, 0f);
+                CharmyShared.Flat(out fwd, out up);
+                CharmyShared.SetRing(pulse, transform.position, fwd, up, 0.4f + beat * 6f, 0f);
                 Fx.SetLine(pulse, Fx.GaucheGlass, (1f - beat) * 0.6f, 0.08f);
             }
             else pulse.enabled = false;

@@ -11,7 +11,7 @@ namespace JujutsuWand
     // Cast it and the caster's mirrors briefly go up where the crosshair is
     // aimed, stopping short of the first wall, and every living monster
     // within the reveal radius of that spot is shown on every screen.
-    public class GaucheScoutSpell : W09Spell
+    public class GaucheScoutSpell : CharmySpellBase
     {
         const int ScoutEffect = 18306;
         const int RevealEffect = 18307;

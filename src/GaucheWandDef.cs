@@ -78,15 +78,15 @@ namespace JujutsuWand
             }
             // The arguments are the fallback, display name, key, charges and recharge from config,
             // then the preferred source spells.
-            GaucheRaySpell ray = W09Setup.Add<GaucheRaySpell>(tpl, c, fallback, "Reflect Ray", KeyRay,
+            GaucheRaySpell ray = CharmySetup.Add<GaucheRaySpell>(tpl, c, fallback, "Reflect Ray", KeyRay,
                 Cfg.GaucheRayCharges.Value, Cfg.GaucheRayRecharge.Value, new[] { "SPELL_ARC_LUX_ANA", "SPELL_TEL_TELE_BLAST" });
-            GaucheShieldSpell shield = W09Setup.Add<GaucheShieldSpell>(tpl, c, fallback, "Mirror Shield", KeyShield,
+            GaucheShieldSpell shield = CharmySetup.Add<GaucheShieldSpell>(tpl, c, fallback, "Mirror Shield", KeyShield,
                 Cfg.GaucheShieldCharges.Value, Cfg.GaucheShieldRecharge.Value, new[] { "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA" });
-            GaucheCloneSpell clone = W09Setup.Add<GaucheCloneSpell>(tpl, c, fallback, "Mirror Clone", KeyClone,
+            GaucheCloneSpell clone = CharmySetup.Add<GaucheCloneSpell>(tpl, c, fallback, "Mirror Clone", KeyClone,
                 Cfg.GaucheCloneCharges.Value, Cfg.GaucheCloneRecharge.Value, new[] { "SPELL_ILL_DECOY", "SPELL_ILU_POOF" });
-            GaucheScoutSpell scout = W09Setup.Add<GaucheScoutSpell>(tpl, c, fallback, "Mirror Scout", KeyScout,
+            GaucheScoutSpell scout = CharmySetup.Add<GaucheScoutSpell>(tpl, c, fallback, "Mirror Scout", KeyScout,
                 Cfg.GaucheScoutCharges.Value, Cfg.GaucheScoutRecharge.Value, new[] { "SPELL_ILU_SCOUT", "SPELL_ARC_ASTRAL_EYES" });
-            GaucheEndlessSpell endless = W09Setup.Add<GaucheEndlessSpell>(tpl, c, fallback, "Endless Reflection", KeyEndless,
+            GaucheEndlessSpell endless = CharmySetup.Add<GaucheEndlessSpell>(tpl, c, fallback, "Endless Reflection", KeyEndless,
                 Cfg.GaucheEndlessCharges.Value, Cfg.GaucheEndlessRecharge.Value, new[] { "SPELL_ARC_LUX_ANA", "SPELL_BAS_TEMPEST" });
             // The flag is set after Add returns, so it is on the component before the array below
             // is built.

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // A line of steel from one point to another, a glint running along it, sparks at its end.
-    internal class GinBladeFx : W07Anim {
+    internal class GinBladeFx : MayuriAnim {
         Vector3 from, to;
         float width;
         bool poison;

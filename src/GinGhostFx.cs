@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // Follows a specific pawn. Stops being valid if they do.
-    internal class GinGhostFx : W07Anim {
+    internal class GinGhostFx : MayuriAnim {
         YAPYAP.Pawn pawn;
         ParticleSystem motes;
 
@@ -35,7 +35,7 @@ namespace JujutsuWand {
     }
 
     // Venom drips off a poisoned NPC until it dies or the time runs out.
-    internal class GinPoisonFx : W07Anim {
+    internal class GinPoisonFx : MayuriAnim {
         uint npcId;
         ParticleSystem drops;
 
@@ -48,7 +48,7 @@ namespace JujutsuWand {
 
         protected override bool Tick(float k, float dt) {
             // Looked up by id on every tick, so an NPC that is gone or killed stops the drips.
-            YAPYAP.NpcBehaviour npc = W07Kit.NpcById(npcId);
+            YAPYAP.NpcBehaviour npc = MayuriKit.NpcById(npcId);
             if (npc == null || npc.IsKilled) {
                 return false;
             }

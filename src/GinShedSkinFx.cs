@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // A fading husk left behind, shedding flakes as it goes.
-    internal class GinShedSkinFx : W07Anim {
+    internal class GinShedSkinFx : MayuriAnim {
         Material skin;
         ParticleSystem flakes;
         Transform husk;

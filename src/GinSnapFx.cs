@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // A wire straightening between you and a point.
-    internal class GinSnapFx : W07Anim {
+    internal class GinSnapFx : MayuriAnim {
         YAPYAP.Spell spell;
         YAPYAP.Pawn pawn;
         Vector3 anchor;

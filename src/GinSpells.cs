@@ -258,7 +258,7 @@ public class GinSnapSpell : Spell
             // cases hand the cast back.
             if (free >= range - 0.05f || free < 1.5f)
             {
-                W07Kit.Refund(this, "Snap Back",
+                MayuriKit.Refund(this, "Snap Back",
                     free < 1.5f ? "the wall is too close" : "no wall in range");
                 return;
             }
@@ -292,7 +292,7 @@ public class GinSnapSpell : Spell
             var pawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
             // Only the caster's own client moves the pawn; every client draws the line.
             if (pawn != null && pawn.isLocalPlayer)
-                W07Mover.Begin(pawn, new Vector3(rotation.x, rotation.y, rotation.z), speed, flight);
+                MayuriMover.Begin(pawn, new Vector3(rotation.x, rotation.y, rotation.z), speed, flight);
             Fx.GinSnapLine(this, pawn, position, flight);
             FMODUnity.EventReference er;
             if (spellData != null) er = spellData.impactEvent;

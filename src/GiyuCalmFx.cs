@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // Calm water around the pawn's feet with slow ripples.
-    internal class GiyuCalmFx : W12Follow {
+    internal class GiyuCalmFx : DemonSlayerFollow {
         private float reach;
         private LineRenderer disc;
         private float nextRipple;
@@ -10,14 +10,14 @@ namespace JujutsuWand {
         public void Init(YAPYAP.Pawn pawn, float seconds, float reach) {
             this.reach = reach;
             Begin(pawn, seconds, 120, -0.05f);
-            disc = W12Kit.Line(transform, "disc", 56, true, true);
+            disc = DemonSlayerKit.Line(transform, "disc", 56, true, true);
         }
 
         protected override void Emit(Vector3 feet, float k) {
             // Fades in until t reaches 1/3 and fades out over the last sixth of k. For example, k
             // at 0.9 gives (1 - 0.9) * 6 = 0.6.
             var a = Mathf.Clamp01((1f - k) * 6f) * Mathf.Clamp01(t * 3f);
-            W12Kit.Circle(disc, feet + Vector3.up * 0.04f, reach, Vector3.right, Vector3.forward, 0f);
+            DemonSlayerKit.Circle(disc, feet + Vector3.up * 0.04f, reach, Vector3.right, Vector3.forward, 0f);
             Fx.SetLine(disc, GiyuFx.Foam, 0.55f * a, 0.06f);
             if (t >= nextRipple) {
                 // nextRipple starts at 0, so the first ripple spawns on the first Emit, then one

@@ -56,7 +56,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W12Setup.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+            return DemonSlayerSetup.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -73,15 +73,15 @@ namespace JujutsuWand
             // Every call shares the blueprint checked above, so it is never null here. The two
             // trailing names differ per spell. The flag after the recharge is false except for
             // Dead Calm, which reads GiyuCalmSecret.
-            GiyuDanceSpell dance = W12Kit.Add<GiyuDanceSpell>(tpl, c, blueprint, "Flowing Dance",
+            GiyuDanceSpell dance = DemonSlayerKit.Add<GiyuDanceSpell>(tpl, c, blueprint, "Flowing Dance",
                 KeyDance, Cfg.GiyuDanceCharges.Value, Cfg.GiyuDanceRecharge.Value, false, "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
-            GiyuBasinSpell basin = W12Kit.Add<GiyuBasinSpell>(tpl, c, blueprint, "Waterfall Basin",
+            GiyuBasinSpell basin = DemonSlayerKit.Add<GiyuBasinSpell>(tpl, c, blueprint, "Waterfall Basin",
                 KeyBasin, Cfg.GiyuBasinCharges.Value, Cfg.GiyuBasinRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            GiyuWhirlpoolSpell whirl = W12Kit.Add<GiyuWhirlpoolSpell>(tpl, c, blueprint, "Whirlpool",
+            GiyuWhirlpoolSpell whirl = DemonSlayerKit.Add<GiyuWhirlpoolSpell>(tpl, c, blueprint, "Whirlpool",
                 KeyWhirlpool, Cfg.GiyuWhirlpoolCharges.Value, Cfg.GiyuWhirlpoolRecharge.Value, false, "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
-            GiyuStepSpell step = W12Kit.Add<GiyuStepSpell>(tpl, c, blueprint, "Water Step",
+            GiyuStepSpell step = DemonSlayerKit.Add<GiyuStepSpell>(tpl, c, blueprint, "Water Step",
                 KeyStep, Cfg.GiyuStepCharges.Value, Cfg.GiyuStepRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_ARC_BLINK");
-            GiyuCalmSpell calm = W12Kit.Add<GiyuCalmSpell>(tpl, c, blueprint, "Dead Calm",
+            GiyuCalmSpell calm = DemonSlayerKit.Add<GiyuCalmSpell>(tpl, c, blueprint, "Dead Calm",
                 KeyCalm, Cfg.GiyuCalmCharges.Value, Cfg.GiyuCalmRecharge.Value, Cfg.GiyuCalmSecret.Value, "SPELL_BLS_AEGIS", "SPELL_BAS_VENTO");
 
             // A new array replaces voice.spells, so the wand holds exactly these five spells, in

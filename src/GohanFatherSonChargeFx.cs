@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand {
     // A blue orb gathers in front of Gohan while sparks converge on it,
     // and a ghostly figure hovers behind and above him.
-    internal class GohanFatherSonChargeFx : W18Fx {
+    internal class GohanFatherSonChargeFx : FriezaKitFx {
         private YAPYAP.Pawn caster;
         private static readonly Color Ghost = new Color(0.65f, 0.85f, 1f, 0.35f);
         private Transform orb;
@@ -16,8 +16,8 @@ namespace JujutsuWand {
             // Windup is floored at 0.1. The orb lingers 0.15 after it.
             Begin(Mathf.Max(0.1f, windup) + 0.15f);
             orbMat = Glow(Fx.GohanBlue);
-            orb = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, orbMat).transform;
-            W18.Part(orb, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.55f, Vector3.zero, Glow(Color.white));
+            orb = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, orbMat).transform;
+            FriezaKit.Part(orb, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.55f, Vector3.zero, Glow(Color.white));
             ghost = new GameObject("ghost").transform;
             ghost.SetParent(transform, false);
             ghostMat = Glow(Ghost);
@@ -25,11 +25,11 @@ namespace JujutsuWand {
             for (int i = -1; i <= 1; i += 2) {
                 // Tick gives the ghost LookRotation(fwd), so local +z is the caster's facing and
                 // these limbs reach forward.
-                W18.Part(ghost, PrimitiveType.Capsule, new Vector3(0.32f * i, 0f, 0.25f), new Vector3(0.16f, 0.3f, 0.16f), new Vector3(80f, 0f, 0f), ghostMat);
-                W18.Part(ghost, PrimitiveType.Capsule, new Vector3(0.2f * i, -0.05f, 0.75f), new Vector3(0.14f, 0.28f, 0.14f), new Vector3(88f, 0f, -8f * i), ghostMat);
-                W18.Part(ghost, PrimitiveType.Sphere, new Vector3(0.1f * i, -0.05f, 1.08f), new Vector3(0.2f, 0.22f, 0.12f), Vector3.zero, ghostMat);
+                FriezaKit.Part(ghost, PrimitiveType.Capsule, new Vector3(0.32f * i, 0f, 0.25f), new Vector3(0.16f, 0.3f, 0.16f), new Vector3(80f, 0f, 0f), ghostMat);
+                FriezaKit.Part(ghost, PrimitiveType.Capsule, new Vector3(0.2f * i, -0.05f, 0.75f), new Vector3(0.14f, 0.28f, 0.14f), new Vector3(88f, 0f, -8f * i), ghostMat);
+                FriezaKit.Part(ghost, PrimitiveType.Sphere, new Vector3(0.1f * i, -0.05f, 1.08f), new Vector3(0.2f, 0.22f, 0.12f), Vector3.zero, ghostMat);
             }
-            W18.Part(ghost, PrimitiveType.Capsule, new Vector3(0f, 0.15f, -0.1f), new Vector3(0.55f, 0.45f, 0.3f), Vector3.zero, ghostMat); // body
+            FriezaKit.Part(ghost, PrimitiveType.Capsule, new Vector3(0f, 0.15f, -0.1f), new Vector3(0.55f, 0.45f, 0.3f), Vector3.zero, ghostMat); // body
         }
 
         protected override void Tick(float k) {

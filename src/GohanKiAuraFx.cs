@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand {
     // A colored ki aura rises off Gohan so the other players see him powered up.
     // Hidden for the local player in first person.
-    internal class GohanKiAuraFx : W18Fx {
+    internal class GohanKiAuraFx : FriezaKitFx {
         private YAPYAP.Pawn pawn;
         private Color color;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // A gold ball forms over Gohan's head and fires a straight beam.
-    internal class GohanMasenkoFx : W18Fx {
+    internal class GohanMasenkoFx : FriezaKitFx {
         private YAPYAP.Pawn caster;
         private Vector3 target;
         private float windup;
@@ -21,8 +21,8 @@ namespace JujutsuWand {
             this.windup = Mathf.Max(0.05f, windup); this.radius = radius;
             Begin(this.windup + 0.45f);
             orbMat = Glow(Fx.GohanGold);
-            orb = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, orbMat).transform;
-            W18.Part(orb, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.6f, Vector3.zero, Glow(Color.white));
+            orb = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, orbMat).transform;
+            FriezaKit.Part(orb, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.6f, Vector3.zero, Glow(Color.white));
             beam = Line("beam", 2, Fx.GohanGold, 0f);
             core = Line("core", 2, Color.white, 0f);
             // Placed overhead now so the first frame does not show the orb at the spawn position.
@@ -55,7 +55,7 @@ namespace JujutsuWand {
             if (!fired) {
                 fired = true;
                 fireFrom = transform.position;
-                W18Burst.At(target, radius, Fx.GohanGold, 30);
+                FriezaKitBurst.At(target, radius, Fx.GohanGold, 30);
             }
             // f runs 0 to 1 across the 0.45 added to the lifetime in Init.
             var f = Mathf.Clamp01((t - windup) / 0.45f);

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // A gold ring bursts out and 10 spikes shoot up around Gohan.
-    internal class GohanRoarFx : W18Fx {
+    internal class GohanRoarFx : FriezaKitFx {
         private YAPYAP.Pawn caster;
         private Vector3 center;
         private float radius;
@@ -42,9 +42,9 @@ namespace JujutsuWand {
             // Sqrt makes the ring expand fast early. At k = 0.25 it is already halfway from 0.5 to
             // radius.
             var rr = Mathf.Lerp(0.5f, radius, Mathf.Sqrt(k));
-            W18Fx.Circle(ring, center + Vector3.up * 0.1f, rr, Vector3.right, Vector3.forward, 0.03f, t * 3f);
+            FriezaKitFx.Circle(ring, center + Vector3.up * 0.1f, rr, Vector3.right, Vector3.forward, 0.03f, t * 3f);
             // Smaller inner ring spinning the other way.
-            W18Fx.Circle(ring2, center + Vector3.up * 0.15f, rr * 0.85f, Vector3.right, Vector3.forward, 0.05f, -t * 4f);
+            FriezaKitFx.Circle(ring2, center + Vector3.up * 0.15f, rr * 0.85f, Vector3.right, Vector3.forward, 0.05f, -t * 4f);
             // The +0.03 keeps the line visible in width until alpha hits zero.
             Fx.SetLine(ring, Fx.GohanGold, 1f - k, 0.35f * (1f - k) + 0.03f);
             Fx.SetLine(ring2, Color.white, 1f - k, 0.15f * (1f - k) + 0.02f);

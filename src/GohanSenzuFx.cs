@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // A senzu bean arcs through the air onto the target.
-    internal class GohanSenzuFx : W18Fx {
+    internal class GohanSenzuFx : FriezaKitFx {
         private YAPYAP.Pawn caster;
         private YAPYAP.Pawn target;
         private Vector3 from;
@@ -20,8 +20,8 @@ namespace JujutsuWand {
             // With no caster the bean starts at its destination and only bobs in place.
             from = caster != null ? Bones.Hand(caster, false) : to;
             Begin(this.travel + 0.05f);
-            bean = W18.Part(transform, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.07f, 0.06f, 0.07f),
-                new Vector3(0f, 0f, 90f), W18.Solid(new Color(0.35f, 0.75f, 0.25f, 1f), 0.15f)).transform;
+            bean = FriezaKit.Part(transform, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.07f, 0.06f, 0.07f),
+                new Vector3(0f, 0f, 90f), FriezaKit.Solid(new Color(0.35f, 0.75f, 0.25f, 1f), 0.15f)).transform;
             transform.position = from;
         }
 
@@ -41,7 +41,7 @@ namespace JujutsuWand {
             // shows none. landed stops a repeat.
             if (!landed && t >= travel * 0.9f) {
                 landed = true;
-                W18Burst.At(target != null ? target.transform.position + Vector3.up : to, 0.8f, new Color(0.5f, 1f, 0.5f, 1f), 30);
+                FriezaKitBurst.At(target != null ? target.transform.position + Vector3.up : to, 0.8f, new Color(0.5f, 1f, 0.5f, 1f), 30);
                 if (target != null) Fx.Aura(AuraStyle.Healing, target.transform, 2f);
             }
             base.OnDestroy();

@@ -15,15 +15,15 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------
     // Senzu Bean: heals the teammate being looked at (or the caster).
     // ---------------------------------------------------------------------------
-    public class GohanSenzuSpell : W18Spell
+    public class GohanSenzuSpell : FriezaKitSpell
     {
         protected override void Awake()
         {
             base.Awake();
-            // The spell is registered with W18RaidRefill only when the once-per-raid option is on
+            // The spell is registered with FriezaKitRaidRefill only when the once-per-raid option is on
             // at Awake, so toggling the option later does not affect this instance.
             if (Cfg.GohanSenzuOncePerRaid.Value)
-                W18RaidRefill.Track(this);
+                FriezaKitRaidRefill.Track(this);
         }
 
         public override void OnSpellActivate()
@@ -34,14 +34,14 @@ namespace JujutsuWand
             if (!NetworkServer.active || casterPawn == null) return;
             try
             {
-                Pawn target = W18.AimedTeammate(casterPawn, netIdentity,
+                Pawn target = FriezaKit.AimedTeammate(casterPawn, netIdentity,
                     Mathf.Clamp(Cfg.GohanSenzuRange.Value, 2f, 80f));
                 // Falls back to the caster when no teammate is aimed at within range, or when the
                 // aimed teammate is already at full health.
                 if (target == null || SakuraHeal.Full(target)) target = casterPawn;
                 // When the caster is full as well, the cast is refunded and no heal or effect is
                 // sent.
-                if (SakuraHeal.Full(target)) { W18.Refund(this, "Senzu Bean: nobody needs it"); return; }
+                if (SakuraHeal.Full(target)) { FriezaKit.Refund(this, "Senzu Bean: nobody needs it"); return; }
                 // Delay mimics travel time at 18 m/s, clamped to 0.25–1.2 s. A teammate 9 m away
                 // waits 0.5 s, one 30 m away waits 1.2 s, and a self-cast always waits 0.25 s.
                 float delay = target == casterPawn ? 0.25f
@@ -50,7 +50,7 @@ namespace JujutsuWand
                 // Target and amount are captured at cast time, so a config change during the delay
                 // does not alter this heal.
                 Pawn who = target; int heal = Cfg.GohanSenzuHeal.Value;
-                W18.Later(delay, () =>
+                FriezaKit.Later(delay, () =>
                 {
                     // The target may have died, despawned or lost its hurtbox while the delay ran.
                     if (who == null || who.IsDead || who.Hurtbox == null) return;
@@ -73,7 +73,7 @@ namespace JujutsuWand
             // 22103 is this spell's own effect code; every other code goes to the base handler.
             if ((int)effectType == 22103)
             {
-                Fx.GohanSenzu(CasterFrom(rotation.x), SakuraHeal.PawnById(W18.Id(rotation.y)),
+                Fx.GohanSenzu(CasterFrom(rotation.x), SakuraHeal.PawnById(FriezaKit.Id(rotation.y)),
                     position, rotation.z);
                 return;
             }
@@ -85,7 +85,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------
     // Ki Flight: a timed flight for the caster, with its aura.
     // ---------------------------------------------------------------------------
-    public class GohanFlightSpell : W18Spell
+    public class GohanFlightSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {
@@ -130,7 +130,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------
     // Father-Son Kamehameha: a charge, then a piercing beam with a blast at its end.
     // ---------------------------------------------------------------------------
-    public class GohanFatherSonSpell : W18Spell
+    public class GohanFatherSonSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {
@@ -152,21 +152,21 @@ namespace JujutsuWand
                 // charge to match the delayed beam.
                 Send(22105, me.transform.position,
                     new Quaternion(windup, me.netId, 0f, 0f));
-                W18.Later(windup, () =>
+                FriezaKit.Later(windup, () =>
                 {
                     if (me == null || me.IsDead) return;
                     Vector3 origin, dir;
                     // Aim is read after the windup, so the caster can turn while charging.
                     PokeAim.Get(me, out origin, out dir);
-                    float reach = W18.Reach(origin, dir, range, 0.3f, me.transform);
+                    float reach = FriezaKit.Reach(origin, dir, range, 0.3f, me.transform);
                     Vector3 end = origin + dir * reach;
                     // The configured width is the beam's diameter, so half of it is the pierce
                     // radius.
-                    int hits = W18.Pierce(caster, origin, end, width * 0.5f,
+                    int hits = FriezaKit.Pierce(caster, origin, end, width * 0.5f,
                         npcDmg, playerDmg, propDmg, 20f, true);
                     // The end blast is 1.2 times the beam width wide and deals half enemy and
                     // player damage with integer division (25 becomes 12), but full prop damage.
-                    W18.Blast(caster, end, width * 1.2f,
+                    FriezaKit.Blast(caster, end, width * 1.2f,
                         npcDmg / 2, playerDmg / 2, propDmg, 14f, 0.3f, true);
                     // The spell object can be destroyed during the windup; then damage still
                     // applies but no fire effect is sent.

@@ -50,30 +50,30 @@ namespace JujutsuWand
             };
         }
 
-        protected override GameObject PickBase(Catalog catalog) { return W18Setup.PickBase(catalog); }
+        protected override GameObject PickBase(Catalog catalog) { return FriezaKitSetup.PickBase(catalog); }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // A null blueprint ends Setup with false before any spell is added. Only
-            // W18Setup.Fallback is given the wand's label; nothing is logged here.
-            SpellData blueprint = W18Setup.Fallback(c, "Gohan Wand");
+            // FriezaKitSetup.Fallback is given the wand's label; nothing is logged here.
+            SpellData blueprint = FriezaKitSetup.Fallback(c, "Gohan Wand");
             if (blueprint == null) return false;
             // The order is: preferred spell names, then name, key, charges and recharge, then two
             // flags. The first flag comes from a setting only for Father-Son, the second only for
             // Senzu Bean.
-            GohanMasenkoSpell masenko = W18Setup.Add<GohanMasenkoSpell>(tpl, c, blueprint, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
+            GohanMasenkoSpell masenko = FriezaKitSetup.Add<GohanMasenkoSpell>(tpl, c, blueprint, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
                 "Masenko", KeyMasenko, Cfg.GohanMasenkoCharges.Value, Cfg.GohanMasenkoRecharge.Value, false, false);
-            GohanRoarSpell roar = W18Setup.Add<GohanRoarSpell>(tpl, c, blueprint, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" },
+            GohanRoarSpell roar = FriezaKitSetup.Add<GohanRoarSpell>(tpl, c, blueprint, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" },
                 "Hidden Roar", KeyRoar, Cfg.GohanRoarCharges.Value, Cfg.GohanRoarRecharge.Value, false, false);
             // The once-per-raid limit comes from a setting. The description always says "Once per
             // raid" whatever its value.
-            GohanSenzuSpell senzu = W18Setup.Add<GohanSenzuSpell>(tpl, c, blueprint, new[] { "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS" },
+            GohanSenzuSpell senzu = FriezaKitSetup.Add<GohanSenzuSpell>(tpl, c, blueprint, new[] { "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS" },
                 "Senzu Bean", KeySenzu, Cfg.GohanSenzuCharges.Value, Cfg.GohanSenzuRecharge.Value, false, Cfg.GohanSenzuOncePerRaid.Value);
             // The 15 seconds in the description is only text; nothing in this file sets a flight
             // time.
-            GohanFlightSpell fly = W18Setup.Add<GohanFlightSpell>(tpl, c, blueprint, new[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" },
+            GohanFlightSpell fly = FriezaKitSetup.Add<GohanFlightSpell>(tpl, c, blueprint, new[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" },
                 "Ki Flight", KeyFlight, Cfg.GohanFlightCharges.Value, Cfg.GohanFlightRecharge.Value, false, false);
-            GohanFatherSonSpell father = W18Setup.Add<GohanFatherSonSpell>(tpl, c, blueprint, new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" },
+            GohanFatherSonSpell father = FriezaKitSetup.Add<GohanFatherSonSpell>(tpl, c, blueprint, new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" },
                 "Father-Son Kamehameha", KeyFatherSon, Cfg.GohanFatherSonCharges.Value, Cfg.GohanFatherSonRecharge.Value,
                 Cfg.GohanFatherSonSecret.Value, false);
 

@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class GokuSpiritBombSpell : W17Spell
+    public class GokuSpiritBombSpell : GokuKitSpell
     {
         internal const int GokuBombFx = 21805;
         /// <summary>
@@ -113,13 +113,13 @@ namespace JujutsuWand
                 Pawn c = caster;
                 NetworkIdentity id = casterId;
                 float r = radius;
-                W17.Later(travel, () =>
+                GokuKit.Later(travel, () =>
                 {
                     // Damage is scaled when the ball lands, so a power boost must still be active
                     // at that moment to count.
-                    int hit = W17.HitBall(id, at, r,
-                        W17.Scaled(Mathf.Max(0, Cfg.GokuSpiritBombEnemyDamage.Value), c, "Goku"),
-                        W17.Scaled(Mathf.Max(0, Cfg.GokuSpiritBombPlayerDamage.Value), c, "Goku"),
+                    int hit = GokuKit.HitBall(id, at, r,
+                        GokuKit.Scaled(Mathf.Max(0, Cfg.GokuSpiritBombEnemyDamage.Value), c, "Goku"),
+                        GokuKit.Scaled(Mathf.Max(0, Cfg.GokuSpiritBombPlayerDamage.Value), c, "Goku"),
                         Mathf.Max(0, Cfg.GokuSpiritBombPropDamage.Value), 14f, 0.5f);
                     Plugin.Log.LogInfo(string.Format("Spirit Bomb hit {0} thing(s).", hit));
                 });

@@ -7,7 +7,7 @@ namespace JujutsuWand
     // A white orb crossing from the cast to the target, then a bright dome bursting on impact.
     internal class GokuBombFx : MonoBehaviour
     {
-        private W17OrbFx orb;
+        private GokuKitOrbFx orb;
         private Transform dome;
         private Material domeMat;
         private Vector3 from, to;
@@ -25,7 +25,7 @@ namespace JujutsuWand
             GameObject g = new GameObject("orb");
             g.transform.SetParent(transform, false);
             // The orb grows with the blast radius: radius 4 gives a size of 1.2 + 1.4 = 2.6.
-            orb = g.AddComponent<W17OrbFx>().Build(GokuFx.White, GokuFx.Sky, 1.2f + radius * 0.35f);
+            orb = g.AddComponent<GokuKitOrbFx>().Build(GokuFx.White, GokuFx.Sky, 1.2f + radius * 0.35f);
             g.transform.position = from;
             // A bomb still in flight is removed when a round starts or ends. OnDestroy
             // unsubscribes both handlers.
@@ -57,8 +57,8 @@ namespace JujutsuWand
                 dome = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
                     Vector3.zero, domeMat).transform;
                 dome.position = to;
-                W17Fx.Burst(to, GokuFx.White, 120, radius * 2f, 0.35f, 1.0f);
-                W17Fx.Burst(to, GokuFx.Sky, 80, radius * 1.2f, 0.5f, 1.2f);
+                GokuKitFx.Burst(to, GokuFx.White, 120, radius * 2f, 0.35f, 1.0f);
+                GokuKitFx.Burst(to, GokuFx.Sky, 80, radius * 1.2f, 0.5f, 1.2f);
                 Fx.GamePoof(to, radius * 0.5f);
                 Fx.PlaySound(impact, to);
                 Fx.Shake(to, radius * 4f, 0.6f);
@@ -87,7 +87,7 @@ namespace JujutsuWand
     }
 
     // The fist's charge at the caster's hand: a growing, pulsing ball with sparks drawn into it.
-    internal class GonFistFx : W18Fx
+    internal class GonFistFx : FriezaKitFx
     {
         private YAPYAP.Pawn caster;
         private Transform ball;
@@ -99,9 +99,9 @@ namespace JujutsuWand
             // Windup is floored at 0.05 and padded by 0.05, so a windup of 0 gives 0.1.
             Begin(Mathf.Max(0.05f, windup) + 0.05f);
             mat = Glow(new Color(Fx.GonAura.r, Fx.GonAura.g, Fx.GonAura.b, 0.6f));
-            ball = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
+            ball = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
                 Vector3.zero, mat).transform;
-            W18.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.5f,
+            FriezaKit.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.5f,
                 Vector3.zero, Glow(Color.white));
         }
 
@@ -125,7 +125,7 @@ namespace JujutsuWand
     }
 
     // The crater: the hit's floor scorches, rock chunks lie around it, dust rises.
-    internal class GonCraterFx : W18Fx
+    internal class GonCraterFx : FriezaKitFx
     {
         private static readonly Color Scorch = new Color(0.12f, 0.1f, 0.08f, 0.8f);
         private Material scorch;
@@ -138,9 +138,9 @@ namespace JujutsuWand
             Begin(6f);
             scorch = Glow(Scorch);
             // Unity's cylinder is 1 unit wide, so this disc spans 1.6 × radius.
-            disc = W18.Part(transform, PrimitiveType.Cylinder, Vector3.zero,
+            disc = FriezaKit.Part(transform, PrimitiveType.Cylinder, Vector3.zero,
                 new Vector3(radius * 1.6f, 0.01f, radius * 1.6f), Vector3.zero, scorch).transform;
-            Material rock = W18.Solid(new Color(0.45f, 0.4f, 0.35f, 1f), 0f);
+            Material rock = FriezaKit.Solid(new Color(0.45f, 0.4f, 0.35f, 1f), 0f);
             for (int i = 0; i < 12; i++)
             {
                 // Twelve chunks 30° apart; the ±10° jitter keeps neighbours at least 10° apart.
@@ -149,7 +149,7 @@ namespace JujutsuWand
                 float size = Random.Range(0.2f, 0.45f);
                 // Chunks sit at 75–95% of the radius, raised by 0.3 × size so they show above the
                 // floor.
-                W18.Part(transform, PrimitiveType.Cube,
+                FriezaKit.Part(transform, PrimitiveType.Cube,
                     outward * radius * Random.Range(0.75f, 0.95f) + Vector3.up * size * 0.3f,
                     Vector3.one * size, new Vector3(Random.Range(0f, 40f), ang, Random.Range(0f, 40f)),
                     rock);
@@ -167,14 +167,14 @@ namespace JujutsuWand
         {
             // Full strength until k = 0.7, then linear to zero: k = 0.85 gives 0.5.
             float a = k < 0.7f ? 1f : 1f - (k - 0.7f) / 0.3f;
-            W18Fx.Fade(scorch, Scorch, a);
+            FriezaKitFx.Fade(scorch, Scorch, a);
             // The floor of 0.01 keeps the scale from reaching zero.
             if (k > 0.7f) transform.localScale = Vector3.one * Mathf.Max(0.01f, a);
         }
     }
 
     // The slash: a white edge over an aura-colored glow, sweeping an arc in front of the chest.
-    internal class GonScissorsFx : W18Fx
+    internal class GonScissorsFx : FriezaKitFx
     {
         private Vector3 chest, flat;
         private float reach;
@@ -217,7 +217,7 @@ namespace JujutsuWand
     }
 
     // A pawn fading from sight: dark gray pixels puff off them and drift away for the duration.
-    internal class GonZetsuFx : W18Fx
+    internal class GonZetsuFx : FriezaKitFx
     {
         private YAPYAP.Pawn pawn;
 

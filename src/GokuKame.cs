@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class GokuKamehamehaSpell : W17Spell
+    public class GokuKamehamehaSpell : GokuKitSpell
     {
         const int GokuKameFx = 21801;
 
@@ -93,10 +93,10 @@ namespace JujutsuWand
             Vector3 dir;
             // Aim is read on each tick so the beam follows where the caster looks.
             PokeAim.Get(caster, out head, out dir);
-            Vector3 stop = W17.BeamEnd(head, dir, range, width * 0.4f, caster.transform);
-            W17.HitLine(casterId, head + dir * 0.4f, stop, width * 0.5f,
-                W17.Scaled(Mathf.Max(0, Cfg.GokuKamehamehaEnemyDamage.Value), caster, "Goku"),
-                W17.Scaled(Mathf.Max(0, Cfg.GokuKamehamehaPlayerDamage.Value), caster, "Goku"),
+            Vector3 stop = GokuKit.BeamEnd(head, dir, range, width * 0.4f, caster.transform);
+            GokuKit.HitLine(casterId, head + dir * 0.4f, stop, width * 0.5f,
+                GokuKit.Scaled(Mathf.Max(0, Cfg.GokuKamehamehaEnemyDamage.Value), caster, "Goku"),
+                GokuKit.Scaled(Mathf.Max(0, Cfg.GokuKamehamehaPlayerDamage.Value), caster, "Goku"),
                 Mathf.Max(0, Cfg.GokuKamehamehaPropDamage.Value), 4f);
         }
 

@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class GokuDragonFistSpell : W17Spell
+    public class GokuDragonFistSpell : GokuKitSpell
     {
         const int GokuFistFx = 21802;
 
@@ -20,7 +20,7 @@ namespace JujutsuWand
             Vector3 landed;
             // Refunded when DashEnd finds no landing, or when the dash would move the caster less
             // than 1 m.
-            if (!W17.DashEnd(casterPawn, dir, want, out landed)
+            if (!GokuKit.DashEnd(casterPawn, dir, want, out landed)
                 || (landed - casterPawn.transform.position).sqrMagnitude < 1f)
             {
                 Refund("no room to dash");
@@ -33,10 +33,10 @@ namespace JujutsuWand
             Vector3 run = landed + DomainHelpers.Flat(landed - from).normalized * 1.2f;
             // Hits are resolved from the start position, 1 m up, before the teleport moves the
             // caster.
-            int hit = W17.HitLine(NetworkcasterIdentity, from + Vector3.up,
+            int hit = GokuKit.HitLine(NetworkcasterIdentity, from + Vector3.up,
                 run + Vector3.up, width * 0.5f,
-                W17.Scaled(Mathf.Max(0, Cfg.GokuFistEnemyDamage.Value), casterPawn, "Goku"),
-                W17.Scaled(Mathf.Max(0, Cfg.GokuFistPlayerDamage.Value), casterPawn, "Goku"),
+                GokuKit.Scaled(Mathf.Max(0, Cfg.GokuFistEnemyDamage.Value), casterPawn, "Goku"),
+                GokuKit.Scaled(Mathf.Max(0, Cfg.GokuFistPlayerDamage.Value), casterPawn, "Goku"),
                 Mathf.Max(0, Cfg.GokuFistPropDamage.Value), 8f);
             casterPawn.SvTeleport(landed, false, false);
             // The effect is sent from the start point; xyz carry the landing point, which is also
@@ -59,7 +59,7 @@ namespace JujutsuWand
         }
     }
 
-    public class GokuTransmissionSpell : W17Spell
+    public class GokuTransmissionSpell : GokuKitSpell
     {
         const int GokuTransmitFx = 21803;
 
@@ -67,14 +67,14 @@ namespace JujutsuWand
 
         protected override void Cast()
         {
-            Pawn buddy = W17.LookedTeammate(casterPawn);
+            Pawn buddy = GokuKit.LookedTeammate(casterPawn);
             if (buddy == null)
             {
                 Refund("no teammate to go to");
                 return;
             }
             Vector3 spot;
-            if (!W17.SpotBeside(buddy, casterPawn, out spot))
+            if (!GokuKit.SpotBeside(buddy, casterPawn, out spot))
             {
                 Refund("no room beside " + buddy.PlayerName);
                 return;
@@ -100,7 +100,7 @@ namespace JujutsuWand
         }
     }
 
-    public class GokuKaiokenSpell : W17Spell
+    public class GokuKaiokenSpell : GokuKitSpell
     {
         const int GokuKaiokenFx = 21804;
 
@@ -109,14 +109,14 @@ namespace JujutsuWand
         protected override void Cast()
         {
             // Health is paid first. If Pay fails the cast is refunded and no boost is added.
-            if (!W17.Pay(casterPawn, Mathf.Max(0, Cfg.GokuKaiokenHealthCost.Value)))
+            if (!GokuKit.Pay(casterPawn, Mathf.Max(0, Cfg.GokuKaiokenHealthCost.Value)))
             {
                 Refund("too hurt to push any harder");
                 return;
             }
             float seconds = Mathf.Clamp(Cfg.GokuKaiokenSeconds.Value, 1f, 120f);
-            // The other Goku spells pass their damage through W17.Scaled with the same "Goku" key.
-            W17Power.Add(casterPawn, "Goku", "Kaioken",
+            // The other Goku spells pass their damage through GokuKit.Scaled with the same "Goku" key.
+            GokuKitPower.Add(casterPawn, "Goku", "Kaioken",
                 Cfg.GokuKaiokenDamageMultiplier.Value, seconds);
             // x carries the duration, y the speed factor clamped to 1–4, and z the caster's net
             // id.

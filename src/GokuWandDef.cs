@@ -48,7 +48,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W17.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+            return GokuKit.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -61,21 +61,21 @@ namespace JujutsuWand
                 Plugin.Log.LogError("Goku Wand: couldn't find any of the game's spells to base it on.");
                 return false;
             }
-            // shock is passed on unchecked, so W17.Add gets null when neither spell exists.
+            // shock is passed on unchecked, so GokuKit.Add gets null when neither spell exists.
             // Transmission and Kaio-ken always get null.
             SpellData shock = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
             // The order is: name, key, charges, recharge, a flag, shock, then two spell names.
             // Only Spirit Bomb takes the flag from a setting.
-            GokuKamehamehaSpell beam = W17.Add<GokuKamehamehaSpell>(tpl, c, blueprint, "Kamehameha", KeyKame,
+            GokuKamehamehaSpell beam = GokuKit.Add<GokuKamehamehaSpell>(tpl, c, blueprint, "Kamehameha", KeyKame,
                 Cfg.GokuKamehamehaCharges.Value, Cfg.GokuKamehamehaRecharge.Value, false, shock, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            GokuDragonFistSpell fist = W17.Add<GokuDragonFistSpell>(tpl, c, blueprint, "Dragon Fist", KeyFist,
+            GokuDragonFistSpell fist = GokuKit.Add<GokuDragonFistSpell>(tpl, c, blueprint, "Dragon Fist", KeyFist,
                 Cfg.GokuFistCharges.Value, Cfg.GokuFistRecharge.Value, false, shock, "SPELL_ARC_BLINK", "SPELL_TEL_TELE_BLAST");
             // Transmission gets no shock event, unlike the three attack spells.
-            GokuTransmissionSpell transmission = W17.Add<GokuTransmissionSpell>(tpl, c, blueprint, "Instant Transmission", KeyTransmission,
+            GokuTransmissionSpell transmission = GokuKit.Add<GokuTransmissionSpell>(tpl, c, blueprint, "Instant Transmission", KeyTransmission,
                 Cfg.GokuTransmissionCharges.Value, Cfg.GokuTransmissionRecharge.Value, false, null, "SPELL_ARC_BLINK", "SPELL_TEL_TELE_LOCK");
-            GokuKaiokenSpell kaioken = W17.Add<GokuKaiokenSpell>(tpl, c, blueprint, "Kaio-ken", KeyKaioken,
+            GokuKaiokenSpell kaioken = GokuKit.Add<GokuKaiokenSpell>(tpl, c, blueprint, "Kaio-ken", KeyKaioken,
                 Cfg.GokuKaiokenCharges.Value, Cfg.GokuKaiokenRecharge.Value, false, null, "SPELL_BAS_UPDOG", "SPELL_BAS_TEMPEST");
-            GokuSpiritBombSpell bomb = W17.Add<GokuSpiritBombSpell>(tpl, c, blueprint, "Spirit Bomb", KeyBomb,
+            GokuSpiritBombSpell bomb = GokuKit.Add<GokuSpiritBombSpell>(tpl, c, blueprint, "Spirit Bomb", KeyBomb,
                 Cfg.GokuSpiritBombCharges.Value, Cfg.GokuSpiritBombRecharge.Value, Cfg.GokuSpiritBombSecret.Value, shock, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
 
             // A new array replaces voice.spells. Adding a spell means adding it here as well as to

@@ -59,7 +59,7 @@ namespace JujutsuWand
     /// Server works out the hit after a windup. Clients show the charge, and later the impact, from
     /// two separate effect IDs.
     /// </summary>
-    public class GonRockSpell : W18Spell
+    public class GonRockSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {
@@ -74,14 +74,14 @@ namespace JujutsuWand
                 // them back in the same slots.
                 Send(22401, me.transform.position, new Quaternion(windup, me.netId, 0f, 0f));
 
-                W18.Later(windup, () =>
+                FriezaKit.Later(windup, () =>
                 {
                     // The pawn is checked again after the delay, because it may have died or been
                     // removed during the windup.
                     if (me == null || me.IsDead) return;
                     bool adult = GonAdultState.Active(me);
                     PokeAim.Get(me, out Vector3 aimFrom, out Vector3 aimDir);
-                    Vector3 fwd = W18.Flat(aimDir);
+                    Vector3 fwd = FriezaKit.Flat(aimDir);
                     Vector3 from = me.transform.position + Vector3.up * 1.1f;
                     float reach = Mathf.Clamp(Cfg.GonRockReach.Value, 0.5f, 8f) * (adult ? 1.3f : 1f);
                     // Impact lands 0.4 m past the first thing in the way but never beyond reach.
@@ -92,7 +92,7 @@ namespace JujutsuWand
 
                     // Adult Form swaps in the crater radius rather than scaling the normal one.
                     float radius = adult ? Mathf.Clamp(Cfg.GonAdultCraterRadius.Value, 1f, 15f) : Mathf.Clamp(Cfg.GonRockRadius.Value, 0.5f, 8f);
-                    int hit = W18.Blast(caster, impact, radius,
+                    int hit = FriezaKit.Blast(caster, impact, radius,
                         GonAdultState.Scale(Mathf.Max(0, Cfg.GonRockEnemyDamage.Value), me),
                         GonAdultState.Scale(Mathf.Max(0, Cfg.GonRockPlayerDamage.Value), me),
                         GonAdultState.Scale(Mathf.Max(0, Cfg.GonRockPropDamage.Value), me),
@@ -128,7 +128,7 @@ namespace JujutsuWand
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
-    public class GonPaperSpell : W18Spell
+    public class GonPaperSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {
@@ -153,12 +153,12 @@ namespace JujutsuWand
                     propDmg = GonAdultState.Scale(Mathf.Max(0, Cfg.GonPaperPropDamage.Value), pawn);
 
                 NpcBehaviour target = hit.Npc;
-                W18.Later(travel, () =>
+                FriezaKit.Later(travel, () =>
                 {
                     // The blast follows the aimed enemy if it is still alive and within 3 m (9 is
                     // 3 squared) of the aim point. Otherwise it lands at the aim point.
                     Vector3 at = (target != null && !target.IsKilled && (target.CenterPosition - center).sqrMagnitude < 9f) ? target.CenterPosition : center;
-                    W18.Blast(caster, at, radius, npcDmg, playerDmg, propDmg, 14f, 0.4f, true);
+                    FriezaKit.Blast(caster, at, radius, npcDmg, playerDmg, propDmg, 14f, 0.4f, true);
                 });
                 // w packs both values: radius×10, rounded, times 10, plus travel. Travel is
                 // clamped to at most 8, so it stays under 10 and can be split back out.
@@ -177,14 +177,14 @@ namespace JujutsuWand
                 float radius = Mathf.Floor(rotation.w / 10f);
                 float travel = rotation.w - radius * 10f;
                 Vector3 from = PokeAim.StartPoint(this, new Vector3(rotation.x, rotation.y, rotation.z));
-                W18Shot.Fly(from, position, travel, Fx.GonAura, 0.5f, Mathf.Max(0.5f, radius / 10f));
+                FriezaKitShot.Fly(from, position, travel, Fx.GonAura, 0.5f, Mathf.Max(0.5f, radius / 10f));
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default, from);
                 return;
             }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
-    public class GonScissorsSpell : W18Spell
+    public class GonScissorsSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {
@@ -195,7 +195,7 @@ namespace JujutsuWand
                 Pawn pawn = casterPawn;
                 NetworkIdentity caster = NetworkcasterIdentity;
                 PokeAim.Get(pawn, out Vector3 from, out Vector3 aimDir);
-                Vector3 fwd = W18.Flat(aimDir);
+                Vector3 fwd = FriezaKit.Flat(aimDir);
                 float reach = Mathf.Clamp(Cfg.GonScissorsReach.Value, 1f, 12f);
                 Vector3 center = pawn.transform.position + Vector3.up * 1.1f;
                 float stun = Mathf.Clamp(Cfg.GonScissorsStunSeconds.Value, 0f, 10f);
@@ -218,7 +218,7 @@ namespace JujutsuWand
                     Vector3 push = (Vector3.Cross(Vector3.up, fwd) + fwd * 0.5f).normalized;
                     if (victim.Npc != null)
                     {
-                        W18.HitFresh(victim.Npc, npcDmg, push, 6f, true, caster);
+                        FriezaKit.HitFresh(victim.Npc, npcDmg, push, 6f, true, caster);
                         if (stun > 0f) NpcHold.Add(victim.Npc, "GonScissors", stun);
                         cut++;
                     }
@@ -243,7 +243,7 @@ namespace JujutsuWand
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
-    public class GonZetsuSpell : W18Spell
+    public class GonZetsuSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {
@@ -272,7 +272,7 @@ namespace JujutsuWand
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
-    public class GonAdultSpell : W18Spell
+    public class GonAdultSpell : FriezaKitSpell
     {
         public override void OnSpellActivate()
         {

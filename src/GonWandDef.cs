@@ -49,28 +49,28 @@ namespace JujutsuWand
             };
         }
 
-        protected override GameObject PickBase(Catalog catalog) { return W18Setup.PickBase(catalog); }
+        protected override GameObject PickBase(Catalog catalog) { return FriezaKitSetup.PickBase(catalog); }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // A null blueprint ends Setup with false before any spell is added. Only
-            // W18Setup.Fallback gets the label.
-            SpellData blueprint = W18Setup.Fallback(c, "Gon Wand");
+            // FriezaKitSetup.Fallback gets the label.
+            SpellData blueprint = FriezaKitSetup.Fallback(c, "Gon Wand");
             if (blueprint == null) return false;
             // Each array lists the spell names preferred for that spell. Each spell also shares
             // the blueprint checked above.
-            GonRockSpell rock = W18Setup.Add<GonRockSpell>(tpl, c, blueprint, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
+            GonRockSpell rock = FriezaKitSetup.Add<GonRockSpell>(tpl, c, blueprint, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
                 "Rock", KeyRock, Cfg.GonRockCharges.Value, Cfg.GonRockRecharge.Value, false, false);
-            GonPaperSpell paper = W18Setup.Add<GonPaperSpell>(tpl, c, blueprint, new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" },
+            GonPaperSpell paper = FriezaKitSetup.Add<GonPaperSpell>(tpl, c, blueprint, new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" },
                 "Paper", KeyPaper, Cfg.GonPaperCharges.Value, Cfg.GonPaperRecharge.Value, false, false);
-            GonScissorsSpell scissors = W18Setup.Add<GonScissorsSpell>(tpl, c, blueprint, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" },
+            GonScissorsSpell scissors = FriezaKitSetup.Add<GonScissorsSpell>(tpl, c, blueprint, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" },
                 "Scissors", KeyScissors, Cfg.GonScissorsCharges.Value, Cfg.GonScissorsRecharge.Value, false, false);
             // The 15 seconds in the description is only text; no duration is set in this file.
-            GonZetsuSpell zetsu = W18Setup.Add<GonZetsuSpell>(tpl, c, blueprint, new[] { "SPELL_ILU_SCOUT", "SPELL_ARC_BLINK" },
+            GonZetsuSpell zetsu = FriezaKitSetup.Add<GonZetsuSpell>(tpl, c, blueprint, new[] { "SPELL_ILU_SCOUT", "SPELL_ARC_BLINK" },
                 "Zetsu", KeyZetsu, Cfg.GonZetsuCharges.Value, Cfg.GonZetsuRecharge.Value, false, false);
             // Only Adult Form reads its first flag from a setting. The last flag is false for
             // every Gon spell.
-            GonAdultSpell adult = W18Setup.Add<GonAdultSpell>(tpl, c, blueprint, new[] { "SPELL_BLS_AEGIS", "SPELL_BAS_TEMPEST" },
+            GonAdultSpell adult = FriezaKitSetup.Add<GonAdultSpell>(tpl, c, blueprint, new[] { "SPELL_BLS_AEGIS", "SPELL_BAS_TEMPEST" },
                 "Adult Form", KeyAdult, Cfg.GonAdultCharges.Value, Cfg.GonAdultRecharge.Value, Cfg.GonAdultSecret.Value, false);
 
             // The five spells replace the whole array in this order.

@@ -28,9 +28,9 @@ namespace JujutsuWand
                 PokeAim.Get(casterPawn, out origin, out dir);
                 Transform t = casterPawn.transform;
 
-                Vector3 forward = W20Kit.Flat(dir);
+                Vector3 forward = JinwooKit.Flat(dir);
                 // Aiming straight up or down flattens to zero, so fall back to the body's facing.
-                if (forward.sqrMagnitude < 0.0001f) forward = W20Kit.Flat(t.forward);
+                if (forward.sqrMagnitude < 0.0001f) forward = JinwooKit.Flat(t.forward);
                 forward.Normalize();
 
                 float lift = Mathf.Clamp(Cfg.GrayBridgeMaxSlope.Value, 0f, 60f);

@@ -97,11 +97,11 @@ namespace JujutsuWand
                     // 0.05..3 s.
                     float arrive = Mathf.Clamp(Vector3.Distance(start, end) / speed + i * 0.04f, 0.05f, 3f);
                     Vector3 push = dir;
-                    W20Kit.After(arrive, () =>
+                    JinwooKit.After(arrive, () =>
                     {
                         // Only one target per lance, in order: enemy, then player (only with
                         // friendly fire on), then an intact prop.
-                        if (npc != null) W20Kit.Hit(npc, npcDamage, push, 6f, caster);
+                        if (npc != null) JinwooKit.Hit(npc, npcDamage, push, 6f, caster);
                         else if (player != null && Cfg.FriendlyFire.Value) Combat.HitPlayer(player, playerDamage, 4f, push, caster, true);
                         else if (prop != null && !prop.isDestroyed) Combat.DamageProp(prop, propDamage, push * 4f, caster);
                     });
@@ -182,7 +182,7 @@ namespace JujutsuWand
             }
             if (t == 23108)
             {
-                W20BurstFx.Play(position + Vector3.up * 0.1f, 1.1f, GrayFx.Ice, GrayFx.Frost, 14, true);
+                JinwooKitBurstFx.Play(position + Vector3.up * 0.1f, 1.1f, GrayFx.Ice, GrayFx.Frost, 14, true);
                 return;
             }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
@@ -236,7 +236,7 @@ namespace JujutsuWand
                 if (npc == null || Combat.IsProtectedNpc(npc)) continue;
                 Vector3 at = npc.transform.position;
                 if (Mathf.Abs(at.y - center.y) > 1.6f) continue;
-                if (W20Kit.Flat(at - center).magnitude > radius) continue;
+                if (JinwooKit.Flat(at - center).magnitude > radius) continue;
                 if (nextSlip.TryGetValue(npc, out float ready) && Time.time < ready) continue;
                 // The cooldown is set before the hold is tried, so an enemy whose hold is refused
                 // still waits a full interval.
@@ -245,7 +245,7 @@ namespace JujutsuWand
                 // No damage or effect unless the hold was actually placed.
                 if (!NpcHold.Add(npc, HoldKey, hold)) continue;
                 Vector3 push = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0.2f, UnityEngine.Random.Range(-1f, 1f));
-                W20Kit.Hit(npc, damage, push, 2f, caster);
+                JinwooKit.Hit(npc, damage, push, 2f, caster);
                 // If the effect call throws, the spell is dropped and later slips play no effect.
                 try { if (spell != null) spell.RpcPlayEffect((SpellEffectType)23108, at, Quaternion.identity); }
                 catch (Exception) { spell = null; }

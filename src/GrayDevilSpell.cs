@@ -41,7 +41,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == DevilCode)
             {
-                Pawn caster = W20Kit.CasterOf(this, rotation.x);
+                Pawn caster = JinwooKit.CasterOf(this, rotation.x);
                 // Visuals play only if the caster resolves on this client. The sound plays either
                 // way.
                 if (caster != null) GrayFx.Devil(caster, rotation.y);

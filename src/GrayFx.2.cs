@@ -10,7 +10,7 @@ namespace JujutsuWand;
 /// the ice deck grows out along dir over the first 0.5s, turns solid once fully grown, goes back to
 /// a non-solid shape for the last 0.3s, and fades over the last second.
 /// </summary>
-internal class GrayBridgeFx : W20Fx
+internal class GrayBridgeFx : JinwooKitFx
 {
     private Vector3 start, dir;
     private float reach, width;
@@ -45,7 +45,7 @@ internal class GrayBridgeFx : W20Fx
 
         // horizontal axis across the deck; the up vector built from it lets the deck tilt with
         // dir's slope.
-        var flat = Vector3.Cross(Vector3.up, W20Kit.Flat(this.dir).normalized);
+        var flat = Vector3.Cross(Vector3.up, JinwooKit.Flat(this.dir).normalized);
         var rot = Quaternion.LookRotation(this.dir, Vector3.Cross(this.dir, flat).normalized);
 
         var deckGo = new GameObject("deck") { layer = layer };
@@ -124,7 +124,7 @@ internal class GrayBridgeFx : W20Fx
 
         Fx.SetColor(slabMat, new Color(GrayFx.Ice.r, GrayFx.Ice.g, GrayFx.Ice.b, 0.55f * alpha));
         Fx.SetColor(railMat, new Color(GrayFx.Frost.r, GrayFx.Frost.g, GrayFx.Frost.b, 0.7f * alpha));
-        var side = Vector3.Cross(Vector3.up, W20Kit.Flat(dir).normalized);
+        var side = Vector3.Cross(Vector3.up, JinwooKit.Flat(dir).normalized);
         edgeL.SetPosition(0, start - side * width * 0.5f);
         edgeL.SetPosition(1, start - side * width * 0.5f + dir * len);
         edgeR.SetPosition(0, start + side * width * 0.5f);
@@ -135,7 +135,7 @@ internal class GrayBridgeFx : W20Fx
 }
 
 // dark bands wind up around the pawn, flakes drift off it, and a ring pulses at the feet while it lives.
-internal class GrayDevilFx : W20Fx
+internal class GrayDevilFx : JinwooKitFx
 {
     private Pawn pawn;
     private readonly List<LineRenderer> marks = new();
@@ -150,7 +150,7 @@ internal class GrayDevilFx : W20Fx
         for (var i = 0; i < 3; i++) marks.Add(Line("mark" + i, 24, false));
         feet = Line("feet", 40, true);
         flakes = Fx.NewParticles(transform, "flakes", 120, -0.1f);
-        W20BurstFx.Play(pawn.transform.position + Vector3.up, 1.6f, GrayFx.DarkGlow, GrayFx.DarkIce, 30, false);
+        JinwooKitBurstFx.Play(pawn.transform.position + Vector3.up, 1.6f, GrayFx.DarkGlow, GrayFx.DarkIce, 30, false);
         Hook();
     }
 
@@ -177,7 +177,7 @@ internal class GrayDevilFx : W20Fx
             }
             Fx.SetLine(band, bi == 0 ? GrayFx.DarkGlow : GrayFx.DarkIce, 0.8f * fade, 0.05f);
         }
-        W20Fx.Ring(feet, at + Vector3.up * 0.05f, Vector3.right, Vector3.forward, 0.8f + Mathf.Sin(t * 3f) * 0.08f, t);
+        JinwooKitFx.Ring(feet, at + Vector3.up * 0.05f, Vector3.right, Vector3.forward, 0.8f + Mathf.Sin(t * 3f) * 0.08f, t);
         Fx.SetLine(feet, GrayFx.DarkGlow, 0.6f * fade, 0.05f);
 
         // at most one flake every 0.06s and at most one per frame, whatever the frame rate.

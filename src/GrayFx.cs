@@ -44,7 +44,7 @@ namespace JujutsuWand
     }
 
     // cold crystal + pale trail from the wielder to the impact, then the ice burst
-    internal class GrayLanceFx : W20Fx
+    internal class GrayLanceFx : JinwooKitFx
     {
         private Vector3 from, to;
         private float travel;
@@ -104,7 +104,7 @@ namespace JujutsuWand
             if (!landed)
             {
                 landed = true;
-                W20BurstFx.Play(to, 0.7f, dark ? GrayFx.DarkGlow : GrayFx.Ice,
+                JinwooKitBurstFx.Play(to, 0.7f, dark ? GrayFx.DarkGlow : GrayFx.Ice,
                     GrayFx.Frost, 12, false);
                 Fx.PlaySound(impact, to);
             }
@@ -113,7 +113,7 @@ namespace JujutsuWand
     }
 
     // a frost sheet expanding from the cast + a rim ring, holding for `seconds`, cracking off
-    internal class GrayFloorFx : W20Fx
+    internal class GrayFloorFx : JinwooKitFx
     {
         private Vector3 center;
         private float radius;
@@ -173,7 +173,7 @@ namespace JujutsuWand
             sheet.localScale = new Vector3(r * 2f, 0.01f, r * 2f);
             Color ic = dark ? GrayFx.DarkIce : GrayFx.Ice;
             Fx.SetColor(sheetMat, new Color(ic.r, ic.g, ic.b, 0.45f * fade));
-            W20Fx.Ring(rim, center, Vector3.right, Vector3.forward, r, 0f);
+            JinwooKitFx.Ring(rim, center, Vector3.right, Vector3.forward, r, 0f);
             Fx.SetLine(rim, dark ? GrayFx.DarkGlow : GrayFx.Frost, 0.8f * fade, 0.06f);
             for (int i = 0; i < cracks.Count; i++)
             {
@@ -197,7 +197,7 @@ namespace JujutsuWand
     // an eight-petal flower held out front of the caster: eight petals around a center,
     // slow-spinning, plus an aura ring - all as real geometry.
     // One flower per pawn at a time.
-    internal class GrayShieldFx : W20Fx
+    internal class GrayShieldFx : JinwooKitFx
     {
         private YAPYAP.Pawn pawn;
         private Transform flower;
@@ -227,7 +227,7 @@ namespace JujutsuWand
         public static void Blocked(YAPYAP.Pawn pawn, Vector3 at, bool broke)
         {
             // The burst plays even when the pawn has no flower.
-            W20BurstFx.Play(at, broke ? 1.4f : 0.7f, GrayFx.Ice, GrayFx.Frost, broke ? 30 : 10, false);
+            JinwooKitBurstFx.Play(at, broke ? 1.4f : 0.7f, GrayFx.Ice, GrayFx.Frost, broke ? 30 : 10, false);
             GrayShieldFx f;
             if (pawn != null && Active.TryGetValue(pawn, out f) && f != null)
             {
@@ -241,7 +241,7 @@ namespace JujutsuWand
             GrayShieldFx f;
             if (pawn != null && Active.TryGetValue(pawn, out f) && f != null)
             {
-                W20BurstFx.Play(f.flower.position, 0.8f, GrayFx.Ice, GrayFx.Frost, 12, false);
+                JinwooKitBurstFx.Play(f.flower.position, 0.8f, GrayFx.Ice, GrayFx.Frost, 12, false);
                 Destroy(f.gameObject);
             }
         }
@@ -280,7 +280,7 @@ namespace JujutsuWand
         protected override void Tick(float k)
         {
             if (pawn == null || pawn.IsDead) { Destroy(gameObject); return; }
-            Vector3 f = W20Kit.Flat(pawn.transform.forward);
+            Vector3 f = JinwooKit.Flat(pawn.transform.forward);
             // The flattened forward is zero when the pawn faces straight up or down.
             if (f.sqrMagnitude < 0.0001f) f = Vector3.forward;
             f.Normalize();
@@ -296,7 +296,7 @@ namespace JujutsuWand
             float fade = Mathf.Clamp01((life - t) / 0.5f);
             for (int i = 0; i < petals.Count - 1; i++)
                 Fx.SetColor(petals[i], new Color(ic.r, ic.g, ic.b, 0.6f * fade));
-            W20Fx.Ring(halo, transform.position, transform.right, transform.up, 0.95f * grow, t);
+            JinwooKitFx.Ring(halo, transform.position, transform.right, transform.up, 0.95f * grow, t);
             // A flash adds up to 0.5 to the halo's alpha.
             Fx.SetLine(halo, dark ? GrayFx.DarkGlow : GrayFx.Frost, 0.5f * fade + flash * 0.5f, 0.04f);
         }

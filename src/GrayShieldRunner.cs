@@ -55,8 +55,8 @@ namespace JujutsuWand
             // A hit with no attacker and no direction is left alone and uses no charge.
             if (hit.AttackerId == 0 && hit.Direction.sqrMagnitude < 0.0001f) return;
 
-            Vector3 from = W20Kit.Flat(hit.SourcePosition - pawn.transform.position);
-            Vector3 face = W20Kit.Flat(pawn.transform.forward);
+            Vector3 from = JinwooKit.Flat(hit.SourcePosition - pawn.transform.position);
+            Vector3 face = JinwooKit.Flat(pawn.transform.forward);
             if (from.sqrMagnitude < 0.0001f || face.sqrMagnitude < 0.0001f) return;
             // Block only within the cone around the flattened facing. The setting is clamped to
             // 10..180 degrees, and 180 blocks from every side.

@@ -60,19 +60,19 @@ namespace JujutsuWand
             int code = (int)effectType;
             if (code == ShieldCode)
             {
-                Pawn caster = W20Kit.CasterOf(this, rotation.x);
+                Pawn caster = JinwooKit.CasterOf(this, rotation.x);
                 if (caster != null) GrayShieldFx.Begin(caster, rotation.y, rotation.z > 0.5f);
             }
             else if (code == HitCode)
             {
                 // A y above 0.5 marks the block that used the last charge.
-                GrayShieldFx.Blocked(W20Kit.CasterOf(this, rotation.x), position, rotation.y > 0.5f);
+                GrayShieldFx.Blocked(JinwooKit.CasterOf(this, rotation.x), position, rotation.y > 0.5f);
                 Fx.PlaySound(spellData != null ? spellData.impactEvent : default(FMODUnity.EventReference), position);
             }
             else if (code == EndCode)
             {
                 // EndCode is sent only when the shield ends with charges left.
-                GrayShieldFx.End(W20Kit.CasterOf(this, rotation.x));
+                GrayShieldFx.End(JinwooKit.CasterOf(this, rotation.x));
             }
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }

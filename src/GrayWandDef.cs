@@ -50,9 +50,9 @@ namespace JujutsuWand
         }
 
         /// <summary>
-        /// The base prefab comes entirely from W20Kit.PickBase.
+        /// The base prefab comes entirely from JinwooKit.PickBase.
         /// </summary>
-        protected override GameObject PickBase(Catalog catalog) { return W20Kit.PickBase(catalog); }
+        protected override GameObject PickBase(Catalog catalog) { return JinwooKit.PickBase(catalog); }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -65,18 +65,18 @@ namespace JujutsuWand
                 return false;
             }
             // Every call shares this checked blueprint. The two trailing names differ per spell.
-            GrayLanceSpell lance = W20Kit.Add<GrayLanceSpell>(tpl, c, blueprint, "Ice Make: Lance", KeyLance,
+            GrayLanceSpell lance = JinwooKit.Add<GrayLanceSpell>(tpl, c, blueprint, "Ice Make: Lance", KeyLance,
                 Cfg.GrayLanceCharges.Value, Cfg.GrayLanceRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            GrayFloorSpell floor = W20Kit.Add<GrayFloorSpell>(tpl, c, blueprint, "Ice Make: Floor", KeyFloor,
+            GrayFloorSpell floor = JinwooKit.Add<GrayFloorSpell>(tpl, c, blueprint, "Ice Make: Floor", KeyFloor,
                 Cfg.GrayFloorCharges.Value, Cfg.GrayFloorRecharge.Value, false, "SPELL_TEL_TELE_LOCK", "SPELL_BAS_TEMPEST");
             // Shield draws on two protective spells; Floor and Bridge share SPELL_TEL_TELE_LOCK.
-            GrayShieldSpell shield = W20Kit.Add<GrayShieldSpell>(tpl, c, blueprint, "Ice Make: Shield", KeyShield,
+            GrayShieldSpell shield = JinwooKit.Add<GrayShieldSpell>(tpl, c, blueprint, "Ice Make: Shield", KeyShield,
                 Cfg.GrayShieldCharges.Value, Cfg.GrayShieldRecharge.Value, false, "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA");
-            GrayBridgeSpell bridge = W20Kit.Add<GrayBridgeSpell>(tpl, c, blueprint, "Ice Make: Bridge", KeyBridge,
+            GrayBridgeSpell bridge = JinwooKit.Add<GrayBridgeSpell>(tpl, c, blueprint, "Ice Make: Bridge", KeyBridge,
                 Cfg.GrayBridgeCharges.Value, Cfg.GrayBridgeRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_TEL_TELE_LOCK");
             // Only Ice Devil Slayer reads its flag from a setting, GrayDevilSecret; the rest pass
             // false.
-            GrayDevilSpell devil = W20Kit.Add<GrayDevilSpell>(tpl, c, blueprint, "Ice Devil Slayer", KeyDevil,
+            GrayDevilSpell devil = JinwooKit.Add<GrayDevilSpell>(tpl, c, blueprint, "Ice Devil Slayer", KeyDevil,
                 Cfg.GrayDevilCharges.Value, Cfg.GrayDevilRecharge.Value, Cfg.GrayDevilSecret.Value, "SPELL_BAS_TEMPEST", "SPELL_BLS_AEGIS");
 
             // A new array replaces voice.spells, so the wand holds exactly these five spells, in

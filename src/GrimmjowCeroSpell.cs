@@ -33,7 +33,7 @@ namespace JujutsuWand
                 // from the chest.
                 Vector3 start = PokeAim.WandTip(this, out tip)
                     ? tip
-                    : W06Kit.Chest(casterPawn) + dir * 0.5f;
+                    : OrihimeKit.Chest(casterPawn) + dir * 0.5f;
                 float width = Mathf.Clamp(Cfg.GrimmjowCeroWidth.Value, 0.2f, 4f);
                 // The reach is measured from the aim origin, not from the start, and stops at
                 // obstacles. The end is at least 1 m out.
@@ -43,11 +43,11 @@ namespace JujutsuWand
                 float charge = Mathf.Clamp(Cfg.GrimmjowCeroChargeSeconds.Value, 0f, 3f);
                 // Damage lands after the charge delay, hitting whatever is inside the capsule at
                 // that moment. The capsule is fixed at cast time.
-                W06Later.Run(charge, "Cero", delegate
+                OrihimeLater.Run(charge, "Cero", delegate
                 {
                     var gathered = Combat.GatherCapsule(caster, start, end, width, false);
                     // Negative configured damage is treated as 0.
-                    int todos = W06Kit.StrikeAll(gathered, null, caster, start,
+                    int todos = OrihimeKit.StrikeAll(gathered, null, caster, start,
                         Mathf.Max(0, Cfg.GrimmjowCeroEnemyDamage.Value),
                         Mathf.Max(0, Cfg.GrimmjowCeroPlayerDamage.Value),
                         Mathf.Max(0, Cfg.GrimmjowCeroPropDamage.Value), 18f);

@@ -42,12 +42,12 @@ namespace JujutsuWand
                 float length = len;
                 // The slash lands 0.15 s after the cast, using the direction and sizes captured
                 // now.
-                W06Later.Run(0.15f, "Desgarron", delegate
+                OrihimeLater.Run(0.15f, "Desgarron", delegate
                 {
                     var box = Combat.GatherBox(caster, center,
                         new Vector3(width * 0.5f, 1.3f, length * 0.5f),
                         Quaternion.LookRotation(forward), false);
-                    int hit = W06Kit.StrikeAll(box, null, caster, chest,
+                    int hit = OrihimeKit.StrikeAll(box, null, caster, chest,
                         Mathf.Max(0, Cfg.GrimmjowClawEnemyDamage.Value), Mathf.Max(0, Cfg.GrimmjowClawPlayerDamage.Value),
                         Mathf.Max(0, Cfg.GrimmjowClawPropDamage.Value), 12f);
                     Plugin.Log.LogInfo(string.Format("Desgarron hit {0} thing(s).", hit));

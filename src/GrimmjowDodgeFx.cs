@@ -31,11 +31,11 @@ internal class GrimmjowCeroFx : MonoBehaviour
 
         ballMat = Fx.Tinted(new Color(edge.r, edge.g, edge.b, 0.85f));
         ball = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.05f, Vector3.zero, ballMat).transform;
-        sheath = W06Kit.Line(transform, "sheath", 2, false);
-        beamCore = W06Kit.Line(transform, "core", 2, false);
+        sheath = OrihimeKit.Line(transform, "sheath", 2, false);
+        beamCore = OrihimeKit.Line(transform, "core", 2, false);
         sheath.enabled = false; beamCore.enabled = false;
         for (var i = 0; i < 4; i++)
-            crackles.Add(W06Kit.Line(transform, "crackle" + i, 5, false));
+            crackles.Add(OrihimeKit.Line(transform, "crackle" + i, 5, false));
 
         RoundEvents.Started += Kill;
         RoundEvents.Ended += Kill;
@@ -66,7 +66,7 @@ internal class GrimmjowCeroFx : MonoBehaviour
                 fired = true; t = 0f;
                 sheath.enabled = true; beamCore.enabled = true;
                 Fx.PlaySound(impact, end);
-                W06BurstFx.Spawn(end, width * 1.5f, core, edge, 0.5f);  // the hole where it burns
+                OrihimeBurstFx.Spawn(end, width * 1.5f, core, edge, 0.5f);  // the hole where it burns
             }
             return;
         }
@@ -106,7 +106,7 @@ internal class GrimmjowClawFx : MonoBehaviour
         this.chest = chest; this.fwd = fwd; this.len = len; this.width = width;
         right = Vector3.Cross(Vector3.up, fwd).normalized;
         for (var i = 0; i < 5; i++)
-            claws[i] = W06Kit.Line(transform, "claw" + i, 12, false);  // curved slash, two bends of detail
+            claws[i] = OrihimeKit.Line(transform, "claw" + i, 12, false);  // curved slash, two bends of detail
         bits = Fx.NewParticles(transform, "bits", 200, 0f);
     }
 
@@ -150,7 +150,7 @@ internal class GrimmjowSonarFx : MonoBehaviour
         transform.position = at + Vector3.up * 0.3f;
         this.radius = radius;
         for (var i = 0; i < 3; i++)
-            rings[i] = W06Kit.Line(transform, "ring" + i, 64, true);
+            rings[i] = OrihimeKit.Line(transform, "ring" + i, 64, true);
     }
 
     private void Update()
@@ -165,7 +165,7 @@ internal class GrimmjowSonarFx : MonoBehaviour
             // a ring is hidden before its start and once it reaches full radius.
             rings[i].enabled = f > 0f && f < 1f;
             if (!rings[i].enabled) continue;
-            W06Kit.Ring(rings[i], transform.position, Vector3.right, Vector3.forward, radius * f);
+            OrihimeKit.Ring(rings[i], transform.position, Vector3.right, Vector3.forward, radius * f);
             Fx.SetLine(rings[i], Fx.GrimmjowBlue, (1f - f) * 0.9f, 0.1f);
         }
     }

@@ -143,7 +143,7 @@ namespace JujutsuWand
         {
             int code = (int)effectType;
             // The caster id travels in x and the duration in y.
-            if (code == HierroCode) Fx.GrimmjowHierro(Who.Named(rotation.x, W06Kit.CasterOf(this)), rotation.y);
+            if (code == HierroCode) Fx.GrimmjowHierro(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
             else if (code == GuardCode)
                 Fx.GrimmjowSpark(position,
                     spellData != null ? spellData.impactEvent : default(FMODUnity.EventReference));

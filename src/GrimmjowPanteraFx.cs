@@ -30,8 +30,8 @@ internal class GrimmjowPanteraFx : MonoBehaviour
         fx.pawn = pawn;
         fx.id = pawn.netId;
         fx.until = Time.time + seconds;
-        for (var i = 0; i < 6; i++) fx.claws[i] = W06Kit.Line(fx.transform, "claw" + i, 4, false);
-        fx.tail = W06Kit.Line(fx.transform, "tail", 2, false);
+        for (var i = 0; i < 6; i++) fx.claws[i] = OrihimeKit.Line(fx.transform, "claw" + i, 4, false);
+        fx.tail = OrihimeKit.Line(fx.transform, "tail", 2, false);
         fx.motes = Fx.NewParticles(fx.transform, "motes", 200, -0.05f);
         Active[fx.id] = fx;
         RoundEvents.Started += fx.Kill;

@@ -61,7 +61,7 @@ namespace JujutsuWand
             int code = (int)effectType;
             if (code == PanteraEffect)
             {
-                Pawn pawn = Who.Named(rotation.x, W06Kit.CasterOf(this));
+                Pawn pawn = Who.Named(rotation.x, OrihimeKit.CasterOf(this));
                 if (pawn == null) return;
                 // Movement boosts go only to the owning client. Every client plays the visuals.
                 if (pawn.isLocalPlayer)

@@ -42,7 +42,7 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             if ((int)effectType == PesquisaCode)
-                Fx.GrimmjowPesquisa(Who.Named(rotation.x, W06Kit.CasterOf(this)), position,
+                Fx.GrimmjowPesquisa(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), position,
                     rotation.y, rotation.z);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }

@@ -17,7 +17,7 @@ internal class GrimmjowSheenFx : MonoBehaviour
     {
         this.pawn = pawn;
         until = Time.time + seconds;
-        for (var i = 0; i < 3; i++) bands[i] = W06Kit.Line(transform, "band" + i, 20, true);
+        for (var i = 0; i < 3; i++) bands[i] = OrihimeKit.Line(transform, "band" + i, 20, true);
         RoundEvents.Started += Kill;
         RoundEvents.Ended += Kill;
     }
@@ -35,7 +35,7 @@ internal class GrimmjowSheenFx : MonoBehaviour
             // ≈ 1.67s.
             var f = Mathf.Repeat(t * 0.6f + i / 3f, 1f);
             var h = Mathf.Lerp(0.1f, 1.8f, f);
-            W06Kit.Ring(bands[i], pawn.transform.position + Vector3.up * h, Vector3.right, Vector3.forward,
+            OrihimeKit.Ring(bands[i], pawn.transform.position + Vector3.up * h, Vector3.right, Vector3.forward,
                         0.42f - Mathf.Abs(h - 1.1f) * 0.12f);
             // sin fades each band at the ends of its climb. It is dimmer in first person so it
             // doesn't cover the view.

@@ -62,7 +62,7 @@ namespace JujutsuWand
         };
 
         protected override GameObject PickBase(Catalog catalog)
-            => W06Kit.PickBase(catalog, "PropWandOfDestruction", "PropWandOfElements", "PropWandOfBasics");
+            => OrihimeKit.PickBase(catalog, "PropWandOfDestruction", "PropWandOfElements", "PropWandOfBasics");
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -81,16 +81,16 @@ namespace JujutsuWand
             var beamBase = c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
             // This is never null after the ?? because baseData was checked above.
             var ceroData = c.Data("SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST") ?? baseData;
-            var spCero = W06Kit.AddSpell<GrimmjowCeroSpell>(tpl, ceroData, "Cero", KeyCero,
+            var spCero = OrihimeKit.AddSpell<GrimmjowCeroSpell>(tpl, ceroData, "Cero", KeyCero,
                 Cfg.GrimmjowCeroCharges.Value, Cfg.GrimmjowCeroRecharge.Value, beamBase);
-            var spClaw = W06Kit.AddSpell<GrimmjowClawSpell>(tpl, c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST") ?? baseData,
+            var spClaw = OrihimeKit.AddSpell<GrimmjowClawSpell>(tpl, c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST") ?? baseData,
                 "Desgarron", KeyClaw, Cfg.GrimmjowClawCharges.Value, Cfg.GrimmjowClawRecharge.Value, burstBase);
-            var spHierro = W06Kit.AddSpell<GrimmjowHierroSpell>(tpl, c.Data("SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA") ?? baseData,
+            var spHierro = OrihimeKit.AddSpell<GrimmjowHierroSpell>(tpl, c.Data("SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA") ?? baseData,
                 "Hierro", KeyHierro, Cfg.GrimmjowHierroCharges.Value, Cfg.GrimmjowHierroRecharge.Value, burstBase);
             // Pesquisa is the only spell given null as its last base.
-            var spPesquisa = W06Kit.AddSpell<GrimmjowPesquisaSpell>(tpl, c.Data("SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT") ?? baseData,
+            var spPesquisa = OrihimeKit.AddSpell<GrimmjowPesquisaSpell>(tpl, c.Data("SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT") ?? baseData,
                 "Pesquisa", KeyPesquisa, Cfg.GrimmjowPesquisaCharges.Value, Cfg.GrimmjowPesquisaRecharge.Value, null);
-            var spPantera = W06Kit.AddSpell<GrimmjowPanteraSpell>(tpl, c.Data("SPELL_FIR_LEGS", "SPELL_BAS_UPDOG") ?? baseData,
+            var spPantera = OrihimeKit.AddSpell<GrimmjowPanteraSpell>(tpl, c.Data("SPELL_FIR_LEGS", "SPELL_BAS_UPDOG") ?? baseData,
                 "Pantera", KeyPantera, Cfg.GrimmjowPanteraCharges.Value, Cfg.GrimmjowPanteraRecharge.Value, burstBase);
             // Pantera is the only spell here whose secret flag comes from the config.
             spPantera.isSecret = Cfg.GrimmjowPanteraSecret.Value;

@@ -35,10 +35,10 @@ namespace JujutsuWand
 
             public Feather(Transform parent)
             {
-                Vane = W17Fx.Line(parent, "vane", 2);
+                Vane = GokuKitFx.Line(parent, "vane", 2);
                 Vane.widthCurve = Leaf;
                 Vane.numCapVertices = 0;
-                Spine = W17Fx.Line(parent, "spine", 2);
+                Spine = GokuKitFx.Line(parent, "spine", 2);
                 Spine.numCapVertices = 0;
             }
 
@@ -105,7 +105,7 @@ namespace JujutsuWand
         {
             if (Fx.LineMaterial == null)
                 return;
-            var npc = W17.NpcById(npcId);
+            var npc = GokuKit.NpcById(npcId);
             if (npc == null)
                 return;
             new GameObject("MOD_HawksMark").AddComponent<HawksMarkFx>().Init(npc, seconds, delay);
@@ -180,7 +180,7 @@ namespace JujutsuWand
         public void Init(Vector3 from, uint npcId, float seconds)
         {
             this.from = from;
-            npc = W17.NpcById(npcId);
+            npc = GokuKit.NpcById(npcId);
             // The swarm's lifetime is clamped to 0.2–5 s, plus a 0.8 s tail.
             life = Mathf.Clamp(seconds, 0.2f, 5f) + 0.8f;
             for (int i = 0; i < Count; i++)

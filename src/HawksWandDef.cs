@@ -58,7 +58,7 @@ namespace JujutsuWand
         /// The preference order for the base wand is Elements, then Basics, then Telekinesis.
         /// </summary>
         protected override GameObject PickBase(Catalog catalog)
-            => W17.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+            => GokuKit.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -75,21 +75,21 @@ namespace JujutsuWand
 
             // After the name and key, the arguments are charges, recharge, the secret flag, the
             // burst base, and then the preferred spell names.
-            var spBlades = W17.Add<HawksFeatherBladesSpell>(tpl, c, baseData, "Feather Blades", KeyBlades,
+            var spBlades = GokuKit.Add<HawksFeatherBladesSpell>(tpl, c, baseData, "Feather Blades", KeyBlades,
                 Cfg.HawksFeatherBladesCharges.Value, Cfg.HawksFeatherBladesRecharge.Value,
                 false, burstBase, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" });
-            var spSave = W17.Add<HawksFeatherSaveSpell>(tpl, c, baseData, "Feather Save", KeySave,
+            var spSave = GokuKit.Add<HawksFeatherSaveSpell>(tpl, c, baseData, "Feather Save", KeySave,
                 Cfg.HawksFeatherSaveCharges.Value, Cfg.HawksFeatherSaveRecharge.Value,
                 false, null, new[] { "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST" });
-            var spWings = W17.Add<HawksFierceWingsSpell>(tpl, c, baseData, "Fierce Wings", KeyWings,
+            var spWings = GokuKit.Add<HawksFierceWingsSpell>(tpl, c, baseData, "Fierce Wings", KeyWings,
                 Cfg.HawksFierceWingsCharges.Value, Cfg.HawksFierceWingsRecharge.Value,
                 false, null, new[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" });
-            var spSearch = W17.Add<HawksFeatherSearchSpell>(tpl, c, baseData, "Feather Search", KeySearch,
+            var spSearch = GokuKit.Add<HawksFeatherSearchSpell>(tpl, c, baseData, "Feather Search", KeySearch,
                 Cfg.HawksFeatherSearchCharges.Value, Cfg.HawksFeatherSearchRecharge.Value,
                 false, null, new[] { "SPELL_ILU_SCOUT", "SPELL_BAS_TEMPEST" });
             // Feather Storm is the only spell that can be secret, and only when the config flag is
             // set at Setup time.
-            var spStorm = W17.Add<HawksFeatherStormSpell>(tpl, c, baseData, "Feather Storm", KeyStorm,
+            var spStorm = GokuKit.Add<HawksFeatherStormSpell>(tpl, c, baseData, "Feather Storm", KeyStorm,
                 Cfg.HawksFeatherStormCharges.Value, Cfg.HawksFeatherStormRecharge.Value,
                 Cfg.HawksFeatherStormSecret.Value,
                 burstBase, new[] { "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO" });

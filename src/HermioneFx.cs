@@ -29,7 +29,7 @@ namespace JujutsuWand
         {
             // Any effect already on this target starts fading before the new one takes its slot.
             End(targetId);
-            Transform target = W10.TransformById(targetId);
+            Transform target = HermioneShared.TransformById(targetId);
             if (target == null)
                 return;
             var go = new GameObject("MOD_HermioneLevitate");
@@ -251,7 +251,7 @@ namespace JujutsuWand
             this.pawn = pawn;
             until = Time.time + Mathf.Clamp(seconds, 0.5f, 60f);
             // This material belongs to this effect and is destroyed in OnDestroy.
-            mat = W10.OnTop(Fx.HermioneBlue);
+            mat = HermioneShared.OnTop(Fx.HermioneBlue);
             for (int i = 0; i < 7; i++)
             {
                 LineRenderer line = Fx.NewLine(transform, "l" + i);

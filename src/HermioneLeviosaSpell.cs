@@ -68,7 +68,7 @@ namespace JujutsuWand
                     && !Combat.IsPlayerControlled(hit.Npc))
                 {
                     if (!HermioneLeviosaRunner.Begin(this, casterPawn, hit.Npc, null, seconds))
-                    { W10.Refund(this, "Leviosa", "that monster can't be lifted"); return; }
+                    { HermioneShared.Refund(this, "Leviosa", "that monster can't be lifted"); return; }
                     // Rotation packs x = target netId, y = seconds, z = caster netId, and w = 0
                     // for a monster or 1 for a prop.
                     RpcPlayEffect((SpellEffectType)12201,
@@ -92,7 +92,7 @@ namespace JujutsuWand
                     return;
                 }
 
-                W10.Refund(this, "Leviosa", "no monster or loose object under the crosshair");
+                HermioneShared.Refund(this, "Leviosa", "no monster or loose object under the crosshair");
             }
             catch (Exception ex) { Plugin.Log.LogError("Leviosa failed: " + ex); }
         }
@@ -113,7 +113,7 @@ namespace JujutsuWand
             {
                 // The ids travel as floats and are rounded back to uint here.
                 Fx.HermioneLeviosa(this, (uint)Mathf.RoundToInt(rotation.x),
-                    rotation.y, W10.ById(rotation.z));
+                    rotation.y, HermioneShared.ById(rotation.z));
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
             }
             else if (code == 12202)

@@ -3,7 +3,7 @@ using YAPYAP;
 
 namespace JujutsuWand;
 
-public class InosukeBoarChargeSpell : W08Spell
+public class InosukeBoarChargeSpell : NoelleSpell
 {
     /// <summary>
     /// Seconds is both the client carry duration and the upward tilt of the knockback. Changing it
@@ -16,13 +16,13 @@ public class InosukeBoarChargeSpell : W08Spell
     protected override void Cast()
     {
         PokeAim.Get(casterPawn, out Vector3 _, out Vector3 aim);
-        Vector3 forward = W08Kit.Flat(aim);
+        Vector3 forward = NoelleKit.Flat(aim);
         Vector3 start = casterPawn.transform.position;
-        Vector3 end = W11.DashEnd(casterPawn, forward, Mathf.Clamp(Cfg.InosukeBoarChargeDistance.Value, 1f, 30f));
+        Vector3 end = TanjiroShared.DashEnd(casterPawn, forward, Mathf.Clamp(Cfg.InosukeBoarChargeDistance.Value, 1f, 30f));
         float stun = Mathf.Clamp(Cfg.InosukeBoarChargeStunSeconds.Value, 0f, 10f);
         float lift = Mathf.Clamp(Cfg.InosukeBoarChargeForce.Value, 0f, 80f);
         int hit = 0;
-        foreach (Combat.Victim victim in W11.Line(NetworkcasterIdentity,
+        foreach (Combat.Victim victim in TanjiroShared.Line(NetworkcasterIdentity,
             start + Vector3.up, end + forward * 1.2f + Vector3.up, 1.3f))
         {
             // For example, forward (1,0,0) becomes (1,0.4,0), which normalizes to about
@@ -54,7 +54,7 @@ public class InosukeBoarChargeSpell : W08Spell
         }
         Vector3 end = new Vector3(data.x, data.y, data.z);
         Pawn caster = CasterNamed(data.w);
-        W11.Carry(caster, end, Seconds);
+        TanjiroShared.Carry(caster, end, Seconds);
         new GameObject("MOD_InosukeBoar").AddComponent<InosukeBoarFx>()
             .Init(caster != null ? caster.transform : null, position, end, Seconds);
         Fx.PlaySound(Impact, end);

@@ -13,7 +13,7 @@ namespace JujutsuWand
 
     // Two crossing slash arcs around a point, tilted at random, that sweep
     // open and fade.
-    internal class InosukeSlashFx : W08Fx
+    internal class InosukeSlashFx : NoelleFxBase
     {
         Vector3 center;
         float radius;
@@ -29,7 +29,7 @@ namespace JujutsuWand
             tilt = Quaternion.Euler(Random.Range(-35f, 35f), yaw, Random.Range(-35f, 35f));
             life = 0.35f;
             for (int i = 0; i < arcs.Length; i++)
-                arcs[i] = W08Kit.Line(transform, "arc" + i, 22, false, true);
+                arcs[i] = NoelleKit.Line(transform, "arc" + i, 22, false, true);
             Hook();
         }
 
@@ -60,7 +60,7 @@ namespace JujutsuWand
 
     // Two parallel blade ribbons that shoot from one point towards another
     // and pull back.
-    internal class InosukeFangFx : W08Fx
+    internal class InosukeFangFx : NoelleFxBase
     {
         Vector3 from, to;
         readonly LineRenderer[] blades = new LineRenderer[2];
@@ -71,7 +71,7 @@ namespace JujutsuWand
             this.to = to;
             life = 0.3f;
             for (int i = 0; i < 2; i++)
-                blades[i] = W08Kit.Line(transform, "blade" + i, 10, false, true);
+                blades[i] = NoelleKit.Line(transform, "blade" + i, 10, false, true);
             Hook();
         }
 
@@ -106,7 +106,7 @@ namespace JujutsuWand
 
     // Boar's Rush: a wedge riding ahead of the dashing caster, kicking up dust
     // behind him.
-    internal class InosukeBoarFx : W08Fx
+    internal class InosukeBoarFx : NoelleFxBase
     {
         Transform follow;          // when null, the wedge runs along start -> end instead
         Vector3 start, end;
@@ -118,14 +118,14 @@ namespace JujutsuWand
         {
             this.follow = follow; this.start = start; this.end = end; dash = seconds;
             life = seconds + 0.6f;
-            wedge = W08Kit.Line(transform, "wedge", 5, false, true);
+            wedge = NoelleKit.Line(transform, "wedge", 5, false, true);
             dust = Fx.NewParticles(transform, "dust", 300, 0.3f);
             Hook();
         }
 
         protected override void Tick(float k)
         {
-            var drive = W08Kit.Flat(end - start);
+            var drive = NoelleKit.Flat(end - start);
             var across = Vector3.Cross(Vector3.up, drive);
             // Without a follow target the wedge reaches end exactly when the dash time is up.
             var at = follow != null ? follow.position
@@ -155,7 +155,7 @@ namespace JujutsuWand
     }
 
     // Water Breathing pulse: a pair of expanding ground rings
-    internal class InosukeRippleFx : W08Fx
+    internal class InosukeRippleFx : NoelleFxBase
     {
         LineRenderer ring, ring2;
         float radius;
@@ -167,17 +167,17 @@ namespace JujutsuWand
             // Radius is held between 3 and 40 whatever the caller asks.
             this.radius = Mathf.Clamp(radius, 3f, 40f);
             life = 1.2f;
-            ring = W08Kit.Line(transform, "ring", 64, true, true);
-            ring2 = W08Kit.Line(transform, "ring2", 64, true, true);
+            ring = NoelleKit.Line(transform, "ring", 64, true, true);
+            ring2 = NoelleKit.Line(transform, "ring2", 64, true, true);
             Hook();
         }
 
         protected override void Tick(float k)
         {
-            W08Kit.Circle(ring, transform.position, radius * k, Vector3.right, Vector3.forward, 0f, 0.03f, 9);
+            NoelleKit.Circle(ring, transform.position, radius * k, Vector3.right, Vector3.forward, 0f, 0.03f, 9);
             // The second ring trails the first by 0.15 of k and stays at zero size until k passes
             // that.
-            W08Kit.Circle(ring2, transform.position, radius * Mathf.Max(0f, k - 0.15f),
+            NoelleKit.Circle(ring2, transform.position, radius * Mathf.Max(0f, k - 0.15f),
                 Vector3.right, Vector3.forward, 0f, 0f, 0);
             // The trailing ring is half as bright and thinner.
             Fx.SetLine(ring, InosukeColors.Feel, (1f - k) * 0.8f, 0.08f);
@@ -187,7 +187,7 @@ namespace JujutsuWand
 
     // Joint Dislocation: flickering crack marks on the caster's torso while he
     // can pass through things; the pass-through is undone when the effect ends.
-    internal class InosukeLooseFx : W08Fx
+    internal class InosukeLooseFx : NoelleFxBase
     {
         YAPYAP.Pawn pawn;
         readonly LineRenderer[] marks = new LineRenderer[6];
@@ -198,7 +198,7 @@ namespace JujutsuWand
         {
             this.pawn = pawn; life = seconds;
             for (int i = 0; i < marks.Length; i++)
-                marks[i] = W08Kit.Line(transform, "mark" + i, 3, false, true);
+                marks[i] = NoelleKit.Line(transform, "mark" + i, 3, false, true);
             // If pass-through can't be set up the marks still show; through stays null and neither
             // refresh nor restore runs.
             try { through = new ObitoWalkThrough(pawn); }
@@ -215,7 +215,7 @@ namespace JujutsuWand
             // Fades in over 0.3 s and out over the last 0.5 s.
             float fade = Mathf.Clamp01(t / 0.3f) * Mathf.Clamp01((life - t) / 0.5f);
             var at = pawn.transform.position;
-            var face = W08Kit.Flat(pawn.transform.forward);
+            var face = NoelleKit.Flat(pawn.transform.forward);
             var side = Vector3.Cross(Vector3.up, face);
             // Six sites at three heights, mirrored left and right of the chest.
             var sites = new[] { at + Vector3.up * 1.45f + side * 0.25f,

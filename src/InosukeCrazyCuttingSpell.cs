@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand;
 
-public class InosukeCrazyCuttingSpell : W08Spell
+public class InosukeCrazyCuttingSpell : NoelleSpell
 {
     protected override string Label => "Crazy Cutting";
 
@@ -22,7 +22,7 @@ public class InosukeCrazyCuttingSpell : W08Spell
             // This copy gives each delayed callback its own index instead of the shared loop
             // variable.
             int index = slash;
-            W11Later.Run(slash * interval, () =>
+            TanjiroLater.Run(slash * interval, () =>
             {
                 // The caster can die, or the spell be destroyed, before a delayed slash fires.
                 // Here `this == null` is Unity's destroyed-object check.

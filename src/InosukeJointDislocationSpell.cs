@@ -3,7 +3,7 @@ using YAPYAP;
 
 namespace JujutsuWand;
 
-public class InosukeJointDislocationSpell : W08Spell
+public class InosukeJointDislocationSpell : NoelleSpell
 {
     protected override string Label => "Joint Dislocation";
 

@@ -3,7 +3,7 @@ using YAPYAP;
 
 namespace JujutsuWand;
 
-public class InosukePiercingFangSpell : W08Spell
+public class InosukePiercingFangSpell : NoelleSpell
 {
     protected override string Label => "Piercing Fang";
 
@@ -16,7 +16,7 @@ public class InosukePiercingFangSpell : W08Spell
         {
             // Each callback keeps its own stab index.
             int index = stab;
-            W11Later.Run(stab * 0.18f, () =>
+            TanjiroLater.Run(stab * 0.18f, () =>
             {
                 if (pawn == null || pawn.IsDead || this == null)
                 {
@@ -27,7 +27,7 @@ public class InosukePiercingFangSpell : W08Spell
                 // The configured reach is limited to 1–20 before FreeDistance is applied to it.
                 float reach = Combat.FreeDistance(start, aim, Mathf.Clamp(Cfg.InosukePiercingFangReach.Value, 1f, 20f), 0.2f, pawn.transform);
                 Vector3 end = start + aim * reach;
-                W11.StrikeAll(W11.Line(id, start, end, 0.6f), id, aim,
+                TanjiroShared.StrikeAll(TanjiroShared.Line(id, start, end, 0.6f), id, aim,
                     Mathf.Max(0, Cfg.InosukePiercingFangEnemyDamage.Value),
                     Mathf.Max(0, Cfg.InosukePiercingFangPlayerDamage.Value),
                     Mathf.Max(0, Cfg.InosukePiercingFangPropDamage.Value), 8f, null);

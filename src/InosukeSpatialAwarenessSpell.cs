@@ -3,7 +3,7 @@ using YAPYAP;
 
 namespace JujutsuWand;
 
-public class InosukeSpatialAwarenessSpell : W08Spell
+public class InosukeSpatialAwarenessSpell : NoelleSpell
 {
     protected override string Label => "Spatial Awareness";
 
@@ -31,7 +31,7 @@ public class InosukeSpatialAwarenessSpell : W08Spell
             // Every machine sees the ripple, but only the caster's own machine runs the sensing.
             if (caster.isLocalPlayer)
             {
-                new GameObject("MOD_InosukeAwareness").AddComponent<W11SenseRunner>()
+                new GameObject("MOD_InosukeAwareness").AddComponent<InosukeSenseRunner>()
                     .Init(caster, data.y, data.z, true);
             }
         }

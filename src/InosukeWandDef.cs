@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Wand definition whose five spells are all added through W08Kit. Each key below ties one
+    /// Wand definition whose five spells are all added through NoelleKit. Each key below ties one
     /// spell to its spoken phrase and its description.
     /// </summary>
     internal sealed class InosukeWandDef : CustomWand
@@ -54,7 +54,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W11.VoiceBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
+            return TanjiroShared.VoiceBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -66,21 +66,21 @@ namespace JujutsuWand
 
             // All five spells share src as their base. Only the two names after the secret flag
             // differ from spell to spell.
-            var crazy = W08Kit.Add<InosukeCrazyCuttingSpell>(tpl, c, src, "Crazy Cutting", KeyCrazyCutting,
+            var crazy = NoelleKit.Add<InosukeCrazyCuttingSpell>(tpl, c, src, "Crazy Cutting", KeyCrazyCutting,
                 Cfg.InosukeCrazyCuttingCharges.Value, Cfg.InosukeCrazyCuttingRecharge.Value, false,
                 "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
-            var fang = W08Kit.Add<InosukePiercingFangSpell>(tpl, c, src, "Piercing Fang", KeyPiercingFang,
+            var fang = NoelleKit.Add<InosukePiercingFangSpell>(tpl, c, src, "Piercing Fang", KeyPiercingFang,
                 Cfg.InosukePiercingFangCharges.Value, Cfg.InosukePiercingFangRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var charge = W08Kit.Add<InosukeBoarChargeSpell>(tpl, c, src, "Boar Charge", KeyBoarCharge,
+            var charge = NoelleKit.Add<InosukeBoarChargeSpell>(tpl, c, src, "Boar Charge", KeyBoarCharge,
                 Cfg.InosukeBoarChargeCharges.Value, Cfg.InosukeBoarChargeRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var sense = W08Kit.Add<InosukeSpatialAwarenessSpell>(tpl, c, src, "Spatial Awareness", KeySpatialAwareness,
+            var sense = NoelleKit.Add<InosukeSpatialAwarenessSpell>(tpl, c, src, "Spatial Awareness", KeySpatialAwareness,
                 Cfg.InosukeSpatialAwarenessCharges.Value, Cfg.InosukeSpatialAwarenessRecharge.Value, false,
                 "SPELL_ILU_SCOUT", "SPELL_ARC_LUX_ANA");
             // Joint Dislocation alone takes its secret flag from config; the other four spells
             // always pass false.
-            var escape = W08Kit.Add<InosukeJointDislocationSpell>(tpl, c, src, "Joint Dislocation", KeyJointDislocation,
+            var escape = NoelleKit.Add<InosukeJointDislocationSpell>(tpl, c, src, "Joint Dislocation", KeyJointDislocation,
                 Cfg.InosukeJointDislocationCharges.Value, Cfg.InosukeJointDislocationRecharge.Value, Cfg.InosukeJointDislocationSecret.Value,
                 "SPELL_ARC_BLINK", "SPELL_ILU_SCOUT");
 

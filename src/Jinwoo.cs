@@ -59,9 +59,9 @@ namespace JujutsuWand
                 }
 
                 var seconds = Mathf.Clamp(Cfg.JinwooAriseSeconds.Value, 3f, 120f);
-                var forward = W20Kit.Flat(casterPawn.transform.forward).normalized;
-                var at = W20Kit.OnNav(casterPawn.transform.position + forward * 1.5f, 2f);
-                var id = W20Kit.NewId();
+                var forward = JinwooKit.Flat(casterPawn.transform.forward).normalized;
+                var at = JinwooKit.OnNav(casterPawn.transform.position + forward * 1.5f, 2f);
+                var id = JinwooKit.NewId();
                 var go = new GameObject("MOD_JinwooShadow");
                 var runner = go.AddComponent<JinwooShadowRunner>();
                 runner.Init(this, casterPawn, id, at, seconds);
@@ -162,8 +162,8 @@ namespace JujutsuWand
                 // With no target, the shadow follows a point 1.8 m behind its master.
                 var goal = target != null ? target.transform.position
                     : master.transform.position -
-                      W20Kit.Flat(master.transform.forward).normalized * 1.8f;
-                var p = W20Kit.Flat(goal - pos).magnitude;
+                      JinwooKit.Flat(master.transform.forward).normalized * 1.8f;
+                var p = JinwooKit.Flat(goal - pos).magnitude;
                 // No path is planned when already within 1.4 m of a target or 2.5 m of the follow
                 // point. The shadow then stands still.
                 var need = target != null ? 1.4f : 2.5f;
@@ -181,13 +181,13 @@ namespace JujutsuWand
             moving = (pos - before).sqrMagnitude > 0.000001f;
 
             if (target != null && !target.IsKilled) {
-                var gap = W20Kit.Flat(target.transform.position - pos).magnitude;
+                var gap = JinwooKit.Flat(target.transform.position - pos).magnitude;
                 // Hits need a gap under 1.8 m and are rate-limited by the configured interval.
                 // Knockback points away from the shadow, tilted slightly upward.
                 if (gap < 1.8f && Time.time >= nextHit) {
                     nextHit = Time.time + Mathf.Clamp(Cfg.JinwooAriseHitEvery.Value, 0.2f, 10f);
-                    var flat = W20Kit.Flat(target.transform.position - pos);
-                    W20Kit.Hit(target, Mathf.Max(0, Cfg.JinwooAriseDamage.Value),
+                    var flat = JinwooKit.Flat(target.transform.position - pos);
+                    JinwooKit.Hit(target, Mathf.Max(0, Cfg.JinwooAriseDamage.Value),
                         (flat.normalized + Vector3.up * 0.2f).normalized, 6f, caster);
                     Send(JinwooAriseSpell.StrikeCode, target.CenterPosition, 0f, 0f);
                 }
@@ -200,8 +200,8 @@ namespace JujutsuWand
                     : (path != null && pathIndex < path.Length ? path[pathIndex] - pos
                     : master.transform.position - pos);
                 // LookRotation needs a non-zero direction, so yaw falls back to 0.
-                var yaw = W20Kit.Flat(dir).sqrMagnitude > 0.0001f
-                    ? Quaternion.LookRotation(W20Kit.Flat(dir)).eulerAngles.y : 0f;
+                var yaw = JinwooKit.Flat(dir).sqrMagnitude > 0.0001f
+                    ? Quaternion.LookRotation(JinwooKit.Flat(dir)).eulerAngles.y : 0f;
                 Send(JinwooAriseSpell.MoveCode, pos, yaw, moving ? 1f : 0f);
             }
         }

@@ -47,7 +47,7 @@ namespace JujutsuWand
                 float hold = Mathf.Clamp(Cfg.JinwooAuthorityHoldSeconds.Value, 0f, 15f);
 
                 // The palm lands a beat after the cast - the effect'll be on screen by then.
-                W20Kit.After(0.45f, delegate()
+                JinwooKit.After(0.45f, delegate()
                 {
                     // The limits are read from config when the palm lands, not at cast time.
                     int pMax = Mathf.Max(0, Cfg.JinwooAuthorityPlayerDamage.Value);

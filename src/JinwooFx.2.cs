@@ -43,7 +43,7 @@ namespace JujutsuWand
             {
                 fx.wisps = Fx.NewParticles(fx.transform, "wisps", 120, -0.1f);
                 // Under them: a wide violet-black burst.
-                W20BurstFx.Play(pawn.transform.position + Vector3.up, 1.1f, JinwooFx.Shadow, JinwooFx.Glow);
+                JinwooKitBurstFx.Play(pawn.transform.position + Vector3.up, 1.1f, JinwooFx.Shadow, JinwooFx.Glow);
             }
             if (pawn.isLocalPlayer)
             {
@@ -80,7 +80,7 @@ namespace JujutsuWand
             {
                 if (Fx.LineMaterial != null)
                 {
-                    W20BurstFx.Play(pawn.transform.position + Vector3.up, 1f, JinwooFx.Glow, JinwooFx.Shadow, 16);
+                    JinwooKitBurstFx.Play(pawn.transform.position + Vector3.up, 1f, JinwooFx.Glow, JinwooFx.Shadow, 16);
                 }
                 Destroy(f.gameObject);
             }
@@ -126,7 +126,7 @@ namespace JujutsuWand
     // A shadow knight left standing at a mark: glowing eyes, a dark pool under it, a dim cloud of
     // shadow wisps over it, fading in and out over its life. Purely cosmetic — its owner's End or
     // the timer removes it.
-    internal class JinwooMarkFx : W20Fx
+    internal class JinwooMarkFx : JinwooKitFx
     {
         /// <summary>
         /// One mark per owner id. A new Begin for that owner destroys the old mark first.
@@ -242,7 +242,7 @@ namespace JujutsuWand
             // The burst plays at the hit point even when no shadow has this id.
             if (Fx.LineMaterial != null)
             {
-                W20BurstFx.Play(at, 0.8f, JinwooFx.Glow, JinwooFx.Shadow, 12);
+                JinwooKitBurstFx.Play(at, 0.8f, JinwooFx.Glow, JinwooFx.Shadow, 12);
             }
             if (!Active.TryGetValue(id, out JinwooShadowFx f) || f == null) return;
             // The lunge runs from 1 down to 0 at 4 per second, so it lasts 0.25 s. Update turns it
@@ -256,7 +256,7 @@ namespace JujutsuWand
             {
                 if (Fx.LineMaterial != null)
                 {
-                    W20BurstFx.Play(f.transform.position + Vector3.up * 0.6f, 1.2f, JinwooFx.Shadow, JinwooFx.Glow, 24);
+                    JinwooKitBurstFx.Play(f.transform.position + Vector3.up * 0.6f, 1.2f, JinwooFx.Shadow, JinwooFx.Glow, 24);
                 }
                 Destroy(f.gameObject);
             }

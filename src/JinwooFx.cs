@@ -87,8 +87,8 @@ namespace JujutsuWand
             {
                 return;
             }
-            W20BurstFx.Play(from + Vector3.up * 1f, 1.2f, Glow, Shadow, 20, false);
-            W20BurstFx.Play(to + Vector3.up * 1f, 1.2f, Glow, Pale, 20, false);
+            JinwooKitBurstFx.Play(from + Vector3.up * 1f, 1.2f, Glow, Shadow, 20, false);
+            JinwooKitBurstFx.Play(to + Vector3.up * 1f, 1.2f, Glow, Pale, 20, false);
             Fx.Beam(from + Vector3.up * 1f, to + Vector3.up * 1f, Glow, 0.08f, 0.35f);
         }
 
@@ -119,7 +119,7 @@ namespace JujutsuWand
 
     // ---- Shadow Step: shadow afterimages left along the path behind a glowing streak, then a
     // cross slash at the landing point a beat later
-    internal class JinwooRushFx : W20Fx
+    internal class JinwooRushFx : JinwooKitFx
     {
         private Vector3 from, to;
         private float travel;
@@ -135,7 +135,7 @@ namespace JujutsuWand
             // needs 0.12 s to open plus 0.35 s to fade.
             this.travel = Mathf.Max(0.05f, travel);
             life = this.travel + 0.6f;
-            var dir = W20Kit.Flat(to - from);
+            var dir = JinwooKit.Flat(to - from);
             // Identity rotation when both points share a flat position.
             var rot = dir.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(dir.normalized) : Quaternion.identity;
             for (var i = 0; i < 6; i++) // 6 afterimages spread along the path, fading one by one
@@ -179,7 +179,7 @@ namespace JujutsuWand
             var c = to + Vector3.up * 1f;
             // When from and to share a flat position, side is zero and both slashes collapse into
             // one vertical stroke.
-            var side = Vector3.Cross(Vector3.up, W20Kit.Flat(to - from).normalized);
+            var side = Vector3.Cross(Vector3.up, JinwooKit.Flat(to - from).normalized);
             slashA.SetPosition(0, c - side * 0.8f * hold + Vector3.up * 0.8f * hold);
             slashA.SetPosition(1, c + side * 0.8f * hold - Vector3.up * 0.8f * hold);
             slashB.SetPosition(0, c + side * 0.8f * hold + Vector3.up * 0.8f * hold);
@@ -192,7 +192,7 @@ namespace JujutsuWand
 
     // ---- Shadow Monarch's Hand: a huge translucent hand drops onto the centre, bursts on landing
     // and leaves a dent ring
-    internal class JinwooHandFx : W20Fx
+    internal class JinwooHandFx : JinwooKitFx
     {
         private Vector3 center;
         private float radius, drop;
@@ -247,18 +247,18 @@ namespace JujutsuWand
             var fade = Mathf.Clamp01((life - t) / 0.4f);
             Fx.SetColor(skin, new Color(JinwooFx.Pale.r, JinwooFx.Pale.g, JinwooFx.Pale.b,
                 (0.12f + Mathf.Sin(t * 20f) * 0.03f) * fade));
-            W20Fx.Ring(outline, center + Vector3.up * (y + 0.02f), Vector3.right, Vector3.forward,
+            JinwooKitFx.Ring(outline, center + Vector3.up * (y + 0.02f), Vector3.right, Vector3.forward,
                 radius * 0.95f, t);
             Fx.SetLine(outline, JinwooFx.Glow, 0.35f * fade, 0.04f);
             // The landing burst, shake and sound fire once, when the fall completes.
             if (!landed && p >= 1f)
             {
                 landed = true;
-                W20BurstFx.Play(center + Vector3.up * 0.1f, radius * 1.2f, JinwooFx.Glow, JinwooFx.Pale, 30, true);
+                JinwooKitBurstFx.Play(center + Vector3.up * 0.1f, radius * 1.2f, JinwooFx.Glow, JinwooFx.Pale, 30, true);
                 Fx.Shake(center, radius * 4f, 0.5f);
                 Fx.PlaySound(impact, center);
             }
-            W20Fx.Ring(dent, center + Vector3.up * 0.03f, Vector3.right, Vector3.forward, radius, 0f);
+            JinwooKitFx.Ring(dent, center + Vector3.up * 0.03f, Vector3.right, Vector3.forward, radius, 0f);
             // The dent stays invisible until the hand has landed.
             Fx.SetLine(dent, JinwooFx.Shadow, landed ? 0.6f * fade : 0f, 0.1f);
         }

@@ -73,7 +73,7 @@ namespace JujutsuWand
                             // to 0.8..2.6, so a 4m monster records 2.6.
                             info = new Info
                             {
-                                Kind = W20Kit.KindOf(n),
+                                Kind = JinwooKit.KindOf(n),
                                 Height = Mathf.Clamp(Transmute.BoundsOf(n.gameObject).size.y, 0.8f, 2.6f),
                             };
                             alive[n] = info;
@@ -120,7 +120,7 @@ namespace JujutsuWand
             float r = Mathf.Clamp(Cfg.JinwooAriseKillRadius.Value, 1f, 200f);
             // Each nearby player keeps only the latest death, and all of them share the same Info
             // object.
-            foreach (Pawn p in W20Kit.PlayersNear(info.Pos, r))
+            foreach (Pawn p in JinwooKit.PlayersNear(info.Pos, r))
                 last[p] = info;
         }
     }

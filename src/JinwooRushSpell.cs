@@ -36,8 +36,8 @@ namespace JujutsuWand
                 PokeAim.Get(casterPawn, out o, out d);
                 // The aim is flattened, so the dash stays level even when the caster looks up or
                 // down.
-                Vector3 dir = W20Kit.Flat(d);
-                if (dir.sqrMagnitude < 0.0001f) dir = W20Kit.Flat(t.forward);
+                Vector3 dir = JinwooKit.Flat(d);
+                if (dir.sqrMagnitude < 0.0001f) dir = JinwooKit.Flat(t.forward);
                 dir.Normalize();
                 // The wall probe runs 0.9 above the feet, the same height as the hit capsule
                 // below.
@@ -69,7 +69,7 @@ namespace JujutsuWand
                     // With k=0 the stroke lands at half the arrival time, and with k=1 at arrival
                     // plus 0.05. For arrives 0.5 that is 0.25s and 0.55s.
                     float when = arrives * (0.5f + k * 0.5f) + k * 0.05f;
-                    W20Kit.After(when, delegate()
+                    JinwooKit.After(when, delegate()
                     {
                         // Both strokes sweep the whole path from start to end, so something
                         // standing on it can be struck twice.
@@ -104,13 +104,13 @@ namespace JujutsuWand
             if ((int)effectType == EffectRush)
             {
                 // rotation = (caster id, seconds to arrive, speed, width)
-                Pawn caster = W20Kit.CasterOf(this, rotation.x);
+                Pawn caster = JinwooKit.CasterOf(this, rotation.x);
                 // A caster this client can't find gets neither the move nor the trail. The mover
                 // runs 0.5s longer than the arrival time that was sent.
                 if (caster == null) return;
                 // Only the caster moves itself.
                 if (caster.isLocalPlayer)
-                    W07Mover.Begin(caster, position, rotation.z, rotation.y + 0.5f);
+                    MayuriMover.Begin(caster, position, rotation.z, rotation.y + 0.5f);
                 // The trail starts from wherever the caster is when this client receives the RPC.
                 JinwooFx.Rush(caster, caster.transform.position, position, rotation.y);
                 Fx.PlaySound(spellData == null ? default(EventReference) : spellData.castEvent, caster.transform.position);

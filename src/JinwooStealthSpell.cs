@@ -56,7 +56,7 @@ namespace JujutsuWand
             if (k == EffectStealth)
             {
                 // rotation = (caster id, stealth duration, -, -)
-                Pawn caster = W20Kit.CasterOf(this, rotation.x);
+                Pawn caster = JinwooKit.CasterOf(this, rotation.x);
                 if (caster == null) return;
                 // The local hide runs one second past the stealth time. The end RPC normally
                 // arrives first, and if it is lost the hide still expires.
@@ -67,7 +67,7 @@ namespace JujutsuWand
             }
             if (k == EffectStealthEnd)
             {
-                Pawn caster = W20Kit.CasterOf(this, rotation.x);
+                Pawn caster = JinwooKit.CasterOf(this, rotation.x);
                 if (caster == null) return;
                 // The key must match the one used in Add.
                 LocalHide.Remove(caster, "JinwooStealth");

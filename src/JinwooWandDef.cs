@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Five-spell wand whose base prefab choice and spell construction both go through W20Kit.
+    /// Five-spell wand whose base prefab choice and spell construction both go through JinwooKit.
     /// </summary>
     internal sealed class JinwooWandDef : CustomWand
     {
@@ -45,7 +45,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W20Kit.PickBase(catalog);
+            return JinwooKit.PickBase(catalog);
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -57,21 +57,21 @@ namespace JujutsuWand
 
             // Every spell shares src as its base. Only the two names after the secret flag change
             // from spell to spell.
-            var rush = W20Kit.Add<JinwooRushSpell>(tpl, c, src, "Dagger Rush", KeyRush,
+            var rush = JinwooKit.Add<JinwooRushSpell>(tpl, c, src, "Dagger Rush", KeyRush,
                 Cfg.JinwooRushCharges.Value, Cfg.JinwooRushRecharge.Value, false,
                 "SPELL_ARC_BLINK", "SPELL_BAS_VENTO");
-            var auth = W20Kit.Add<JinwooAuthoritySpell>(tpl, c, src, "Ruler's Authority", KeyAuthority,
+            var auth = JinwooKit.Add<JinwooAuthoritySpell>(tpl, c, src, "Ruler's Authority", KeyAuthority,
                 Cfg.JinwooAuthorityCharges.Value, Cfg.JinwooAuthorityRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_TEL_TELE_LOCK");
-            var stealth = W20Kit.Add<JinwooStealthSpell>(tpl, c, src, "Stealth", KeyStealth,
+            var stealth = JinwooKit.Add<JinwooStealthSpell>(tpl, c, src, "Stealth", KeyStealth,
                 Cfg.JinwooStealthCharges.Value, Cfg.JinwooStealthRecharge.Value, false,
                 "SPELL_ILU_SCOUT", "SPELL_ARC_BLINK");
-            var exchange = W20Kit.Add<JinwooExchangeSpell>(tpl, c, src, "Shadow Exchange", KeyExchange,
+            var exchange = JinwooKit.Add<JinwooExchangeSpell>(tpl, c, src, "Shadow Exchange", KeyExchange,
                 Cfg.JinwooExchangeCharges.Value, Cfg.JinwooExchangeRecharge.Value, false,
                 "SPELL_ARC_BLINK", "SPELL_TEL_TELE_LOCK");
             // Arise alone takes its secret flag from config; the other four spells always pass
             // false.
-            var arise = W20Kit.Add<JinwooAriseSpell>(tpl, c, src, "Arise", KeyArise,
+            var arise = JinwooKit.Add<JinwooAriseSpell>(tpl, c, src, "Arise", KeyArise,
                 Cfg.JinwooAriseCharges.Value, Cfg.JinwooAriseRecharge.Value, Cfg.JinwooAriseSecret.Value,
                 "SPELL_ARC_GRAB_ANA", "SPELL_BAS_TEMPEST");
 

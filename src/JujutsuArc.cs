@@ -10,9 +10,9 @@ using YAPYAP;
 namespace JujutsuWand;
 
 // ===========================================================================
-// W11 — Six Eyes. Client-only teammate marker and a blink trail.
+// Six Eyes: a client-only teammate marker and a blink trail.
 // ===========================================================================
-internal class W11Marker : MonoBehaviour
+internal class TanjiroMarker : MonoBehaviour
 {
     /// <summary>
     /// Style 0 holds three rings, style 1 the needle and then the eye, any other style a single
@@ -31,7 +31,7 @@ internal class W11Marker : MonoBehaviour
         if (Fx.LineMaterial == null) return;
         var go = new GameObject("MOD_W11Marker");
 
-        var m = go.AddComponent<W11Marker>();
+        var m = go.AddComponent<TanjiroMarker>();
         m.follow = follow;
         m.fixedAt = at;
         m.color = color;
@@ -45,7 +45,7 @@ internal class W11Marker : MonoBehaviour
         {
             // The needle is a two-point open line. Rings and halos use 32 looped points that
             // Circle moves each frame.
-            var lr = W08Kit.Line(go.transform, "l" + i, style == 1 ? 2 : 32, style != 1);
+            var lr = NoelleKit.Line(go.transform, "l" + i, style == 1 ? 2 : 32, style != 1);
             lr.sharedMaterial = Fx.SoftLine;
             m.lines.Add(lr);
         }
@@ -86,7 +86,7 @@ internal class W11Marker : MonoBehaviour
                 // Each ring is offset by 1/count of the cycle, so the three are evenly staggered.
                 // One cycle takes 1.25 s, and alpha falls as the ring widens.
                 float p = Mathf.Repeat(t * 0.8f + phase + i / (float)lines.Count, 1f);
-                W08Kit.Circle(lines[i], at + Vector3.up * 1.0f, Mathf.Lerp(0.3f, 1.6f, p), Vector3.right, Vector3.forward);
+                NoelleKit.Circle(lines[i], at + Vector3.up * 1.0f, Mathf.Lerp(0.3f, 1.6f, p), Vector3.right, Vector3.forward);
                 Fx.SetLine(lines[i], color, fade * (1f - p), 0.05f);
             }
             break;
@@ -95,11 +95,11 @@ internal class W11Marker : MonoBehaviour
             lines[0].SetPosition(0, at + Vector3.up * 0.2f);
             lines[0].SetPosition(1, at + Vector3.up * (2.6f + bob));
             Fx.SetLine(lines[0], color, fade * 0.8f, 0.08f);
-            W08Kit.Circle(lines[1], at + Vector3.up * 0.1f, 0.5f + bob, Vector3.right, Vector3.forward);
+            NoelleKit.Circle(lines[1], at + Vector3.up * 0.1f, 0.5f + bob, Vector3.right, Vector3.forward);
             Fx.SetLine(lines[1], color, fade * 0.6f, 0.04f);
             break;
         default: // halo that pulses
-            W08Kit.Circle(lines[0], at + Vector3.up * 1.0f, 0.9f + Mathf.Sin(t * 3f + phase) * 0.1f, Vector3.right, Vector3.forward, t);
+            NoelleKit.Circle(lines[0], at + Vector3.up * 1.0f, 0.9f + Mathf.Sin(t * 3f + phase) * 0.1f, Vector3.right, Vector3.forward, t);
             Fx.SetLine(lines[0], color, fade * 0.85f, 0.07f);
             break;
         }
@@ -117,7 +117,7 @@ internal class W11Marker : MonoBehaviour
 }
 
 // The blink path, left hanging in the air for a moment. Cursed energy hanging where he was.
-internal class W11Trail : W08Fx
+internal class TanjiroTrail : NoelleFxBase
 {
     LineRenderer lr;
     ParticleSystem wisps;
@@ -128,8 +128,8 @@ internal class W11Trail : W08Fx
     {
         if (Fx.LineMaterial == null) return;
         // With no path found, the trail is a straight line between the two points.
-        var corners = W11.Path(from, to) ?? new[] { from, to };
-        new GameObject("MOD_W11Trail").AddComponent<W11Trail>().Init(corners, color, seconds);
+        var corners = TanjiroShared.Path(from, to) ?? new[] { from, to };
+        new GameObject("MOD_W11Trail").AddComponent<TanjiroTrail>().Init(corners, color, seconds);
     }
 
     void Init(Vector3[] corners, Color c, float seconds)
@@ -140,7 +140,7 @@ internal class W11Trail : W08Fx
         pts = new Vector3[corners.Length];
         for (int i = 0; i < corners.Length; i++) pts[i] = corners[i] + Vector3.up * 0.15f;
 
-        lr = W08Kit.Line(transform, "trail", pts.Length, false);
+        lr = NoelleKit.Line(transform, "trail", pts.Length, false);
         lr.SetPositions(pts);
 
         // A few wisps drifting up off it. Purely cosmetic, one small pool for the whole path.

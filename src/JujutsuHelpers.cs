@@ -7,19 +7,19 @@ using YAPYAP;
 
 namespace JujutsuWand;
 
-// Helpers shared by the spells. A spell extends W12Spell and overrides Show for its own visuals.
+// Helpers shared by the spells. A spell extends DemonSlayerSpell and overrides Show for its own visuals.
 
 // =======================================================================================
 // Server-wide helpers.
 //
-//  W12Dot      Damage over time that follows the monster, runs off the server clock, and can
+//  DemonSlayerDot      Damage over time that follows the monster, runs off the server clock, and can
 //              stack several casts at once.
-//  W12Burst    Big one-off hit marker, a hollow ring and a spray of bits.
-//  W12Arc      Arc on the ground, for cones and swaths.
-//  W12Follow   Particle emitter stuck to a pawn for a set time.
+//  DemonSlayerBurst    Big one-off hit marker, a hollow ring and a spray of bits.
+//  DemonSlayerArc      Arc on the ground, for cones and swaths.
+//  DemonSlayerFollow   Particle emitter stuck to a pawn for a set time.
 // =======================================================================================
 
-internal static class W12
+internal static class DemonSlayerShared
 {
     /// <summary>
     /// Shared buffer. OverlapCapsuleNonAlloc fills at most 32 hits and drops the rest.
@@ -31,7 +31,7 @@ internal static class W12
     {
         if (caster == null) return null;
         PokeAim.Get(caster, out var origin, out var direction);
-        return W12Kit.TeammateFrom(
+        return DemonSlayerKit.TeammateFrom(
             Combat.CastForTarget(spell.NetworkcasterIdentity, spell.netIdentity, origin, direction, range, 0.5f).Player,
             caster);
     }
@@ -120,7 +120,7 @@ internal static class W12
 
 // Damage over time that follows the monster rather than standing still, and can stack several
 // casts at once. Runs off the server clock.
-internal class W12Dot : MonoBehaviour
+internal class DemonSlayerDot : MonoBehaviour
 {
     class Entry
     {
@@ -132,7 +132,7 @@ internal class W12Dot : MonoBehaviour
         public NetworkIdentity Source;
     }
 
-    static W12Dot instance;
+    static DemonSlayerDot instance;
     /// <summary>
     /// This is kept apart from instance, so the round handlers subscribe once even if the object is
     /// rebuilt.
@@ -141,7 +141,7 @@ internal class W12Dot : MonoBehaviour
     readonly Dictionary<string, Entry> entries = new Dictionary<string, Entry>();
     float next;
 
-    static W12Dot Instance
+    static DemonSlayerDot Instance
     {
         get
         {
@@ -150,7 +150,7 @@ internal class W12Dot : MonoBehaviour
                 var go = new GameObject("MOD_W12Dot");
                 // Survives scene loads. Entries are emptied only by the round events.
                 DontDestroyOnLoad(go);
-                instance = go.AddComponent<W12Dot>();
+                instance = go.AddComponent<DemonSlayerDot>();
 
                 // The monster stays spawned when the round ends, so without this the ticking carries on.
                 if (!hooked)
@@ -241,7 +241,7 @@ internal class W12Dot : MonoBehaviour
 }
 
 // One-off flash at an impact, a flat ring growing out and fading while a spray of bits leaves it.
-internal class W12Burst : W12Fx
+internal class DemonSlayerBurst : DemonSlayerFx
 {
     Vector3 at;
     float radius;
@@ -251,7 +251,7 @@ internal class W12Burst : W12Fx
     public static void Play(Vector3 at, float radius, Color a, Color b, int count, float speed, float gravity, float size = 0.25f)
     {
         if (Fx.LineMaterial == null) return;
-        new GameObject("MOD_W12Burst").AddComponent<W12Burst>().Init(at, radius, a, b, count, speed, gravity, size);
+        new GameObject("MOD_W12Burst").AddComponent<DemonSlayerBurst>().Init(at, radius, a, b, count, speed, gravity, size);
     }
 
     void Init(Vector3 at, float radius, Color a, Color b, int count, float speed, float gravity, float size)
@@ -261,7 +261,7 @@ internal class W12Burst : W12Fx
         ringColor = a;
         life = 0.8f;
 
-        ring = W12Kit.Line(transform, "ring", 36, true);
+        ring = DemonSlayerKit.Line(transform, "ring", 36, true);
 
         // The pool is clamped to 1..300 particles.
         var ps = Fx.NewParticles(transform, "bits", Mathf.Clamp(count, 1, 300), gravity);
@@ -283,7 +283,7 @@ internal class W12Burst : W12Fx
     {
         // Sqrt makes the ring grow fast and then slow. At k = 0.25 it is halfway out. The ring
         // also turns as it grows.
-        W12Kit.Circle(ring, at + Vector3.up * 0.08f, Mathf.Lerp(0.2f, radius, Mathf.Sqrt(k)),
+        DemonSlayerKit.Circle(ring, at + Vector3.up * 0.08f, Mathf.Lerp(0.2f, radius, Mathf.Sqrt(k)),
                       Vector3.right, Vector3.forward, k * 2f);
         // The line narrows from 0.21 to 0.03 as it fades.
         Fx.SetLine(ring, ringColor, 0.8f * (1f - k), 0.18f * (1f - k) + 0.03f);
@@ -293,7 +293,7 @@ internal class W12Burst : W12Fx
 // Arc for a melee swath or a cone reaching out, from `centre` toward `forward`, in the plane
 // across `up`. `spanDegrees` is the total arc across, `color` fills the wide glow and `edge` the
 // thin line over it, `width` is the glow's width.
-internal class W12Arc : W12Fx
+internal class DemonSlayerArc : DemonSlayerFx
 {
     Vector3 center;
     Vector3 a, b;
@@ -306,7 +306,7 @@ internal class W12Arc : W12Fx
                             float spanDegrees, Color color, Color edge, float width, float seconds)
     {
         if (Fx.LineMaterial == null) return;
-        new GameObject("MOD_W12Arc").AddComponent<W12Arc>()
+        new GameObject("MOD_W12Arc").AddComponent<DemonSlayerArc>()
             .Init(center, forward, up, radius, spanDegrees, color, edge, width, seconds);
     }
 
@@ -332,8 +332,8 @@ internal class W12Arc : W12Fx
         b = Vector3.Cross(up, a).normalized;
 
         // The thin edge line is the only one without the soft material.
-        main = W12Kit.Line(transform, "arc", 24, false, false);
-        glow = W12Kit.Line(transform, "glow", 24, false);
+        main = DemonSlayerKit.Line(transform, "arc", 24, false, false);
+        glow = DemonSlayerKit.Line(transform, "glow", 24, false);
         Hook();
     }
 
@@ -364,7 +364,7 @@ internal class W12Arc : W12Fx
 }
 
 // Follows a pawn and calls Emit each frame until its time runs out or the pawn dies.
-internal abstract class W12Follow : W12Fx
+internal abstract class DemonSlayerFollow : DemonSlayerFx
 {
     protected Pawn pawn;
     protected ParticleSystem ps;
@@ -391,7 +391,7 @@ internal abstract class W12Follow : W12Fx
 // ===========================================================================
 // Base spell which fires once, shows its effect once and then goes away.
 // ===========================================================================
-public abstract class W12Spell : Spell
+public abstract class DemonSlayerSpell : Spell
 {
     protected abstract string Label { get; }
     protected abstract void Cast();
@@ -460,9 +460,9 @@ public abstract class W12Spell : Spell
 }
 
 // ===========================================================================
-// W12Kit  Building a spell, finding things, pawn deltas, placing geometry, and line/ring shaping.
+// DemonSlayerKit  Building a spell, finding things, pawn deltas, placing geometry, and line/ring shaping.
 // ===========================================================================
-internal static class W12Kit
+internal static class DemonSlayerKit
 {
     // Clone a stock spell's data under a new name and hang the spell on the template so
     // CastSpell instantiates it.

@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class CharmySleepSpell : W09Spell
+    public class CharmySleepSpell : CharmySpellBase
     {
         internal const int CloudFx = 18002;
         internal const int SleepZFx = 18003;
@@ -77,7 +77,7 @@ namespace JujutsuWand
                 if (!NpcHold.Add(npc, key, seconds)) continue;
                 // This health snapshot is the wake baseline. Any later reading below it counts as
                 // being hurt.
-                sleepers.Add(new Sleeper { Npc = npc, Health = W09.NpcHealth(npc) });
+                sleepers.Add(new Sleeper { Npc = npc, Health = CharmyShared.NpcHealth(npc) });
                 try { spell.RpcPlayEffect((SpellEffectType)CharmySleepSpell.SleepZFx, npc.CenterPosition, new Quaternion(npc.netId, seconds, 0f, 0f)); } catch (Exception) { }
             }
             RoundEvents.Started += Stop;
@@ -106,7 +106,7 @@ namespace JujutsuWand
             foreach (Sleeper sleeper in sleepers)
             {
                 if (sleeper.Awake || sleeper.Npc == null) continue;
-                if (sleeper.Npc.IsKilled || W09.NpcHealth(sleeper.Npc) < sleeper.Health) Wake(sleeper);
+                if (sleeper.Npc.IsKilled || CharmyShared.NpcHealth(sleeper.Npc) < sleeper.Health) Wake(sleeper);
             }
         }
 
@@ -133,7 +133,7 @@ namespace JujutsuWand
         }
     }
 
-    public class CharmyCookSpell : W09Spell
+    public class CharmyCookSpell : CharmySpellBase
     {
         private const int CookFx = 18005;
 
@@ -163,7 +163,7 @@ namespace JujutsuWand
                 RpcPlayEffect((SpellEffectType)CookFx, center, new Quaternion(radius, serve, casterPawn.netId, fed.Count));
 
                 // The dish is handed out once the plates reach the table.
-                W09Later.Run(serve + 0.6f, () =>
+                CharmyLater.Run(serve + 0.6f, () =>
                 {
                     // The list was fixed at cast time, so players who died or lost their hurtbox
                     // during the delay are skipped here.
@@ -195,7 +195,7 @@ namespace JujutsuWand
         }
     }
 
-    public class CharmyCloudSpell : W09Spell
+    public class CharmyCloudSpell : CharmySpellBase
     {
         private const int RideFx = 18006;
         /// <summary>
@@ -239,7 +239,7 @@ namespace JujutsuWand
         }
     }
 
-    public class CharmyGiantSpell : W09Spell
+    public class CharmyGiantSpell : CharmySpellBase
     {
         internal const int GrowFx = 18007;
         internal const int StompFx = 18008;
@@ -358,7 +358,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ChopperHeavySpell : W14Spell
+    public class ChopperHeavySpell : OnePieceSpell
     {
         private const int HeavyFx = 20301;
 
@@ -369,7 +369,7 @@ namespace JujutsuWand
 
             try
             {
-                Vector3 dir = W14Kit.FlatAim(casterPawn);
+                Vector3 dir = OnePieceKit.FlatAim(casterPawn);
                 float reach = Mathf.Clamp(Cfg.ChopperHeavyReach.Value, 1f, 8f);
                 Vector3 origin = casterPawn.transform.position + Vector3.up * 1.1f;
                 float free = Combat.FreeDistance(origin, dir, reach, 0.3f, casterPawn.transform);
@@ -413,7 +413,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ChopperHornSpell : W14Spell
+    public class ChopperHornSpell : OnePieceSpell
     {
         private const int HornFx = 20302;
 
@@ -424,7 +424,7 @@ namespace JujutsuWand
 
             try
             {
-                Vector3 dir = W14Kit.FlatAim(casterPawn);
+                Vector3 dir = OnePieceKit.FlatAim(casterPawn);
                 Vector3 start = casterPawn.transform.position;
                 Vector3 eye = start + Vector3.up * 1f;
                 float reach = Mathf.Clamp(Cfg.ChopperHornDistance.Value, 2f, 30f);
@@ -479,7 +479,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ChopperDoctorSpell : W14Spell
+    public class ChopperDoctorSpell : OnePieceSpell
     {
         private const int DoctorFx = 20303;
 
@@ -491,9 +491,9 @@ namespace JujutsuWand
             try
             {
                 // With no teammate aimed at, the caster heals themself.
-                Pawn patient = W14Kit.AimedMate(casterPawn, NetworkcasterIdentity, Mathf.Clamp(Cfg.ChopperDoctorRange.Value, 1f, 60f), 12f) ?? casterPawn;
+                Pawn patient = OnePieceKit.AimedMate(casterPawn, NetworkcasterIdentity, Mathf.Clamp(Cfg.ChopperDoctorRange.Value, 1f, 60f), 12f) ?? casterPawn;
                 // The amount actually healed is what gets shown and logged.
-                int fine = W14Kit.Heal(patient, Mathf.Max(0, Cfg.ChopperDoctorHeal.Value));
+                int fine = OnePieceKit.Heal(patient, Mathf.Max(0, Cfg.ChopperDoctorHeal.Value));
 
                 Send(DoctorFx, patient.transform.position, new Quaternion(patient.netId, fine, 0f, 0f));
                 Plugin.Log.LogInfo($"Doctor: healed {patient.PlayerName} by {fine}.");
@@ -510,7 +510,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ChopperWalkSpell : W14Spell
+    public class ChopperWalkSpell : OnePieceSpell
     {
         private const int WalkFx = 20304;
 
@@ -546,7 +546,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ChopperMonsterSpell : W14Spell
+    public class ChopperMonsterSpell : OnePieceSpell
     {
         private const int MonsterGrowFx = 20305;
         private const int MonsterStompFx = 20306;

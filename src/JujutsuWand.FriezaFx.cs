@@ -7,7 +7,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // A flat pink saucer that glides along, steering towards a creature and stopping once it reaches it.
-    internal class FriezaSaucerFx : W18Fx
+    internal class FriezaSaucerFx : FriezaKitFx
     {
         // The discs alive right now, so the nearest one to a spot can be ended again.
         private static readonly List<FriezaSaucerFx> Live = new List<FriezaSaucerFx>();
@@ -57,7 +57,7 @@ namespace JujutsuWand
 
             // A wide, paper-thin pink disc with a glowing rim.
             discMat = Glow(new Color(1f, 0.55f, 0.9f, 0.75f));
-            disc = W18.Part(transform, PrimitiveType.Cylinder, Vector3.zero,
+            disc = FriezaKit.Part(transform, PrimitiveType.Cylinder, Vector3.zero,
                 new Vector3(0.9f, 0.015f, 0.9f), Vector3.zero, discMat).transform;
             rim = Line("rim", 28, Fx.FriezaPink, 0.06f);
             rim.loop = true;
@@ -71,7 +71,7 @@ namespace JujutsuWand
             }
 
             // It turns towards the creature while it lives; near enough to it, it has arrived and stops.
-            NpcBehaviour target = W18.Npc(npcId);
+            NpcBehaviour target = FriezaKit.Npc(npcId);
             // With no live target the disc keeps its last heading and flies straight on.
             if (target != null && !target.IsKilled)
             {
@@ -116,7 +116,7 @@ namespace JujutsuWand
 
     // A purple telekinetic wrap around a held creature: two rings around it and violet wisps drifting up off it,
     // fading out at the end of the hold.
-    internal class FriezaTelekinesisFx : W18Fx
+    internal class FriezaTelekinesisFx : FriezaKitFx
     {
         private uint npcId;
         private Vector3 last;
@@ -136,7 +136,7 @@ namespace JujutsuWand
 
         protected override void Tick(float k)
         {
-            NpcBehaviour n = W18.Npc(npcId);
+            NpcBehaviour n = FriezaKit.Npc(npcId);
             if (n != null)
             {
                 // The last known centre is kept, so the wrap stays where the creature was if it
@@ -165,7 +165,7 @@ namespace JujutsuWand
     }
 
     // The escape pod around a Pawn, standing until it times out; it goes as soon as the Pawn is gone or dead.
-    internal class FriezaPodFx : W18Fx
+    internal class FriezaPodFx : FriezaKitFx
     {
         private Pawn pawn;
         private Transform pod;
@@ -180,13 +180,13 @@ namespace JujutsuWand
             // A flattened white sphere, a violet trim ring, a soft purple dome at the front and a small base under it.
             pod = new GameObject("pod").transform;
             pod.SetParent(transform, false);
-            Material body = W18.Solid(new Color(0.93f, 0.93f, 0.95f, 1f), 0.05f);
-            Material trim = W18.Solid(new Color(0.55f, 0.35f, 0.75f, 1f), 0.2f);
+            Material body = FriezaKit.Solid(new Color(0.93f, 0.93f, 0.95f, 1f), 0.05f);
+            Material trim = FriezaKit.Solid(new Color(0.55f, 0.35f, 0.75f, 1f), 0.2f);
             domeMat = Glow(new Color(0.75f, 0.45f, 1f, 0.45f));
-            W18.Part(pod, PrimitiveType.Sphere, new Vector3(0f, 0.15f, 0f), new Vector3(1.3f, 0.55f, 1.3f), Vector3.zero, body);
-            W18.Part(pod, PrimitiveType.Cylinder, new Vector3(0f, 0.38f, 0f), new Vector3(1.32f, 0.03f, 1.32f), Vector3.zero, trim);
-            W18.Part(pod, PrimitiveType.Sphere, new Vector3(0f, 0.55f, 0.3f), new Vector3(0.7f, 0.45f, 0.5f), new Vector3(-20f, 0f, 0f), domeMat);
-            W18.Part(pod, PrimitiveType.Cylinder, new Vector3(0f, -0.1f, 0f), new Vector3(0.5f, 0.05f, 0.5f), Vector3.zero, trim);
+            FriezaKit.Part(pod, PrimitiveType.Sphere, new Vector3(0f, 0.15f, 0f), new Vector3(1.3f, 0.55f, 1.3f), Vector3.zero, body);
+            FriezaKit.Part(pod, PrimitiveType.Cylinder, new Vector3(0f, 0.38f, 0f), new Vector3(1.32f, 0.03f, 1.32f), Vector3.zero, trim);
+            FriezaKit.Part(pod, PrimitiveType.Sphere, new Vector3(0f, 0.55f, 0.3f), new Vector3(0.7f, 0.45f, 0.5f), new Vector3(-20f, 0f, 0f), domeMat);
+            FriezaKit.Part(pod, PrimitiveType.Cylinder, new Vector3(0f, -0.1f, 0f), new Vector3(0.5f, 0.05f, 0.5f), Vector3.zero, trim);
             glow = Line("glow", 24, Fx.FriezaPurple, 0.08f);
             glow.loop = true;
             Fx.GamePoof(pawn.transform.position + Vector3.up * 0.3f);
@@ -222,7 +222,7 @@ namespace JujutsuWand
 
     // The Death Ball: an orange ball that grows at the start point during the windup, then glides to the end point;
     // if it got there, it bursts when it goes.
-    internal class FriezaBallFx : W18Fx
+    internal class FriezaBallFx : FriezaKitFx
     {
         private const float Size = 3.2f;
 
@@ -253,10 +253,10 @@ namespace JujutsuWand
             // An orange sphere with a hot yellow-white core.
             ballMat = Glow(new Color(1f, 0.5f, 0.2f, 0.7f));
             coreMat = Glow(new Color(1f, 0.85f, 0.5f, 0.9f));
-            ball = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, ballMat).transform;
+            ball = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, ballMat).transform;
             // The core is a child of the ball, so it always stays at 0.6 of the ball's size as the
             // ball grows.
-            core = W18.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.6f, Vector3.zero, coreMat).transform;
+            core = FriezaKit.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.6f, Vector3.zero, coreMat).transform;
             transform.position = start;
         }
 
@@ -289,8 +289,8 @@ namespace JujutsuWand
             if (!boomed && t >= windup + travel * 0.95f)
             {
                 boomed = true;
-                W18Burst.At(end, radius, Fx.FriezaBallColor, 60);
-                W18Burst.At(end + Vector3.up * 0.5f, radius * 0.6f, new Color(1f, 0.9f, 0.6f, 1f), 30);
+                FriezaKitBurst.At(end, radius, Fx.FriezaBallColor, 60);
+                FriezaKitBurst.At(end + Vector3.up * 0.5f, radius * 0.6f, new Color(1f, 0.9f, 0.6f, 1f), 30);
                 // The poof scale is capped at 3 however large the radius is.
                 Fx.GamePoof(end, Mathf.Min(radius * 0.4f, 3f));
             }

@@ -4,8 +4,8 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    /// <summary>Shared lifetime for the W12 scene effects.</summary>
-    internal abstract class W12Fx : MonoBehaviour
+    /// <summary>Shared lifetime for the Demon Slayer wands' scene effects.</summary>
+    internal abstract class DemonSlayerFx : MonoBehaviour
     {
         protected float life = 1.0f;
         protected float t;
@@ -38,9 +38,9 @@ namespace JujutsuWand
     }
 
     /// <summary>Negates or weakens a pawn's incoming hits for a while.</summary>
-    internal class W12Guard : MonoBehaviour
+    internal class DemonSlayerGuard : MonoBehaviour
     {
-        private static readonly Dictionary<string, W12Guard> Active = new Dictionary<string, W12Guard>();
+        private static readonly Dictionary<string, DemonSlayerGuard> Active = new Dictionary<string, DemonSlayerGuard>();
 
         private Pawn pawn;
         private string key;
@@ -52,7 +52,7 @@ namespace JujutsuWand
         {
             if (!Mirror.NetworkServer.active || pawn == null) return;
             string key = "W12Guard_" + name + "_" + pawn.netId;
-            W12Guard g;
+            DemonSlayerGuard g;
             if (Active.TryGetValue(key, out g) && g != null)
             {
                 // Renewing keeps the later end time and the smaller factor, so a weaker recast
@@ -61,7 +61,7 @@ namespace JujutsuWand
                 g.factor = Mathf.Min(g.factor, factor);
                 return;
             }
-            g = new GameObject("MOD_W12Guard").AddComponent<W12Guard>();
+            g = new GameObject("MOD_W12Guard").AddComponent<DemonSlayerGuard>();
             g.pawn = pawn;
             g.key = key;
             g.until = Time.time + seconds;
@@ -77,7 +77,7 @@ namespace JujutsuWand
         public static void Remove(Pawn pawn, string name)
         {
             if (pawn == null) return;
-            W12Guard g;
+            DemonSlayerGuard g;
             if (Active.TryGetValue("W12Guard_" + name + "_" + pawn.netId, out g) && g != null) g.Stop();
         }
 
@@ -101,7 +101,7 @@ namespace JujutsuWand
             RoundEvents.Started -= Stop;
             RoundEvents.Ended -= Stop;
             PlayerHits.RemoveFilter(key);
-            W12Guard g;
+            DemonSlayerGuard g;
             // Remove the entry only if it still points to this instance, so a newer guard under
             // the same key stays registered.
             if (key != null && Active.TryGetValue(key, out g) && g == this) Active.Remove(key);

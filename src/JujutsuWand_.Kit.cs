@@ -7,7 +7,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>An instantly cast Spell whose work runs on the server.</summary>
-    public abstract class W13Spell : Spell
+    public abstract class SanjiKitSpell : Spell
     {
         protected abstract string Label { get; }
 
@@ -66,7 +66,7 @@ namespace JujutsuWand
         protected FMODUnity.EventReference CastSound { get { return spellData != null ? spellData.castEvent : default; } }
     }
 
-    internal static class W13Kit
+    internal static class SanjiKit
     {
         public static T Add<T>(GameObject tpl, Catalog c, SpellData fallback, string name, string key, int charges, float recharge, bool secret, params string[] baseSpells) where T : Spell
         {
@@ -323,7 +323,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------
 
     /// <summary>Visuals tied to the round and cleaned up with it.</summary>
-    internal abstract class W13Fx : MonoBehaviour
+    internal abstract class SanjiKitFx : MonoBehaviour
     {
         protected float life = 1f;
         protected float t;
@@ -345,10 +345,10 @@ namespace JujutsuWand
         protected void Kill() { if (this != null) Destroy(gameObject); }
 
         protected Material Mat(Color c) { Material m = Fx.Tinted(c); if (m != null) mats.Add(m); return m; }
-        protected LineRenderer Line(string name, int points, bool loop = false) { return W13Kit.Line(transform, name, points, loop); }
+        protected LineRenderer Line(string name, int points, bool loop = false) { return SanjiKit.Line(transform, name, points, loop); }
         protected GameObject Shape(PrimitiveType type, Vector3 localPos, Vector3 scale, Color c, Transform parent = null)
         {
-            return W13Kit.Shape(parent != null ? parent : transform, type, localPos, scale, c, mats);
+            return SanjiKit.Shape(parent != null ? parent : transform, type, localPos, scale, c, mats);
         }
         protected ParticleSystem Particles(string name, int max, float gravity = 0f) { return Fx.NewParticles(transform, name, max, gravity); }
 
@@ -374,9 +374,9 @@ namespace JujutsuWand
     }
 
     /// <summary>Negates or weakens a pawn's incoming hits for a while, optionally reacting to each one.</summary>
-    internal class W13Guard : MonoBehaviour
+    internal class SanjiKitGuard : MonoBehaviour
     {
-        private static readonly Dictionary<string, W13Guard> Active = new Dictionary<string, W13Guard>();
+        private static readonly Dictionary<string, SanjiKitGuard> Active = new Dictionary<string, SanjiKitGuard>();
 
         private Pawn pawn;
         private string key;
@@ -388,17 +388,17 @@ namespace JujutsuWand
         {
             if (!NetworkServer.active || pawn == null) return;
             string key = "W13Guard_" + name + "_" + pawn.netId;
-            W13Guard g;
+            SanjiKitGuard g;
             if (Active.TryGetValue(key, out g) && g != null)
             {
                 g.until = Mathf.Max(g.until, Time.time + seconds);
-                // Unlike W12Guard, the renewed factor is clamped. A new reaction replaces the old
+                // Unlike DemonSlayerGuard, the renewed factor is clamped. A new reaction replaces the old
                 // one only when one is given.
                 g.factor = Mathf.Min(g.factor, Mathf.Clamp01(factor));
                 if (onHit != null) g.onHit = onHit;
                 return;
             }
-            g = new GameObject("MOD_W13Guard").AddComponent<W13Guard>();
+            g = new GameObject("MOD_W13Guard").AddComponent<SanjiKitGuard>();
             g.pawn = pawn;
             g.key = key;
             g.until = Time.time + seconds;
@@ -413,7 +413,7 @@ namespace JujutsuWand
         public static void Remove(Pawn pawn, string name)
         {
             if (pawn == null) return;
-            W13Guard g;
+            SanjiKitGuard g;
             if (Active.TryGetValue("W13Guard_" + name + "_" + pawn.netId, out g) && g != null) g.Stop();
         }
 
@@ -438,17 +438,17 @@ namespace JujutsuWand
             RoundEvents.Started -= Stop;
             RoundEvents.Ended -= Stop;
             PlayerHits.RemoveFilter(key);
-            W13Guard g;
+            SanjiKitGuard g;
             if (key != null && Active.TryGetValue(key, out g) && g == this) Active.Remove(key);
         }
     }
 
     /// <summary>Runs a callback at a fixed interval for a while, then stops.</summary>
-    internal class W13Repeat : MonoBehaviour
+    internal class SanjiKitRepeat : MonoBehaviour
     {
-        public static W13Repeat Run(string name, float delay, float every, float seconds, System.Func<int, bool> step, System.Action done = null)
+        public static SanjiKitRepeat Run(string name, float delay, float every, float seconds, System.Func<int, bool> step, System.Action done = null)
         {
-            W13Repeat r = new GameObject("MOD_W13_" + name).AddComponent<W13Repeat>();
+            SanjiKitRepeat r = new GameObject("MOD_W13_" + name).AddComponent<SanjiKitRepeat>();
             r.step = step;
             // The interval is at least 0.02 s.
             r.every = Mathf.Max(0.02f, every);
@@ -499,12 +499,12 @@ namespace JujutsuWand
     }
 
     /// <summary>Ticking damage on a creature, renewable.</summary>
-    internal class W13Burn : MonoBehaviour
+    internal class SanjiKitBurn : MonoBehaviour
     {
         /// <summary>
         /// One burn per creature. Reapplying renews the existing one.
         /// </summary>
-        private static readonly Dictionary<NpcBehaviour, W13Burn> Active = new Dictionary<NpcBehaviour, W13Burn>();
+        private static readonly Dictionary<NpcBehaviour, SanjiKitBurn> Active = new Dictionary<NpcBehaviour, SanjiKitBurn>();
 
         private NpcBehaviour npc;
         private NetworkIdentity caster;
@@ -515,7 +515,7 @@ namespace JujutsuWand
         public static void Apply(NpcBehaviour npc, NetworkIdentity caster, int perSecond, float seconds)
         {
             if (!NetworkServer.active || npc == null || npc.IsKilled || perSecond <= 0 || seconds <= 0f) return;
-            W13Burn b;
+            SanjiKitBurn b;
             if (Active.TryGetValue(npc, out b) && b != null)
             {
                 b.until = Mathf.Max(b.until, Time.time + seconds);
@@ -523,7 +523,7 @@ namespace JujutsuWand
                 b.perTick = Mathf.Max(b.perTick, perSecond);
                 return;
             }
-            b = new GameObject("MOD_W13Burn").AddComponent<W13Burn>();
+            b = new GameObject("MOD_W13Burn").AddComponent<SanjiKitBurn>();
             b.npc = npc;
             b.caster = caster;
             b.perTick = perSecond;
@@ -550,7 +550,7 @@ namespace JujutsuWand
         {
             RoundEvents.Started -= Stop;
             RoundEvents.Ended -= Stop;
-            W13Burn b;
+            SanjiKitBurn b;
             // Remove the entry only if it still maps to this instance.
             if (npc != null && Active.TryGetValue(npc, out b) && b == this) Active.Remove(npc);
         }

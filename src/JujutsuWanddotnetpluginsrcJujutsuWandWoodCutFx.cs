@@ -268,7 +268,7 @@ internal class CharizardSmokeFx : MonoBehaviour
         Vector3 d = local.transform.position - center;
         // The player counts as inside when within the radius horizontally and within 3 m
         // vertically.
-        if (W07Kit.Flat(d).sqrMagnitude <= radius * radius && Mathf.Abs(d.y) < 3f)
+        if (MayuriKit.Flat(d).sqrMagnitude <= radius * radius && Mathf.Abs(d.y) < 3f)
             LocalHide.Add(local, key, 0.6f);
     }
 

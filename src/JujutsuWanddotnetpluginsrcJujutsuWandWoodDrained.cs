@@ -35,7 +35,7 @@ internal class ChadCracksFx : MonoBehaviour
         int wave = skull ? 12 : 9;
         for (int i = 0; i < wave; i++)
         {
-            var line = W06Kit.Line(transform, "crack" + i, 7, false);
+            var line = OrihimeKit.Line(transform, "crack" + i, 7, false);
             cracks.Add(line);
             // The cracks are spaced evenly with a jitter of up to 0.3 of a slot. With 9 cracks
             // that is 40° slots, each moved by up to ±12°.
@@ -49,7 +49,7 @@ internal class ChadCracksFx : MonoBehaviour
                     (p == 0 ? 0 : UnityEngine.Random.Range(-0.25f, 0.25f) * radius * 0.15f);
             paths.Add(path);
         }
-        this.wave = W06Kit.Line(transform, "wave", 48, true);
+        this.wave = OrihimeKit.Line(transform, "wave", 48, true);
         dust = Fx.NewParticles(transform, "dust", 260, 0.2f);
         // 70 dust puffs start at 0.3 radius and fly outward at 1.2–2.2 radius per second.
         for (int i = 0; i < 70; i++)
@@ -79,11 +79,11 @@ internal class ChadCracksFx : MonoBehaviour
         mark.Add(Loop(c + fwd * r * 0.15f, side, fwd, r * 0.9f, r, 28));
         mark.Add(Loop(c + fwd * r * 0.3f - side * r * 0.38f, side, fwd, r * 0.22f, r * 0.22f, 14));
         mark.Add(Loop(c + fwd * r * 0.3f + side * r * 0.38f, side, fwd, r * 0.22f, r * 0.22f, 14));
-        var nose = W06Kit.Line(transform, "nose", 3, true);
+        var nose = OrihimeKit.Line(transform, "nose", 3, true);
         nose.SetPosition(0, c); nose.SetPosition(1, c - fwd * r * 0.2f - side * r * 0.1f);
         nose.SetPosition(2, c - fwd * r * 0.2f + side * r * 0.1f);
         mark.Add(nose);
-        var teeth = W06Kit.Line(transform, "teeth", 9, false);
+        var teeth = OrihimeKit.Line(transform, "teeth", 9, false);
         for (int i = 0; i < 9; i++)
             teeth.SetPosition(i, c - fwd * r * (0.5f + i % 2 * 0.12f) + side * r * (-0.4f + i * 0.1f));
         mark.Add(teeth);
@@ -91,7 +91,7 @@ internal class ChadCracksFx : MonoBehaviour
 
     private LineRenderer Loop(Vector3 center, Vector3 right, Vector3 fwd, float rx, float rz, int n)
     {
-        var line = W06Kit.Line(transform, "loop", n, true);
+        var line = OrihimeKit.Line(transform, "loop", n, true);
         for (int i = 0; i < n; i++)
         {
             // The points are spaced evenly, and the last does not repeat the first.
@@ -122,7 +122,7 @@ internal class ChadCracksFx : MonoBehaviour
         }
         // The ring grows to the full radius in 0.5 s while its alpha drops from 1 to 0.
         float w = Mathf.Clamp01(t / 0.5f);
-        W06Kit.Ring(wave, at + Vector3.up * 0.3f, Vector3.right, Vector3.forward, radius * w);
+        OrihimeKit.Ring(wave, at + Vector3.up * 0.3f, Vector3.right, Vector3.forward, radius * w);
         Fx.SetLine(wave, skull ? Fx.ChadCrimson : new Color(0.9f, 0.85f, 0.75f), 1f - w, 0.15f);
         foreach (var line in mark)
             Fx.SetLine(line, Fx.ChadCrimson, Mathf.Clamp01((t - 0.2f) * 3f) * fade, 0.09f);
@@ -173,7 +173,7 @@ internal class ChadArmFx : MonoBehaviour
             new Vector3(0.06f, 0.3f, 0.24f), new Vector3(0, 0, -20), obj.armor);
         for (int i = 0; i < 3; i++)
         {
-            var seam = W06Kit.Line(obj.plates, "seam" + i, 2, false);
+            var seam = OrihimeKit.Line(obj.plates, "seam" + i, 2, false);
             seam.useWorldSpace = false;
             seam.SetPosition(0, new Vector3(-0.1f + i * 0.1f, 0.09f, 0.05f));
             seam.SetPosition(1, new Vector3(-0.1f + i * 0.1f, 0.12f, 0.52f));
@@ -244,7 +244,7 @@ internal class ChadTossTrailFx : MonoBehaviour
     {
         // The trail lives 0.6 s past the toss so it can fade out.
         this.target = target; life = time + 0.6f;
-        trail = W06Kit.Line(transform, "trail", 2, false);
+        trail = OrihimeKit.Line(transform, "trail", 2, false);
     }
 
     private void Update()

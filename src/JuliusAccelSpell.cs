@@ -7,7 +7,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // W_JULIUS_ACCEL: Time Acceleration. Everyone in radius moves faster for a little.
-    public class JuliusAccelSpell : W09Spell
+    public class JuliusAccelSpell : CharmySpellBase
     {
         private const SpellEffectType AccelEffect = (SpellEffectType)18404;
 

@@ -129,7 +129,7 @@ namespace JujutsuWand
                 Destroy(gameObject);
                 return;
             }
-            if (id != 0u && W09.Center(id, out var c)) at = c;
+            if (id != 0u && CharmyShared.Center(id, out var c)) at = c;
             // Raised 0.9 when following an id, 0.3 when sitting on a fixed point (id 0).
             var center = at + Vector3.up * (id != 0u ? 0.9f : 0.3f);
             transform.position = center;
@@ -192,7 +192,7 @@ namespace JujutsuWand
                 // Shards fly at 4 to 9 units/s in a random direction, with an extra 2 upward.
                 bits.Add(new Bit { T = b, V = Random.onUnitSphere * Random.Range(4f, 9f) + Vector3.up * 2f });
             }
-            ring = W09.Ring(transform, "ring", 48);
+            ring = CharmyShared.Ring(transform, "ring", 48);
             ring.sharedMaterial = Fx.SoftLine;
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -216,8 +216,8 @@ namespace JujutsuWand
             // 0.0625 and full size at 0.25 s, while it fades out over 0.35 s.
             if (flash != null) flash.localScale = Vector3.one * radius * 1.6f * Mathf.Sqrt(Mathf.Clamp01(t / 0.25f));
             Fx.SetColor(flashMat, new Color(1f, 0.9f, 0.6f, 0.8f * (1f - Mathf.Clamp01(t / 0.35f))));
-            W09.ViewAxes(transform.position, out var right, out var up);
-            W09.SetRing(ring, transform.position, right, up, radius * Mathf.Sqrt(p), 0f);
+            CharmyShared.ViewAxes(transform.position, out var right, out var up);
+            CharmyShared.SetRing(ring, transform.position, right, up, radius * Mathf.Sqrt(p), 0f);
             Fx.SetLine(ring, Fx.JuliusGold, 1f - p, 0.3f);
             foreach (var b in bits)
             {
@@ -255,7 +255,7 @@ namespace JujutsuWand
             this.id = id;
             until = Time.time + seconds;
             transform.position = at;
-            var n = W09.Npc(id);
+            var n = CharmyShared.Npc(id);
             if (n != null)
             {
                 var r = n.GetComponentInChildren<Renderer>();
@@ -291,7 +291,7 @@ namespace JujutsuWand
         {
             t += Time.deltaTime;
             var left = until - Time.time;
-            var npc = W09.Npc(id);
+            var npc = CharmyShared.Npc(id);
             if (left <= 0f || npc == null || npc.IsKilled)
             {
                 Destroy(gameObject);
@@ -335,7 +335,7 @@ namespace JujutsuWand
             this.radius = radius;
             this.seconds = seconds;
             transform.position = at + Vector3.up * 0.05f;
-            wave = W09.Ring(transform, "wave", 64);
+            wave = CharmyShared.Ring(transform, "wave", 64);
             wave.sharedMaterial = Fx.SoftLine;
             // The party is fixed here: living players within radius of at, height included.
             // caught, feet and hands share one index.
@@ -343,7 +343,7 @@ namespace JujutsuWand
             {
                 if (p == null || p.IsDead || (p.transform.position - at).sqrMagnitude > radius * radius) continue;
                 caught.Add(p);
-                feet.Add(W09.Ring(transform, "feet", 32));
+                feet.Add(CharmyShared.Ring(transform, "feet", 32));
                 var h = Fx.NewLine(transform, "hand");
                 hands.Add(h);
             }
@@ -364,11 +364,11 @@ namespace JujutsuWand
                 Destroy(gameObject);
                 return;
             }
-            W09.Flat(out var right, out var up);
+            CharmyShared.Flat(out var right, out var up);
             var p = Mathf.Clamp01(t / 0.6f);
             if (p < 1f)
             {
-                W09.SetRing(wave, transform.position, right, up, radius * Mathf.Sqrt(p), 0f);
+                CharmyShared.SetRing(wave, transform.position, right, up, radius * Mathf.Sqrt(p), 0f);
                 Fx.SetLine(wave, Fx.JuliusGold, 1f - p, 0.3f);
             }
             else wave.enabled = false;
@@ -386,7 +386,7 @@ namespace JujutsuWand
                     continue;
                 }
                 var at = pw.transform.position + Vector3.up * 0.06f;
-                W09.SetRing(feet[i], at, right, up, 0.6f, 0f);
+                CharmyShared.SetRing(feet[i], at, right, up, 0.6f, 0f);
                 Fx.SetLine(feet[i], Fx.JuliusGold, held * 0.8f, 0.04f);
                 // One hand sweeping round the ring.
                 var a = t * 12f + i;
@@ -472,8 +472,8 @@ namespace JujutsuWand
             this.radius = radius;
             this.seconds = seconds;
             transform.position = at;
-            wave = W09.Ring(transform, "wave", 96);
-            wave2 = W09.Ring(transform, "wave2", 96);
+            wave = CharmyShared.Ring(transform, "wave", 96);
+            wave2 = CharmyShared.Ring(transform, "wave2", 96);
             wave.sharedMaterial = Fx.SoftLine;
             clock = JuliusClock.Build(transform, 2.2f);
             clock.Root.localPosition = Vector3.up * 4f;
@@ -495,11 +495,11 @@ namespace JujutsuWand
                 Destroy(gameObject);
                 return;
             }
-            W09.Flat(out var right, out var up);
+            CharmyShared.Flat(out var right, out var up);
             var p = Mathf.Clamp01(t / 1.2f);
             var at = transform.position + Vector3.up * 0.1f;
-            W09.SetRing(wave, at, right, up, radius * p, 0f);
-            W09.SetRing(wave2, at + Vector3.up * 1.2f, right, up, radius * p * 0.97f, 0f);
+            CharmyShared.SetRing(wave, at, right, up, radius * p, 0f);
+            CharmyShared.SetRing(wave2, at + Vector3.up * 1.2f, right, up, radius * p * 0.97f, 0f);
             // The ground wave keeps 0.05 alpha after it finishes spreading at 1.2 s; the raised
             // one fades out fully.
             Fx.SetLine(wave, new Color(0.8f, 0.78f, 0.72f, 1f), (1f - p) * 0.9f + 0.05f, 0.6f);

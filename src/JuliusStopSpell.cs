@@ -7,7 +7,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // W_JULIUS_STOP: Time Stop. Monsters in radius stop where they are.
-    public class JuliusStopSpell : W09Spell
+    public class JuliusStopSpell : CharmySpellBase
     {
         private const SpellEffectType StopEffect = (SpellEffectType)18406;
 

@@ -74,23 +74,23 @@ namespace JujutsuWand
 
             // Each call gives its own candidate spell names. tele is passed alongside them for
             // every spell.
-            var bomb = W09Setup.Add<JuliusBombSpell>(tpl, c, tele,
+            var bomb = CharmySetup.Add<JuliusBombSpell>(tpl, c, tele,
                 "Time Bomb", KeyBomb, Cfg.JuliusBombCharges.Value, Cfg.JuliusBombRecharge.Value,
                 new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
-            var stasis = W09Setup.Add<JuliusStasisSpell>(tpl, c, tele,
+            var stasis = CharmySetup.Add<JuliusStasisSpell>(tpl, c, tele,
                 "Chrono Stasis", KeyStasis, Cfg.JuliusStasisCharges.Value, Cfg.JuliusStasisRecharge.Value,
                 new[] { "SPELL_TEL_TELE_LOCK", "SPELL_ICE_LOCK_FROST" });
-            var accel = W09Setup.Add<JuliusAccelSpell>(tpl, c, tele,
+            var accel = CharmySetup.Add<JuliusAccelSpell>(tpl, c, tele,
                 "Time Acceleration", KeyAccel, Cfg.JuliusAccelCharges.Value, Cfg.JuliusAccelRecharge.Value,
                 new[] { "SPELL_FIR_LEGS", "SPELL_BLS_AEGIS" });
-            var rewind = W09Setup.Add<JuliusRewindSpell>(tpl, c, tele,
+            var rewind = CharmySetup.Add<JuliusRewindSpell>(tpl, c, tele,
                 "Chrono Anastasis", KeyRewind, Cfg.JuliusRewindCharges.Value, Cfg.JuliusRewindRecharge.Value,
                 new[] { "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS" });
-            var stop = W09Setup.Add<JuliusStopSpell>(tpl, c, tele,
+            var stop = CharmySetup.Add<JuliusStopSpell>(tpl, c, tele,
                 "Time Stop", KeyStop, Cfg.JuliusStopCharges.Value, Cfg.JuliusStopRecharge.Value,
                 new[] { "SPELL_TEL_TELE_LOCK", "SPELL_BAS_TEMPEST" });
             // Only Time Stop's secret flag comes from config; the other four are left as
-            // W09Setup.Add returns them.
+            // CharmySetup.Add returns them.
             stop.isSecret = Cfg.JuliusStopSecret.Value;
 
             // The order of this array is the order the voice spell holds the five spells.

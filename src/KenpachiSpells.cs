@@ -16,7 +16,7 @@ namespace JujutsuWand
 
     // ── Nozarashi ───────────────────────────────────────────────────────────────
 
-    public class KenpachiNozarashiSpell : W05Spell
+    public class KenpachiNozarashiSpell : SoulReaperSpell
     {
         private const int NozarashiFx = 16101;
 
@@ -28,7 +28,7 @@ namespace JujutsuWand
             Aim(out origin, out dir);
 
             Transform me = casterPawn.transform;
-            Vector3 flat = W05.Flat(dir);
+            Vector3 flat = SoulReaperShared.Flat(dir);
             float reach = Mathf.Clamp(Cfg.KenpachiNozarashiReach.Value, 1.5f, 15f);
             float width = Mathf.Clamp(Cfg.KenpachiNozarashiWidth.Value, 0.5f, 10f);
 
@@ -42,7 +42,7 @@ namespace JujutsuWand
 
             // Each damage value is scaled by the current power and then rounded. For example, 20 ×
             // 1.5 gives 30.
-            float mult = W05.Power(casterPawn);
+            float mult = SoulReaperShared.Power(casterPawn);
             int monsterDmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.KenpachiNozarashiEnemyDamage.Value) * mult);
             int playerDmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.KenpachiNozarashiPlayerDamage.Value) * mult);
             int propDmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.KenpachiNozarashiPropDamage.Value) * mult);
@@ -83,7 +83,7 @@ namespace JujutsuWand
 
     // ── Spiritual Pressure ──────────────────────────────────────────────────────
 
-    public class KenpachiPressureSpell : W05Spell
+    public class KenpachiPressureSpell : SoulReaperSpell
     {
         private const int PressureFx = 16102;
 
@@ -122,7 +122,7 @@ namespace JujutsuWand
     // Once a second for the duration, every monster in range is drawn to him, and
     // the damage he takes is reduced until it ends.
 
-    public class KenpachiBellsSpell : W05Spell
+    public class KenpachiBellsSpell : SoulReaperSpell
     {
         private const int BellsFx = 16103;
 
@@ -140,15 +140,15 @@ namespace JujutsuWand
             float next = 0f;
             // The timer name includes the caster's netId, so different casters' timers don't share
             // a name.
-            W05Timed.Start("KenpachiBells" + me.netId, me, seconds, delegate (W05Timed t)
+            SoulReaperTimed.Start("KenpachiBells" + me.netId, me, seconds, delegate (SoulReaperTimed t)
             {
                 if (t.Age < next) return;
                 next = t.Age + 1f;
                 foreach (NpcBehaviour npc in Combat.FindEnemies(me.transform.position, radius))
-                    W05.Aggro(npc, id);
-            }, delegate (W05Timed t) { W05.Unguard(me, "KenpachiBells"); });
+                    SoulReaperShared.Aggro(npc, id);
+            }, delegate (SoulReaperTimed t) { SoulReaperShared.Unguard(me, "KenpachiBells"); });
             // The damage-taken fraction is clamped to 0–1.
-            W05.Guard(me, "KenpachiBells", Mathf.Clamp01(Cfg.KenpachiBellsDamageTaken.Value), seconds);
+            SoulReaperShared.Guard(me, "KenpachiBells", Mathf.Clamp01(Cfg.KenpachiBellsDamageTaken.Value), seconds);
 
             // x is the duration, y is the caster's netId and z is the radius.
             Send(BellsFx, me.transform.position, new Quaternion(seconds, me.netId, radius, 0f));
@@ -165,7 +165,7 @@ namespace JujutsuWand
     // ── Eyepatch Off ────────────────────────────────────────────────────────────
     // For a while his power gets a flat bonus, and he moves faster.
 
-    public class KenpachiEyepatchSpell : W05Spell
+    public class KenpachiEyepatchSpell : SoulReaperSpell
     {
         private const int EyepatchFx = 16104;
 
@@ -177,7 +177,7 @@ namespace JujutsuWand
             // The power bonus is clamped to 1–5. The speed multiplier is clamped to 1–4 and
             // travels in z.
             float bonus = Mathf.Clamp(Cfg.KenpachiEyepatchDamage.Value, 1f, 5f);
-            W05.AddPower(casterPawn, "KenpachiEyepatch", bonus, seconds);
+            SoulReaperShared.AddPower(casterPawn, "KenpachiEyepatch", bonus, seconds);
             Send(EyepatchFx, casterPawn.transform.position,
                 new Quaternion(seconds, casterPawn.netId, Mathf.Clamp(Cfg.KenpachiEyepatchSpeed.Value, 1f, 4f), 0f));
         }
@@ -199,7 +199,7 @@ namespace JujutsuWand
 
     // ── Bankai ──────────────────────────────────────────────────────────────────
 
-    public class KenpachiBankaiSpell : W05Spell
+    public class KenpachiBankaiSpell : SoulReaperSpell
     {
         private const int BankaiFx = 16105;
 
@@ -216,14 +216,14 @@ namespace JujutsuWand
 
             // The first hit lands 0.3 s in, then one lands every `every` seconds.
             float next = 0.3f;
-            W05Timed.Start("KenpachiBankai" + me.netId, me, seconds, delegate (W05Timed t)
+            SoulReaperTimed.Start("KenpachiBankai" + me.netId, me, seconds, delegate (SoulReaperTimed t)
             {
                 if (t.Age < next) return;
                 next = t.Age + every;
 
                 // Power is read again on each tick, so a bonus that starts or ends during Bankai
                 // changes later hits.
-                float mult = W05.Power(me);
+                float mult = SoulReaperShared.Power(me);
                 int monsterDmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.KenpachiBankaiEnemyDamage.Value) * mult);
                 int propDmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.KenpachiBankaiPropDamage.Value) * mult);
                 // Hits are measured from one unit above the caster's feet.
@@ -231,12 +231,12 @@ namespace JujutsuWand
                 foreach (NpcBehaviour npc in Combat.FindEnemies(me2, radius))
                 {
                     if (Combat.BlockedByWall(me2, npc.CenterPosition, me.transform, npc.transform)) continue;
-                    W05.HitMonster(npc, monsterDmg, W05.Flat(npc.transform.position - me2), 3f, id, true);
+                    SoulReaperShared.HitMonster(npc, monsterDmg, SoulReaperShared.Flat(npc.transform.position - me2), 3f, id, true);
                 }
                 Combat.SmashObjects(id, me2, radius, propDmg, 3f);
-            }, delegate (W05Timed t) { W05.Unguard(me, "KenpachiBankai"); });
+            }, delegate (SoulReaperTimed t) { SoulReaperShared.Unguard(me, "KenpachiBankai"); });
 
-            W05.Guard(me, "KenpachiBankai", Mathf.Clamp01(Cfg.KenpachiBankaiDamageTaken.Value), seconds);
+            SoulReaperShared.Guard(me, "KenpachiBankai", Mathf.Clamp01(Cfg.KenpachiBankaiDamageTaken.Value), seconds);
             Send(BankaiFx, me.transform.position,
                 new Quaternion(seconds, me.netId, Mathf.Clamp(Cfg.KenpachiBankaiSpeed.Value, 1f, 4f), radius));
             Plugin.Log.LogInfo("Kenpachi Bankai for " + seconds.ToString("0") + "s.");

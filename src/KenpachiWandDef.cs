@@ -54,33 +54,33 @@ namespace JujutsuWand
         {
             // This is the same ordered prefab search the other wands write out by hand, done
             // through the shared helper.
-            return W05Setup.PickBase(catalog, new[] { "PropWandOfDestruction", "PropWandOfTelekinesis", "PropWandOfBasics" });
+            return SoulReaperSetup.PickBase(catalog, new[] { "PropWandOfDestruction", "PropWandOfTelekinesis", "PropWandOfBasics" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // The helper is given the wand's name. A null result stops setup before any spell is
             // added.
-            SpellData fb = W05Setup.Fallback(c, "Kenpachi Wand");
+            SpellData fb = SoulReaperSetup.Fallback(c, "Kenpachi Wand");
             if (fb == null) return false;
 
             // The arguments are the display name, key, charges, recharge, a bool, and then donor
             // names in order of preference, with fb passed in as well.
-            var nozarashi = W05Setup.Add<KenpachiNozarashiSpell>(tpl, c, fb, "Nozarashi", KeyNozarashi,
+            var nozarashi = SoulReaperSetup.Add<KenpachiNozarashiSpell>(tpl, c, fb, "Nozarashi", KeyNozarashi,
                 Cfg.KenpachiNozarashiCharges.Value, Cfg.KenpachiNozarashiRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var pressure  = W05Setup.Add<KenpachiPressureSpell>(tpl, c, fb, "Spiritual Pressure", KeyPressure,
+            var pressure  = SoulReaperSetup.Add<KenpachiPressureSpell>(tpl, c, fb, "Spiritual Pressure", KeyPressure,
                 Cfg.KenpachiPressureCharges.Value, Cfg.KenpachiPressureRecharge.Value, false,
                 "SPELL_TEL_TELE_LOCK", "SPELL_BAS_TEMPEST");
-            var bells     = W05Setup.Add<KenpachiBellsSpell>(tpl, c, fb, "Bells", KeyBells,
+            var bells     = SoulReaperSetup.Add<KenpachiBellsSpell>(tpl, c, fb, "Bells", KeyBells,
                 Cfg.KenpachiBellsCharges.Value, Cfg.KenpachiBellsRecharge.Value, false,
                 "SPELL_ILU_ECHO_ME", "SPELL_BLS_AEGIS");
-            var eyepatch  = W05Setup.Add<KenpachiEyepatchSpell>(tpl, c, fb, "Eyepatch Off", KeyEyepatch,
+            var eyepatch  = SoulReaperSetup.Add<KenpachiEyepatchSpell>(tpl, c, fb, "Eyepatch Off", KeyEyepatch,
                 Cfg.KenpachiEyepatchCharges.Value, Cfg.KenpachiEyepatchRecharge.Value, false,
                 "SPELL_FIR_LEGS", "SPELL_BLS_AEGIS");
             // Bankai is the only spell whose bool comes from config, just as Kakuzu's Heart Steal
             // takes its secret flag from config. The other four pass false.
-            var bankai    = W05Setup.Add<KenpachiBankaiSpell>(tpl, c, fb, "Bankai", KeyBankai,
+            var bankai    = SoulReaperSetup.Add<KenpachiBankaiSpell>(tpl, c, fb, "Bankai", KeyBankai,
                 Cfg.KenpachiBankaiCharges.Value, Cfg.KenpachiBankaiRecharge.Value, Cfg.KenpachiBankaiSecret.Value,
                 "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
 

@@ -5,14 +5,14 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Harden: less damage taken and no knockback for a while.</summary>
-    public class KirishimaHardenSpell : W16Spell
+    public class KirishimaHardenSpell : HeroSpell
     {
         protected override string Label => "Harden";
 
         protected override void Cast()
         {
             float seconds = Mathf.Clamp(Cfg.KirishimaHardenSeconds.Value, 0.5f, 60f);
-            W16.Guard(casterPawn, "KirishimaHarden", Mathf.Clamp01(Cfg.KirishimaHardenDamageTaken.Value), seconds);
+            HeroKit.Guard(casterPawn, "KirishimaHarden", Mathf.Clamp01(Cfg.KirishimaHardenDamageTaken.Value), seconds);
             KirishimaSteady.Add(casterPawn, "KirishimaHarden", seconds);
             Send(21303, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
         }

@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal class KirishimaLinkFx : W16Anim
+    internal class KirishimaLinkFx : HeroAnim
     {
         /// <summary>
         /// Each mate holds at most one link. A new link for the same mate destroys the old one.
@@ -41,7 +41,7 @@ namespace JujutsuWand
             ByMate[mate] = this;
             glow = Line("glow", 20, true);
             cord = Line("cord", 20, false);
-            W16Draw.Ring(mate.transform.position + Vector3.up * 1.1f, Vector3.up, 0.2f, 1f, Fx.KirishimaRed, 0.06f, 0.5f);
+            HeroDraw.Ring(mate.transform.position + Vector3.up * 1.1f, Vector3.up, 0.2f, 1f, Fx.KirishimaRed, 0.06f, 0.5f);
             Begin(Mathf.Clamp(seconds, 0.5f, 120f));
         }
 

@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Red Gauntlet: a burst of punches along the aim path.</summary>
-    public class KirishimaGauntletSpell : W16Spell
+    public class KirishimaGauntletSpell : HeroSpell
     {
         protected override string Label => "Red Gauntlet";
 
@@ -22,21 +22,21 @@ namespace JujutsuWand
                 bool last = i == hits - 1;
                 // Punch i lands at 0.08 + 0.18·i s. For example, 4 punches land at 0.08, 0.26,
                 // 0.44 and 0.62 s.
-                W16.Later(i * 0.18f + 0.08f, () =>
+                HeroKit.Later(i * 0.18f + 0.08f, () =>
                 {
                     // Delayed callbacks can outlive the caster, so the caster is checked again at
                     // each punch.
                     if (caster == null || caster.IsDead) { return; }
                     // Aim is read per punch, so the caster can sweep the burst around.
                     PokeAim.Get(caster, out _, out Vector3 aim);
-                    Vector3 flat = W16.Flat(aim);
+                    Vector3 flat = HeroKit.Flat(aim);
                     // Each punch centres 1.1 up and 0.7 × reach ahead. For example, reach 4 puts
                     // it 2.8 m out with radius max(0.8, 1.8) = 1.8.
                     Vector3 point = caster.transform.position + Vector3.up * 1.1f + flat * reach * 0.7f;
-                    W16Util.Smash(casterId, point, Mathf.Max(0.8f, reach * 0.45f),
-                        W16.Scaled(caster, Mathf.Max(0, Cfg.KirishimaGauntletEnemyDamage.Value)),
+                    HeroUtil.Smash(casterId, point, Mathf.Max(0.8f, reach * 0.45f),
+                        HeroKit.Scaled(caster, Mathf.Max(0, Cfg.KirishimaGauntletEnemyDamage.Value)),
                         Mathf.Max(0, Cfg.KirishimaGauntletPlayerDamage.Value),
-                        W16.Scaled(caster, Mathf.Max(0, Cfg.KirishimaGauntletPropDamage.Value)),
+                        HeroKit.Scaled(caster, Mathf.Max(0, Cfg.KirishimaGauntletPropDamage.Value)),
                         last ? 9f : 2f, 0.25f);
                 });
             }
@@ -56,7 +56,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Riot Charge: a short hard dash that smashes anything in your lane.</summary>
-    public class KirishimaChargeSpell : W16Spell
+    public class KirishimaChargeSpell : HeroSpell
     {
         protected override string Label => "Riot Charge";
 
@@ -65,7 +65,7 @@ namespace JujutsuWand
             Aim(out _, out Vector3 aim);
             float dist = Mathf.Clamp(Cfg.KirishimaChargeDistance.Value, 2f, 30f);
             float speed = Mathf.Clamp(Cfg.KirishimaChargeSpeed.Value, 4f, 50f);
-            if (!W16.DashPoint(casterPawn, aim, dist, out Vector3 end)) { Refund("no room to charge"); return; }
+            if (!HeroKit.DashPoint(casterPawn, aim, dist, out Vector3 end)) { Refund("no room to charge"); return; }
             // Duration is travel time plus 0.25 s. For example, 12 m at 24 m/s gives 0.75 s.
             float time = Vector3.Distance(casterPawn.transform.position, end) / speed + 0.25f;
             KirishimaChargeRunner.Begin(casterPawn, time, Mathf.Clamp(Cfg.KirishimaChargeWidth.Value, 0.3f, 5f));
@@ -79,7 +79,7 @@ namespace JujutsuWand
             if (p == null) { return true; }
             // Only the owning client moves its pawn, and it moves for 0.3 s longer than the server
             // sweeps.
-            if (p.isLocalPlayer) { W16Mover.Begin(p, pos + Vector3.up * 0.1f, q.y, q.z + 0.3f); }
+            if (p.isLocalPlayer) { HeroMover.Begin(p, pos + Vector3.up * 0.1f, q.y, q.z + 0.3f); }
             Fx.KirishimaCharge(p, q.z, CastSound);
             return true;
         }
@@ -127,12 +127,12 @@ namespace JujutsuWand
             // Under 0.1 m of movement gives no usable direction, so the sweep uses the facing
             // instead.
             if (move.sqrMagnitude < 0.01f) { move = pawn.transform.forward; }
-            to += W16.Flat(move) * 0.8f;
+            to += HeroKit.Flat(move) * 0.8f;
             // Sweep radius is half the width plus 0.3. For example, width 2 gives 1.3.
-            W16Util.Sweep(caster, from, to, width * 0.5f + 0.3f,
-                W16.Scaled(pawn, Mathf.Max(0, Cfg.KirishimaChargeEnemyDamage.Value)),
+            HeroUtil.Sweep(caster, from, to, width * 0.5f + 0.3f,
+                HeroKit.Scaled(pawn, Mathf.Max(0, Cfg.KirishimaChargeEnemyDamage.Value)),
                 Mathf.Max(0, Cfg.KirishimaChargePlayerDamage.Value),
-                W16.Scaled(pawn, Mathf.Max(0, Cfg.KirishimaChargePropDamage.Value)), 8f, 0.4f, hit);
+                HeroKit.Scaled(pawn, Mathf.Max(0, Cfg.KirishimaChargePropDamage.Value)), 8f, 0.4f, hit);
             last = pos;
             // The final frame still sweeps before the runner ends.
             if (Time.time >= until) { Destroy(gameObject); }

@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal class KirishimaSkinFx : W16Anim
+    internal class KirishimaSkinFx : HeroAnim
     {
         private Pawn pawn;
         private Transform plates;
@@ -50,7 +50,7 @@ namespace JujutsuWand
                         (float)rnd.NextDouble() * 50f - 25f,
                         -ang * Mathf.Rad2Deg + 90f,
                         (float)rnd.NextDouble() * 60f - 30f);
-                    Transform t = W16Draw.Piece(plates, PrimitiveType.Cube, pos, size, rot,
+                    Transform t = HeroDraw.Piece(plates, PrimitiveType.Cube, pos, size, rot,
                         i % 5 == 0 ? cracks : rock);
                     if (big && i % 3 == 0)
                     {
@@ -59,7 +59,7 @@ namespace JujutsuWand
                     }
                 }
             }
-            W16Draw.Burst(pawn.transform.position + Vector3.up, Fx.KirishimaRock, big ? 30 : 16, 2f, 0.1f, 0.5f, 2f, Fx.KirishimaRed);
+            HeroDraw.Burst(pawn.transform.position + Vector3.up, Fx.KirishimaRock, big ? 30 : 16, 2f, 0.1f, 0.5f, 2f, Fx.KirishimaRed);
             // The duration is held to 0.3–120 s.
             Begin(Mathf.Clamp(seconds, 0.3f, 120f));
         }
@@ -102,7 +102,7 @@ namespace JujutsuWand
             if (t >= life - 0.05f && plates != null)
             {
                 // the crystal cracks and falls away — little stone confetti
-                W16Draw.Burst(transform.position + Vector3.up, Fx.KirishimaRock, 14, 2f, 0.1f, 0.5f, 3f);
+                HeroDraw.Burst(transform.position + Vector3.up, Fx.KirishimaRock, 14, 2f, 0.1f, 0.5f, 3f);
             }
         }
     }

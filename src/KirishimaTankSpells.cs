@@ -5,13 +5,13 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Take The Hit: absorb one teammate's hits for a while.</summary>
-    public class KirishimaGuardSpell : W16Spell
+    public class KirishimaGuardSpell : HeroSpell
     {
         protected override string Label => "Take The Hit";
 
         protected override void Cast()
         {
-            Pawn ally = W16.AimedTeammate(casterPawn, NetworkcasterIdentity,
+            Pawn ally = HeroKit.AimedTeammate(casterPawn, NetworkcasterIdentity,
                 Mathf.Clamp(Cfg.KirishimaGuardRange.Value, 2f, 80f));
             // No teammate under the crosshair refunds the cast instead of wasting it.
             if (ally == null) { Refund("no teammate under the crosshair"); return; }
@@ -71,12 +71,12 @@ namespace JujutsuWand
             // Copied into locals so the delayed call does not read the hit object.
             int damage = hit.Damage; float force = hit.ImpactForce;
             Vector3 dir = hit.Direction; var attacker = hit.Attacker;
-            W16.Later(0f, () =>
+            HeroKit.Later(0f, () =>
             {
                 if (guard == null || guard.IsDead || guard.Hurtbox == null) { return; }
                 passing = true;
                 // The finally block clears the flag even if HitPlayer throws.
-                try { Combat.HitPlayer(guard.Hurtbox, damage, force, dir, W16Util.Live(attacker)); }
+                try { Combat.HitPlayer(guard.Hurtbox, damage, force, dir, HeroUtil.Live(attacker)); }
                 finally { passing = false; }
             });
             // A failed flash effect must not undo the redirect.
@@ -101,7 +101,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Unbreakable: a shield, no knockback and a damage boost for a while.</summary>
-    public class KirishimaUnbreakableSpell : W16Spell
+    public class KirishimaUnbreakableSpell : HeroSpell
     {
         protected override string Label => "Unbreakable";
 
@@ -110,7 +110,7 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.KirishimaUnbreakableSeconds.Value, 1f, 60f);
             PlayerShield.Add(casterPawn, "KirishimaUnbreakable", seconds);
             KirishimaSteady.Add(casterPawn, "KirishimaUnbreakable", seconds);
-            W16.AddPower(casterPawn, "KirishimaUnbreakable",
+            HeroKit.AddPower(casterPawn, "KirishimaUnbreakable",
                 Mathf.Clamp(Cfg.KirishimaUnbreakableDamageBoost.Value, 1f, 5f), seconds);
             Send(21306, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
         }

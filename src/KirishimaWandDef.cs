@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// five spells, built through the shared W16Setup helpers instead of the hand-written setup the
+    /// five spells, built through the shared HeroSetup helpers instead of the hand-written setup the
     /// other wands use
     /// </summary>
     internal sealed class KirishimaWandDef : CustomWand
@@ -77,13 +77,13 @@ namespace JujutsuWand
         protected override GameObject PickBase(Catalog catalog)
         {
             // candidate base wands, tried in this order
-            return W16Setup.PickBase(catalog, new string[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
+            return HeroSetup.PickBase(catalog, new string[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // a null fallback ends setup before anything is added to tpl
-            SpellData fallback = W16Setup.Fallback(c, "Kirishima Wand");
+            SpellData fallback = HeroSetup.Fallback(c, "Kirishima Wand");
             if (fallback == null)
             {
                 return false;
@@ -92,19 +92,19 @@ namespace JujutsuWand
             // the last array lists host spells to copy, tried in order, with fallback used when
             // none is found; the bool is false for every spell except Unbreakable, which reads its
             // secret setting
-            KirishimaGauntletSpell gauntlet = W16Setup.Add<KirishimaGauntletSpell>(tpl, c,
+            KirishimaGauntletSpell gauntlet = HeroSetup.Add<KirishimaGauntletSpell>(tpl, c,
                 fallback, "Red Gauntlet", KeyGauntlet, Cfg.KirishimaGauntletCharges.Value,
                 Cfg.KirishimaGauntletRecharge.Value, false, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" });
-            KirishimaChargeSpell charge = W16Setup.Add<KirishimaChargeSpell>(tpl, c,
+            KirishimaChargeSpell charge = HeroSetup.Add<KirishimaChargeSpell>(tpl, c,
                 fallback, "Riot Charge", KeyCharge, Cfg.KirishimaChargeCharges.Value,
                 Cfg.KirishimaChargeRecharge.Value, false, new string[] { "SPELL_ARC_BLINK", "SPELL_TEL_TELE_BLAST" });
-            KirishimaHardenSpell harden = W16Setup.Add<KirishimaHardenSpell>(tpl, c,
+            KirishimaHardenSpell harden = HeroSetup.Add<KirishimaHardenSpell>(tpl, c,
                 fallback, "Harden", KeyHarden, Cfg.KirishimaHardenCharges.Value,
                 Cfg.KirishimaHardenRecharge.Value, false, new string[] { "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI" });
-            KirishimaGuardSpell guard = W16Setup.Add<KirishimaGuardSpell>(tpl, c,
+            KirishimaGuardSpell guard = HeroSetup.Add<KirishimaGuardSpell>(tpl, c,
                 fallback, "Take The Hit", KeyGuard, Cfg.KirishimaGuardCharges.Value,
                 Cfg.KirishimaGuardRecharge.Value, false, new string[] { "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI" });
-            KirishimaUnbreakableSpell unbreakable = W16Setup.Add<KirishimaUnbreakableSpell>(
+            KirishimaUnbreakableSpell unbreakable = HeroSetup.Add<KirishimaUnbreakableSpell>(
                 tpl, c, fallback, "Unbreakable", KeyUnbreakable,
                 Cfg.KirishimaUnbreakableCharges.Value, Cfg.KirishimaUnbreakableRecharge.Value,
                 Cfg.KirishimaUnbreakableSecret.Value, new string[] { "SPELL_BLS_AEGIS", "SPELL_BAS_TEMPEST" });

@@ -220,7 +220,7 @@ namespace JujutsuWand
             var cur = pawn.transform.position;
             if (dt > 0f)
             {
-                var delta = W07Kit.Flat((cur - pos) / dt);
+                var delta = MayuriKit.Flat((cur - pos) / dt);
                 // Exponential smoothing makes the blend frame-rate independent; at 60 fps the
                 // factor is about 0.125 per frame.
                 speed = Mathf.Lerp(speed, delta.magnitude, 1f - Mathf.Exp(-dt * 8f));

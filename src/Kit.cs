@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W06Kit
+    internal static class OrihimeKit
     {
         /// <summary>
         /// Adds at least one charge even when chargePerCast is zero or less, capped at MaxCharges.
@@ -37,7 +37,7 @@ namespace JujutsuWand
             if (impactFrom != null && !impactFrom.impactEvent.IsNull)
                 data.impactEvent = impactFrom.impactEvent;
             comp.spellData = data;
-            // Registers the data under T so that W08Spell.Awake can look it up for a component
+            // Registers the data under T so that NoelleSpell.Awake can look it up for a component
             // that comes up without data.
             SpellDataStore.Set(typeof(T), data);
             return comp;
@@ -179,7 +179,7 @@ namespace JujutsuWand
 
     /// <summary>Runs an action once after a delay, on the server.
     /// Round transitions drop it.</summary>
-    internal class W06Later : MonoBehaviour
+    internal class OrihimeLater : MonoBehaviour
     {
         private Action act;
         private float at;
@@ -187,7 +187,7 @@ namespace JujutsuWand
 
         public static void Run(float delay, string label, Action act)
         {
-            W06Later now = new GameObject("MOD_W06Later").AddComponent<W06Later>();
+            OrihimeLater now = new GameObject("MOD_W06Later").AddComponent<OrihimeLater>();
             now.act = act;
             now.label = label;
             // A negative delay is treated as zero, so the action runs on the next Update.
@@ -224,7 +224,7 @@ namespace JujutsuWand
 
     /// <summary>Pure client feedback: expanding fireball plus a short spark
     /// shower at a point. Disposes its own objects, nothing leaks.</summary>
-    internal class W06BurstFx : MonoBehaviour
+    internal class OrihimeBurstFx : MonoBehaviour
     {
         private Color core, edge;
         private float radius, life, t;
@@ -237,7 +237,7 @@ namespace JujutsuWand
         {
             // Nothing is spawned until the line material is loaded.
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W06Burst").AddComponent<W06BurstFx>()
+            new GameObject("MOD_W06Burst").AddComponent<OrihimeBurstFx>()
                 .Init(at, radius, core, edge, life);
         }
 
@@ -254,8 +254,8 @@ namespace JujutsuWand
             flash = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.2f,
                 Vector3.zero, flashMat).transform;
             // two rings expanding through the centre
-            ring = W06Kit.Line(transform, "ring", 40, true);
-            ring2 = W06Kit.Line(transform, "ring2", 40, true);
+            ring = OrihimeKit.Line(transform, "ring", 40, true);
+            ring2 = OrihimeKit.Line(transform, "ring2", 40, true);
 
             sparks = Fx.NewParticles(transform, "sparks", 80, 0.6f);
             // About six sparks per metre of radius, within the 80-particle buffer. Radius 3 gives
@@ -283,8 +283,8 @@ namespace JujutsuWand
             Fx.SetColor(flashMat, new Color(core.r, core.g, core.b, 0.7f * (1f - k)));
             // The first ring lies flat at 1.1 times the radius, and the second stands upright at
             // 0.8 times the radius.
-            W06Kit.Ring(ring, transform.position, Vector3.right, Vector3.forward, radius * grow * 1.1f);
-            W06Kit.Ring(ring2, transform.position, Vector3.right, Vector3.up, radius * grow * 0.8f);
+            OrihimeKit.Ring(ring, transform.position, Vector3.right, Vector3.forward, radius * grow * 1.1f);
+            OrihimeKit.Ring(ring2, transform.position, Vector3.right, Vector3.up, radius * grow * 0.8f);
             Fx.SetLine(ring, edge, 1f - k, 0.12f * (1f - k) + 0.02f);
             Fx.SetLine(ring2, core, 0.7f * (1f - k), 0.08f * (1f - k) + 0.02f);
         }
@@ -300,7 +300,7 @@ namespace JujutsuWand
     /// Both the rigidbody velocity and the controller's goal velocity get
     /// set every fixed step and grounding is suspended for the flight;
     /// afterwards the fall speed stays capped for a short landing window.</summary>
-    internal class W06ArcFlight : MonoBehaviour
+    internal class ChadArcFlight : MonoBehaviour
     {
         private Pawn pawn;
         private Rigidbody body;
@@ -315,8 +315,8 @@ namespace JujutsuWand
             if (pawn == null) return;
             // A second Begin reuses the component and restarts the flight from the current
             // position.
-            W06ArcFlight flight = pawn.GetComponent<W06ArcFlight>();
-            if (flight == null) flight = pawn.gameObject.AddComponent<W06ArcFlight>();
+            ChadArcFlight flight = pawn.GetComponent<ChadArcFlight>();
+            if (flight == null) flight = pawn.gameObject.AddComponent<ChadArcFlight>();
             flight.Setup(pawn, to, height, time);
         }
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// <summary>
     /// Runs one action after a delay. A round start or end cancels it.
     /// </summary>
-    internal class Kit04After : MonoBehaviour
+    internal class ToshiroKitAfter : MonoBehaviour
     {
         private float at;
         private Action action;

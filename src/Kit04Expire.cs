@@ -10,7 +10,7 @@ using BepInEx.Logging;
 
 namespace JujutsuWand
 {
-    internal class Kit04Expire : MonoBehaviour
+    internal class ToshiroKitExpire : MonoBehaviour
     {
         private float until;
         public void Init(float seconds) { until = Time.time + seconds; RoundEvents.Started += Kill; RoundEvents.Ended += Kill; }

@@ -10,7 +10,7 @@ using BepInEx.Logging;
 
 namespace JujutsuWand
 {
-    internal class Kit04FlashFx : MonoBehaviour
+    internal class ToshiroKitFlashFx : MonoBehaviour
     {
         private Material mat;
         private Transform ball;

@@ -10,7 +10,7 @@ using BepInEx.Logging;
 
 namespace JujutsuWand
 {
-    internal class Kit04RingFx : MonoBehaviour
+    internal class ToshiroKitRingFx : MonoBehaviour
     {
         private LineRenderer lr;
         private float from, to, width, life, t;

@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W07Kit
+    internal static class MayuriKit
     {
         public static void Refund(Spell spell, string what, string why)
         {
@@ -103,10 +103,10 @@ namespace JujutsuWand
     }
 
     /// <summary>Moves the local pawn through the same velocity and goal
-    /// velocity path W06ArcFlight uses, toward <see cref="target"/>, until
+    /// velocity path ChadArcFlight uses, toward <see cref="target"/>, until
     /// it arrives, gets stuck, dies or times out.</summary>
     [DefaultExecutionOrder(-1000)]
-    internal class W07Mover : MonoBehaviour
+    internal class MayuriMover : MonoBehaviour
     {
         private Pawn pawn;
         private Rigidbody body;
@@ -121,7 +121,7 @@ namespace JujutsuWand
         {
             // Only the local player's pawn is moved.
             if (pawn == null || !pawn.isLocalPlayer) return;
-            W07Mover m = pawn.GetComponent<W07Mover>() ?? pawn.gameObject.AddComponent<W07Mover>();
+            MayuriMover m = pawn.GetComponent<MayuriMover>() ?? pawn.gameObject.AddComponent<MayuriMover>();
             m.pawn = pawn;
             m.body = pawn.ControllerStateMachine != null ? pawn.ControllerStateMachine.Rigidbody : null;
             m.movement = pawn.ControllerStateMachine != null && pawn.ControllerStateMachine.MoveJumpState != null
@@ -141,7 +141,7 @@ namespace JujutsuWand
 
         public static bool Moving(Pawn pawn)
         {
-            W07Mover m = pawn != null ? pawn.GetComponent<W07Mover>() : null;
+            MayuriMover m = pawn != null ? pawn.GetComponent<MayuriMover>() : null;
             return m != null && m.enabled;
         }
 
@@ -195,7 +195,7 @@ namespace JujutsuWand
     /// <summary>Base for effect objects: one Update animates a progress
     /// value 0..1 over <see cref="life"/> seconds, then materials go away.
     /// Round transitions kill the object so nothing survives the level.</summary>
-    internal abstract class W07Anim : MonoBehaviour
+    internal abstract class MayuriAnim : MonoBehaviour
     {
         protected float life = 1f;
         protected float t;

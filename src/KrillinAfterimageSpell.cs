@@ -9,7 +9,7 @@ namespace JujutsuWand
 {
     // Krillin: Afterimage Dash. The caster darts along their aim, and a decoy of themselves is left where
     // they stood. Nearby monsters are drawn to the decoy until its time runs out, it dies, or the round ends.
-    public class KrillinAfterimageSpell : W18Spell
+    public class KrillinAfterimageSpell : FriezaKitSpell
     {
         const int AfterimageFx = 22305;
 
@@ -21,7 +21,7 @@ namespace JujutsuWand
             try
             {
                 Vector3 o, d; PokeAim.Get(casterPawn, out o, out d);
-                Vector3 flat = W18.Flat(d), from = casterPawn.transform.position;
+                Vector3 flat = FriezaKit.Flat(d), from = casterPawn.transform.position;
                 // Despite the name, this is the longest dash distance in metres. It is clamped to
                 // 1..30.
                 float seconds = Mathf.Clamp(Cfg.KrillinAfterimageDash.Value, 1f, 30f);
@@ -30,8 +30,8 @@ namespace JujutsuWand
                 // Tries whole-metre steps from the longest down, stopping below 1.5. For example,
                 // 5 tries 5, 4, 3 and 2. A value of 1 or 1.4 tries nothing and so always refunds.
                 for (float s = seconds; s >= 1.5f; s--)
-                    if (W18.SafeSpot(from, from + flat * s, casterPawn.transform, out to)) { ok = true; break; }
-                if (!ok) { W18.Refund(this, "Afterimage: no room to dash that way"); return; }
+                    if (FriezaKit.SafeSpot(from, from + flat * s, casterPawn.transform, out to)) { ok = true; break; }
+                if (!ok) { FriezaKit.Refund(this, "Afterimage: no room to dash that way"); return; }
 
                 float life = Mathf.Clamp(Cfg.KrillinAfterimageSeconds.Value, 0.5f, 60f);
                 // The decoy is spawned at the starting spot before the teleport. If the spawn

@@ -11,7 +11,7 @@ namespace JujutsuWand
     // Krillin: Disc Swarm. A volley of discs from roughly aim level, each fanned further from the central
     // line. The first discs are aimed straight at the monsters in reach (nearest first), the rest
     // are fanned into empty space - no wasted throws. Every disc goes through the shared Krillin launch.
-    public class KrillinSwarmSpell : W18Spell
+    public class KrillinSwarmSpell : FriezaKitSpell
     {
         const int DiscFx = 22306;
 
@@ -37,7 +37,7 @@ namespace JujutsuWand
                 // to the i-th nearest. Targets beyond the disc count are never aimed at.
                 targets.Sort((a, b) => (a.transform.position - me).sqrMagnitude.CompareTo((b.transform.position - me).sqrMagnitude));
 
-                Vector3 side = Vector3.Cross(Vector3.up, W18.Flat(d)).normalized;
+                Vector3 side = Vector3.Cross(Vector3.up, FriezaKit.Flat(d)).normalized;
                 Vector3 axis = o + d * 0.6f + Vector3.up * 0.4f;     // roughly aim level, slightly in front
                 int fan = 0;
                 for (int i = 0; i < discs; i++)

@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Krillin wand: five spells built through the shared W18Setup helpers.
+    /// Krillin wand: five spells built through the shared FriezaKitSetup helpers.
     /// </summary>
     internal sealed class KrillinWandDef : CustomWand
     {
@@ -48,21 +48,21 @@ namespace JujutsuWand
             return d;
         }
 
-        protected override GameObject PickBase(Catalog catalog) { return W18Setup.PickBase(catalog); }
+        protected override GameObject PickBase(Catalog catalog) { return FriezaKitSetup.PickBase(catalog); }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // Null means no usable source spell was found, and the wand is not built.
-            var baseD = W18Setup.Fallback(c, "Krillin Wand");
+            var baseD = FriezaKitSetup.Fallback(c, "Krillin Wand");
             if (baseD == null) return false;
             // Each spell lists its preferred game spells in order, and baseD is passed in
             // alongside them.
-            var disc = W18Setup.Add<KrillinDiscSpell>(tpl, c, baseD, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" }, "Destructo Disc", KeyDisc, Cfg.KrillinDiscCharges.Value, Cfg.KrillinDiscRecharge.Value);
-            var scatter = W18Setup.Add<KrillinScatterSpell>(tpl, c, baseD, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_FIR_MINE" }, "Scattering Bullet", KeyScatter, Cfg.KrillinScatterCharges.Value, Cfg.KrillinScatterRecharge.Value);
-            var flare = W18Setup.Add<KrillinFlareSpell>(tpl, c, baseD, new[] { "SPELL_ILU_SCOUT", "SPELL_BLS_AEGIS" }, "Solar Flare", KeyFlare, Cfg.KrillinFlareCharges.Value, Cfg.KrillinFlareRecharge.Value);
-            var afterimage = W18Setup.Add<KrillinAfterimageSpell>(tpl, c, baseD, new[] { "SPELL_ARC_BLINK", "SPELL_BAS_VENTO" }, "Afterimage", KeyAfterimage, Cfg.KrillinAfterimageCharges.Value, Cfg.KrillinAfterimageRecharge.Value);
+            var disc = FriezaKitSetup.Add<KrillinDiscSpell>(tpl, c, baseD, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" }, "Destructo Disc", KeyDisc, Cfg.KrillinDiscCharges.Value, Cfg.KrillinDiscRecharge.Value);
+            var scatter = FriezaKitSetup.Add<KrillinScatterSpell>(tpl, c, baseD, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_FIR_MINE" }, "Scattering Bullet", KeyScatter, Cfg.KrillinScatterCharges.Value, Cfg.KrillinScatterRecharge.Value);
+            var flare = FriezaKitSetup.Add<KrillinFlareSpell>(tpl, c, baseD, new[] { "SPELL_ILU_SCOUT", "SPELL_BLS_AEGIS" }, "Solar Flare", KeyFlare, Cfg.KrillinFlareCharges.Value, Cfg.KrillinFlareRecharge.Value);
+            var afterimage = FriezaKitSetup.Add<KrillinAfterimageSpell>(tpl, c, baseD, new[] { "SPELL_ARC_BLINK", "SPELL_BAS_VENTO" }, "Afterimage", KeyAfterimage, Cfg.KrillinAfterimageCharges.Value, Cfg.KrillinAfterimageRecharge.Value);
             // Only the swarm takes a secret flag from config.
-            var swarm = W18Setup.Add<KrillinSwarmSpell>(tpl, c, baseD, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" }, "Disc Swarm", KeySwarm, Cfg.KrillinSwarmCharges.Value, Cfg.KrillinSwarmRecharge.Value, Cfg.KrillinSwarmSecret.Value);
+            var swarm = FriezaKitSetup.Add<KrillinSwarmSpell>(tpl, c, baseD, new[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" }, "Disc Swarm", KeySwarm, Cfg.KrillinSwarmCharges.Value, Cfg.KrillinSwarmRecharge.Value, Cfg.KrillinSwarmSecret.Value);
             // Replaces the base wand's spells, so only these five are cast.
             voice.spells = new Spell[] { disc, scatter, flare, afterimage, swarm };
             return true;

@@ -10,7 +10,7 @@ namespace JujutsuWand;
 // Chain fx: a row of link quads from the caster's hand to a point in the world (or to an NPC or pawn,
 // when followId is set). The chain extends, holds, then retracts; when burst is set, sparks fire at the
 // far end the moment the chain is fully out. The far end can carry a spike or a ball.
-internal class KurapikaChainFx : W18Fx
+internal class KurapikaChainFx : FriezaKitFx
 {
 	public enum End { None, Spike, Ball }
 
@@ -52,12 +52,12 @@ internal class KurapikaChainFx : W18Fx
 		tip.SetParent(transform, false);
 		if (end == End.Spike)
 		{
-			W18.Part(tip, PrimitiveType.Cube, new Vector3(0f, 0f, 0.12f), new Vector3(0.05f, 0.05f, 0.3f), new Vector3(0f, 0f, 45f), mat);
-			W18.Part(tip, PrimitiveType.Cube, new Vector3(0f, 0f, 0.12f), new Vector3(0.12f, 0.02f, 0.18f), Vector3.zero, mat);
+			FriezaKit.Part(tip, PrimitiveType.Cube, new Vector3(0f, 0f, 0.12f), new Vector3(0.05f, 0.05f, 0.3f), new Vector3(0f, 0f, 45f), mat);
+			FriezaKit.Part(tip, PrimitiveType.Cube, new Vector3(0f, 0f, 0.12f), new Vector3(0.12f, 0.02f, 0.18f), Vector3.zero, mat);
 		}
 		else if (end == End.Ball)
 		{
-			W18.Part(tip, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.16f, Vector3.zero, mat);
+			FriezaKit.Part(tip, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.16f, Vector3.zero, mat);
 		}
 	}
 
@@ -67,7 +67,7 @@ internal class KurapikaChainFx : W18Fx
 		// chain goes back to the original point.
 		if (followId != 0)
 		{
-			var npc = W18.Npc(followId);
+			var npc = FriezaKit.Npc(followId);
 			if (npc != null)
 			{
 				return npc.CenterPosition;
@@ -112,7 +112,7 @@ internal class KurapikaChainFx : W18Fx
 			burstDone = true;
 			if (burst)
 			{
-				W18Burst.At(target, 0.5f, sparkColor);
+				FriezaKitBurst.At(target, 0.5f, sparkColor);
 			}
 		}
 		var tipPos = Vector3.Lerp(from, target, reach);

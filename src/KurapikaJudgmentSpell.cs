@@ -10,7 +10,7 @@ namespace JujutsuWand
     // Kurapika's spells: Judgment Chain strikes whatever is under the crosshair, Chain Jail holds a monster
     // in place for a while, Holy Chain heals an ally (or Kurapika), Dowsing Chain points to loot or the way
     // out, and Emperor Time keeps Kurapika healing while it strikes and binds nearby monsters.
-    public class KurapikaJudgmentSpell : W18Spell
+    public class KurapikaJudgmentSpell : FriezaKitSpell
     {
         const int JudgmentFx = 22501;
 
@@ -30,7 +30,7 @@ namespace JujutsuWand
                 // Priority is monster, then player, then obstacle. Only the first match is hit.
                 if (aim.Npc != null)
                 {
-                    W18.HitFresh(aim.Npc, Mathf.Max(0, Cfg.KurapikaJudgmentEnemyDamage.Value), d, 6f, true, who);
+                    FriezaKit.HitFresh(aim.Npc, Mathf.Max(0, Cfg.KurapikaJudgmentEnemyDamage.Value), d, 6f, true, who);
                 }
                 else if (aim.Player != null)
                 {
@@ -64,7 +64,7 @@ namespace JujutsuWand
     }
 
     // Chain Jail: holds the monster under the crosshair in place for a while. Protected monsters cannot be held.
-    public class KurapikaJailSpell : W18Spell
+    public class KurapikaJailSpell : FriezaKitSpell
     {
         const int JailFx = 22502;
 
@@ -80,7 +80,7 @@ namespace JujutsuWand
                 // The protection check runs first, so protected monsters are never added to
                 // NpcHold. A refused Add also refunds.
                 if (npc == null || Combat.IsProtectedNpc(npc) || !NpcHold.Add(npc, "KurapikaChainJail", seconds))
-                { W18.Refund(this, "Chain Jail: no monster under the crosshair that can be held"); return; }
+                { FriezaKit.Refund(this, "Chain Jail: no monster under the crosshair that can be held"); return; }
                 // x holds the monster id, y the hold seconds and z the caster id.
                 Send(JailFx, npc.CenterPosition, new Quaternion(npc.netId, seconds, casterPawn.netId, 0f));
                 Plugin.Log.LogInfo("Chain Jail on " + npc.name + ".");
@@ -92,7 +92,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == JailFx)
             {
-                Fx.KurapikaJail(CasterFrom(rotation.z), W18.Id(rotation.x), position, rotation.y);   // jailer id in .z, duration in .y
+                Fx.KurapikaJail(CasterFrom(rotation.z), FriezaKit.Id(rotation.x), position, rotation.y);   // jailer id in .z, duration in .y
                 PlayImpact(position);
                 return;
             }
@@ -102,7 +102,7 @@ namespace JujutsuWand
 
     // Holy Chain: heals the teammate under the crosshair, or Kurapika when nobody is aimed at or the one
     // aimed at is already at full health.
-    public class KurapikaHolySpell : W18Spell
+    public class KurapikaHolySpell : FriezaKitSpell
     {
         const int HolyFx = 22503;
 
@@ -112,11 +112,11 @@ namespace JujutsuWand
             if (!NetworkServer.active || casterPawn == null) return;
             try
             {
-                Pawn target = W18.AimedTeammate(casterPawn, netIdentity, Mathf.Clamp(Cfg.KurapikaHolyRange.Value, 2f, 80f));
+                Pawn target = FriezaKit.AimedTeammate(casterPawn, netIdentity, Mathf.Clamp(Cfg.KurapikaHolyRange.Value, 2f, 80f));
                 // Falls back to the caster when nobody is aimed at or the aimed teammate is full.
                 if (target == null || SakuraHeal.Full(target)) target = casterPawn;
                 // This is reached only when the fallback target, or the caster, is full as well.
-                if (SakuraHeal.Full(target)) { W18.Refund(this, "Holy Chain: nobody needs healing"); return; }
+                if (SakuraHeal.Full(target)) { FriezaKit.Refund(this, "Holy Chain: nobody needs healing"); return; }
                 // Always heals at least 1, even if configured to 0.
                 target.Hurtbox.SvApplyHeal(Mathf.Max(1, Cfg.KurapikaHolyHeal.Value));
                 Send(HolyFx, target.transform.position, new Quaternion(casterPawn.netId, target.netId, 0f, 0f));
@@ -128,7 +128,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == HolyFx)
             {
-                Fx.KurapikaHoly(CasterFrom(rotation.x), SakuraHeal.PawnById(W18.Id(rotation.y)), position);
+                Fx.KurapikaHoly(CasterFrom(rotation.x), SakuraHeal.PawnById(FriezaKit.Id(rotation.y)), position);
                 return;
             }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
@@ -137,7 +137,7 @@ namespace JujutsuWand
 
     // Dowsing Chain: points at the nearest loot within the loot range; when there is none, it points along
     // the route to the exit.
-    public class KurapikaDowsingSpell : W18Spell
+    public class KurapikaDowsingSpell : FriezaKitSpell
     {
         const int DowsingFx = 22504;
 
@@ -182,7 +182,7 @@ namespace JujutsuWand
                 }
                 // nothing near and no way out found
                 if (mode == 0)
-                { W18.Refund(this, "Dowsing Chain: no loot near and no way out found"); return; }
+                { FriezaKit.Refund(this, "Dowsing Chain: no loot near and no way out found"); return; }
 
                 float seconds = Mathf.Clamp(Cfg.KurapikaDowsingSeconds.Value, 1f, 120f);
                 // y holds the seconds and z the mode (1 loot, 2 exit). The receiver rounds z back
@@ -207,7 +207,7 @@ namespace JujutsuWand
 
     // Emperor Time: for a while Kurapika heals every second, and at a set interval the nearest visible
     // monster in the radius is struck and briefly bound (monsters not yet bound are preferred).
-    public class KurapikaEmperorSpell : W18Spell
+    public class KurapikaEmperorSpell : FriezaKitSpell
     {
         const int EmperorFx = 22505;
         const int EmperorStrikeFx = 22506;
@@ -239,7 +239,7 @@ namespace JujutsuWand
             }
             if ((int)effectType == EmperorStrikeFx)
             {
-                Fx.KurapikaEmperorStrike(CasterFrom(rotation.x), W18.Id(rotation.y), position);
+                Fx.KurapikaEmperorStrike(CasterFrom(rotation.x), FriezaKit.Id(rotation.y), position);
                 PlayImpact(position);
                 return;
             }
@@ -316,7 +316,7 @@ namespace JujutsuWand
 
             // Damage is dealt even to protected monsters. Only the bind below skips them, and it
             // is also skipped when bind is 0.
-            W18.HitFresh(pick, Mathf.Max(0, Cfg.KurapikaEmperorEnemyDamage.Value), pick.CenterPosition - eye, 3f, true, caster);
+            FriezaKit.HitFresh(pick, Mathf.Max(0, Cfg.KurapikaEmperorEnemyDamage.Value), pick.CenterPosition - eye, 3f, true, caster);
             float bind = Mathf.Clamp(Cfg.KurapikaEmperorBindSeconds.Value, 0f, 10f);
             if (bind > 0f && !Combat.IsProtectedNpc(pick)) NpcHold.Add(pick, "KurapikaEmperor", bind);
             if (spell != null) spell.Strike(pawn, pick);

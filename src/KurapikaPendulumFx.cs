@@ -10,7 +10,7 @@ namespace JujutsuWand;
 // Pendulum fx: a short chain hanging from the caster's hand with a glowing weight at its end, tilted
 // relative to the direction of the target and swaying, with a pulsing glow and occasional sparks.
 // The glow fades out over the last tenth of the effect; removed if the caster dies.
-internal class KurapikaPendulumFx : W18Fx
+internal class KurapikaPendulumFx : FriezaKitFx
 {
 	private readonly List<Transform> links = new();
 	private Pawn caster;
@@ -26,7 +26,7 @@ internal class KurapikaPendulumFx : W18Fx
 		this.target = target;
 		this.glow = glow;
 		Begin(seconds);
-		var mat = W18.Solid(Fx.KurapikaSteel, 0.1f);
+		var mat = FriezaKit.Solid(Fx.KurapikaSteel, 0.1f);
 		for (var i = 0; i < 5; i++)
 		{
 			links.Add(Fx.KurapikaLink(transform, mat, 0.12f));
@@ -34,8 +34,8 @@ internal class KurapikaPendulumFx : W18Fx
 		weightMat = Glow(new Color(glow.r, glow.g, glow.b, 0.9f));
 		weight = new GameObject("weight").transform;
 		weight.SetParent(transform, false);
-		W18.Part(weight, PrimitiveType.Cube, new Vector3(0f, -0.09f, 0f), new Vector3(0.07f, 0.18f, 0.07f), new Vector3(0f, 45f, 0f), weightMat);
-		W18.Part(weight, PrimitiveType.Cube, new Vector3(0f, -0.2f, 0f), new Vector3(0.045f, 0.1f, 0.045f), new Vector3(0f, 45f, 0f), weightMat);
+		FriezaKit.Part(weight, PrimitiveType.Cube, new Vector3(0f, -0.09f, 0f), new Vector3(0.07f, 0.18f, 0.07f), new Vector3(0f, 45f, 0f), weightMat);
+		FriezaKit.Part(weight, PrimitiveType.Cube, new Vector3(0f, -0.2f, 0f), new Vector3(0.045f, 0.1f, 0.045f), new Vector3(0f, 45f, 0f), weightMat);
 	}
 
 	protected override void Tick(float k)
@@ -70,7 +70,7 @@ internal class KurapikaPendulumFx : W18Fx
 		var pulse = 0.65f + 0.35f * Mathf.Sin(t * 6f);
 		// k 0.95 gives half brightness.
 		var fade = k > 0.9f ? (1f - k) * 10f : 1f;
-		W18Fx.Fade(weightMat, new Color(glow.r, glow.g, glow.b, 0.9f), pulse * fade);
+		FriezaKitFx.Fade(weightMat, new Color(glow.r, glow.g, glow.b, 0.9f), pulse * fade);
 		var sp = Sparks(40, -0.1f);
 		// A 15% chance per frame, so the spark rate rises with frame rate.
 		if (Random.value < 0.15f)

@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Kurapika wand: five chain spells built through the shared W18Setup helpers.
+    /// Kurapika wand: five chain spells built through the shared FriezaKitSetup helpers.
     /// </summary>
     internal sealed class KurapikaWandDef : CustomWand
     {
@@ -49,20 +49,20 @@ namespace JujutsuWand
             return d;
         }
 
-        protected override GameObject PickBase(Catalog catalog) { return W18Setup.PickBase(catalog); }
+        protected override GameObject PickBase(Catalog catalog) { return FriezaKitSetup.PickBase(catalog); }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // A null result means there is nothing to clone from, so setup reports failure.
-            var baseD = W18Setup.Fallback(c, "Kurapika Wand");
+            var baseD = FriezaKitSetup.Fallback(c, "Kurapika Wand");
             if (baseD == null) return false;
             // Source names are listed in order of preference, with baseD passed along as well.
-            var j = W18Setup.Add<KurapikaJudgmentSpell>(tpl, c, baseD, new[] { "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST" }, "Judgment Chain", KeyJudgment, Cfg.KurapikaJudgmentCharges.Value, Cfg.KurapikaJudgmentRecharge.Value);
-            var jail = W18Setup.Add<KurapikaJailSpell>(tpl, c, baseD, new[] { "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA" }, "Chain Jail", KeyJail, Cfg.KurapikaJailCharges.Value, Cfg.KurapikaJailRecharge.Value);
-            var holy = W18Setup.Add<KurapikaHolySpell>(tpl, c, baseD, new[] { "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS" }, "Holy Chain", KeyHoly, Cfg.KurapikaHolyCharges.Value, Cfg.KurapikaHolyRecharge.Value);
-            var dow = W18Setup.Add<KurapikaDowsingSpell>(tpl, c, baseD, new[] { "SPELL_ILU_SCOUT", "SPELL_BAS_UPDOG" }, "Dowsing Chain", KeyDowsing, Cfg.KurapikaDowsingCharges.Value, Cfg.KurapikaDowsingRecharge.Value);
+            var j = FriezaKitSetup.Add<KurapikaJudgmentSpell>(tpl, c, baseD, new[] { "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST" }, "Judgment Chain", KeyJudgment, Cfg.KurapikaJudgmentCharges.Value, Cfg.KurapikaJudgmentRecharge.Value);
+            var jail = FriezaKitSetup.Add<KurapikaJailSpell>(tpl, c, baseD, new[] { "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA" }, "Chain Jail", KeyJail, Cfg.KurapikaJailCharges.Value, Cfg.KurapikaJailRecharge.Value);
+            var holy = FriezaKitSetup.Add<KurapikaHolySpell>(tpl, c, baseD, new[] { "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS" }, "Holy Chain", KeyHoly, Cfg.KurapikaHolyCharges.Value, Cfg.KurapikaHolyRecharge.Value);
+            var dow = FriezaKitSetup.Add<KurapikaDowsingSpell>(tpl, c, baseD, new[] { "SPELL_ILU_SCOUT", "SPELL_BAS_UPDOG" }, "Dowsing Chain", KeyDowsing, Cfg.KurapikaDowsingCharges.Value, Cfg.KurapikaDowsingRecharge.Value);
             // Emperor Time is the only spell here given a secret flag.
-            var em = W18Setup.Add<KurapikaEmperorSpell>(tpl, c, baseD, new[] { "SPELL_BLS_AEGIS", "SPELL_ARC_GRAB_ANA" }, "Emperor Time", KeyEmperor, Cfg.KurapikaEmperorCharges.Value, Cfg.KurapikaEmperorRecharge.Value, Cfg.KurapikaEmperorSecret.Value);
+            var em = FriezaKitSetup.Add<KurapikaEmperorSpell>(tpl, c, baseD, new[] { "SPELL_BLS_AEGIS", "SPELL_ARC_GRAB_ANA" }, "Emperor Time", KeyEmperor, Cfg.KurapikaEmperorCharges.Value, Cfg.KurapikaEmperorRecharge.Value, Cfg.KurapikaEmperorSecret.Value);
             // The base wand's own spells are dropped, and only these five remain.
             voice.spells = new Spell[] { j, jail, holy, dow, em };
             return true;

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 
 // Wrap fx: links spiralling around an NPC, tightening over the first third of a second and shrinking
 // away at the end. Removed as soon as the NPC is killed.
-internal class KurapikaWrapFx : W18Fx
+internal class KurapikaWrapFx : FriezaKitFx
 {
 	private readonly List<Transform> links = new();
 	private uint npcId;
@@ -21,7 +21,7 @@ internal class KurapikaWrapFx : W18Fx
 		last = at;
 		Begin(seconds);
 		// The link count is fixed at 48, 24 per ring, whatever the NPC's size.
-		var mat = W18.Solid(Fx.KurapikaSteel, 0.1f);
+		var mat = FriezaKit.Solid(Fx.KurapikaSteel, 0.1f);
 		for (var i = 0; i < 48; i++)
 		{
 			links.Add(Fx.KurapikaLink(transform, mat, 0.2f));
@@ -30,7 +30,7 @@ internal class KurapikaWrapFx : W18Fx
 
 	protected override void Tick(float k)
 	{
-		var npc = W18.Npc(npcId);
+		var npc = FriezaKit.Npc(npcId);
 		// An NPC that can't be found keeps the wrap at its last known centre. Only a kill removes
 		// it early.
 		if (npc != null)

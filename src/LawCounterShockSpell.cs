@@ -39,18 +39,18 @@ namespace JujutsuWand
                 float radius = Mathf.Clamp(Cfg.LawShockRadius.Value, 0.5f, 6f);
 
                 int hit = 0;
-                foreach (Combat.Victim v in W15.Around(NetworkcasterIdentity, center, radius))
+                foreach (Combat.Victim v in LawKit.Around(NetworkcasterIdentity, center, radius))
                 {
                     // The shove is the flat aim lifted by 0.3 and normalised. For example, flat
                     // (0,0,1) gives about (0, 0.29, 0.96).
                     Vector3 shove = (DomainHelpers.Flat(d) + Vector3.up * 0.3f).normalized;
                     // Only victims for which Strike returns true are counted.
-                    if (W15.Strike(v, NetworkcasterIdentity, shove,
+                    if (LawKit.Strike(v, NetworkcasterIdentity, shove,
                         Mathf.Max(0, Cfg.LawShockEnemyDamage.Value), Mathf.Max(0, Cfg.LawShockPlayerDamage.Value),
                         Mathf.Max(0, Cfg.LawShockPropDamage.Value), Mathf.Clamp(Cfg.LawShockForce.Value, 0f, 60f))) hit++;
                 }
                 // With no victim struck, the cast is refunded and no effect is played.
-                if (hit == 0) { W15.Refund(this, "Counter Shock", "nothing within reach"); return; }
+                if (hit == 0) { LawKit.Refund(this, "Counter Shock", "nothing within reach"); return; }
                 // the burst centre is the position; the radius and the caster id ride in the quaternion
                 RpcPlayEffect((SpellEffectType)LawShockFx, center, new Quaternion(radius, casterPawn.netId, 0f, 0f));
             }

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 
 // Gamma fx: a green blade extends from the start point toward the target over 0.12s, the anchor
 // pulses until the hold ends, then it bursts and the blade flicks off.
-internal class LawGammaFx : W15Anim
+internal class LawGammaFx : LawKitAnim
 {
 	private LineRenderer blade;
 	private LineRenderer glow;
@@ -63,8 +63,8 @@ internal class LawGammaFx : W15Anim
 		if (!burst)
 		{
 			burst = true;
-			W15Fx.Flash(to, new Color(0.7f, 1f, 0.8f, 0.9f), 1.8f, 0.35f);
-			W15Fx.Sparks(to, Green, 30, 6f, 0.12f, 0.6f, 0.5f);
+			LawKitFx.Flash(to, new Color(0.7f, 1f, 0.8f, 0.9f), 1.8f, 0.35f);
+			LawKitFx.Sparks(to, Green, 30, 6f, 0.12f, 0.6f, 0.5f);
 			Fx.PlaySound(impact, to);
 		}
 		var e = Mathf.Clamp01((t - hold) / 0.6f);

@@ -8,7 +8,7 @@ namespace JujutsuWand;
 
 // Room fx: a translucent dome growing to the given radius, with a spinning ring at its base and a
 // band that rises and falls over its surface. Fades out over the last 0.35s.
-internal class LawRoomFx : W15Anim
+internal class LawRoomFx : LawKitAnim
 {
 	private Transform dome;
 	private Material mat;

@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Law wand: five spells built through the W15 helpers on a telekinesis, basics or elements
+    /// Law wand: five spells built through the LawKit helpers on a telekinesis, basics or elements
     /// wand.
     /// </summary>
     internal sealed class LawWandDef : CustomWand
@@ -52,7 +52,7 @@ namespace JujutsuWand
         /// </summary>
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W15.Base(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
+            return LawKit.Base(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -68,12 +68,12 @@ namespace JujutsuWand
             // May be null. Shambles and Scan are given null here instead.
             var impactBase = c.Data("SPELL_TEL_TELE_BLAST");
 
-            var shock = W15.Add<LawCounterShockSpell>(tpl, c, safeSpell, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" }, "Counter Shock", KeyShock, Cfg.LawShockCharges.Value, Cfg.LawShockRecharge.Value, impactBase);
-            var takt = W15.Add<LawTaktSpell>(tpl, c, safeSpell, new[] { "SPELL_TEL_TELE_FLOAT", "SPELL_TEL_TELE_LOCK" }, "Room Takt", KeyTakt, Cfg.LawTaktCharges.Value, Cfg.LawTaktRecharge.Value, impactBase);
-            var shambles = W15.Add<LawShamblesSpell>(tpl, c, safeSpell, new[] { "SPELL_ARC_SWAP", "SPELL_ARC_BLINK" }, "Shambles", KeyShambles, Cfg.LawShamblesCharges.Value, Cfg.LawShamblesRecharge.Value, null);
-            var scan = W15.Add<LawScanSpell>(tpl, c, safeSpell, new[] { "SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT" }, "Room Scan", KeyScan, Cfg.LawScanCharges.Value, Cfg.LawScanRecharge.Value, null);
+            var shock = LawKit.Add<LawCounterShockSpell>(tpl, c, safeSpell, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" }, "Counter Shock", KeyShock, Cfg.LawShockCharges.Value, Cfg.LawShockRecharge.Value, impactBase);
+            var takt = LawKit.Add<LawTaktSpell>(tpl, c, safeSpell, new[] { "SPELL_TEL_TELE_FLOAT", "SPELL_TEL_TELE_LOCK" }, "Room Takt", KeyTakt, Cfg.LawTaktCharges.Value, Cfg.LawTaktRecharge.Value, impactBase);
+            var shambles = LawKit.Add<LawShamblesSpell>(tpl, c, safeSpell, new[] { "SPELL_ARC_SWAP", "SPELL_ARC_BLINK" }, "Shambles", KeyShambles, Cfg.LawShamblesCharges.Value, Cfg.LawShamblesRecharge.Value, null);
+            var scan = LawKit.Add<LawScanSpell>(tpl, c, safeSpell, new[] { "SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT" }, "Room Scan", KeyScan, Cfg.LawScanCharges.Value, Cfg.LawScanRecharge.Value, null);
             // Gamma Knife alone gets the secret flag.
-            var gamma = W15.Add<LawGammaKnifeSpell>(tpl, c, safeSpell, new[] { "SPELL_ARC_LUX_ANA", "SPELL_TEL_TELE_BLAST" }, "Gamma Knife", KeyGamma, Cfg.LawGammaCharges.Value, Cfg.LawGammaRecharge.Value, impactBase, Cfg.LawGammaSecret.Value);
+            var gamma = LawKit.Add<LawGammaKnifeSpell>(tpl, c, safeSpell, new[] { "SPELL_ARC_LUX_ANA", "SPELL_TEL_TELE_BLAST" }, "Gamma Knife", KeyGamma, Cfg.LawGammaCharges.Value, Cfg.LawGammaRecharge.Value, impactBase, Cfg.LawGammaSecret.Value);
 
             // These five replace whatever spells the base wand had.
             voice.spells = new Spell[] { shock, takt, shambles, scan, gamma };

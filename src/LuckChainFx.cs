@@ -10,7 +10,7 @@ namespace JujutsuWand
     internal class LuckChainFx : MonoBehaviour
     {
         /// <summary>
-        /// a and b are ids passed to W09.Center. A b of 0 means there is no tether at all.
+        /// a and b are ids passed to CharmyShared.Center. A b of 0 means there is no tether at all.
         /// </summary>
         private uint a;
         private uint b;
@@ -36,7 +36,7 @@ namespace JujutsuWand
             linkGlow = Fx.NewLine(transform, "glow");
             linkGlow.sharedMaterial = Fx.SoftLine;
             linkGlow.positionCount = pts.Length;
-            ringA = W09.Ring(transform, "ring", 24);
+            ringA = CharmyShared.Ring(transform, "ring", 24);
             if (fromWand) Fx.LuckArc(wand, at, 0.3f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -56,8 +56,8 @@ namespace JujutsuWand
                 return;
             }
             // If a cannot be found this frame, the ring stays at its last known position.
-            if (W09.Center(a, out Vector3 c)) pa = c;
-            bool hasB = b != 0 && W09.Center(b, out pb);
+            if (CharmyShared.Center(a, out Vector3 c)) pa = c;
+            bool hasB = b != 0 && CharmyShared.Center(b, out pb);
 
             // Fades in at the start and out in the last half second.
             float hold = Mathf.Clamp01((until - Time.time) * 2f) * Mathf.Clamp01(t * 5f);
@@ -79,7 +79,7 @@ namespace JujutsuWand
                 link.enabled = false;
                 linkGlow.enabled = false;
             }
-            W09.Flat(out Vector3 right, out Vector3 up2);
+            CharmyShared.Flat(out Vector3 right, out Vector3 up2);
             int ringN = ringA.positionCount;
             for (int i = 0; i < ringN; i++)
             {

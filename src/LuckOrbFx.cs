@@ -57,7 +57,7 @@ namespace JujutsuWand
             }
             sparks = Fx.NewParticles(transform, "sparks", 300, 0.6f);
 
-            ring = W09.Ring(transform, "ring", 40);
+            ring = CharmyShared.Ring(transform, "ring", 40);
             ring.sharedMaterial = Fx.SoftLine;
             ring.enabled = false;
 
@@ -129,8 +129,8 @@ namespace JujutsuWand
                 float k = Mathf.Clamp01((t - burstAt) / 0.5f);
                 Vector3 right;
                 Vector3 up;
-                W09.ViewAxes(to, out right, out up);
-                W09.SetRing(ring, to, right, up, radius * Mathf.Sqrt(k), 0f);
+                CharmyShared.ViewAxes(to, out right, out up);
+                CharmyShared.SetRing(ring, to, right, up, radius * Mathf.Sqrt(k), 0f);
                 Fx.SetLine(ring, Fx.LuckGlow, 1f - k, 0.25f);
                 // The object outlives the ring to 1.2 s so the 0.6 s burst sparks can finish.
                 if (t - burstAt > 1.2f) Destroy(gameObject);

@@ -25,7 +25,7 @@ namespace JujutsuWand
             this.radius = radius;
             for (var i = 0; i < 3; i++)
             {
-                var r = W09.Ring(transform, "ring", 48);
+                var r = CharmyShared.Ring(transform, "ring", 48);
                 r.sharedMaterial = Fx.SoftLine;
                 rings.Add(r);
             }
@@ -59,7 +59,7 @@ namespace JujutsuWand
             // example, t = 0.1 gives 0.3.
             var fade = Mathf.Clamp01(t * 3f) * Mathf.Clamp01((until - Time.time) * 2f);
             Vector3 right, fwd;
-            W09.Flat(out right, out fwd);
+            CharmyShared.Flat(out right, out fwd);
             for (var i = 0; i < rings.Count; i++)
             {
                 // Rings sit at heights 0.3, 1.6 and 2.9, with base radii 1.2, 1.7 and 2.2 plus a
@@ -67,7 +67,7 @@ namespace JujutsuWand
                 var flat0 = 0.3f + i * 1.3f;
                 var r = Mathf.Lerp(1.2f, 2.2f, i / 2f) + Mathf.Sin(t * 5f + i) * 0.1f;
                 // Even rings spin one way at rate 4 and odd rings the other way at rate 5.
-                W09.SetRing(rings[i], at + Vector3.up * flat0, right, fwd, r, t * (i % 2 == 0 ? 4f : -5f));
+                CharmyShared.SetRing(rings[i], at + Vector3.up * flat0, right, fwd, r, t * (i % 2 == 0 ? 4f : -5f));
                 // Each frame, each ring has a 15% chance to dim to 0.3, which makes it flicker.
                 // The middle ring uses LuckGlow.
                 SetLine(rings[i],(i == 1 ? LuckGlow : LuckEdge), fade * (UnityEngine.Random.value < 0.15f ? 0.3f : 0.8f), 0.12f);

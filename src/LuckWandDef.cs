@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Luck wand: five lightning spells built through the W09Setup helpers.
+    /// Luck wand: five lightning spells built through the CharmySetup helpers.
     /// </summary>
     internal sealed class LuckWandDef : CustomWand
     {
@@ -75,11 +75,11 @@ namespace JujutsuWand
                 return false;
             }
             // The two trailing names are this spell's preferred game sources, in order.
-            var orb = W09Setup.Add<LuckOrbSpell>(tpl, c, safeSpell, "Thunder Crumbling Orb", KeyOrb, Cfg.LuckOrbCharges.Value, Cfg.LuckOrbRecharge.Value, "SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST");
-            var gloves = W09Setup.Add<LuckGlovesSpell>(tpl, c, safeSpell, "Thunder God's Gloves", KeyGloves, Cfg.LuckGlovesCharges.Value, Cfg.LuckGlovesRecharge.Value, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var chains = W09Setup.Add<LuckChainsSpell>(tpl, c, safeSpell, "Thunder Chains", KeyChains, Cfg.LuckChainsCharges.Value, Cfg.LuckChainsRecharge.Value, "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA");
-            var boots = W09Setup.Add<LuckBootsSpell>(tpl, c, safeSpell, "Thunder God's Boots", KeyBoots, Cfg.LuckBootsCharges.Value, Cfg.LuckBootsRecharge.Value, "SPELL_FIR_LEGS", "SPELL_BAS_UPDOG");
-            var roar = W09Setup.Add<LuckRoarSpell>(tpl, c, safeSpell, "Thunder God's Roar", KeyRoar, Cfg.LuckRoarCharges.Value, Cfg.LuckRoarRecharge.Value, "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
+            var orb = CharmySetup.Add<LuckOrbSpell>(tpl, c, safeSpell, "Thunder Crumbling Orb", KeyOrb, Cfg.LuckOrbCharges.Value, Cfg.LuckOrbRecharge.Value, "SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST");
+            var gloves = CharmySetup.Add<LuckGlovesSpell>(tpl, c, safeSpell, "Thunder God's Gloves", KeyGloves, Cfg.LuckGlovesCharges.Value, Cfg.LuckGlovesRecharge.Value, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
+            var chains = CharmySetup.Add<LuckChainsSpell>(tpl, c, safeSpell, "Thunder Chains", KeyChains, Cfg.LuckChainsCharges.Value, Cfg.LuckChainsRecharge.Value, "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA");
+            var boots = CharmySetup.Add<LuckBootsSpell>(tpl, c, safeSpell, "Thunder God's Boots", KeyBoots, Cfg.LuckBootsCharges.Value, Cfg.LuckBootsRecharge.Value, "SPELL_FIR_LEGS", "SPELL_BAS_UPDOG");
+            var roar = CharmySetup.Add<LuckRoarSpell>(tpl, c, safeSpell, "Thunder God's Roar", KeyRoar, Cfg.LuckRoarCharges.Value, Cfg.LuckRoarRecharge.Value, "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
             // Here the secret flag is set on the component after Add, not passed into it.
             roar.isSecret = Cfg.LuckRoarSecret.Value;
             // Overwrites the base wand's spells, so only these five are cast.

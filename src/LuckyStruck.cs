@@ -95,7 +95,7 @@ internal class LuckGlovesRunner : MonoBehaviour
 /// Binds the monsters nearest the aim point in place, strikes each once,
 /// and links them together with a chain.
 /// </summary>
-public class LuckChainsSpell : W09Spell
+public class LuckChainsSpell : CharmySpellBase
 {
     public override void OnSpellActivate()
     {
@@ -186,7 +186,7 @@ public class LuckChainsSpell : W09Spell
 /// <summary>
 /// Speed and stamina boost for the caster for a while.
 /// </summary>
-public class LuckBootsSpell : W09Spell
+public class LuckBootsSpell : CharmySpellBase
 {
     public override void OnSpellActivate()
     {
@@ -231,7 +231,7 @@ public class LuckBootsSpell : W09Spell
 /// Calls down bolts around the caster for a while, each one hitting a
 /// monster in range when there is one.
 /// </summary>
-public class LuckRoarSpell : W09Spell
+public class LuckRoarSpell : CharmySpellBase
 {
     public override void OnSpellActivate()
     {

@@ -25,9 +25,9 @@ namespace JujutsuWand
 
         public LuffyArm(Transform parent, List<Material> mats, float thickness)
         {
-            tube = W13Kit.Shape(parent, PrimitiveType.Cylinder, Vector3.zero, Vector3.one * 0.1f, LuffyColors.Skin, mats).transform;
+            tube = SanjiKit.Shape(parent, PrimitiveType.Cylinder, Vector3.zero, Vector3.one * 0.1f, LuffyColors.Skin, mats).transform;
             // The fist diameter is 2.4 × thickness, which is 1.2 × the tube diameter.
-            fist = W13Kit.Shape(parent, PrimitiveType.Sphere, Vector3.zero,
+            fist = SanjiKit.Shape(parent, PrimitiveType.Sphere, Vector3.zero,
                 Vector3.one * thickness * 2.4f, LuffyColors.SkinDark, mats).transform;
             Thickness = thickness;
         }

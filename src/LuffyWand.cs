@@ -12,7 +12,7 @@ namespace JujutsuWand;
 /// Fires the arm at the aim point; the hit lands there once the flight
 /// time is up.
 /// </summary>
-public class LuffyPistolSpell : W13Spell
+public class LuffyPistolSpell : SanjiKitSpell
 {
     protected override string Label { get { return "Gum-Gum Pistol"; } }
 
@@ -60,7 +60,7 @@ public class LuffyPistolSpell : W13Spell
 }
 
 /// <summary>Server loop: one punch per tick, aimed fresh each one.</summary>
-public class LuffyGatlingSpell : W13Spell
+public class LuffyGatlingSpell : SanjiKitSpell
 {
     protected override string Label { get { return "Gum-Gum Gatling"; } }
 
@@ -75,7 +75,7 @@ public class LuffyGatlingSpell : W13Spell
         // Captured by the tick delegate and logged once the loop finishes.
         int total = 0;
 
-        W13Repeat.Run("LuffyGatling", 0.1f, every, seconds, delegate (int i)
+        SanjiKitRepeat.Run("LuffyGatling", 0.1f, every, seconds, delegate (int i)
         {
             // Returns false once the caster is gone or dead.
             if (pawn == null || pawn.IsDead) return false;
@@ -84,7 +84,7 @@ public class LuffyGatlingSpell : W13Spell
             float d = Combat.FreeDistance(origin, dir, reach, 0.2f, pawn.transform);
             // The sweep starts 0.4 m ahead and is at least 0.5 m long, even against a wall at the
             // caster's face.
-            total += W13Kit.Sweep(caster, origin + dir * 0.4f, origin + dir * Mathf.Max(0.5f, d),
+            total += SanjiKit.Sweep(caster, origin + dir * 0.4f, origin + dir * Mathf.Max(0.5f, d),
                 width, dir,
                 Mathf.Max(0, Cfg.LuffyGatlingEnemyDamage.Value),
                 Mathf.Max(0, Cfg.LuffyGatlingPlayerDamage.Value),
@@ -117,7 +117,7 @@ public class LuffyGatlingSpell : W13Spell
 /// Slings the caster toward what the ray hit, stopping just short of it,
 /// with the travel time scaled to the real distance.
 /// </summary>
-public class LuffyRocketSpell : W13Spell
+public class LuffyRocketSpell : SanjiKitSpell
 {
     protected override string Label { get { return "Gum-Gum Rocket"; } }
 
@@ -171,7 +171,7 @@ public class LuffyRocketSpell : W13Spell
 /// Guards the caster for a while; monsters that hit them are bounced back
 /// away, at most once every half second each.
 /// </summary>
-public class LuffyBalloonSpell : W13Spell
+public class LuffyBalloonSpell : SanjiKitSpell
 {
     protected override string Label { get { return "Gum-Gum Balloon"; } }
 
@@ -184,7 +184,7 @@ public class LuffyBalloonSpell : W13Spell
         // monster.
         var lastBounce = new System.Collections.Generic.Dictionary<NpcBehaviour, float>();
 
-        W13Guard.Add(pawn, "LuffyBalloon", seconds, 0f, delegate (PlayerHits.Hit hit)
+        SanjiKitGuard.Add(pawn, "LuffyBalloon", seconds, 0f, delegate (PlayerHits.Hit hit)
         {
             NpcBehaviour n = hit.AttackerNpc;
             if (n == null || n.IsKilled || pawn == null) return;
@@ -193,7 +193,7 @@ public class LuffyBalloonSpell : W13Spell
             if (lastBounce.TryGetValue(n, out last) && Time.time - last < 0.5f) return;
             lastBounce[n] = Time.time;
 
-            Vector3 away = W13Kit.Flat(n.transform.position - pawn.transform.position);
+            Vector3 away = SanjiKit.Flat(n.transform.position - pawn.transform.position);
             Combat.HitNpc(n, Mathf.Max(0, Cfg.LuffyBalloonBounceDamage.Value),
                 (away + Vector3.up * 0.35f).normalized,
                 Mathf.Clamp(Cfg.LuffyBalloonBounceForce.Value, 0f, 120f), caster);
@@ -233,7 +233,7 @@ public class LuffyBalloonSpell : W13Spell
 /// Gear Second: a damage boost for the caster, plus a speed boost applied
 /// on the caster's own client.
 /// </summary>
-public class LuffyGearSpell : W13Spell
+public class LuffyGearSpell : SanjiKitSpell
 {
     protected override string Label { get { return "Gear Second"; } }
 

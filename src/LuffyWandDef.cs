@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using YAPYAP;
-using static JujutsuWand.W13Kit;
+using static JujutsuWand.SanjiKit;
 
 namespace JujutsuWand
 {
@@ -63,7 +63,7 @@ namespace JujutsuWand
         protected override GameObject PickBase(Catalog catalog)
         {
             // Telekinesis first, then Basics, then Elements
-            return W13Kit.PickBase(catalog,
+            return SanjiKit.PickBase(catalog,
                 new[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
         }
 
@@ -81,21 +81,21 @@ namespace JujutsuWand
                 return false;
             }
 
-            var pistol = W13Kit.Add<LuffyPistolSpell>(tpl, c, baseData,
+            var pistol = SanjiKit.Add<LuffyPistolSpell>(tpl, c, baseData,
                 "Gum-Gum Pistol", KeyPistol, Cfg.LuffyPistolCharges.Value, Cfg.LuffyPistolRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var gatling = W13Kit.Add<LuffyGatlingSpell>(tpl, c, baseData,
+            var gatling = SanjiKit.Add<LuffyGatlingSpell>(tpl, c, baseData,
                 "Gum-Gum Gatling", KeyGatling, Cfg.LuffyGatlingCharges.Value, Cfg.LuffyGatlingRecharge.Value, false,
                 "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
-            var rocket = W13Kit.Add<LuffyRocketSpell>(tpl, c, baseData,
+            var rocket = SanjiKit.Add<LuffyRocketSpell>(tpl, c, baseData,
                 "Gum-Gum Rocket", KeyRocket, Cfg.LuffyRocketCharges.Value, Cfg.LuffyRocketRecharge.Value, false,
                 "SPELL_ARC_BLINK", "SPELL_BAS_UPDOG");
-            var balloon = W13Kit.Add<LuffyBalloonSpell>(tpl, c, baseData,
+            var balloon = SanjiKit.Add<LuffyBalloonSpell>(tpl, c, baseData,
                 "Gum-Gum Balloon", KeyBalloon, Cfg.LuffyBalloonCharges.Value, Cfg.LuffyBalloonRecharge.Value, false,
                 "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA");
             // Only Gear Second takes this flag from config. The other four spells always pass
             // false in this position.
-            var gear = W13Kit.Add<LuffyGearSpell>(tpl, c, baseData,
+            var gear = SanjiKit.Add<LuffyGearSpell>(tpl, c, baseData,
                 "Gear Second", KeyGear, Cfg.LuffyGearCharges.Value, Cfg.LuffyGearRecharge.Value, Cfg.LuffyGearSecret.Value,
                 "SPELL_BLS_MERCI", "SPELL_BAS_TEMPEST");
 

@@ -48,12 +48,12 @@ namespace JujutsuWand
                 var npc = hit.Npc;
                 var player = hit.Player;
 
-                Kit04.After(travel, () =>
+                ToshiroKit.After(travel, () =>
                 {
                     // An NPC killed during the flight takes no direct hit, and a player is only
                     // hit when friendly fire is on.
                     if (npc != null && !npc.IsKilled)
-                        Kit04.Hit(npc, Cfg.LugiaAeroEnemyDamage.Value, dir, 14f, caster, true);
+                        ToshiroKit.Hit(npc, Cfg.LugiaAeroEnemyDamage.Value, dir, 14f, caster, true);
                     else if (player != null && Cfg.FriendlyFire.Value)
                         Combat.HitPlayer(player, Cfg.LugiaAeroPlayerDamage.Value, 10f, dir, caster, true);
 

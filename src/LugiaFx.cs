@@ -28,7 +28,7 @@ namespace JujutsuWand
                 line.positionCount = 28;
                 rings.Add(line);
             }
-            Kit04.Burst(pawn.transform.position + Vector3.up, 25, 2f, 0.1f, 0.6f, new Color(0.75f, 1f, 0.85f), Fx.LugiaSilver);
+            ToshiroKit.Burst(pawn.transform.position + Vector3.up, 25, 2f, 0.1f, 0.6f, new Color(0.75f, 1f, 0.85f), Fx.LugiaSilver);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -176,8 +176,8 @@ namespace JujutsuWand
                 Vector3 p = Vector3.Lerp(a, b, Random.value) + Random.insideUnitSphere * 0.6f;
                 Fx.Emit(ps, p, Random.insideUnitSphere * 1.5f + Vector3.up * 0.5f, Random.Range(0.06f, 0.18f), Random.Range(0.4f, 1f), Color.Lerp(Fx.LugiaSky, new Color(1f, 0.45f, 0.15f), Random.value));
             }
-            Kit04.Flash(b, 1.6f, new Color(1f, 0.9f, 0.6f, 0.6f), 0.4f);
-            Kit04.Ring(to + Vector3.up * 0.1f, 0.3f, 3.5f, Fx.LugiaSky, 0.25f, 0.5f, Vector3.zero);
+            ToshiroKit.Flash(b, 1.6f, new Color(1f, 0.9f, 0.6f, 0.6f), 0.4f);
+            ToshiroKit.Ring(to + Vector3.up * 0.1f, 0.3f, 3.5f, Fx.LugiaSky, 0.25f, 0.5f, Vector3.zero);
         }
 
         void Update()

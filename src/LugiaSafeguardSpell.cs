@@ -102,7 +102,7 @@ namespace JujutsuWand
             // Scans every 0.2 s instead of every frame.
             nextScan = Time.time + 0.2f;
 
-            foreach (var p in Kit04.Players())
+            foreach (var p in ToshiroKit.Players())
             {
                 if (p == null || p.IsDead || p.PawnStatus == null) continue;
                 if (KakashiDimensionRunner.IsHeld(p)) continue;          // leave the time-out alone

@@ -42,7 +42,7 @@ namespace JujutsuWand
                     new Quaternion(pawn.netId, charge, 0f, 0f));
 
                 // A zero charge dives straight away.
-                Kit04.After(charge, () => Dive(pawn, caster));
+                ToshiroKit.After(charge, () => Dive(pawn, caster));
             }
             catch (Exception e) { Plugin.Log.LogError("Sky Attack failed: " + e); }
         }
@@ -112,7 +112,7 @@ namespace JujutsuWand
         {
             if (effectType == LugiaSkyEffect)
             {
-                var target = Who.Named(rotation.x, Kit04.Caster(this));
+                var target = Who.Named(rotation.x, ToshiroKit.Caster(this));
                 Fx.LugiaSkyCharge(target, rotation.y);
                 // The trail outlives the charge by 0.6 s.
                 if (target != null)

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 using YAPYAP;
-using static JujutsuWand.Kit04;
+using static JujutsuWand.ToshiroKit;
 
 namespace JujutsuWand
 {
-    // Wand #9 — Lugia (Pokemon). Five Kit04 spells:
+    // Wand #9 — Lugia (Pokemon). Five ToshiroKit spells:
     //   "Aeroblast"    — hit the first monster, its shockwave shoves the rest
     //   "Whirlwind"    — blow every monster in front of you way back
     //   "Tailwind"     — team speed + stamina buff
@@ -65,7 +65,7 @@ namespace JujutsuWand
         // Astral first, then Elements, then Basics
         protected override GameObject PickBase(Catalog catalog)
         {
-            return Kit04.WandBase(catalog,
+            return ToshiroKit.WandBase(catalog,
                 new[] { "PropWandOfAstral", "PropWandOfElements", "PropWandOfBasics" });
         }
 

@@ -135,10 +135,10 @@ namespace JujutsuWand
                 Vector3 push = (to.sqrMagnitude > 0.04f ? to.normalized : fwd) * 0.5f + fwd * 0.5f;
                 // Damage lands before the checks below, so protected or killed monsters are still
                 // hit but not thrown.
-                Kit04.Hit(npc, hurt, push, 6f, caster, true);
+                ToshiroKit.Hit(npc, hurt, push, 6f, caster, true);
 
                 if (Combat.IsProtectedNpc(npc) || npc.IsKilled) continue;
-                if (!Kit04.PushDestination(npc, push, distance, caster != null ? caster.transform : null,
+                if (!ToshiroKit.PushDestination(npc, push, distance, caster != null ? caster.transform : null,
                         out Vector3 dest)) continue;
                 // The hold lasts 1.6 s, longer than the 0.6 s flight. A monster whose hold cannot
                 // be taken is not moved.

@@ -26,10 +26,10 @@ namespace JujutsuWand
             // coincide.
             transform.rotation = d.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(d.normalized) : Quaternion.identity;
             // Fist block with knuckles, swept back toward the wrist.
-            Kit04.Glow(transform, PrimitiveType.Cube, Vector3.zero, new Vector3(0.45f, 0.4f, 0.35f), Vector3.zero, new Color(1f, 0.5f, 0.15f, 0.8f), mats);
+            ToshiroKit.Glow(transform, PrimitiveType.Cube, Vector3.zero, new Vector3(0.45f, 0.4f, 0.35f), Vector3.zero, new Color(1f, 0.5f, 0.15f, 0.8f), mats);
             for (int i = 0; i < 4; i++)
-                Kit04.Glow(transform, PrimitiveType.Cube, new Vector3(-0.15f + i * 0.1f, 0.08f, 0.2f), Vector3.one * 0.13f, Vector3.zero, new Color(1f, 0.85f, 0.5f, 0.9f), mats);
-            Kit04.Glow(transform, PrimitiveType.Cube, new Vector3(-0.22f, -0.06f, 0.08f), new Vector3(Travel, 0.1f, 0.2f), new Vector3(0f, -30f, 0f), new Color(1f, 0.7f, 0.35f, 0.85f), mats);
+                ToshiroKit.Glow(transform, PrimitiveType.Cube, new Vector3(-0.15f + i * 0.1f, 0.08f, 0.2f), Vector3.one * 0.13f, Vector3.zero, new Color(1f, 0.85f, 0.5f, 0.9f), mats);
+            ToshiroKit.Glow(transform, PrimitiveType.Cube, new Vector3(-0.22f, -0.06f, 0.08f), new Vector3(Travel, 0.1f, 0.2f), new Vector3(0f, -30f, 0f), new Color(1f, 0.7f, 0.35f, 0.85f), mats);
         }
 
         void Update()
@@ -47,11 +47,11 @@ namespace JujutsuWand
                     // The impact effects are spawned at the target as separate calls. This object
                     // is destroyed in the same frame.
                     burst = true;
-                    Kit04.Flash(to, 0.9f, new Color(1f, 0.6f, 0.2f, 0.7f), 0.25f);
+                    ToshiroKit.Flash(to, 0.9f, new Color(1f, 0.6f, 0.2f, 0.7f), 0.25f);
                     // The ring faces along the flight direction. This is Vector3.zero when from
                     // equals to.
-                    Kit04.Ring(to, 0.2f, 2.2f, Fx.MachampFist, 0.2f, 0.35f, (to - from).normalized);
-                    Kit04.Burst(to, 30, 7f, Travel, 0.35f, Fx.MachampFistCore, Fx.MachampFist);
+                    ToshiroKit.Ring(to, 0.2f, 2.2f, Fx.MachampFist, 0.2f, 0.35f, (to - from).normalized);
+                    ToshiroKit.Burst(to, 30, 7f, Travel, 0.35f, Fx.MachampFistCore, Fx.MachampFist);
                     Fx.Shake(to, 8f, 0.35f);
                     Destroy(gameObject);
                 }
@@ -61,7 +61,7 @@ namespace JujutsuWand
         void OnDestroy()
         {
             // The glow materials collected in mats are released together with the fist.
-            Kit04.FreeMats(mats);
+            ToshiroKit.FreeMats(mats);
         }
     }
 
@@ -83,8 +83,8 @@ namespace JujutsuWand
             {
                 Transform star = new GameObject("star").transform;
                 star.SetParent(transform, false);
-                Kit04.Glow(star, PrimitiveType.Quad, Vector3.zero, new Vector3(0.14f, 0.14f, 0.03f), new Vector3(0f, 0f, 45f), new Color(1f, 0.95f, 0.3f, 0.95f), mats);
-                Kit04.Glow(star, PrimitiveType.Quad, Vector3.zero, new Vector3(0.14f, 0.14f, 0.03f), new Vector3(0f, 0f, 0f), new Color(1f, 0.85f, 0.2f, 0.95f), mats);
+                ToshiroKit.Glow(star, PrimitiveType.Quad, Vector3.zero, new Vector3(0.14f, 0.14f, 0.03f), new Vector3(0f, 0f, 45f), new Color(1f, 0.95f, 0.3f, 0.95f), mats);
+                ToshiroKit.Glow(star, PrimitiveType.Quad, Vector3.zero, new Vector3(0.14f, 0.14f, 0.03f), new Vector3(0f, 0f, 0f), new Color(1f, 0.85f, 0.2f, 0.95f), mats);
                 stars.Add(star);
             }
             RoundEvents.Started += Kill;
@@ -125,7 +125,7 @@ namespace JujutsuWand
         {
             RoundEvents.Started -= Kill;
             RoundEvents.Ended -= Kill;
-            Kit04.FreeMats(mats);
+            ToshiroKit.FreeMats(mats);
         }
     }
 

@@ -50,7 +50,7 @@ namespace JujutsuWand
                 if (hit.Npc != null)
                 {
                     var npc = hit.Npc;
-                    Kit04.Hit(npc, MachampShared.Scale(Cfg.MachampPunchEnemyDamage.Value, casterPawn), dir, 8f, caster, true);
+                    ToshiroKit.Hit(npc, MachampShared.Scale(Cfg.MachampPunchEnemyDamage.Value, casterPawn), dir, 8f, caster, true);
                     Combat.SmashObjects(caster, hit.Point, 1f, Cfg.MachampPunchPropDamage.Value / 2, 5f);
                     // Confusion is tried only on a living, unprotected monster, and its result
                     // decides what the effect shows.
@@ -79,7 +79,7 @@ namespace JujutsuWand
                         : 0;
                     // A miss beyond reach + 0.5, or one that breaks nothing, refunds and returns
                     // before any effect plays.
-                    if (broke == 0) { Kit04.Refund(this, "Dynamic Punch", "nothing within reach"); return; }
+                    if (broke == 0) { ToshiroKit.Refund(this, "Dynamic Punch", "nothing within reach"); return; }
                     RpcPlayEffect((SpellEffectType)FxType, hit.Point, new Quaternion(tip.x, tip.y, tip.z, 0f));
                 }
             }

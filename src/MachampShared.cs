@@ -33,7 +33,7 @@ namespace JujutsuWand
         // Auras ride the rpc's own fields: r.x = who, r.y = how long it lasts (start).
         public static void Aura(Spell s, int code, int startCode, string kind, Quaternion r)
         {
-            Pawn t = Who.Named(r.x, Kit04.Caster(s));
+            Pawn t = Who.Named(r.x, ToshiroKit.Caster(s));
             if (t == null) return;
             // A matching start code plays the start visual. Any other code ends the aura of that
             // kind. A kind other than "bulk" or "strength" plays the No Guard visual.

@@ -93,7 +93,7 @@ namespace JujutsuWand
             int code = (int)effectType;
             if (code == FxStart || code == FxEnd)
             {
-                var pawn = Who.Named(rotation.x, Kit04.Caster(this));
+                var pawn = Who.Named(rotation.x, ToshiroKit.Caster(this));
                 // Speed and stamina change only on the caster's own client, but every client shows
                 // the aura.
                 if (pawn != null && pawn.isLocalPlayer)

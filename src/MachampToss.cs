@@ -40,10 +40,10 @@ namespace JujutsuWand
                 // The horizontal distance must be within reach + 0.8. With reach 5, the cast runs
                 // to 6 but only 5.8 is accepted.
                 if (npc == null || Combat.IsProtectedNpc(npc) || Flat(npc.transform.position - casterPawn.transform.position) > reach + 0.8f)
-                    { Kit04.Refund(this, "Seismic Toss", npc != null ? "that monster can't be lifted" : "no monster within reach"); return; }
+                    { ToshiroKit.Refund(this, "Seismic Toss", npc != null ? "that monster can't be lifted" : "no monster within reach"); return; }
                 // Begin fails when NpcHold.Add refuses the hold, and the spell is refunded.
                 if (!MachampTossRunner.Begin(this, casterPawn, npc))
-                    { Kit04.Refund(this, "Seismic Toss", "that monster can't be held"); return; }
+                    { ToshiroKit.Refund(this, "Seismic Toss", "that monster can't be held"); return; }
                 // In the payload, x is the monster's netId and y is 0.5, matching LiftTime. The
                 // client adds 0.3 to y.
                 RpcPlayEffect((SpellEffectType)TossRise, npc.transform.position, new Quaternion(npc.netId, 0.5f, casterPawn.netId, 0f));
@@ -112,7 +112,7 @@ namespace JujutsuWand
             runner.floor = npc.transform.position;
             // The floor snaps to the ground found below the monster. If none is found, it stays at
             // the monster's position.
-            if (Kit04.Floor(runner.floor, out var ground)) runner.floor = ground;
+            if (ToshiroKit.Floor(runner.floor, out var ground)) runner.floor = ground;
             float want = Mathf.Clamp(Cfg.MachampTossHeight.Value, 0.5f, 10f);
             float roof = Combat.HeadroomAbove(npc.CenterPosition, npc.transform, want + 2f);
             // The height is min(want, roof - 1.6) and at least 0.3. With want 3 and roof 4 it is
@@ -170,7 +170,7 @@ namespace JujutsuWand
             slammed = true;
             GojoShared.MoveNpc(npc, floor);
             int hp = MachampShared.Scale(Cfg.MachampTossEnemyDamage.Value, caster);
-            Kit04.Hit(npc, hp, Vector3.down, 2f, casterId, true);
+            ToshiroKit.Hit(npc, hp, Vector3.down, 2f, casterId, true);
             float radius = Mathf.Clamp(Cfg.MachampTossSplashRadius.Value, 0f, 12f);
             int splash = MachampShared.Scale(Cfg.MachampTossSplashDamage.Value, caster);
             int scuffed = 0;

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 using YAPYAP;
-using static JujutsuWand.Kit04;
+using static JujutsuWand.ToshiroKit;
 
 namespace JujutsuWand
 {
-    // Wand #10 — Machamp (Pokemon). Five Kit04 spells:
+    // Wand #10 — Machamp (Pokemon). Five ToshiroKit spells:
     //   "Dynamic Punch" — heavy punch: dazes, then confuses
     //   "Seismic Toss"  — grab a monster, slam it down with a shockwave
     //   "Bulk Up"       — half damage taken, half knockback

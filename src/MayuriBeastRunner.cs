@@ -16,7 +16,7 @@ namespace JujutsuWand
         public void Init(NetworkIdentity caster, Vector3 floor, Vector3 aim, float seconds)
         {
             this.caster = caster;
-            this.aim = W07Kit.Flat(aim).normalized;
+            this.aim = MayuriKit.Flat(aim).normalized;
             // The mouth stands where the beast's visual breathes from: 1.3 m up, 1.8 m ahead.
             mouth = floor + Vector3.up * 1.3f + this.aim * 1.8f;
             until = Time.time + seconds;
@@ -41,7 +41,7 @@ namespace JujutsuWand
             foreach (Combat.Victim v in Combat.GatherSphere(caster, mouth, range, false))
             {
                 if (v.Npc == null && v.Player == null) continue;
-                Vector3 to = W07Kit.Flat(v.Point - mouth);
+                Vector3 to = MayuriKit.Flat(v.Point - mouth);
                 if (to.sqrMagnitude > 0.25f && Vector3.Dot(to.normalized, aim) < cos) continue;
                 if (Combat.BlockedByWall(mouth, v.Point, null, v.Root)) continue;
                 if (v.Npc != null) v.Npc.CollisionHitThisFrame = false;

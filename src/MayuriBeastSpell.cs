@@ -29,11 +29,11 @@ namespace JujutsuWand
             try
             {
                 Vector3 at = casterPawn.transform.position;
-                Vector3 aim = W07Kit.FlatAim(casterPawn);
+                Vector3 aim = MayuriKit.FlatAim(casterPawn);
                 Vector3 floor;
                 // The floor is searched at the point ReachAlong gives, 3 m along the aim. If that
                 // fails, the caster's own position is used.
-                if (!Decoys.OnFloor(W07Kit.ReachAlong(
+                if (!Decoys.OnFloor(MayuriKit.ReachAlong(
                     at, aim, 3f, casterPawn.transform), 2f, out floor))
                     floor = at;
                 float secs = Mathf.Clamp(Cfg.MayuriBeastSeconds.Value, 1f, 60f);

@@ -35,7 +35,7 @@ namespace JujutsuWand
             {
                 Vector3 eye, fwd;
                 PokeAim.Get(casterPawn, out eye, out fwd);
-                Vector3 flat = W07Kit.FlatAim(casterPawn);
+                Vector3 flat = MayuriKit.FlatAim(casterPawn);
                 // Config values are clamped so a bad setting cannot give a zero or huge slash.
                 // Range runs 1..15 m, the angle 5..180 degrees and paralysis 0.5..30 s.
                 float range = Mathf.Clamp(Cfg.MayuriJizoRange.Value, 1f, 15f);
@@ -55,7 +55,7 @@ namespace JujutsuWand
                     range * 0.6f, false))
                 {
                     // Flattened so that height differences do not change the angle test.
-                    Vector3 to = W07Kit.Flat(v.Point - chest);
+                    Vector3 to = MayuriKit.Flat(v.Point - chest);
                     // Within 0.5 m horizontally (0.25 squared) the direction is unreliable, so
                     // such victims skip the cone test and are always struck.
                     if (to.sqrMagnitude > 0.25f
@@ -147,10 +147,10 @@ namespace JujutsuWand
                 // With no monster in range the cast is refunded and no doll is made.
                 if (Combat.NearestEnemy(here, range, false, null) == null)
                 {
-                    W07Kit.Refund(this, "Bomb Doll", "no monster near");
+                    MayuriKit.Refund(this, "Bomb Doll", "no monster near");
                     return;
                 }
-                Vector3 aim = W07Kit.FlatAim(casterPawn);
+                Vector3 aim = MayuriKit.FlatAim(casterPawn);
                 Vector3 floor;
                 // The floor is searched 1.2 m ahead first, then under the caster. If both fail,
                 // the raw caster position is used.
@@ -158,7 +158,7 @@ namespace JujutsuWand
                     && !Decoys.OnFloor(here, 2f, out floor)) floor = here;
                 // This id ties the server runner to each client's doll visual. Every hop and boom
                 // RPC carries it.
-                int id = W07Kit.NewId();
+                int id = MayuriKit.NewId();
                 GameObject keeper = new GameObject("MOD_MayuriDoll");
                 keeper.AddComponent<MayuriDollRunner>().Init(
                     this, NetworkcasterIdentity, floor, range, id);
@@ -276,7 +276,7 @@ namespace JujutsuWand
             // Only horizontal distance counts. A monster within 1.4 m sets off the blast whatever
             // the height gap.
             if (target != null
-                && W07Kit.Flat(target.CenterPosition - pos).magnitude < 1.4f)
+                && MayuriKit.Flat(target.CenterPosition - pos).magnitude < 1.4f)
             {
                 Boom();
                 return;

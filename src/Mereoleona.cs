@@ -45,7 +45,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class MereoleonaBurstFx : W08Fx
+    internal class MereoleonaBurstFx : NoelleFxBase
     {
         private Vector3 at;
         private float radius;
@@ -57,7 +57,7 @@ namespace JujutsuWand
             this.at = at;
             this.radius = radius;
             life = 0.9f;
-            ring = W08Kit.Line(transform, "ring", 40, true, true);
+            ring = NoelleKit.Line(transform, "ring", 40, true, true);
             fire = Fx.NewParticles(transform, "fire", 160, -0.3f);
             for (int i = 0; i < 45; i++)
             {
@@ -75,13 +75,13 @@ namespace JujutsuWand
         {
             // √k front-loads the growth. At k = 0.25 the ring is already halfway from 0.3 to the
             // full radius.
-            W08Kit.Circle(ring, at + Vector3.up * 0.1f, Mathf.Lerp(0.3f, radius, Mathf.Sqrt(k)), Vector3.right, Vector3.forward, k, 0.1f, 7);
+            NoelleKit.Circle(ring, at + Vector3.up * 0.1f, Mathf.Lerp(0.3f, radius, Mathf.Sqrt(k)), Vector3.right, Vector3.forward, k, 0.1f, 7);
             // Alpha and width fade together, and the width never drops below 0.04.
             Fx.SetLine(ring, MereoleonaColors.Flame, 0.85f * (1f - k), 0.25f * (1f - k) + 0.04f);
         }
     }
 
-    internal class MereoleonaFistFx : W08Fx
+    internal class MereoleonaFistFx : NoelleFxBase
     {
         private Vector3 from;
         private Vector3 to;
@@ -106,12 +106,12 @@ namespace JujutsuWand
             fist.SetParent(transform, false);
             Color red = new Color(1f, 0.55f, 0.12f, 0.85f);
             Color gold = new Color(1f, 0.88f, 0.45f, 0.9f);
-            W08Kit.Shape(fist, PrimitiveType.Sphere, new Vector3(0, 0, -0.15f), new Vector3(0.9f, 0.75f, 0.85f), red, mats);
+            NoelleKit.Shape(fist, PrimitiveType.Sphere, new Vector3(0, 0, -0.15f), new Vector3(0.9f, 0.75f, 0.85f), red, mats);
             for (int i = 0; i < 4; i++)
             {
-                W08Kit.Shape(fist, PrimitiveType.Sphere, new Vector3(-0.3f + i * 0.2f, 0.12f, 0.32f), new Vector3(0.24f, 0.26f, 0.26f), gold, mats);
+                NoelleKit.Shape(fist, PrimitiveType.Sphere, new Vector3(-0.3f + i * 0.2f, 0.12f, 0.32f), new Vector3(0.24f, 0.26f, 0.26f), gold, mats);
             }
-            W08Kit.Shape(fist, PrimitiveType.Sphere, new Vector3(-0.42f, -0.15f, 0.12f), new Vector3(0.22f, 0.22f, 0.4f), red, mats);
+            NoelleKit.Shape(fist, PrimitiveType.Sphere, new Vector3(-0.42f, -0.15f, 0.12f), new Vector3(0.22f, 0.22f, 0.4f), red, mats);
             wake = Fx.NewParticles(transform, "wake", 260, -0.4f);
             Hook();
         }

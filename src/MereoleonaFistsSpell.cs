@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class MereoleonaFistsSpell : W08Spell
+    public class MereoleonaFistsSpell : NoelleSpell
     {
         protected override string Label => "Calidos Brachium";
 
@@ -24,7 +24,7 @@ namespace JujutsuWand
             Vector3 start, aimed;
             PokeAim.Get(casterPawn, out start, out aimed);
 
-            Vector3 side = Vector3.Cross(Vector3.up, W08Kit.Flat(aimed));
+            Vector3 side = Vector3.Cross(Vector3.up, NoelleKit.Flat(aimed));
             // Fists alternate sides. Fist 0 flies straight down the aim line; the others bend 0.04
             // sideways and launch from 0.6 to that side.
             float direction = index % 2 == 0 ? -1f : 1f;

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// A charging flame lion running straight ahead over its travel distance and
     /// bursting where it ends.
     /// </summary>
-    internal class MereoleonaLionFx : W08Fx
+    internal class MereoleonaLionFx : NoelleFxBase
     {
         Vector3 start, dir;
         float travel, speed;
@@ -35,12 +35,12 @@ namespace JujutsuWand
             var core = new Color(1f, 0.5f, 0.1f, 0.75f);
             var glow = new Color(1f, 0.85f, 0.4f, 0.85f);
             // Body, then head, then a muzzle parented to the head so it follows head.position.
-            W08Kit.Shape(lion, PrimitiveType.Sphere, new Vector3(0f, 1.1f, 0f), new Vector3(0.9f, 0.85f, 1.9f), core, mats);
-            head = W08Kit.Shape(lion, PrimitiveType.Sphere, new Vector3(0f, 1.55f, 1.05f), new Vector3(0.6f, 0.6f, 0.7f), glow, mats).transform;
-            W08Kit.Shape(head, PrimitiveType.Sphere, new Vector3(0f, -0.15f, 0.45f), new Vector3(0.55f, 0.4f, 0.5f), glow, mats);
-            for (int i = 0; i < 4; i++) legs.Add(W08Kit.Line(transform, "leg" + i, 3));
-            tail = W08Kit.Line(transform, "tail", 10);
-            mane = W08Kit.Line(transform, "mane", 24, loop: true);
+            NoelleKit.Shape(lion, PrimitiveType.Sphere, new Vector3(0f, 1.1f, 0f), new Vector3(0.9f, 0.85f, 1.9f), core, mats);
+            head = NoelleKit.Shape(lion, PrimitiveType.Sphere, new Vector3(0f, 1.55f, 1.05f), new Vector3(0.6f, 0.6f, 0.7f), glow, mats).transform;
+            NoelleKit.Shape(head, PrimitiveType.Sphere, new Vector3(0f, -0.15f, 0.45f), new Vector3(0.55f, 0.4f, 0.5f), glow, mats);
+            for (int i = 0; i < 4; i++) legs.Add(NoelleKit.Line(transform, "leg" + i, 3));
+            tail = NoelleKit.Line(transform, "tail", 10);
+            mane = NoelleKit.Line(transform, "mane", 24, loop: true);
             fire = Fx.NewParticles(transform, "fire", 400, -0.5f);
             Hook();
         }
@@ -100,9 +100,9 @@ namespace JujutsuWand
             Fx.SetLine(tail, MereoleonaColors.Flame, 0.8f, 1f);
 
             Vector3 hd = head.position;
-            W08Kit.Axes(dir, out var r, out var u2);
+            NoelleKit.Axes(dir, out var r, out var u2);
             // The mane rings the head slightly behind its centre, in the plane facing dir.
-            W08Kit.Circle(mane, hd - dir * 0.15f, 0.6f, r, u2, t * 6f, 0.25f, 9);
+            NoelleKit.Circle(mane, hd - dir * 0.15f, 0.6f, r, u2, t * 6f, 0.25f, 9);
             Fx.SetLine(mane, MereoleonaColors.Core, 0.9f, 0.2f);
 
             if (fire != null)
@@ -125,7 +125,7 @@ namespace JujutsuWand
     /// <summary>
     /// The lion's landing roar: spreading flame rings and a spray of ember sparks.
     /// </summary>
-    internal class MereoleonaRoarFx : W08Fx
+    internal class MereoleonaRoarFx : NoelleFxBase
     {
         Vector3 at, dir;
         float radius;
@@ -138,7 +138,7 @@ namespace JujutsuWand
             this.dir = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector3.forward;
             this.radius = radius;
             life = 1f;
-            for (int k = 0; k < 3; k++) rings.Add(W08Kit.Line(transform, "ring" + k, 48, loop: true));
+            for (int k = 0; k < 3; k++) rings.Add(NoelleKit.Line(transform, "ring" + k, 48, loop: true));
             sparks = Fx.NewParticles(transform, "sparks", 120, 0.2f);
             for (int i = 0; i < 60; i++)
             {
@@ -163,10 +163,10 @@ namespace JujutsuWand
                 Vector3 r = Vector3.right, u = Vector3.forward;
                 // Only ring 1 stands upright facing dir and travels 2 units forward; ring 0 lies
                 // flat at the point, ring 2 flat 0.9 below it.
-                if (i == 1) W08Kit.Axes(dir, out r, out u);
+                if (i == 1) NoelleKit.Axes(dir, out r, out u);
                 Vector3 origin = at + (i == 1 ? dir * p * 2f : Vector3.down * 0.9f * (i == 2 ? 1f : 0f));
                 // Square-root growth makes the rings spread fastest at first.
-                W08Kit.Circle(rings[i], origin, radius * Mathf.Sqrt(p), r, u, p * 2f, 0.06f, 11);
+                NoelleKit.Circle(rings[i], origin, radius * Mathf.Sqrt(p), r, u, p * 2f, 0.06f, 11);
                 Fx.SetLine(rings[i], i == 1 ? MereoleonaColors.Core : MereoleonaColors.Flame,
                     0.8f * (1f - p), 0.15f * (1f - p) + 0.03f);
             }
@@ -176,7 +176,7 @@ namespace JujutsuWand
     /// <summary>
     /// A flame aura ringing its host for a set time, with rising embers.
     /// </summary>
-    internal class MereoleonaZoneFx : W08Fx
+    internal class MereoleonaZoneFx : NoelleFxBase
     {
         Pawn pawn;
         float radius;
@@ -189,7 +189,7 @@ namespace JujutsuWand
             this.radius = radius;
             // Life is held between 0.5 s and 600 s whatever duration is passed.
             life = Mathf.Clamp(seconds, 0.5f, 600f);
-            ring = W08Kit.Line(transform, "ring", 40, loop: true);
+            ring = NoelleKit.Line(transform, "ring", 40, loop: true);
             fire = Fx.NewParticles(transform, "fire", 300, -0.6f);
             Hook();
         }
@@ -202,7 +202,7 @@ namespace JujutsuWand
             // 0.5.
             float fade = Mathf.Clamp01(t / 0.4f) * Mathf.Clamp01((life - t) / 0.8f);
             Vector3 p = pawn.transform.position;
-            W08Kit.Circle(ring, p + Vector3.up * 0.08f, radius * (0.95f + Mathf.Sin(t * 5f) * 0.05f),
+            NoelleKit.Circle(ring, p + Vector3.up * 0.08f, radius * (0.95f + Mathf.Sin(t * 5f) * 0.05f),
                 Vector3.right, Vector3.forward, t * 2f, 0.12f, 8);
             Fx.SetLine(ring, MereoleonaColors.Flame, 0.6f * fade, 0.12f);
             // Without a particle system the ring is still drawn; only embers are skipped.
@@ -223,7 +223,7 @@ namespace JujutsuWand
     /// Eruption: lava rings spreading outward wave by wave over cracked ground,
     /// each wave landing with a shake and a burst of lava.
     /// </summary>
-    internal class MereoleonaVolcanoFx : W08Fx
+    internal class MereoleonaVolcanoFx : NoelleFxBase
     {
         Vector3 center;
         int waves;
@@ -245,12 +245,12 @@ namespace JujutsuWand
             // 3.4 s.
             life = 0.2f + every * this.waves + 1.2f;
 
-            for (int i = 0; i < this.waves; i++) rings.Add(W08Kit.Line(transform, "ring" + i, 64, loop: true));
+            for (int i = 0; i < this.waves; i++) rings.Add(NoelleKit.Line(transform, "ring" + i, 64, loop: true));
             // Cracks reach the full span of all waves combined.
             float span = width * this.waves;
             for (int i = 0; i < 10; i++)
             {
-                var lr = W08Kit.Line(transform, "crack" + i, 8, false, false);
+                var lr = NoelleKit.Line(transform, "crack" + i, 8, false, false);
                 float a = i / 10f * Mathf.PI * 2f + Random.Range(-0.2f, 0.2f);
                 Vector3 dir = new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a));
                 Vector3 p = center + Vector3.up * 0.05f;
@@ -284,7 +284,7 @@ namespace JujutsuWand
                 // Ring i grows from width * (i + 0.5) to width * (i + 1); with width 2, ring 1
                 // goes from 3 to 4.
                 float radius = width * (i + 0.5f + Mathf.Clamp01(p) * 0.5f);
-                W08Kit.Circle(rings[i], center + Vector3.up * 0.15f, radius, Vector3.right, Vector3.forward, p, 0.06f, 13);
+                NoelleKit.Circle(rings[i], center + Vector3.up * 0.15f, radius, Vector3.right, Vector3.forward, p, 0.06f, 13);
                 Fx.SetLine(rings[i], i % 2 == 0 ? MereoleonaColors.Flame : MereoleonaColors.Core,
                     0.9f * Mathf.Clamp01(1f - p), 0.4f);
             }

@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class MereoleonaLionSpell : W08Spell
+    public class MereoleonaLionSpell : NoelleSpell
     {
         protected override string Label => "Leo Rugiens";
 
@@ -13,7 +13,7 @@ namespace JujutsuWand
         {
             Vector3 start, aimed;
             PokeAim.Get(casterPawn, out start, out aimed);
-            Vector3 direction = W08Kit.Flat(aimed);
+            Vector3 direction = NoelleKit.Flat(aimed);
             Vector3 origin = casterPawn.transform.position + direction * 0.8f;
             float range = Mathf.Clamp(Cfg.MereoleonaLionRange.Value, 3f, 80f);
             // The wave runs until the first obstruction within range, probed 0.9 up and ignoring

@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class MereoleonaRoarSpell : W08Spell
+    public class MereoleonaRoarSpell : NoelleSpell
     {
         protected override string Label => "Leonine Roar";
 
@@ -19,7 +19,7 @@ namespace JujutsuWand
             {
                 // Skips dead or friendly monsters and any with a wall between them and the roar.
                 if (npc == null || npc.IsKilled || Combat.IsFriendlyNpc(npc) || Combat.BlockedByWall(center, npc.CenterPosition, casterPawn.transform, npc.transform)) continue;
-                Vector3 away = W08Kit.Flat(npc.transform.position - casterPawn.transform.position);
+                Vector3 away = NoelleKit.Flat(npc.transform.position - casterPawn.transform.position);
                 Combat.HitNpc(npc, Mathf.Max(0, Cfg.MereoleonaRoarEnemyDamage.Value), away, 6f, NetworkcasterIdentity);
                 // A stun time of 0 disables the hold. Protected monsters still take damage and are
                 // counted, but are not held.

@@ -75,14 +75,14 @@ namespace JujutsuWand
             // before any spell component is added.
             SpellData anySpell = c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
             if (anySpell == null) { Plugin.Log.LogError("Mereoleona Wand: couldn't find any of the game's spells to base it on."); return false; }
-            // W08Kit.Add takes the shared fallback, the secret flag, then this spell's donor
+            // NoelleKit.Add takes the shared fallback, the secret flag, then this spell's donor
             // names. Only Volcano passes a secret flag from settings; the other four always pass
             // false.
-            MereoleonaFistsSpell fi = W08Kit.Add<MereoleonaFistsSpell>(tpl, c, anySpell, "Calidos Brachium", KeyFists, Cfg.MereoleonaFistsCharges.Value, Cfg.MereoleonaFistsRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-            MereoleonaLionSpell li = W08Kit.Add<MereoleonaLionSpell>(tpl, c, anySpell, "Leo Rugiens", KeyLion, Cfg.MereoleonaLionCharges.Value, Cfg.MereoleonaLionRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
-            MereoleonaRoarSpell ro = W08Kit.Add<MereoleonaRoarSpell>(tpl, c, anySpell, "Leonine Roar", KeyRoar, Cfg.MereoleonaRoarCharges.Value, Cfg.MereoleonaRoarRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            MereoleonaZoneSpell mz = W08Kit.Add<MereoleonaZoneSpell>(tpl, c, anySpell, "Mana Zone", KeyZone, Cfg.MereoleonaZoneCharges.Value, Cfg.MereoleonaZoneRecharge.Value, false, "SPELL_BLS_MERCI", "SPELL_FIR_MINE");
-            MereoleonaVolcanoSpell vo = W08Kit.Add<MereoleonaVolcanoSpell>(tpl, c, anySpell, "Volcano", KeyVolcano, Cfg.MereoleonaVolcanoCharges.Value, Cfg.MereoleonaVolcanoRecharge.Value, Cfg.MereoleonaVolcanoSecret.Value, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
+            MereoleonaFistsSpell fi = NoelleKit.Add<MereoleonaFistsSpell>(tpl, c, anySpell, "Calidos Brachium", KeyFists, Cfg.MereoleonaFistsCharges.Value, Cfg.MereoleonaFistsRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
+            MereoleonaLionSpell li = NoelleKit.Add<MereoleonaLionSpell>(tpl, c, anySpell, "Leo Rugiens", KeyLion, Cfg.MereoleonaLionCharges.Value, Cfg.MereoleonaLionRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
+            MereoleonaRoarSpell ro = NoelleKit.Add<MereoleonaRoarSpell>(tpl, c, anySpell, "Leonine Roar", KeyRoar, Cfg.MereoleonaRoarCharges.Value, Cfg.MereoleonaRoarRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
+            MereoleonaZoneSpell mz = NoelleKit.Add<MereoleonaZoneSpell>(tpl, c, anySpell, "Mana Zone", KeyZone, Cfg.MereoleonaZoneCharges.Value, Cfg.MereoleonaZoneRecharge.Value, false, "SPELL_BLS_MERCI", "SPELL_FIR_MINE");
+            MereoleonaVolcanoSpell vo = NoelleKit.Add<MereoleonaVolcanoSpell>(tpl, c, anySpell, "Volcano", KeyVolcano, Cfg.MereoleonaVolcanoCharges.Value, Cfg.MereoleonaVolcanoRecharge.Value, Cfg.MereoleonaVolcanoSecret.Value, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
             // The voice spell gets exactly these five components, in the same order as the keys.
             voice.spells = new Spell[] { fi, li, ro, mz, vo };
             return true;

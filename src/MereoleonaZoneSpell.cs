@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class MereoleonaZoneSpell : W08Spell
+    public class MereoleonaZoneSpell : NoelleSpell
     {
         protected override string Label => "Mana Zone";
 
@@ -80,7 +80,7 @@ namespace JujutsuWand
             healCarry += Mathf.Max(0f, Cfg.MereoleonaZoneHealPerSecond.Value);
             int heal = Mathf.FloorToInt(healCarry);
             healCarry -= heal;
-            W08Kit.Heal(pawn, heal);
+            NoelleKit.Heal(pawn, heal);
 
             int burn = Mathf.Max(0, Cfg.MereoleonaZoneBurnDamage.Value);
             // With no burn damage the monster search is skipped, but healing still runs every
@@ -91,7 +91,7 @@ namespace JujutsuWand
             {
                 if (npc == null || npc.IsKilled || Combat.IsFriendlyNpc(npc)) continue;
                 // The burn has no wall check and credits the zone's pawn.
-                npc.OnHit(burn, W08Kit.Flat(npc.transform.position - pawn.transform.position), false, pawn.netIdentity);
+                npc.OnHit(burn, NoelleKit.Flat(npc.transform.position - pawn.transform.position), false, pawn.netIdentity);
             }
         }
 

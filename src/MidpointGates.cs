@@ -11,7 +11,7 @@ namespace JujutsuWand
     // The monster under the pointer comes first, however far. Only when there is none does it
     // take the monster closest in angle to the aim, inside the configured cone.
     // ---------------------------------------------------------------------------------------
-    public class UsoppGodShotSpell : W14Spell
+    public class UsoppGodShotSpell : OnePieceSpell
     {
         const int TagShot = 20207;
 
@@ -41,7 +41,7 @@ namespace JujutsuWand
                     // Cleared so that a killed monster hit by the pointer cast is never kept when
                     // the cone search finds nothing.
                     monster = null;
-                    foreach (var npc in W14Kit.Monsters(toe, range))
+                    foreach (var npc in OnePieceKit.Monsters(toe, range))
                     {
                         float angle = Vector3.Angle(look, npc.CenterPosition - toe);
                         // The cone narrows to each better angle, so the loop ends on the smallest
@@ -66,7 +66,7 @@ namespace JujutsuWand
                 // origin.
                 Vector3 start = PokeAim.WandTip(this, out tip) ? tip : toe;
                 Vector3 to = monster.CenterPosition;
-                W14Kit.Hit(monster, Mathf.Max(0, Cfg.UsoppGodShotEnemyDamage.Value),
+                OnePieceKit.Hit(monster, Mathf.Max(0, Cfg.UsoppGodShotEnemyDamage.Value),
                     (to - start).normalized, 14f, NetworkcasterIdentity, true);
                 // x, y and z carry the start point, and w carries the monster's netId as a float.
                 Send(TagShot, to, new Quaternion(start.x, start.y, start.z, monster.netId));
@@ -103,7 +103,7 @@ namespace JujutsuWand
     // It does not end after one use. It is out for its time and, while it is out, it keeps
     // doing its job for everybody.
     // ---------------------------------------------------------------------------------------
-    internal class UsoppPad : W14Anim
+    internal class UsoppPad : OnePieceAnim
     {
         /// <summary>
         /// Radius bounds the launch trigger both across and upward. It also sets the length of each
@@ -131,7 +131,7 @@ namespace JujutsuWand
             this.forward = forward;
             // With effects off, pad and bulb stay null. Update still launches, because only the
             // drawing checks them.
-            if (W14Fx.On)
+            if (OnePieceFx.On)
             {
                 Build();
             }
@@ -139,9 +139,9 @@ namespace JujutsuWand
 
         void Build()
         {
-            var leaf = W14Fx.Solid(new Color(0.30f, 0.72f, 0.25f, 1f), 0.05f);
-            var stem = W14Fx.Solid(new Color(0.16f, 0.45f, 0.14f, 1f), 0f);
-            var glow = W14Fx.Solid(new Color(0.95f, 0.85f, 0.30f, 1f), 0.25f);
+            var leaf = OnePieceFx.Solid(new Color(0.30f, 0.72f, 0.25f, 1f), 0.05f);
+            var stem = OnePieceFx.Solid(new Color(0.16f, 0.45f, 0.14f, 1f), 0f);
+            var glow = OnePieceFx.Solid(new Color(0.95f, 0.85f, 0.30f, 1f), 0.25f);
             pad = new GameObject("pad").transform;
             pad.SetParent(transform, false);
             Fx.Part(pad, PrimitiveType.Cylinder, new Vector3(0f, 0.12f, 0f), new Vector3(1.5f, 0.12f, 1.5f), Vector3.zero, stem);
@@ -214,8 +214,8 @@ namespace JujutsuWand
 
             // The launch runs on the client that owns the player standing on the pad.
             var look = pawn.AimDirection.sqrMagnitude > 0.01f ? pawn.AimDirection : pawn.transform.forward;
-            W14Launch.Begin(pawn, look, height, forward);
-            W14Fx.Burst(transform.position + Vector3.up * 0.4f, 0.8f,
+            OnePieceLaunch.Begin(pawn, look, height, forward);
+            OnePieceFx.Burst(transform.position + Vector3.up * 0.4f, 0.8f,
                 new Color(0.50f, 0.90f, 0.40f, 1f), new Color(0.95f, 0.90f, 0.40f, 1f), 14);
         }
     }

@@ -43,7 +43,7 @@ namespace JujutsuWand
 
                 int given = 0;
                 // The search never drops below 0.1 m, so a radius of 0 still finds the caster.
-                foreach (Pawn pawn in W20Kit.PlayersNear(casterPawn.transform.position, Mathf.Max(0.1f, radius)))
+                foreach (Pawn pawn in JinwooKit.PlayersNear(casterPawn.transform.position, Mathf.Max(0.1f, radius)))
                 {
                     // Radius 0 covers only the caster.
                     if (pawn != casterPawn && radius <= 0f)

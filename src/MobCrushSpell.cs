@@ -82,7 +82,7 @@ namespace JujutsuWand
                 }
                 else
                 {
-                    W20Kit.Refund(this, "Psychic Crush", "nothing under the crosshair");
+                    JinwooKit.Refund(this, "Psychic Crush", "nothing under the crosshair");
                     return;
                 }
 
@@ -93,11 +93,11 @@ namespace JujutsuWand
                 int propDamage = Mathf.Max(0, Cfg.MobCrushPropDamage.Value);
 
                 // Friendly fire is checked when the crush lands, not when it is cast.
-                W20Kit.After(delay, () =>
+                JinwooKit.After(delay, () =>
                 {
                     if (npc != null)
                     {
-                        W20Kit.Hit(npc, npcDamage, Vector3.down, 4f, caster);
+                        JinwooKit.Hit(npc, npcDamage, Vector3.down, 4f, caster);
                     }
                     else if (player != null && Cfg.FriendlyFire.Value)
                     {

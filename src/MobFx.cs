@@ -88,7 +88,7 @@ namespace JujutsuWand
 
     // ---------------- Crush ----------------
 
-    internal class MobCrushFx : W20Fx
+    internal class MobCrushFx : JinwooKitFx
     {
         private uint id;
         private Vector3 at;
@@ -136,7 +136,7 @@ namespace JujutsuWand
             for (int i = 0; i < rings.Count; i++)
             {
                 var q = Quaternion.Euler(this.t * (90f + i * 40f), this.t * (60f + i * 70f), i * 60f);
-                W20Fx.Ring(rings[i], at, q * axes[i], q * axes[(i + 1) % 3], r, 0f);
+                JinwooKitFx.Ring(rings[i], at, q * axes[i], q * axes[(i + 1) % 3], r, 0f);
                 Fx.SetLine(rings[i], i == 1 ? MobFx.Edge : MobFx.Psy, 0.4f + 0.5f * ease, 0.03f + 0.05f * ease);
             }
             // Motes are gated on real time at one per 0.03 s, with at most one per frame.
@@ -161,7 +161,7 @@ namespace JujutsuWand
             {
                 done = true;
                 // The release: a burst and the impact sound.
-                W20BurstFx.Play(at, 1.2f, MobFx.Edge, MobFx.Psy, 26, false);
+                JinwooKitBurstFx.Play(at, 1.2f, MobFx.Edge, MobFx.Psy, 26, false);
                 Fx.PlaySound(impact, at);
             }
             base.OnDestroy();
@@ -171,7 +171,7 @@ namespace JujutsuWand
     // ---------------- Push ----------------
 
     // A forward wall of arcs rolling out along the cone, with dust thrown off the ground.
-    internal class MobPushFx : W20Fx
+    internal class MobPushFx : JinwooKitFx
     {
         private Vector3 at, flat;
         private float range, width;
@@ -242,7 +242,7 @@ namespace JujutsuWand
     // ---------------- Levitate / barrier / charge / blast ----------------
 
     // Stones orbiting the levitating pawn, with a ring at its feet that fades out over the last second.
-    internal class MobLevitateFx : W20Fx
+    internal class MobLevitateFx : JinwooKitFx
     {
         private Pawn pawn;
         private readonly List<Transform> stones = new List<Transform>();
@@ -287,14 +287,14 @@ namespace JujutsuWand
                 // Scaling by deltaTime keeps the tumble speed independent of frame rate.
                 stones[i].Rotate(30f * Time.deltaTime, 50f * Time.deltaTime, 0f);
             }
-            W20Fx.Ring(ring, at + Vector3.up * 0.05f, Vector3.right, Vector3.forward,
+            JinwooKitFx.Ring(ring, at + Vector3.up * 0.05f, Vector3.right, Vector3.forward,
                 0.6f + Mathf.Sin(t * 3f) * 0.05f, t);
             Fx.SetLine(ring, MobFx.Psy, 0.45f * fade, 0.04f);
         }
     }
 
     // A translucent bubble around the pawn with two spinning rings; pops with a burst when it ends.
-    internal class MobBarrierFx : W20Fx
+    internal class MobBarrierFx : JinwooKitFx
     {
         private Pawn pawn;
         private Transform bubble;
@@ -328,8 +328,8 @@ namespace JujutsuWand
             float fade = 0.16f + Mathf.Sin(t * 13f) * 0.03f;
             Fx.SetColor(skin, new Color(MobFx.Psy.r, MobFx.Psy.g, MobFx.Psy.b, fade));
             var q = Quaternion.Euler(0f, t * 60f, 20f);
-            W20Fx.Ring(a, c, q * Vector3.right, q * Vector3.forward, rad, 0f);
-            W20Fx.Ring(b, c, Quaternion.Euler(t * 40f, 0f, 0f) * Vector3.up, Vector3.right, rad, 0f);
+            JinwooKitFx.Ring(a, c, q * Vector3.right, q * Vector3.forward, rad, 0f);
+            JinwooKitFx.Ring(b, c, Quaternion.Euler(t * 40f, 0f, 0f) * Vector3.up, Vector3.right, rad, 0f);
             Fx.SetLine(a, MobFx.Psy, 0.6f, 0.035f);
             Fx.SetLine(b, MobFx.Edge, 0.5f, 0.03f);
         }
@@ -341,7 +341,7 @@ namespace JujutsuWand
             if (!popped && pawn != null)
             {
                 popped = true;
-                W20BurstFx.Play(pawn.transform.position + Vector3.up, 1.2f,
+                JinwooKitBurstFx.Play(pawn.transform.position + Vector3.up, 1.2f,
                     MobFx.Psy, MobFx.Edge, 12, false);
             }
             base.OnDestroy();
@@ -350,7 +350,7 @@ namespace JujutsuWand
 
     // Charge: 10 colored streaks spiral up around the pawn, tightening and stretching as the charge grows,
     // with a ground ring and motes drawn inward.
-    internal class MobChargeFx : W20Fx
+    internal class MobChargeFx : JinwooKitFx
     {
         private Pawn pawn;
         private readonly List<LineRenderer> streaks = new List<LineRenderer>();
@@ -387,7 +387,7 @@ namespace JujutsuWand
                 streaks[i].SetPosition(1, p + Vector3.up * (0.4f + k * 0.8f)); // stretched streaks
                 Fx.SetLine(streaks[i], MobFx.Hue(t * 0.8f + i * 0.1f), 0.5f + 0.5f * k, 0.03f + k * 0.05f);
             }
-            W20Fx.Ring(ring, at + Vector3.up * 0.05f, Vector3.right, Vector3.forward,
+            JinwooKitFx.Ring(ring, at + Vector3.up * 0.05f, Vector3.right, Vector3.forward,
                 1.2f + Mathf.Sin(t * 30f) * 0.05f * k, t);
             Fx.SetLine(ring, MobFx.Hue(t), 0.7f, 0.06f + 0.06f * k);
             if (motes != null && Time.time >= nextMote)
@@ -406,7 +406,7 @@ namespace JujutsuWand
     }
 
     // Blast: an expanding shell and rings, with a spray of colored sparks.
-    internal class MobBlastFx : W20Fx
+    internal class MobBlastFx : JinwooKitFx
     {
         private Vector3 at;
         private float radius;
@@ -448,7 +448,7 @@ namespace JujutsuWand
             for (int i = 0; i < rings.Count; i++)
             {
                 var q = Quaternion.Euler(i * 30f, i * 47f, 0f);
-                W20Fx.Ring(rings[i], at, q * Vector3.right, q * Vector3.forward,
+                JinwooKitFx.Ring(rings[i], at, q * Vector3.right, q * Vector3.forward,
                     radius * ease * (0.7f + i * 0.06f), 0f);
                 // Alpha falls with 1 - k, and width shrinks from 0.17 to 0.02.
                 Fx.SetLine(rings[i], MobFx.Hue(i / 6f + t), 1f - k, 0.15f * (1f - k) + 0.02f);

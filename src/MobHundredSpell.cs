@@ -55,7 +55,7 @@ namespace JujutsuWand
                 // Captured so the callback can tell whether this spell object still exists. If it
                 // is gone, the blast still lands but no effect is sent.
                 MobHundredSpell fx = this;
-                W20Kit.After(charge, () =>
+                JinwooKit.After(charge, () =>
                 {
                     // If the caster dies during the charge, there is no blast at all.
                     if (pawn == null || pawn.IsDead)
@@ -90,7 +90,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == ChargeCode)
             {
-                Pawn pawn = W20Kit.CasterOf(this, rotation.x);
+                Pawn pawn = JinwooKit.CasterOf(this, rotation.x);
                 if (pawn != null)
                 {
                     MobFx.HundredCharge(pawn, rotation.y);

@@ -60,7 +60,7 @@ namespace JujutsuWand
             {
                 // The caster is found from the packed netId in w. If it doesn't resolve here,
                 // nothing plays.
-                Pawn pawn = W20Kit.CasterOf(this, rotation.w);
+                Pawn pawn = JinwooKit.CasterOf(this, rotation.w);
                 if (pawn == null)
                 {
                     return;

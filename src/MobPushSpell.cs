@@ -46,12 +46,12 @@ namespace JujutsuWand
                 Transform me = casterPawn.transform;
                 // The cone starts at chest height, 1.1 m above the caster's feet.
                 Vector3 punchPoint = me.position + Vector3.up * 1.1f;
-                Vector3 forward = W20Kit.Flat(aimDir);
+                Vector3 forward = JinwooKit.Flat(aimDir);
                 // Aiming straight up or down flattens to almost nothing, so the caster's facing is
                 // used instead.
                 if (forward.sqrMagnitude < 0.0001f)
                 {
-                    forward = W20Kit.Flat(me.forward);
+                    forward = JinwooKit.Flat(me.forward);
                 }
 
                 forward.Normalize();
@@ -69,7 +69,7 @@ namespace JujutsuWand
                     Vector3 offset = victim.Point - punchPoint;
                     // Range and angle are judged on the flattened offset, with 0.5 m of slack past
                     // the range.
-                    if (offset.magnitude > range + 0.5f || Vector3.Angle(forward, W20Kit.Flat(offset)) > arc)
+                    if (offset.magnitude > range + 0.5f || Vector3.Angle(forward, JinwooKit.Flat(offset)) > arc)
                     {
                         continue;
                     }
@@ -79,7 +79,7 @@ namespace JujutsuWand
                         continue;
                     }
 
-                    Vector3 outward = W20Kit.Flat(offset);
+                    Vector3 outward = JinwooKit.Flat(offset);
                     // Adding 0.35 up to a flat unit vector tilts the shove about 19° upward.
                     outward = outward.normalized + Vector3.up * 0.35f;
                     Vector3 direction = outward.normalized;
@@ -98,7 +98,7 @@ namespace JujutsuWand
                     {
                         NpcBehaviour npc = victim.Npc;
                         // After the shove has moved them, or the shove just wins.
-                        W20Kit.After(0.35f, () =>
+                        JinwooKit.After(0.35f, () =>
                         {
                             NpcHold.Add(npc, "MobPush", stun);
                         });

@@ -6,7 +6,7 @@ using BC = YAPYAP.SpellChoice.SpellComponent.BaseColor;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Mob wand: five psychic spells. It leaves base prefab choice and per-spell setup to W20Kit.
+    /// Mob wand: five psychic spells. It leaves base prefab choice and per-spell setup to JinwooKit.
     /// </summary>
     internal sealed class MobWandDef : CustomWand
     {
@@ -41,7 +41,7 @@ namespace JujutsuWand
                 { KeyHundred, "Everything you've held back explodes out of you at once." } };
         }
 
-        protected override GameObject PickBase(Catalog c) { return W20Kit.PickBase(c); }
+        protected override GameObject PickBase(Catalog c) { return JinwooKit.PickBase(c); }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -52,21 +52,21 @@ namespace JujutsuWand
 
             // The bool before the trailing names is the secret flag. It is false for every spell
             // except the last. The trailing strings are game spell names handed to Add.
-            MobCrushSpell crush = W20Kit.Add<MobCrushSpell>(tpl, c, fallback, "Psychic Crush",
+            MobCrushSpell crush = JinwooKit.Add<MobCrushSpell>(tpl, c, fallback, "Psychic Crush",
                 KeyCrush, Cfg.MobCrushCharges.Value, Cfg.MobCrushRecharge.Value, false,
                 "SPELL_TEL_TELE_LOCK","SPELL_TEL_TELE_BLAST");
-            MobPushSpell push = W20Kit.Add<MobPushSpell>(tpl, c, fallback, "Psychic Push",
+            MobPushSpell push = JinwooKit.Add<MobPushSpell>(tpl, c, fallback, "Psychic Push",
                 KeyPush, Cfg.MobPushCharges.Value, Cfg.MobPushRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST","SPELL_BAS_VENTO");
-            MobLevitateSpell lev = W20Kit.Add<MobLevitateSpell>(tpl, c, fallback, "Levitate",
+            MobLevitateSpell lev = JinwooKit.Add<MobLevitateSpell>(tpl, c, fallback, "Levitate",
                 KeyLevitate, Cfg.MobLevitateCharges.Value, Cfg.MobLevitateRecharge.Value, false,
                 "SPELL_BAS_UPDOG","SPELL_TEL_FLOAT_DOG");
-            MobBarrierSpell bar = W20Kit.Add<MobBarrierSpell>(tpl, c, fallback, "Barrier",
+            MobBarrierSpell bar = JinwooKit.Add<MobBarrierSpell>(tpl, c, fallback, "Barrier",
                 KeyBarrier, Cfg.MobBarrierCharges.Value, Cfg.MobBarrierRecharge.Value, false,
                 "SPELL_BLS_AEGIS","SPELL_BLS_BUB_ANA");
             // "??? 100%" is passed on as the spell's name exactly as written. Its secret flag is
             // the only one taken from config.
-            MobHundredSpell hund = W20Kit.Add<MobHundredSpell>(tpl, c, fallback, "??? 100%",
+            MobHundredSpell hund = JinwooKit.Add<MobHundredSpell>(tpl, c, fallback, "??? 100%",
                 KeyHundred, Cfg.MobHundredCharges.Value, Cfg.MobHundredRecharge.Value, Cfg.MobHundredSecret.Value,
                 "SPELL_FIR_MINE","SPELL_BAS_TEMPEST");
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
 {
     // Mist Cloak: hides the caster and every player within reach for a while.
     // Nobody takes damage.
-    public class MuichiroCloakSpell : W13Spell
+    public class MuichiroCloakSpell : SanjiKitSpell
     {
         /// <summary>
         /// Codes sent by Cast must be matched in Show; 19604 is this spell's only code.
@@ -21,7 +21,7 @@ namespace JujutsuWand
             float r = Mathf.Clamp(Cfg.MuichiroCloakRadius.Value, 0f, 60f);
             float seconds = Mathf.Clamp(Cfg.MuichiroCloakSeconds.Value, 1f, 120f);
 
-            List<Pawn> players = W13Kit.PlayersNear(casterPawn.transform.position, r);
+            List<Pawn> players = SanjiKit.PlayersNear(casterPawn.transform.position, r);
             // Every cast therefore hides at least one player.
             if (!players.Contains(casterPawn)) players.Add(casterPawn);   // radius 0 = just you
 
@@ -35,7 +35,7 @@ namespace JujutsuWand
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
             if (code != 19604) return false;
-            Pawn pawn = W13Kit.ById<Pawn>(W13Kit.Id(data.x));
+            Pawn pawn = SanjiKit.ById<Pawn>(SanjiKit.Id(data.x));
             // The code is still ours, so report it handled even if the player is gone.
             if (pawn == null) return true;                       // stale
 

@@ -7,7 +7,7 @@ namespace JujutsuWand
 {
     // Obscuring Clouds — a circle of mist under the caster. The caster hides in the
     // cloud while it lasts, and at every interval one monster inside it is struck.
-    public class MuichiroCloudsSpell : W13Spell
+    public class MuichiroCloudsSpell : SanjiKitSpell
     {
         const string HideKey = "MuichiroClouds";
 
@@ -31,7 +31,7 @@ namespace JujutsuWand
             int strikes = 0;
             // Waves start a beat after the cloud appears; each wave strikes one
             // randomly chosen monster inside the cloud.
-            W13Repeat.Run(HideKey, 0.6f, interval, seconds - 0.6f, delegate(int i)
+            SanjiKitRepeat.Run(HideKey, 0.6f, interval, seconds - 0.6f, delegate(int i)
             {
                 // Returning false ends the waves early, and the finish step still shows the caster
                 // again.
@@ -41,7 +41,7 @@ namespace JujutsuWand
                 // A wave with no monster inside still returns true, so the cloud keeps running.
                 if (enemies.Count == 0) return true;
                 NpcBehaviour target = enemies[Random.Range(0, enemies.Count)];
-                Vector3 dir = W13Kit.Flat(target.CenterPosition - center);
+                Vector3 dir = SanjiKit.Flat(target.CenterPosition - center);
                 // With damage configured to 0 the strike still lands and its slash is still shown.
                 Combat.HitNpc(target, dmg, dir, 4f, caster);
                 strikes++;
@@ -60,7 +60,7 @@ namespace JujutsuWand
             if (code == 19605)
             {
                 // The caster's id was sent in data.z, not data.x.
-                Pawn pawn = W13Kit.ById<Pawn>(W13Kit.Id(data.z));
+                Pawn pawn = SanjiKit.ById<Pawn>(SanjiKit.Id(data.z));
                 if (pawn != null && pawn.isLocalPlayer) LocalHide.Add(pawn, HideKey, data.y);
                 new GameObject("MOD_MuichiroCloudsFx").AddComponent<MuichiroMistFx>()
                     .Init(position, data.x, data.y, true);

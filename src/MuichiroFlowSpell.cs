@@ -6,7 +6,7 @@ namespace JujutsuWand
     /// <summary>
     /// Shifting Flow.  One cut through everything in front of you.
     /// </summary>
-    public class MuichiroFlowSpell : W13Spell
+    public class MuichiroFlowSpell : SanjiKitSpell
     {
         /// <summary>
         /// Effect id passed to Send. It must differ from every other code Show matches on.
@@ -18,7 +18,7 @@ namespace JujutsuWand
         protected override void Cast()
         {
             Vector3 from = casterPawn.transform.position + Vector3.up * 0.5f;
-            Vector3 dir = W13Kit.FlatAim(casterPawn);
+            Vector3 dir = SanjiKit.FlatAim(casterPawn);
             float reach = Mathf.Clamp(Cfg.MuichiroFlowReach.Value, 1f, 12f);
             float arc = Mathf.Clamp(Cfg.MuichiroFlowArc.Value, 20f, 360f);
             // Cosine of the half-arc. Arc 90 gives about 0.707, and arc 360 gives −1, so every
@@ -47,7 +47,7 @@ namespace JujutsuWand
 
                 // When the victim is almost on top of the caster, the aim direction is used
                 // instead. The push gets a slight upward lift.
-                Vector3 outward = (W13Kit.Flat(off.sqrMagnitude > 0.01f ? off : dir) + Vector3.up * 0.15f).normalized;
+                Vector3 outward = (SanjiKit.Flat(off.sqrMagnitude > 0.01f ? off : dir) + Vector3.up * 0.15f).normalized;
                 if (Combat.Strike(v, caster, outward,
                     Mathf.Max(0, Cfg.MuichiroFlowEnemyDamage.Value),
                     Mathf.Max(0, Cfg.MuichiroFlowPlayerDamage.Value),

@@ -21,7 +21,7 @@ namespace JujutsuWand
     }
 
     // A flurry of cuts around a point: pale mist fills the volume and pairs of bright arcs flash through it.
-    internal class MuichiroHazeFx : W13Fx
+    internal class MuichiroHazeFx : SanjiKitFx
     {
         private Vector3 center;
         private float radius, every;
@@ -67,11 +67,11 @@ namespace JujutsuWand
                 int idx = (shown * 2 + i) % arcs.Count;
                 var lr = arcs[idx];
                 Vector3 axis1, axis2;
-                W13Kit.Axes(Random.onUnitSphere, out axis1, out axis2);
+                SanjiKit.Axes(Random.onUnitSphere, out axis1, out axis2);
                 float lead = radius * Random.Range(0.6f, 1f);
                 float a0 = Random.Range(0f, Mathf.PI * 2f);
                 var at = center + Random.insideUnitSphere * radius * 0.25f;
-                W13Kit.Arc(lr, at, lead, axis1, axis2, a0, a0 + Random.Range(1.6f, 2.6f));
+                SanjiKit.Arc(lr, at, lead, axis1, axis2, a0, a0 + Random.Range(1.6f, 2.6f));
                 born[idx] = t;
             }
         }
@@ -97,7 +97,7 @@ namespace JujutsuWand
     }
 
     // A single sweeping slash across the cone in front of the caster, drawn over 0.16 s and then fading.
-    internal class MuichiroSweepFx : W13Fx
+    internal class MuichiroSweepFx : SanjiKitFx
     {
         private Vector3 origin, fwd;
         private float reach, arc;
@@ -107,7 +107,7 @@ namespace JujutsuWand
         public void Init(Vector3 origin, Vector3 dir, float reach, float arc)
         {
             this.origin = origin - Vector3.up * 0.15f;
-            this.fwd = W13Kit.Flat(dir);
+            this.fwd = SanjiKit.Flat(dir);
             this.reach = Mathf.Max(1f, reach);
             // The clamp is in degrees and is then converted to radians. The arc is at least 20°.
             this.arc = Mathf.Clamp(arc, 20f, 360f) * Mathf.Deg2Rad;
@@ -127,8 +127,8 @@ namespace JujutsuWand
             // 30°.
             float a0 = Mathf.PI / 2f + arc * 0.5f; // start at the cone's left edge
             float a1 = a0 - arc * fade; // sweep right, across the body
-            W13Kit.Arc(blade, origin, reach * 0.95f, tangent, fwd, a0, a1);
-            W13Kit.Arc(glow, origin, reach * 0.85f, tangent, fwd, a0, a1);
+            SanjiKit.Arc(blade, origin, reach * 0.95f, tangent, fwd, a0, a1);
+            SanjiKit.Arc(glow, origin, reach * 0.85f, tangent, fwd, a0, a1);
             // The stroke stays fully opaque, then fades over 0.35 s. It is gone at 0.51 s, inside
             // the 0.55 passed to Hook.
             float fadeOut = fade < 1f ? 1f : 1f - Mathf.Clamp01((t - sweepT) / 0.35f);
@@ -149,7 +149,7 @@ namespace JujutsuWand
 
     // A mist cloud over an area: an opening burst, then kept topped up for its duration with a faint rim,
     // fading out afterwards.
-    internal class MuichiroMistFx : W13Fx
+    internal class MuichiroMistFx : SanjiKitFx
     {
         private Vector3 center;
         private float radius, seconds;
@@ -203,14 +203,14 @@ namespace JujutsuWand
             // The rim fades in over the first 0.5 s and fades out over 1.5 s after the cloud's
             // duration.
             float alive = t < seconds ? Mathf.Clamp01(t * 2f) : 1f - Mathf.Clamp01((t - seconds) / 1.5f);
-            W13Kit.Circle(rim, center + Vector3.up * 0.08f, radius, Vector3.right, Vector3.forward, t * 0.3f, 0.04f, 7);
+            SanjiKit.Circle(rim, center + Vector3.up * 0.08f, radius, Vector3.right, Vector3.forward, t * 0.3f, 0.04f, 7);
             Fx.SetLine(rim, MuichiroColors.Edge, alive * 0.35f, 0.06f);
             return true;
         }
     }
 
     // Mist wisps orbiting the pawn's body for the given duration.
-    internal class MuichiroCloakFx : W13Fx
+    internal class MuichiroCloakFx : SanjiKitFx
     {
         private Pawn pawn;
         private float seconds;

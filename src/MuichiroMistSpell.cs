@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// Lingering Mist.  Plants down at range and freezes any monster that
     /// stands in it while it lasts.
     /// </summary>
-    public class MuichiroMistSpell : W13Spell
+    public class MuichiroMistSpell : SanjiKitSpell
     {
         /// <summary>
         /// Effect id passed to Send. It must differ from every other code Show matches on.
@@ -38,7 +38,7 @@ namespace JujutsuWand
             HashSet<NpcBehaviour> held = new HashSet<NpcBehaviour>();
             // Ticks every 0.25 s. Each hold lasts 0.45 s, longer than a tick, so it never lapses
             // between ticks and ends at most 0.45 s after the mist does.
-            W13Repeat.Run("MuichiroMist", 0f, 0.25f, seconds, delegate (int i)
+            SanjiKitRepeat.Run("MuichiroMist", 0f, 0.25f, seconds, delegate (int i)
             {
                 // Searches from 1 m above the floor.
                 foreach (NpcBehaviour npc in Combat.FindEnemies(centre + Vector3.up, radius))

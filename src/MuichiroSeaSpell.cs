@@ -6,7 +6,7 @@ namespace JujutsuWand
     /// <summary>
     /// Sea of Clouds.  A haze that keeps cutting whatever stands in it.
     /// </summary>
-    public class MuichiroSeaSpell : W13Spell
+    public class MuichiroSeaSpell : SanjiKitSpell
     {
         /// <summary>
         /// Effect id passed to Send. It must differ from every other code Show matches on.
@@ -38,11 +38,11 @@ namespace JujutsuWand
             int total = 0;
             // Starts after 0.2 s and runs every gap seconds for gap × (cuts − 1). With 5 cuts at
             // 0.5 s that is 2 s. One cut gives a duration of 0.
-            W13Repeat.Run("MuichiroSea", 0.2f, gap, gap * (cuts - 1), delegate (int i)
+            SanjiKitRepeat.Run("MuichiroSea", 0.2f, gap, gap * (cuts - 1), delegate (int i)
             {
                 // Summed over every tick, so a victim that stays in the haze is counted once per
                 // cut.
-                total += W13Kit.Burst(caster, center, radius, npcDmg, plDmg, propDmg, force, 0.2f);
+                total += SanjiKit.Burst(caster, center, radius, npcDmg, plDmg, propDmg, force, 0.2f);
                 return true;
             }, delegate ()
             {

@@ -6,7 +6,7 @@ using BC = YAPYAP.SpellChoice.SpellComponent.BaseColor;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Muichiro wand: five mist spells. It leaves prefab choice and per-spell setup to W13Kit.
+    /// Muichiro wand: five mist spells. It leaves prefab choice and per-spell setup to SanjiKit.
     /// </summary>
     internal sealed class MuichiroWandDef : CustomWand
     {
@@ -43,8 +43,8 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog c)
         {
-            // Candidate prefab names are passed to W13Kit in the order given, with Basics first.
-            return W13Kit.PickBase(c, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
+            // Candidate prefab names are passed to SanjiKit in the order given, with Basics first.
+            return SanjiKit.PickBase(c, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -55,20 +55,20 @@ namespace JujutsuWand
 
             // Sea of Clouds and Obscuring Clouds both name the tempest spell first but get
             // separate keys and config values.
-            MuichiroSeaSpell sea = W13Kit.Add<MuichiroSeaSpell>(tpl, c, fallback, "Sea of Clouds",
+            MuichiroSeaSpell sea = SanjiKit.Add<MuichiroSeaSpell>(tpl, c, fallback, "Sea of Clouds",
                 KeySea, Cfg.MuichiroSeaCharges.Value, Cfg.MuichiroSeaRecharge.Value, false,
                 "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
-            MuichiroFlowSpell flow = W13Kit.Add<MuichiroFlowSpell>(tpl, c, fallback, "Shifting Flow",
+            MuichiroFlowSpell flow = SanjiKit.Add<MuichiroFlowSpell>(tpl, c, fallback, "Shifting Flow",
                 KeyFlow, Cfg.MuichiroFlowCharges.Value, Cfg.MuichiroFlowRecharge.Value, false,
                 "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
-            MuichiroMistSpell mist = W13Kit.Add<MuichiroMistSpell>(tpl, c, fallback, "Lingering Mist",
+            MuichiroMistSpell mist = SanjiKit.Add<MuichiroMistSpell>(tpl, c, fallback, "Lingering Mist",
                 KeyMist, Cfg.MuichiroMistCharges.Value, Cfg.MuichiroMistRecharge.Value, false,
                 "SPELL_ICE_LOCK_FROST", "SPELL_ILU_SCOUT");
-            MuichiroCloakSpell cloak = W13Kit.Add<MuichiroCloakSpell>(tpl, c, fallback, "Mist Cloak",
+            MuichiroCloakSpell cloak = SanjiKit.Add<MuichiroCloakSpell>(tpl, c, fallback, "Mist Cloak",
                 KeyCloak, Cfg.MuichiroCloakCharges.Value, Cfg.MuichiroCloakRecharge.Value, false,
                 "SPELL_ILU_SCOUT", "SPELL_BLS_AEGIS");
             // Only this last spell's secret flag is read from config. The other four pass false.
-            MuichiroCloudsSpell clouds = W13Kit.Add<MuichiroCloudsSpell>(tpl, c, fallback, "Obscuring Clouds",
+            MuichiroCloudsSpell clouds = SanjiKit.Add<MuichiroCloudsSpell>(tpl, c, fallback, "Obscuring Clouds",
                 KeyClouds, Cfg.MuichiroCloudsCharges.Value, Cfg.MuichiroCloudsRecharge.Value, Cfg.MuichiroCloudsSecret.Value,
                 "SPELL_BAS_TEMPEST", "SPELL_ILU_SCOUT");
 

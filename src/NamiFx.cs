@@ -7,18 +7,18 @@ namespace JujutsuWand
     // One thunderclap of the storm: warning sparks over a spot, then the bolt down, a ring
     // on the ground and the spell's own thunder. Spawned per hit on every machine, so it
     // hooks the round border itself.
-    internal class NamiThunderFx : W14Anim
+    internal class NamiThunderFx : OnePieceAnim
     {
-        private W14Spell spell;
+        private OnePieceSpell spell;
         private Vector3 floor;
         private float height;
         private float delay;
         private float radius;
-        private W14CloudFx cloud;
+        private OnePieceCloudFx cloud;
         private bool struck;
         private ParticleSystem sparks;
 
-        public void Init(W14Spell spell, Vector3 floor, float height, float delay, float radius)
+        public void Init(OnePieceSpell spell, Vector3 floor, float height, float delay, float radius)
         {
             // Hooked before anything else so a round change always clears this strike.
             Hook();
@@ -30,7 +30,7 @@ namespace JujutsuWand
             transform.position = floor + Vector3.up * height;
             // The cloud's time is the strike delay plus 0.7, so it is still there when the bolt
             // falls.
-            cloud = W14CloudFx.Make(floor, null, height, 0.9f, delay + 0.7f,
+            cloud = OnePieceCloudFx.Make(floor, null, height, 0.9f, delay + 0.7f,
                 Fx.NamiStormTop, Fx.NamiStormUnder, 0f);
             sparks = Fx.NewParticles(transform, "sparks", 80, 0f);
         }
@@ -55,8 +55,8 @@ namespace JujutsuWand
                 struck = true;
                 // From cloud height down to just above the floor.
                 Fx.Thunderbolt(transform.position, floor + Vector3.up * 0.1f);
-                W14Fx.Burst(floor + Vector3.up * 0.5f, radius, Fx.NamiBolt, Fx.NamiBoltGlow, 40);
-                W14Fx.Ring(floor, radius * 1.1f, 0.5f, Fx.NamiBoltGlow, 0.12f);
+                OnePieceFx.Burst(floor + Vector3.up * 0.5f, radius, Fx.NamiBolt, Fx.NamiBoltGlow, 40);
+                OnePieceFx.Ring(floor, radius * 1.1f, 0.5f, Fx.NamiBoltGlow, 0.12f);
                 Fx.Shake(floor, 14f, 0.35f);
                 if (spell != null && spell.spellData != null)
                 {
@@ -69,7 +69,7 @@ namespace JujutsuWand
     }
 
     // Wide puddle (1.4): a gentle blue seep rising out of the ground, splashing.
-    internal class NamiPuddleFx : W14Anim
+    internal class NamiPuddleFx : OnePieceAnim
     {
         private LineRenderer rim;
         private ParticleSystem splash;
@@ -103,7 +103,7 @@ namespace JujutsuWand
             // the object is gone at 3.6 s.
             float grow = Mathf.Clamp01(t / 0.8f);
             float fade = 1f - Mathf.Clamp01((t - seconds) / 0.6f);
-            W14Fx.Circle(rim, transform.position, radius * grow, Vector3.right, Vector3.forward, 0.03f, t * 2f);
+            OnePieceFx.Circle(rim, transform.position, radius * grow, Vector3.right, Vector3.forward, 0.03f, t * 2f);
             Fx.SetLine(rim, new Color(0.45f, 0.6f, 0.9f, 1f), 0.6f * fade, 0.08f);
             // Splashes stop as soon as the fade begins, while the rim keeps fading.
             if (t > seconds)
@@ -127,7 +127,7 @@ namespace JujutsuWand
 
     // Void Cloak / Dark Mirror: a shimmer bursting out of, or knitting back together at, the
     // body. Own object, since the pawn is moving the whole time.
-    internal class NamiShimmerFx : W14Anim
+    internal class NamiShimmerFx : OnePieceAnim
     {
         private readonly List<LineRenderer> rings = new List<LineRenderer>();
         private bool vanish;
@@ -166,7 +166,7 @@ namespace JujutsuWand
                 // Vanishing rings widen from 0.2 to 1.2, and returning rings close from 1.2 to
                 // 0.2. The three rings sit 0.4, 1.0 and 1.6 up.
                 float r = vanish ? Mathf.Lerp(0.2f, 1.2f, frac) : Mathf.Lerp(1.2f, 0.2f, frac);
-                W14Fx.Circle(rings[i], transform.position + Vector3.up * (0.4f + i * 0.6f),
+                OnePieceFx.Circle(rings[i], transform.position + Vector3.up * (0.4f + i * 0.6f),
                     r, Vector3.right, Vector3.forward, 0.15f, t * 14f + i * 2f);
                 Fx.SetLine(rings[i], new Color(1f, 0.9f, 0.7f, 1f), 0.5f * (1f - frac), 0.04f);
             }
@@ -175,7 +175,7 @@ namespace JujutsuWand
 
     // Truth Seeker's Orbs: a compass dial held on the caster's chest, the needle swinging
     // towards the sought point.
-    internal class NamiCompassFx : W14Anim
+    internal class NamiCompassFx : OnePieceAnim
     {
         /// <summary>
         /// At most one compass per pawn. An entry can outlive a destroyed compass, which Point
@@ -213,9 +213,9 @@ namespace JujutsuWand
         {
             Hook();
             this.pawn = pawn;
-            red = W14Fx.Solid(new Color(0.9f, 0.15f, 0.12f, 1f), 0.4f);
-            white = W14Fx.Solid(new Color(0.95f, 0.95f, 0.92f, 1f), 0.2f);
-            brass = W14Fx.Solid(new Color(0.85f, 0.65f, 0.3f, 1f), 0.15f);
+            red = OnePieceFx.Solid(new Color(0.9f, 0.15f, 0.12f, 1f), 0.4f);
+            white = OnePieceFx.Solid(new Color(0.95f, 0.95f, 0.92f, 1f), 0.2f);
+            brass = OnePieceFx.Solid(new Color(0.85f, 0.65f, 0.3f, 1f), 0.15f);
             dial = new GameObject("dial").transform;
             dial.SetParent(transform, false);
             Fx.Part(dial, PrimitiveType.Cylinder, Vector3.zero, new Vector3(0.22f, 0.006f, 0.22f), Vector3.zero, brass);
@@ -273,7 +273,7 @@ namespace JujutsuWand
             }
             float bob = Mathf.Sin(t * 3f) * 0.01f;
             dial.localPosition = Vector3.up * bob;
-            W14Fx.Circle(face, at + Vector3.up * bob, 0.12f, Vector3.right, Vector3.forward, 0f, 0f);
+            OnePieceFx.Circle(face, at + Vector3.up * bob, 0.12f, Vector3.right, Vector3.forward, 0f, 0f);
             Fx.SetLine(face, new Color(1f, 0.85f, 0.45f, 1f), 0.7f, 0.01f);
         }
 
@@ -292,18 +292,18 @@ namespace JujutsuWand
     // Zeus: the little storm cloud over a pawn while Thunder Formation is up, following them.
     internal static class NamiZeusClouds
     {
-        private static readonly Dictionary<Pawn, W14CloudFx> Clouds = new Dictionary<Pawn, W14CloudFx>();
+        private static readonly Dictionary<Pawn, OnePieceCloudFx> Clouds = new Dictionary<Pawn, OnePieceCloudFx>();
 
         public static void Start(Pawn pawn, float seconds)
         {
-            W14CloudFx fx;
+            OnePieceCloudFx fx;
             // A pawn with a live cloud gets more time rather than a second cloud.
             if (Clouds.TryGetValue(pawn, out fx) && fx != null)
             {
                 fx.Extend(seconds);
                 return;
             }
-            fx = W14CloudFx.Make(pawn.transform.position, pawn.transform, 3f, 1.3f, seconds,
+            fx = OnePieceCloudFx.Make(pawn.transform.position, pawn.transform, 3f, 1.3f, seconds,
                 Fx.NamiStormTop, Fx.NamiStormUnder, 0f);
             // If no cloud is made, nothing is stored and the next Start tries again.
             if (fx != null)
@@ -315,7 +315,7 @@ namespace JujutsuWand
         // Where the next lightning should come from.
         public static Vector3 Where(Pawn pawn, Vector3 fallback)
         {
-            W14CloudFx fx;
+            OnePieceCloudFx fx;
             if (pawn != null && Clouds.TryGetValue(pawn, out fx) && fx != null)
             {
                 return fx.transform.position;

@@ -17,7 +17,7 @@ namespace JujutsuWand
 
     /// A bolt that strikes the aimed point after a short delay, hurting enemies,
     /// heroes and props within its radius.
-    public class NamiThunderSpell : W14Spell
+    public class NamiThunderSpell : OnePieceSpell
     {
         /// <summary>
         /// Sent through Send. Play returns false for any other code so the code can be handled
@@ -35,7 +35,7 @@ namespace JujutsuWand
             try
             {
                 float range = Mathf.Clamp(Cfg.NamiThunderRange.Value, 3f, 80f);
-                W14Kit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity, range, out Vector3 target);
+                OnePieceKit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity, range, out Vector3 target);
 
                 float delay = Mathf.Clamp(Cfg.NamiThunderDelay.Value, 0.1f, 4f);
                 float radius = Mathf.Clamp(Cfg.NamiThunderRadius.Value, 0.5f, 10f);
@@ -75,7 +75,7 @@ namespace JujutsuWand
     /// A downpour that stays where it lands for a while, slowing the enemies
     /// inside it: one registered zone in the Trick Room with its own speed, and
     /// a visual rebuilt on each client.
-    public class NamiRainSpell : W14Spell
+    public class NamiRainSpell : OnePieceSpell
     {
         private const int RainCode = 20102;
 
@@ -89,7 +89,7 @@ namespace JujutsuWand
             try
             {
                 float range = Mathf.Clamp(Cfg.NamiRainRange.Value, 3f, 80f);
-                W14Kit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity, range, out Vector3 target);
+                OnePieceKit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity, range, out Vector3 target);
 
                 float radius = Mathf.Clamp(Cfg.NamiRainRadius.Value, 1f, 15f);
                 float seconds = Mathf.Clamp(Cfg.NamiRainSeconds.Value, 1f, 60f);
@@ -127,7 +127,7 @@ namespace JujutsuWand
     /// Copies of you that lure monsters nearby for a while; meanwhile your own
     /// model is hidden on your screen. One run per caster; a cast while one is
     /// going is refunded.
-    public class NamiMirageSpell : W14Spell
+    public class NamiMirageSpell : OnePieceSpell
     {
         private const int MirageStartCode = 20103;
         private const int MirageEndCode = 20104;

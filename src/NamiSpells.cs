@@ -188,7 +188,7 @@ namespace JujutsuWand {
     // The route comes from ExitRoute and is marked from a few metres ahead of the caster
     // along it, refreshed while the spell lasts.
     // ---------------------------------------------------------------------------------
-    public class NamiNavigatorSpell : W14Spell {
+    public class NamiNavigatorSpell : OnePieceSpell {
         /// <summary>
         /// Server only, and a caster is required.
         /// </summary>
@@ -303,7 +303,7 @@ namespace JujutsuWand {
     // Nami — Zeus Breeze Tempo: a thundercloud rides above the caster and, at intervals,
     // strikes the nearest monster it can see.
     // ---------------------------------------------------------------------------------
-    public class NamiZeusSpell : W14Spell {
+    public class NamiZeusSpell : OnePieceSpell {
         public override void OnSpellActivate() {
             base.OnSpellActivate();
             if (!NetworkServer.active || casterPawn == null) return;
@@ -388,7 +388,7 @@ namespace JujutsuWand {
                     float bestDist = float.MaxValue;
                     // Distance is measured from the caster's feet, but sight is checked from the
                     // cloud to the monster's centre.
-                    foreach (NpcBehaviour npc in W14Kit.Monsters(head, reach)) {
+                    foreach (NpcBehaviour npc in OnePieceKit.Monsters(head, reach)) {
                         if (Combat.BlockedByWall(origin, npc.CenterPosition, caster.transform, npc.transform)) continue;
                         float d = (npc.transform.position - head).sqrMagnitude;
                         if (d < bestDist) { bestDist = d; best = npc; }
@@ -397,7 +397,7 @@ namespace JujutsuWand {
 
                     // Damage is never negative. Knockback points away from the caster, tilted up
                     // by 0.3, and is credited to the caster's identity.
-                    W14Kit.Hit(best, Mathf.Max(0, Cfg.NamiZeusEnemyDamage.Value),
+                    OnePieceKit.Hit(best, Mathf.Max(0, Cfg.NamiZeusEnemyDamage.Value),
                                (best.transform.position - head).normalized + Vector3.up * 0.3f, 6f, casterId, true);
                     // The zap is drawn at the monster's centre, not at its feet.
                     if (spell != null) spell.Send(20107, best.CenterPosition, new Quaternion(caster.netId, 0f, 0f, 0f));

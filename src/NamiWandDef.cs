@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Wand with five voice spells, each added through W14Kit.Add with sThunder and its own
+    /// Wand with five voice spells, each added through OnePieceKit.Add with sThunder and its own
     /// candidate spell names.
     /// </summary>
     internal sealed class NamiWandDef : CustomWand
@@ -41,7 +41,7 @@ namespace JujutsuWand
             { KeyZeus, "A thundercloud follows you around, striking nearby monsters with lightning." },
         };
 
-        protected override UnityEngine.GameObject PickBase(Catalog catalog) => W14Kit.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+        protected override UnityEngine.GameObject PickBase(Catalog catalog) => OnePieceKit.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
 
         protected override bool Setup(UnityEngine.GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -53,13 +53,13 @@ namespace JujutsuWand
             // others pass null.
             SpellData anyBolt = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_FIR_MINE");
 
-            var thunder = W14Kit.Add<NamiThunderSpell>(tpl, c, sThunder, new[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" }, "Thunderbolt Tempo", KeyThunder, Cfg.NamiThunderCharges.Value, Cfg.NamiThunderRecharge.Value, anyBolt, false);
-            var rain    = W14Kit.Add<NamiRainSpell>(tpl, c, sThunder, new[] { "SPELL_BAS_TEMPEST", "SPELL_ILU_SCOUT" }, "Rain Tempo", KeyRain, Cfg.NamiRainCharges.Value, Cfg.NamiRainRecharge.Value, null, false);
-            var mirage  = W14Kit.Add<NamiMirageSpell>(tpl, c, sThunder, new[] { "SPELL_ILU_POOF", "SPELL_ILU_SCOUT" }, "Mirage Tempo", KeyMirage, Cfg.NamiMirageCharges.Value, Cfg.NamiMirageRecharge.Value, null, false);
-            var navigator = W14Kit.Add<NamiNavigatorSpell>(tpl, c, sThunder, new[] { "SPELL_ARC_LUX_ANA", "SPELL_ILU_SCOUT" }, "Navigator", KeyNavigator, Cfg.NamiNavigatorCharges.Value, Cfg.NamiNavigatorRecharge.Value, null, false);
+            var thunder = OnePieceKit.Add<NamiThunderSpell>(tpl, c, sThunder, new[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" }, "Thunderbolt Tempo", KeyThunder, Cfg.NamiThunderCharges.Value, Cfg.NamiThunderRecharge.Value, anyBolt, false);
+            var rain    = OnePieceKit.Add<NamiRainSpell>(tpl, c, sThunder, new[] { "SPELL_BAS_TEMPEST", "SPELL_ILU_SCOUT" }, "Rain Tempo", KeyRain, Cfg.NamiRainCharges.Value, Cfg.NamiRainRecharge.Value, null, false);
+            var mirage  = OnePieceKit.Add<NamiMirageSpell>(tpl, c, sThunder, new[] { "SPELL_ILU_POOF", "SPELL_ILU_SCOUT" }, "Mirage Tempo", KeyMirage, Cfg.NamiMirageCharges.Value, Cfg.NamiMirageRecharge.Value, null, false);
+            var navigator = OnePieceKit.Add<NamiNavigatorSpell>(tpl, c, sThunder, new[] { "SPELL_ARC_LUX_ANA", "SPELL_ILU_SCOUT" }, "Navigator", KeyNavigator, Cfg.NamiNavigatorCharges.Value, Cfg.NamiNavigatorRecharge.Value, null, false);
             // Zeus is the only spell here whose secret flag comes from config. The others pass
             // false.
-            var zeus    = W14Kit.Add<NamiZeusSpell>(tpl, c, sThunder, new[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" }, "Zeus Breeze Tempo", KeyZeus, Cfg.NamiZeusCharges.Value, Cfg.NamiZeusRecharge.Value, anyBolt, Cfg.NamiZeusSecret.Value);
+            var zeus    = OnePieceKit.Add<NamiZeusSpell>(tpl, c, sThunder, new[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" }, "Zeus Breeze Tempo", KeyZeus, Cfg.NamiZeusCharges.Value, Cfg.NamiZeusRecharge.Value, anyBolt, Cfg.NamiZeusSecret.Value);
 
             voice.spells = new Spell[] { thunder, rain, mirage, navigator, zeus };
             return true;

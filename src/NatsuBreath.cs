@@ -13,7 +13,7 @@ namespace JujutsuWand;
 // there and only a thin flame is drawn low around the body.
 // ========================================================================
 
-internal sealed class NatsuWingFx : W19Fx
+internal sealed class NatsuWingFx : EdwardKitFx
 {
 	private Transform caster;
 	private Vector3 at;
@@ -94,7 +94,7 @@ internal sealed class NatsuWingFx : W19Fx
 	}
 }
 
-internal sealed class NatsuEatFx : W19Fx
+internal sealed class NatsuEatFx : EdwardKitFx
 {
 	private Pawn pawn;
 	private Vector3 at;
@@ -140,14 +140,14 @@ internal sealed class NatsuEatFx : W19Fx
 		{
 			gulped = true;
 			// ...and there is a swallow at the mouth once the fire has arrived.
-			W19Puff.At(mouth, 16, 1.2f, 0.05f, 0.5f, NatsuFx.Gold, RoyFx.Core, -0.3f, default);
+			EdwardKitPuff.At(mouth, 16, 1.2f, 0.05f, 0.5f, NatsuFx.Gold, RoyFx.Core, -0.3f, default);
 		}
 	}
 }
 
 // The BODY smearing apart: the caster becomes flame for the skill's length,
 // with leaves of skin peeling off around it.
-internal sealed class NatsuForceFx : W19Fx
+internal sealed class NatsuForceFx : EdwardKitFx
 {
 	private Pawn pawn;
 	private ParticleSystem fire;
@@ -164,7 +164,7 @@ internal sealed class NatsuForceFx : W19Fx
 		// starts at about 0.83 instead of 1.
 		life = Mathf.Max(0.5f, seconds);
 		fire = Fx.NewParticles(transform, "fire", 500, -0.4f);
-		Material scale = W19Mat.Solid(NatsuFx.Scale, 1.4f);
+		Material scale = EdwardKitMat.Solid(NatsuFx.Scale, 1.4f);
 		// A veil of scales, not one ribbon each side: ten thin leaves,
 		// scattered along both sides and unwinding, read as the SKIN coming off.
 		for (int i = 0; i < 10; i++)

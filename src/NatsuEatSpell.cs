@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Flame Eating: heal the caster a little.</summary>
-    public class NatsuEatSpell : W19Spell
+    public class NatsuEatSpell : EdwardKitSpell
     {
         private const int EatCode = 23004;
 
@@ -12,7 +12,7 @@ namespace JujutsuWand
 
         protected override void Cast()
         {
-            int healed = W19.Heal(casterPawn, Mathf.Max(0, Cfg.NatsuEatHeal.Value));
+            int healed = EdwardKit.Heal(casterPawn, Mathf.Max(0, Cfg.NatsuEatHeal.Value));
             // If nothing is healed, at full health or with a heal of 0, the charge is returned and
             // no effect is sent.
             if (healed <= 0) { Refund("you're already at full health"); return; }

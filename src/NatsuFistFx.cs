@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 // Natsu Fist: a fiery fist held at the caster's side that lunges to the blast point when the travel
 // time is up and bursts into flame and smoke there.
-internal class NatsuFistFx : W19Fx
+internal class NatsuFistFx : EdwardKitFx
 {
     private Transform caster;
     private Vector3 end;
@@ -34,7 +34,7 @@ internal class NatsuFistFx : W19Fx
         // The 1.1s tail covers the 0.06s lunge and the 0.6s glow fade.
         life = this.travel + 1.1f;
 
-        var mat = W19Mat.Solid(new Color(1f, 0.62f, 0.25f, 1f), 1.2f);
+        var mat = EdwardKitMat.Solid(new Color(1f, 0.62f, 0.25f, 1f), 1.2f);
         fist = new GameObject("fist").transform;
         fist.SetParent(transform, false);
         Shape(fist, PrimitiveType.Cube, Vector3.zero, new Vector3(0.28f, 0.24f, 0.26f), Vector3.zero, mat);
@@ -69,9 +69,9 @@ internal class NatsuFistFx : W19Fx
         {
             burst = true;
             RoyFx.Burst(fire, blast, radius, 90);
-            W19Puff.At(blast, 12, radius * 0.6f, radius * 0.3f, 1.2f, RoyFx.Smoke, new Color(0.3f, 0.28f, 0.26f, 1f), -0.1f, Vector3.up);
+            EdwardKitPuff.At(blast, 12, radius * 0.6f, radius * 0.3f, 1.2f, RoyFx.Smoke, new Color(0.3f, 0.28f, 0.26f, 1f), -0.1f, Vector3.up);
             Fx.PlaySound(impact, blast);
-            W19.Shake(blast, radius * 5f, 0.35f);
+            EdwardKit.Shake(blast, radius * 5f, 0.35f);
             if (glow != null) { glow.transform.position = blast; glow.range = radius * 4f; }
         }
         // Linear fade from 6 to 0 over 0.6s after landing: 3 at 0.3s.

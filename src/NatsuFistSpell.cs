@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// Fire Dragon's Iron Fist: the caster dashes forward and a blast detonates just in front of them,
     /// setting the enemies it catches alight.
     /// </summary>
-    public class NatsuFistSpell : W19Spell
+    public class NatsuFistSpell : EdwardKitSpell
     {
         private const int FistCode = 23002;
 
@@ -20,7 +20,7 @@ namespace JujutsuWand
         {
             Aim(out _, out Vector3 dir);
             Transform me = casterPawn.transform;
-            Vector3 ahead = W19.Flat(dir);
+            Vector3 ahead = EdwardKit.Flat(dir);
             float dash = Mathf.Clamp(Cfg.NatsuFistDash.Value, 0f, 15f);
             // The clearance probe runs from chest height, 0.9 m up, and reaches 0.6 m past the
             // dash so there is room to stop short of whatever blocks it.
@@ -40,12 +40,12 @@ namespace JujutsuWand
             NetworkIdentity caster = NetworkcasterIdentity;
             Pawn pawn = casterPawn;
             // Damage lands only after the travel time, using the caster and pawn captured above.
-            W19Later.Run(travel, () =>
+            EdwardKitLater.Run(travel, () =>
             {
                 Combat.BlastArea(caster, blast, radius, NatsuShared.Scale(Mathf.Max(0, Cfg.NatsuFistEnemyDamage.Value), pawn),
                     NatsuShared.Scale(Mathf.Max(0, Cfg.NatsuFistPlayerDamage.Value), pawn),
                     NatsuShared.Scale(Mathf.Max(0, Cfg.NatsuFistPropDamage.Value), pawn), 8f, 0.3f);
-                foreach (NpcBehaviour n in Combat.FindEnemies(blast, radius)) W19Dot.Apply(n, "NatsuBurn", 4, 0.5f, 2f, caster);
+                foreach (NpcBehaviour n in Combat.FindEnemies(blast, radius)) EdwardKitDot.Apply(n, "NatsuBurn", 4, 0.5f, 2f, caster);
             });
             // The quaternion carries the payload: x is the caster netId, y the travel time, z the
             // radius and w the yaw in degrees.

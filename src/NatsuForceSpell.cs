@@ -6,7 +6,7 @@ namespace JujutsuWand
 {
     /// <summary>Dragon Force: a timed power boost (damage, a burning aura and a little speed) that also
     /// changes the damage the caster takes and fades on its own.</summary>
-    public class NatsuForceSpell : W19Spell
+    public class NatsuForceSpell : EdwardKitSpell
     {
         private const int ForceCode = 23005;
 
@@ -15,9 +15,9 @@ namespace JujutsuWand
         protected override void Cast()
         {
             float seconds = Mathf.Clamp(Cfg.NatsuForceSeconds.Value, 1f, 120f);
-            W19Power.Set(casterPawn, "Natsu", seconds, Mathf.Clamp(Cfg.NatsuForceMultiplier.Value, 1f, 5f));
+            EdwardKitPower.Set(casterPawn, "Natsu", seconds, Mathf.Clamp(Cfg.NatsuForceMultiplier.Value, 1f, 5f));
             // The damage-taken factor is limited to 0..1 before it reaches the guard.
-            W19Guard.Add(casterPawn, "NatsuForce", seconds, Mathf.Clamp01(Cfg.NatsuForceDamageTaken.Value));
+            EdwardKitGuard.Add(casterPawn, "NatsuForce", seconds, Mathf.Clamp01(Cfg.NatsuForceDamageTaken.Value));
             new GameObject("MOD_NatsuForce").AddComponent<NatsuForceRunner>().Init(casterPawn, NetworkcasterIdentity, seconds);
             Send(ForceCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds, Mathf.Clamp(Cfg.NatsuForceSpeed.Value, 1f, 2.5f), 0f));
@@ -78,7 +78,7 @@ namespace JujutsuWand
             // without ending it.
             if (dmg <= 0) return;
             foreach (NpcBehaviour n in Combat.FindEnemies(pawn.transform.position, Mathf.Clamp(Cfg.NatsuForceAuraRadius.Value, 0.5f, 8f)))
-                W19.HitNpc(n, dmg, Vector3.up, 0f, caster);
+                EdwardKit.HitNpc(n, dmg, Vector3.up, 0f, caster);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 // A flame jet from the caster along the aim direction, cut short by terrain.
 // Boosted, the flames are larger and partly golden.
-internal class NatsuRoarFx : W19Fx
+internal class NatsuRoarFx : EdwardKitFx
 {
     private Pawn pawn;
     private float range;

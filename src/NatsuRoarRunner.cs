@@ -54,7 +54,7 @@ namespace JujutsuWand
                     v.Npc.CollisionHitThisFrame = false;
                     // Burn is applied before the strike, to monsters only; players and props just
                     // take the strike.
-                    W19Dot.Apply(v.Npc, "NatsuBurn", 4, 0.5f, 2f, caster);
+                    EdwardKitDot.Apply(v.Npc, "NatsuBurn", 4, 0.5f, 2f, caster);
                 }
                 Combat.Strike(v, caster, dir, enemyDamage, playerDamage, propDamage, 1.5f);
             }

@@ -5,7 +5,7 @@ namespace JujutsuWand
 {
     /// <summary>Fire Dragon's Roar: for a moment a stream of fire pours from the caster along
     /// where they look, burning what it catches; under Dragon Force the flames grow.</summary>
-    public class NatsuRoarSpell : W19Spell
+    public class NatsuRoarSpell : EdwardKitSpell
     {
         private const int RoarCode = Fx.NatsuRoarCode;
 
@@ -17,7 +17,7 @@ namespace JujutsuWand
             new GameObject("MOD_NatsuRoar").AddComponent<NatsuRoarRunner>().Init(casterPawn, NetworkcasterIdentity, seconds);
             // The payload is x caster id, y seconds, z range, w 1 when Dragon Force is on.
             Send(RoarCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds,
-                Mathf.Clamp(Cfg.NatsuRoarRange.Value, 2f, 40f), W19Power.Active(casterPawn, "Natsu") ? 1f : 0f));
+                Mathf.Clamp(Cfg.NatsuRoarRange.Value, 2f, 40f), EdwardKitPower.Active(casterPawn, "Natsu") ? 1f : 0f));
             Plugin.Log.LogInfo($"Fire Dragon's Roar for {seconds:0.#}s.");
         }
 

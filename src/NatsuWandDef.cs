@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Wand with five voice spells. Each is added through W19.Add with sAny and its own candidate
+    /// Wand with five voice spells. Each is added through EdwardKit.Add with sAny and its own candidate
     /// spell names.
     /// </summary>
     internal sealed class NatsuWandDef : CustomWand
@@ -37,7 +37,7 @@ namespace JujutsuWand
             { KeyForce, "Scales of flame: your Natsu spells hit harder, you're faster, tougher and burn what gets close." },
         };
 
-        protected override UnityEngine.GameObject PickBase(Catalog catalog) => W19.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+        protected override UnityEngine.GameObject PickBase(Catalog catalog) => EdwardKit.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
 
         protected override bool Setup(UnityEngine.GameObject tpl, VoiceSpell voice, Catalog c)
         {
@@ -47,13 +47,13 @@ namespace JujutsuWand
             if (sAny == null) { Plugin.Log.LogError("Natsu Wand: couldn't find any of the game's spells to base it on."); return false; }
 
             // The trailing array lists each spell's own candidate names.
-            var roar = W19.Add<NatsuRoarSpell>(tpl, c, sAny, "Fire Dragon's Roar", KeyRoar, Cfg.NatsuRoarCharges.Value, Cfg.NatsuRoarRecharge.Value, false, new[] { "SPELL_FIR_TONGUE", "SPELL_FIR_BALLS" });
-            var fist = W19.Add<NatsuFistSpell>(tpl, c, sAny, "Fire Dragon's Iron Fist", KeyFist, Cfg.NatsuFistCharges.Value, Cfg.NatsuFistRecharge.Value, false, new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
-            var wing = W19.Add<NatsuWingSpell>(tpl, c, sAny, "Fire Dragon's Wing Slash", KeyWing, Cfg.NatsuWingCharges.Value, Cfg.NatsuWingRecharge.Value, false, new[] { "SPELL_FIR_LEGS", "SPELL_BAS_VENTO" });
-            var eat = W19.Add<NatsuEatSpell>(tpl, c, sAny, "Flame Eating", KeyEat, Cfg.NatsuEatCharges.Value, Cfg.NatsuEatRecharge.Value, false, new[] { "SPELL_BLS_MERCI", "SPELL_FIR_BALLS" });
+            var roar = EdwardKit.Add<NatsuRoarSpell>(tpl, c, sAny, "Fire Dragon's Roar", KeyRoar, Cfg.NatsuRoarCharges.Value, Cfg.NatsuRoarRecharge.Value, false, new[] { "SPELL_FIR_TONGUE", "SPELL_FIR_BALLS" });
+            var fist = EdwardKit.Add<NatsuFistSpell>(tpl, c, sAny, "Fire Dragon's Iron Fist", KeyFist, Cfg.NatsuFistCharges.Value, Cfg.NatsuFistRecharge.Value, false, new[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
+            var wing = EdwardKit.Add<NatsuWingSpell>(tpl, c, sAny, "Fire Dragon's Wing Slash", KeyWing, Cfg.NatsuWingCharges.Value, Cfg.NatsuWingRecharge.Value, false, new[] { "SPELL_FIR_LEGS", "SPELL_BAS_VENTO" });
+            var eat = EdwardKit.Add<NatsuEatSpell>(tpl, c, sAny, "Flame Eating", KeyEat, Cfg.NatsuEatCharges.Value, Cfg.NatsuEatRecharge.Value, false, new[] { "SPELL_BLS_MERCI", "SPELL_FIR_BALLS" });
             // Dragon Force is the only spell here whose secret flag comes from config. The others
             // pass false.
-            var force = W19.Add<NatsuForceSpell>(tpl, c, sAny, "Dragon Force", KeyForce, Cfg.NatsuForceCharges.Value, Cfg.NatsuForceRecharge.Value, Cfg.NatsuForceSecret.Value, new[] { "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST" });
+            var force = EdwardKit.Add<NatsuForceSpell>(tpl, c, sAny, "Dragon Force", KeyForce, Cfg.NatsuForceCharges.Value, Cfg.NatsuForceRecharge.Value, Cfg.NatsuForceSecret.Value, new[] { "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST" });
 
             voice.spells = new Spell[] { roar, fist, wing, eat, force };
             return true;

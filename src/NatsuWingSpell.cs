@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// Fire Dragon's Wing Slash: a horizontal sweep of fire in an arc in front of the caster.
     /// Every monster struck is knocked aside, burns and is briefly held.
     /// </summary>
-    public class NatsuWingSpell : W19Spell
+    public class NatsuWingSpell : EdwardKitSpell
     {
         private const int WingCode = 23003;
 
@@ -20,7 +20,7 @@ namespace JujutsuWand
         {
             Aim(out _, out Vector3 dir);
             Transform mine = casterPawn.transform;
-            Vector3 ahead = W19.Flat(dir);
+            Vector3 ahead = EdwardKit.Flat(dir);
             float range = Mathf.Clamp(Cfg.NatsuWingRange.Value, 1f, 20f);
             // The config angle is the full arc; it is halved to compare against the angle from
             // facing. At 360 every direction passes.
@@ -37,23 +37,23 @@ namespace JujutsuWand
                 Vector3 to = n.transform.position - center;
                 // The angle is measured on the flat, so a height difference alone never excludes a
                 // target.
-                if (Vector3.Angle(ahead, W19.Flat(to)) > half) continue;
+                if (Vector3.Angle(ahead, EdwardKit.Flat(to)) > half) continue;
                 if (Combat.BlockedByWall(center + Vector3.up, n.CenterPosition, mine, n.transform)) continue;
                 // Cross(up, ahead) points to the caster's right. Targets on the right get +1 and
                 // are pushed further right, and those on the left are pushed left.
                 float side = Vector3.Dot(Vector3.Cross(Vector3.up, ahead), to) >= 0f ? 1f : -1f;
                 // The push is mostly sideways, with some outward and a slight lift. It is
                 // normalized, so force alone sets its strength.
-                Vector3 push = (Vector3.Cross(Vector3.up, ahead) * side + W19.Flat(to) * 0.6f + Vector3.up * 0.3f).normalized;
+                Vector3 push = (Vector3.Cross(Vector3.up, ahead) * side + EdwardKit.Flat(to) * 0.6f + Vector3.up * 0.3f).normalized;
                 // Protected monsters still take damage and burn but get no knockback and no hold.
-                W19.HitNpc(n, dmg, push, Combat.IsProtectedNpc(n) ? 0f : force, caster);
-                W19Dot.Apply(n, "NatsuBurn", 4, 0.5f, 2f, caster);
+                EdwardKit.HitNpc(n, dmg, push, Combat.IsProtectedNpc(n) ? 0f : force, caster);
+                EdwardKitDot.Apply(n, "NatsuBurn", 4, 0.5f, 2f, caster);
                 if (stun > 0f && !Combat.IsProtectedNpc(n))
                 {
                     NpcBehaviour held = n;
                     // The hold starts 0.4 s after the hit. The callback rechecks the monster
                     // because it may be dead or destroyed by then.
-                    W19Later.Run(0.4f, () =>
+                    EdwardKitLater.Run(0.4f, () =>
                     {
                         // The netId in the key gives each monster its own hold entry.
                         if (held != null && !held.IsKilled) NpcHold.Add(held, "NatsuWing" + held.netId, stun);

@@ -27,8 +27,8 @@ namespace JujutsuWand
             // direction.
             var right = Vector3.Cross(Vector3.up, fwd.sqrMagnitude > 0.0001f ? fwd.normalized : Vector3.forward);
             // The arc starts 30 % of the reach behind the hit point, tilted upward.
-            W12Arc.Play(at - fwd * reach * 0.30f, (fwd + Vector3.up * 0.3f).normalized, right, reach * 0.55f, 160f, Pink, Hot, 0.35f, 0.35f);
-            W12Burst.Play(at + fwd * reach * 0.2f, 1.2f, Pink, Hot, 26, 5f, 0.4f, 0.12f);
+            DemonSlayerArc.Play(at - fwd * reach * 0.30f, (fwd + Vector3.up * 0.3f).normalized, right, reach * 0.55f, 160f, Pink, Hot, 0.35f, 0.35f);
+            DemonSlayerBurst.Play(at + fwd * reach * 0.2f, 1.2f, Pink, Hot, 26, 5f, 0.4f, 0.12f);
             Fx.PlaySound(impact, at);
             Fx.Shake(at, 8f, 0.2f);
         }
@@ -36,12 +36,12 @@ namespace JujutsuWand
         public static void Puff(Vector3 at, float size)
         {
             // The pink burst plays only when GamePoof reports it didn't play.
-            if (!Fx.GamePoof(at, size)) W12Burst.Play(at, size, Pink, Hot, 18, 2.5f, -0.2f, 0.2f);
+            if (!Fx.GamePoof(at, size)) DemonSlayerBurst.Play(at, size, Pink, Hot, 18, 2.5f, -0.2f, 0.2f);
         }
     }
 
     /// <summary>blood drops arc from the caster to the target, burst the instant they land, then flames linger there</summary>
-    internal class NezukoBloodFx : W12Fx
+    internal class NezukoBloodFx : DemonSlayerFx
     {
         private Vector3 from, to;
         private float travel, radius;
@@ -59,7 +59,7 @@ namespace JujutsuWand
             life = this.travel + 1.4f;
             for (int i = 0; i < 6; i++)
             {
-                drops.Add(W12Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * Random.Range(0.09f, 0.16f), NezukoFx.Blood, mats).transform);
+                drops.Add(DemonSlayerKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * Random.Range(0.09f, 0.16f), NezukoFx.Blood, mats).transform);
                 offsets.Add(Random.insideUnitSphere * 0.35f);
             }
             trail = Fx.NewParticles(transform, "trail", 220, 0.2f);
@@ -87,7 +87,7 @@ namespace JujutsuWand
             if (!burst && d >= 1f)
             {
                 burst = true;
-                W12Burst.Play(to, radius, NezukoFx.Pink, NezukoFx.Hot, 70, 5.5f, -0.6f, 0.3f);
+                DemonSlayerBurst.Play(to, radius, NezukoFx.Pink, NezukoFx.Hot, 70, 5.5f, -0.6f, 0.3f);
                 Fx.PlaySound(impact, to);
                 Fx.Shake(to, Mathf.Max(8f, radius * 4f), 0.25f);
                 // The extra game poof is added only when the config allows it.

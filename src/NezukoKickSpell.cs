@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// Flame — lets a friend borrow her flame, healing them and quickening them; Awakened Form —
     /// sheds the restraint, worth more power and less to hurt her, and burns what is around her.
     /// </summary>
-    public class NezukoKickSpell : W12Spell
+    public class NezukoKickSpell : DemonSlayerSpell
     {
         private const int Code = 19102;
 
@@ -20,7 +20,7 @@ namespace JujutsuWand
         protected override void Cast()
         {
             PokeAim.Get(casterPawn, out Vector3 eye, out Vector3 forward);
-            Vector3 dir = W12Kit.Flat(forward);
+            Vector3 dir = DemonSlayerKit.Flat(forward);
             float reach = Mathf.Clamp(Cfg.NezukoKickReach.Value, 1f, 10f);
             // The sphere sits 1m up and 0.6×reach ahead, with radius 0.6×reach. With reach 5 it
             // spans from the caster to 6m ahead.

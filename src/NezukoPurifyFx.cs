@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Pink flames spiral up around the target, with a wavering thread drawn to it from the caster that fades out over the effect's life.</summary>
-    internal class NezukoPurifyFx : W12Fx
+    internal class NezukoPurifyFx : DemonSlayerFx
     {
         private Pawn target;
         private Pawn caster;
@@ -16,7 +16,7 @@ namespace JujutsuWand
             this.target = target; this.caster = caster; life = 1.6f;
             ps = Fx.NewParticles(transform, "flames", 200, -0.5f);
             if (caster != null)
-                thread = W12Kit.Line(transform, "thread", 16, false);
+                thread = DemonSlayerKit.Line(transform, "thread", 16, false);
             Hook();
         }
 
@@ -58,7 +58,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Flames rise around the pawn, three vines coil up its body and a small horn sits on its head (hidden for the local player) while the effect lasts.</summary>
-    internal class NezukoAwakenFx : W12Follow
+    internal class NezukoAwakenFx : DemonSlayerFollow
     {
         private readonly System.Collections.Generic.List<LineRenderer> vines = new System.Collections.Generic.List<LineRenderer>();
         private Transform horn;
@@ -67,8 +67,8 @@ namespace JujutsuWand
         {
             Begin(pawn, seconds, 260, -0.6f);
             for (int i = 0; i < 3; i++)
-                vines.Add(W12Kit.Line(transform, "vine" + i, 18, false));
-            horn = W12Kit.Shape(transform, PrimitiveType.Capsule, Vector3.zero,
+                vines.Add(DemonSlayerKit.Line(transform, "vine" + i, 18, false));
+            horn = DemonSlayerKit.Shape(transform, PrimitiveType.Capsule, Vector3.zero,
                 new Vector3(0.06f, 0.12f, 0.06f), NezukoFx.Pink, mats).transform;
             NezukoFx.Puff(pawn.transform.position + Vector3.up, 1.3f);
         }

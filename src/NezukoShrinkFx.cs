@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>pink puffs at the caster's feet while the shrink lasts</summary>
-    internal class NezukoShrinkFx : W12Follow
+    internal class NezukoShrinkFx : DemonSlayerFollow
     {
         public void Init(Pawn pawn, float seconds) { Begin(pawn, seconds, 80, -0.1f); }
 

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// Flame — lets a friend borrow her flame, healing them and quickening them; Awakened Form —
     /// sheds the restraint, worth more power and less to hurt her, and burns what is around her.
     /// </summary>
-    public class NezukoShrinkSpell : W12Spell
+    public class NezukoShrinkSpell : DemonSlayerSpell
     {
         private const int Code = 19103;
 

@@ -22,7 +22,7 @@ namespace JujutsuWand
         protected override Type KeepSpellType { get { return null; } }
 
         /// <summary>
-        /// Each key is shared by Phrases, SpellAbout and the W12Kit.Add call in Setup, so all three
+        /// Each key is shared by Phrases, SpellAbout and the DemonSlayerKit.Add call in Setup, so all three
         /// must change together.
         /// </summary>
         public const string KeyBlood = "NEZUKO_EXPLODING_BLOOD", KeyKick = "NEZUKO_DEMON_KICK",
@@ -54,8 +54,8 @@ namespace JujutsuWand
         protected override GameObject PickBase(Catalog catalog)
         {
             // Elements is tried first, then Basics and Telekinesis, else the wand with Push; see
-            // W12Setup.Base.
-            return W12Setup.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+            // DemonSlayerSetup.Base.
+            return DemonSlayerSetup.Base(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -68,19 +68,19 @@ namespace JujutsuWand
             // The trailing ids name the spells to base this one on, and baseData is passed as
             // well. The bool is false for every spell except Awakened Form, which takes it from
             // the NezukoAwakenSecret setting.
-            var blood = W12Kit.Add<NezukoBloodSpell>(tpl, c, baseData, "Exploding Blood", KeyBlood,
+            var blood = DemonSlayerKit.Add<NezukoBloodSpell>(tpl, c, baseData, "Exploding Blood", KeyBlood,
                 Cfg.NezukoBloodCharges.Value, Cfg.NezukoBloodRecharge.Value, false,
                 "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-            var kick = W12Kit.Add<NezukoKickSpell>(tpl, c, baseData, "Demon Kick", KeyKick,
+            var kick = DemonSlayerKit.Add<NezukoKickSpell>(tpl, c, baseData, "Demon Kick", KeyKick,
                 Cfg.NezukoKickCharges.Value, Cfg.NezukoKickRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var shrink = W12Kit.Add<NezukoShrinkSpell>(tpl, c, baseData, "Shrink", KeyShrink,
+            var shrink = DemonSlayerKit.Add<NezukoShrinkSpell>(tpl, c, baseData, "Shrink", KeyShrink,
                 Cfg.NezukoShrinkCharges.Value, Cfg.NezukoShrinkRecharge.Value, false,
                 "SPELL_BAS_UPDOG", "SPELL_ILU_SCOUT");
-            var purify = W12Kit.Add<NezukoPurifySpell>(tpl, c, baseData, "Purifying Flame", KeyPurify,
+            var purify = DemonSlayerKit.Add<NezukoPurifySpell>(tpl, c, baseData, "Purifying Flame", KeyPurify,
                 Cfg.NezukoPurifyCharges.Value, Cfg.NezukoPurifyRecharge.Value, false,
                 "SPELL_BLS_MERCI", "SPELL_FIR_MINE");
-            var awaken = W12Kit.Add<NezukoAwakenSpell>(tpl, c, baseData, "Awakened Form", KeyAwaken,
+            var awaken = DemonSlayerKit.Add<NezukoAwakenSpell>(tpl, c, baseData, "Awakened Form", KeyAwaken,
                 Cfg.NezukoAwakenCharges.Value, Cfg.NezukoAwakenRecharge.Value, Cfg.NezukoAwakenSecret.Value,
                 "SPELL_BLS_AEGIS", "SPELL_FIR_MINE");
 

@@ -14,7 +14,7 @@ namespace JujutsuWand
     //   speed boost is applied by the caster's own client through
     //   SpeedBoost when the effect arrives.
 
-    public class NoelleArmorSpell : W08Spell
+    public class NoelleArmorSpell : NoelleSpell
     {
         private const int ArmorFx = 17604;
 
@@ -30,7 +30,7 @@ namespace JujutsuWand
             // The fraction of damage the caster still takes, held to 0..1. For example, 0.25 lets
             // a quarter through.
             float taken = Mathf.Clamp01(Cfg.NoelleArmorDamageTaken.Value);
-            W08Guard.Add(casterPawn, "NoelleArmor", seconds,
+            NoelleGuard.Add(casterPawn, "NoelleArmor", seconds,
                          taken, null);
             // The speed multiplier is held to 1..4, so the armor never slows the caster.
             float speed = Mathf.Clamp(Cfg.NoelleArmorSpeed.Value, 1f, 4f);

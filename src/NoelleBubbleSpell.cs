@@ -17,7 +17,7 @@ namespace JujutsuWand
     //   No monster, or one that can't be trapped → refund.
     //   Fx: a sphere around the target (NoelleBubbleFx).
 
-    public class NoelleBubbleSpell : W08Spell
+    public class NoelleBubbleSpell : NoelleSpell
     {
         private const int BubbleFx = 17602;
 
@@ -77,7 +77,7 @@ namespace JujutsuWand
             {
                 return false;
             }
-            NpcBehaviour npc = W08Kit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
+            NpcBehaviour npc = NoelleKit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
             Vector3 tip;
             // The bubble is drawn from the local wand tip when there is one, otherwise from the
             // target's own position.

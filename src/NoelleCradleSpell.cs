@@ -16,7 +16,7 @@ namespace JujutsuWand
     //   (renewed while they stay inside), and NPCs inside that are not
     //   protected get a push away from the centre with a little lift.
 
-    public class NoelleCradleSpell : W08Spell
+    public class NoelleCradleSpell : NoelleSpell
     {
         private const int CradleFx = 17603;
 
@@ -106,14 +106,14 @@ namespace JujutsuWand
             float remain = until - Time.time;
             // Players are looked for from half a unit up, with 0.3 added to the radius, so someone
             // at the rim is still covered.
-            foreach (Pawn pawn in W08Kit.PlayersNear(
+            foreach (Pawn pawn in NoelleKit.PlayersNear(
                          center + Vector3.up * 0.5f, radius + 0.3f))
             {
                 // Each entry lasts up to 0.3s, two ticks' worth, so it doesn't lapse between
                 // ticks. It is cut to the time left so it never outlasts the dome: with 0.1s
                 // remaining it lasts 0.1s. The 0 sits in the slot Valkyrie Armor fills with its
                 // damage-taken fraction.
-                W08Guard.Add(pawn, "NoelleCradle",
+                NoelleGuard.Add(pawn, "NoelleCradle",
                              Mathf.Min(0.3f, remain), 0f, null);
             }
             // A push of 0 turns the shove off, but players are still guarded above.
@@ -128,7 +128,7 @@ namespace JujutsuWand
                 {
                     continue;
                 }
-                Vector3 from = W08Kit.Flat(npc.transform.position - center);
+                Vector3 from = NoelleKit.Flat(npc.transform.position - center);
                 // The force is (outward direction + 0.2 up) × push. With push 10 that adds 2
                 // upward on top of the outward part.
                 npc.AddForce((from + Vector3.up * 0.2f) * push);

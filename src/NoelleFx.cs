@@ -12,7 +12,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A water dragon flies from the start point to the target, coiling along its path, then splashes down with a sound, a shake and spreading rings.</summary>
-    internal class NoelleDragonFx : W08Fx
+    internal class NoelleDragonFx : NoelleFxBase
     {
         private Vector3 from, to;
         private float travel, radius;
@@ -28,12 +28,12 @@ namespace JujutsuWand
             // fires. The extra 0.9 s of life is the ring phase, matching the 0.9 divisor below.
             this.from = from; this.to = to; this.travel = Mathf.Max(0.05f, travel);
             this.radius = radius; this.impact = impact; life = this.travel + 0.9f;
-            head = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.55f, 0.45f, 0.8f),
+            head = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.55f, 0.45f, 0.8f),
                 new Color(0.5f, 0.82f, 1f, 0.85f), mats);
-            body = W08Kit.Line(transform, "body", 30);
-            crest = W08Kit.Line(transform, "crest", 30);
-            ring = W08Kit.Line(transform, "ring", 40, true);
-            ring2 = W08Kit.Line(transform, "ring2", 40, true);
+            body = NoelleKit.Line(transform, "body", 30);
+            crest = NoelleKit.Line(transform, "crest", 30);
+            ring = NoelleKit.Line(transform, "ring", 40, true);
+            ring2 = NoelleKit.Line(transform, "ring2", 40, true);
             spray = Fx.NewParticles(transform, "spray", 260, 1.2f);
             Hook();
         }
@@ -54,7 +54,7 @@ namespace JujutsuWand
             // Fallback direction when from and to coincide, so LookRotation and the axes get a
             // nonzero vector.
             Vector3 dir = (to - from).sqrMagnitude > 0.0001f ? (to - from).normalized : Vector3.forward;
-            W08Kit.Axes(dir, out Vector3 a, out Vector3 b);
+            NoelleKit.Axes(dir, out Vector3 a, out Vector3 b);
             float u = Mathf.Clamp01(t / travel);
             if (!splashed)
             {
@@ -108,8 +108,8 @@ namespace JujutsuWand
                 // r runs 0 to 1 over the 0.9 s after arrival. The outer ring grows with √r, fast
                 // at first, while its width shrinks from 0.21 to 0.03.
                 float r = Mathf.Clamp01((t - travel) / 0.9f);
-                W08Kit.Circle(ring, to + Vector3.up * 0.1f, Mathf.Lerp(0.3f, radius, Mathf.Sqrt(r)), Vector3.right, Vector3.forward, r * 2f, 0.08f, 9);
-                W08Kit.Circle(ring2, to + Vector3.up * 0.2f, Mathf.Lerp(0.2f, radius * 0.65f, r), Vector3.right, Vector3.forward, -r * 3f, 0.12f, 6);
+                NoelleKit.Circle(ring, to + Vector3.up * 0.1f, Mathf.Lerp(0.3f, radius, Mathf.Sqrt(r)), Vector3.right, Vector3.forward, r * 2f, 0.08f, 9);
+                NoelleKit.Circle(ring2, to + Vector3.up * 0.2f, Mathf.Lerp(0.2f, radius * 0.65f, r), Vector3.right, Vector3.forward, -r * 3f, 0.12f, 6);
                 Fx.SetLine(ring, NoelleColors.Foam, 0.9f * (1f - r), 0.18f * (1f - r) + 0.03f);
                 Fx.SetLine(ring2, NoelleColors.Water, 0.8f * (1f - r), 0.12f);
             }
@@ -117,7 +117,7 @@ namespace JujutsuWand
     }
 
     /// <summary>The target is sealed in a bubble that follows it around, shimmering with a sheen and rising bubbles, until the bubble times out in a pop.</summary>
-    internal class NoelleBubbleFx : W08Fx
+    internal class NoelleBubbleFx : NoelleFxBase
     {
         private NpcBehaviour npc;
         private Vector3 at;
@@ -143,10 +143,10 @@ namespace JujutsuWand
                 size = Mathf.Clamp(Mathf.Max(b.size.x, b.size.y, b.size.z) * 1.25f, 1.2f, 6f);
             }
             transform.position = at;
-            skin = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
+            skin = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
                 new Color(0.45f, 0.75f, 1f, 0.28f), mats);
-            sheen = W08Kit.Line(transform, "sheen", 16);
-            stream = W08Kit.Line(transform, "stream", 16);
+            sheen = NoelleKit.Line(transform, "sheen", 16);
+            stream = NoelleKit.Line(transform, "stream", 16);
             bubbles = Fx.NewParticles(transform, "bubbles", 120, -0.3f);
             Hook();
         }
@@ -176,7 +176,7 @@ namespace JujutsuWand
                 // Fallback eye when there is no main camera, so v is never zero.
                 Vector3 eye = Camera.main != null ? Camera.main.transform.position : at + Vector3.back;
                 Vector3 v = (at - eye).normalized;
-                W08Kit.Axes(v, out Vector3 a, out Vector3 h);
+                NoelleKit.Axes(v, out Vector3 a, out Vector3 h);
                 int n = sheen.positionCount;
                 for (int i = 0; i < n; i++)
                 {
@@ -205,7 +205,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Protective dome: translucent water skin, drifting current bands and dripping spray until time runs out.</summary>
-    internal class NoelleDomeFx : W08Fx
+    internal class NoelleDomeFx : NoelleFxBase
     {
         private Vector3 center;
         private float radius;
@@ -221,11 +221,11 @@ namespace JujutsuWand
             // requested time.
             life = Mathf.Clamp(seconds, 0.3f, 60f) + 0.5f;
             transform.position = center;
-            dome = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
+            dome = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
                 new Color(0.4f, 0.72f, 1f, 0.22f), mats);
             for (int i = 0; i < 4; i++)
-                bands.Add(W08Kit.Line(transform, "band" + i, 40, true));
-            rim = W08Kit.Line(transform, "rim", 48, true);
+                bands.Add(NoelleKit.Line(transform, "band" + i, 40, true));
+            rim = NoelleKit.Line(transform, "rim", 48, true);
             drops = Fx.NewParticles(transform, "drops", 160, 0.8f);
             Hook();
         }
@@ -238,7 +238,7 @@ namespace JujutsuWand
             // Shrink flattens the dome vertically only; its footprint keeps radius r until
             // removed.
             dome.transform.localScale = new Vector3(r * 2f, r * 2f * shrink, r * 2f);
-            W08Kit.Tint(mats[0], new Color(0.4f, 0.72f, 1f), 0.22f * shrink);
+            NoelleKit.Tint(mats[0], new Color(0.4f, 0.72f, 1f), 0.22f * shrink);
             for (int i = 0; i < bands.Count; i++)
             {
                 // Band heights are even fractions of the height: with 4 bands, y = 0.2, 0.4, 0.6
@@ -246,11 +246,11 @@ namespace JujutsuWand
                 // 0.6r gives 0.8r.
                 float y = (i + 1) / (float)(bands.Count + 1) * r * shrink;
                 float br = Mathf.Sqrt(Mathf.Max(0f, r * r - y * y));
-                W08Kit.Circle(bands[i], center + Vector3.up * y, br, Vector3.right, Vector3.forward,
+                NoelleKit.Circle(bands[i], center + Vector3.up * y, br, Vector3.right, Vector3.forward,
                     t * (i % 2 == 0 ? 1.8f : -2.3f), 0.05f, 7);
                 Fx.SetLine(bands[i], i % 2 == 0 ? NoelleColors.Water : NoelleColors.Foam, 0.6f * shrink, 0.06f);
             }
-            W08Kit.Circle(rim, center + Vector3.up * 0.05f, r, Vector3.right, Vector3.forward, t * 3f, 0.04f, 13);
+            NoelleKit.Circle(rim, center + Vector3.up * 0.05f, r, Vector3.right, Vector3.forward, t * 3f, 0.04f, 13);
             Fx.SetLine(rim, NoelleColors.Foam, 0.85f * shrink, 0.14f);
             if (drops != null && Random.value < 0.7f)
             {
@@ -265,7 +265,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Water armor: translucent water bands around the torso and shoulders, a flowing cape of water and drifting droplets.</summary>
-    internal class NoelleArmorFx : W08Fx
+    internal class NoelleArmorFx : NoelleFxBase
     {
         private Pawn pawn;
         private readonly List<LineRenderer> bands = new List<LineRenderer>();
@@ -278,8 +278,8 @@ namespace JujutsuWand
             this.pawn = pawn; life = Mathf.Clamp(seconds, 0.5f, 600f);
             // Three torso bands and two shoulder rings.
             for (int i = 0; i < 5; i++)
-                bands.Add(W08Kit.Line(transform, "band" + i, 28, true));
-            cape = W08Kit.Line(transform, "cape", 16);
+                bands.Add(NoelleKit.Line(transform, "band" + i, 28, true));
+            cape = NoelleKit.Line(transform, "cape", 16);
             drops = Fx.NewParticles(transform, "drops", 100, 1f);
             Fx.GamePoof(pawn.transform.position + Vector3.up, 0.5f);
             Hook();
@@ -294,7 +294,7 @@ namespace JujutsuWand
             float show = Mathf.Clamp01(t / 0.4f) * Mathf.Clamp01((life - t) / 0.8f);
             Vector3 c = pawn.transform.position;
             // Forward is flattened so the bands stay level whatever the pawn's pitch.
-            Vector3 fwd = W08Kit.Flat(pawn.transform.forward), right = Vector3.Cross(Vector3.up, fwd);
+            Vector3 fwd = NoelleKit.Flat(pawn.transform.forward), right = Vector3.Cross(Vector3.up, fwd);
             // Both arrays must hold an entry for every band. Entries 3 and 4 are the shoulder
             // rings, pushed ±0.3 sideways below.
             float[] ys = { 0.35f, 0.75f, 1.1f, 1.38f, 1.38f };
@@ -304,7 +304,7 @@ namespace JujutsuWand
                 Vector3 ctr = c + Vector3.up * ys[i];
                 if (i == 3) ctr += right * 0.3f;
                 if (i == 4) ctr -= right * 0.3f;
-                W08Kit.Circle(bands[i], ctr, rs[i] * (1f + Mathf.Sin(t * 4f + i) * 0.05f), right, fwd,
+                NoelleKit.Circle(bands[i], ctr, rs[i] * (1f + Mathf.Sin(t * 4f + i) * 0.05f), right, fwd,
                     t * (2f + i * 0.4f) * (i % 2 == 0 ? 1f : -1f), 0.1f, 5);
                 Fx.SetLine(bands[i], i >= 3 ? NoelleColors.Foam : NoelleColors.Water, 0.65f * show, i >= 3 ? 0.05f : 0.07f);
             }
@@ -326,7 +326,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A flood sheet spreads over the area with rippling rings, while a ring of water spears circles above it.</summary>
-    internal class NoelleFloodFx : W08Fx
+    internal class NoelleFloodFx : NoelleFxBase
     {
         private Vector3 center;
         private float radius;
@@ -340,13 +340,13 @@ namespace JujutsuWand
             // The extra 0.8 s matches the 0.8 divisor in shrink.
             life = Mathf.Clamp(seconds, 0.5f, 60f) + 0.8f;
             transform.position = center;
-            sheet = W08Kit.Shape(transform, PrimitiveType.Cylinder, Vector3.up * 0.06f,
+            sheet = NoelleKit.Shape(transform, PrimitiveType.Cylinder, Vector3.up * 0.06f,
                 new Vector3(0.1f, 0.02f, 0.1f), new Color(0.3f, 0.6f, 1f, 0.35f), mats);
             for (int i = 0; i < 4; i++)
-                ripples.Add(W08Kit.Line(transform, "ripple" + i, 48, true));
+                ripples.Add(NoelleKit.Line(transform, "ripple" + i, 48, true));
             Color spearC = new Color(0.65f, 0.88f, 1f, 0.8f);
             for (int i = 0; i < 8; i++)
-                spears.Add(W08Kit.Shape(transform, PrimitiveType.Capsule, Vector3.zero,
+                spears.Add(NoelleKit.Shape(transform, PrimitiveType.Capsule, Vector3.zero,
                     new Vector3(0.18f, 0.9f, 0.18f), spearC, mats));
             Fx.Shake(center, radius * 2f, 0.3f);
             Hook();
@@ -358,13 +358,13 @@ namespace JujutsuWand
             float shrink = Mathf.Clamp01((life - t) / 0.8f);
             float r = radius * grow;
             sheet.transform.localScale = new Vector3(r * 2f, 0.02f, r * 2f);
-            W08Kit.Tint(mats[0], new Color(0.3f, 0.6f, 1f), 0.35f * shrink);
+            NoelleKit.Tint(mats[0], new Color(0.3f, 0.6f, 1f), 0.35f * shrink);
             for (int i = 0; i < ripples.Count; i++)
             {
                 // Each ripple expands from the center to r every 1.67 s and fades as it grows. The
                 // four are a quarter cycle apart.
                 float rr = Mathf.Repeat(t * 0.6f + i / (float)ripples.Count, 1f);
-                W08Kit.Circle(ripples[i], center + Vector3.up * 0.09f, r * rr, Vector3.right, Vector3.forward, 0f, 0.03f, 11);
+                NoelleKit.Circle(ripples[i], center + Vector3.up * 0.09f, r * rr, Vector3.right, Vector3.forward, 0f, 0.03f, 11);
                 Fx.SetLine(ripples[i], NoelleColors.Foam, 0.5f * (1f - rr) * shrink, 0.06f);
             }
             for (int i = 0; i < spears.Count; i++)
@@ -386,7 +386,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A single water spear juts up from the ground and sinks back, with a burst of spray.</summary>
-    internal class NoelleSpearFx : W08Fx
+    internal class NoelleSpearFx : NoelleFxBase
     {
         private GameObject spear;
         private ParticleSystem spray;
@@ -396,7 +396,7 @@ namespace JujutsuWand
         {
             this.at = at; life = 0.6f;
             transform.position = at;
-            spear = W08Kit.Shape(transform, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.3f, 0.1f, 0.3f),
+            spear = NoelleKit.Shape(transform, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.3f, 0.1f, 0.3f),
                 new Color(0.6f, 0.86f, 1f, 0.85f), mats);
             spray = Fx.NewParticles(transform, "spray", 50, 1.4f);
             for (int i = 0; i < 18; i++)

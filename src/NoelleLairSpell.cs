@@ -17,7 +17,7 @@ namespace JujutsuWand
     //   strikes each. Each strike can also damage breakable objects
     //   around the hit point.
 
-    public class NoelleLairSpell : W08Spell
+    public class NoelleLairSpell : NoelleSpell
     {
         private const int LairFx = 17605;
         /// <summary>

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// Magic School: Sea Dragon's Roar — a great boom of sound a long way away, sent off to reach its
     /// spot in time, and whatever it lands on is hit and flung back.
     /// </summary>
-    public class NoelleRoarSpell : W08Spell
+    public class NoelleRoarSpell : NoelleSpell
     {
         private const int RoarCode = 17601;
 

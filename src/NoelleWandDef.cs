@@ -22,7 +22,7 @@ namespace JujutsuWand
         public override string Series { get { return "BlackClover"; } }
 
         /// <summary>
-        /// Each key is shared by Phrases, SpellAbout and the W08Kit.Add call in Setup, so all three
+        /// Each key is shared by Phrases, SpellAbout and the NoelleKit.Add call in Setup, so all three
         /// must change together.
         /// </summary>
         public const string KeyRoar = "NOELLE_SEA_DRAGONS_ROAR", KeyBubble = "NOELLE_BUBBLE_BREATH",
@@ -69,22 +69,22 @@ namespace JujutsuWand
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // Vento is tried first here. Setup fails only when none of the three resolve, and
-            // baseData goes to every W08Kit.Add call below.
+            // baseData goes to every NoelleKit.Add call below.
             var baseData = c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST", "SPELL_BLS_AEGIS");
             if (baseData == null) { Plugin.Log.LogError("Noelle Wand: couldn't find any of the game's spells to base it on."); return false; }
 
             // After the name, key, charges and recharge comes a bool, then the spell ids to base
             // this spell on. Only Dragon's Lair takes its bool from config (NoelleLairSecret); the
             // rest pass false.
-            var roar = W08Kit.Add<NoelleRoarSpell>(tpl, c, baseData, "Sea Dragon's Roar", KeyRoar,
+            var roar = NoelleKit.Add<NoelleRoarSpell>(tpl, c, baseData, "Sea Dragon's Roar", KeyRoar,
                 Cfg.NoelleRoarCharges.Value, Cfg.NoelleRoarRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-            var bubble = W08Kit.Add<NoelleBubbleSpell>(tpl, c, baseData, "Bubble Breath", KeyBubble,
+            var bubble = NoelleKit.Add<NoelleBubbleSpell>(tpl, c, baseData, "Bubble Breath", KeyBubble,
                 Cfg.NoelleBubbleCharges.Value, Cfg.NoelleBubbleRecharge.Value, false, "SPELL_ICE_LOCK_FROST", "SPELL_TEL_TELE_LOCK");
-            var cradle = W08Kit.Add<NoelleCradleSpell>(tpl, c, baseData, "Sea Dragon's Cradle", KeyCradle,
+            var cradle = NoelleKit.Add<NoelleCradleSpell>(tpl, c, baseData, "Sea Dragon's Cradle", KeyCradle,
                 Cfg.NoelleCradleCharges.Value, Cfg.NoelleCradleRecharge.Value, false, "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA");
-            var armor = W08Kit.Add<NoelleArmorSpell>(tpl, c, baseData, "Valkyrie Armor", KeyArmor,
+            var armor = NoelleKit.Add<NoelleArmorSpell>(tpl, c, baseData, "Valkyrie Armor", KeyArmor,
                 Cfg.NoelleArmorCharges.Value, Cfg.NoelleArmorRecharge.Value, false, "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI");
-            var lair = W08Kit.Add<NoelleLairSpell>(tpl, c, baseData, "Dragon's Lair", KeyLair,
+            var lair = NoelleKit.Add<NoelleLairSpell>(tpl, c, baseData, "Dragon's Lair", KeyLair,
                 Cfg.NoelleLairCharges.Value, Cfg.NoelleLairRecharge.Value, Cfg.NoelleLairSecret.Value, "SPELL_BAS_TEMPEST", "SPELL_FIR_MINE");
 
             // Dragon's Lair, the only spell whose bool comes from config, comes last.

@@ -32,8 +32,8 @@ namespace JujutsuWand
             this.reject = reject;
             transform.position = at;
             // Each rib has 16 points, which must match the loop in Update.
-            for (int i = 0; i < 8; i++) ribs.Add(W06Kit.Line(transform, "rib" + i, 16, loop: false));
-            baseRing = W06Kit.Line(transform, "base", 48, loop: true);
+            for (int i = 0; i < 8; i++) ribs.Add(OrihimeKit.Line(transform, "rib" + i, 16, loop: false));
+            baseRing = OrihimeKit.Line(transform, "base", 48, loop: true);
             motes = NewParticles(transform, "motes", 300, -.15f);
             shellMat = Tinted(new Color(1f, 0.85f, 0.45f, 0.12f));
             // The shell starts at zero scale and grows with the opening in Update.
@@ -82,7 +82,7 @@ namespace JujutsuWand
                 }
                 SetLine(lr, i % 2 == 0 ? OrihimeGold : OrihimeWarm, .6f * fade, .035f);
             }
-            W06Kit.Ring(baseRing, at + Vector3.up * .05f, Vector3.right, Vector3.forward, r * open);
+            OrihimeKit.Ring(baseRing, at + Vector3.up * .05f, Vector3.right, Vector3.forward, r * open);
             SetLine(baseRing, OrihimeGold, .8f * fade, .06f);
             shell.localScale = new Vector3(r * 2f, height * 2f, r * 2f) * open;
             SetColor(shellMat, new Color(1f, .85f, .45f, (reject ? .25f : .1f) * fade));

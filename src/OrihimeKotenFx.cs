@@ -44,7 +44,7 @@ namespace JujutsuWand
             Part(body, PrimitiveType.Sphere, new Vector3(0, 0, -.1f), Vector3.one * .12f, Vector3.zero, mat);
             wingL = Part(body, PrimitiveType.Cube, new Vector3(-.16f, 0, -.1f), new Vector3(.25f, .015f, .14f), Vector3.zero, wingMat).transform;
             wingR = Part(body, PrimitiveType.Cube, new Vector3(.16f, 0, -.1f), new Vector3(.25f, .015f, .14f), Vector3.zero, wingMat).transform;
-            trail = W06Kit.Line(transform, "trail", 2, loop: false);
+            trail = OrihimeKit.Line(transform, "trail", 2, loop: false);
             // Unsubscribed in OnDestroy.
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -75,7 +75,7 @@ namespace JujutsuWand
             if (k >= 1f)
             {
                 Fx.PlaySound(impact, to);
-                W06BurstFx.Spawn(to, .7f, OrihimeWarm, OrihimeGold, .35f);
+                OrihimeBurstFx.Spawn(to, .7f, OrihimeWarm, OrihimeGold, .35f);
                 Destroy(gameObject);
             }
         }

@@ -43,7 +43,7 @@ namespace JujutsuWand
             fx.mat = Tinted(new Color(1f, .82f, .4f, .4f));
             for (int i = 0; i < 4; i++)
                 fx.panels[i] = Part(fx.transform, PrimitiveType.Cube, Vector3.zero, new Vector3(.42f, .42f, .02f), Vector3.zero, fx.mat).transform;
-            fx.frame = W06Kit.Line(fx.transform, "frame", 4, loop: true);
+            fx.frame = OrihimeKit.Line(fx.transform, "frame", 4, loop: true);
             Active[fx.id] = fx;
             // Unsubscribed in OnDestroy.
             RoundEvents.Started += fx.Kill;

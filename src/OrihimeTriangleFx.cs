@@ -66,7 +66,7 @@ namespace JujutsuWand
             until = Time.time + seconds + 0.5f;
             // With no caster, the lights fly in from 2 m above the victim.
             flyFrom = caster != null ? caster.transform.position + Vector3.up * 1.3f : target.transform.position + Vector3.up * 2f;
-            edge = W06Kit.Line(transform, "edge", 3, loop: true);
+            edge = OrihimeKit.Line(transform, "edge", 3, loop: true);
             // The three corner lights are plain glowing spheres sharing one material; they fly
             // from the caster to the corners.
             lightMat = Tinted(OrihimeWarm);

@@ -22,7 +22,7 @@ namespace JujutsuWand
         public override string Series { get { return "Bleach"; } }
 
         /// <summary>
-        /// Each key is shared by Phrases, SpellAbout and the W06Kit.AddSpell call in Setup, so all
+        /// Each key is shared by Phrases, SpellAbout and the OrihimeKit.AddSpell call in Setup, so all
         /// three must change together.
         /// </summary>
         public const string KeySanten = "ORIHIME_SANTEN_KESSHUN", KeySoten = "ORIHIME_SOTEN_KISSHUN",
@@ -53,8 +53,8 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            // These are the candidate wands handed to W06Kit.PickBase, with Blessed listed first.
-            return W06Kit.PickBase(catalog, "PropWandOfBlessed", "PropWandOfBasics", "PropWandOfMinorArcanes");
+            // These are the candidate wands handed to OrihimeKit.PickBase, with Blessed listed first.
+            return OrihimeKit.PickBase(catalog, "PropWandOfBlessed", "PropWandOfBasics", "PropWandOfMinorArcanes");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -70,19 +70,19 @@ namespace JujutsuWand
 
             // Santen and Shiten look up the same bases, so both start from the same data under
             // different names and keys.
-            var santen = W06Kit.AddSpell<OrihimeSantenSpell>(tpl,
+            var santen = OrihimeKit.AddSpell<OrihimeSantenSpell>(tpl,
                 c.Data("SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA") ?? baseData,
                 "Santen Kesshun", KeySanten, Cfg.OrihimeSantenCharges.Value, Cfg.OrihimeSantenRecharge.Value, null);
-            var soten = W06Kit.AddSpell<OrihimeSotenSpell>(tpl,
+            var soten = OrihimeKit.AddSpell<OrihimeSotenSpell>(tpl,
                 c.Data("SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA") ?? baseData,
                 "Soten Kisshun", KeySoten, Cfg.OrihimeSotenCharges.Value, Cfg.OrihimeSotenRecharge.Value, null);
-            var koten = W06Kit.AddSpell<OrihimeKotenSpell>(tpl,
+            var koten = OrihimeKit.AddSpell<OrihimeKotenSpell>(tpl,
                 c.Data("SPELL_ARC_LUX_ANA", "SPELL_BAS_VENTO") ?? baseData,
                 "Koten Zanshun", KeyKoten, Cfg.OrihimeKotenCharges.Value, Cfg.OrihimeKotenRecharge.Value, wind);
-            var shiten = W06Kit.AddSpell<OrihimeShitenSpell>(tpl,
+            var shiten = OrihimeKit.AddSpell<OrihimeShitenSpell>(tpl,
                 c.Data("SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA") ?? baseData,
                 "Shiten Koshun", KeyShiten, Cfg.OrihimeShitenCharges.Value, Cfg.OrihimeShitenRecharge.Value, wind);
-            var reject = W06Kit.AddSpell<OrihimeRejectSpell>(tpl,
+            var reject = OrihimeKit.AddSpell<OrihimeRejectSpell>(tpl,
                 c.Data("SPELL_BLS_REVIVE", "SPELL_BLS_MERCI") ?? baseData,
                 "Rejection", KeyReject, Cfg.OrihimeRejectCharges.Value, Cfg.OrihimeRejectRecharge.Value, null);
             // Only Rejection has its secret flag set. It is set from config after AddSpell has

@@ -25,7 +25,7 @@ namespace JujutsuWand
         private void Update()
         {
             if (Time.time < at) return;
-            if (pawn != null && !pawn.IsDead) W13Mover.Begin(pawn, target, speed, maxTime);
+            if (pawn != null && !pawn.IsDead) SanjiKitMover.Begin(pawn, target, speed, maxTime);
             Destroy(gameObject);
         }
     }

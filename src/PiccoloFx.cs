@@ -33,11 +33,11 @@ namespace JujutsuWand
         {
             if (Fx.LineMaterial == null)
                 return;
-            var beam = new GameObject("MOD_PiccoloCannon").AddComponent<W17BeamFx>().Init(
+            var beam = new GameObject("MOD_PiccoloCannon").AddComponent<GokuKitBeamFx>().Init(
                 null, from, to, 0.12f, 0.8f, Yellow, Color.white, true);
             // The tint component sits on the beam's object and finds the spiral child by name.
             beam.gameObject.AddComponent<PiccoloSpiralTint>();
-            W17Fx.Burst(to, Magenta, 40, 4f, 0.15f, 0.5f);
+            GokuKitFx.Burst(to, Magenta, 40, 4f, 0.15f, 0.5f);
         }
 
         /// <summary>The Hellzone Grenade hanging around its target until it lets go, then the
@@ -107,7 +107,7 @@ namespace JujutsuWand
         Pawn pawn;
         ParticleSystem sparks;
         LineRenderer[] arcs;
-        W17OrbFx orb;
+        GokuKitOrbFx orb;
         float seconds, t;
 
         public void Init(Pawn pawn, float seconds)
@@ -118,10 +118,10 @@ namespace JujutsuWand
             sparks = Fx.NewParticles(transform, "sparks", 200, 0f);
             arcs = new LineRenderer[3];
             for (int i = 0; i < arcs.Length; i++)
-                arcs[i] = W17Fx.Line(transform, "arc" + i, 5, soft: false);
+                arcs[i] = GokuKitFx.Line(transform, "arc" + i, 5, soft: false);
             var orbGo = new GameObject("orb");
             orbGo.transform.SetParent(transform, false);
-            orb = orbGo.AddComponent<W17OrbFx>().Build(Color.white, PiccoloFx.Yellow, 0.05f);
+            orb = orbGo.AddComponent<GokuKitOrbFx>().Build(Color.white, PiccoloFx.Yellow, 0.05f);
             // The effect ends shortly after the charge time even while the pawn lives. Update
             // removes it sooner if the pawn dies.
             Destroy(gameObject, this.seconds + 0.1f);
@@ -168,14 +168,14 @@ namespace JujutsuWand
         float hold, t;
         bool burst;
         EventReference impact;
-        readonly List<W17OrbFx> orbs = new List<W17OrbFx>();
+        readonly List<GokuKitOrbFx> orbs = new List<GokuKitOrbFx>();
         readonly List<Vector3> offsets = new List<Vector3>();
 
         public void Init(Vector3 from, Vector3 center, uint npcId, int balls, float hold, EventReference impact)
         {
             this.from = from;
             this.center = center;
-            npc = W17.NpcById(npcId);
+            npc = GokuKit.NpcById(npcId);
             // With hold 2, the orbs hang until 1.75 s, fly in over the last 0.25 s and burst at 2
             // s.
             this.hold = Mathf.Max(0.2f, hold);
@@ -186,7 +186,7 @@ namespace JujutsuWand
                 var go = new GameObject("ball" + i);
                 go.transform.SetParent(transform, false);
                 go.transform.position = from;
-                orbs.Add(go.AddComponent<W17OrbFx>().Build(Color.white, PiccoloFx.Energy, 0.32f));
+                orbs.Add(go.AddComponent<GokuKitOrbFx>().Build(Color.white, PiccoloFx.Energy, 0.32f));
                 var d = Random.onUnitSphere;
                 // The vertical part is forced to 0.1–0.9, so every offset points upward. After
                 // normalising, each orb sits 2.2–3.2 m from the centre.
@@ -235,8 +235,8 @@ namespace JujutsuWand
                         Destroy(o.gameObject);
                 orbs.Clear();
                 // A gold burst with a white band inside it.
-                W17Fx.Burst(c, PiccoloFx.Energy, 100, 6f, 0.3f, 0.7f);
-                W17Fx.Burst(c, Color.white, 50, 3f, 0.4f, 0.5f);
+                GokuKitFx.Burst(c, PiccoloFx.Energy, 100, 6f, 0.3f, 0.7f);
+                GokuKitFx.Burst(c, Color.white, 50, 3f, 0.4f, 0.5f);
                 Fx.GamePoof(c, 1.4f);
                 Fx.PlaySound(impact, c);
                 Fx.Shake(c, 12f, 0.4f);
@@ -268,12 +268,12 @@ namespace JujutsuWand
         {
             this.pawn = pawn;
             this.target = target;
-            arm = W17Fx.Line(transform, "arm", 12, soft: false);
+            arm = GokuKitFx.Line(transform, "arm", 12, soft: false);
             arm.widthCurve = new AnimationCurve(                         // tapered
                 new Keyframe(0f, 1f), new Keyframe(0.85f, 0.75f), new Keyframe(1f, 1.1f));
-            cuff = W17Fx.Line(transform, "cuff", 2, soft: false);
+            cuff = GokuKitFx.Line(transform, "cuff", 2, soft: false);
             hand = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.28f, 0.22f, 0.32f),
-                           Vector3.zero, W17Fx.Glow(PiccoloFx.Green)).transform;
+                           Vector3.zero, GokuKitFx.Glow(PiccoloFx.Green)).transform;
             // Lifetime is 0.18 + 0.3 + 0.1 = 0.58 s, a backstop to the out-and-back cycle.
             Destroy(gameObject, Out + Back + 0.1f);
         }
@@ -292,7 +292,7 @@ namespace JujutsuWand
             float re = t < Out ? t / Out : 1f - Mathf.Clamp01((t - Out) / Back);
             var tip = Vector3.Lerp(fist, target, re);
             var dir = tip - fist;
-            W17Fx.Axes(dir, out var right, out _);
+            GokuKitFx.Axes(dir, out var right, out _);
             for (int i = 0; i < arm.positionCount; i++)     // the shoulder end stays planted
             {
                 float f = i / (float)(arm.positionCount - 1);
@@ -330,7 +330,7 @@ namespace JujutsuWand
             this.seconds = Mathf.Clamp(seconds, 0.3f, 30f);
             rings = new LineRenderer[3];
             for (int i = 0; i < rings.Length; i++)
-                rings[i] = W17Fx.Line(transform, "ring" + i, 32, soft: true);
+                rings[i] = GokuKitFx.Line(transform, "ring" + i, 32, soft: true);
             motes = Fx.NewParticles(transform, "motes", 200, -0.2f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -363,7 +363,7 @@ namespace JujutsuWand
                 // The rings are a third of a cycle apart. Each climbs 2 m in about 1.1 s,
                 // shrinking from 0.55 to 0.4 m radius and fading as it rises.
                 float up = Mathf.Repeat(t * 0.9f + i / 3f, 1f);
-                W17Fx.Circle(rings[i], c + Vector3.up * up * 2f, Vector3.right, Vector3.forward,
+                GokuKitFx.Circle(rings[i], c + Vector3.up * up * 2f, Vector3.right, Vector3.forward,
                              0.55f - up * 0.15f, 0f, 0f);
                 Fx.SetLine(rings[i], PiccoloFx.Green, fader * (1f - up), 0.07f);
             }
@@ -393,8 +393,8 @@ namespace JujutsuWand
             // The ring is lifted 0.08 m so it sits just above the point it was given.
             c = at + Vector3.up * 0.08f;
             this.radius = radius;
-            ring = W17Fx.Line(transform, "ring", 48, soft: true);
-            W17Fx.Burst(c, new Color(0.6f, 0.52f, 0.42f, 1f), 30, radius, 0.25f, Life);
+            ring = GokuKitFx.Line(transform, "ring", 48, soft: true);
+            GokuKitFx.Burst(c, new Color(0.6f, 0.52f, 0.42f, 1f), 30, radius, 0.25f, Life);
             Destroy(gameObject, Life + 0.05f);
         }
 
@@ -403,7 +403,7 @@ namespace JujutsuWand
             t += Time.deltaTime;
             float f = Mathf.Clamp01(t / Life);
             // A 0.1 m floor keeps the first frame from drawing a zero-size ring.
-            W17Fx.Circle(ring, c, Vector3.right, Vector3.forward, Mathf.Max(0.1f, radius * f), 0.05f, t);
+            GokuKitFx.Circle(ring, c, Vector3.right, Vector3.forward, Mathf.Max(0.1f, radius * f), 0.05f, t);
             Fx.SetLine(ring, new Color(0.75f, 0.68f, 0.55f, 1f), 1f - f, 0.3f);
         }
     }

@@ -53,7 +53,7 @@ namespace JujutsuWand
         // Voice-casting wand base, telekinesis first, then the other props.
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W17.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfElements", "PropWandOfBasics");
+            return GokuKit.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfElements", "PropWandOfBasics");
         }
 
         protected override bool Setup(GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
@@ -65,17 +65,17 @@ namespace JujutsuWand
             // May be null. Only Special Beam Cannon and Hellzone Grenade pass it; the other three
             // pass null in its place.
             var src2 = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            PiccoloCannonSpell cannon = W17.Add<PiccoloCannonSpell>(tpl, c, src,
+            PiccoloCannonSpell cannon = GokuKit.Add<PiccoloCannonSpell>(tpl, c, src,
                 "Special Beam Cannon", KeyCannon, Cfg.PiccoloCannonCharges.Value, Cfg.PiccoloCannonRecharge.Value, false, src2, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            PiccoloHellzoneSpell hellzone = W17.Add<PiccoloHellzoneSpell>(tpl, c, src,
+            PiccoloHellzoneSpell hellzone = GokuKit.Add<PiccoloHellzoneSpell>(tpl, c, src,
                 "Hellzone Grenade", KeyHellzone, Cfg.PiccoloHellzoneCharges.Value, Cfg.PiccoloHellzoneRecharge.Value, false, src2, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-            PiccoloStretchSpell stretchArm = W17.Add<PiccoloStretchSpell>(tpl, c, src,
+            PiccoloStretchSpell stretchArm = GokuKit.Add<PiccoloStretchSpell>(tpl, c, src,
                 "Stretch Arm", KeyStretch, Cfg.PiccoloStretchCharges.Value, Cfg.PiccoloStretchRecharge.Value, false, null, "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_LOCK");
-            PiccoloRegenerateSpell regenerate = W17.Add<PiccoloRegenerateSpell>(tpl, c, src,
+            PiccoloRegenerateSpell regenerate = GokuKit.Add<PiccoloRegenerateSpell>(tpl, c, src,
                 "Regenerate", KeyRegen, Cfg.PiccoloRegenerateCharges.Value, Cfg.PiccoloRegenerateRecharge.Value, false, null, "SPELL_BLS_MERCI", "SPELL_BLS_AEGIS");
             // Giant Form is the only one whose flag in that position comes from settings; the
             // other four pass false.
-            PiccoloGiantSpell giantForm = W17.Add<PiccoloGiantSpell>(tpl, c, src,
+            PiccoloGiantSpell giantForm = GokuKit.Add<PiccoloGiantSpell>(tpl, c, src,
                 "Giant Form", KeyGiant, Cfg.PiccoloGiantCharges.Value, Cfg.PiccoloGiantRecharge.Value, Cfg.PiccoloGiantSecret.Value, null, "SPELL_BAS_TEMPEST", "SPELL_BAS_UPDOG");
 
             // Five spells in the order listed; the base wand's own spells are not kept.

@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// Helpers for the custom spells: finding the caster and their target, hitting enemies, placing points and
     /// putting new spells on wand templates.
     /// </summary>
-    internal static class W20Kit
+    internal static class JinwooKit
     {
         public static void Refund(YAPYAP.Spell spell, string what, string why)
         {
@@ -84,10 +84,10 @@ namespace JujutsuWand
 
         public static void After(float delay, Action action)
         {
-            // Every call gets its own host object, which W20Later destroys once the action has run
+            // Every call gets its own host object, which JinwooKitLater destroys once the action has run
             // or been dropped.
             GameObject host = new GameObject("MOD_W20Later");
-            host.AddComponent<W20Later>().Init(delay, action);
+            host.AddComponent<JinwooKitLater>().Init(delay, action);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Waits a little before doing something, and gives up if the round starts or ends in the meantime.</summary>
-    internal class W20Later : MonoBehaviour
+    internal class JinwooKitLater : MonoBehaviour
     {
         private float at;
         private Action action;
@@ -189,7 +189,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Small shared bits for the extra cast effects.</summary>
-    internal abstract class W20Fx : MonoBehaviour
+    internal abstract class JinwooKitFx : MonoBehaviour
     {
         /// <summary>
         /// Seconds since start, and total lifetime in seconds.
@@ -278,7 +278,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A burst where something has just happened: an expanding ring and a handful of sparks.</summary>
-    internal class W20BurstFx : W20Fx
+    internal class JinwooKitBurstFx : JinwooKitFx
     {
         private LineRenderer ring, ring2;
         private ParticleSystem sparks;
@@ -290,7 +290,7 @@ namespace JujutsuWand
         {
             // Without the line material no burst is played at all.
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W20Burst").AddComponent<W20BurstFx>().Init(at, radius, color, color2, sparksCount, flat);
+            new GameObject("MOD_W20Burst").AddComponent<JinwooKitBurstFx>().Init(at, radius, color, color2, sparksCount, flat);
         }
 
         private void Init(Vector3 at, float radius, Color color, Color color2, int count, bool flat)
@@ -346,7 +346,7 @@ namespace JujutsuWand
     /// A marker pointed at a place or a player, drawn on the local screen: a pulsing dot and a distance that's worked out
     /// every frame. It's on the screen, not in the world, so only the local player sees it.
     /// </summary>
-    internal class W20ScreenMarker : MonoBehaviour
+    internal class JinwooKitScreenMarker : MonoBehaviour
     {
         private static Canvas canvas;
 
@@ -358,7 +358,7 @@ namespace JujutsuWand
         private string text;
         private Color color;
 
-        public static W20ScreenMarker Show(Vector3 point, Transform follow, string text, Color color, float seconds)
+        public static JinwooKitScreenMarker Show(Vector3 point, Transform follow, string text, Color color, float seconds)
         {
             // One overlay canvas is shared by all markers and kept across scene loads. Sorting
             // order 29000 puts it above canvases with a lower order.
@@ -370,7 +370,7 @@ namespace JujutsuWand
                 canvas.renderMode = RenderMode.ScreenSpaceOverlay;
                 canvas.sortingOrder = 29000;
             }
-            W20ScreenMarker m = new GameObject("marker").AddComponent<W20ScreenMarker>();
+            JinwooKitScreenMarker m = new GameObject("marker").AddComponent<JinwooKitScreenMarker>();
             m.transform.SetParent(canvas.transform, false);
             m.point = point;
             m.follow = follow;

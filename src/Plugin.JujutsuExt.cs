@@ -24,7 +24,7 @@ public class BakugoHowitzerSpell : Spell {
             // The start point sits up to 2.5 m above eye height and 0.8 m under any roof within 4
             // m. Under 0.8 m of headroom it stays at eye height.
             Vector3 from=eye + Vector3.up*Mathf.Clamp(head-0.8f, 0f, 2.5f);
-            Vector3 wall=W15.ClearTo(from, from+flat*dist, 0.4f, 0.6f, tr);
+            Vector3 wall=LawKit.ClearTo(from, from+flat*dist, 0.4f, 0.6f, tr);
             Vector3 land; if(!Decoys.OnFloor(wall, 6f, out land)) land=Combat.FloorBelow(wall, tr, 6f);
             Vector3 impact=land + Vector3.up*1.2f;
             // Flight time is the distance over the speed, clamped to 0.2–3 s. For example, 20 m at
@@ -39,13 +39,13 @@ public class BakugoHowitzerSpell : Spell {
             // running.
             if (casterPawn.Hurtbox!=null) casterPawn.Hurtbox.InvulnerableTime=Mathf.Max(casterPawn.Hurtbox.InvulnerableTime, Time.time+travel+2f);
             // The server applies damage only once the client-driven flight should have arrived.
-            W15Later.Run(travel+0.1f, delegate {
+            LawKitLater.Run(travel+0.1f, delegate {
                 Vector3 center=land+Vector3.up*0.6f;
-                foreach(Combat.Victim v in W15.Around(caster, center, radius)){
+                foreach(Combat.Victim v in LawKit.Around(caster, center, radius)){
                     // Knockback is outward along the ground plus a fixed lift. A victim dead
                     // centre is pushed along the flight direction.
                     Vector3 away=v.Point-center; away.y=0f; if(away.sqrMagnitude<0.01f) away=flat;
-                    W15.Strike(v, caster, (away.normalized+Vector3.up*0.5f).normalized, npcD, plD, prD, force);
+                    LawKit.Strike(v, caster, (away.normalized+Vector3.up*0.5f).normalized, npcD, plD, prD, force);
                 }
             });
             // The packed quaternion holds travel, radius, the caster's netId and speed in x, y, z
@@ -58,7 +58,7 @@ public class BakugoHowitzerSpell : Spell {
             Pawn target=Who.Named(rotation.z, NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null);
             float travel=rotation.x, radius=rotation.y, speed=rotation.w;
             // The move gets 0.5 s more than the computed travel time.
-            if(target!=null && target.isLocalPlayer) W15Mover.Begin(target, position, speed, travel+0.5f);
+            if(target!=null && target.isLocalPlayer) LawKitMover.Begin(target, position, speed, travel+0.5f);
             Transform tr= target!=null ? target.transform : null;
             // Undoes the 1.2 m lift added on the server to recover the floor point.
             Vector3 land=position - Vector3.up*1.2f;

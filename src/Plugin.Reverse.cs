@@ -20,11 +20,11 @@ public class BakugoBlastJumpSpell : Spell {
             Vector3 center=casterPawn.transform.position+Vector3.up*0.4f;
             float r=Mathf.Clamp(Cfg.BakugoJumpRadius.Value,0.3f,8f);
             NetworkIdentity caster=NetworkcasterIdentity;
-            foreach(Combat.Victim v in W15.Around(caster, center, r)){
+            foreach(Combat.Victim v in LawKit.Around(caster, center, r)){
                 // A victim at the very centre has no "away" direction, so it is pushed opposite
                 // the aim.
                 Vector3 away=(v.Point-center); if(away.sqrMagnitude<0.01f) away=-dir; NetworkIdentity id=caster;
-                W15.Strike(v, id, (away.normalized+Vector3.up*0.3f).normalized, Mathf.Max(0,Cfg.BakugoJumpEnemyDamage.Value), 0, Mathf.Max(0,Cfg.BakugoJumpPropDamage.Value), 10f);
+                LawKit.Strike(v, id, (away.normalized+Vector3.up*0.3f).normalized, Mathf.Max(0,Cfg.BakugoJumpEnemyDamage.Value), 0, Mathf.Max(0,Cfg.BakugoJumpPropDamage.Value), 10f);
             }
             if (casterPawn.Hurtbox!=null) casterPawn.Hurtbox.InvulnerableTime=Mathf.Max(casterPawn.Hurtbox.InvulnerableTime, Time.time+3f);
             // The RPC carries only a position and a quaternion, so velocity rides in xyz and the
@@ -38,7 +38,7 @@ public class BakugoBlastJumpSpell : Spell {
             Vector3 velocity=new Vector3(rotation.x,rotation.y,rotation.z);
             // Only the client that owns the caster moves it; every other client just draws the
             // effects.
-            if(target!=null && target.isLocalPlayer) W15Mover.Launch(target, velocity, 3f);
+            if(target!=null && target.isLocalPlayer) LawKitMover.Launch(target, velocity, 3f);
             Fx.BakugoBlast(position, 1.6f, true);
             if(target!=null) Fx.BakugoTrail(target.transform, 0.9f);
             Fx.PlaySound(spellData==null ? default(FMODUnity.EventReference) : spellData.impactEvent, position);

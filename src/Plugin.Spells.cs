@@ -713,7 +713,7 @@ internal class LucarioStaffRunner : MonoBehaviour
     }
 }
 
-public class LuckOrbSpell : W09Spell
+public class LuckOrbSpell : CharmySpellBase
 {
     const SpellEffectType LuckOrbEffect = (SpellEffectType)18101;
 
@@ -777,7 +777,7 @@ public class LuckOrbSpell : W09Spell
     }
 }
 
-public class LuckGlovesSpell : W09Spell
+public class LuckGlovesSpell : CharmySpellBase
 {
     const SpellEffectType LuckGlovesEffect = (SpellEffectType)18102;
 

@@ -19,7 +19,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class MereoleonaVolcanoSpell : W08Spell
+    public class MereoleonaVolcanoSpell : NoelleSpell
     {
         /// <summary>
         /// Cast and Show must agree on this code.

@@ -13,7 +13,7 @@ namespace JujutsuWand
     // Mayuri's visuals, all by hand like the rest.
 
     // A swipe: an arc of gold that sweeps across in front of him, leaving a band of green behind it.
-    internal class MayuriSlashFx : W07Anim
+    internal class MayuriSlashFx : MayuriAnim
     {
         private Vector3 at;
         private Vector3 dir;
@@ -66,7 +66,7 @@ namespace JujutsuWand
     }
 
     // A toxin tag on someone: a green ring at their feet and rising bubbles, until it wears off.
-    internal class MayuriParalyzedFx : W07Anim
+    internal class MayuriParalyzedFx : MayuriAnim
     {
         private uint npcId;
         private LineRenderer ring;
@@ -84,13 +84,13 @@ namespace JujutsuWand
         protected override bool Tick(float k, float dt)
         {
             // Looked up again each tick, since the NPC can be removed while the tag lasts.
-            NpcBehaviour npc = W07Kit.NpcById(npcId);
+            NpcBehaviour npc = MayuriKit.NpcById(npcId);
             // Nothing is left to draw on once the NPC is gone or killed.
             if (npc == null || npc.IsKilled) return false;
             Vector3 center = npc.transform.position + UnityEngine.Vector3.up * 0.08f;
             // It swells and sinks slowly.
             float size = 0.7f + Mathf.Sin(t * 4f) * 0.1f;
-            W07Anim.Ring(ring, center, UnityEngine.Vector3.right, UnityEngine.Vector3.forward, size);
+            MayuriAnim.Ring(ring, center, UnityEngine.Vector3.right, UnityEngine.Vector3.forward, size);
             // It stays up until the tag does, then fades over a beat at the end.
             Fx.SetLine(ring, Fx.MayuriToxic, 0.6f * Mathf.Clamp01((life - t) / 0.5f), 0.06f);
             // A bubble now and then, not one every tick.
@@ -103,7 +103,7 @@ namespace JujutsuWand
     }
 
     // Mayuri's doll: a little figure with a lit fuse that waddles after its goal.
-    internal class MayuriDollFx : W07Anim
+    internal class MayuriDollFx : MayuriAnim
     {
         private int id;
         private Vector3 goal;
@@ -167,7 +167,7 @@ namespace JujutsuWand
         {
             Vector3 from = base.transform.position;
             Vector3 toGoal = goal - from;
-            Vector3 face = W07Kit.Flat(toGoal);
+            Vector3 face = MayuriKit.Flat(toGoal);
             // Speed is six times the distance, but never under 2 m/s. At 1 m behind it moves 6
             // m/s.
             base.transform.position = Vector3.MoveTowards(from, goal, Mathf.Max(2f, toGoal.magnitude * 6f) * dt);
@@ -200,7 +200,7 @@ namespace JujutsuWand
     }
 
     // Boom: a flash, a ring, smoke, and bits thrown outwards.
-    internal class MayuriBoomFx : W07Anim
+    internal class MayuriBoomFx : MayuriAnim
     {
         private Vector3 at;
         private float radius;
@@ -241,7 +241,7 @@ namespace JujutsuWand
     }
 
     // A soup puddle on the floor under the pawn, there for as long as it lasts.
-    internal class MayuriPuddleFx : W07Anim
+    internal class MayuriPuddleFx : MayuriAnim
     {
         /// <summary>
         /// One puddle per pawn. Begin replaces any that pawn already has.

@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Five blood spells built on whichever base wand W19.PickBase returns. The spell list is fully
+    /// Five blood spells built on whichever base wand EdwardKit.PickBase returns. The spell list is fully
     /// replaced in Setup, so none of the base wand's own spells stays on it.
     /// </summary>
     internal sealed class PowerWandDef : CustomWand
@@ -56,7 +56,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W19.PickBase(catalog, new[] { "PropWandOfBasics", "PropWandOfElements", "PropWandOfTelekinesis" });
+            return EdwardKit.PickBase(catalog, new[] { "PropWandOfBasics", "PropWandOfElements", "PropWandOfTelekinesis" });
         }
 
         protected override bool Setup(GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
@@ -68,15 +68,15 @@ namespace JujutsuWand
 
             // The trailing two names are this spell's own sources. The boolean is false for all
             // but Blood Devil, which reads its value from config.
-            var hammer = W19.Add<PowerHammerSpell>(tpl, c, baseData, "Blood Hammer", KeyHammer, Cfg.PowerHammerCharges.Value, Cfg.PowerHammerRecharge.Value, false,
+            var hammer = EdwardKit.Add<PowerHammerSpell>(tpl, c, baseData, "Blood Hammer", KeyHammer, Cfg.PowerHammerCharges.Value, Cfg.PowerHammerRecharge.Value, false,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            var spear = W19.Add<PowerSpearSpell>(tpl, c, baseData, "Blood Spear", KeySpear, Cfg.PowerSpearCharges.Value, Cfg.PowerSpearRecharge.Value, false,
+            var spear = EdwardKit.Add<PowerSpearSpell>(tpl, c, baseData, "Blood Spear", KeySpear, Cfg.PowerSpearCharges.Value, Cfg.PowerSpearRecharge.Value, false,
                 "SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST");
-            var shield = W19.Add<PowerShieldSpell>(tpl, c, baseData, "Blood Shield", KeyShield, Cfg.PowerShieldCharges.Value, Cfg.PowerShieldRecharge.Value, false,
+            var shield = EdwardKit.Add<PowerShieldSpell>(tpl, c, baseData, "Blood Shield", KeyShield, Cfg.PowerShieldCharges.Value, Cfg.PowerShieldRecharge.Value, false,
                 "SPELL_BLS_AEGIS", "SPELL_BLS_BUB_ANA");
-            var bond = W19.Add<PowerBondSpell>(tpl, c, baseData, "Blood Bond", KeyBond, Cfg.PowerBondCharges.Value, Cfg.PowerBondRecharge.Value, false,
+            var bond = EdwardKit.Add<PowerBondSpell>(tpl, c, baseData, "Blood Bond", KeyBond, Cfg.PowerBondCharges.Value, Cfg.PowerBondRecharge.Value, false,
                 "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA");
-            var devil = W19.Add<PowerDevilSpell>(tpl, c, baseData, "Blood Devil", KeyDevil, Cfg.PowerDevilCharges.Value, Cfg.PowerDevilRecharge.Value, Cfg.PowerDevilSecret.Value,
+            var devil = EdwardKit.Add<PowerDevilSpell>(tpl, c, baseData, "Blood Devil", KeyDevil, Cfg.PowerDevilCharges.Value, Cfg.PowerDevilRecharge.Value, Cfg.PowerDevilSecret.Value,
                 "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
 
             // This array replaces the voice spell list outright, and its order matches the key

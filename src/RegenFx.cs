@@ -30,8 +30,8 @@ namespace JujutsuWand
             rings = new LineRenderer[count];
             for (int i = 0; i < count; i++)
             {
-                arrows[i] = W06Kit.Line(transform, "arrow" + i, 2);
-                rings[i] = W06Kit.Line(transform, "ring" + i, 16, true);
+                arrows[i] = OrihimeKit.Line(transform, "arrow" + i, 2);
+                rings[i] = OrihimeKit.Line(transform, "ring" + i, 16, true);
                 // Arrows and rings stay hidden until their own turn in Update.
                 arrows[i].enabled = false;
                 rings[i].enabled = false;
@@ -77,7 +77,7 @@ namespace JujutsuWand
                 if (RingK >= 1f) { ring.enabled = false; continue; }
                 anyOpen = true;
                 ring.enabled = true;
-                W06Kit.Ring(ring, spots[i] + Vector3.up * 0.05f, Vector3.right, Vector3.forward, 0.15f + RingK * 0.7f);
+                OrihimeKit.Ring(ring, spots[i] + Vector3.up * 0.05f, Vector3.right, Vector3.forward, 0.15f + RingK * 0.7f);
                 Fx.SetLine(ring, Fx.UryuBlue, 1f - RingK, 0.05f);
             }
             // The object is removed once every arrow and ring has finished. With zero spots that
@@ -138,8 +138,8 @@ namespace JujutsuWand
             Fx.Part(blade, PrimitiveType.Cube, new Vector3(0f, 0f, 0f), new Vector3(0.05f, 0.18f, 1.1f), Vector3.zero, core);
             Fx.Part(blade, PrimitiveType.Cube, new Vector3(0f, 0f, -0.55f), new Vector3(0.08f, 0.08f, 0.25f), new Vector3(0f, 0f, 45f), core);
 
-            edgeA = W06Kit.Line(blade, "edgeA", 6);
-            edgeB = W06Kit.Line(blade, "edgeB", 6);
+            edgeA = OrihimeKit.Line(blade, "edgeA", 6);
+            edgeB = OrihimeKit.Line(blade, "edgeB", 6);
             edgeA.useWorldSpace = false;
             edgeB.useWorldSpace = false;
             Live.Add(this);
@@ -202,7 +202,7 @@ namespace JujutsuWand
             float yaw = UnityEngine.Random.Range(0f, 72f);
             for (int i = 0; i < 5; i++)
             {
-                shards[i] = W06Kit.Line(transform, "shard" + i, 2);
+                shards[i] = OrihimeKit.Line(transform, "shard" + i, 2);
                 // Five shards 72 degrees apart, pitched 20 degrees upward. A random yaw offset
                 // below 72 degrees covers every orientation of the pattern.
                 dirs[i] = Quaternion.Euler(-20f, yaw + i * 72f, 0f) * Vector3.forward;
@@ -237,8 +237,8 @@ namespace JujutsuWand
         {
             this.pawn = pawn;
             until = Time.time + seconds;
-            rim = W06Kit.Line(transform, "rim", 32, true);
-            inner = W06Kit.Line(transform, "inner", 6, true);
+            rim = OrihimeKit.Line(transform, "rim", 32, true);
+            inner = OrihimeKit.Line(transform, "inner", 6, true);
             motes = Fx.NewParticles(transform, "motes", 200, -0.05f);
             last = pawn.transform.position;
             RoundEvents.Started += Kill;
@@ -256,12 +256,12 @@ namespace JujutsuWand
             // There is no fade-in, only a fade over the last 0.6 s.
             float show = Mathf.Clamp01((until - Time.time) / 0.6f);
 
-            W06Kit.Ring(rim, c, Vector3.right, Vector3.forward, 0.6f);
+            OrihimeKit.Ring(rim, c, Vector3.right, Vector3.forward, 0.6f);
             Vector3 spin = Quaternion.Euler(0f, t * 240f, 0f) * Vector3.right;
             // spin and n both lie in the horizontal plane, so the hexagonal inner ring stays flat
             // while turning 240 degrees per second.
             Vector3 n = Vector3.Cross(Vector3.up, spin);
-            W06Kit.Ring(inner, c, spin, n, 0.42f);
+            OrihimeKit.Ring(inner, c, spin, n, 0.42f);
             Fx.SetLine(rim, Fx.UryuLight, 0.9f * show, 0.05f);
             Fx.SetLine(inner, Fx.UryuBlue, 0.7f * show, 0.035f);
 
@@ -290,7 +290,7 @@ namespace JujutsuWand
         {
             transform.position = at + Vector3.up * 0.2f;
             this.radius = radius;
-            ring = W06Kit.Line(transform, "ring", 64, true);
+            ring = OrihimeKit.Line(transform, "ring", 64, true);
             motes = Fx.NewParticles(transform, "motes", 300, -0.1f);
         }
 
@@ -308,7 +308,7 @@ namespace JujutsuWand
             }
             // Ease-out spread: the ring reaches 75 percent of radius at 0.6 s.
             float R = radius * (1f - (1f - k) * (1f - k));
-            W06Kit.Ring(ring, transform.position, Vector3.right, Vector3.forward, R);
+            OrihimeKit.Ring(ring, transform.position, Vector3.right, Vector3.forward, R);
             Fx.SetLine(ring, Fx.UryuLight, 1f - k, 0.08f);
 
             for (int i = 0; i < 6; i++)

@@ -17,7 +17,7 @@ namespace JujutsuWand {
     }
 
     // bright core beam between two points with embers along it and a slash pop at the tip
-    internal class RengokuStreakFx : W12Fx {
+    internal class RengokuStreakFx : DemonSlayerFx {
         private Vector3 a, b;
         private LineRenderer core, glow;
         private ParticleSystem ps;
@@ -26,8 +26,8 @@ namespace JujutsuWand {
             a = start + Vector3.up;
             b = end + Vector3.up;
             life = 1.2f;
-            core = W12Kit.Line(transform, "core", 2, false, false);
-            glow = W12Kit.Line(transform, "glow", 2, false, true);
+            core = DemonSlayerKit.Line(transform, "core", 2, false, false);
+            glow = DemonSlayerKit.Line(transform, "glow", 2, false, true);
             core.SetPosition(0, a); core.SetPosition(1, b);
             glow.SetPosition(0, a); glow.SetPosition(1, b);
             ps = Fx.NewParticles(transform, "embers", 220, -0.3f);
@@ -42,7 +42,7 @@ namespace JujutsuWand {
             // a zero-length beam falls back to forward, and a vertical beam, whose cross with up
             // is zero, falls back to right for the arc.
             Vector3 dir = (b - a).sqrMagnitude > 0.0001f ? (b - a).normalized : Vector3.forward;
-            W12Arc.Play(b, dir, Vector3.Cross(dir, Vector3.up).sqrMagnitude > 0.0001f ? Vector3.Cross(dir, Vector3.up) : Vector3.right,
+            DemonSlayerArc.Play(b, dir, Vector3.Cross(dir, Vector3.up).sqrMagnitude > 0.0001f ? Vector3.Cross(dir, Vector3.up) : Vector3.right,
                 1.4f, 150f, RengokuColors.Flame, RengokuColors.Core, 0.4f, 0.4f);
             Fx.Shake(b, 8f, 0.2f);
             Hook();
@@ -57,7 +57,7 @@ namespace JujutsuWand {
     }
 
     // a flame tiger bounds from the caster to the spot, trailing fire, then bursts
-    internal class RengokuTigerFx : W12Fx {
+    internal class RengokuTigerFx : DemonSlayerFx {
         private Vector3 from, to;
         private float leap, radius;
         private FMODUnity.EventReference impact;
@@ -78,16 +78,16 @@ namespace JujutsuWand {
             cat = new GameObject("cat").transform;
             cat.SetParent(transform, false);
             Color fur = new Color(1f, 0.55f, 0.1f, 0.8f), stripe = new Color(1f, 0.85f, 0.4f, 0.85f);
-            W12Kit.Shape(cat, PrimitiveType.Sphere, new Vector3(0f, 0f, 0f), new Vector3(0.7f, 0.6f, 1.5f), fur, mats);
-            W12Kit.Shape(cat, PrimitiveType.Sphere, new Vector3(0f, 0.25f, 0.85f), new Vector3(0.55f, 0.5f, 0.55f), stripe, mats);
-            W12Kit.Shape(cat, PrimitiveType.Sphere, new Vector3(0.18f, 0.55f, 0.85f), new Vector3(0.12f, 0.2f, 0.08f), fur, mats);
-            W12Kit.Shape(cat, PrimitiveType.Sphere, new Vector3(-0.18f, 0.55f, 0.85f), new Vector3(0.12f, 0.2f, 0.08f), fur, mats);
-            W12Kit.Shape(cat, PrimitiveType.Sphere, new Vector3(0f, 0.12f, 1.12f), new Vector3(0.3f, 0.22f, 0.25f), stripe, mats);
+            DemonSlayerKit.Shape(cat, PrimitiveType.Sphere, new Vector3(0f, 0f, 0f), new Vector3(0.7f, 0.6f, 1.5f), fur, mats);
+            DemonSlayerKit.Shape(cat, PrimitiveType.Sphere, new Vector3(0f, 0.25f, 0.85f), new Vector3(0.55f, 0.5f, 0.55f), stripe, mats);
+            DemonSlayerKit.Shape(cat, PrimitiveType.Sphere, new Vector3(0.18f, 0.55f, 0.85f), new Vector3(0.12f, 0.2f, 0.08f), fur, mats);
+            DemonSlayerKit.Shape(cat, PrimitiveType.Sphere, new Vector3(-0.18f, 0.55f, 0.85f), new Vector3(0.12f, 0.2f, 0.08f), fur, mats);
+            DemonSlayerKit.Shape(cat, PrimitiveType.Sphere, new Vector3(0f, 0.12f, 1.12f), new Vector3(0.3f, 0.22f, 0.25f), stripe, mats);
             for (int i = 0; i < 4; i++) {
-                Transform leg = W12Kit.Shape(cat, PrimitiveType.Capsule, new Vector3(i % 2 == 0 ? 0.22f : -0.22f, -0.4f, i < 2 ? 0.5f : -0.5f), new Vector3(0.16f, 0.3f, 0.16f), fur, mats).transform;
+                Transform leg = DemonSlayerKit.Shape(cat, PrimitiveType.Capsule, new Vector3(i % 2 == 0 ? 0.22f : -0.22f, -0.4f, i < 2 ? 0.5f : -0.5f), new Vector3(0.16f, 0.3f, 0.16f), fur, mats).transform;
                 legs.Add(leg);
             }
-            tail = W12Kit.Line(transform, "tail", 10, false, true);
+            tail = DemonSlayerKit.Line(transform, "tail", 10, false, true);
             ps = Fx.NewParticles(transform, "fire", 300, -0.5f);
             Hook();
         }
@@ -128,11 +128,11 @@ namespace JujutsuWand {
                     landed = true;
                     cat.gameObject.SetActive(false);
                     tail.enabled = false;
-                    W12Burst.Play(to + Vector3.up * 0.2f, radius, RengokuColors.Flame, RengokuColors.Gold, 90, 6f, -0.5f, 0.35f);
+                    DemonSlayerBurst.Play(to + Vector3.up * 0.2f, radius, RengokuColors.Flame, RengokuColors.Gold, 90, 6f, -0.5f, 0.35f);
                     for (int i = 0; i < 3; i++) {
                         // three arcs fan out at -25, 0 and 25 degrees around the leap direction,
                         // stacked 0.3 apart in height.
-                        W12Arc.Play(to + Vector3.up * (0.6f + i * 0.3f), Quaternion.Euler(0f, i * 25f - 25f, 0f) * (to - from).normalized, Vector3.up, radius * 0.6f, 70f,
+                        DemonSlayerArc.Play(to + Vector3.up * (0.6f + i * 0.3f), Quaternion.Euler(0f, i * 25f - 25f, 0f) * (to - from).normalized, Vector3.up, radius * 0.6f, 70f,
                             RengokuColors.Crimson, RengokuColors.Gold, 0.25f, 0.5f);
                     }
                     Fx.PlaySound(impact, to);
@@ -143,22 +143,22 @@ namespace JujutsuWand {
     }
 
     // a burning wheel spins in front of the master
-    internal class RengokuWheelFx : W12Follow {
+    internal class RengokuWheelFx : DemonSlayerFollow {
         private LineRenderer rim, spokes;
 
         public void Init(Pawn pawn, float seconds) {
             Begin(pawn, seconds, 200, 0.6f);
-            rim = W12Kit.Line(transform, "rim", 36, true, true);
-            spokes = W12Kit.Line(transform, "spokes", 13, false, true);
+            rim = DemonSlayerKit.Line(transform, "rim", 36, true, true);
+            spokes = DemonSlayerKit.Line(transform, "spokes", 13, false, true);
         }
 
         protected override void Emit(Vector3 feet, float k) {
             Vector3 f = pawn.transform.forward;
-            Vector3 flat = W12Kit.Flat(f), side = Vector3.Cross(Vector3.up, flat);
+            Vector3 flat = DemonSlayerKit.Flat(f), side = Vector3.Cross(Vector3.up, flat);
             Vector3 c = feet + Vector3.up * 1.1f + flat * 0.9f;
             // the wheel opens to full size in the first 1/6s.
             float r = 0.85f * Mathf.Clamp01(t * 6f);
-            W12Kit.Circle(rim, c, r, side, Vector3.up, -t * 14f, 0.08f, 9);
+            DemonSlayerKit.Circle(rim, c, r, side, Vector3.up, -t * 14f, 0.08f, 9);
             for (int i = 0; i < spokes.positionCount; i++) {
                 // i / 2 is integer division: even points sit at the centre and odd points on the
                 // rim, so 13 points draw 6 spokes 60 degrees apart.
@@ -181,10 +181,10 @@ namespace JujutsuWand {
     }
 
     // golden embers spiral up around the master
-    internal class RengokuHeartFx : W12Follow {
+    internal class RengokuHeartFx : DemonSlayerFollow {
         public void Init(Pawn pawn, float seconds) {
             Begin(pawn, seconds, 160, -0.4f);
-            W12Burst.Play(pawn.transform.position + Vector3.up * 1.2f, 1.5f, RengokuColors.Gold, RengokuColors.Flame, 40, 3.5f, -0.6f, 0.2f);
+            DemonSlayerBurst.Play(pawn.transform.position + Vector3.up * 1.2f, 1.5f, RengokuColors.Gold, RengokuColors.Flame, 40, 3.5f, -0.6f, 0.2f);
         }
 
         protected override void Emit(Vector3 feet, float k) {

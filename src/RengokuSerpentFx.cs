@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand;
 
 /// <summary>One lash of the Serpent of the End: a golden-flaming serpentine bolt travelling to its target.</summary>
-internal class RengokuSerpentFx : W12Fx
+internal class RengokuSerpentFx : DemonSlayerFx
 {
     private Vector3 start, dir;
     private float travel, speed, width;
@@ -29,14 +29,14 @@ internal class RengokuSerpentFx : W12Fx
         // arrival. For example, travel 30 at speed 20 gives 1.5 + 1.6 = 3.1 s.
         life = travel / this.speed + 1.6f;
 
-        body = W12Kit.Line(transform, "body", 40, false, true);
-        core = W12Kit.Line(transform, "core", 40, false, false);
+        body = DemonSlayerKit.Line(transform, "body", 40, false, true);
+        core = DemonSlayerKit.Line(transform, "core", 40, false, false);
 
         head = new GameObject("head").transform;
         head.SetParent(transform, false);
-        W12Kit.Shape(head, PrimitiveType.Sphere, Vector3.zero, new Vector3(1.1f, 0.9f, 1.6f) * width * 0.6f, new Color(1f, 0.7f, 0.2f, 0.85f), mats);
-        W12Kit.Shape(head, PrimitiveType.Sphere, new Vector3(0.3f, 0.25f, 0.4f) * width * 0.6f, Vector3.one * 0.18f * width, new Color(1f, 1f, 0.8f, 1f), mats);
-        W12Kit.Shape(head, PrimitiveType.Sphere, new Vector3(-0.3f, 0.25f, 0.4f) * width * 0.6f, Vector3.one * 0.18f * width, new Color(1f, 1f, 0.8f, 1f), mats);
+        DemonSlayerKit.Shape(head, PrimitiveType.Sphere, Vector3.zero, new Vector3(1.1f, 0.9f, 1.6f) * width * 0.6f, new Color(1f, 0.7f, 0.2f, 0.85f), mats);
+        DemonSlayerKit.Shape(head, PrimitiveType.Sphere, new Vector3(0.3f, 0.25f, 0.4f) * width * 0.6f, Vector3.one * 0.18f * width, new Color(1f, 1f, 0.8f, 1f), mats);
+        DemonSlayerKit.Shape(head, PrimitiveType.Sphere, new Vector3(-0.3f, 0.25f, 0.4f) * width * 0.6f, Vector3.one * 0.18f * width, new Color(1f, 1f, 0.8f, 1f), mats);
 
         ps = Fx.NewParticles(transform, "fire", 400, -0.6f);
 
@@ -88,7 +88,7 @@ internal class RengokuSerpentFx : W12Fx
         if (!ended && travelled >= travel)
         {
             ended = true;
-            W12Burst.Play(headPos, width * 1.5f, RengokuColors.Flame, RengokuColors.Gold, 80, 6f, -0.4f, 0.4f);
+            DemonSlayerBurst.Play(headPos, width * 1.5f, RengokuColors.Flame, RengokuColors.Gold, 80, 6f, -0.4f, 0.4f);
             Fx.PlaySound(impact, headPos);
             Fx.Shake(headPos, 14f, 0.4f);
         }

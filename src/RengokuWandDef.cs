@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Five fire spells, built through W12Setup and W12Kit rather than the W19 helpers the Power
+    /// Five fire spells, built through DemonSlayerSetup and DemonSlayerKit rather than the EdwardKit helpers the Power
     /// wand uses.
     /// </summary>
     internal sealed class RengokuWandDef : CustomWand
@@ -52,7 +52,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W12Setup.Base(catalog, new[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
+            return DemonSlayerSetup.Base(catalog, new[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
         }
 
         protected override bool Setup(GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
@@ -64,17 +64,17 @@ namespace JujutsuWand
 
             // The two trailing names are this spell's sources, and baseData is the shared
             // fallback. The boolean is the secret flag.
-            var unknowing = W12Kit.Add<RengokuUnknowingSpell>(tpl, c, baseData, "Unknowing Fire", KeyUnknowing, Cfg.RengokuUnknowingCharges.Value, Cfg.RengokuUnknowingRecharge.Value, false,
+            var unknowing = DemonSlayerKit.Add<RengokuUnknowingSpell>(tpl, c, baseData, "Unknowing Fire", KeyUnknowing, Cfg.RengokuUnknowingCharges.Value, Cfg.RengokuUnknowingRecharge.Value, false,
                 "SPELL_ARC_BLINK", "SPELL_FIR_MINE");
-            var tiger = W12Kit.Add<RengokuTigerSpell>(tpl, c, baseData, "Flame Tiger", KeyTiger, Cfg.RengokuTigerCharges.Value, Cfg.RengokuTigerRecharge.Value, false,
+            var tiger = DemonSlayerKit.Add<RengokuTigerSpell>(tpl, c, baseData, "Flame Tiger", KeyTiger, Cfg.RengokuTigerCharges.Value, Cfg.RengokuTigerRecharge.Value, false,
                 "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-            var guard = W12Kit.Add<RengokuGuardSpell>(tpl, c, baseData, "Flame Guard", KeyGuard, Cfg.RengokuGuardCharges.Value, Cfg.RengokuGuardRecharge.Value, false,
+            var guard = DemonSlayerKit.Add<RengokuGuardSpell>(tpl, c, baseData, "Flame Guard", KeyGuard, Cfg.RengokuGuardCharges.Value, Cfg.RengokuGuardRecharge.Value, false,
                 "SPELL_BLS_AEGIS", "SPELL_FIR_MINE");
-            var heart = W12Kit.Add<RengokuHeartSpell>(tpl, c, baseData, "Set Your Heart Ablaze", KeyHeart, Cfg.RengokuHeartCharges.Value, Cfg.RengokuHeartRecharge.Value, false,
+            var heart = DemonSlayerKit.Add<RengokuHeartSpell>(tpl, c, baseData, "Set Your Heart Ablaze", KeyHeart, Cfg.RengokuHeartCharges.Value, Cfg.RengokuHeartRecharge.Value, false,
                 "SPELL_BLS_MERCI", "SPELL_FIR_MINE");
             // Only this last spell takes its secret flag from config. The other four always pass
             // false.
-            var purgatory = W12Kit.Add<RengokuPurgatorySpell>(tpl, c, baseData, "Rengoku", KeyPurgatory, Cfg.RengokuPurgatoryCharges.Value, Cfg.RengokuPurgatoryRecharge.Value, Cfg.RengokuPurgatorySecret.Value,
+            var purgatory = DemonSlayerKit.Add<RengokuPurgatorySpell>(tpl, c, baseData, "Rengoku", KeyPurgatory, Cfg.RengokuPurgatoryCharges.Value, Cfg.RengokuPurgatoryRecharge.Value, Cfg.RengokuPurgatorySecret.Value,
                 "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
 
             // Replaces the voice spell list completely, in the same order as the keys above.

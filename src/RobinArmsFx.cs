@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // A ring of petaled arms grows around the target (or a spot), holds for a while and then shrinks away.
-    internal class RobinArmsFx : W14Anim
+    internal class RobinArmsFx : OnePieceAnim
     {
         private NpcBehaviour npc;     // the pulled-in NPC, when there is one
         private Vector3 at;
@@ -79,7 +79,7 @@ namespace JujutsuWand
             {
                 squeezed = true;
                 Fx.RobinPetals(Base(), 1.2f, 30);
-                W14Fx.Burst(Base(), 0.8f, new Color(1f, 1f, 1f, 1f), Fx.RobinPetal, 12);
+                OnePieceFx.Burst(Base(), 0.8f, new Color(1f, 1f, 1f, 1f), Fx.RobinPetal, 12);
             }
             Place();
             // the holding arms tighten just before they let go; the ring only breathes

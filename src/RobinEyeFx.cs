@@ -5,7 +5,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // A floating eye: a ring of pink and gold petals around a white ball with an iris and pupil, slowly looking around.
-    internal class RobinEyeFx : W14Anim
+    internal class RobinEyeFx : OnePieceAnim
     {
         private Transform eye;
         private Transform ball;
@@ -20,8 +20,8 @@ namespace JujutsuWand
             transform.position = at;
             eye = new GameObject("eye").transform;
             eye.SetParent(transform, false);
-            Material pink = W14Fx.Solid(Fx.RobinPetal, 0.25f);
-            Material gold = W14Fx.Solid(Fx.RobinPetalDeep, 0.2f);
+            Material pink = OnePieceFx.Solid(Fx.RobinPetal, 0.25f);
+            Material gold = OnePieceFx.Solid(Fx.RobinPetalDeep, 0.2f);
             for (int i = 0; i < 7; i++)
             {
                 Transform p = new GameObject("petal").transform;
@@ -31,9 +31,9 @@ namespace JujutsuWand
             }
             ball = new GameObject("ball").transform;
             ball.SetParent(eye, false);
-            Fx.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.24f, Vector3.zero, W14Fx.Solid(new Color(0.97f, 0.97f, 0.95f, 1f), 0.2f));
-            Fx.Part(ball, PrimitiveType.Sphere, new Vector3(0f, 0f, 0.09f), new Vector3(0.13f, 0.13f, 0.08f), Vector3.zero, W14Fx.Solid(new Color(0.15f, 0.35f, 0.6f, 1f), 0.3f));
-            Fx.Part(ball, PrimitiveType.Sphere, new Vector3(0f, 0f, 0.12f), new Vector3(0.06f, 0.06f, 0.04f), Vector3.zero, W14Fx.Solid(new Color(0.02f, 0.02f, 0.03f, 1f), 0f));
+            Fx.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.24f, Vector3.zero, OnePieceFx.Solid(new Color(0.97f, 0.97f, 0.95f, 1f), 0.2f));
+            Fx.Part(ball, PrimitiveType.Sphere, new Vector3(0f, 0f, 0.09f), new Vector3(0.13f, 0.13f, 0.08f), Vector3.zero, OnePieceFx.Solid(new Color(0.15f, 0.35f, 0.6f, 1f), 0.3f));
+            Fx.Part(ball, PrimitiveType.Sphere, new Vector3(0f, 0f, 0.12f), new Vector3(0.06f, 0.06f, 0.04f), Vector3.zero, OnePieceFx.Solid(new Color(0.02f, 0.02f, 0.03f, 1f), 0f));
             eye.localScale = Vector3.one * 0.01f;
             Fx.RobinPetals(at, 0.6f, 14);
         }

@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 namespace JujutsuWand
 {
     /// <summary>
-    /// Five arm-themed spells built through W14Kit. Its Add takes the source names before the
+    /// Five arm-themed spells built through OnePieceKit. Its Add takes the source names before the
     /// display name and an extra data argument after the recharge.
     /// </summary>
     internal sealed class RobinWandDef : CustomWand
@@ -52,7 +52,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W14Kit.Base(catalog, new[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
+            return OnePieceKit.Base(catalog, new[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
         }
 
         protected override bool Setup(GameObject tpl, YAPYAP.VoiceSpell voice, Catalog c)
@@ -64,18 +64,18 @@ namespace JujutsuWand
             // Extra data handed only to Clutch. It may be null and is passed on as it is.
             var blast = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
 
-            var clutch = W14Kit.Add<RobinClutchSpell>(tpl, c, baseData, new[] { "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_LOCK" },
+            var clutch = OnePieceKit.Add<RobinClutchSpell>(tpl, c, baseData, new[] { "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_LOCK" },
                 "Clutch", KeyClutch, Cfg.RobinClutchCharges.Value, Cfg.RobinClutchRecharge.Value, blast, false);
             // Cien, Ojos and Alas pass null as their extra data.
-            var cien = W14Kit.Add<RobinCienSpell>(tpl, c, baseData, new[] { "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA" },
+            var cien = OnePieceKit.Add<RobinCienSpell>(tpl, c, baseData, new[] { "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA" },
                 "Cien Fleur", KeyCien, Cfg.RobinCienCharges.Value, Cfg.RobinCienRecharge.Value, null, false);
-            var ojos = W14Kit.Add<RobinOjosSpell>(tpl, c, baseData, new[] { "SPELL_ILU_SCOUT", "SPELL_ARC_LUX_ANA" },
+            var ojos = OnePieceKit.Add<RobinOjosSpell>(tpl, c, baseData, new[] { "SPELL_ILU_SCOUT", "SPELL_ARC_LUX_ANA" },
                 "Ojos Fleur", KeyOjos, Cfg.RobinOjosCharges.Value, Cfg.RobinOjosRecharge.Value, null, false);
-            var alas = W14Kit.Add<RobinAlasSpell>(tpl, c, baseData, new[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" },
+            var alas = OnePieceKit.Add<RobinAlasSpell>(tpl, c, baseData, new[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" },
                 "Alas", KeyAlas, Cfg.RobinAlasCharges.Value, Cfg.RobinAlasRecharge.Value, null, false);
             // Mano's extra data is looked up inline and can be null too. Only Mano takes its
             // secret flag from config.
-            var mano = W14Kit.Add<RobinManoSpell>(tpl, c, baseData, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_TEMPEST" },
+            var mano = OnePieceKit.Add<RobinManoSpell>(tpl, c, baseData, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_TEMPEST" },
                 "Gigante Mano", KeyMano, Cfg.RobinManoCharges.Value, Cfg.RobinManoRecharge.Value, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST"), Cfg.RobinManoSecret.Value);
 
             // Replaces the voice spell list completely, in the same order as the keys above.

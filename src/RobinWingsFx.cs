@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Two wings on the caster's back that unfold, flap while the effect lasts and fold away when it ends.
-    internal class RobinWingsFx : W14Anim
+    internal class RobinWingsFx : OnePieceAnim
     {
         private Pawn pawn;
         private float until;

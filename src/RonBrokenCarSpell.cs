@@ -51,7 +51,7 @@ namespace JujutsuWand
             if ((int)effectType == CarFx)
             {
                 // If this client cannot resolve the pawn, nothing is mounted and no sound plays.
-                var pawn = W10.ById(rotation.x);
+                var pawn = HermioneShared.ById(rotation.x);
                 if (pawn == null) return;
                 MountFx.Begin<RonBrokenCarMount>(pawn, rotation.y, rotation.z, rotation.w, Cfg.RonBrokenCarThirdPerson.Value);
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default, position);

@@ -34,7 +34,7 @@ namespace JujutsuWand
             if (!fired && Time.time >= at)
             {
                 fired = true;
-                W10BoltFx.Fly(W10BoltFx.Kind.Slugs, from, to, travel, Fx.RonBrokenSlug, Fx.RonBrokenSlime, 0.14f);
+                HermioneBoltFx.Fly(HermioneBoltFx.Kind.Slugs, from, to, travel, Fx.RonBrokenSlug, Fx.RonBrokenSlime, 0.14f);
                 // The same timestamp is reused as the arrival time, so the impact sound plays once
                 // the bolt's travel time has passed, and never in the frame it was fired.
                 at = Time.time + travel;

@@ -32,10 +32,10 @@ namespace JujutsuWand
             {
                 var from = casterPawn.transform.position;
                 var target = MalfoySerpentRunner.Nearest(from, Mathf.Clamp(Cfg.RonBrokenSpidersRange.Value, 3f, 200f), null);
-                if (target == null) { W10.Refund(this, "Why Spiders", "no monster near"); return; }
+                if (target == null) { HermioneShared.Refund(this, "Why Spiders", "no monster near"); return; }
                 // If no route is found, the path falls back to a straight two-point line, so it
                 // always holds at least two points.
-                var path = W10.Route(from, target.transform.position, 1.2f, 80) ?? new[] { from, target.transform.position };
+                var path = HermioneShared.Route(from, target.transform.position, 1.2f, 80) ?? new[] { from, target.transform.position };
                 float length = 0f;
                 for (int n = 1; n < path.Length; n++) length += Vector3.Distance(path[n - 1], path[n]);
                 float speed = Mathf.Clamp(Cfg.RonBrokenSpidersSpeed.Value, 1f, 30f);
@@ -44,7 +44,7 @@ namespace JujutsuWand
                 float arrive = Mathf.Clamp(length / speed, 0.2f, 20f);
                 float duration = Mathf.Clamp(Cfg.RonBrokenSpidersMarkSeconds.Value, 1f, 120f);
                 // The route effect lives one second past arrival.
-                W10.SendRoute(this, RouteStartFx, RoutePointFx, W10.NewId(), path, arrive + 1f, 3);
+                HermioneShared.SendRoute(this, RouteStartFx, RoutePointFx, HermioneShared.NewId(), path, arrive + 1f, 3);
                 // The payload is netId, arrival time and mark duration, not a rotation. Ids travel
                 // as floats, which hold whole numbers exactly only up to 16,777,216.
                 RpcPlayEffect((SpellEffectType)MarkFx, target.CenterPosition, new Quaternion(target.netId, arrive, duration, 0f));
@@ -65,12 +65,12 @@ namespace JujutsuWand
             if (code == RouteStartFx)
             {
                 // RoundToInt turns integers packed into float fields back into integers.
-                W10RouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), rotation.z, Mathf.RoundToInt(rotation.w));
+                HermioneRouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), rotation.z, Mathf.RoundToInt(rotation.w));
                 return;
             }
             if (code == RoutePointFx)
             {
-                W10RouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
+                HermioneRouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
                 return;
             }
             if (code == MarkFx)

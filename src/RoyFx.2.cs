@@ -6,14 +6,14 @@ using YAPYAP;
 
 namespace JujutsuWand {
 /// <summary>Smothering shell around the victim: a faint pulsing bubble with motes drawn inward.</summary>
-internal class RoySmotherFx : W19Fx {
+internal class RoySmotherFx : EdwardKitFx {
     uint id; Vector3 at; float size = 1f;
     ParticleSystem motes; Transform shell; Material shellMat;
 
     public void Init(uint id, Vector3 at, float seconds) {
         // The lifetime is at least 0.5 s, whatever duration is passed in.
         Hook(); this.id = id; this.at = at; life = Mathf.Max(0.5f, seconds);
-        var npc = W19.ById<NpcBehaviour>(id);
+        var npc = EdwardKit.ById<NpcBehaviour>(id);
         // The size is clamped to 0.6–2.5, and a missing NPC keeps 1. The shell's scale of 2.2 ×
         // size gives the unit sphere a radius of 1.1 × size.
         if (npc != null) size = Mathf.Clamp(Transmute.BoundsOf(npc.gameObject).extents.magnitude, 0.6f, 2.5f);
@@ -25,7 +25,7 @@ internal class RoySmotherFx : W19Fx {
     }
 
     protected override void Tick(float k) {
-        var npc = W19.ById<NpcBehaviour>(id);
+        var npc = EdwardKit.ById<NpcBehaviour>(id);
         // The shell follows the target while it lives. Otherwise it stays at the last known point.
         if (npc != null && !npc.IsKilled) at = npc.CenterPosition;
         // This ramps in over the first 0.3 s and out over the last 15% of k. For example, at k =
@@ -51,13 +51,13 @@ internal class RoySmotherFx : W19Fx {
             // This is true only on the frame just after t passes a multiple of 1.2, so the puff
             // fires at most once per cycle.
             if (Mathf.Repeat(t, 1.2f) < Time.deltaTime)
-                W19Puff.At(at + Vector3.up * size * 0.4f, 8, 0.8f, 0.12f, 0.6f, Color.white, RoyFx.Air, 0f, Vector3.zero);
+                EdwardKitPuff.At(at + Vector3.up * size * 0.4f, 8, 0.8f, 0.12f, 0.6f, Color.white, RoyFx.Air, 0f, Vector3.zero);
         }
     }
 }
 
 /// <summary>The flare that travels from the caster to the cast point and holds there.</summary>
-internal class RoyFlareFx : W19Fx {
+internal class RoyFlareFx : EdwardKitFx {
     Transform caster; Vector3 offset, start;
     Transform ball; Material ballMat; Light light; ParticleSystem sparks;
     float range;
@@ -117,7 +117,7 @@ internal class RoyFlareFx : W19Fx {
 }
 
 /// <summary>Delayed pillar on a marked spot: ring telegraph, then flame column + impact.</summary>
-internal class RoyPillarFx : W19Fx {
+internal class RoyPillarFx : EdwardKitFx {
     uint id; Vector3 floor; float delay, radius;
     LineRenderer ring; ParticleSystem fire; Light light;
     Transform column; Material columnMat;
@@ -136,7 +136,7 @@ internal class RoyPillarFx : W19Fx {
         // The ring follows the ground under the target only until the pillar fires. After that the
         // floor is fixed.
         if (t < delay) {
-            var npc = W19.ById<NpcBehaviour>(id);
+            var npc = EdwardKit.ById<NpcBehaviour>(id);
             if (npc != null && !npc.IsKilled)
                 floor = Combat.GroundBelow(npc.transform.position + Vector3.up * 0.3f, npc.transform);
         }
@@ -160,7 +160,7 @@ internal class RoyPillarFx : W19Fx {
             var go = Shape(transform, PrimitiveType.Cylinder, Vector3.zero, Vector3.one, Vector3.zero, columnMat);
             column = go != null ? go.transform : null;
             Fx.PlaySound(impact, floor);
-            W19.Shake(floor, 8f, 0.2f);
+            EdwardKit.Shake(floor, 8f, 0.2f);
         }
         if (fired) {
             float up = Mathf.Clamp01((t - delay) / 1.1f);

@@ -65,7 +65,7 @@ namespace JujutsuWand
     /// A short streak from caster to target. On arrival it makes a fire burst, smoke, light, a
     /// growing ball, sound and shake.
     /// </summary>
-    class RoySnapFx : W19Fx
+    class RoySnapFx : EdwardKitFx
     {
         Vector3 from, to;
         float radius, travel;
@@ -91,7 +91,7 @@ namespace JujutsuWand
             life = travel + 1.4f;
             streak = Line("streak", 2, false, null);
             fire = Fx.NewParticles(transform, "fire", 260, -0.25f);
-            W19Puff.At(from, 10, 2f, 0.04f, 0.25f, RoyFx.Core, Color.white, 0, default(Vector3));
+            EdwardKitPuff.At(from, 10, 2f, 0.04f, 0.25f, RoyFx.Core, Color.white, 0, default(Vector3));
         }
 
         protected override void Tick(float k)
@@ -115,14 +115,14 @@ namespace JujutsuWand
                 // The burst uses 30 particles per unit of radius, clamped to 30 to 160: radius 2
                 // gives 60.
                 RoyFx.Burst(fire, to, radius, Mathf.Clamp(Mathf.RoundToInt(radius * 30f), 30, 160));
-                W19Puff.At(to + Vector3.up * 0.4f, 16, radius * 0.6f, radius * 0.3f, 1.4f, RoyFx.Smoke,
+                EdwardKitPuff.At(to + Vector3.up * 0.4f, 16, radius * 0.6f, radius * 0.3f, 1.4f, RoyFx.Smoke,
                     new Color(0.3f, 0.28f, 0.26f), -0.1f, Vector3.up * 1.2f);
                 glow = RoyFx.Glow(transform, to, RoyFx.Flame, radius * 4f, 6f);
                 ballMat = Tinted(RoyFx.Core);
                 GameObject b = Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, ballMat);
                 if (b != null) { ball = b.transform; ball.position = to; }
                 Fx.PlaySound(impact, to);
-                W19.Shake(to, radius * 5f, 0.3f);
+                EdwardKit.Shake(to, radius * 5f, 0.3f);
             }
             if (burst)
             {
@@ -132,7 +132,7 @@ namespace JujutsuWand
                     // The sqrt makes the ball grow fast, then slow, to diameter 2 × radius at 0.35
                     // s while it fades.
                     ball.localScale = Vector3.one * radius * 2f * Mathf.Sqrt(q);
-                    W19Fx.Fade(ballMat, Color.Lerp(RoyFx.Core, RoyFx.Flame, q), 0.7f * (1f - q));
+                    EdwardKitFx.Fade(ballMat, Color.Lerp(RoyFx.Core, RoyFx.Flame, q), 0.7f * (1f - q));
                 }
                 // The light dies out 0.5 s after arrival.
                 if (glow != null) glow.intensity = 6f * Mathf.Clamp01(1f - (t - travel) / 0.5f);
@@ -144,7 +144,7 @@ namespace JujutsuWand
     /// A flame front runs along ground-snapped points ahead of the caster. It leaves a burning
     /// trail that fades over trail seconds.
     /// </summary>
-    class RoyLaneFx : W19Fx
+    class RoyLaneFx : EdwardKitFx
     {
         readonly System.Collections.Generic.List<Vector3> points = new System.Collections.Generic.List<Vector3>();
         float speed, length, trail;

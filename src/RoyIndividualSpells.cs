@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class RoySnapSpell : W19Spell
+    public class RoySnapSpell : EdwardKitSpell
     {
         protected override string Label => "Snap";
         protected override void Cast()
@@ -24,7 +24,7 @@ namespace JujutsuWand
             // itself does not check for walls.
             foreach (var enemy in Combat.FindEnemies(center, radius))
                 if (!Combat.BlockedByWall(center, enemy.CenterPosition, null, enemy.transform))
-                    W19Dot.Apply(enemy, "RoyBurn", burn, 0.5f, seconds, caster);
+                    EdwardKitDot.Apply(enemy, "RoyBurn", burn, 0.5f, seconds, caster);
             var tip = Tip(start);
             // w carries the blast radius for the visual.
             Send(22701, center, new Quaternion(tip.x, tip.y, tip.z, radius));
@@ -39,14 +39,14 @@ namespace JujutsuWand
         }
     }
 
-    public class RoyLaneSpell : W19Spell
+    public class RoyLaneSpell : EdwardKitSpell
     {
         protected override string Label => "Flame Lane";
         protected override void Cast()
         {
             Aim(out var start, out var dir);
             var body = casterPawn.transform;
-            var flat = W19.Flat(dir);
+            var flat = EdwardKit.Flat(dir);
             float wanted = Mathf.Clamp(Cfg.RoyLaneLength.Value, 2f, 60f);
             // Length is cut to the free distance ahead, measured 0.6 m above the feet.
             float length = Mathf.Min(wanted, Combat.FreeDistance(body.position + Vector3.up * 0.6f, flat, wanted, 0.3f, body));
@@ -68,12 +68,12 @@ namespace JujutsuWand
             for (int i = 0; i <= steps; i++)
             {
                 float dist = 0.8f + (length - 0.8f) * i / steps;
-                var point = W19.Floor(body.position + flat * dist + Vector3.up * 0.5f, body);
+                var point = EdwardKit.Floor(body.position + flat * dist + Vector3.up * 0.5f, body);
                 points.Add(point);
                 // Each point strikes when the flame reaches it. For example, 10 m at 20 m/s
                 // strikes at 0.5 s. The point is declared inside the loop, so each delayed call
                 // keeps its own point.
-                W19Later.Run(dist / speed, () => W19.Strike(
+                EdwardKitLater.Run(dist / speed, () => EdwardKit.Strike(
                     Combat.GatherSphere(caster, point + Vector3.up * 0.7f, width, Combat.BreakValuables),
                     caster, (flat + Vector3.up * 0.5f).normalized, npcDmg, plDmg, propDmg, 3f, once));
             }
@@ -135,12 +135,12 @@ namespace JujutsuWand
             var hit = new HashSet<YAPYAP.NpcBehaviour>();
             foreach (var point in points)
                 foreach (var enemy in Combat.FindEnemies(point, width))
-                    if (hit.Add(enemy)) W19.HitNpc(enemy, damage, Vector3.up, 0f, caster);
+                    if (hit.Add(enemy)) EdwardKit.HitNpc(enemy, damage, Vector3.up, 0f, caster);
         }
         private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; }
     }
 
-    public class RoySmotherSpell : W19Spell
+    public class RoySmotherSpell : EdwardKitSpell
     {
         protected override string Label => "Smother";
         protected override void Cast()
@@ -163,7 +163,7 @@ namespace JujutsuWand
         {
             if (code != 22703) return false;
             Fx.PlaySound(CastSound, pos);
-            new GameObject("MOD_RoySmotherFx").AddComponent<RoySmotherFx>().Init(W19.Id(q.x), pos, q.y);
+            new GameObject("MOD_RoySmotherFx").AddComponent<RoySmotherFx>().Init(EdwardKit.Id(q.x), pos, q.y);
             return true;
         }
     }

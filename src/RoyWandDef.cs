@@ -56,7 +56,7 @@ internal sealed class RoyWandDef : CustomWand
     /// The names are passed in order, so the first entry is the one to reach for first.
     /// </summary>
     protected override GameObject PickBase(Catalog catalog) =>
-        W19.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+        EdwardKit.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -67,15 +67,15 @@ internal sealed class RoyWandDef : CustomWand
 
         // Only Flame Alchemy gets its secret flag from config; every other spell passes false, so
         // Alchemy is the only one that can be secret.
-        RoySnapSpell snap = W19.Add<RoySnapSpell>(tpl, c, src, "Snap", KeySnap,
+        RoySnapSpell snap = EdwardKit.Add<RoySnapSpell>(tpl, c, src, "Snap", KeySnap,
             Cfg.RoySnapCharges.Value, Cfg.RoySnapRecharge.Value, false, "SPELL_FIR_BALLS", "SPELL_FIR_MINE");
-        RoyLaneSpell lane = W19.Add<RoyLaneSpell>(tpl, c, src, "Flame Lane", KeyLane,
+        RoyLaneSpell lane = EdwardKit.Add<RoyLaneSpell>(tpl, c, src, "Flame Lane", KeyLane,
             Cfg.RoyLaneCharges.Value, Cfg.RoyLaneRecharge.Value, false, "SPELL_FIR_LEGS", "SPELL_FIR_MINE");
-        RoySmotherSpell smother = W19.Add<RoySmotherSpell>(tpl, c, src, "Smother", KeySmother,
+        RoySmotherSpell smother = EdwardKit.Add<RoySmotherSpell>(tpl, c, src, "Smother", KeySmother,
             Cfg.RoySmotherCharges.Value, Cfg.RoySmotherRecharge.Value, false, "SPELL_BAS_VENTO", "SPELL_TEL_TELE_LOCK");
-        RoyFlareSpell flare = W19.Add<RoyFlareSpell>(tpl, c, src, "Flare", KeyFlare,
+        RoyFlareSpell flare = EdwardKit.Add<RoyFlareSpell>(tpl, c, src, "Flare", KeyFlare,
             Cfg.RoyFlareCharges.Value, Cfg.RoyFlareRecharge.Value, false, "SPELL_BAS_TORCH", "SPELL_ARC_LUX_ANA", "SPELL_FIR_BALLS");
-        RoyAlchemySpell alchemy = W19.Add<RoyAlchemySpell>(tpl, c, src, "Flame Alchemy", KeyAlchemy,
+        RoyAlchemySpell alchemy = EdwardKit.Add<RoyAlchemySpell>(tpl, c, src, "Flame Alchemy", KeyAlchemy,
             Cfg.RoyAlchemyCharges.Value, Cfg.RoyAlchemyRecharge.Value, Cfg.RoyAlchemySecret.Value,
             "SPELL_FIR_MINE", "SPELL_FIR_BALLS");
 

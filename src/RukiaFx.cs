@@ -85,15 +85,15 @@ internal class RukiaMoonFx : MonoBehaviour {
         risen = true;
         // Column height is the headroom above the spot, clamped to 2–9.
         float h = Mathf.Clamp(Combat.HeadroomAbove(center + Vector3.up * 0.2f), 2f, 9f);
-        var rise = W05Draw.Shape(PrimitiveType.Cylinder, center, Quaternion.identity,
+        var rise = SoulReaperDraw.Shape(PrimitiveType.Cylinder, center, Quaternion.identity,
             new Vector3(radius * 2f, 0.05f, radius * 2f), new Vector3(radius * 2f, h * 0.5f, radius * 2f),
             new Color(Fx.RukiaWhite.r, Fx.RukiaWhite.g, Fx.RukiaWhite.b, 0.45f), 1.4f, 0.3f);
         if (rise != null) rise.localPosition = Vector3.up * (h * 0.5f);
-        W05Draw.Burst(center + Vector3.up * 1.5f, Fx.RukiaWhite, 70, 5f, 0.18f, 1.4f, 0.2f, Fx.RukiaIce);
-        W05Draw.Ring(center, Vector3.up, radius, radius * 1.4f, Fx.RukiaWhite, 0.2f, 0.6f);
-        W05Draw.Shake(center, 18f, 0.25f);
+        SoulReaperDraw.Burst(center + Vector3.up * 1.5f, Fx.RukiaWhite, 70, 5f, 0.18f, 1.4f, 0.2f, Fx.RukiaIce);
+        SoulReaperDraw.Ring(center, Vector3.up, radius, radius * 1.4f, Fx.RukiaWhite, 0.2f, 0.6f);
+        SoulReaperDraw.Shake(center, 18f, 0.25f);
 
-        crystalMat = W05Draw.Mat(new Color(Fx.RukiaIce.r, Fx.RukiaIce.g, Fx.RukiaIce.b, 0.55f));
+        crystalMat = SoulReaperDraw.Mat(new Color(Fx.RukiaIce.r, Fx.RukiaIce.g, Fx.RukiaIce.b, 0.55f));
         crystals = new GameObject("crystals").transform;
         crystals.SetParent(transform, false);
         // Four crystals per unit of radius, clamped to 6–40. For example, radius 3 gives 12.
@@ -101,7 +101,7 @@ internal class RukiaMoonFx : MonoBehaviour {
         for (int i = 0; i < n; i++) {
             var c = Random.insideUnitCircle * radius * 0.9f;
             float s = Random.Range(0.25f, 0.6f);
-            var piece = W05Draw.Piece(crystals, PrimitiveType.Cube,
+            var piece = SoulReaperDraw.Piece(crystals, PrimitiveType.Cube,
                 center + new Vector3(c.x, s * 0.6f, c.y), new Vector3(s * 0.35f, s * 1.6f, s * 0.35f),
                 new Vector3(Random.Range(-25f, 25f), Random.Range(0f, 360f), Random.Range(-25f, 25f)), crystalMat);
             piece.SetParent(crystals, true);
@@ -131,7 +131,7 @@ internal class RukiaRippleFx : MonoBehaviour {
         side = Vector3.Cross(Vector3.up, dir).normalized;
         this.length = length; this.width = width; this.travel = travel;
         mist = Fx.NewParticles(transform, "mist", 260, -0.05f);
-        spikeMat = W05Draw.Mat(new Color(Fx.RukiaIce.r, Fx.RukiaIce.g, Fx.RukiaIce.b, 0.7f));
+        spikeMat = SoulReaperDraw.Mat(new Color(Fx.RukiaIce.r, Fx.RukiaIce.g, Fx.RukiaIce.b, 0.7f));
         RoundEvents.Started += Kill;
         RoundEvents.Ended += Kill;
     }
@@ -162,7 +162,7 @@ internal class RukiaRippleFx : MonoBehaviour {
                 // Spikes grow to 1.5× toward the far end. Max(1, length) avoids dividing by zero.
                 float size = Random.Range(0.5f, 1.1f) * Mathf.Lerp(1f, 1.5f, placed / Mathf.Max(1f, length));
                 // The spike starts at zero scale, so it pops up in the loop below.
-                var spike = W05Draw.Piece(transform, PrimitiveType.Cube, p + side * lat, Vector3.zero, Vector3.zero, spikeMat);
+                var spike = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, p + side * lat, Vector3.zero, Vector3.zero, spikeMat);
                 spike.position = p + side * lat;
                 // Pitching local forward (the long z axis) by about −55° tips each spike forward
                 // and upward.
@@ -214,9 +214,9 @@ internal class RukiaRodsFx : MonoBehaviour {
             if (r != null) girth = Mathf.Clamp(Mathf.Max(r.bounds.extents.x, r.bounds.extents.z), 0.3f, 1.6f);
         }
         transform.position = last;
-        mat = W05Draw.Mat(new Color(Fx.RukiaKido.r, Fx.RukiaKido.g, Fx.RukiaKido.b, 0.9f));
+        mat = SoulReaperDraw.Mat(new Color(Fx.RukiaKido.r, Fx.RukiaKido.g, Fx.RukiaKido.b, 0.9f));
         for (int i = 0; i < 6; i++) {
-            rods[i] = W05Draw.Piece(transform, PrimitiveType.Cube, Vector3.zero,
+            rods[i] = SoulReaperDraw.Piece(transform, PrimitiveType.Cube, Vector3.zero,
                 new Vector3(0.5f, 0.06f, 1.8f), Vector3.zero, mat);
             trails[i] = Fx.NewLine(transform, "trail" + i);
             trails[i].sharedMaterial = Fx.SoftLine;
@@ -259,7 +259,7 @@ internal class RukiaRodsFx : MonoBehaviour {
         }
         // This is true only on the frame where t crosses 0.3, so the burst fires once.
         if (s >= 1f && t - Time.deltaTime < 0.3f)
-            W05Draw.Burst(last, Fx.RukiaKido, 24, 3f, 0.12f, 0.5f, 0f);
+            SoulReaperDraw.Burst(last, Fx.RukiaKido, 24, 3f, 0.12f, 0.5f, 0f);
         // Opacity pulses between 0.7 and 1.0 of the fade.
         if (mat != null) Fx.SetColor(mat, new Color(Fx.RukiaKido.r, Fx.RukiaKido.g, Fx.RukiaKido.b, 0.9f * Mathf.Clamp01(fade) * (0.85f + Mathf.Sin(t * 9f) * 0.15f)));
     }

@@ -30,10 +30,10 @@ namespace JujutsuWand
             this.freeze = freeze;
             this.impact = impact;
             transform.position = center;
-            hazeMat = W05Draw.Mat(new Color(1f, 1f, 1f, 0.22f));
-            shellMat = W05Draw.Mat(new Color(Fx.RukiaIce.r, Fx.RukiaIce.g, Fx.RukiaIce.b, 0.4f));
-            haze = W05Draw.Piece(transform, PrimitiveType.Sphere, Vector3.up, Vector3.one * 0.1f, Vector3.zero, hazeMat);
-            shell = W05Draw.Piece(transform, PrimitiveType.Cylinder, Vector3.zero, Vector3.zero, Vector3.zero, shellMat);
+            hazeMat = SoulReaperDraw.Mat(new Color(1f, 1f, 1f, 0.22f));
+            shellMat = SoulReaperDraw.Mat(new Color(Fx.RukiaIce.r, Fx.RukiaIce.g, Fx.RukiaIce.b, 0.4f));
+            haze = SoulReaperDraw.Piece(transform, PrimitiveType.Sphere, Vector3.up, Vector3.one * 0.1f, Vector3.zero, hazeMat);
+            shell = SoulReaperDraw.Piece(transform, PrimitiveType.Cylinder, Vector3.zero, Vector3.zero, Vector3.zero, shellMat);
             frost = Fx.NewParticles(transform, "frost", 300, -0.02f);
 
             // The freeze is armed at the moment of firing, so the effect must not outlive the round it was lit in.
@@ -99,10 +99,10 @@ namespace JujutsuWand
             shattered = true;
             Fx.PlaySound(impact, center);
             // ONE ICE BURST, A RING UNDER IT, AND A SHAKE OVER THE AREA.
-            W05Draw.Burst(center + Vector3.up, Fx.RukiaIce, 140, radius * 1.2f, 0.16f, 0.9f, 0.6f, Fx.RukiaWhite);
-            W05Draw.Ring(center + Vector3.up * 0.1f, Vector3.up, 0.5f, radius * 1.2f, Fx.RukiaWhite, 0.3f, 0.7f);
-            W05Draw.Shake(center, radius * 2.5f, 0.45f);
-            if (caster != null) W05Draw.Burst(caster.transform.position + Vector3.up, Fx.RukiaWhite, 40, 3f, 0.12f, 0.6f, 0.4f);
+            SoulReaperDraw.Burst(center + Vector3.up, Fx.RukiaIce, 140, radius * 1.2f, 0.16f, 0.9f, 0.6f, Fx.RukiaWhite);
+            SoulReaperDraw.Ring(center + Vector3.up * 0.1f, Vector3.up, 0.5f, radius * 1.2f, Fx.RukiaWhite, 0.3f, 0.7f);
+            SoulReaperDraw.Shake(center, radius * 2.5f, 0.45f);
+            if (caster != null) SoulReaperDraw.Burst(caster.transform.position + Vector3.up, Fx.RukiaWhite, 40, 3f, 0.12f, 0.6f, 0.4f);
         }
 
         private void OnDestroy()

@@ -48,30 +48,30 @@ internal sealed class RukiaWandDef : CustomWand
     /// The candidates are passed in order, with the frost wand first.
     /// </summary>
     protected override GameObject PickBase(Catalog catalog) =>
-        W05Setup.PickBase(catalog, "PropWandOfFrost", "PropWandOfElements", "PropWandOfBasics");
+        SoulReaperSetup.PickBase(catalog, "PropWandOfFrost", "PropWandOfElements", "PropWandOfBasics");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
         // A null base means setup stops with false and the wand is not built. This method logs
         // nothing itself.
-        SpellData src = W05Setup.Fallback(c, "Rukia Wand");
+        SpellData src = SoulReaperSetup.Fallback(c, "Rukia Wand");
         if (src == null) return false;
 
-        RukiaTsukishiroSpell tsukishiro = W05Setup.Add<RukiaTsukishiroSpell>(tpl, c, src, "Tsukishiro", KeyTsukishiro,
+        RukiaTsukishiroSpell tsukishiro = SoulReaperSetup.Add<RukiaTsukishiroSpell>(tpl, c, src, "Tsukishiro", KeyTsukishiro,
             Cfg.RukiaTsukishiroCharges.Value, Cfg.RukiaTsukishiroRecharge.Value, false,
             "SPELL_ICE_LOCK_FROST", "SPELL_TEL_TELE_LOCK");
-        RukiaHakurenSpell hakuren = W05Setup.Add<RukiaHakurenSpell>(tpl, c, src, "Hakuren", KeyHakuren,
+        RukiaHakurenSpell hakuren = SoulReaperSetup.Add<RukiaHakurenSpell>(tpl, c, src, "Hakuren", KeyHakuren,
             Cfg.RukiaHakurenCharges.Value, Cfg.RukiaHakurenRecharge.Value, false,
             "SPELL_ICE_LOCK_FROST", "SPELL_BAS_VENTO");
-        RukiaRikujokoroSpell rikujokoro = W05Setup.Add<RukiaRikujokoroSpell>(tpl, c, src, "Rikujokoro", KeyRikujokoro,
+        RukiaRikujokoroSpell rikujokoro = SoulReaperSetup.Add<RukiaRikujokoroSpell>(tpl, c, src, "Rikujokoro", KeyRikujokoro,
             Cfg.RukiaRikujokoroCharges.Value, Cfg.RukiaRikujokoroRecharge.Value, false,
             "SPELL_TEL_TELE_LOCK", "SPELL_ARC_LUX_ANA");
-        RukiaTenteikuraSpell tenteikura = W05Setup.Add<RukiaTenteikuraSpell>(tpl, c, src, "Tenteikura", KeyTenteikura,
+        RukiaTenteikuraSpell tenteikura = SoulReaperSetup.Add<RukiaTenteikuraSpell>(tpl, c, src, "Tenteikura", KeyTenteikura,
             Cfg.RukiaTenteikuraCharges.Value, Cfg.RukiaTenteikuraRecharge.Value, false,
             "SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT");
         // Hakka no Togame is the only spell whose secret flag comes from config; the other four
         // pass false.
-        RukiaHakkaSpell hakka = W05Setup.Add<RukiaHakkaSpell>(tpl, c, src, "Hakka no Togame", KeyHakka,
+        RukiaHakkaSpell hakka = SoulReaperSetup.Add<RukiaHakkaSpell>(tpl, c, src, "Hakka no Togame", KeyHakka,
             Cfg.RukiaHakkaCharges.Value, Cfg.RukiaHakkaRecharge.Value, Cfg.RukiaHakkaSecret.Value,
             "SPELL_ICE_LOCK_FROST", "SPELL_BAS_TEMPEST");
 

@@ -54,7 +54,7 @@ namespace JujutsuWand
                 // branch.
                 if (target.Npc != null && !target.Npc.IsKilled)
                 {
-                    W20Kit.Hit(target.Npc, Mathf.Max(0,
+                    JinwooKit.Hit(target.Npc, Mathf.Max(0,
                         Cfg.SaitamaPunchEnemyDamage.Value), shove, force, caster);
                     point = target.Npc.CenterPosition;
                 }
@@ -91,7 +91,7 @@ namespace JujutsuWand
                     // clients.
                     if (hit == 0)
                     {
-                        W20Kit.Refund(this, "Normal Punch",
+                        JinwooKit.Refund(this, "Normal Punch",
                             "nothing in reach");
                         return;
                     }
@@ -101,7 +101,7 @@ namespace JujutsuWand
                 // This is roughly the caster's hand: 1.2 m up and 0.4 m ahead on the flattened
                 // aim.
                 Vector3 muzzle = casterPawn.transform.position + Vector3.up * 1.2f
-                               + W20Kit.Flat(aim).normalized * 0.4f;
+                               + JinwooKit.Flat(aim).normalized * 0.4f;
                 // The quaternion is only a carrier for the muzzle position in x, y, z. The client
                 // reads those three back as a Vector3, and w is unused.
                 RpcPlayEffect((SpellEffectType)PunchEffect, point,
@@ -178,7 +178,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == BarrageEffect)
             {
-                Pawn p = W20Kit.CasterOf(this, rotation.x);
+                Pawn p = JinwooKit.CasterOf(this, rotation.x);
                 if (p != null) SaitamaFx.Barrage(p, rotation.y, rotation.z);
 
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(FMODUnity.EventReference),
@@ -235,7 +235,7 @@ namespace JujutsuWand
             float reach = Mathf.Clamp(Cfg.SaitamaBarrageReach.Value, 1f, 8f);
             // Aim is flattened to the horizontal. A near-zero aim falls back to the body's facing,
             // so normalizing never divides by zero.
-            Vector3 aim = W20Kit.Flat(pawn.AimDirection.sqrMagnitude > 0.0001f
+            Vector3 aim = JinwooKit.Flat(pawn.AimDirection.sqrMagnitude > 0.0001f
                 ? pawn.AimDirection
                 : pawn.transform.forward).normalized;
 
@@ -311,7 +311,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == HopsEffect)
             {
-                Pawn p = W20Kit.CasterOf(this, rotation.x);
+                Pawn p = JinwooKit.CasterOf(this, rotation.x);
                 if (p != null) SaitamaFx.Hops(p, rotation.y);
 
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(FMODUnity.EventReference),
@@ -372,7 +372,7 @@ namespace JujutsuWand
                     ? best.GetComponentInParent<NetworkIdentity>() : null;
                 if (best == null || bestIdentity == null)
                 {
-                    W20Kit.Refund(this, "Bargain Sense", "no loot left on the floor");
+                    JinwooKit.Refund(this, "Bargain Sense", "no loot left on the floor");
                     return;
                 }
 
@@ -405,7 +405,7 @@ namespace JujutsuWand
 
                 // A value that rounds to 0 or less shows the label without a number.
                 int worth = Mathf.RoundToInt(rotation.w);
-                W20ScreenMarker.Show(position + Vector3.up, target,
+                JinwooKitScreenMarker.Show(position + Vector3.up, target,
                     worth > 0 ? "Bargain! " + worth : "Bargain!", SaitamaFx.Gold, rotation.z);
 
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(FMODUnity.EventReference),
@@ -455,16 +455,16 @@ namespace JujutsuWand
                 RpcPlayEffect((SpellEffectType)WindUpEffect, caster.transform.position,
                     new Quaternion(caster.netId, windup, 0f, 0f));
 
-                W20Kit.After(windup, delegate
+                JinwooKit.After(windup, delegate
                 {
                     // If the caster dies or disappears during the wind-up, nothing happens: no
                     // strike, no effect, no refund.
                     if (caster == null || caster.IsDead) return;
 
                     PokeAim.Get(caster, out _, out Vector3 aim);
-                    Vector3 forward = W20Kit.Flat(aim);
+                    Vector3 forward = JinwooKit.Flat(aim);
                     if (forward.sqrMagnitude < 0.0001f)
-                        forward = W20Kit.Flat(caster.transform.forward);
+                        forward = JinwooKit.Flat(caster.transform.forward);
                     forward.Normalize();
 
                     Vector3 point = caster.transform.position + Vector3.up * 1.1f;
@@ -513,7 +513,7 @@ namespace JujutsuWand
 
             if (kind == WindUpEffect)
             {
-                Pawn p = W20Kit.CasterOf(this, rotation.x);
+                Pawn p = JinwooKit.CasterOf(this, rotation.x);
                 if (p != null) SaitamaFx.Windup(p, rotation.y);
 
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(FMODUnity.EventReference),

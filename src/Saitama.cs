@@ -51,7 +51,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class SaitamaPunchFx : W20Fx
+    internal class SaitamaPunchFx : JinwooKitFx
     {
         private Vector3 from, to;
         private float scale;
@@ -87,7 +87,7 @@ namespace JujutsuWand
             ring = Line("ring", 40, true);
             ring2 = Line("ring2", 40, true);
 
-            W20BurstFx.Play(to, 1.3f * scale, SaitamaFx.Shock, SaitamaFx.Wind, 24, false);
+            JinwooKitBurstFx.Play(to, 1.3f * scale, SaitamaFx.Shock, SaitamaFx.Wind, 24, false);
             Hook();
         }
 
@@ -107,15 +107,15 @@ namespace JujutsuWand
             }
             // The outer ring grows from 0.3 to 2.1 × scale, and the inner one from 0.2 to 1.3 ×
             // scale.
-            W20Fx.Ring(ring, to, a, b, (0.3f + out1 * 1.8f) * scale, 0f);
-            W20Fx.Ring(ring2, to, a, b, (0.2f + out1 * 1.1f) * scale, 0f);
+            JinwooKitFx.Ring(ring, to, a, b, (0.3f + out1 * 1.8f) * scale, 0f);
+            JinwooKitFx.Ring(ring2, to, a, b, (0.2f + out1 * 1.1f) * scale, 0f);
             // The width thins from 0.12 to 0.02 as the ring fades.
             Fx.SetLine(ring, SaitamaFx.Shock, 1f - k, 0.1f * (1f - k) + 0.02f);
             Fx.SetLine(ring2, SaitamaFx.Wind, 0.8f * (1f - k), 0.06f);
         }
     }
 
-    internal class SaitamaBarrageFx : W20Fx
+    internal class SaitamaBarrageFx : JinwooKitFx
     {
         private Pawn pawn;
         private float reach;
@@ -152,7 +152,7 @@ namespace JujutsuWand
                 Object.Destroy(gameObject);
                 return;
             }
-            Vector3 fwd = W20Kit.Flat(pawn.transform.forward).normalized;
+            Vector3 fwd = JinwooKit.Flat(pawn.transform.forward).normalized;
             // This cross product points to the pawn's right on the flattened heading.
             Vector3 side = Vector3.Cross(Vector3.up, fwd);
             Vector3 origin = pawn.transform.position + Vector3.up * 1.2f;
@@ -177,7 +177,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class SaitamaHopsFx : W20Fx
+    internal class SaitamaHopsFx : JinwooKitFx
     {
         private Pawn pawn;
         private Transform left, right;
@@ -243,7 +243,7 @@ namespace JujutsuWand
 
     // a golden marker: a beam, a bobbing spinning ring and rising sparkles,
     // following a transform if one is given
-    internal class SaitamaBargainFx : W20Fx
+    internal class SaitamaBargainFx : JinwooKitFx
     {
         private Vector3 at;
         private Transform follow;
@@ -276,7 +276,7 @@ namespace JujutsuWand
 
             // The ring bobs ±0.15 around 0.4 up, with a period of π seconds.
             Vector3 ringAt = at + Vector3.up * (0.4f + Mathf.Sin(t * 2f) * 0.15f);
-            W20Fx.Ring(ring, ringAt, Vector3.right, Vector3.forward, 0.6f, t * 2f);
+            JinwooKitFx.Ring(ring, ringAt, Vector3.right, Vector3.forward, 0.6f, t * 2f);
             Fx.SetLine(ring, SaitamaFx.Gold, 0.8f * alpha, 0.04f);
 
             if (sparkles != null && Time.time >= nextSparkle)
@@ -290,7 +290,7 @@ namespace JujutsuWand
 
     // Saitama readies his next punch: wind lines and dust pulled in
     // toward his fist, with a growing shake for the local player
-    internal class SaitamaWindupFx : W20Fx
+    internal class SaitamaWindupFx : JinwooKitFx
     {
         private Pawn pawn;
         private List<LineRenderer> gusts = new List<LineRenderer>();

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace JujutsuWand;
 
 // serious punch: a line forward with shockwaves rippling along it
-internal class SaitamaSeriousFx : W20Fx
+internal class SaitamaSeriousFx : JinwooKitFx
 {
     private Vector3 from, dir, a, b;
     private float length, width;

@@ -47,7 +47,7 @@ internal sealed class SaitamaWandDef : CustomWand
     /// <summary>
     /// The base wand is chosen entirely by the helper, with no candidate list given here.
     /// </summary>
-    protected override GameObject PickBase(Catalog catalog) => W20Kit.PickBase(catalog);
+    protected override GameObject PickBase(Catalog catalog) => JinwooKit.PickBase(catalog);
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -56,21 +56,21 @@ internal sealed class SaitamaWandDef : CustomWand
         SpellData src = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO", "SPELL_FIR_MINE", "SPELL_BLS_AEGIS");
         if (src == null) { Plugin.Log.LogError("Saitama Wand: couldn't find any of the game's spells to base it on."); return false; }
 
-        SaitamaPunchSpell punch = W20Kit.Add<SaitamaPunchSpell>(tpl, c, src, "Normal Punch", KeyPunch,
+        SaitamaPunchSpell punch = JinwooKit.Add<SaitamaPunchSpell>(tpl, c, src, "Normal Punch", KeyPunch,
             Cfg.SaitamaPunchCharges.Value, Cfg.SaitamaPunchRecharge.Value, false,
             "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-        SaitamaBarrageSpell barrage = W20Kit.Add<SaitamaBarrageSpell>(tpl, c, src, "Consecutive Normal Punches", KeyBarrage,
+        SaitamaBarrageSpell barrage = JinwooKit.Add<SaitamaBarrageSpell>(tpl, c, src, "Consecutive Normal Punches", KeyBarrage,
             Cfg.SaitamaBarrageCharges.Value, Cfg.SaitamaBarrageRecharge.Value, false,
             "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
-        SaitamaHopsSpell hops = W20Kit.Add<SaitamaHopsSpell>(tpl, c, src, "Serious Side Hops", KeyHops,
+        SaitamaHopsSpell hops = JinwooKit.Add<SaitamaHopsSpell>(tpl, c, src, "Serious Side Hops", KeyHops,
             Cfg.SaitamaHopsCharges.Value, Cfg.SaitamaHopsRecharge.Value, false,
             "SPELL_ARC_BLINK", "SPELL_BLS_AEGIS");
-        SaitamaBargainSpell bargain = W20Kit.Add<SaitamaBargainSpell>(tpl, c, src, "Bargain Sense", KeyBargain,
+        SaitamaBargainSpell bargain = JinwooKit.Add<SaitamaBargainSpell>(tpl, c, src, "Bargain Sense", KeyBargain,
             Cfg.SaitamaBargainCharges.Value, Cfg.SaitamaBargainRecharge.Value, false,
             "SPELL_ILU_SCOUT", "SPELL_TEL_TELE_LOCK");
         // Only Serious Punch takes its secret flag from config; the other four spells always pass
         // false.
-        SaitamaSeriousSpell serious = W20Kit.Add<SaitamaSeriousSpell>(tpl, c, src, "Serious Punch", KeySerious,
+        SaitamaSeriousSpell serious = JinwooKit.Add<SaitamaSeriousSpell>(tpl, c, src, "Serious Punch", KeySerious,
             Cfg.SaitamaSeriousCharges.Value, Cfg.SaitamaSeriousRecharge.Value, Cfg.SaitamaSeriousSecret.Value,
             "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
 

@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// Leaps the caster up to SanjiConcasseLeap units along the flat aim. After a short delay it
     /// damages everything around the landing point and holds nearby enemies.
     /// </summary>
-    public class SanjiConcasseSpell : W13Spell
+    public class SanjiConcasseSpell : SanjiKitSpell
     {
         private const int ConcasseCode = 20002;
 
@@ -19,8 +19,8 @@ namespace JujutsuWand
         protected override void Cast()
         {
             Vector3 from = casterPawn.transform.position;
-            Vector3 forward = W13Kit.FlatAim(casterPawn);
-            Vector3 end = W13Kit.ReachAlong(
+            Vector3 forward = SanjiKit.FlatAim(casterPawn);
+            Vector3 end = SanjiKit.ReachAlong(
                 from, forward,
                 Mathf.Clamp(Cfg.SanjiConcasseLeap.Value, 0f, 12f),
                 casterPawn.transform);
@@ -40,10 +40,10 @@ namespace JujutsuWand
 
             // The hit waits 0.4 s so the leap started in Show has landed first. Returning false
             // ends the repeat after this one run.
-            W13Repeat.Run("SanjiConcasse", 0.4f, 1f, 0f, delegate (int index)
+            SanjiKitRepeat.Run("SanjiConcasse", 0.4f, 1f, 0f, delegate (int index)
             {
                 Vector3 hit = end + Vector3.up * 0.5f;
-                int victims = W13Kit.Burst(caster, hit, radius,
+                int victims = SanjiKit.Burst(caster, hit, radius,
                     Mathf.Max(0, Cfg.SanjiConcasseEnemyDamage.Value),
                     Mathf.Max(0, Cfg.SanjiConcassePlayerDamage.Value),
                     Mathf.Max(0, Cfg.SanjiConcassePropDamage.Value), 6f, 0.6f, null);
@@ -90,7 +90,7 @@ namespace JujutsuWand
                 {
                     // Speed is distance / 0.35, at least 4. A 7-unit leap runs at 20 u/s and lands
                     // in 0.35 s, before the 0.4 s hit.
-                    W13Mover.Begin(pawn, position + Vector3.up * 0.1f,
+                    SanjiKitMover.Begin(pawn, position + Vector3.up * 0.1f,
                         Mathf.Max(4f, Vector3.Distance(from, position) / 0.35f), 0.5f);
                 }
             }

@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 /// <summary>Diable Jambe: lunge forward and kick the whole arc in front. Enemies hit also
 /// burn; players and breakables take their own damage.</summary>
-public class SanjiDiableSpell : W13Spell
+public class SanjiDiableSpell : SanjiKitSpell
 {
     /// <summary>
     /// Custom effect code that Show matches on.
@@ -17,8 +17,8 @@ public class SanjiDiableSpell : W13Spell
     protected override void Cast()
     {
         Vector3 from = casterPawn.transform.position;
-        Vector3 dir = W13Kit.FlatAim(casterPawn);
-        Vector3 end = W13Kit.ReachAlong(from, dir,
+        Vector3 dir = SanjiKit.FlatAim(casterPawn);
+        Vector3 end = SanjiKit.ReachAlong(from, dir,
             Mathf.Clamp(Cfg.SanjiDiableLunge.Value, 0f, 15f), casterPawn.transform);
         float reach = Mathf.Clamp(Cfg.SanjiDiableReach.Value, 1f, 12f);
         // Cosine of half the arc. At 90° the threshold is cos 45° ≈ 0.707; at 360° it is cos 180°
@@ -31,7 +31,7 @@ public class SanjiDiableSpell : W13Spell
         // data: x = caster netId, y and z = flat aim direction, w = reach.
         Send(KickCode, end, new Quaternion(sanji.netId, dir.x, dir.z, reach));
 
-        W13Repeat.Run("SanjiDiable", 0.15f, 1f, 0f, _ =>
+        SanjiKitRepeat.Run("SanjiDiable", 0.15f, 1f, 0f, _ =>
         {
             // The strike is centred on Sanji's position when it runs, at chest height. If Sanji is
             // gone, the lunge end is used.
@@ -46,7 +46,7 @@ public class SanjiDiableSpell : W13Spell
                 if (Combat.BlockedByWall(centre, v.Point, sanji != null ? sanji.transform : null, v.Root)) continue;
                 // Victims are pushed outward from where the lunge began, with a slight lift. A
                 // victim on that spot is pushed along the aim direction.
-                Vector3 push = (W13Kit.Flat(toward.sqrMagnitude > 0.01f ? toward : dir) + Vector3.up * 0.3f).normalized;
+                Vector3 push = (SanjiKit.Flat(toward.sqrMagnitude > 0.01f ? toward : dir) + Vector3.up * 0.3f).normalized;
                 // A strike that does not land is not counted and does not burn.
                 if (!Combat.Strike(v, caster, push,
                     Mathf.Max(0, Cfg.SanjiDiableEnemyDamage.Value), Mathf.Max(0, Cfg.SanjiDiablePlayerDamage.Value),
@@ -55,7 +55,7 @@ public class SanjiDiableSpell : W13Spell
                 hit++;
                 // Only NPCs burn. Players and breakables just take damage.
                 if (v.Npc != null)
-                    W13Burn.Apply(v.Npc, caster, Cfg.SanjiDiableBurnPerSecond.Value,
+                    SanjiKitBurn.Apply(v.Npc, caster, Cfg.SanjiDiableBurnPerSecond.Value,
                         Mathf.Clamp(Cfg.SanjiDiableBurnSeconds.Value, 0f, 30f));
             }
             Plugin.Log.LogInfo($"Diable Jambe: {hit} hit(s).");
@@ -70,7 +70,7 @@ public class SanjiDiableSpell : W13Spell
         Pawn sanji = CasterNamed(data.x);
         // Carry Sanji along the lunge on his own client.
         if (sanji != null && sanji.isLocalPlayer)
-            W13Mover.Begin(sanji, position + Vector3.up * 0.1f, 22f, 0.4f);
+            SanjiKitMover.Begin(sanji, position + Vector3.up * 0.1f, 22f, 0.4f);
         new GameObject("MOD_SanjiDiableFx").AddComponent<SanjiKickFx>()
             .Init(sanji, position, new Vector3(data.y, 0f, data.z), data.w, false);
         Fx.PlaySound(CastSound, position);

@@ -27,7 +27,7 @@ namespace JujutsuWand
     /// The basic kick: three curved fire slashes sweeping out in front of the pawn, with embers at
     /// the tip while the sweep grows.
     /// </summary>
-    internal class SanjiKickFx : W13Fx
+    internal class SanjiKickFx : SanjiKitFx
     {
         YAPYAP.Pawn pawn;
         Vector3 at;
@@ -40,7 +40,7 @@ namespace JujutsuWand
         {
             this.pawn = pawn;
             this.at = at;
-            fwd = W13Kit.Flat(dir);
+            fwd = SanjiKit.Flat(dir);
             // The 1 m floor keeps the arcs from collapsing for tiny reach values.
             this.reach = Mathf.Max(1f, reach);
             Hook(0.75f);
@@ -63,7 +63,7 @@ namespace JujutsuWand
             for (int i = 0; i < arcs.Count; i++)
             {
                 Vector3 up = Vector3.Slerp(fwd, Vector3.up, 0.15f * i);
-                W13Kit.Arc(arcs[i], o - Vector3.up * (0.3f - i * 0.2f), reach * (0.95f - i * 0.12f), perp, up, centre, half);
+                SanjiKit.Arc(arcs[i], o - Vector3.up * (0.3f - i * 0.2f), reach * (0.95f - i * 0.12f), perp, up, centre, half);
                 // Arcs stay invisible until the sweep starts.
                 Fx.SetLine(arcs[i], i == 0 ? SanjiColors.FlameCore : i == 1 ? SanjiColors.Flame : SanjiColors.Ember, grow > 0f ? fade : 0f, 0.22f - i * 0.05f);
             }
@@ -84,7 +84,7 @@ namespace JujutsuWand
     /// The heel slam: a streak falls from above the pawn onto the spot; on landing the impact sound
     /// plays, the camera shakes, dust bursts out, cracks run across the ground and a ring widens.
     /// </summary>
-    internal class SanjiHeelFx : W13Fx
+    internal class SanjiHeelFx : SanjiKitFx
     {
         YAPYAP.Pawn pawn;
         Vector3 at;
@@ -118,7 +118,7 @@ namespace JujutsuWand
                 Vector3 top = (pawn != null ? pawn.transform.position : at) + Vector3.up * 2.4f;
                 float fall = t / 0.4f;
                 // Squaring the fall makes the heel speed up as it comes down.
-                W13Kit.Straight(heel, top, Vector3.Lerp(top, at + Vector3.up * 0.3f, fall * fall));
+                SanjiKit.Straight(heel, top, Vector3.Lerp(top, at + Vector3.up * 0.3f, fall * fall));
                 Fx.SetLine(heel, SanjiColors.Wind, 0.7f, 0.12f);
                 return true;
             }
@@ -155,7 +155,7 @@ namespace JujutsuWand
             // Zero alpha and width hide the heel streak after landing.
             Fx.SetLine(heel, SanjiColors.Wind, 0f, 0f);
             // The square root widens the ring fast at first, then slows it.
-            W13Kit.Circle(ring, at + Vector3.up * 0.06f, Mathf.Lerp(0.3f, radius, Mathf.Sqrt(spread)), Vector3.right, Vector3.forward);
+            SanjiKit.Circle(ring, at + Vector3.up * 0.06f, Mathf.Lerp(0.3f, radius, Mathf.Sqrt(spread)), Vector3.right, Vector3.forward);
             Fx.SetLine(ring, SanjiColors.Wind, 1f - spread, 0.1f);
             foreach (LineRenderer crack in cracks)
                 Fx.SetLine(crack, Fx.CrackColor, 1f - spread, 0.06f);
@@ -167,7 +167,7 @@ namespace JujutsuWand
     /// The whirlwind window: two swirling wind circles following the pawn for `seconds`,
     /// ending early if the pawn is gone or dead.
     /// </summary>
-    internal class SanjiSkyAuraFx : W13Fx
+    internal class SanjiSkyAuraFx : SanjiKitFx
     {
         YAPYAP.Pawn pawn;
         float seconds;
@@ -191,8 +191,8 @@ namespace JujutsuWand
             // Full strength, capped at 0.45, until the last 0.6 s. Example: seconds = 3, t = 2.7
             // gives 0.5 * 0.45 = 0.225.
             float fade = Mathf.Min(1f, (seconds - t) / 0.6f) * 0.45f;
-            W13Kit.Circle(ring, o, 0.55f, Vector3.right, Vector3.forward, t * 4f, 0.12f, 3);
-            W13Kit.Circle(ring2, o + Vector3.up * 0.15f, 0.4f, Vector3.right, Vector3.forward, -t * 5f, 0.12f, 3);
+            SanjiKit.Circle(ring, o, 0.55f, Vector3.right, Vector3.forward, t * 4f, 0.12f, 3);
+            SanjiKit.Circle(ring2, o + Vector3.up * 0.15f, 0.4f, Vector3.right, Vector3.forward, -t * 5f, 0.12f, 3);
             Fx.SetLine(ring, SanjiColors.Wind, fade, 0.03f);
             Fx.SetLine(ring2, SanjiColors.Wind, fade * 0.7f, 0.03f);
             return true;
@@ -202,7 +202,7 @@ namespace JujutsuWand
     /// <summary>
     /// A step: two wind circles widening out from the feet and fading.
     /// </summary>
-    internal class SanjiStepFx : W13Fx
+    internal class SanjiStepFx : SanjiKitFx
     {
         Vector3 at;
         LineRenderer ring;
@@ -218,8 +218,8 @@ namespace JujutsuWand
 
         protected override bool Tick(float k, float dt)
         {
-            W13Kit.Circle(ring, at, 0.3f + k * 1.1f, Vector3.right, Vector3.forward);
-            W13Kit.Circle(ring2, at - Vector3.up * 0.1f, 0.2f + k * 0.7f, Vector3.right, Vector3.forward);
+            SanjiKit.Circle(ring, at, 0.3f + k * 1.1f, Vector3.right, Vector3.forward);
+            SanjiKit.Circle(ring2, at - Vector3.up * 0.1f, 0.2f + k * 0.7f, Vector3.right, Vector3.forward);
             Fx.SetLine(ring, SanjiColors.Wind, 1f - k, 0.06f);
             Fx.SetLine(ring2, SanjiColors.Wind, (1f - k) * 0.6f, 0.04f);
             return true;
@@ -230,7 +230,7 @@ namespace JujutsuWand
     /// The cooking: a plate with food and a lidded dish grows in front of the pawn, the lid lifts
     /// while steam rises, and the dish shrinks away at the end.
     /// </summary>
-    internal class SanjiCookFx : W13Fx
+    internal class SanjiCookFx : SanjiKitFx
     {
         YAPYAP.Pawn pawn;
         Vector3 at;
@@ -272,7 +272,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A plate with food flies over to the target pawn and vanishes in a sparkle on arrival.</summary>
-    internal class SanjiPlateFx : W13Fx
+    internal class SanjiPlateFx : SanjiKitFx
     {
         Vector3 from;
         YAPYAP.Pawn target;
@@ -322,7 +322,7 @@ namespace JujutsuWand
     /// <summary>
     /// The blue flame on the legs: blue flames rising along both legs for `seconds`.
     /// </summary>
-    internal class SanjiLegFlameFx : W13Fx
+    internal class SanjiLegFlameFx : SanjiKitFx
     {
         YAPYAP.Pawn pawn;
         float seconds;
@@ -363,7 +363,7 @@ namespace JujutsuWand
     /// The blue blast: a blue streak from the pawn to the spot, a burst of blue flames and two
     /// expanding rings there.
     /// </summary>
-    internal class SanjiBlueBlastFx : W13Fx
+    internal class SanjiBlueBlastFx : SanjiKitFx
     {
         Vector3 at;
         Vector3 from;
@@ -393,13 +393,13 @@ namespace JujutsuWand
         protected override bool Tick(float k, float dt)
         {
             // The streak's tail reaches the spot by k = 1/3.
-            W13Kit.Straight(streak, Vector3.Lerp(from, at, Mathf.Clamp01(k * 3f)), at);
+            SanjiKit.Straight(streak, Vector3.Lerp(from, at, Mathf.Clamp01(k * 3f)), at);
             // The streak is gone by k = 0.4.
             Fx.SetLine(streak, SanjiColors.BlueCore, Mathf.Clamp01(1f - k * 2.5f), 0.1f);
             float grow = Mathf.Sqrt(k);
-            W13Kit.Circle(shell, at, Mathf.Lerp(0.2f, radius, grow), Vector3.right, Vector3.forward);
+            SanjiKit.Circle(shell, at, Mathf.Lerp(0.2f, radius, grow), Vector3.right, Vector3.forward);
             // The second ring lies in the vertical right/up plane, crossing the flat one.
-            W13Kit.Circle(shell2, at, Mathf.Lerp(0.2f, radius * 0.9f, grow), Vector3.right, Vector3.up);
+            SanjiKit.Circle(shell2, at, Mathf.Lerp(0.2f, radius * 0.9f, grow), Vector3.right, Vector3.up);
             Fx.SetLine(shell, SanjiColors.Blue, 1f - k, 0.09f);
             Fx.SetLine(shell2, SanjiColors.BlueCore, (1f - k) * 0.7f, 0.06f);
             return true;

@@ -52,7 +52,7 @@ internal sealed class SanjiWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog)
-        => W13Kit.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
+        => SanjiKit.PickBase(catalog, "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -61,13 +61,13 @@ internal sealed class SanjiWandDef : CustomWand
         var donor = c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST", "SPELL_BLS_AEGIS");
         if (donor == null) { Plugin.Log.LogError("Sanji Wand: couldn't find any of the game's spells to base it on."); return false; }
 
-        var diable = W13Kit.Add<SanjiDiableSpell>(tpl, c, donor, "Diable Jambe", KeyDiable, Cfg.SanjiDiableCharges.Value, Cfg.SanjiDiableRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_BAS_VENTO");
-        var concasse = W13Kit.Add<SanjiConcasseSpell>(tpl, c, donor, "Concasse", KeyConcasse, Cfg.SanjiConcasseCharges.Value, Cfg.SanjiConcasseRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-        var sky = W13Kit.Add<SanjiSkySpell>(tpl, c, donor, "Sky Walk", KeySky, Cfg.SanjiSkyCharges.Value, Cfg.SanjiSkyRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_ARC_BLINK");
-        var cook = W13Kit.Add<SanjiCookSpell>(tpl, c, donor, "Cooking", KeyCook, Cfg.SanjiCookCharges.Value, Cfg.SanjiCookRecharge.Value, false, "SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA");
+        var diable = SanjiKit.Add<SanjiDiableSpell>(tpl, c, donor, "Diable Jambe", KeyDiable, Cfg.SanjiDiableCharges.Value, Cfg.SanjiDiableRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_BAS_VENTO");
+        var concasse = SanjiKit.Add<SanjiConcasseSpell>(tpl, c, donor, "Concasse", KeyConcasse, Cfg.SanjiConcasseCharges.Value, Cfg.SanjiConcasseRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
+        var sky = SanjiKit.Add<SanjiSkySpell>(tpl, c, donor, "Sky Walk", KeySky, Cfg.SanjiSkyCharges.Value, Cfg.SanjiSkyRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_ARC_BLINK");
+        var cook = SanjiKit.Add<SanjiCookSpell>(tpl, c, donor, "Cooking", KeyCook, Cfg.SanjiCookCharges.Value, Cfg.SanjiCookRecharge.Value, false, "SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA");
         // Only Ifrit Jambe takes its boolean from config, the secret setting; the other four pass
         // false.
-        var ifrit = W13Kit.Add<SanjiIfritSpell>(tpl, c, donor, "Ifrit Jambe", KeyIfrit, Cfg.SanjiIfritCharges.Value, Cfg.SanjiIfritRecharge.Value, Cfg.SanjiIfritSecret.Value, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
+        var ifrit = SanjiKit.Add<SanjiIfritSpell>(tpl, c, donor, "Ifrit Jambe", KeyIfrit, Cfg.SanjiIfritCharges.Value, Cfg.SanjiIfritRecharge.Value, Cfg.SanjiIfritSecret.Value, "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST");
 
         // Replaces the voice spell's list outright, so the base wand's own verbal spells are
         // dropped. The array holds the five components added above, in this order.

@@ -201,7 +201,7 @@ namespace JujutsuWand
             // Speed is horizontal only and is zero on a zero-length frame, which avoids dividing
             // by zero. Example: moving 0.1 units in a 0.02 s frame gives 5 u/s, which clamps
             // moveK's target to 1.
-            Vector3 v = dt > 1e-5f ? W07Kit.Flat(p - lastPos) / dt : Vector3.zero;
+            Vector3 v = dt > 1e-5f ? MayuriKit.Flat(p - lastPos) / dt : Vector3.zero;
             lastPos = p;
             // moveK, from 0 idle to 1 walking, eases at 4 per second, so the gait fades in over
             // about a quarter second instead of snapping.

@@ -139,7 +139,7 @@ namespace JujutsuWand
                 if (npc != null && !npc.IsKilled)
                 {
                     // Damage is floored at 0, so a negative config value cannot heal.
-                    W10.Hit(npc, Mathf.Max(0, Cfg.SecreShotEnemyDamage.Value), dir, 2f, caster);
+                    HermioneShared.Hit(npc, Mathf.Max(0, Cfg.SecreShotEnemyDamage.Value), dir, 2f, caster);
                     float pin = Mathf.Clamp(Cfg.SecreShotPinSeconds.Value, 0f, 15f);
                     // IsKilled is checked again because the hit just applied may have killed the
                     // monster. Protected monsters still take damage but are never pinned, and a
@@ -205,7 +205,7 @@ namespace JujutsuWand
                 if (npc == null || npc.IsKilled || npc.netIdentity == null
                     || Combat.IsProtectedNpc(npc) || !NpcHold.Add(npc, "SecreSeal", secs))
                 {
-                    W10.Refund(this, "Sealing Magic", "no monster to seal under the crosshair"); return;
+                    HermioneShared.Refund(this, "Sealing Magic", "no monster to seal under the crosshair"); return;
                 }
                 // x carries the monster's netId and y the seal time in seconds.
                 RpcPlayEffect(SealEffect, npc.CenterPosition,
@@ -252,12 +252,12 @@ namespace JujutsuWand
             {
                 float range = Mathf.Clamp(Cfg.SecreWoundRange.Value, 2f, 80f);
                 // Falls back to the caster when no teammate is aimed at within range.
-                Pawn tgt = W10.AimedTeammate(this, casterPawn, range) ?? casterPawn;
+                Pawn tgt = HermioneShared.AimedTeammate(this, casterPawn, range) ?? casterPawn;
                 PawnHurtbox hb = tgt.Hurtbox;
                 // A missing hurtbox or full health refunds the charge. The message names the
                 // target.
-                if (hb == null || hb.Health >= hb.MaxHealth) { W10.Refund(this, "Seal Wound", (tgt == casterPawn ? "you're" : tgt.PlayerName + " is") + " not hurt"); return; }
-                int healed = W10.Heal(tgt, Mathf.Max(0, Cfg.SecreWoundHealth.Value));
+                if (hb == null || hb.Health >= hb.MaxHealth) { HermioneShared.Refund(this, "Seal Wound", (tgt == casterPawn ? "you're" : tgt.PlayerName + " is") + " not hurt"); return; }
+                int healed = HermioneShared.Heal(tgt, Mathf.Max(0, Cfg.SecreWoundHealth.Value));
                 RpcPlayEffect(WoundEffect, tgt.transform.position,
                     new Quaternion(tgt.netId, 0f, 0f, 0f));
                 Plugin.Log.LogInfo($"Seal Wound healed {tgt.PlayerName} by {healed}.");
@@ -270,7 +270,7 @@ namespace JujutsuWand
         {
             if (effectType == WoundEffect)
             {
-                Fx.SecreWound(W10.ById(rotation.x));
+                Fx.SecreWound(HermioneShared.ById(rotation.x));
                 EventReference ev = spellData == null ? default(EventReference) : spellData.startEvent;
                 Fx.PlaySound(ev, position);
             }
@@ -326,7 +326,7 @@ namespace JujutsuWand
         {
             if (effectType == BirdFormEffect)
             {
-                Pawn pawn = W10.ById(rotation.x);
+                Pawn pawn = HermioneShared.ById(rotation.x);
                 // If this client can't find the pawn, it shows no bird.
                 if (pawn == null) return;
                 // The third-person choice is read from each client's own config, not from the
@@ -338,7 +338,7 @@ namespace JujutsuWand
             }
             else if (effectType == BirdEndEffect)
             {
-                Pawn pawn = W10.ById(rotation.x);
+                Pawn pawn = HermioneShared.ById(rotation.x);
                 if (pawn != null)
                     (MountFx.For(pawn) as SecreBirdMount)?.End();
             }
@@ -458,7 +458,7 @@ namespace JujutsuWand
                 int reached = 0, spellsRefilled = 0;
                 foreach (Pawn p in ShadowHelpers.Players())
                 {
-                    if (!W10.IsTeammate(p, casterPawn)) continue;
+                    if (!HermioneShared.IsTeammate(p, casterPawn)) continue;
                     if (radius > 0f)
                     {
                         // Squared distances avoid a square root. For example, radius 10 compares
@@ -476,7 +476,7 @@ namespace JujutsuWand
                     RpcPlayEffect(ManaEffect, p.transform.position,
                         new Quaternion(casterPawn.netId, p.netId, n, 0f));
                 }
-                if (reached == 0) { W10.Refund(this, "Mana Transfer", "no teammate to share with"); return; }
+                if (reached == 0) { HermioneShared.Refund(this, "Mana Transfer", "no teammate to share with"); return; }
                 Plugin.Log.LogInfo(
                     $"Mana Transfer: {spellsRefilled} spell charge(s) given back to " +
                     $"{reached} teammate(s).");
@@ -489,8 +489,8 @@ namespace JujutsuWand
         {
             if (effectType == ManaEffect)
             {
-                Pawn caster = W10.ById(rotation.x);
-                Pawn target = W10.ById(rotation.y);
+                Pawn caster = HermioneShared.ById(rotation.x);
+                Pawn target = HermioneShared.ById(rotation.y);
                 EventReference ev = spellData == null ? default(EventReference) : spellData.startEvent;
                 Fx.SecreMana(caster, target, position, ev);
             }

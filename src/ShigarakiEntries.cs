@@ -82,7 +82,7 @@ namespace JujutsuWand {
 
         public void Init(Vector3 at) {
             c = at + Vector3.up * 1.05f;
-            for (int i = 0; i < 4; i++) swirls.Add(W17Fx.Line(transform, "swirl" + i, 40, true));
+            for (int i = 0; i < 4; i++) swirls.Add(GokuKitFx.Line(transform, "swirl" + i, 40, true));
             mist = Fx.NewParticles(transform, "mist", 300, -0.05f);
             Destroy(gameObject, Life + 0.6f);
         }
@@ -149,7 +149,7 @@ namespace JujutsuWand {
                 paths.Add(points);
                 cracks.Add(ShigarakiFx.CrackLine(transform, 16));
             }
-            front = W17Fx.Line(transform, "front", 72, true);
+            front = GokuKitFx.Line(transform, "front", 72, true);
             ash = Fx.NewParticles(transform, "ash", 600, 0.2f);
             Destroy(gameObject, this.seconds + 2.2f);
         }
@@ -172,7 +172,7 @@ namespace JujutsuWand {
                         + Random.insideUnitSphere * 0.3f, Random.Range(0.08f, 0.2f), 1.3f, ShigarakiFx.Ash);
                 }
             }
-            W17Fx.Circle(front, c + Vector3.up * 0.1f, Vector3.right, Vector3.forward,
+            GokuKitFx.Circle(front, c + Vector3.up * 0.1f, Vector3.right, Vector3.forward,
                 Mathf.Max(0.1f, radius * grow), 0.04f, t * 3f);
             // The front ring fades out as the wave reaches full radius.
             Fx.SetLine(front, ShigarakiFx.Pale, (1f - grow) * 0.6f, 0.4f);

@@ -9,7 +9,7 @@ namespace JujutsuWand
 {
     // Decay: an aimed enemy takes a hit and then rots for a few seconds. A player takes a
     // hit only with Friendly Fire switched on. Otherwise a breakable in reach crumbles.
-    public class ShigarakiDecaySpell : W17Spell
+    public class ShigarakiDecaySpell : GokuKitSpell
     {
         private const int DecayCode = 21701;
 
@@ -73,7 +73,7 @@ namespace JujutsuWand
             if (code != DecayCode) return false;
             // Only the breakable crumble sends z = 2, so z above 1.5 selects it; npc and player
             // hits send 0 and 1.
-            ShigarakiFx.Decay(position, W17.Id(q.x), q.y, q.z > 1.5f);
+            ShigarakiFx.Decay(position, GokuKit.Id(q.x), q.y, q.z > 1.5f);
             Fx.PlaySound(Impact, position);
             return true;
         }
@@ -134,7 +134,7 @@ namespace JujutsuWand
 
     // Menacing Aura: every monster nearby in sight (and not protected) is held in place for
     // a few seconds through NpcHold.
-    public class ShigarakiAuraSpell : W17Spell
+    public class ShigarakiAuraSpell : GokuKitSpell
     {
         private const int AuraCode = 21702;
         private const int DreadCode = 21703;
@@ -168,14 +168,14 @@ namespace JujutsuWand
         protected override bool Effect(int code, Vector3 position, UnityEngine.Quaternion q)
         {
             if (code == AuraCode) { ShigarakiFx.Aura(position, q.x); return true; }
-            if (code == DreadCode) { ShigarakiFx.Dread(W17.Id(q.x), q.y); return true; }
+            if (code == DreadCode) { ShigarakiFx.Dread(GokuKit.Id(q.x), q.y); return true; }
             return false;
         }
     }
 
     // Decay Door: a locked door aimed at is forced open by the server and crumbles on the
     // clients. Keyed-lock doors want the KeyedDoors switch on.
-    public class ShigarakiDoorSpell : W17Spell
+    public class ShigarakiDoorSpell : GokuKitSpell
     {
         private const int DoorCode = 21704;
 
@@ -244,7 +244,7 @@ namespace JujutsuWand
     }
 
     // Warp Gate: aim and step between two gates.
-    public class ShigarakiWarpSpell : W17Spell
+    public class ShigarakiWarpSpell : GokuKitSpell
     {
         private const int WarpCode = 21705;
 
@@ -291,7 +291,7 @@ namespace JujutsuWand
 
     // Decay Wave: a shockwave out from the caster over the configured seconds. As the rim
     // expands, everything it reaches is struck once: enemies, players, and breakables.
-    public class ShigarakiWaveSpell : W17Spell
+    public class ShigarakiWaveSpell : GokuKitSpell
     {
         private const int WaveCode = 21706;
 

@@ -23,7 +23,7 @@ namespace JujutsuWand
             var go = new GameObject("MOD_ShigarakiDecay");
             // An npc id of 0 means there is no target, so the cracks stay at `at`. Props get the
             // larger size, 1.1 against 0.7.
-            go.AddComponent<ShigarakiDecayFx>().Init(at, npcId != 0 ? W17.NpcById(npcId) : null, seconds,
+            go.AddComponent<ShigarakiDecayFx>().Init(at, npcId != 0 ? GokuKit.NpcById(npcId) : null, seconds,
                 prop ? 1.1f : 0.7f);
         }
 
@@ -39,7 +39,7 @@ namespace JujutsuWand
         public static void Dread(uint npcId, float seconds)
         {
             if (Fx.LineMaterial == null) return; // see Aura
-            var npc = W17.NpcById(npcId);
+            var npc = GokuKit.NpcById(npcId);
             // An npc that cannot be resolved gets no effect.
             if (npc == null) return;
             new GameObject("MOD_ShigarakiDread").AddComponent<ShigarakiDreadFx>().Init(npc, seconds);
@@ -65,7 +65,7 @@ namespace JujutsuWand
 
         public static LineRenderer CrackLine(Transform parent, int points)
         {
-            var l = W17Fx.Line(parent, "crack", points, false);
+            var l = GokuKitFx.Line(parent, "crack", points, false);
             // a fracture has no rounded ends to cap
             l.numCapVertices = 0;
             return l;
@@ -180,7 +180,7 @@ namespace JujutsuWand
         {
             c = at + Vector3.up * 0.15f;
             this.radius = radius;
-            for (var i = 0; i < 3; i++) rings.Add(W17Fx.Line(transform, "ring" + i, 64, true));
+            for (var i = 0; i < 3; i++) rings.Add(GokuKitFx.Line(transform, "ring" + i, 64, true));
             motes = Fx.NewParticles(transform, "motes", 200, -0.1f);
             // The motes fly flat outward at 0.8 × radius per second with a little lift.
             for (var i = 0; i < 60; i++)
@@ -201,7 +201,7 @@ namespace JujutsuWand
                 // at 1.2 s, which is Life.
                 var k = Mathf.Clamp01((t - i * 0.15f) / 0.9f);
                 var eased = 1f - (1f - k) * (1f - k);
-                W17Fx.Circle(rings[i], c + Vector3.up * (0.4f * i), Vector3.right, Vector3.forward,
+                GokuKitFx.Circle(rings[i], c + Vector3.up * (0.4f * i), Vector3.right, Vector3.forward,
                     Mathf.Max(0.1f, radius * eased), 0.06f, t * 4f + i);
                 // Alpha falls as the ring grows and is 0 before it starts, so waiting rings stay
                 // hidden. Widths are 0.35, 0.27 and 0.19.
@@ -225,7 +225,7 @@ namespace JujutsuWand
             this.npc = npc;
             // The end time is absolute game time, 0.3 to 30 s ahead.
             until = Time.time + Mathf.Clamp(seconds, 0.3f, 30f);
-            ring = W17Fx.Line(transform, "ring", 24, true);
+            ring = GokuKitFx.Line(transform, "ring", 24, true);
             shiver = Fx.NewParticles(transform, "shiver", 100, 0f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -242,7 +242,7 @@ namespace JujutsuWand
             // The ring ends with its npc, its death or the timeout, whichever comes first.
             if (npc == null || npc.IsKilled || Time.time >= until) { Destroy(gameObject); return; }
             var at = npc.CenterPosition;
-            W17Fx.Circle(ring, at + Vector3.up * 1.3f, Vector3.right, Vector3.forward, 0.45f, 0.15f, t * 9f);
+            GokuKitFx.Circle(ring, at + Vector3.up * 1.3f, Vector3.right, Vector3.forward, 0.45f, 0.15f, t * 9f);
             // The ring fades out over its final second.
             Fx.SetLine(ring, ShigarakiFx.DreadRed, Mathf.Clamp01(until - Time.time), 0.08f);
             if (Random.value < 0.5f)

@@ -48,7 +48,7 @@ internal sealed class ShigarakiWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog)
-        => W17.PickBase(catalog, ["PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements"]);
+        => GokuKit.PickBase(catalog, ["PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements"]);
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -62,21 +62,21 @@ internal sealed class ShigarakiWandDef : CustomWand
         // Decay, Door and Wave take this impact source. It can be null. Aura and Warp are given
         // null outright.
         var handImpact = c.Data(["SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO"]);
-        var decay = W17.Add<ShigarakiDecaySpell>(tpl, c, feed, "Decay", KeyDecay,
+        var decay = GokuKit.Add<ShigarakiDecaySpell>(tpl, c, feed, "Decay", KeyDecay,
             Cfg.ShigarakiDecayCharges.Value, Cfg.ShigarakiDecayRecharge.Value, false,
             handImpact, ["SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO"]);
-        var aura = W17.Add<ShigarakiAuraSpell>(tpl, c, feed, "Menacing Aura", KeyAura,
+        var aura = GokuKit.Add<ShigarakiAuraSpell>(tpl, c, feed, "Menacing Aura", KeyAura,
             Cfg.ShigarakiAuraCharges.Value, Cfg.ShigarakiAuraRecharge.Value, false,
             null, ["SPELL_BAS_TEMPEST", "SPELL_ILU_SCOUT"]);
-        var door = W17.Add<ShigarakiDoorSpell>(tpl, c, feed, "Decay Door", KeyDoor,
+        var door = GokuKit.Add<ShigarakiDoorSpell>(tpl, c, feed, "Decay Door", KeyDoor,
             Cfg.ShigarakiDoorCharges.Value, Cfg.ShigarakiDoorRecharge.Value, false,
             handImpact, ["SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO"]);
-        var warp = W17.Add<ShigarakiWarpSpell>(tpl, c, feed, "Warp Gate", KeyWarp,
+        var warp = GokuKit.Add<ShigarakiWarpSpell>(tpl, c, feed, "Warp Gate", KeyWarp,
             Cfg.ShigarakiWarpCharges.Value, Cfg.ShigarakiWarpRecharge.Value, false,
             null, ["SPELL_ARC_BLINK", "SPELL_TEL_TELE_LOCK"]);
         // Decay Wave is the only spell that reads a secrecy setting. Every other spell on this
         // wand is added with secrecy off.
-        var wave = W17.Add<ShigarakiWaveSpell>(tpl, c, feed, "Decay Wave", KeyWave,
+        var wave = GokuKit.Add<ShigarakiWaveSpell>(tpl, c, feed, "Decay Wave", KeyWave,
             Cfg.ShigarakiWaveCharges.Value, Cfg.ShigarakiWaveRecharge.Value,
             Cfg.ShigarakiWaveSecret.Value, handImpact, ["SPELL_BAS_TEMPEST", "SPELL_FIR_MINE"]);
 

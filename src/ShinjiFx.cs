@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Forward cone of pink haze and petals.</summary>
-    internal class ShinjiHazeFx : W07Anim
+    internal class ShinjiHazeFx : MayuriAnim
     {
         private Vector3 at;
         private Vector3 dir;
@@ -54,7 +54,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Ring of arrows circling the head.</summary>
-    internal class ShinjiDazedFx : W07Anim
+    internal class ShinjiDazedFx : MayuriAnim
     {
         private readonly LineRenderer[] arrows = new LineRenderer[4];
         private uint npcId;
@@ -71,7 +71,7 @@ namespace JujutsuWand
 
         protected override bool Tick(float k, float dt)
         {
-            NpcBehaviour npc = W07Kit.NpcById(npcId);
+            NpcBehaviour npc = MayuriKit.NpcById(npcId);
             if (npc == null || npc.IsKilled) return false;
             Vector3 at = npc.CenterPosition + Vector3.up * 1.1f;
             // Tilts the ring plane back and forth by up to ±0.15.
@@ -101,7 +101,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A crimson ball that crosses the void with a fire trail and bursts on arrival.</summary>
-    internal class ShinjiFireballFx : W07Anim
+    internal class ShinjiFireballFx : MayuriAnim
     {
         private Vector3 from;
         private Vector3 to;
@@ -165,7 +165,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Thick crimson beam with a ring that opens at its far end.</summary>
-    internal class ShinjiCeroFx : W07Anim
+    internal class ShinjiCeroFx : MayuriAnim
     {
         private Vector3 from;
         private Vector3 to;
@@ -217,7 +217,7 @@ namespace JujutsuWand
 
     /// <summary>White doll mask that appears on the shikigami while it watches. Hidden from
     /// the local player, who otherwise stares straight into it.</summary>
-    internal class ShinjiMaskFx : W07Anim
+    internal class ShinjiMaskFx : MayuriAnim
     {
         private Pawn pawn;
         private Transform mask;
@@ -276,7 +276,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Ring over the victims that says the radius just stopped being the cage's edge.</summary>
-    internal class ShinjiFlipFx : W07Anim
+    internal class ShinjiFlipFx : MayuriAnim
     {
         private Vector3 center;
         private float radius;
@@ -323,7 +323,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Three claws across the shikigami's own path when it punches through a wall.</summary>
-    internal class ShinjiBlowFx : W07Anim
+    internal class ShinjiBlowFx : MayuriAnim
     {
         private Vector3 from;
         private Vector3 to;

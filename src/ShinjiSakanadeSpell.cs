@@ -36,8 +36,8 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.ShinjiSakanadeSeconds.Value, 0.5f, 30f);
                 Transform self = casterPawn.transform;
                 // The cone starts one unit above the caster's feet, roughly at body height.
-                List<NpcBehaviour> inCone = W07Kit.InCone(self.position + Vector3.up, dir, range, Cfg.ShinjiSakanadeAngle.Value, self);
-                Vector3 flat = W07Kit.FlatAim(casterPawn);
+                List<NpcBehaviour> inCone = MayuriKit.InCone(self.position + Vector3.up, dir, range, Cfg.ShinjiSakanadeAngle.Value, self);
+                Vector3 flat = MayuriKit.FlatAim(casterPawn);
                 // x and z carry the flat aim direction, z also the range and w the cone angle; the
                 // client rebuilds the direction with y = 0.
                 RpcPlayEffect((SpellEffectType)17201, self.position,
@@ -54,7 +54,7 @@ namespace JujutsuWand
                     try
                     {
                         // Turn the monster away from the caster.
-                        Vector3 away = W07Kit.Flat(npc.transform.position - self.position);
+                        Vector3 away = MayuriKit.Flat(npc.transform.position - self.position);
                         // Below 0.1 units of flat distance there is no usable direction for
                         // LookRotation.
                         if (away.sqrMagnitude > 0.01f)
@@ -68,7 +68,7 @@ namespace JujutsuWand
 
                 // With nothing dazed, the cast is refunded after the haze has already been shown.
                 if (dazed == 0)
-                    W07Kit.Refund(this, "Sakanade", "no monster in front of you");
+                    MayuriKit.Refund(this, "Sakanade", "no monster in front of you");
                 else
                     Plugin.Log.LogInfo("Sakanade: " + dazed + " monster(s) dazed for " + seconds.ToString("0") + "s.");
             }

@@ -51,7 +51,7 @@ namespace JujutsuWand
                 // With nothing caught, the cast is refunded and no effect or runner is created.
                 if (caught.Count == 0)
                 {
-                    W07Kit.Refund(this, "Sakashima Yokoshima", "no monster in range");
+                    MayuriKit.Refund(this, "Sakashima Yokoshima", "no monster in range");
                     return;
                 }
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // Shinobu Kocho — heavenly butterflies. Steps leave lilac motes and
     // the odd butterfly; cloud smog drifts over the ground with falling
     // petals; the needle throw shatters a glowing vial on the target's body.
-    internal class ShinobuStepsFx : W12Follow
+    internal class ShinobuStepsFx : DemonSlayerFollow
     {
         /// <summary>
         /// Time at which the next butterfly is due; it starts at zero, so the first Emit releases
@@ -50,7 +50,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class ShinobuVialFx : W12Fx
+    internal class ShinobuVialFx : DemonSlayerFx
     {
         private Vector3 from;
         private Pawn target;
@@ -65,8 +65,8 @@ namespace JujutsuWand
             this.life = 1.4f;
             this.vial = new GameObject("vial").transform;
             this.vial.SetParent(this.transform, false);
-            W12Kit.Shape(this.vial, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.08f, 0.1f, 0.08f), new Color(0.5f, 0.9f, 0.5f, 0.8f), this.mats);
-            W12Kit.Shape(this.vial, PrimitiveType.Cylinder, new Vector3(0f, 0.12f, 0f), new Vector3(0.05f, 0.03f, 0.05f), new Color(0.6f, 0.4f, 0.25f, 1f), this.mats);
+            DemonSlayerKit.Shape(this.vial, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.08f, 0.1f, 0.08f), new Color(0.5f, 0.9f, 0.5f, 0.8f), this.mats);
+            DemonSlayerKit.Shape(this.vial, PrimitiveType.Cylinder, new Vector3(0f, 0.12f, 0f), new Vector3(0.05f, 0.03f, 0.05f), new Color(0.6f, 0.4f, 0.25f, 1f), this.mats);
             this.Hook();
         }
 
@@ -99,14 +99,14 @@ namespace JujutsuWand
                     // destroyed.
                     this.done = true;
                     this.vial.gameObject.SetActive(false);
-                    W12Burst.Play(to, 0.9f, ShinobuFx.Poison, ShinobuFx.Lilac, 36, 2.0f, -0.4f, 0.12f);
+                    DemonSlayerBurst.Play(to, 0.9f, ShinobuFx.Poison, ShinobuFx.Lilac, 36, 2.0f, -0.4f, 0.12f);
                     ShinobuFx.Butterfly(to + Vector3.up * 0.3f, 0.4f, 0.8f);
                 }
             }
         }
     }
 
-    internal class ShinobuCloudFx : W12Fx
+    internal class ShinobuCloudFx : DemonSlayerFx
     {
         private Vector3 center;
         private float radius;
@@ -121,8 +121,8 @@ namespace JujutsuWand
             this.life = seconds + 1.0f;
             this.mist = Fx.NewParticles(this.transform, "mist", 260, -0.02f);
             this.petals = Fx.NewParticles(this.transform, "petals", 160, 0.08f);
-            this.edge = W12Kit.Line(this.transform, "edge", 48, true, true);
-            W12Burst.Play(center + Vector3.up * 0.5f, radius * 0.6f, ShinobuFx.Violet, ShinobuFx.Lilac, 40, 3.0f, 0f, 0.3f);
+            this.edge = DemonSlayerKit.Line(this.transform, "edge", 48, true, true);
+            DemonSlayerBurst.Play(center + Vector3.up * 0.5f, radius * 0.6f, ShinobuFx.Violet, ShinobuFx.Lilac, 40, 3.0f, 0f, 0.3f);
             this.Hook();
         }
 
@@ -132,7 +132,7 @@ namespace JujutsuWand
             float life = Mathf.Clamp01((1f - k) * (this.life / 1f));
             // The radius grows to full over the first 0.5 s; mist and petals spawn inside it.
             float grow = this.radius * Mathf.Clamp01(this.t * 2f);
-            W12Kit.Circle(this.edge, this.center + Vector3.up * 0.15f, grow, Vector3.right, Vector3.forward, this.t * 0.4f, 0.06f, 5);
+            DemonSlayerKit.Circle(this.edge, this.center + Vector3.up * 0.15f, grow, Vector3.right, Vector3.forward, this.t * 0.4f, 0.06f, 5);
             Fx.SetLine(this.edge, ShinobuFx.Violet, 0.5f * Mathf.Min(1f, life), 0.1f);
             if (life <= 0.05f)
             {

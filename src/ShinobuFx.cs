@@ -20,7 +20,7 @@ namespace JujutsuWand
             // 10 puffs plus 6 per dose, with doses capped at 10. For example, 3 doses give 28, and
             // the maximum is 70. The burst size below has no cap.
             int puff = 10 + Mathf.Clamp(doses, 0, 10) * 6;
-            W12Burst.Play(to, 0.5f + doses * 0.1f, Violet, Poison, puff, 1.8f, -0.1f, 0.12f);
+            DemonSlayerBurst.Play(to, 0.5f + doses * 0.1f, Violet, Poison, puff, 1.8f, -0.1f, 0.12f);
         }
 
         /// <summary>One butterfly figure that hatches at the given spot.</summary>
@@ -32,7 +32,7 @@ namespace JujutsuWand
     }
 
     /// <summary>One needle that flies to the target and stops to embed.</summary>
-    internal class ShinobuStabFx : W12Fx
+    internal class ShinobuStabFx : DemonSlayerFx
     {
         private LineRenderer needle;
         private Vector3 from;
@@ -43,7 +43,7 @@ namespace JujutsuWand
             this.from = from;
             this.to = to;
             life = seconds;
-            needle = W12Kit.Line(transform, "needle", 2, false, false);
+            needle = DemonSlayerKit.Line(transform, "needle", 2, false, false);
             Hook();
         }
 
@@ -59,7 +59,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Visual ward: butterfly wings that beat, drift up, fade.</summary>
-    internal class ShinobuButterflyFx : W12Fx
+    internal class ShinobuButterflyFx : DemonSlayerFx
     {
         private Transform left;
         private Transform right;
@@ -80,11 +80,11 @@ namespace JujutsuWand
             right.SetParent(transform, false);
             Color wingColor = new Color(0.62f, 0.38f, 0.95f, 0.85f);
             Color edge = new Color(0.95f, 0.85f, 1f, 0.9f);
-            W12Kit.Shape(left, PrimitiveType.Sphere, new Vector3(-0.22f, 0f, 0.08f), new Vector3(0.4f, 0.02f, 0.3f), wingColor, mats);
-            W12Kit.Shape(left, PrimitiveType.Sphere, new Vector3(-0.16f, 0f, -0.14f), new Vector3(0.26f, 0.02f, 0.2f), edge, mats);
-            W12Kit.Shape(right, PrimitiveType.Sphere, new Vector3(0.22f, 0f, 0.08f), new Vector3(0.4f, 0.02f, 0.3f), wingColor, mats);
-            W12Kit.Shape(right, PrimitiveType.Sphere, new Vector3(0.16f, 0f, -0.14f), new Vector3(0.26f, 0.02f, 0.2f), edge, mats);
-            W12Kit.Shape(transform, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.04f, 0.12f, 0.04f), new Color(0.15f, 0.1f, 0.2f, 1f), mats)
+            DemonSlayerKit.Shape(left, PrimitiveType.Sphere, new Vector3(-0.22f, 0f, 0.08f), new Vector3(0.4f, 0.02f, 0.3f), wingColor, mats);
+            DemonSlayerKit.Shape(left, PrimitiveType.Sphere, new Vector3(-0.16f, 0f, -0.14f), new Vector3(0.26f, 0.02f, 0.2f), edge, mats);
+            DemonSlayerKit.Shape(right, PrimitiveType.Sphere, new Vector3(0.22f, 0f, 0.08f), new Vector3(0.4f, 0.02f, 0.3f), wingColor, mats);
+            DemonSlayerKit.Shape(right, PrimitiveType.Sphere, new Vector3(0.16f, 0f, -0.14f), new Vector3(0.26f, 0.02f, 0.2f), edge, mats);
+            DemonSlayerKit.Shape(transform, PrimitiveType.Capsule, Vector3.zero, new Vector3(0.04f, 0.12f, 0.04f), new Color(0.15f, 0.1f, 0.2f, 1f), mats)
                 .transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
             // One base colour per material, in the same order as mats. Null entries get white so
             // indices stay aligned. Tinting from these bases keeps alpha from compounding frame
@@ -103,12 +103,12 @@ namespace JujutsuWand
             // Fully opaque until k = 0.6, then fading linearly to 0 at k = 1.
             float a = 1f - Mathf.Clamp01((k - 0.6f) / 0.4f);
             for (int i = 0; i < mats.Count && i < bases.Count; i++)
-                if (mats[i] != null) W12Kit.Tint(mats[i], bases[i], a);
+                if (mats[i] != null) DemonSlayerKit.Tint(mats[i], bases[i], a);
         }
     }
 
     /// <summary>Visual ward: a slow ring of needles physically stitching an Eye.</summary>
-    internal class ShinobuEyeFx : W12Fx
+    internal class ShinobuEyeFx : DemonSlayerFx
     {
         private Transform target;
         private Vector3 fallback;

@@ -19,7 +19,7 @@ namespace JujutsuWand
         {
             // Clamped to 0–∞ damage per second, 0.5–120 s and 1–50 stacks. The result is sent to
             // clients as the stack count shown on the stab.
-            return W12Dot.Add(npc, Key,
+            return DemonSlayerDot.Add(npc, Key,
                 Mathf.Max(0f, Cfg.ShinobuPoisonPerSecond.Value),
                 Mathf.Clamp(Cfg.ShinobuPoisonSeconds.Value, 0.5f, 120f),
                 source,
@@ -27,7 +27,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ShinobuCapriceSpell : W12Spell
+    public class ShinobuCapriceSpell : DemonSlayerSpell
     {
         protected override string Label { get { return "Butterfly Caprice"; } }
 
@@ -45,7 +45,7 @@ namespace JujutsuWand
                 Combat.HitNpc(hit.Npc, Mathf.Max(0, Cfg.ShinobuCapriceEnemyDamage.Value), dir, 2f, NetworkcasterIdentity);
                 poison = ShinobuPoison.Dose(hit.Npc, NetworkcasterIdentity);
             }
-            else if (hit.Player != null && Cfg.FriendlyFire.Value && W12Kit.TeammateFrom(hit.Player, casterPawn) != null)
+            else if (hit.Player != null && Cfg.FriendlyFire.Value && DemonSlayerKit.TeammateFrom(hit.Player, casterPawn) != null)
             {
                 Combat.HitPlayer(hit.Player, Mathf.Max(0, Cfg.ShinobuCapricePlayerDamage.Value),
                     2f, dir, NetworkcasterIdentity, true);
@@ -89,13 +89,13 @@ namespace JujutsuWand
         }
     }
 
-    public class ShinobuEyeSpell : W12Spell
+    public class ShinobuEyeSpell : DemonSlayerSpell
     {
         protected override string Label { get { return "Compound Eye"; } }
 
         protected override void Cast()
         {
-            NpcBehaviour npc = W12.AimedMonster(this, casterPawn,
+            NpcBehaviour npc = DemonSlayerShared.AimedMonster(this, casterPawn,
                 Mathf.Clamp(Cfg.ShinobuEyeReach.Value, 1f, 25f), 0.8f);
             if (npc == null)
             {
@@ -115,7 +115,7 @@ namespace JujutsuWand
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
             if (code != 19302) return false;
-            NpcBehaviour npc = W12Kit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
+            NpcBehaviour npc = DemonSlayerKit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
             new GameObject("MOD_ShinobuEyeFx").AddComponent<ShinobuEyeFx>()
                 .Init(npc != null ? npc.transform : null, position, Mathf.RoundToInt(data.y));
             Fx.PlaySound(CastSound, position);
@@ -170,7 +170,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ShinobuStepsSpell : W12Spell
+    public class ShinobuStepsSpell : DemonSlayerSpell
     {
         protected override string Label { get { return "Butterfly Steps"; } }
 
@@ -203,16 +203,16 @@ namespace JujutsuWand
         }
     }
 
-    public class ShinobuMedicineSpell : W12Spell
+    public class ShinobuMedicineSpell : DemonSlayerSpell
     {
         protected override string Label { get { return "Medicine"; } }
 
         protected override void Cast()
         {
             // With no teammate under the crosshair, the caster heals themself.
-            Pawn patient = W12.AimedMate(this, casterPawn,
+            Pawn patient = DemonSlayerShared.AimedMate(this, casterPawn,
                 Mathf.Clamp(Cfg.ShinobuMedicineRange.Value, 2f, 100f)) ?? casterPawn;
-            W12Kit.Heal(patient, Mathf.Max(0, Cfg.ShinobuMedicineHeal.Value));
+            DemonSlayerKit.Heal(patient, Mathf.Max(0, Cfg.ShinobuMedicineHeal.Value));
 
             Vector3 vial = Tip(casterPawn.transform.position + Vector3.up * 1.3f);
             Send(19304, vial,
@@ -223,7 +223,7 @@ namespace JujutsuWand
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
             if (code != 19304) return false;
-            Pawn patient = W12Kit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
+            Pawn patient = DemonSlayerKit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
             if (patient != null)
                 new GameObject("MOD_ShinobuMedicineFx").AddComponent<ShinobuVialFx>().Init(position, patient);
             Fx.PlaySound(CastSound, position);
@@ -231,7 +231,7 @@ namespace JujutsuWand
         }
     }
 
-    public class ShinobuCloudSpell : W12Spell
+    public class ShinobuCloudSpell : DemonSlayerSpell
     {
         protected override string Label { get { return "Wisteria Cloud"; } }
 

@@ -45,11 +45,11 @@ internal sealed class ShinobuWandDef : CustomWand
     };
 
     /// <summary>
-    /// W12Setup.Base gets this candidate list. It is used in place of the prefab search that some
+    /// DemonSlayerSetup.Base gets this candidate list. It is used in place of the prefab search that some
     /// other wands do inline.
     /// </summary>
     protected override GameObject PickBase(Catalog catalog)
-        => W12Setup.Base(catalog, ["PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements"]);
+        => DemonSlayerSetup.Base(catalog, ["PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements"]);
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -63,17 +63,17 @@ internal sealed class ShinobuWandDef : CustomWand
 
         // Each spell passes its own list of game spells alongside the shared feed. Changing a list
         // affects only that one spell.
-        var caprice = W12Kit.Add<ShinobuCapriceSpell>(tpl, c, feed, "Butterfly Caprice", KeyCaprice,
+        var caprice = DemonSlayerKit.Add<ShinobuCapriceSpell>(tpl, c, feed, "Butterfly Caprice", KeyCaprice,
             Cfg.ShinobuCapriceCharges.Value, Cfg.ShinobuCapriceRecharge.Value, false, ["SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_BLAST"]);
-        var eye = W12Kit.Add<ShinobuEyeSpell>(tpl, c, feed, "Compound Eye", KeyEye,
+        var eye = DemonSlayerKit.Add<ShinobuEyeSpell>(tpl, c, feed, "Compound Eye", KeyEye,
             Cfg.ShinobuEyeCharges.Value, Cfg.ShinobuEyeRecharge.Value, false, ["SPELL_TEL_TELE_BLAST", "SPELL_ARC_GRAB_ANA"]);
-        var steps = W12Kit.Add<ShinobuStepsSpell>(tpl, c, feed, "Butterfly Steps", KeySteps,
+        var steps = DemonSlayerKit.Add<ShinobuStepsSpell>(tpl, c, feed, "Butterfly Steps", KeySteps,
             Cfg.ShinobuStepsCharges.Value, Cfg.ShinobuStepsRecharge.Value, false, ["SPELL_BAS_UPDOG", "SPELL_ILU_SCOUT"]);
-        var medicine = W12Kit.Add<ShinobuMedicineSpell>(tpl, c, feed, "Medicine", KeyMedicine,
+        var medicine = DemonSlayerKit.Add<ShinobuMedicineSpell>(tpl, c, feed, "Medicine", KeyMedicine,
             Cfg.ShinobuMedicineCharges.Value, Cfg.ShinobuMedicineRecharge.Value, false, ["SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA"]);
         // Wisteria Cloud is the only spell here whose secrecy comes from the config. The other
         // four are passed false.
-        var cloud = W12Kit.Add<ShinobuCloudSpell>(tpl, c, feed, "Wisteria Cloud", KeyCloud,
+        var cloud = DemonSlayerKit.Add<ShinobuCloudSpell>(tpl, c, feed, "Wisteria Cloud", KeyCloud,
             Cfg.ShinobuCloudCharges.Value, Cfg.ShinobuCloudRecharge.Value,
             Cfg.ShinobuCloudSecret.Value, ["SPELL_ILU_SCOUT", "SPELL_BAS_TEMPEST"]);
 

@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Sectumsempra — cuts the target and leaves a monster bleeding.</summary>
-    public class SnapeSectumsempraSpell : W08Spell
+    public class SnapeSectumsempraSpell : NoelleSpell
     {
         protected override string Label { get { return "Sectumsempra"; } }
 
@@ -21,7 +21,7 @@ namespace JujutsuWand
             {
                 Combat.HitNpc(hit.Npc, Mathf.Max(0, Cfg.SnapeSectumsempraEnemyDamage.Value), dir, 4f, caster);
                 // Bleed duration may be 0 here, unlike the 0.5 s minimum of the poison.
-                W11Dot.Add(hit.Npc, caster, "SnapeBleed",
+                TanjiroDot.Add(hit.Npc, caster, "SnapeBleed",
                     Mathf.Max(0, Cfg.SnapeSectumsempraBleedPerSecond.Value),
                     Mathf.Clamp(Cfg.SnapeSectumsempraBleedSeconds.Value, 0f, 60f));
                 // x is the monster's net id and y the bleed seconds. z and w are the aim's x and
@@ -63,7 +63,7 @@ namespace JujutsuWand
             if (code != 12501) return false;
 
             NpcBehaviour victim = data.x > 0.5f
-                ? W11.Npc((uint)Mathf.RoundToInt(data.x)) : null;
+                ? TanjiroShared.Npc((uint)Mathf.RoundToInt(data.x)) : null;
             new GameObject("MOD_SnapeSectum")
                 .AddComponent<SnapeGashFx>().Init(victim != null ? victim.transform : null,
                     position, new Vector3(data.z, 0f, data.w), data.y);
@@ -73,7 +73,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Levicorpus — lifts a monster or object, then drops it.</summary>
-    public class SnapeLevicorpusSpell : W08Spell
+    public class SnapeLevicorpusSpell : NoelleSpell
     {
         protected override string Label { get { return "Levicorpus"; } }
 
@@ -104,7 +104,7 @@ namespace JujutsuWand
                 };
                 // Drop damage lands once, after the hold time, and only if the monster is still
                 // alive then.
-                W11Later.Run(hold, () => end(hold));
+                TanjiroLater.Run(hold, () => end(hold));
                 Send(12502, npc.CenterPosition,
                     new Quaternion(npc.netId, hold, 0f, 0f));
                 Plugin.Log.LogInfo("Levicorpus on " + npc.name + ".");
@@ -134,7 +134,7 @@ namespace JujutsuWand
             int dmg = Mathf.Max(0, Cfg.SnapeLevicorpusPropDamage.Value);
             // Damage comes 0.6 s after the lift so it lands on the way down. This delay matches
             // the 0.6 sent in y below.
-            W11Later.Run(0.6f, () =>
+            TanjiroLater.Run(0.6f, () =>
             {
                 if (prop != null && prop.isDestroyed == false)
                     Combat.DamageProp(prop, dmg, Vector3.down * 2f, caster);
@@ -146,7 +146,7 @@ namespace JujutsuWand
         {
             if (code != 12502) return false;
             NpcBehaviour victim = data.x > 0.5f
-                ? W11.Npc((uint)Mathf.RoundToInt(data.x)) : null;
+                ? TanjiroShared.Npc((uint)Mathf.RoundToInt(data.x)) : null;
             new GameObject("MOD_SnapeLevicorpus")
                 .AddComponent<SnapeHangFx>().Init(victim, position, data.y);
             Fx.PlaySound(CastSound, position);
@@ -155,7 +155,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Legilimens — looks through a monster's eyes and shows where it is heading.</summary>
-    public class SnapeLegilimensSpell : W08Spell
+    public class SnapeLegilimensSpell : NoelleSpell
     {
         protected override string Label { get { return "Legilimens"; } }
 
@@ -180,7 +180,7 @@ namespace JujutsuWand
             // A destination within 1 m (squared distance 1) counts as standing still. A point 8 m
             // ahead along the flattened facing is used instead, so the trail has length.
             if ((destination - npc.transform.position).sqrMagnitude < 1f)
-                destination = npc.transform.position + W08Kit.Flat(npc.transform.forward) * 8f;
+                destination = npc.transform.position + NoelleKit.Flat(npc.transform.forward) * 8f;
 
             // 12503 opens the mind window and marker at the monster. 12506 draws the trail to the
             // destination. Both only act on the caster's own client.
@@ -199,20 +199,20 @@ namespace JujutsuWand
                 case 12506:
                 {
                     Pawn caster = CasterNamed(data.x);
-                    NpcBehaviour victim = W11.Npc((uint)Mathf.RoundToInt(data.y));
+                    NpcBehaviour victim = TanjiroShared.Npc((uint)Mathf.RoundToInt(data.y));
                     // Every client hears the cast sound, once, from the 12503 message.
                     if (code == 12503) Fx.PlaySound(CastSound, position);
                     if (caster == null || caster.isLocalPlayer == false || victim == null) return true;
                     if (code == 12503)
                     {
                         SnapeMindWindow.Open(victim, data.z);
-                        W11Marker.Add(victim.transform, victim.transform.position,
+                        TanjiroMarker.Add(victim.transform, victim.transform.position,
                             new Color(0.55f, 0.9f, 0.55f, 1f), 2, data.z);
                     }
                     else
                     {
                         // The trail outlasts the window by 2 s.
-                        W11Trail.Show(victim.transform.position, position,
+                        TanjiroTrail.Show(victim.transform.position, position,
                             new Color(0.55f, 0.9f, 0.55f, 1f), data.z + 2f);
                     }
                     return true;
@@ -223,14 +223,14 @@ namespace JujutsuWand
     }
 
     /// <summary>Silver Doe — walks to the nearest loot.</summary>
-    public class SnapeSilverDoeSpell : W08Spell
+    public class SnapeSilverDoeSpell : NoelleSpell
     {
         protected override string Label { get { return "Silver Doe"; } }
 
         protected override void Cast()
         {
             Vector3 from = casterPawn.transform.position;
-            YAPYAP.ValuableObject valuable = W11.NearestLoot(from,
+            YAPYAP.ValuableObject valuable = TanjiroShared.NearestLoot(from,
                 Mathf.Clamp(Cfg.SnapeSilverDoeSearchRadius.Value, 5f, 300f));
             if (valuable == null)
             {
@@ -268,7 +268,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Dark Smoke — flight wrapped in smoke.</summary>
-    public class SnapeDarkSmokeSpell : W08Spell
+    public class SnapeDarkSmokeSpell : NoelleSpell
     {
         protected override string Label { get { return "Dark Smoke"; } }
 

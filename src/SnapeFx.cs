@@ -7,7 +7,7 @@ namespace JujutsuWand
 
     // Sectumsempra: one slash from nowhere — three long cuts sweeping
     // across the body and dripping blood.
-    internal class SnapeGashFx : W08Fx
+    internal class SnapeGashFx : NoelleFxBase
     {
         private static readonly Color Gash = new Color(0.85f, 0.05f, 0.08f, 1f);
         private static readonly Color Blood = new Color(0.45f, 0.02f, 0.03f, 1f);
@@ -45,7 +45,7 @@ namespace JujutsuWand
                 Vector3 c = Vector3.up * ((i - 1) * 0.25f) - d * 0.4f;
                 this.starts[i] = c - r * 0.55f;
                 this.ends[i] = c + r * 0.55f;
-                this.cuts[i] = W08Kit.Line(this.transform, "cut" + i, 2, false, true);
+                this.cuts[i] = NoelleKit.Line(this.transform, "cut" + i, 2, false, true);
             }
 
             this.drips = Fx.NewParticles(this.transform, "drips", 120, 1.2f);
@@ -78,7 +78,7 @@ namespace JujutsuWand
 
     // The target is flipped upside down and lifted, hanging from a pale
     // line while a ring spins around it.
-    internal class SnapeHangFx : W08Fx
+    internal class SnapeHangFx : NoelleFxBase
     {
         private static readonly Color Line = new Color(0.85f, 0.9f, 1f, 1f);
 
@@ -99,8 +99,8 @@ namespace JujutsuWand
             this.npc = npc;
             this.at = at;
             this.life = Mathf.Max(0.5f, seconds);
-            this.rope = W08Kit.Line(this.transform, "rope", 2, false, true);
-            this.swirl = W08Kit.Line(this.transform, "swirl", 24, true, true);
+            this.rope = NoelleKit.Line(this.transform, "rope", 2, false, true);
+            this.swirl = NoelleKit.Line(this.transform, "swirl", 24, true, true);
             if (npc != null)
             {
                 try
@@ -158,7 +158,7 @@ namespace JujutsuWand
             this.rope.SetPosition(1, head + Vector3.up * 3f);
             float f = Mathf.Clamp01(this.t / 0.2f) * Mathf.Clamp01((this.life - this.t) / 0.3f);
             Fx.SetLine(this.rope, Line, f * 0.7f, 0.03f);
-            W08Kit.Circle(this.swirl, head, 0.35f + Mathf.Sin(this.t * 5f) * 0.05f,
+            NoelleKit.Circle(this.swirl, head, 0.35f + Mathf.Sin(this.t * 5f) * 0.05f,
                 Vector3.right, Vector3.forward, this.t * 6f, 0f, 0);
             Fx.SetLine(this.swirl, Line, f * 0.8f, 0.04f);
         }
@@ -341,7 +341,7 @@ namespace JujutsuWand
 
     // Doe Patronus: a silver doe trots along the path from the caster to
     // the target and pulses with light once it arrives.
-    internal class SnapeDoeFx : W08Fx
+    internal class SnapeDoeFx : NoelleFxBase
     {
         private static readonly Color Silver = new Color(0.82f, 0.9f, 1f, 1f);
 
@@ -361,7 +361,7 @@ namespace JujutsuWand
             this.life = seconds;
             this.speed = speed;
             // A null path falls back to a straight two-point line.
-            this.path = W11.Path(from, to) ?? new[] { from, to };
+            this.path = TanjiroShared.Path(from, to) ?? new[] { from, to };
             this.pos = this.path[0];
             this.doe = new GameObject("doe").transform;
             this.doe.SetParent(this.transform, false);
@@ -439,7 +439,7 @@ namespace JujutsuWand
             float glow = this.arrivedAt >= 0f ? 0.55f + 0.35f * Mathf.Abs(Mathf.Sin((this.t - this.arrivedAt) * 3f)) : 0.55f;
             if (this.mat != null)
             {
-                W08Kit.Tint(this.mat, Silver, glow * show);
+                NoelleKit.Tint(this.mat, Silver, glow * show);
             }
 
             if (UnityEngine.Random.value < 0.6f)
@@ -453,7 +453,7 @@ namespace JujutsuWand
 
     // Snape trail: a cloud of dark smoke following its target, with two
     // wisps spiralling through it.
-    internal class SnapeSmokeFx : W08Fx
+    internal class SnapeSmokeFx : NoelleFxBase
     {
         private static readonly Color Smoke = new Color(0.04f, 0.04f, 0.05f, 1f);
         private static readonly Color Grey = new Color(0.2f, 0.2f, 0.22f, 1f);
@@ -470,7 +470,7 @@ namespace JujutsuWand
             this.puffs = Fx.NewParticles(this.transform, "puffs", 700, -0.05f);
             for (int i = 0; i < this.wisps.Length; i++)
             {
-                this.wisps[i] = W08Kit.Line(this.transform, "wisp" + i, 20, false, true);
+                this.wisps[i] = NoelleKit.Line(this.transform, "wisp" + i, 20, false, true);
             }
 
             // follow must not be null here.

@@ -44,7 +44,7 @@ internal sealed class SnapeWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog)
-        => W11.VoiceBase(catalog, ["PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements"]);
+        => TanjiroShared.VoiceBase(catalog, ["PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements"]);
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -58,21 +58,21 @@ internal sealed class SnapeWandDef : CustomWand
 
         // Each spell gets feed plus its own list of game spells. Only that list differs from one
         // spell to the next, apart from name, key, charges, recharge and secrecy.
-        var sectumsempra = W08Kit.Add<SnapeSectumsempraSpell>(tpl, c, feed, "Sectumsempra", KeySectumsempra,
+        var sectumsempra = NoelleKit.Add<SnapeSectumsempraSpell>(tpl, c, feed, "Sectumsempra", KeySectumsempra,
             Cfg.SnapeSectumsempraCharges.Value, Cfg.SnapeSectumsempraRecharge.Value,
             false, ["SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO"]);
-        var levicorpus = W08Kit.Add<SnapeLevicorpusSpell>(tpl, c, feed, "Levicorpus", KeyLevicorpus,
+        var levicorpus = NoelleKit.Add<SnapeLevicorpusSpell>(tpl, c, feed, "Levicorpus", KeyLevicorpus,
             Cfg.SnapeLevicorpusCharges.Value, Cfg.SnapeLevicorpusRecharge.Value,
             false, ["SPELL_TEL_TELE_LOCK", "SPELL_BAS_UPDOG"]);
-        var legilimens = W08Kit.Add<SnapeLegilimensSpell>(tpl, c, feed, "Legilimens", KeyLegilimens,
+        var legilimens = NoelleKit.Add<SnapeLegilimensSpell>(tpl, c, feed, "Legilimens", KeyLegilimens,
             Cfg.SnapeLegilimensCharges.Value, Cfg.SnapeLegilimensRecharge.Value,
             false, ["SPELL_ILU_SCOUT", "SPELL_ARC_LUX_ANA"]);
-        var doe = W08Kit.Add<SnapeSilverDoeSpell>(tpl, c, feed, "Silver Doe", KeySilverDoe,
+        var doe = NoelleKit.Add<SnapeSilverDoeSpell>(tpl, c, feed, "Silver Doe", KeySilverDoe,
             Cfg.SnapeSilverDoeCharges.Value, Cfg.SnapeSilverDoeRecharge.Value,
             false, ["SPELL_BLS_AEGIS", "SPELL_ARC_LUX_ANA"]);
         // Dark Smoke is the only spell whose secrecy comes from the config. The other four are
         // passed false.
-        var smoke = W08Kit.Add<SnapeDarkSmokeSpell>(tpl, c, feed, "Dark Smoke", KeyDarkSmoke,
+        var smoke = NoelleKit.Add<SnapeDarkSmokeSpell>(tpl, c, feed, "Dark Smoke", KeyDarkSmoke,
             Cfg.SnapeDarkSmokeCharges.Value, Cfg.SnapeDarkSmokeRecharge.Value,
             Cfg.SnapeDarkSmokeSecret.Value, ["SPELL_BAS_UPDOG", "SPELL_ILU_SCOUT"]);
 

@@ -29,7 +29,7 @@ namespace JujutsuWand
                 Vector3 p=tr.Npc!=null?tr.Npc.CenterPosition:tr.Point-d*.15f;
                 // A target at the blast centre has no away direction, so it is pushed along the
                 // aim. Every push gets a 0.3 upward tilt before normalising.
-                foreach(var t in W15.Around(cid,p,rad)){ var away=t.Point-p; if(away.sqrMagnitude<.01f) away=d; W15.Strike(t,cid,(away.normalized+Vector3.up*.3f).normalized,Mathf.Max(0,Cfg.BakugoApEnemyDamage.Value),Mathf.Max(0,Cfg.BakugoApPlayerDamage.Value),Mathf.Max(0,Cfg.BakugoApPropDamage.Value),Mathf.Clamp(Cfg.BakugoApForce.Value,0,80)); }
+                foreach(var t in LawKit.Around(cid,p,rad)){ var away=t.Point-p; if(away.sqrMagnitude<.01f) away=d; LawKit.Strike(t,cid,(away.normalized+Vector3.up*.3f).normalized,Mathf.Max(0,Cfg.BakugoApEnemyDamage.Value),Mathf.Max(0,Cfg.BakugoApPlayerDamage.Value),Mathf.Max(0,Cfg.BakugoApPropDamage.Value),Mathf.Clamp(Cfg.BakugoApForce.Value,0,80)); }
                 Vector3 end, tip=PokeAim.WandTip(this,out end)?end:o;
                 // The rotation is a payload, not a rotation: xyz carries the wand tip (or the aim
                 // origin if there is none) and w carries the blast radius.
@@ -64,13 +64,13 @@ namespace JujutsuWand
                     // Pitch jitter is -8 to +4 degrees, so bomblets tend to drop slightly rather
                     // than climb.
                     target=Quaternion.AngleAxis(UnityEngine.Random.Range(-8f,4f),Vector3.Cross(target,Vector3.up))*target;
-                    Vector3 to=W15.ClearTo(origin,origin+target.normalized*UnityEngine.Random.Range(near,far),.2f,.3f,owner);
+                    Vector3 to=LawKit.ClearTo(origin,origin+target.normalized*UnityEngine.Random.Range(near,far),.2f,.3f,owner);
                     // Grounded impact: a bomblet that lands in a cliff or a gap still has to read as a floor impact.
                     to=Combat.FloorBelow(to,owner,3)+Vector3.up*.4f;
                     // Bomblets burst one after another: bomblet 0 at 0.15 s, bomblet 3 at 0.36 s.
                     float delay=.15f+i*.07f;
                     // `to` is declared inside the loop, so each delayed blast keeps its own point.
-                    W15Later.Run(delay,()=>{ foreach(var t in W15.Around(caster,to,rad)){ Vector3 a=t.Point-to; if(a.sqrMagnitude<.01f)a=Vector3.up; W15.Strike(t,caster,(a.normalized+Vector3.up*.4f).normalized,npcD,plD,prD,force); } });
+                    LawKitLater.Run(delay,()=>{ foreach(var t in LawKit.Around(caster,to,rad)){ Vector3 a=t.Point-to; if(a.sqrMagnitude<.01f)a=Vector3.up; LawKit.Strike(t,caster,(a.normalized+Vector3.up*.4f).normalized,npcD,plD,prD,force); } });
                     // w packs radius + 1000 × delay in hundredths, e.g. radius 2.5 with delay 0.36
                     // gives 36002.5. The radius is clamped to at most 5, so it never spills into
                     // the thousands.
@@ -99,12 +99,12 @@ namespace JujutsuWand
             base.OnSpellActivate(); if (!NetworkServer.active || casterPawn==null) return;
             try{
                 Vector3 o,d;PokeAim.Get(casterPawn,out o,out d); var owner=casterPawn.transform;
-                Vector3 p=W15.ClearTo(o,o+d*Mathf.Clamp(Cfg.BakugoStunThrow.Value,.5f,15),.2f,.4f,owner);
+                Vector3 p=LawKit.ClearTo(o,o+d*Mathf.Clamp(Cfg.BakugoStunThrow.Value,.5f,15),.2f,.4f,owner);
                 float r=Mathf.Clamp(Cfg.BakugoStunRadius.Value,1,30),sec=Mathf.Clamp(Cfg.BakugoStunSeconds.Value,.2f,20);
                 int count=0;
                 // Only monsters that NpcHold accepts get the daze effect and are counted.
                 // Protected NPCs are never held.
-                foreach(var m in W15.Monsters(p,r,owner)){if(Combat.IsProtectedNpc(m))continue;if(NpcHold.Add(m,"BakugoStun",sec)){RpcPlayEffect((SpellEffectType)20904,m.transform.position,new Quaternion((float)m.netId,sec,0,0));count++;}}
+                foreach(var m in LawKit.Monsters(p,r,owner)){if(Combat.IsProtectedNpc(m))continue;if(NpcHold.Add(m,"BakugoStun",sec)){RpcPlayEffect((SpellEffectType)20904,m.transform.position,new Quaternion((float)m.netId,sec,0,0));count++;}}
                 // Zero turns the player flash off on every client. The flash is only possible with
                 // friendly fire on.
                 float fr=Cfg.FriendlyFire.Value?Mathf.Clamp(Cfg.BakugoStunPlayerFlashSeconds.Value,0,5):0;
@@ -118,7 +118,7 @@ namespace JujutsuWand
             // Each client flashes only its own local player, and only when that player is in the
             // radius, its netId differs from z and no wall stands between the blast and head
             // height.
-            if((int)effectType==20903){Fx.BakugoFlash(position,rotation.x);float fr=rotation.y;if(fr>.01f)foreach(var pl in W15.PlayersNear(position,rotation.x)){if(pl.isLocalPlayer&&(int)pl.netId!=Mathf.RoundToInt(rotation.z)&&!Combat.BlockedByWall(position,pl.transform.position+Vector3.up*1.5f,null,pl.transform))BakugoScreenFlash.Show(fr);}Fx.PlaySound(spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference),position);}
+            if((int)effectType==20903){Fx.BakugoFlash(position,rotation.x);float fr=rotation.y;if(fr>.01f)foreach(var pl in LawKit.PlayersNear(position,rotation.x)){if(pl.isLocalPlayer&&(int)pl.netId!=Mathf.RoundToInt(rotation.z)&&!Combat.BlockedByWall(position,pl.transform.position+Vector3.up*1.5f,null,pl.transform))BakugoScreenFlash.Show(fr);}Fx.PlaySound(spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference),position);}
             else if((int)effectType==20904)Fx.BakugoDaze((uint)Mathf.RoundToInt(rotation.x),position,rotation.y);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType,position,rotation);
         }

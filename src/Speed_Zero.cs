@@ -17,7 +17,7 @@ namespace JujutsuWand
     //          (19905 = the wind-up / 19906 = each hit)
 
     // ---------------------------------------------------------------- 19904
-    public class ZoroLostSpell : W13Spell
+    public class ZoroLostSpell : SanjiKitSpell
     {
         protected override string Label => "Lost";
 
@@ -60,7 +60,7 @@ namespace JujutsuWand
                 // found beside it.
                 if (d < min || d > max) continue;
                 Vector3 spot;
-                if (!W13Kit.FloorNear(v.transform.position, 2.5f, out spot)) continue;
+                if (!SanjiKit.FloorNear(v.transform.position, 2.5f, out spot)) continue;
                 // A locked door between the floor spot and the valuable rules the spot out.
                 if (Combat.LockedDoorBetween(spot + Vector3.up, v.transform.position + Vector3.up * 0.3f)) continue;
                 if (!Reachable(here, spot)) continue;
@@ -76,7 +76,7 @@ namespace JujutsuWand
         {
             // Both checks must pass: no locked door on the straight line, and a path found.
             if (Combat.LockedDoorBetween(here + Vector3.up, spot + Vector3.up)) return false;
-            return W11.Path(here, spot) != null;
+            return TanjiroShared.Path(here, spot) != null;
         }
 
         private static bool Somewhere(Vector3 here, float min, float max, out Vector3 dest)
@@ -88,7 +88,7 @@ namespace JujutsuWand
                 Vector2 dir = UnityEngine.Random.insideUnitCircle.normalized * UnityEngine.Random.Range(min, max);
                 // The target is jittered up to 4 m vertically and the floor is searched within 6
                 // m, so floors above or below can be hit.
-                if (!W13Kit.FloorNear(here + new Vector3(dir.x, UnityEngine.Random.Range(-4f, 4f), dir.y), 6f, out Vector3 spot)) continue;
+                if (!SanjiKit.FloorNear(here + new Vector3(dir.x, UnityEngine.Random.Range(-4f, 4f), dir.y), 6f, out Vector3 spot)) continue;
                 // Snapping to the floor can pull the spot back toward the caster, so down to 80%
                 // of the minimum is accepted. A 10 m minimum allows 8 m.
                 if (Vector3.Distance(spot, here) < min * 0.8f) continue;
@@ -111,7 +111,7 @@ namespace JujutsuWand
     }
 
     // ---------------------------------------------------------------- 19905, 19906
-    public class ZoroAsuraSpell : W13Spell
+    public class ZoroAsuraSpell : SanjiKitSpell
     {
         protected override string Label => "Asura";
 
@@ -128,7 +128,7 @@ namespace JujutsuWand
             int strikes = 0;
             // x carries the caster's netId and y the duration. Show looks the caster up from x.
             Send(19905, pawn.transform.position, new Quaternion((float)pawn.netId, seconds, 0, 0));          // data.y = seconds, for the wind-up
-            W13Repeat.Run("ZoroAsura", 0.3f, every, seconds - 0.3f, k =>
+            SanjiKitRepeat.Run("ZoroAsura", 0.3f, every, seconds - 0.3f, k =>
             {
                 // A destroyed or dead caster yields false here. Every other tick yields true.
                 if (pawn == null || pawn.IsDead) return false;
@@ -139,7 +139,7 @@ namespace JujutsuWand
                 NpcBehaviour foe = Combat.NearestEnemy(from, reach, true, pawn.transform);
                 if (foe != null && !foe.IsKilled)
                 {
-                    Vector3 to = W13Kit.Flat((foe.CenterPosition) - from);
+                    Vector3 to = SanjiKit.Flat((foe.CenterPosition) - from);
                     Combat.HitNpc(foe, Mathf.Max(0, Cfg.ZoroAsuraEnemyDamage.Value), to, 6f, caster);
                     // Only enemy hits are counted in the final log line.
                     strikes++;
@@ -151,7 +151,7 @@ namespace JujutsuWand
                 NetworkPhysicsPropDestroy dent = Combat.NearestBreakable(from, reach, false);
                 if (dent != null && !Combat.BlockedByWall(from, dent.transform.position, pawn.transform, dent.transform))
                 {
-                    Vector3 to = W13Kit.Flat(dent.transform.position - from);
+                    Vector3 to = SanjiKit.Flat(dent.transform.position - from);
                     // Props get the flat direction scaled by 4 as their push.
                     Combat.DamageProp(dent, Mathf.Max(0, Cfg.ZoroAsuraPropDamage.Value), to * 4f, caster);
                     Send(19906, dent.transform.position, new Quaternion(to.x, to.z, (float)pawn.netId, 0));

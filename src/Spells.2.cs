@@ -10,12 +10,12 @@ namespace JujutsuWand
 internal static class KrillinShared
 {
     ///<summary>Sends a disc out along the aim, starts its sweep and returns where it ends.</summary>
-    public static Vector3 Launch(W18Spell spell, NetworkIdentity caster, Transform casterRoot,
+    public static Vector3 Launch(FriezaKitSpell spell, NetworkIdentity caster, Transform casterRoot,
         Vector3 start, Vector3 dir, float range, int code)
     {
         float speed = Mathf.Clamp(Cfg.KrillinDiscSpeed.Value, 2f, 80f);
         // reach is at most range, and start to end is the path the runner sweeps.
-        float reach = W18.Reach(start, dir, range, 0.3f, casterRoot);
+        float reach = FriezaKit.Reach(start, dir, range, 0.3f, casterRoot);
         Vector3 end = start + dir * reach;
         new GameObject("MOD_KrillinDisc").AddComponent<KrillinDiscRunner>()
             .Init(spell, caster, start, end, speed);
@@ -30,7 +30,7 @@ internal static class KrillinShared
 /// everything along its path once: a monster takes damage, a player takes some damage and is
 /// knocked back, and breakable valuables are damaged.
 ///</summary>
-public class KrillinDiscSpell : W18Spell
+public class KrillinDiscSpell : FriezaKitSpell
 {
     private const int FireCode = 22301;
 
@@ -75,7 +75,7 @@ internal class KrillinDiscRunner : MonoBehaviour
     private float travel, t, nextCut;
     private readonly HashSet<UnityEngine.Object> seen = new HashSet<UnityEngine.Object>();
 
-    public void Init(W18Spell spell, NetworkIdentity caster, Vector3 start, Vector3 end, float speed)
+    public void Init(FriezaKitSpell spell, NetworkIdentity caster, Vector3 start, Vector3 end, float speed)
     {
         this.caster = caster;
         this.start = start;
@@ -115,7 +115,7 @@ internal class KrillinDiscRunner : MonoBehaviour
                 // Keyed per victim, so each is struck once per disc however many sweeps touch it.
                 if (!seen.Add(v.Key)) continue;
                 if (v.Npc != null)
-                    W18.HitFresh(v.Npc, Mathf.Max(0, Cfg.KrillinDiscEnemyDamage.Value),
+                    FriezaKit.HitFresh(v.Npc, Mathf.Max(0, Cfg.KrillinDiscEnemyDamage.Value),
                         fwd, 5f, true, caster);
                 else
                     Combat.Strike(v, caster, fwd, Mathf.Max(0, Cfg.KrillinDiscEnemyDamage.Value),

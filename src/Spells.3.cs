@@ -113,7 +113,7 @@ namespace JujutsuWand
 
                 // The id ties the later snap, bite and wither effects to the same plant on every
                 // client.
-                int id = W10.NewId();
+                int id = HermioneShared.NewId();
                 if (th.Npc != null && !th.Npc.IsKilled && !Combat.IsProtectedNpc(th.Npc))
                 {
                     // Aimed at someone: it snaps up on them, no wind-up (you already took the shot).
@@ -128,9 +128,9 @@ namespace JujutsuWand
                 Vector3 spot; Vector3 ignore;
                 // With no enemy in the aim, the trap is planted on the floor and waits for one to
                 // walk in.
-                if (!W10.AimFloor(this, casterPawn, range, out spot, out ignore))
+                if (!HermioneShared.AimFloor(this, casterPawn, range, out spot, out ignore))
                 {
-                    W10.Refund(this, "Plant Trap", "no floor to grow it on there");
+                    HermioneShared.Refund(this, "Plant Trap", "no floor to grow it on there");
                     return;
                 }
                 float wait = Mathf.Clamp(Cfg.MimosaTrapWaitSeconds.Value, 1f, 300f);
@@ -253,7 +253,7 @@ namespace JujutsuWand
                     {
                         if (n == null || n.IsKilled || Combat.IsProtectedNpc(n) || Combat.IsPlayerControlled(n))
                             continue;
-                        if (W07Kit.Flat(n.transform.position - spot).magnitude > radius) continue;
+                        if (MayuriKit.Flat(n.transform.position - spot).magnitude > radius) continue;
                         if (Mathf.Abs(n.transform.position.y - spot.y) > 2f) continue;
                         Snap(n);
                         // Only the first qualifying enemy is caught.
@@ -269,7 +269,7 @@ namespace JujutsuWand
                 {
                     // Bites come no faster than every 0.2 s.
                     nextBite = Time.time + Mathf.Max(0.2f, Cfg.MimosaTrapBiteEvery.Value);
-                    W10.Hit(prey, Mathf.Max(0, Cfg.MimosaTrapBiteDamage.Value), Vector3.up, 0f, caster);
+                    HermioneShared.Hit(prey, Mathf.Max(0, Cfg.MimosaTrapBiteDamage.Value), Vector3.up, 0f, caster);
                     if (spell != null)
                         spell.SvBite(id, prey.CenterPosition);
                 }
@@ -312,7 +312,7 @@ namespace JujutsuWand
                 return;
             try
             {
-                Pawn target = W10.AimedTeammate(this, casterPawn,
+                Pawn target = HermioneShared.AimedTeammate(this, casterPawn,
                     Mathf.Clamp(Cfg.MimosaCloakRange.Value, 2f, 80f)) ?? casterPawn;
                 float seconds = Mathf.Clamp(Cfg.MimosaCloakSeconds.Value, 1f, 120f);
                 MimosaHealRunner.Begin(target, seconds, Mathf.Max(0, Cfg.MimosaCloakHealPerSecond.Value));
@@ -330,7 +330,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == CloakEffect)
             {
-                Fx.MimosaCloak(W10.ById(rotation.x), rotation.y);
+                Fx.MimosaCloak(HermioneShared.ById(rotation.x), rotation.y);
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default, position);
                 return;
             }
@@ -384,8 +384,8 @@ namespace JujutsuWand
             { UnityEngine.Object.Destroy(gameObject); return; }
             if (Time.time < next) return;
             next = Time.time + 1f;
-            // healed totals what W10.Heal reports, for the log when the runner ends.
-            healed += W10.Heal(pawn, perSecond);
+            // healed totals what HermioneShared.Heal reports, for the log when the runner ends.
+            healed += HermioneShared.Heal(pawn, perSecond);
         }
         void OnDestroy()
         {
@@ -421,18 +421,18 @@ namespace JujutsuWand
             try
             {
                 Vector3 from = casterPawn.transform.position;
-                ValuableObject loot = W10.NearestLoot(from, Mathf.Clamp(Cfg.MimosaGuideRange.Value, 5f, 400f));
+                ValuableObject loot = HermioneShared.NearestLoot(from, Mathf.Clamp(Cfg.MimosaGuideRange.Value, 5f, 400f));
                 Vector3[] route = loot != null
-                    ? W10.Route(from, loot.transform.position, 1.2f, 90)
+                    ? HermioneShared.Route(from, loot.transform.position, 1.2f, 90)
                     : null;
                 // route is null when no loot is in range or no route was found; either way the
                 // cast is refunded.
                 if (route == null)
                 {
-                    W10.Refund(this, "Flower Guide", "no loot nearby to lead you to");
+                    HermioneShared.Refund(this, "Flower Guide", "no loot nearby to lead you to");
                     return;
                 }
-                W10.SendRoute(this, GuideEffect, FlowerEffect, W10.NewId(), route,
+                HermioneShared.SendRoute(this, GuideEffect, FlowerEffect, HermioneShared.NewId(), route,
                     Mathf.Clamp(Cfg.MimosaGuideSeconds.Value, 2f, 120f), 1);
                 Plugin.Log.LogInfo("Flower Guide: leading to " + loot.name + " (" + route.Length + " flowers).");
             }
@@ -448,14 +448,14 @@ namespace JujutsuWand
             if (kind == GuideEffect)
             {
                 // All route fields except z arrive as whole numbers and are rounded back.
-                W10RouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y),
+                HermioneRouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y),
                     rotation.z, Mathf.RoundToInt(rotation.w));
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default, position);
                 return;
             }
             if (kind == FlowerEffect)
             {
-                W10RouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
+                HermioneRouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
                 return;
             }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
@@ -539,9 +539,9 @@ namespace JujutsuWand
                 Vector3 d = pawn.transform.position - at;
                 // Covers a cylinder: within radius across the ground and up to 3 units above or
                 // below the centre.
-                if (Mathf.Abs(d.y) > 3f || W07Kit.Flat(d).magnitude > radius)
+                if (Mathf.Abs(d.y) > 3f || MayuriKit.Flat(d).magnitude > radius)
                     continue;
-                healed += W10.Heal(pawn, perSecond);
+                healed += HermioneShared.Heal(pawn, perSecond);
             }
         }
         void OnDestroy()

@@ -22,7 +22,7 @@ namespace JujutsuWand
     //
     // Config: Zenitsu Thunderclap Distance/Width and the Enemy,
     // Player and Prop damage.
-    public class ZenitsuThunderclapSpell : W08Spell
+    public class ZenitsuThunderclapSpell : NoelleSpell
     {
         protected override string Label { get { return "Thunderclap and Flash"; } }
         const float Seconds = 0.12f;
@@ -31,17 +31,17 @@ namespace JujutsuWand
         {
             Vector3 shot, dir; PokeAim.Get(casterPawn, out _, out shot);
             // The aim is flattened so the dash stays level.
-            dir = W08Kit.Flat(shot);
+            dir = NoelleKit.Flat(shot);
             float dist = Mathf.Clamp(Cfg.ZenitsuThunderclapDistance.Value, 1f, 40f);
             float width = Mathf.Clamp(Cfg.ZenitsuThunderclapWidth.Value, 0.3f, 5f);
 
             Vector3 from = casterPawn.transform.position;
-            Vector3 end = W11.DashEnd(casterPawn, dir, dist);
+            Vector3 end = TanjiroShared.DashEnd(casterPawn, dir, dist);
             // The strike line runs 1 unit above the ground and reaches 0.8 units past the dash
             // end.
-            var victims = W11.Line(NetworkcasterIdentity, from + Vector3.up, end + dir * 0.8f + Vector3.up, width);
+            var victims = TanjiroShared.Line(NetworkcasterIdentity, from + Vector3.up, end + dir * 0.8f + Vector3.up, width);
 
-            int hits = W11.StrikeAll(victims, NetworkcasterIdentity, dir,
+            int hits = TanjiroShared.StrikeAll(victims, NetworkcasterIdentity, dir,
                 Mathf.Max(0, Cfg.ZenitsuThunderclapEnemyDamage.Value),
                 Mathf.Max(0, Cfg.ZenitsuThunderclapPlayerDamage.Value),
                 Mathf.Max(0, Cfg.ZenitsuThunderclapPropDamage.Value),
@@ -59,7 +59,7 @@ namespace JujutsuWand
             if (code != 18901) return false;
             var end = new Vector3(data.x, data.y, data.z);
             var who = CasterNamed(data.w);
-            W11.Carry(who, end, Seconds);
+            TanjiroShared.Carry(who, end, Seconds);
             var trail = new GameObject("MOD_ZenitsuFlash").AddComponent<ZenitsuBoltTrailFx>();
             trail.Init(position + Vector3.up, end + Vector3.up, size: 0.6f, seconds: 1f);
             Fx.PlaySound(Impact, end);
@@ -74,7 +74,7 @@ namespace JujutsuWand
     //
     // Config: Zenitsu Sixfold Hops, Range, Hop Seconds and Enemy
     // Damage.
-    public class ZenitsuSixfoldSpell : W08Spell
+    public class ZenitsuSixfoldSpell : NoelleSpell
     {
         protected override string Label { get { return "Sixfold"; } }
 
@@ -130,7 +130,7 @@ namespace JujutsuWand
                 // i is copied because a for loop variable is shared by every iteration. Without
                 // the copy, the delayed delegate would read the final value.
                 NpcBehaviour npc = chosen[i]; int index = i;
-                W11Later.Run(i * every, delegate
+                TanjiroLater.Run(i * every, delegate
                 {
                     // The dash runs later, so the monster, the caster or this spell may be gone by
                     // then. Unity's null check also catches destroyed objects.
@@ -163,7 +163,7 @@ namespace JujutsuWand
             Vector3 from = caster != null ? caster.transform.position : position;
             // data.z is the hop interval, and the carry takes 60% of it, at least 0.05 s. Hops of
             // 0.2 s give a 0.12 s carry.
-            W11.Carry(caster, position, Mathf.Max(0.05f, data.z * 0.6f));
+            TanjiroShared.Carry(caster, position, Mathf.Max(0.05f, data.z * 0.6f));
             var trail = new GameObject("MOD_ZenitsuSixfold").AddComponent<ZenitsuBoltTrailFx>();
             trail.Init(from + Vector3.up, position + Vector3.up, size: 0.45f, seconds: 0.7f);
             Fx.PlaySound(Impact, position);
@@ -179,7 +179,7 @@ namespace JujutsuWand
     //
     // Config: Zenitsu Panic Scream Radius, Stun Seconds and Enemy
     // Damage.
-    public class ZenitsuPanicScreamSpell : W08Spell
+    public class ZenitsuPanicScreamSpell : NoelleSpell
     {
         protected override string Label { get { return "Panic Scream"; } }
 
@@ -225,7 +225,7 @@ namespace JujutsuWand
     // other players around him. Only the caster sees them.
     //
     // Config: Zenitsu Hearing Seconds and Radius.
-    public class ZenitsuHearingSpell : W08Spell
+    public class ZenitsuHearingSpell : NoelleSpell
     {
         protected override string Label { get { return "Sharp Hearing"; } }
 
@@ -245,7 +245,7 @@ namespace JujutsuWand
             // and do nothing.
             if (listener != null && listener.isLocalPlayer)
             {
-                new GameObject("MOD_ZenitsuHearing").AddComponent<W11SenseRunner>()
+                new GameObject("MOD_ZenitsuHearing").AddComponent<InosukeSenseRunner>()
                     .Init(listener, data.y, data.z, false);
                 Fx.PlaySound(CastSound, position);
             }
@@ -260,7 +260,7 @@ namespace JujutsuWand
     //
     // Config: Zenitsu Thunder God Distance/Width and the Enemy,
     // Player and Prop damage.
-    public class ZenitsuThunderGodSpell : W08Spell
+    public class ZenitsuThunderGodSpell : NoelleSpell
     {
         protected override string Label { get { return "Flaming Thunder God"; } }
         const float Seconds = 0.3f;
@@ -268,17 +268,17 @@ namespace JujutsuWand
         protected override void Cast()
         {
             Vector3 shot, dir; PokeAim.Get(casterPawn, out _, out shot);
-            dir = W08Kit.Flat(shot);
+            dir = NoelleKit.Flat(shot);
             float dist = Mathf.Clamp(Cfg.ZenitsuThunderGodDistance.Value, 2f, 80f);
             float width = Mathf.Clamp(Cfg.ZenitsuThunderGodWidth.Value, 0.5f, 6f);
 
             Vector3 from = casterPawn.transform.position;
-            Vector3 end = W11.DashEnd(casterPawn, dir, dist);
-            var victims = W11.Line(NetworkcasterIdentity, from + Vector3.up, end + dir * 1.5f + Vector3.up, width);
+            Vector3 end = TanjiroShared.DashEnd(casterPawn, dir, dist);
+            var victims = TanjiroShared.Line(NetworkcasterIdentity, from + Vector3.up, end + dir * 1.5f + Vector3.up, width);
 
             // Seconds doubles as the upward tilt: the flat aim plus 0.3 up lifts the throw by
             // about 17 degrees. Changing Seconds changes both the carry time and the throw angle.
-            int hits = W11.StrikeAll(victims, NetworkcasterIdentity, (dir + Vector3.up * Seconds).normalized,
+            int hits = TanjiroShared.StrikeAll(victims, NetworkcasterIdentity, (dir + Vector3.up * Seconds).normalized,
                 Mathf.Max(0, Cfg.ZenitsuThunderGodEnemyDamage.Value),
                 Mathf.Max(0, Cfg.ZenitsuThunderGodPlayerDamage.Value),
                 Mathf.Max(0, Cfg.ZenitsuThunderGodPropDamage.Value),
@@ -293,7 +293,7 @@ namespace JujutsuWand
         {
             if (code != 18905) return false;
             var end = new Vector3(data.x, data.y, data.z);
-            W11.Carry(CasterNamed(data.w), end, Seconds);
+            TanjiroShared.Carry(CasterNamed(data.w), end, Seconds);
             new GameObject("MOD_ZenitsuThunderGod").AddComponent<ZenitsuDragonFx>()
                 .Init(position + Vector3.up, end + Vector3.up, Seconds);
             Fx.PlaySound(CastSound, position);
@@ -309,7 +309,7 @@ namespace JujutsuWand
     // or over the other living players. Each thing is marked once.
     // Ends when time runs out, when the pawn is gone, or on round
     // change.
-    internal class W11SenseRunner : MonoBehaviour
+    internal class InosukeSenseRunner : MonoBehaviour
     {
         private readonly HashSet<UnityEngine.Object> marked = new HashSet<UnityEngine.Object>();
         private Pawn pawn;
@@ -359,7 +359,7 @@ namespace JujutsuWand
                 if (marked.Contains(npc)) continue;
                 if ((npc.transform.position - me).sqrMagnitude > r2) continue;
                 marked.Add(npc);
-                W11Marker.Add(npc.transform, npc.transform.position,
+                TanjiroMarker.Add(npc.transform, npc.transform.position,
                     feel ? new Color(1f, 0.25f, 0.2f, 1f) : new Color(1f, 0.9f, 0.3f, 1f),
                     feel ? 1 : 0, left);
             }
@@ -372,7 +372,7 @@ namespace JujutsuWand
                     if (v == null || marked.Contains(v)) continue;
                     if ((v.transform.position - me).sqrMagnitude > r2) continue;
                     marked.Add(v);
-                    W11Marker.Add(v.transform, v.transform.position,
+                    TanjiroMarker.Add(v.transform, v.transform.position,
                         new Color(1f, 0.82f, 0.3f, 1f), 1, left);
                 }
                 // Feel mode marks valuables instead of players.
@@ -383,7 +383,7 @@ namespace JujutsuWand
                 if (p == null || p == pawn || p.IsDead || marked.Contains(p)) continue;
                 if ((p.transform.position - me).sqrMagnitude > r2) continue;
                 marked.Add(p);
-                W11Marker.Add(p.transform, p.transform.position, Color.white, 0, left);
+                TanjiroMarker.Add(p.transform, p.transform.position, Color.white, 0, left);
             }
         }
 

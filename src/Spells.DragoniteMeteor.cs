@@ -154,7 +154,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Firestorm. Flames circle you for a while.</summary>
-    public class DumbledoreFirestormSpell : W08Spell
+    public class DumbledoreFirestormSpell : NoelleSpell
     {
         const int FirestormEffect = 12401;
 

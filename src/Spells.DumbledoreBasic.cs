@@ -4,7 +4,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     /// <summary>Water Shield. A sphere of water guards you, then bursts outward.</summary>
-    public class DumbledoreWaterShieldSpell : W08Spell
+    public class DumbledoreWaterShieldSpell : NoelleSpell
     {
         const int ShieldEffect = 12402;
         const int BurstEffect = 12403;
@@ -18,10 +18,10 @@ namespace JujutsuWand
             var id = NetworkcasterIdentity;
 
             // The guard lasts exactly as long as the burst delay below.
-            W08Guard.Add(caster, "DumbledoreWaterShield", seconds, 0, null);
+            NoelleGuard.Add(caster, "DumbledoreWaterShield", seconds, 0, null);
             Send(ShieldEffect, caster.transform.position, new Quaternion(caster.netId, seconds, 0, 0));
 
-            W11Later.Run(seconds, delegate
+            TanjiroLater.Run(seconds, delegate
             {
                 // The burst is skipped if the caster died or left, or this spell object was
                 // destroyed during the wait.
@@ -60,7 +60,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Fawkes. You vanish in flame to the nearest teammate, or a random safe spot, with fire where you left and where you land.</summary>
-    public class DumbledoreFawkesSpell : W08Spell
+    public class DumbledoreFawkesSpell : NoelleSpell
     {
         const int FawkesEffect = 12404;
 
@@ -87,7 +87,7 @@ namespace JujutsuWand
             if (mate != null)
             {
                 // Behind the teammate, so there is room to land.
-                var behind = -W08Kit.Flat(mate.transform.forward);
+                var behind = -NoelleKit.Flat(mate.transform.forward);
                 // Tries 1.5 m behind the teammate first, then the floor at the teammate's own
                 // spot, and as a last resort the teammate's exact position.
                 if (!Decoys.OnFloor(mate.transform.position + behind * 1.5f, 2f, out dest)
@@ -112,7 +112,7 @@ namespace JujutsuWand
                 var id = NetworkcasterIdentity;
                 // The landing fire comes 0.15 s after the teleport. It uses the destination and
                 // values captured here.
-                W11Later.Run(0.15f, delegate { Combat.BlastArea(id, dest + Vector3.up, r, dmg, 0, 20, 10f, 0.4f); });
+                TanjiroLater.Run(0.15f, delegate { Combat.BlastArea(id, dest + Vector3.up, r, dmg, 0, 20, 10f, 0.4f); });
             }
 
             // The destination travels in xyz. w holds the caster's netId, which Show does not
@@ -133,7 +133,7 @@ namespace JujutsuWand
                 if (!UnityEngine.AI.NavMesh.SamplePosition(from + new Vector3(c.x, 0, c.y), out h, 6f, UnityEngine.AI.NavMesh.AllAreas)) continue;
                 if ((h.position - from).sqrMagnitude < 25f) continue;
                 if (Combat.LockedDoorBetween(from, h.position)) continue;
-                if (W11.Path(from, h.position) == null) continue;
+                if (TanjiroShared.Path(from, h.position) == null) continue;
                 spot = h.position;
                 return true;
             }
@@ -155,7 +155,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Elder Wand. A wand floats beside you for a while and fires bolts at the nearest monster.</summary>
-    public class DumbledoreElderWandSpell : W08Spell
+    public class DumbledoreElderWandSpell : NoelleSpell
     {
         const int WandEffect = 12405;
         const int BoltEffect = 12406;
@@ -215,8 +215,8 @@ namespace JujutsuWand
         {
             // Cross(up, flat forward) points right. For forward +z this is +x, so the wand sits
             // 0.75 m to the left, 0.3 m ahead and 2 m up, bobbing ±0.12 m.
-            var right = Vector3.Cross(Vector3.up, W08Kit.Flat(caster.forward));
-            return caster.position + Vector3.up * (2f + Mathf.Sin(time * 2.2f) * 0.12f) - right * 0.75f + W08Kit.Flat(caster.forward) * 0.3f;
+            var right = Vector3.Cross(Vector3.up, NoelleKit.Flat(caster.forward));
+            return caster.position + Vector3.up * (2f + Mathf.Sin(time * 2.2f) * 0.12f) - right * 0.75f + NoelleKit.Flat(caster.forward) * 0.3f;
         }
 
         public static void Begin(DumbledoreElderWandSpell spell, YAPYAP.Pawn caster, NetworkIdentity id, float seconds)

@@ -7,7 +7,7 @@ namespace JujutsuWand
     {
         public const string Wand = "Edward";
 
-        public static float Mult(YAPYAP.Pawn p) { return W19Power.Mult(p, Wand); }
+        public static float Mult(YAPYAP.Pawn p) { return EdwardKitPower.Mult(p, Wand); }
 
         /// <summary>Adds part k of the multiplier's gain to a duration factor.</summary>
         public static float Longer(YAPYAP.Pawn p, float k)
@@ -20,7 +20,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Stone Spikes. Spikes rise from the ground in a row out to your aim.</summary>
-    public class EdwardSpikesSpell : W19Spell
+    public class EdwardSpikesSpell : EdwardKitSpell
     {
         const int SpikesEffect = 22601;
 
@@ -32,7 +32,7 @@ namespace JujutsuWand
             Aim(out eye, out dir);
 
             var root = casterPawn.transform;
-            Vector3 flat = W19.Flat(dir);
+            Vector3 flat = EdwardKit.Flat(dir);
 
             // Not past a wall.
             Vector3 start = root.position + Vector3.up * 0.9f;
@@ -59,10 +59,10 @@ namespace JujutsuWand
             for (int i = 0; i < count; i++)
             {
                 // Each spike comes up a beat after the one before it, which is what makes it read as a wave.
-                var at = W19.Floor(first + flat * (i * gap) + Vector3.up * 0.6f, root);
-                W19Later.Run(i * 0.06f, delegate
+                var at = EdwardKit.Floor(first + flat * (i * gap) + Vector3.up * 0.6f, root);
+                EdwardKitLater.Run(i * 0.06f, delegate
                 {
-                    W19.Strike(Combat.GatherSphere(caster, at + Vector3.up * 0.8f, radius, Combat.BreakValuables),
+                    EdwardKit.Strike(Combat.GatherSphere(caster, at + Vector3.up * 0.8f, radius, Combat.BreakValuables),
                         caster, (flat * 0.3f + Vector3.up).normalized, npcDmg, plDmg, propDmg, force, hitOnce);
                 });
             }
@@ -84,7 +84,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Earth Hands. Hands of earth close round a few monsters and hold them where they stand.</summary>
-    public class EdwardHandsSpell : W19Spell
+    public class EdwardHandsSpell : EdwardKitSpell
     {
         const int HandEffect = 22602;
         const int HandsEffect = 22603;
@@ -100,7 +100,7 @@ namespace JujutsuWand
             var aimed = Combat.CastForTarget(NetworkcasterIdentity, netIdentity, eye, dir, distance, 0.6f);
             // With no monster hit, the centre is the floor just short of the hit point.
             Vector3 centre = aimed.Npc != null ? aimed.Npc.transform.position
-                                               : W19.Floor(aimed.Point - dir * 0.2f, casterPawn.transform);
+                                               : EdwardKit.Floor(aimed.Point - dir * 0.2f, casterPawn.transform);
 
             float radius = Mathf.Clamp(Cfg.EdwardHandsRadius.Value, 1f, 15f);
             float m = EdwardShared.Mult(casterPawn);
@@ -133,11 +133,11 @@ namespace JujutsuWand
 
                 // Damage lands on the grab and again on release, with a small push, if the monster
                 // still lives.
-                W19.HitNpc(npc, dmg, Vector3.up, 0, caster);
+                EdwardKit.HitNpc(npc, dmg, Vector3.up, 0, caster);
                 var held = npc;
-                W19Later.Run(seconds, delegate
+                EdwardKitLater.Run(seconds, delegate
                 {
-                    if (held != null && !held.IsKilled) W19.HitNpc(held, dmg, Vector3.up, 2f, caster);
+                    if (held != null && !held.IsKilled) EdwardKit.HitNpc(held, dmg, Vector3.up, 2f, caster);
                 });
                 Send(HandEffect, npc.transform.position, new Quaternion(npc.netId, seconds, 0, 0));
                 taken++;
@@ -158,7 +158,7 @@ namespace JujutsuWand
                 return true;
             }
             if (code != HandEffect) return false;
-            EdwardFx.Hands(pos, W19.Id(q.x), q.y, Impact);
+            EdwardFx.Hands(pos, EdwardKit.Id(q.x), q.y, Impact);
             return true;
         }
     }

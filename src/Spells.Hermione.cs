@@ -135,7 +135,7 @@ internal class HermioneLeviosaRunner : MonoBehaviour
                 // The fall speeds up at 22 units per second squared and is clamped at the floor,
                 // so it never passes through it.
                 npcPos.y = Mathf.Max(floor.y, npcPos.y - fallSpeed * Time.deltaTime);
-                W10.MoveNpc(npc, npcPos);
+                HermioneShared.MoveNpc(npc, npcPos);
                 if (npcPos.y <= floor.y + 0.01f)
                 {
                     float fall = Mathf.Max(0, dropFrom - floor.y);
@@ -143,7 +143,7 @@ internal class HermioneLeviosaRunner : MonoBehaviour
                     // to 1..2. With a damage setting of 10, a 2m fall deals 15, and a fall of 4m
                     // or more deals 20.
                     int dmg = Mathf.RoundToInt(Mathf.Max(0, Cfg.HermioneLeviosaFallDamage.Value) * Mathf.Clamp(1f + fall / 4f, 1f, 2f));
-                    W10.Hit(npc, dmg, Vector3.down, 0f, casterIdentity);
+                    HermioneShared.Hit(npc, dmg, Vector3.down, 0f, casterIdentity);
                     Finish(npc.CenterPosition);
                 }
                 return;
@@ -157,7 +157,7 @@ internal class HermioneLeviosaRunner : MonoBehaviour
                 if (npc.IsKilled) { Finish(npcPos); return; }
                 var target = want - Vector3.up * centerOffset;
                 npcPos = Vector3.MoveTowards(npcPos, target, speed * Time.deltaTime);
-                W10.MoveNpc(npc, npcPos);
+                HermioneShared.MoveNpc(npc, npcPos);
             }
             else if (body != null)
             {
@@ -196,7 +196,7 @@ internal class HermioneLeviosaRunner : MonoBehaviour
             float shatterMass = Mathf.Max(0f, Cfg.HermioneLeviosaHeavyMass.Value);
             if (pb != null && !pb.isDestroyed && Combat.IsBreakable(pb, Combat.BreakValuables) && body.mass >= shatterMass)
             {
-                var lander = body.gameObject.GetComponent<W10ShatterOnLanding>() ?? body.gameObject.AddComponent<W10ShatterOnLanding>();
+                var lander = body.gameObject.GetComponent<HermioneShatterOnLanding>() ?? body.gameObject.AddComponent<HermioneShatterOnLanding>();
                 lander.Arm(pb, casterIdentity, Mathf.Max(0, Cfg.HermioneLeviosaShatterDamage.Value), 2f, 3f);
             }
         }
@@ -275,7 +275,7 @@ public class HermioneConfringoSpell : Spell
         }
         if ((int)effectType == 12204)
         {
-            W10FlamesFx.Attach((uint)Mathf.RoundToInt(rotation.x), rotation.y, Fx.HermioneFireHot, Fx.HermioneFireDeep);
+            HermioneFlamesFx.Attach((uint)Mathf.RoundToInt(rotation.x), rotation.y, Fx.HermioneFireHot, Fx.HermioneFireDeep);
             return;
         }
         base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
@@ -327,7 +327,7 @@ internal class HermioneConfringoBlast : MonoBehaviour
             foreach (var npc in npcs)
             {
                 if (npc == null || npc.IsKilled || burn <= 0f) continue;
-                W10Burn.Ignite(npc, caster,
+                HermioneBurn.Ignite(npc, caster,
                     burn, Mathf.Max(0, Cfg.HermioneConfringoBurnDamage.Value), 0.5f);
                 if (spell != null) spell.SvBurning(npc.netId, burn, npc.CenterPosition);
             }
@@ -417,7 +417,7 @@ public class HermioneRevelioSpell : Spell
         if ((int)effectType == 12206)
         {
             // the outline appears on the caster's own machine, and nowhere else
-            var subject = W10.ById(rotation.z);
+            var subject = HermioneShared.ById(rotation.z);
             // Every machine gets this call, and only the one whose local player is the caster
             // draws the outline.
             if (subject == null || !subject.isLocalPlayer) return;
@@ -455,14 +455,14 @@ public class HermioneAlohomoraSpell : Spell
             // refunded.
             if (kind == ExitRoute.Kind.None || route == null || route.Length < 2)
             {
-                W10.Refund(this, "Alohomora", "no way to the exit found from here");
+                HermioneShared.Refund(this, "Alohomora", "no way to the exit found from here");
                 return;
             }
             // The route is resampled to points about 1.5 apart, with at most 80 points.
-            var sent = W10.Resample(route, 1.5f, 80);
+            var sent = HermioneShared.Resample(route, 1.5f, 80);
             // The route is sent as one header effect (12207) followed by one effect per point
             // (12208), and the same id ties them together.
-            W10.SendRoute(this, 12207, 12208, W10.NewId(), sent,
+            HermioneShared.SendRoute(this, 12207, 12208, HermioneShared.NewId(), sent,
                 Mathf.Clamp(Cfg.HermioneAlohomoraSeconds.Value, 2f, 120f), 0);
             Plugin.Log.LogInfo($"Alohomora: the way to the exit ({kind}, {sent.Length} points).");
         }
@@ -476,14 +476,14 @@ public class HermioneAlohomoraSpell : Spell
     {
         if ((int)effectType == 12207)
         {
-            W10RouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), rotation.z,
+            HermioneRouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), rotation.z,
                 Mathf.RoundToInt(rotation.w));
             Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
             return;
         }
         if ((int)effectType == 12208)
         {
-            W10RouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
+            HermioneRouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
             return;
         }
         base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
@@ -547,7 +547,7 @@ public class HermioneTimeTurnerSpell : Spell
             // stays where they are.
             if (!HermioneTimeRecorder.Then(casterPawn, seconds, out var spot, out int hp))
             {
-                W10.Refund(this, "Time-Turner", "there's no past to go back to yet");
+                HermioneShared.Refund(this, "Time-Turner", "there's no past to go back to yet");
                 return;
             }
             // The position is read before the teleport so the effect can show both ends.
@@ -572,7 +572,7 @@ public class HermioneTimeTurnerSpell : Spell
     {
         if ((int)effectType == 12209)
         {
-            var caster = W10.ById(rotation.w);
+            var caster = HermioneShared.ById(rotation.w);
             // the spot it left and the spot it's at now, both known on every machine
             Vector3 spot = position;
             Vector3 dest = new Vector3(rotation.x, rotation.y, rotation.z);

@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// 時限爆弾 Time Bomb: a clock is placed on the monster or breakable under the crosshair, or on the spot that
     /// was hit. After a few seconds the blast hits every monster, human and breakable in range.
     /// </summary>
-    public class JuliusBombSpell : W09Spell
+    public class JuliusBombSpell : CharmySpellBase
     {
         public override void OnSpellActivate()
         {
@@ -46,7 +46,7 @@ namespace JujutsuWand
                     if (prop != null && !prop.isDestroyed && !prop.IsInInventory())
                     {
                         follow = prop.transform; bomb = prop.netId;
-                        W09.Center(bomb, out at);
+                        CharmyShared.Center(bomb, out at);
                     }
                 }
 
@@ -143,7 +143,7 @@ namespace JujutsuWand
     /// 静止 Chrono Stasis: stills the monster under the crosshair for a few seconds through NpcHold. The cast is
     /// refunded when no monster that can be frozen is found.
     /// </summary>
-    public class JuliusStasisSpell : W09Spell
+    public class JuliusStasisSpell : CharmySpellBase
     {
         public override void OnSpellActivate()
         {

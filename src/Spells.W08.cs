@@ -7,7 +7,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     // Shared machinery for the 8th wand
-    internal static class W08Kit
+    internal static class NoelleKit
     {
         // Catalog.Data + fallback + rename + no spawn visuals
         public static T Add<T>(GameObject tpl, Catalog c, YAPYAP.SpellData fallback,
@@ -137,7 +137,7 @@ namespace JujutsuWand
             go.transform.localScale = scale;
             Renderer r = go.GetComponent<Renderer>();
             Material m = Fx.Tinted(c);
-            // Tinted materials go into owned so whoever keeps that list can destroy them. W08Fx
+            // Tinted materials go into owned so whoever keeps that list can destroy them. NoelleFxBase
             // does this in OnDestroy.
             if (m != null) { r.sharedMaterial = m; if (owned != null) owned.Add(m); }
             r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
@@ -158,7 +158,7 @@ namespace JujutsuWand
     /// Base for timed effects. Tick gets progress from 0 to 1 each frame, and the object is
     /// destroyed once t reaches life. Subclasses call Hook to be removed on round start or end.
     /// </summary>
-    internal abstract class W08Fx : MonoBehaviour
+    internal abstract class NoelleFxBase : MonoBehaviour
     {
         protected float t;
         protected float life = 1f;
@@ -199,9 +199,9 @@ namespace JujutsuWand
         }
     }
 
-    internal class W08Guard : MonoBehaviour
+    internal class NoelleGuard : MonoBehaviour
     {
-        private static readonly Dictionary<string, W08Guard> Active = new Dictionary<string, W08Guard>();
+        private static readonly Dictionary<string, NoelleGuard> Active = new Dictionary<string, NoelleGuard>();
 
         private YAPYAP.Pawn pawn;
         private string key;
@@ -215,7 +215,7 @@ namespace JujutsuWand
             // Server only. There is one guard per name and pawn netId.
             if (!NetworkServer.active || pawn == null) return;
             string k = "W08Guard_" + name + "_" + pawn.netId;
-            W08Guard ex;
+            NoelleGuard ex;
             if (Active.TryGetValue(k, out ex) && ex != null)
             {
                 // A repeat keeps the later end and the stronger, smaller factor. The first call's
@@ -225,7 +225,7 @@ namespace JujutsuWand
                 return;
             }
             GameObject go = new GameObject("MOD_W08Guard");
-            W08Guard g = go.AddComponent<W08Guard>();
+            NoelleGuard g = go.AddComponent<NoelleGuard>();
             g.pawn = pawn;
             g.key = k;
             g.until = Time.time + seconds;
@@ -242,7 +242,7 @@ namespace JujutsuWand
         public static void Remove(YAPYAP.Pawn pawn, string name)
         {
             if (pawn == null) return;
-            W08Guard g;
+            NoelleGuard g;
             if (Active.TryGetValue("W08Guard_" + name + "_" + pawn.netId, out g) && g != null) g.Stop();
         }
 
@@ -273,7 +273,7 @@ namespace JujutsuWand
             RoundEvents.Started -= Stop;
             RoundEvents.Ended -= Stop;
             PlayerHits.RemoveFilter(key);
-            W08Guard g;
+            NoelleGuard g;
             // The entry is dropped only if it still points at this guard.
             if (key != null && Active.TryGetValue(key, out g) && g == this) Active.Remove(key);
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     // Base for the 9th wand's spells. Spell data comes from the store when unset
-    public abstract class W09Spell : YAPYAP.Spell
+    public abstract class CharmySpellBase : YAPYAP.Spell
     {
         public override bool IsInstantCast => true;
 
@@ -40,7 +40,7 @@ namespace JujutsuWand
     }
 
     // Lookups and helpers for the 9th wand
-    internal static class W09
+    internal static class CharmyShared
     {
         public static NetworkIdentity Identity(uint id)
         {
@@ -232,12 +232,12 @@ namespace JujutsuWand
     }
 
     // Full-screen tint on an overlay canvas that fades in and out
-    internal class W09ScreenTint : MonoBehaviour
+    internal class CharmyScreenTint : MonoBehaviour
     {
         /// <summary>
         /// Only one tint exists at a time.
         /// </summary>
-        private static W09ScreenTint current;
+        private static CharmyScreenTint current;
 
         private UnityEngine.UI.Image veil;
         private Color color;
@@ -268,7 +268,7 @@ namespace JujutsuWand
             RectTransform rt = img.rectTransform;
             rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one;
             rt.offsetMin = Vector2.zero; rt.offsetMax = Vector2.zero;
-            current = go.AddComponent<W09ScreenTint>();
+            current = go.AddComponent<CharmyScreenTint>();
             current.veil = img;
             current.color = color;
             current.until = Time.time + seconds;
@@ -302,14 +302,14 @@ namespace JujutsuWand
     }
 
     // Delayed step that skips whatever round ended in between
-    internal class W09Later : MonoBehaviour
+    internal class CharmyLater : MonoBehaviour
     {
         private Action act;
         private float at;
 
         public static void Run(float delay, Action act)
         {
-            W09Later a = new GameObject("MOD_W09Later").AddComponent<W09Later>();
+            CharmyLater a = new GameObject("MOD_W09Later").AddComponent<CharmyLater>();
             a.act = act;
             // Negative delays act as zero, but the step still waits for an Update.
             a.at = Time.time + Mathf.Max(0f, delay);

@@ -7,7 +7,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class PiccoloCannonSpell : W17Spell
+    public class PiccoloCannonSpell : GokuKitSpell
     {
         private const int ChargeCode = 22001;
         private const int FireCode = 22002;
@@ -29,7 +29,7 @@ namespace JujutsuWand
             // ends.
             Pawn caster = casterPawn;
             NetworkIdentity id = NetworkcasterIdentity;
-            W17.Later(charge, delegate
+            GokuKit.Later(charge, delegate
             {
                 // If the caster died or was removed while charging, the beam never fires and no
                 // fire cue is sent.
@@ -38,8 +38,8 @@ namespace JujutsuWand
                 // Aim is read again after the charge, so the beam follows where the caster faces
                 // at release, not at cast.
                 PokeAim.Get(caster, out origin, out forward);
-                Vector3 end = W17.BeamEnd(origin, forward, range, 0.1f, caster.transform);
-                int hit = W17.HitLine(id, origin + forward * 0.4f, end, 0.45f,
+                Vector3 end = GokuKit.BeamEnd(origin, forward, range, 0.1f, caster.transform);
+                int hit = GokuKit.HitLine(id, origin + forward * 0.4f, end, 0.45f,
                     Mathf.Max(0, Cfg.PiccoloCannonEnemyDamage.Value),
                     Mathf.Max(0, Cfg.PiccoloCannonPlayerDamage.Value),
                     Mathf.Max(0, Cfg.PiccoloCannonPropDamage.Value), 10f, null);
@@ -71,7 +71,7 @@ namespace JujutsuWand
         }
     }
 
-    public class PiccoloHellzoneSpell : W17Spell
+    public class PiccoloHellzoneSpell : GokuKitSpell
     {
         private const int HellzoneCode = 22003;
 
@@ -106,13 +106,13 @@ namespace JujutsuWand
                 if (!NpcHold.Add(npc, key, hold + 0.3f)) key = null;
             }
 
-            W17.Later(hold, delegate
+            GokuKit.Later(hold, delegate
             {
                 // Follows the NPC if it is still alive, otherwise explodes at the centre picked at
                 // cast.
                 Vector3 fire = npc != null && !npc.IsKilled ? npc.CenterPosition : center;
                 if (npc != null && key != null) NpcHold.Release(npc, key);
-                int hit = W17.HitBall(id, fire, radius,
+                int hit = GokuKit.HitBall(id, fire, radius,
                     Mathf.Max(0, Cfg.PiccoloHellzoneEnemyDamage.Value),
                     Mathf.Max(0, Cfg.PiccoloHellzonePlayerDamage.Value),
                     Mathf.Max(0, Cfg.PiccoloHellzonePropDamage.Value), 8f, 0.4f, null);
@@ -131,13 +131,13 @@ namespace JujutsuWand
             Pawn c = Named(q.w);
             Vector3 tip;
             Vector3 from = PokeAim.WandTip(this, out tip) ? tip
-                : (c != null ? W17Fx.Hand(c) : position);
-            PiccoloFx.Hellzone(from, position, W17.Id(q.x), Mathf.RoundToInt(q.y), q.z, Impact);
+                : (c != null ? GokuKitFx.Hand(c) : position);
+            PiccoloFx.Hellzone(from, position, GokuKit.Id(q.x), Mathf.RoundToInt(q.y), q.z, Impact);
             return true;
         }
     }
 
-    public class PiccoloStretchSpell : W17Spell
+    public class PiccoloStretchSpell : GokuKitSpell
     {
         private const int StretchCode = 22004;
 
@@ -148,13 +148,13 @@ namespace JujutsuWand
             Vector3 origin, forward;
             PokeAim.Get(casterPawn, out origin, out forward);
             float range = Mathf.Clamp(Cfg.PiccoloStretchRange.Value, 2f, 60f);
-            Pawn mate = W17.AimedTeammate(casterPawn, NetworkcasterIdentity, range);
+            Pawn mate = GokuKit.AimedTeammate(casterPawn, NetworkcasterIdentity, range);
             if (mate != null)
             {
                 Vector3 landing;
                 // With no free spot beside the caster, the cast is refunded and the teammate stays
                 // put.
-                if (!W17.SpotBeside(casterPawn, mate, out landing))
+                if (!GokuKit.SpotBeside(casterPawn, mate, out landing))
                 {
                     Refund("no room beside you");
                     return;
@@ -238,7 +238,7 @@ namespace JujutsuWand
         }
     }
 
-    public class PiccoloRegenerateSpell : W17Spell
+    public class PiccoloRegenerateSpell : GokuKitSpell
     {
         private const int RegenerateCode = 22005;
 
@@ -317,7 +317,7 @@ namespace JujutsuWand
         }
     }
 
-    public class PiccoloGiantSpell : W17Spell
+    public class PiccoloGiantSpell : GokuKitSpell
     {
         internal const int GiantStartCode = 22006;
         internal const int GiantEndCode = 22007;
@@ -346,7 +346,7 @@ namespace JujutsuWand
                 if (p != null)
                 {
                     PawnScaleFx.Apply(p, q.x, q.y);
-                    W17Fx.Burst(p.transform.position + Vector3.up, PiccoloFx.Green, 60, 4f, 0.25f, 0.8f);
+                    GokuKitFx.Burst(p.transform.position + Vector3.up, PiccoloFx.Green, 60, 4f, 0.25f, 0.8f);
                 }
                 return true;
             }
@@ -437,12 +437,12 @@ namespace JujutsuWand
             Vector3 here = pawn.transform.position;
             // A stomp needs at least 0.6 units of horizontal travel (0.36 = 0.6²) since the last
             // one, as well as the interval.
-            if (W07Kit.Flat(here - lastStomp).sqrMagnitude < 0.36f) return;
+            if (MayuriKit.Flat(here - lastStomp).sqrMagnitude < 0.36f) return;
             nextStomp = Time.time + Mathf.Clamp(Cfg.PiccoloGiantStompInterval.Value, 0.2f, 10f);
             lastStomp = here;
             float radius = Mathf.Clamp(Cfg.PiccoloGiantStompRadius.Value, 0.5f, 10f);
             // Player damage is 0, so stomps never hurt players.
-            W17.HitBall(casterId, here + Vector3.up * 0.5f, radius,
+            GokuKit.HitBall(casterId, here + Vector3.up * 0.5f, radius,
                 Mathf.Max(0, Cfg.PiccoloGiantStompDamage.Value), 0,
                 Mathf.Max(0, Cfg.PiccoloGiantStompPropDamage.Value), 6f, 0.6f, null);
             if (spell != null)

@@ -40,7 +40,7 @@ namespace JujutsuWand
                 if (taken == 0)
                 {
                     UnityEngine.Object.Destroy(runner.gameObject);
-                    W15.Refund(this, "Room Takt", "nothing to lift in the room");
+                    LawKit.Refund(this, "Room Takt", "nothing to lift in the room");
                     return;
                 }
                 // The quaternion carries no rotation here. x is the radius and y is how long the
@@ -67,9 +67,9 @@ namespace JujutsuWand
                     Fx.PlaySound(spellData != null ? spellData.castEvent : default, position);
                     break;
                 case 20603:
-                    W15Fx.Ring(position + Vector3.up * 0.1f, Vector3.up,
+                    LawKitFx.Ring(position + Vector3.up * 0.1f, Vector3.up,
                         new Color(0.45f, 0.75f, 1f, 1f), 2f, 0.45f, 0.15f);
-                    W15Fx.Sparks(position + Vector3.up * 0.3f,
+                    LawKitFx.Sparks(position + Vector3.up * 0.3f,
                         new Color(0.6f, 0.85f, 1f, 1f), 14, 4f, 0.12f, 0.6f, 0.5f);
                     Fx.PlaySound(spellData != null ? spellData.impactEvent : default, position);
                     break;
@@ -107,7 +107,7 @@ namespace JujutsuWand
             this.spell = spell;
             this.caster = caster;
             this.lift = lift;
-            key = "LawTakt" + W15.NewId();
+            key = "LawTakt" + LawKit.NewId();
             PokeAim.Get(pawn, out _, out var dir);
             aim = DomainHelpers.Flat(dir);
             // A near-vertical aim flattens to almost nothing, so the pawn's facing is used
@@ -121,7 +121,7 @@ namespace JujutsuWand
             Transform exempt = caster != null ? caster.transform : null;
 
             // Every monster in the room.
-            foreach (var npc in W15.Monsters(center, radius, exempt))
+            foreach (var npc in LawKit.Monsters(center, radius, exempt))
             {
                 if (things.Count >= max) break;
                 if (Combat.IsProtectedNpc(npc)) continue;
@@ -137,7 +137,7 @@ namespace JujutsuWand
                 Vector3 top = start + Vector3.up * Mathf.Clamp(clear, 0f, height);
                 // Where it lands: the throw direction, falling back to the
                 // floor where it was lifted.
-                Vector3 land = Decoys.OnFloor(W15.ClearTo(top, top + aim * distance, 0.4f, 0.6f, exempt),
+                Vector3 land = Decoys.OnFloor(LawKit.ClearTo(top, top + aim * distance, 0.4f, 0.6f, exempt),
                     3f, out Vector3 fromFront)
                     ? fromFront
                     : (Decoys.OnFloor(start, 2f, out Vector3 inPlace) ? inPlace : start);
@@ -198,22 +198,22 @@ namespace JujutsuWand
                     if (l.Npc.IsKilled) { l.Done = true; continue; }
                     if (t < lift)
                     {
-                        W15.MoveNpc(l.Npc, Vector3.Lerp(l.Start, l.Top, lifted)
+                        LawKit.MoveNpc(l.Npc, Vector3.Lerp(l.Start, l.Top, lifted)
                             + Vector3.up * Mathf.Sin(t * 6f) * 0.05f);
                         continue;
                     }
                     float th = Mathf.Clamp01((t - lift) / ThrowTime);
                     // Adds an arc peaking 0.8 m up at the middle of the throw.
                     Vector3 pos = Vector3.Lerp(l.Top, l.Land, th) + Vector3.up * Mathf.Sin(th * Mathf.PI) * 0.8f;
-                    W15.MoveNpc(l.Npc, pos);
+                    LawKit.MoveNpc(l.Npc, pos);
                     if (th >= 1f)
                     {
                         l.Done = true;
                         // Snaps to the exact landing point before releasing the hold and applying
                         // damage.
-                        W15.MoveNpc(l.Npc, l.Land);
+                        LawKit.MoveNpc(l.Npc, l.Land);
                         NpcHold.Release(l.Npc, key);
-                        W15.Hit(l.Npc, Mathf.Max(0, Cfg.LawTaktEnemyDamage.Value),
+                        LawKit.Hit(l.Npc, Mathf.Max(0, Cfg.LawTaktEnemyDamage.Value),
                             aim + Vector3.up * 0.2f, 0f, caster, true);
                         if (spell != null) spell.SvLanded(l.Land);
                     }
@@ -272,7 +272,7 @@ namespace JujutsuWand
                 // in the air back where it came from.
                 if (!l.Done)
                 {
-                    if (!l.Npc.IsKilled) W15.MoveNpc(l.Npc, l.Start);
+                    if (!l.Npc.IsKilled) LawKit.MoveNpc(l.Npc, l.Start);
                     NpcHold.Release(l.Npc, key);
                 }
             }
@@ -316,7 +316,7 @@ namespace JujutsuWand
                     var other = target.Player.GetComponentInParent<Pawn>();
                     if (other == null || other == casterPawn || other.IsDead)
                     {
-                        W15.Refund(this, "Shambles", "no one to swap with");
+                        LawKit.Refund(this, "Shambles", "no one to swap with");
                         return;
                     }
                     // Their position is read before they are moved onto the caster's spot. The
@@ -330,11 +330,11 @@ namespace JujutsuWand
                     // A short 0.4 s hold. If it can't be taken, the cast is refunded.
                     if (Combat.IsProtectedNpc(npc) || !NpcHold.Add(npc, "LawShambles", 0.4f))
                     {
-                        W15.Refund(this, "Shambles", "that monster can't be moved");
+                        LawKit.Refund(this, "Shambles", "that monster can't be moved");
                         return;
                     }
                     theirs = npc.transform.position;
-                    W15.MoveNpc(npc, mineFloored);
+                    LawKit.MoveNpc(npc, mineFloored);
                 }
                 else if (target.Obstacle != null && target.Obstacle.attachedRigidbody != null
                          && !target.Obstacle.attachedRigidbody.isKinematic
@@ -344,14 +344,14 @@ namespace JujutsuWand
                     var prop = body.GetComponentInParent<NetworkPhysicsPropDestroy>();
                     if (prop != null && (prop.IsInInventory() || prop.isDestroyed))
                     {
-                        W15.Refund(this, "Shambles", "that object is held");
+                        LawKit.Refund(this, "Shambles", "that object is held");
                         return;
                     }
                     // The floor under the object is found before anything moves. A refund here
                     // leaves the object and the caster untouched.
                     if (!Decoys.OnFloor(body.worldCenterOfMass, 2.5f, out theirs))
                     {
-                        W15.Refund(this, "Shambles", "no floor where the object is");
+                        LawKit.Refund(this, "Shambles", "no floor where the object is");
                         return;
                     }
                     // body.position is the pivot, not the centre of mass. Adding the offset puts
@@ -363,7 +363,7 @@ namespace JujutsuWand
                 }
                 else
                 {
-                    W15.Refund(this, "Shambles", "nothing to swap with under the crosshair");
+                    LawKit.Refund(this, "Shambles", "nothing to swap with under the crosshair");
                     return;
                 }
 
@@ -382,7 +382,7 @@ namespace JujutsuWand
                 var c = new Color(0.35f, 0.65f, 1f, 1f);
                 Fx.LawRoom(position, 2.2f, 0.6f, c);
                 Fx.LawRoom(other, 2.2f, 0.6f, c);
-                W15Fx.Bolt(position + Vector3.up, other + Vector3.up, c, 0.08f, 0.35f);
+                LawKitFx.Bolt(position + Vector3.up, other + Vector3.up, c, 0.08f, 0.35f);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default, position);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default, other);
                 return;
@@ -489,12 +489,12 @@ namespace JujutsuWand
                     if (!Combat.IsProtectedNpc(npc))
                         NpcHold.Add(npc, key, hold);
                     int dmg = Mathf.Max(0, Cfg.LawGammaEnemyDamage.Value);
-                    W15Later.Run(hold, () =>
+                    LawKitLater.Run(hold, () =>
                     {
                         // A monster that dies during the hold takes no further action or damage.
                         if (npc == null || npc.IsKilled) return;
                         NpcHold.Release(npc, key);
-                        W15.Hit(npc, dmg, Vector3.up, 0f, caster, true);
+                        LawKit.Hit(npc, dmg, Vector3.up, 0f, caster, true);
                     });
                     RpcPlayEffect((SpellEffectType)20607, npc.CenterPosition,
                         new Quaternion(startPos.x, startPos.y, startPos.z, hold));
@@ -503,7 +503,7 @@ namespace JujutsuWand
                 {
                     var hb = target.Player;
                     int dmg = Mathf.Max(0, Cfg.LawGammaPlayerDamage.Value);
-                    W15Later.Run(hold, () =>
+                    LawKitLater.Run(hold, () =>
                     {
                         // The hitbox captured at cast time is hurt after the delay, wherever that
                         // player has moved.
@@ -514,7 +514,7 @@ namespace JujutsuWand
                 }
                 else
                 {
-                    W15.Refund(this, "Gamma Knife", "no target under the crosshair");
+                    LawKit.Refund(this, "Gamma Knife", "no target under the crosshair");
                     return;
                 }
             }

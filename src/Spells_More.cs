@@ -13,7 +13,7 @@ namespace JujutsuWand
 /// the area when there are none. Bullets are blasts; a bullet aimed at a monster still alive
 /// when it lands goes off where that monster is by then.
 ///</summary>
-public class KrillinScatterSpell : W18Spell
+public class KrillinScatterSpell : FriezaKitSpell
 {
     private const int OrbCode = 22302;
     private const int BulletCode = 22303;
@@ -80,13 +80,13 @@ public class KrillinScatterSpell : W18Spell
                 }
                 NpcBehaviour finalTarget = target;
                 Vector3 finalLand = fixedLand;
-                W18.Later(at + 0.30f, () =>
+                FriezaKit.Later(at + 0.30f, () =>
                 {
                     // A living target is hit where it stands at blast time, while the bullet shown
                     // still flies to the point fixed here.
                     Vector3 where = finalTarget != null && !finalTarget.IsKilled
                         ? finalTarget.CenterPosition : finalLand;
-                    W18.Blast(caster, where, blast, npcDmg, playerDmg, propDmg, 6f, 0.4f, true);
+                    FriezaKit.Blast(caster, where, blast, npcDmg, playerDmg, propDmg, 6f, 0.4f, true);
                 });
                 Send(BulletCode, fixedLand,
                     new Quaternion(orbCenter.x, orbCenter.y, orbCenter.z,
@@ -113,7 +113,7 @@ public class KrillinScatterSpell : W18Spell
             float nid = Mathf.Floor(rotation.w / 10f);
             float at = rotation.w - nid * 10f;
             Fx.KrillinScatterBullet(new Vector3(rotation.x, rotation.y, rotation.z), position,
-                W18.Id(nid), at);
+                FriezaKit.Id(nid), at);
         }
         else
         {
@@ -126,7 +126,7 @@ public class KrillinScatterSpell : W18Spell
 /// Solar Flare (Krillin) — a flash at Krillin: every monster in range with a clear line to
 /// it is held for a while, server-side. Players are unaffected; clients only see the flash.
 ///</summary>
-public class KrillinFlareSpell : W18Spell
+public class KrillinFlareSpell : FriezaKitSpell
 {
     private const int FlareCode = 22304;
 

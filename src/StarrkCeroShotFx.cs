@@ -6,7 +6,7 @@ namespace JujutsuWand
     /// Cero bolt: a blue streak from the muzzle to the impact point, then a spray of blue
     /// sparks and a growing white ring facing the camera at the hit.
     /// </summary>
-    internal class StarrkCeroShotFx : W07Anim
+    internal class StarrkCeroShotFx : MayuriAnim
     {
         private Vector3 from;
         private Vector3 to;

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// <summary>
     /// The transparent wolf that runs at its target.
     /// </summary>
-    internal class StarrkWolfFx : W07Anim
+    internal class StarrkWolfFx : MayuriAnim
     {
         private static readonly Dictionary<int, StarrkWolfFx> Running = new Dictionary<int, StarrkWolfFx>();
 
@@ -71,7 +71,7 @@ namespace JujutsuWand
                 body.gameObject.SetActive(true);
                 Fx.Emit(wisps, pos + Vector3.up * 0.5f, Vector3.up, 0.5f, 0.4f, Fx.StarrkWhite);
             }
-            NpcBehaviour npc = W07Kit.NpcById(npcId);
+            NpcBehaviour npc = MayuriKit.NpcById(npcId);
             // While the NPC lives the aim tracks it. Once it is gone the last aim stays, and with
             // no aim yet the wolf runs 3 units straight ahead.
             if (npc != null && !npc.IsKilled) aim = npc.CenterPosition;
@@ -115,7 +115,7 @@ namespace JujutsuWand
     /// <summary>
     /// A flash of light with sparks and two rings that spread out from a point.
     /// </summary>
-    internal class StarrkBlastFx : W07Anim
+    internal class StarrkBlastFx : MayuriAnim
     {
         private Vector3 at;
         private float radius;
@@ -155,7 +155,7 @@ namespace JujutsuWand
     /// Siesta: a glowing ring under the sleeping pawn and Zs that drift up from its head
     /// and fade away.
     /// </summary>
-    internal class StarrkSiestaFx : W07Anim
+    internal class StarrkSiestaFx : MayuriAnim
     {
         private static readonly Dictionary<Pawn, StarrkSiestaFx> Active = new Dictionary<Pawn, StarrkSiestaFx>();
 
@@ -221,7 +221,7 @@ namespace JujutsuWand
     /// A small helper that runs along a route leaving prints behind it, waits four seconds
     /// at the end, then vanishes in sparkles.
     /// </summary>
-    internal class StarrkLilyFx : W07Anim
+    internal class StarrkLilyFx : MayuriAnim
     {
         private Vector3[] route;
         private float speed;

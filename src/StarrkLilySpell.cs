@@ -46,7 +46,7 @@ namespace JujutsuWand
             base.OnSpellActivate();
 
             // Only the server can set noWay, so clients never refund here.
-            if (noWay) { W07Kit.Refund(this, "Lilynette", "no way to an exit from here"); return; }
+            if (noWay) { MayuriKit.Refund(this, "Lilynette", "no way to an exit from here"); return; }
 
             if (route != null)
             {

@@ -188,11 +188,11 @@ namespace JujutsuWand
                 // Protected monsters are never targeted and do not count toward the refund check.
                 pool.RemoveAll(n => n == null || Combat.IsProtectedNpc(n));
                 if (pool.Count == 0)
-                { W07Kit.Refund(this, Label, "no monster in range"); return; }
+                { MayuriKit.Refund(this, Label, "no monster in range"); return; }
                 // Nearest first. With more wolves than monsters the list wraps: 5 wolves on 2
                 // monsters target 0, 1, 0, 1, 0.
                 pool.Sort((a, b) => (a.CenterPosition - me).sqrMagnitude.CompareTo((b.CenterPosition - me).sqrMagnitude));
-                Vector3 forward = W07Kit.FlatAim(casterPawn);
+                Vector3 forward = MayuriKit.FlatAim(casterPawn);
                 Vector3 side = Vector3.Cross(Vector3.up, forward);
                 for (int i = 0; i < s.Count; i++)
                 {
@@ -206,7 +206,7 @@ namespace JujutsuWand
                     // 0.12s stagger. At the cap of 24 wolves the last waits 2.76s, well under the
                     // 100 the size encoding leaves for the delay.
                     float delay = i * 0.12f;
-                    int wolfId = W07Kit.NewId();
+                    int wolfId = MayuriKit.NewId();
                     new GameObject("MOD_StarrkWolf").AddComponent<StarrkWolfRunner>()
                         .Init(this, NetworkcasterIdentity, target, start, delay, s, wolfId);
                     RpcPlayEffect((SpellEffectType)SpawnCode, start,

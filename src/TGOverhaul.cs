@@ -522,12 +522,12 @@ public class BrookYahazuSpell : Spell
 			float num = Mathf.Clamp(Cfg.BrookCutDistance.Value, 2f, 25f);
 			Transform transform = this.casterPawn.transform;
 			Vector3 vector4 = position + Vector3.up * 1f;
-			Vector3 vector5 = W15.ClearTo(vector4, vector4 + vector3 * num, 0.35f, 0.5f, transform);
+			Vector3 vector5 = LawKit.ClearTo(vector4, vector4 + vector3 * num, 0.35f, 0.5f, transform);
 			Vector3 vector6 = vector5 - vector4;
 			// Less than 1 m of clear path means the cast is refunded and no teleport happens.
 			if (vector6.sqrMagnitude < 1f)
 			{
-				W15.Refund(this, "Yahazu Giri", "a wall right in front of you");
+				LawKit.Refund(this, "Yahazu Giri", "a wall right in front of you");
 			}
 			else
 			{
@@ -539,19 +539,19 @@ public class BrookYahazuSpell : Spell
 				NetworkIdentity caster = base.NetworkcasterIdentity;
 				float num2 = Mathf.Clamp(Cfg.BrookCutWidth.Value, 0.3f, 4f);
 				// Victims are gathered along the path before the teleport, and struck later.
-				List<Combat.Victim> victims = W15.Along(caster, vector4, vector5, num2);
+				List<Combat.Victim> victims = LawKit.Along(caster, vector4, vector5, num2);
 				this.casterPawn.SvTeleport(vector7, false, false);
 				float num3 = Mathf.Clamp(Cfg.BrookCutDelay.Value, 0f, 3f);
 				int npcD = Mathf.Max(0, Cfg.BrookCutEnemyDamage.Value);
 				int plD = Mathf.Max(0, Cfg.BrookCutPlayerDamage.Value);
 				int prD = Mathf.Max(0, Cfg.BrookCutPropDamage.Value);
-				W15Later.Run(num3, delegate
+				LawKitLater.Run(num3, delegate
 				{
 					foreach (Combat.Victim victim in victims)
 					{
 						// The this != null check stops the hit effect once the spell object has
 						// been destroyed while the delay ran.
-						if (victim != null && W15.Strike(victim, caster, vector3 + Vector3.up * 0.2f, npcD, plD, prD, 6f) && this != null)
+						if (victim != null && LawKit.Strike(victim, caster, vector3 + Vector3.up * 0.2f, npcD, plD, prD, 6f) && this != null)
 						{
 							this.RpcPlayEffect((SpellEffectType)HitEffect, victim.Point, Quaternion.LookRotation(vector3));
 						}
@@ -635,7 +635,7 @@ public class BrookSoulSolidSpell : Spell
 			Vector3 center = this.casterPawn.transform.position + Vector3.up;
 			NetworkIdentity caster = base.NetworkcasterIdentity;
 			int num4 = 0;
-			foreach (Combat.Victim victim in W15.Around(caster, center, num))
+			foreach (Combat.Victim victim in LawKit.Around(caster, center, num))
 			{
 				Vector3 vector3 = DomainHelpers.Flat(victim.Point - center);
 				// 0.04 is 0.2 squared. Anything within 0.2 m flat counts as in the cone whatever
@@ -645,7 +645,7 @@ public class BrookSoulSolidSpell : Spell
 					int npcD = Mathf.Max(0, Cfg.BrookSolidEnemyDamage.Value);
 					int plD = Mathf.Max(0, Cfg.BrookSolidPlayerDamage.Value);
 					int prD = Mathf.Max(0, Cfg.BrookSolidPropDamage.Value);
-					if (W15.Strike(victim, caster, b, npcD, plD, prD, 3f))
+					if (LawKit.Strike(victim, caster, b, npcD, plD, prD, 3f))
 					{
 						if (victim.Npc != null && num3 > 0f && !victim.Npc.IsKilled && !Combat.IsProtectedNpc(victim.Npc) && NpcHold.Add(victim.Npc, "BrookSoulSolid", num3))
 						{

@@ -22,7 +22,7 @@ internal static class TanjiroColors
 
 // A globe of churning water rolls down the street like a boulder, flinging
 // spray.
-internal class TanjiroWheelFx : W08Fx
+internal class TanjiroWheelFx : NoelleFxBase
 {
     private Vector3 start;
     private Vector3 end;
@@ -41,9 +41,9 @@ internal class TanjiroWheelFx : W08Fx
         // The extra 0.45 s is the fade after arrival. With 2 s of rolling, life is 2.45, and `f`
         // stays 1 until 2.0 and reaches 0 at 2.45.
         life = seconds + 0.45f;
-        fwd = W08Kit.Flat(end - start);
-        rim = W08Kit.Line(transform, "rim", 40, true, true);
-        inner = W08Kit.Line(transform, "inner", 40, true, true);
+        fwd = NoelleKit.Flat(end - start);
+        rim = NoelleKit.Line(transform, "rim", 40, true, true);
+        inner = NoelleKit.Line(transform, "inner", 40, true, true);
         spray = Fx.NewParticles(transform, "spray", 300, 1.4f);
         Hook();
     }
@@ -55,8 +55,8 @@ internal class TanjiroWheelFx : W08Fx
         float f = Mathf.Clamp01((life - t) / 0.45f);
         // Turning about the travel direction so it reads as rolling.
         float spin = t * 18f;
-        W08Kit.Circle(rim, c, 1.05f, fwd, Vector3.up, spin, 0.12f, 6);
-        W08Kit.Circle(inner, c, 0.75f, fwd, Vector3.up, -spin * 0.7f, 0.08f, 4);
+        NoelleKit.Circle(rim, c, 1.05f, fwd, Vector3.up, spin, 0.12f, 6);
+        NoelleKit.Circle(inner, c, 0.75f, fwd, Vector3.up, -spin * 0.7f, 0.08f, 4);
         Fx.SetLine(rim, TanjiroColors.Water, f, 0.18f);
         Fx.SetLine(inner, TanjiroColors.Foam, f * 0.8f, 0.07f);
         // Spray only while rolling, not during the fade at the end point.
@@ -78,7 +78,7 @@ internal class TanjiroWheelFx : W08Fx
 
 // One shearing blade of water sweeping up out of the street; blades with
 // neighbouring indices lean opposite ways, and each fades within half a second.
-internal class TanjiroTideFx : W08Fx
+internal class TanjiroTideFx : NoelleFxBase
 {
     private LineRenderer arc;
     private LineRenderer edge;
@@ -90,13 +90,13 @@ internal class TanjiroTideFx : W08Fx
     public void Init(Vector3 at, Vector3 dir, int index)
     {
         this.at = at;
-        fwd = W08Kit.Flat(dir);
+        fwd = NoelleKit.Flat(dir);
         // Alternating lean, so a row of blades reads as water and not as a fence.
         tilt = (index % 2 == 0 ? 1f : -1f) * (20f + (index % 3) * 15f);
         // Matches the fade below, which holds full until 0.15 s and reaches zero at 0.45 s.
         life = 0.45f;
-        arc = W08Kit.Line(transform, "arc", 18, false, true);
-        edge = W08Kit.Line(transform, "edge", 18, false, true);
+        arc = NoelleKit.Line(transform, "arc", 18, false, true);
+        edge = NoelleKit.Line(transform, "edge", 18, false, true);
         drops = Fx.NewParticles(transform, "drops", 80, 1.2f);
         Hook();
     }

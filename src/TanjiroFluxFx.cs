@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand;
 
-internal class TanjiroFluxFx : W08Fx
+internal class TanjiroFluxFx : NoelleFxBase
 {
     private const float Travel = 0.9f;
     private Vector3 start, end;
@@ -21,9 +21,9 @@ internal class TanjiroFluxFx : W08Fx
         // change both together.
         life = 0.9f + 0.6f;
 
-        body = W08Kit.Line(transform, "body", 28, false, true);
-        belly = W08Kit.Line(transform, "belly", 28, false, true);
-        head = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero,
+        body = NoelleKit.Line(transform, "body", 28, false, true);
+        belly = NoelleKit.Line(transform, "belly", 28, false, true);
+        head = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero,
             new Vector3(0.7f, 0.55f, 1.1f), new Color(0.3f, 0.65f, 1, 0.6f), mats).transform;
         foam = Fx.NewParticles(transform, "foam", 400, 0.8f);
         Hook();
@@ -63,7 +63,7 @@ internal class TanjiroFluxFx : W08Fx
         body.widthCurve = AnimationCurve.Linear(0, 1, 1, 0.2f);
         Fx.SetLine(body, TanjiroColors.Water, fade, 0.7f);
         Fx.SetLine(belly, TanjiroColors.Foam, fade * 0.7f, 0.2f);
-        if (mats.Count > 0) W08Kit.Tint(mats[0], TanjiroColors.Water, 0.6f * fade);
+        if (mats.Count > 0) NoelleKit.Tint(mats[0], TanjiroColors.Water, 0.6f * fade);
 
         // Foam sprays backward only while the head is still moving.
         if (run < 1)

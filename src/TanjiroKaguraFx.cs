@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand;
 
-internal class TanjiroKaguraFx : W08Fx
+internal class TanjiroKaguraFx : NoelleFxBase
 {
     private Transform follow;
     private float radius;
@@ -24,9 +24,9 @@ internal class TanjiroKaguraFx : W08Fx
         // The 0.6 tail matches the fade divisor in Tick.
         life = seconds + 0.6f;
 
-        halo = W08Kit.Line(transform, "halo", 48, true, true);
+        halo = NoelleKit.Line(transform, "halo", 48, true, true);
         for (int i = 0; i < arcs.Length; i++)
-            arcs[i] = W08Kit.Line(transform, "arc" + i, 20, false, true);
+            arcs[i] = NoelleKit.Line(transform, "arc" + i, 20, false, true);
         embers = Fx.NewParticles(transform, "embers", 500, -0.5f);
         Hook();
     }
@@ -38,7 +38,7 @@ internal class TanjiroKaguraFx : W08Fx
         Vector3 o = follow.position + Vector3.up * 1.0f;
         float fade = Mathf.Clamp01((life - t) / 0.6f);
 
-        W08Kit.Circle(halo, follow.position + Vector3.up * 0.05f, radius * 0.8f,
+        NoelleKit.Circle(halo, follow.position + Vector3.up * 0.05f, radius * 0.8f,
             Vector3.right, Vector3.forward, t * 2, 0.1f, 12);
         Fx.SetLine(halo, TanjiroColors.Sun, fade * 0.7f, 0.12f);
 

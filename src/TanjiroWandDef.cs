@@ -41,7 +41,7 @@ namespace JujutsuWand {
 
         protected override GameObject PickBase(Catalog catalog) {
             // Candidate base prefab names, with Telekinesis first rather than Basics.
-            return W11.VoiceBase(catalog, new string[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
+            return TanjiroShared.VoiceBase(catalog, new string[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c) {
@@ -55,19 +55,19 @@ namespace JujutsuWand {
             // Each call passes a display name, a key, charges and recharge, a secret flag and a
             // list of donor spell names. Only Hinokami Kagura's secret flag comes from config; the
             // other four pass false.
-            TanjiroWaterWheelSpell waterWheel = W08Kit.Add<TanjiroWaterWheelSpell>(tpl, c, fallback, "Water Wheel", KeyWaterWheel,
+            TanjiroWaterWheelSpell waterWheel = NoelleKit.Add<TanjiroWaterWheelSpell>(tpl, c, fallback, "Water Wheel", KeyWaterWheel,
                     Cfg.TanjiroWaterWheelCharges.Value, Cfg.TanjiroWaterWheelRecharge.Value, false,
                     new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" });
-            TanjiroStrikingTideSpell strikingTide = W08Kit.Add<TanjiroStrikingTideSpell>(tpl, c, fallback, "Striking Tide", KeyStrikingTide,
+            TanjiroStrikingTideSpell strikingTide = NoelleKit.Add<TanjiroStrikingTideSpell>(tpl, c, fallback, "Striking Tide", KeyStrikingTide,
                     Cfg.TanjiroStrikingTideCharges.Value, Cfg.TanjiroStrikingTideRecharge.Value, false,
                     new string[] { "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST" });
-            TanjiroConstantFluxSpell constantFlux = W08Kit.Add<TanjiroConstantFluxSpell>(tpl, c, fallback, "Constant Flux", KeyConstantFlux,
+            TanjiroConstantFluxSpell constantFlux = NoelleKit.Add<TanjiroConstantFluxSpell>(tpl, c, fallback, "Constant Flux", KeyConstantFlux,
                     Cfg.TanjiroConstantFluxCharges.Value, Cfg.TanjiroConstantFluxRecharge.Value, false,
                     new string[] { "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO" });
-            TanjiroScentTrackSpell scentTrack = W08Kit.Add<TanjiroScentTrackSpell>(tpl, c, fallback, "Scent Track", KeyScentTrack,
+            TanjiroScentTrackSpell scentTrack = NoelleKit.Add<TanjiroScentTrackSpell>(tpl, c, fallback, "Scent Track", KeyScentTrack,
                     Cfg.TanjiroScentTrackCharges.Value, Cfg.TanjiroScentTrackRecharge.Value, false,
                     new string[] { "SPELL_ILU_SCOUT", "SPELL_ARC_LUX_ANA" });
-            TanjiroHinokamiKaguraSpell hinokamiKagura = W08Kit.Add<TanjiroHinokamiKaguraSpell>(tpl, c, fallback, "Hinokami Kagura", KeyHinokamiKagura,
+            TanjiroHinokamiKaguraSpell hinokamiKagura = NoelleKit.Add<TanjiroHinokamiKaguraSpell>(tpl, c, fallback, "Hinokami Kagura", KeyHinokamiKagura,
                     Cfg.TanjiroHinokamiKaguraCharges.Value, Cfg.TanjiroHinokamiKaguraRecharge.Value, Cfg.TanjiroHinokamiKaguraSecret.Value,
                     new string[] { "SPELL_FIR_MINE", "SPELL_BAS_TEMPEST" });
             // The spell list follows the same order as the keys in Phrases and SpellAbout.

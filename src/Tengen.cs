@@ -86,7 +86,7 @@ internal class TengenBeadsRunner : MonoBehaviour
 
 // ============================== Ninja Smoke ================================
 
-public class TengenSmokeSpell : W12Spell
+public class TengenSmokeSpell : DemonSlayerSpell
 {
     private const int SmokeEffect = 19504;
 
@@ -140,7 +140,7 @@ public class TengenSmokeSpell : W12Spell
 
 // =========================== DJ Gives Score ================================
 
-public class TengenScoreSpell : W12Spell
+public class TengenScoreSpell : DemonSlayerSpell
 {
     private const int ScoreEffect = 19505;
 
@@ -149,7 +149,7 @@ public class TengenScoreSpell : W12Spell
     protected override void Cast()
     {
         float seconds = Mathf.Clamp(Cfg.TengenScoreSeconds.Value, 1f, 120f);
-        W12Guard.Add(casterPawn, "TengenScore", seconds, 0f, null);
+        DemonSlayerGuard.Add(casterPawn, "TengenScore", seconds, 0f, null);
         Send(ScoreEffect, casterPawn.transform.position,
             new Quaternion(casterPawn.netId, seconds, Mathf.Clamp(Cfg.TengenScoreSpeed.Value, 1f, 4f), 0f));
     }

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace JujutsuWand;
 
 /// A single glass ball, arcing toward its target; flashes, then pops.
-internal class TengenBeadFx : W12Fx
+internal class TengenBeadFx : DemonSlayerFx
 {
     private readonly Color baseColor = new(0.95f, 0.3f, 0.75f, 1f);
     private Vector3 from, to;
@@ -17,7 +17,7 @@ internal class TengenBeadFx : W12Fx
         (this.from, this.to, this.radius, this.impact) = (from, to + Vector3.up * 0.1f, radius, impact);
         // 0.45 s of flight, a hold until the pop at 0.9 s, then 0.35 s more.
         life = 0.45f + 0.5f + 0.35f;
-        bead = W12Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.14f, baseColor, mats).transform;
+        bead = DemonSlayerKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.14f, baseColor, mats).transform;
         Hook();
     }
 
@@ -29,7 +29,7 @@ internal class TengenBeadFx : W12Fx
             // A hop that peaks 1.2 above the straight line at mid-flight.
             bead.position = Vector3.Lerp(from, to, run) + Vector3.up * Mathf.Sin(run * Mathf.PI) * 1.2f;
             if (mats.Count > 0 && mats[0] != null)
-                W12Kit.Tint(mats[0], run >= 1 && Mathf.Repeat(t * 10, 1) > 0.5f ? TengenFx.Spark : baseColor, 1f);
+                DemonSlayerKit.Tint(mats[0], run >= 1 && Mathf.Repeat(t * 10, 1) > 0.5f ? TengenFx.Spark : baseColor, 1f);
             if (t >= 0.9f)
             {
                 // The flag makes the pop run only once.

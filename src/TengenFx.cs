@@ -18,8 +18,8 @@ internal static class TengenFx
         fwd.Normalize();
         // Two arcs rolled +45 and -45 degrees about fwd cross to form the X.
         var r = Quaternion.AngleAxis(45f, fwd) * Vector3.up;
-        W12Arc.Play(at, -fwd, r, radius * 0.7f, 110f, Gold, Spark, 0.22f, 0.3f);
-        W12Arc.Play(at, -fwd, Quaternion.AngleAxis(-45f, fwd) * Vector3.up, radius * 0.7f, 110f, Gold, Spark, 0.22f, 0.3f);
+        DemonSlayerArc.Play(at, -fwd, r, radius * 0.7f, 110f, Gold, Spark, 0.22f, 0.3f);
+        DemonSlayerArc.Play(at, -fwd, Quaternion.AngleAxis(-45f, fwd) * Vector3.up, radius * 0.7f, 110f, Gold, Spark, 0.22f, 0.3f);
         Pop(at, radius, impact);
     }
 
@@ -33,7 +33,7 @@ internal static class TengenFx
                 YAPYAP.VfxManager.Instance.SpawnVfx(GameParts.ExplosionVfx, at, Quaternion.identity, null, 2f);
         }
         catch { }
-        W12Burst.Play(at, radius, Blast, Gold, 30, 5f, 0.6f, 0.15f);
+        DemonSlayerBurst.Play(at, radius, Blast, Gold, 30, 5f, 0.6f, 0.15f);
         Fx.PlaySound(impact, at);
         Fx.Shake(at, 7f, 0.15f);
     }

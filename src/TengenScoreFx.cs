@@ -4,7 +4,7 @@ using UnityEngine;
 namespace JujutsuWand;
 
 /// Gold and pink 3D notes orbiting the target.
-internal class TengenScoreFx : W12Follow
+internal class TengenScoreFx : DemonSlayerFollow
 {
     private readonly List<Transform> notes = [];
     private readonly List<LineRenderer> stems = [];
@@ -14,9 +14,9 @@ internal class TengenScoreFx : W12Follow
         Begin(pawn, seconds, 60, -0.2f);
         for (int i = 0; i < 5; i++)
         {
-            notes.Add(W12Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.14f, 0.1f, 0.1f),
+            notes.Add(DemonSlayerKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.14f, 0.1f, 0.1f),
                 i % 2 == 0 ? TengenFx.Gold : TengenFx.Gem, mats).transform);
-            stems.Add(W12Kit.Line(transform, "stem" + i, 2, false, false));
+            stems.Add(DemonSlayerKit.Line(transform, "stem" + i, 2, false, false));
         }
     }
 

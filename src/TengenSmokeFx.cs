@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand;
 
-internal class TengenSmokeFx : W12Fx
+internal class TengenSmokeFx : DemonSlayerFx
 {
     private Vector3 at;
     private float radius;

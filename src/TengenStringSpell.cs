@@ -1,6 +1,6 @@
 using UnityEngine;
 using YAPYAP;
-namespace JujutsuWand; public class TengenStringSpell:W12Spell{
+namespace JujutsuWand; public class TengenStringSpell:DemonSlayerSpell{
 protected override string Label=>"String Performance";
 protected override void Cast(){float seconds=Mathf.Clamp(Cfg.TengenStringSeconds.Value,.3f,15);new GameObject("MOD_TengenString").AddComponent<TengenStringRunner>().Init(this,casterPawn,seconds);Send(19502,casterPawn.transform.position,new Quaternion(casterPawn.netId,seconds,0,0));}
 internal void Blast(Vector3 at){float radius=Mathf.Clamp(Cfg.TengenStringRadius.Value,.3f,6);TengenBlast.At(NetworkcasterIdentity,at,radius,Mathf.Max(0,Cfg.TengenStringEnemyDamage.Value),Mathf.Max(0,Cfg.TengenStringPlayerDamage.Value),Mathf.Max(0,Cfg.TengenStringPropDamage.Value));Send(19506,at,new Quaternion(radius,0,0,0));}
@@ -14,7 +14,7 @@ void Stop(){if(this!=null)Destroy(gameObject);}
 /// <summary>
 /// One explosion every 0.15s, measured from the caster's chest height.
 /// </summary>
-void Update(){if(!Mirror.NetworkServer.active||spell==null||pawn==null||pawn.IsDead||Time.time>=until){Destroy(gameObject);return;}if(Time.time<next)return;next=Time.time+.15f;float near=Mathf.Clamp(Cfg.TengenStringReach.Value,1,20);var at=pawn.transform.position+Vector3.up;Vector3 spot;var monsters=W12.MonstersInSight(at,near,pawn.transform);
+void Update(){if(!Mirror.NetworkServer.active||spell==null||pawn==null||pawn.IsDead||Time.time>=until){Destroy(gameObject);return;}if(Time.time<next)return;next=Time.time+.15f;float near=Mathf.Clamp(Cfg.TengenStringReach.Value,1,20);var at=pawn.transform.position+Vector3.up;Vector3 spot;var monsters=DemonSlayerShared.MonstersInSight(at,near,pawn.transform);
  // With monsters in sight, two of every three blasts cycle through them with a 0.5 jitter, and
  // every third goes to a random spot. Random spots lie 1.5 to reach away, pulled 0.2 back from
  // obstacles but at least 0.8 out. n advances before Blast, so a throw cannot stall the pattern.

@@ -55,7 +55,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W12Setup.Base(catalog, new string[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
+            return DemonSlayerSetup.Base(catalog, new string[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -67,11 +67,11 @@ namespace JujutsuWand
 
             // Only Musical Score takes its secret flag from config. The other four always pass
             // false through this call.
-            var roaring = W12Kit.Add<TengenRoaringSpell>(tpl, c, fb, "Roaring Blades", KeyRoaring, Cfg.TengenRoaringCharges.Value, Cfg.TengenRoaringRecharge.Value, false, new string[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
-            var stringp  = W12Kit.Add<TengenStringSpell>(tpl, c, fb, "String Performance", KeyString, Cfg.TengenStringCharges.Value, Cfg.TengenStringRecharge.Value, false, new string[] { "SPELL_BAS_TEMPEST", "SPELL_FIR_MINE" });
-            var beads    = W12Kit.Add<TengenBeadsSpell>(tpl, c, fb, "Bomb Beads", KeyBeads, Cfg.TengenBeadsCharges.Value, Cfg.TengenBeadsRecharge.Value, false, new string[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
-            var smoke    = W12Kit.Add<TengenSmokeSpell>(tpl, c, fb, "Ninja Smoke", KeySmoke, Cfg.TengenSmokeCharges.Value, Cfg.TengenSmokeRecharge.Value, false, new string[] { "SPELL_ILU_SCOUT", "SPELL_ARC_BLINK" });
-            var score    = W12Kit.Add<TengenScoreSpell>(tpl, c, fb, "Musical Score", KeyScore, Cfg.TengenScoreCharges.Value, Cfg.TengenScoreRecharge.Value, Cfg.TengenScoreSecret.Value, new string[] { "SPELL_BLS_AEGIS", "SPELL_BAS_VENTO" });
+            var roaring = DemonSlayerKit.Add<TengenRoaringSpell>(tpl, c, fb, "Roaring Blades", KeyRoaring, Cfg.TengenRoaringCharges.Value, Cfg.TengenRoaringRecharge.Value, false, new string[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
+            var stringp  = DemonSlayerKit.Add<TengenStringSpell>(tpl, c, fb, "String Performance", KeyString, Cfg.TengenStringCharges.Value, Cfg.TengenStringRecharge.Value, false, new string[] { "SPELL_BAS_TEMPEST", "SPELL_FIR_MINE" });
+            var beads    = DemonSlayerKit.Add<TengenBeadsSpell>(tpl, c, fb, "Bomb Beads", KeyBeads, Cfg.TengenBeadsCharges.Value, Cfg.TengenBeadsRecharge.Value, false, new string[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });
+            var smoke    = DemonSlayerKit.Add<TengenSmokeSpell>(tpl, c, fb, "Ninja Smoke", KeySmoke, Cfg.TengenSmokeCharges.Value, Cfg.TengenSmokeRecharge.Value, false, new string[] { "SPELL_ILU_SCOUT", "SPELL_ARC_BLINK" });
+            var score    = DemonSlayerKit.Add<TengenScoreSpell>(tpl, c, fb, "Musical Score", KeyScore, Cfg.TengenScoreCharges.Value, Cfg.TengenScoreRecharge.Value, Cfg.TengenScoreSecret.Value, new string[] { "SPELL_BLS_AEGIS", "SPELL_BAS_VENTO" });
             // This array sets the order of the wand's spells. Each one needs a matching entry
             // under its key in Phrases and SpellAbout.
             voice.spells = new Spell[] { roaring, stringp, beads, smoke, score };

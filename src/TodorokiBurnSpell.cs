@@ -54,7 +54,7 @@ namespace JujutsuWand
                 int plD = Mathf.Max(0, Cfg.TodorokiBurnPlayerDamage.Value);
                 int prD = Mathf.Max(0, Cfg.TodorokiBurnPropDamage.Value);
                 float force = Mathf.Clamp(Cfg.TodorokiBurnForce.Value, 0f, 80f);
-                foreach (Combat.Victim v in W15.Around(caster, origin, radius))
+                foreach (Combat.Victim v in LawKit.Around(caster, origin, radius))
                 {
                     Vector3 d = DomainHelpers.Flat(v.Point - origin);
                     // Victims within 0.2 m (squared 0.04) skip the cone test, since their
@@ -69,9 +69,9 @@ namespace JujutsuWand
                     Vector3 push = (d.sqrMagnitude > 0.01f ? d.normalized : fwd2) + Vector3.up * 0.35f;
                     // The strike lands later, on the victim chosen now, with the direction worked
                     // out now.
-                    W15Later.Run(delay, delegate
+                    LawKitLater.Run(delay, delegate
                     {
-                        W15.Strike(heldV, caster, push.normalized,
+                        LawKit.Strike(heldV, caster, push.normalized,
                             npcD, plD, prD, force);
                     });
                 }

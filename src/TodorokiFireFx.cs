@@ -6,7 +6,7 @@ namespace JujutsuWand;
 // A flame jet from the hand to the target: a glow line that runs out over 0.15 s and flame sprayed along it for the
 // first 0.4 s.
 [AddComponentMenu("")]
-internal class TodorokiJetFx : W15Anim
+internal class TodorokiJetFx : LawKitAnim
 {
     private Vector3 from, to;
     private float width;
@@ -59,7 +59,7 @@ internal class TodorokiJetFx : W15Anim
 // A cold wave fanning out from the caster across an arc of plus and minus half degrees: a white front line, a blue
 // line behind it, and spray thrown off the front while it spreads.
 [AddComponentMenu("")]
-internal class TodorokiWaveFx : W15Anim
+internal class TodorokiWaveFx : LawKitAnim
 {
     private Vector3 flat;
     private float radius, half;
@@ -117,7 +117,7 @@ internal class TodorokiWaveFx : W15Anim
 
 // A band of ice spikes from a to b, growing in near to far, holding, then sinking away.
 [AddComponentMenu("")]
-internal class TodorokiSpikesFx : W15Anim
+internal class TodorokiSpikesFx : LawKitAnim
 {
     private readonly List<Transform> spikes = new();
     private readonly List<float> appear = new();
@@ -185,7 +185,7 @@ internal class TodorokiSpikesFx : W15Anim
 
 // A single ice block that grows in, holds, then breaks into sparks.
 [AddComponentMenu("")]
-internal class TodorokiIceBlockFx : W15Anim
+internal class TodorokiIceBlockFx : LawKitAnim
 {
     private Transform block;
     private Material mat;
@@ -212,7 +212,7 @@ internal class TodorokiIceBlockFx : W15Anim
         {
             broke = true;
             block.gameObject.SetActive(false);
-            W15Fx.Sparks(transform.position + Vector3.up, Fx.TodorokiIce, 26, 4f, 0.12f, 0.6f, 1f);
+            LawKitFx.Sparks(transform.position + Vector3.up, Fx.TodorokiIce, 26, 4f, 0.12f, 0.6f, 1f);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace JujutsuWand
 
                 // The jet stops at the first obstacle. The probe radius is half the width, but
                 // never more than 0.4 m.
-                Vector3 end = W15.ClearTo(eye, eye + fwd * range,
+                Vector3 end = LawKit.ClearTo(eye, eye + fwd * range,
                     Mathf.Min(0.4f, through * 0.5f), 0.1f, this.casterPawn.transform);
 
                 Mirror.NetworkIdentity caster = NetworkcasterIdentity;
@@ -52,8 +52,8 @@ namespace JujutsuWand
                 // side.
                 float hitR = through * 0.5f;
 
-                foreach (Combat.Victim v in W15.Along(caster, eye, end, hitR))
-                    W15.Strike(v, caster, fwd, Mathf.Max(0, Cfg.TodorokiFistEnemyDamage.Value),
+                foreach (Combat.Victim v in LawKit.Along(caster, eye, end, hitR))
+                    LawKit.Strike(v, caster, fwd, Mathf.Max(0, Cfg.TodorokiFistEnemyDamage.Value),
                         Mathf.Max(0, Cfg.TodorokiFistPlayerDamage.Value),
                         Mathf.Max(0, Cfg.TodorokiFistPropDamage.Value),
                         Mathf.Clamp(Cfg.TodorokiFistForce.Value, 0f, 60f));

@@ -48,7 +48,7 @@ namespace JujutsuWand
                 // The column starts 0.7 m up and 0.6 m ahead of the caster, then is cut short at
                 // the first obstacle.
                 Vector3 origin = t.position + Vector3.up * 0.7f + fwd2 * 0.6f;
-                Vector3 end = W15.ClearTo(origin, origin + fwd2 * length, 0.4f, 0.2f, t);
+                Vector3 end = LawKit.ClearTo(origin, origin + fwd2 * length, 0.4f, 0.2f, t);
 
                 Mirror.NetworkIdentity caster = NetworkcasterIdentity;
                 int npcD = Mathf.Max(0, Cfg.TodorokiGlacierEnemyDamage.Value);
@@ -57,13 +57,13 @@ namespace JujutsuWand
 
                 // Freeze the monsters the column passes through. They stay snared for the
                 // freeze time, and then carry on - the hold ends on its own.
-                foreach (Combat.Victim v in W15.Along(caster, origin, end, width * 0.5f))
+                foreach (Combat.Victim v in LawKit.Along(caster, origin, end, width * 0.5f))
                 {
                     // Players are skipped, so the column never hurts them.
                     if (v.Player != null) continue;
                     // Only victims actually struck go on to be frozen. The push is straight up
                     // with a force of 1.
-                    if (!W15.Strike(v, caster, Vector3.up, npcD, 0, prD, 1f)) continue;
+                    if (!LawKit.Strike(v, caster, Vector3.up, npcD, 0, prD, 1f)) continue;
 
                     // A freeze of 0 turns off holding. Killed and protected monsters are never
                     // held.

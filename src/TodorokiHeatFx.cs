@@ -4,7 +4,7 @@ using FMODUnity;
 namespace JujutsuWand
 {
     /// <summary>R3: a cold mist swells over the field, then detonates in fire.</summary>
-    internal class TodorokiHeatFx : W15Anim
+    internal class TodorokiHeatFx : LawKitAnim
     {
         private float radius;
         private float freeze;
@@ -26,8 +26,8 @@ namespace JujutsuWand
             // Without the line material no mist is made, but Tick still fires the boom, shake and
             // sound.
             if (Fx.LineMaterial == null) return;
-            W15Fx.Ring(center - Vector3.up * 0.8f, Vector3.up, Fx.TodorokiIce, radius, 0.5f, 0.35f);
-            W15Fx.Sparks(center, Fx.TodorokiIce, 50, radius * 0.8f, 0.14f, 0.8f, 0.2f);
+            LawKitFx.Ring(center - Vector3.up * 0.8f, Vector3.up, Fx.TodorokiIce, radius, 0.5f, 0.35f);
+            LawKitFx.Sparks(center, Fx.TodorokiIce, 50, radius * 0.8f, 0.14f, 0.8f, 0.2f);
 
             mistMat = Mat(new Color(0.8f, 0.92f, 1.0f, 0.18f));
             mist = Part(PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f,
@@ -53,12 +53,12 @@ namespace JujutsuWand
                 // Set first so the blast fires exactly once.
                 blasted = true;
                 if (mist != null) mist.gameObject.SetActive(false);
-                W15.Boom(transform.position, 5f);
+                LawKit.Boom(transform.position, 5f);
                 if (Fx.LineMaterial != null)
                 {
-                    W15Fx.Flash(transform.position, new Color(1.0f, 0.6f, 0.25f, 0.7f), radius * 1.2f, 0.45f);
-                    W15Fx.Ring(transform.position - Vector3.up * 0.8f, Vector3.up, Fx.TodorokiFire, radius * 1.2f, 0.6f, 0.5f);
-                    W15Fx.Sparks(transform.position, Fx.TodorokiFire, 60, radius, 0.16f, 0.8f, -0.1f);
+                    LawKitFx.Flash(transform.position, new Color(1.0f, 0.6f, 0.25f, 0.7f), radius * 1.2f, 0.45f);
+                    LawKitFx.Ring(transform.position - Vector3.up * 0.8f, Vector3.up, Fx.TodorokiFire, radius * 1.2f, 0.6f, 0.5f);
+                    LawKitFx.Sparks(transform.position, Fx.TodorokiFire, 60, radius, 0.16f, 0.8f, -0.1f);
                 }
                 Fx.Shake(transform.position, radius * 3f, 0.6f);
                 Fx.PlaySound(impact, transform.position);

@@ -48,7 +48,7 @@ namespace JujutsuWand
                 List<YAPYAP.NpcBehaviour> frozen = new List<YAPYAP.NpcBehaviour>();
                 // Each hold uses a key of its own, so it lasts only as long as this cast asked for.
                 string holdKey = HoldKeys.New("TodorokiHeat");
-                foreach (YAPYAP.NpcBehaviour n in W15.Monsters(center, radius, t))
+                foreach (YAPYAP.NpcBehaviour n in LawKit.Monsters(center, radius, t))
                 {
                     if (Combat.IsProtectedNpc(n)) continue;
                     // The hold lasts half a second past the delayed blast, so it cannot lapse
@@ -67,7 +67,7 @@ namespace JujutsuWand
                 int plD = Mathf.Max(0, Cfg.TodorokiHeatPlayerDamage.Value);
                 int prD = Mathf.Max(0, Cfg.TodorokiHeatPropDamage.Value);
                 float force = Mathf.Clamp(Cfg.TodorokiHeatForce.Value, 0f, 100f);
-                W15Later.Run(freeze, delegate
+                LawKitLater.Run(freeze, delegate
                 {
                     // A monster destroyed during the freeze compares equal to null and is skipped.
                     foreach (YAPYAP.NpcBehaviour n in frozen)
@@ -75,14 +75,14 @@ namespace JujutsuWand
 
                     // Victims are gathered when the blast fires, not at cast time, but around the
                     // centre taken at cast time.
-                    foreach (Combat.Victim v in W15.Around(caster, center, radius))
+                    foreach (Combat.Victim v in LawKit.Around(caster, center, radius))
                     {
                         Vector3 d = v.Point - center; d.y = 0f;
                         // A victim right at the centre is thrown forward, so the direction never
                         // normalizes from zero.
                         if (d.sqrMagnitude < 0.01f) d = Vector3.forward;
 
-                        W15.Strike(v, caster, (d.normalized + Vector3.up * 0.4f).normalized,
+                        LawKit.Strike(v, caster, (d.normalized + Vector3.up * 0.4f).normalized,
                             npcD, plD, prD, force);
                     }
                 });

@@ -43,11 +43,11 @@ namespace JujutsuWand
 
                 // The wall goes at the first clear point along the flat aim, at most the
                 // configured 1 to 10 m ahead.
-                Vector3 at = W15.ClearTo(chest, chest + fwd2 * Mathf.Clamp(Cfg.TodorokiWallDistance.Value, 1f, 10f), 0.4f, 0.6f, t);
+                Vector3 at = LawKit.ClearTo(chest, chest + fwd2 * Mathf.Clamp(Cfg.TodorokiWallDistance.Value, 1f, 10f), 0.4f, 0.6f, t);
                 // With less than 1 m of room (squared 1) the cast is refunded and no wall is made.
                 if ((at - chest).sqrMagnitude < 1f)
                 {
-                    W15.Refund(this, "Ice Wall", "no room in front of you");
+                    LawKit.Refund(this, "Ice Wall", "no room in front of you");
                     return;
                 }
                 Vector3 floor = Combat.FloorBelow(at, t, 3f);

@@ -82,7 +82,7 @@ internal class TodorokiWallFx : MonoBehaviour
 
         // The visual starts flat, and Update raises it over 0.3 s.
         visual.localScale = new Vector3(1f, 0.01f, 1f);
-        W15Fx.Sparks(at + Vector3.up * 0.3f, Fx.TodorokiIce, 30, 5f, 0.12f, 0.6f, 1f);
+        LawKitFx.Sparks(at + Vector3.up * 0.3f, Fx.TodorokiIce, 30, 5f, 0.12f, 0.6f, 1f);
     }
 
     private void Kill()

@@ -51,7 +51,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W15.Base(catalog, new string[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
+            return LawKit.Base(catalog, new string[] { "PropWandOfElements", "PropWandOfBasics", "PropWandOfTelekinesis" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -64,15 +64,15 @@ namespace JujutsuWand
             var aoeBase = c.Data(new string[] { "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST" });   // booms/explosions borrowed from here
             // The arguments are candidate spell names, display name, key, charges, recharge,
             // borrowed-boom data and the secret flag.
-            var fist    = W15.Add<TodorokiFistSpell>(tpl, c, fb, new string[] { "SPELL_FIR_TONGUE", "SPELL_FIR_BALLS" }, "Flashfire Fist", KeyFist, Cfg.TodorokiFistCharges.Value, Cfg.TodorokiFistRecharge.Value, aoeBase, false);
-            var burn    = W15.Add<TodorokiBurnSpell>(tpl, c, fb, new string[] { "SPELL_FIR_BALLS", "SPELL_BAS_TEMPEST" }, "Prominence Burn", KeyBurn, Cfg.TodorokiBurnCharges.Value, Cfg.TodorokiBurnRecharge.Value, aoeBase, false);
+            var fist    = LawKit.Add<TodorokiFistSpell>(tpl, c, fb, new string[] { "SPELL_FIR_TONGUE", "SPELL_FIR_BALLS" }, "Flashfire Fist", KeyFist, Cfg.TodorokiFistCharges.Value, Cfg.TodorokiFistRecharge.Value, aoeBase, false);
+            var burn    = LawKit.Add<TodorokiBurnSpell>(tpl, c, fb, new string[] { "SPELL_FIR_BALLS", "SPELL_BAS_TEMPEST" }, "Prominence Burn", KeyBurn, Cfg.TodorokiBurnCharges.Value, Cfg.TodorokiBurnRecharge.Value, aoeBase, false);
             // Glacier and Ice Wall get null where the other spells get aoeBase, so no explosion
             // data reaches them.
-            var glacier = W15.Add<TodorokiGlacierSpell>(tpl, c, fb, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_TEL_TELE_LOCK" }, "Glacier", KeyGlacier, Cfg.TodorokiGlacierCharges.Value, Cfg.TodorokiGlacierRecharge.Value, null, false);
-            var wall    = W15.Add<TodorokiIceWallSpell>(tpl, c, fb, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_BLS_AEGIS" }, "Ice Wall", KeyWall, Cfg.TodorokiWallCharges.Value, Cfg.TodorokiWallRecharge.Value, null, false);
+            var glacier = LawKit.Add<TodorokiGlacierSpell>(tpl, c, fb, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_TEL_TELE_LOCK" }, "Glacier", KeyGlacier, Cfg.TodorokiGlacierCharges.Value, Cfg.TodorokiGlacierRecharge.Value, null, false);
+            var wall    = LawKit.Add<TodorokiIceWallSpell>(tpl, c, fb, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_BLS_AEGIS" }, "Ice Wall", KeyWall, Cfg.TodorokiWallCharges.Value, Cfg.TodorokiWallRecharge.Value, null, false);
             // Heat Wave is the only spell here whose secret flag comes from config. The other four
             // always pass false.
-            var heat    = W15.Add<TodorokiHeatWaveSpell>(tpl, c, fb, new string[] { "SPELL_FIR_MINE", "SPELL_ICE_LOCK_FROST" }, "Heat Wave", KeyHeat, Cfg.TodorokiHeatCharges.Value, Cfg.TodorokiHeatRecharge.Value, aoeBase, Cfg.TodorokiHeatSecret.Value);
+            var heat    = LawKit.Add<TodorokiHeatWaveSpell>(tpl, c, fb, new string[] { "SPELL_FIR_MINE", "SPELL_ICE_LOCK_FROST" }, "Heat Wave", KeyHeat, Cfg.TodorokiHeatCharges.Value, Cfg.TodorokiHeatRecharge.Value, aoeBase, Cfg.TodorokiHeatSecret.Value);
             voice.spells = new Spell[] { fist, burn, glacier, wall, heat };
             return true;
         }

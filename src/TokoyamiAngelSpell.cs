@@ -5,7 +5,7 @@ using UnityEngine;
 namespace JujutsuWand
 {
     /// <summary>Soul Speaker <c>The Fallen Angel</c>: free flight (effect 21204).</summary>
-    public class TokoyamiAngelSpell : W16Spell
+    public class TokoyamiAngelSpell : HeroSpell
     {
         private const int AngelCode = 21204;
 
@@ -43,7 +43,7 @@ namespace JujutsuWand
 
     /// <summary>Soul Speaker <c>The Abyssal Black Hole</c>.
     /// Every tick the nearest few monsters are struck.</summary>
-    public class TokoyamiAbyssSpell : W16Spell
+    public class TokoyamiAbyssSpell : HeroSpell
     {
         private const int AbyssCode = 21205;
         private const int ClawCode = 21206;
@@ -130,7 +130,7 @@ namespace JujutsuWand
             Vector3 pull = caster.transform.position + Vector3.up;
 
             System.Collections.Generic.List<YAPYAP.NpcBehaviour> near =
-                W16Util.Monsters(pull, radius, true, caster.transform);
+                HeroUtil.Monsters(pull, radius, true, caster.transform);
             // Nearest first, so the cap of 3 below always takes the closest monsters.
             near.Sort((a, b) =>
                 (a.transform.position - pull).sqrMagnitude
@@ -145,15 +145,15 @@ namespace JujutsuWand
             foreach (YAPYAP.NpcBehaviour monster in near)
             {
                 if (struck >= cap) break;
-                Vector3 at = W16Util.Center(monster);
+                Vector3 at = HeroUtil.Center(monster);
                 Vector3 away = at - pull;
                 away.y = 0f;
                 // A monster right above the pull point has no horizontal offset; normalizing that
                 // would give zero, so the caster's facing is used instead.
                 Vector3 dir = away.sqrMagnitude > 0.0001f
                     ? away.normalized : caster.transform.forward;
-                W16.HitMonster(monster, enemyDamage, dir + Vector3.up * 0.3f, 4f, casterId, true);
-                W16Util.Smash(casterId, at, 1.2f, 0, playerDamage, propDamage, 3f, 0.2f);
+                HeroKit.HitMonster(monster, enemyDamage, dir + Vector3.up * 0.3f, 4f, casterId, true);
+                HeroUtil.Smash(casterId, at, 1.2f, 0, playerDamage, propDamage, 3f, 0.2f);
                 Strike(at, away);
                 struck++;
             }

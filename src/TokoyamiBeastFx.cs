@@ -22,12 +22,12 @@ namespace JujutsuWand
             root.localScale = Vector3.one * scale;
 
             // The body: head low and forward, tail trailing.
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0f, 0f), new Vector3(0.7f, 0.85f, 0.9f), Vector3.zero, body);
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0.15f, -0.45f), new Vector3(0.45f, 0.5f, 0.7f), new Vector3(-20f, 0f, 0f), body);
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0.45f, 0.42f), new Vector3(0.55f, 0.48f, 0.62f), Vector3.zero, body); // head
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0.68f, 0.38f), new Vector3(0.2f, 0.3f, 0.35f), new Vector3(-30f, 0f, 0f), body); // horns
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(0.13f, 0.5f, 0.68f), new Vector3(0.14f, 0.035f, 0.05f), new Vector3(0f, 0f, -12f), eyes);
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(-0.13f, 0.5f, 0.68f), new Vector3(0.14f, 0.035f, 0.05f), new Vector3(0f, 0f, 12f), eyes);
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0f, 0f), new Vector3(0.7f, 0.85f, 0.9f), Vector3.zero, body);
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0.15f, -0.45f), new Vector3(0.45f, 0.5f, 0.7f), new Vector3(-20f, 0f, 0f), body);
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0.45f, 0.42f), new Vector3(0.55f, 0.48f, 0.62f), Vector3.zero, body); // head
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(0f, 0.68f, 0.38f), new Vector3(0.2f, 0.3f, 0.35f), new Vector3(-30f, 0f, 0f), body); // horns
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(0.13f, 0.5f, 0.68f), new Vector3(0.14f, 0.035f, 0.05f), new Vector3(0f, 0f, -12f), eyes);
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(-0.13f, 0.5f, 0.68f), new Vector3(0.14f, 0.035f, 0.05f), new Vector3(0f, 0f, 12f), eyes);
 
             // Two long arms, with three claws each. Returned so the caller can drive the swing.
             arms = new Transform[2];
@@ -38,11 +38,11 @@ namespace JujutsuWand
                 var arm = new GameObject("arm").transform;
                 arm.SetParent(root, false);
                 arm.localPosition = new Vector3(0.32f * s, 0.1f, 0.2f);
-                W16Draw.Piece(arm, PrimitiveType.Capsule, new Vector3(0.05f * s, -0.05f, 0.3f), new Vector3(0.16f, 0.32f, 0.16f), new Vector3(80f, 0f, 0f), body);
+                HeroDraw.Piece(arm, PrimitiveType.Capsule, new Vector3(0.05f * s, -0.05f, 0.3f), new Vector3(0.16f, 0.32f, 0.16f), new Vector3(80f, 0f, 0f), body);
                 for (int c = 0; c < 3; c++)
                 {
                     // Three claws 0.06 apart in x, yawed -12°, 0° and +12°.
-                    W16Draw.Piece(arm, PrimitiveType.Cube,
+                    HeroDraw.Piece(arm, PrimitiveType.Cube,
                         new Vector3((c - 1) * 0.06f + 0.05f * s, -0.08f, 0.66f),
                         new Vector3(0.025f, 0.025f, 0.22f), new Vector3(25f, (c - 1) * 12f, 0f), body);
                 }
@@ -53,7 +53,7 @@ namespace JujutsuWand
     }
 
     /// <summary>R5: the beast lunges at a point, rakes it, and sinks back.</summary>
-    internal class TokoyamiLungeFx : W16Anim
+    internal class TokoyamiLungeFx : HeroAnim
     {
         private Pawn caster;
         private Vector3 end;
@@ -143,7 +143,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A claw mark raked through a point.</summary>
-    internal class TokoyamiClawFx : W16Anim
+    internal class TokoyamiClawFx : HeroAnim
     {
         private readonly List<LineRenderer> cores = new List<LineRenderer>();
         private readonly List<LineRenderer> glows = new List<LineRenderer>();
@@ -179,7 +179,7 @@ namespace JujutsuWand
                 }
                 glows.Add(glow); cores.Add(core);
             }
-            W16Draw.Burst(at, new Color(0.15f, 0.07f, 0.25f, 0.8f), 14, 2f * size, 0.15f, 0.5f, 0f, Fx.TokoyamiGlow);
+            HeroDraw.Burst(at, new Color(0.15f, 0.07f, 0.25f, 0.8f), 14, 2f * size, 0.15f, 0.5f, 0f, Fx.TokoyamiGlow);
             Begin(0.45f);
         }
 
@@ -193,7 +193,7 @@ namespace JujutsuWand
     }
 
     /// <summary>R6: the beast's claw holds its mark — a hand at their position and a tether back to the caster.</summary>
-    internal class TokoyamiGrabFx : W16Anim
+    internal class TokoyamiGrabFx : HeroAnim
     {
         private Transform target;
         private Vector3 fallback;
@@ -215,11 +215,11 @@ namespace JujutsuWand
             var mat = Mat(new Color(Fx.TokoyamiDark.r, Fx.TokoyamiDark.g, Fx.TokoyamiDark.b, 0.92f));
             hand = new GameObject("hand").transform;
             hand.SetParent(transform, false);
-            W16Draw.Piece(hand, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.9f, 0.3f, 0.7f), Vector3.zero, mat);
+            HeroDraw.Piece(hand, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.9f, 0.3f, 0.7f), Vector3.zero, mat);
             for (int c = 0; c < 4; c++)
             {
                 float x = (c - 1.5f) * 0.22f;
-                W16Draw.Piece(hand, PrimitiveType.Capsule, new Vector3(x, -0.35f, 0.32f),
+                HeroDraw.Piece(hand, PrimitiveType.Capsule, new Vector3(x, -0.35f, 0.32f),
                     new Vector3(0.1f, 0.3f, 0.1f), new Vector3(-20f, 0f, 0f), mat);
             }
             smoke = Fx.NewParticles(transform, "smoke", 150, -0.15f);
@@ -286,7 +286,7 @@ namespace JujutsuWand
     }
 
     /// <summary>D2: the shadow engulfs the wearer.</summary>
-    internal class TokoyamiArmorFx : W16Anim
+    internal class TokoyamiArmorFx : HeroAnim
     {
         private Pawn pawn;
         private readonly List<LineRenderer> seams = new List<LineRenderer>();
@@ -306,11 +306,11 @@ namespace JujutsuWand
                 shell = new GameObject("shell").transform;
                 shell.SetParent(transform, false);
                 // The body is built, not just wrapped: torso, shoulders, legs.
-                W16Draw.Piece(shell, PrimitiveType.Capsule, new Vector3(0f, 1.15f, 0f), new Vector3(0.68f, 0.5f, 0.5f), Vector3.zero, mat);
-                W16Draw.Piece(shell, PrimitiveType.Sphere, new Vector3(0.32f, 1.5f, 0f), new Vector3(0.35f, 0.22f, 0.4f), new Vector3(0f, 0f, -20f), mat);
-                W16Draw.Piece(shell, PrimitiveType.Sphere, new Vector3(-0.32f, 1.5f, 0f), new Vector3(0.35f, 0.22f, 0.4f), new Vector3(0f, 0f, 20f), mat);
-                W16Draw.Piece(shell, PrimitiveType.Capsule, new Vector3(0.12f, 0.45f, 0f), new Vector3(0.24f, 0.42f, 0.26f), Vector3.zero, mat);
-                W16Draw.Piece(shell, PrimitiveType.Capsule, new Vector3(-0.12f, 0.45f, 0f), new Vector3(0.24f, 0.42f, 0.26f), Vector3.zero, mat);
+                HeroDraw.Piece(shell, PrimitiveType.Capsule, new Vector3(0f, 1.15f, 0f), new Vector3(0.68f, 0.5f, 0.5f), Vector3.zero, mat);
+                HeroDraw.Piece(shell, PrimitiveType.Sphere, new Vector3(0.32f, 1.5f, 0f), new Vector3(0.35f, 0.22f, 0.4f), new Vector3(0f, 0f, -20f), mat);
+                HeroDraw.Piece(shell, PrimitiveType.Sphere, new Vector3(-0.32f, 1.5f, 0f), new Vector3(0.35f, 0.22f, 0.4f), new Vector3(0f, 0f, 20f), mat);
+                HeroDraw.Piece(shell, PrimitiveType.Capsule, new Vector3(0.12f, 0.45f, 0f), new Vector3(0.24f, 0.42f, 0.26f), Vector3.zero, mat);
+                HeroDraw.Piece(shell, PrimitiveType.Capsule, new Vector3(-0.12f, 0.45f, 0f), new Vector3(0.24f, 0.42f, 0.26f), Vector3.zero, mat);
                 for (int i = 0; i < 3; i++)
                 {
                     var s = Line("seam" + i, 32, true);
@@ -358,7 +358,7 @@ namespace JujutsuWand
     }
 
     /// <summary>R7: a second skin of smoke — two wings cast out behind him, beating.</summary>
-    internal class TokoyamiWingsFx : W16Anim
+    internal class TokoyamiWingsFx : HeroAnim
     {
         private Pawn pawn;
         private Transform left, right;
@@ -386,10 +386,10 @@ namespace JujutsuWand
                 // Plates narrow 0.95 → 0.5 and step 0.22 down. Their tilt runs 25°, 7°, -11°,
                 // -29°, mirrored by side.
                 float w = 0.95f - i * 0.15f;
-                W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(side * (0.35f + i * 0.12f), 0.15f - i * 0.22f, -0.05f * i),
+                HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(side * (0.35f + i * 0.12f), 0.15f - i * 0.22f, -0.05f * i),
                     new Vector3(w, 0.18f, 0.05f), new Vector3(0f, 0f, side * (25f - i * 18f)), dark);
             }
-            W16Draw.Piece(root, PrimitiveType.Sphere, new Vector3(side * 0.55f, 0.26f, 0f), new Vector3(0.95f, 0.04f, 0.04f),
+            HeroDraw.Piece(root, PrimitiveType.Sphere, new Vector3(side * 0.55f, 0.26f, 0f), new Vector3(0.95f, 0.04f, 0.04f),
                 new Vector3(0f, 0f, side * 25f), edge);
             return root;
         }
@@ -419,7 +419,7 @@ namespace JujutsuWand
     }
 
     /// <summary>R9: the whole beast, pinned to the caster. You see it too — it never leaves the pawn.</summary>
-    internal class TokoyamiAbyssFx : W16Anim
+    internal class TokoyamiAbyssFx : HeroAnim
     {
         private Pawn pawn;
         private Transform beast;
@@ -452,7 +452,7 @@ namespace JujutsuWand
                                         Mat(new Color(Fx.TokoyamiDark.r, Fx.TokoyamiDark.g, Fx.TokoyamiDark.b, 0.9f)),
                                         Mat(Fx.TokoyamiEyes), out arms);
             smoke = Fx.NewParticles(transform, "smoke", 400, -0.2f);
-            W16Draw.Burst(pawn.transform.position + Vector3.up * 1.5f, new Color(0.12f, 0.05f, 0.20f, 0.8f), 40, 4f, 0.3f, 0.9f, 0f, Fx.TokoyamiGlow);
+            HeroDraw.Burst(pawn.transform.position + Vector3.up * 1.5f, new Color(0.12f, 0.05f, 0.20f, 0.8f), 40, 4f, 0.3f, 0.9f, 0f, Fx.TokoyamiGlow);
             // Clamped to 0.5–60 s, plus 0.5 s so the closing fade plays out.
             Begin(Mathf.Clamp(seconds, 0.5f, 60f) + 0.5f);
         }

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// sweeping whatever it finds on the way. In the fight it is a shove with a black
     /// trail behind it.
     /// </summary>
-    public class TokoyamiShadowSpell : W16Spell
+    public class TokoyamiShadowSpell : HeroSpell
     {
         /// <summary>
         /// Send and OnFx pair on this code, so the two must stay equal.
@@ -36,7 +36,7 @@ namespace JujutsuWand
             Vector3 at = chest + fwd * Mathf.Max(1f, travel - 0.2f);
 
             // A fresh set for each cast.
-            W16Util.Sweep(NetworkcasterIdentity,
+            HeroUtil.Sweep(NetworkcasterIdentity,
                 chest, at, 1f,
                 Mathf.Max(0, Cfg.TokoyamiShadowEnemyDamage.Value),
                 Mathf.Max(0, Cfg.TokoyamiShadowPlayerDamage.Value),
@@ -68,7 +68,7 @@ namespace JujutsuWand
     ///
     /// A monster that cannot be held cannot be grabbed, and the cast is refunded.
     /// </summary>
-    public class TokoyamiGrabSpell : W16Spell
+    public class TokoyamiGrabSpell : HeroSpell
     {
         private const int ShadowGrabCode = 21202;
 
@@ -98,15 +98,15 @@ namespace JujutsuWand
             int dmg = Mathf.Max(0, Cfg.TokoyamiGrabEnemyDamage.Value);
             // Damage lands when the hold time ends, using the attacker and amount taken at cast
             // time.
-            W16.Later(seconds, delegate
+            HeroKit.Later(seconds, delegate
             {
                 // There is no damage if the monster was killed or destroyed meanwhile, or if the
                 // amount is 0.
                 if (npc != null && !npc.IsKilled && dmg > 0)
-                    W16.HitMonster(npc, dmg, Vector3.up, 1f, W16Util.Live(attacker), true);
+                    HeroKit.HitMonster(npc, dmg, Vector3.up, 1f, HeroUtil.Live(attacker), true);
             }, false);
 
-            Send(ShadowGrabCode, W16Util.Center(npc),
+            Send(ShadowGrabCode, HeroUtil.Center(npc),
                 new Quaternion((float)npc.netId, seconds, (float)casterPawn.netId, 0f));
         }
 
@@ -125,7 +125,7 @@ namespace JujutsuWand
     /// Tokoyami wrapping himself in darkness: for a while the damage he takes is scaled
     /// down to a configured fraction.
     /// </summary>
-    public class TokoyamiAnkhSpell : W16Spell
+    public class TokoyamiAnkhSpell : HeroSpell
     {
         private const int ShadowAnkhCode = 21203;
 
@@ -135,7 +135,7 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.TokoyamiAnkhSeconds.Value, 1f, 120f);
             // The fraction is kept between 0 and 1: 0.25 means a quarter of the damage is taken.
-            W16.Guard(casterPawn, "TokoyamiAnkh",
+            HeroKit.Guard(casterPawn, "TokoyamiAnkh",
                 Mathf.Clamp01(Cfg.TokoyamiAnkhDamageTaken.Value), seconds);
 
             Send(ShadowAnkhCode, casterPawn.transform.position,

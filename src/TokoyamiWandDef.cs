@@ -52,21 +52,21 @@ namespace JujutsuWand
         protected override GameObject PickBase(Catalog catalog)
         {
             // Unlike the other wands here, Telekinesis is tried first.
-            return W16Setup.PickBase(catalog, new string[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
+            return HeroSetup.PickBase(catalog, new string[] { "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // A null result makes Setup return false before any spell component is added.
-            var fb = W16Setup.Fallback(c, "Tokoyami Wand"); if (fb == null) return false;
+            var fb = HeroSetup.Fallback(c, "Tokoyami Wand"); if (fb == null) return false;
             // The arguments are display name, key, charges, recharge, the secret flag, and then
             // candidate spell names.
-            var shadow = W16Setup.Add<TokoyamiShadowSpell>(tpl, c, fb, "Dark Shadow", KeyShadow, Cfg.TokoyamiShadowCharges.Value, Cfg.TokoyamiShadowRecharge.Value, false, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" });
-            var grab   = W16Setup.Add<TokoyamiGrabSpell>(tpl, c, fb, "Shadow Grab", KeyGrab, Cfg.TokoyamiGrabCharges.Value, Cfg.TokoyamiGrabRecharge.Value, false, new string[] { "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA" });
-            var ankh   = W16Setup.Add<TokoyamiAnkhSpell>(tpl, c, fb, "Black Ankh", KeyAnkh, Cfg.TokoyamiAnkhCharges.Value, Cfg.TokoyamiAnkhRecharge.Value, false, new string[] { "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI" });
-            var angel  = W16Setup.Add<TokoyamiAngelSpell>(tpl, c, fb, "Fallen Angel", KeyAngel, Cfg.TokoyamiAngelCharges.Value, Cfg.TokoyamiAngelRecharge.Value, false, new string[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" });
+            var shadow = HeroSetup.Add<TokoyamiShadowSpell>(tpl, c, fb, "Dark Shadow", KeyShadow, Cfg.TokoyamiShadowCharges.Value, Cfg.TokoyamiShadowRecharge.Value, false, new string[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" });
+            var grab   = HeroSetup.Add<TokoyamiGrabSpell>(tpl, c, fb, "Shadow Grab", KeyGrab, Cfg.TokoyamiGrabCharges.Value, Cfg.TokoyamiGrabRecharge.Value, false, new string[] { "SPELL_TEL_TELE_LOCK", "SPELL_ARC_GRAB_ANA" });
+            var ankh   = HeroSetup.Add<TokoyamiAnkhSpell>(tpl, c, fb, "Black Ankh", KeyAnkh, Cfg.TokoyamiAnkhCharges.Value, Cfg.TokoyamiAnkhRecharge.Value, false, new string[] { "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI" });
+            var angel  = HeroSetup.Add<TokoyamiAngelSpell>(tpl, c, fb, "Fallen Angel", KeyAngel, Cfg.TokoyamiAngelCharges.Value, Cfg.TokoyamiAngelRecharge.Value, false, new string[] { "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG" });
             // Only Abyssal Black Hole takes its secret flag from config.
-            var abyss  = W16Setup.Add<TokoyamiAbyssSpell>(tpl, c, fb, "Abyssal Black Hole", KeyAbyss, Cfg.TokoyamiAbyssCharges.Value, Cfg.TokoyamiAbyssRecharge.Value, Cfg.TokoyamiAbyssSecret.Value, new string[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" });
+            var abyss  = HeroSetup.Add<TokoyamiAbyssSpell>(tpl, c, fb, "Abyssal Black Hole", KeyAbyss, Cfg.TokoyamiAbyssCharges.Value, Cfg.TokoyamiAbyssRecharge.Value, Cfg.TokoyamiAbyssSecret.Value, new string[] { "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST" });
             // This sets the spell order on the wand. Each key needs a phrase and a description.
             voice.spells = new Spell[] { shadow, grab, ankh, angel, abyss };
             return true;

@@ -30,17 +30,17 @@ namespace JujutsuWand
             head = new GameObject("head").transform;
             head.SetParent(transform, false);
             // Ice dragon head: skull and snout of ice, horns and glowing eyes.
-            Kit04.Glow(head, PrimitiveType.Sphere, Vector3.zero,
+            ToshiroKit.Glow(head, PrimitiveType.Sphere, Vector3.zero,
                 new Vector3(0.45f, 0.38f, 0.9f), Vector3.zero, new Color(0.75f, 0.92f, 1f, 0.85f), mats);
-            Kit04.Glow(head, PrimitiveType.Sphere, new Vector3(0f, -0.08f, 0.38f),
+            ToshiroKit.Glow(head, PrimitiveType.Sphere, new Vector3(0f, -0.08f, 0.38f),
                 new Vector3(0.28f, 0.16f, 0.5f), Vector3.zero, new Color(0.65f, 0.88f, 1f, 0.85f), mats);
-            Kit04.Glow(head, PrimitiveType.Cube, new Vector3(0.14f, 0.2f, -0.3f),
+            ToshiroKit.Glow(head, PrimitiveType.Cube, new Vector3(0.14f, 0.2f, -0.3f),
                 new Vector3(0.05f, 0.05f, 0.7f), new Vector3(-25, 15, 0), Fx.IceCore, mats);
-            Kit04.Glow(head, PrimitiveType.Cube, new Vector3(-0.14f, 0.2f, -0.3f),
+            ToshiroKit.Glow(head, PrimitiveType.Cube, new Vector3(-0.14f, 0.2f, -0.3f),
                 new Vector3(0.05f, 0.05f, 0.7f), new Vector3(-25, -15, 0), Fx.IceCore, mats);
-            Kit04.Glow(head, PrimitiveType.Sphere, new Vector3(0.13f, 0.08f, 0.2f),
+            ToshiroKit.Glow(head, PrimitiveType.Sphere, new Vector3(0.13f, 0.08f, 0.2f),
                 Vector3.one * 0.07f, Vector3.zero, new Color(0.2f, 0.5f, 1f, 1f), mats);
-            Kit04.Glow(head, PrimitiveType.Sphere, new Vector3(-0.13f, 0.08f, 0.2f),
+            ToshiroKit.Glow(head, PrimitiveType.Sphere, new Vector3(-0.13f, 0.08f, 0.2f),
                 Vector3.one * 0.07f, Vector3.zero, new Color(0.2f, 0.5f, 1f, 1f), mats);
 
             body = Fx.NewLine(transform, "body");
@@ -63,7 +63,7 @@ namespace JujutsuWand
             t += Time.deltaTime;
             float a = Mathf.Clamp01(t / travel);
             Vector3 dir = to - from;
-            Kit04.Axes(dir, out var right, out var up);
+            ToshiroKit.Axes(dir, out var right, out var up);
             // Side weave and vertical bob are both scaled by (1 - a), so they fade to zero and the
             // head lands exactly on `to`. For example, at a = 0.5 the weave is sin(1.5π) * 0.5 *
             // 0.9 = -0.45.
@@ -105,8 +105,8 @@ namespace JujutsuWand
                 done = true;
                 head.gameObject.SetActive(false);
                 Fx.IceShatter(to, 1.2f);
-                Kit04.Flash(to, 1f, new Color(0.8f, 0.95f, 1f, 0.6f), 0.35f);
-                Kit04.Ring(to, 0.3f, 2.8f, Fx.IceBlue, 0.15f, 0.5f, dir.normalized);
+                ToshiroKit.Flash(to, 1f, new Color(0.8f, 0.95f, 1f, 0.6f), 0.35f);
+                ToshiroKit.Ring(to, 0.3f, 2.8f, Fx.IceBlue, 0.15f, 0.5f, dir.normalized);
             }
             if (done && t >= travel + 0.5f) Destroy(gameObject);
         }
@@ -114,7 +114,7 @@ namespace JujutsuWand
         /// <summary>
         /// Releases the materials collected by the Glow calls.
         /// </summary>
-        private void OnDestroy() { Kit04.FreeMats(mats); }
+        private void OnDestroy() { ToshiroKit.FreeMats(mats); }
     }
 
     internal class ToshiroIceFx : MonoBehaviour
@@ -146,12 +146,12 @@ namespace JujutsuWand
                 float rad = Mathf.Max(size.x, size.z) * 0.45f;
                 Vector3 pos = Quaternion.Euler(0, ang, 0) * Vector3.forward * rad + Vector3.up * UnityEngine.Random.Range(0.1f, size.y * 0.7f);
                 float h = UnityEngine.Random.Range(0.5f, 1f) * size.y * 0.9f;
-                Kit04.Glow(cluster, PrimitiveType.Cube, pos, new Vector3(0.25f, h, 0.25f) * UnityEngine.Random.Range(0.8f, 1.3f),
+                ToshiroKit.Glow(cluster, PrimitiveType.Cube, pos, new Vector3(0.25f, h, 0.25f) * UnityEngine.Random.Range(0.8f, 1.3f),
                     new Vector3(UnityEngine.Random.Range(-25f, 25f), ang + 45f, UnityEngine.Random.Range(-25f, 25f)), Fx.IceGlass, mats);
             }
-            Kit04.Glow(cluster, PrimitiveType.Cube, Vector3.up * size.y * 0.45f, new Vector3(size.x * 0.8f, size.y * 0.85f, size.z * 0.8f),
+            ToshiroKit.Glow(cluster, PrimitiveType.Cube, Vector3.up * size.y * 0.45f, new Vector3(size.x * 0.8f, size.y * 0.85f, size.z * 0.8f),
                 new Vector3(0, 45, 0), new Color(0.75f, 0.92f, 1f, 0.25f), mats);
-            Kit04.Burst(transform.position + Vector3.up * size.y * 0.5f, 20, 2f, 0.1f, 0.5f, Fx.IceCore, Fx.IceBlue);
+            ToshiroKit.Burst(transform.position + Vector3.up * size.y * 0.5f, 20, 2f, 0.1f, 0.5f, Fx.IceCore, Fx.IceBlue);
 
             // These are static events, so the handlers must be removed in OnDestroy or they would
             // outlive this object.
@@ -180,7 +180,7 @@ namespace JujutsuWand
             }
         }
 
-        private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; Kit04.FreeMats(mats); }
+        private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; ToshiroKit.FreeMats(mats); }
     }
 
     internal class ToshiroPillarsFx : MonoBehaviour
@@ -202,7 +202,7 @@ namespace JujutsuWand
             height = col != null ? Mathf.Clamp(col.bounds.size.y + 0.8f, 1.8f, 5f) : 3f;
             // The ring is placed at the floor under `at` and, unlike the encasing ice, does not
             // follow the creature.
-            transform.position = Kit04.FloorAt(at);
+            transform.position = ToshiroKit.FloorAt(at);
 
             for (int i = 0; i < 6; i++)
             {
@@ -214,17 +214,17 @@ namespace JujutsuWand
                 pillar.localRotation = Quaternion.Euler(0, ang, 0) * Quaternion.Euler(-6f, 0, 0);
                 // Centred at 0.5 with height 1, so the base sits on the pillar pivot and scaling y
                 // grows the pillar upward from the floor. The cap at 1.02 stays on top.
-                Kit04.Glow(pillar, PrimitiveType.Cube, Vector3.up * 0.5f, new Vector3(0.42f, 1f, 0.42f),
+                ToshiroKit.Glow(pillar, PrimitiveType.Cube, Vector3.up * 0.5f, new Vector3(0.42f, 1f, 0.42f),
                     new Vector3(0, 0, 0), Fx.IceGlass, mats);
-                Kit04.Glow(pillar, PrimitiveType.Cube, Vector3.up * 0.5f, new Vector3(0.42f, 1f, 0.42f),
+                ToshiroKit.Glow(pillar, PrimitiveType.Cube, Vector3.up * 0.5f, new Vector3(0.42f, 1f, 0.42f),
                     new Vector3(0, 45, 0), new Color(0.75f, 0.92f, 1f, 0.45f), mats);
-                Kit04.Glow(pillar, PrimitiveType.Cube, Vector3.up * 1.02f, new Vector3(0.3f, 0.12f, 0.3f),
+                ToshiroKit.Glow(pillar, PrimitiveType.Cube, Vector3.up * 1.02f, new Vector3(0.3f, 0.12f, 0.3f),
                     new Vector3(0, 22, 0), Fx.IceCore, mats);
                 // Starts flat but not at zero scale.
                 pillar.localScale = new Vector3(1f, 0.01f, 1f);
                 pillars.Add(pillar);
             }
-            Kit04.Ring(transform.position + Vector3.up * 0.06f, 0.2f, ring + 1.2f, Fx.IceBlue, 0.15f, 0.5f);
+            ToshiroKit.Ring(transform.position + Vector3.up * 0.06f, 0.2f, ring + 1.2f, Fx.IceBlue, 0.15f, 0.5f);
             Fx.Shake(transform.position, 8f, 0.25f);
 
             RoundEvents.Started += Kill;
@@ -248,7 +248,7 @@ namespace JujutsuWand
                 p.localScale = new Vector3(1f, Mathf.Max(0.01f, height * (1f - (1f - grow) * (1f - grow))), 1f);
         }
 
-        private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; Kit04.FreeMats(mats); }
+        private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; ToshiroKit.FreeMats(mats); }
     }
 
     internal class ToshiroPathFx : MonoBehaviour
@@ -263,7 +263,7 @@ namespace JujutsuWand
         {
             this.start = start;
             this.fwd = fwd.normalized;
-            Kit04.Axes(this.fwd, out right, out var upl);
+            ToshiroKit.Axes(this.fwd, out right, out var upl);
             this.length = length;
             this.width = width;
             this.speed = speed;
@@ -337,7 +337,7 @@ namespace JujutsuWand
             this.seconds = Mathf.Clamp(seconds, 0.2f, 10f);
             snow = Fx.NewParticles(transform, "snow", 900, 0.05f);
             // The ground ring uses the same clamped duration as the snowfall.
-            Kit04.Ring(center + Vector3.up * 0.06f, radius * 0.2f, radius, new Color(0.8f, 0.95f, 1f, 1f), 0.08f, this.seconds);
+            ToshiroKit.Ring(center + Vector3.up * 0.06f, radius * 0.2f, radius, new Color(0.8f, 0.95f, 1f, 1f), 0.08f, this.seconds);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -400,12 +400,12 @@ namespace JujutsuWand
                     var petal = new GameObject("petal").transform;
                     petal.SetParent(bloom, false);
                     petal.localRotation = Quaternion.Euler(0, ang, 0) * Quaternion.Euler(ring == 0 ? -35f : -60f, 0, 0);
-                    Kit04.Glow(petal, PrimitiveType.Sphere, new Vector3(0, 0, (r + 0.3f) * (ring == 0 ? 0.9f : 0.55f)),
+                    ToshiroKit.Glow(petal, PrimitiveType.Sphere, new Vector3(0, 0, (r + 0.3f) * (ring == 0 ? 0.9f : 0.55f)),
                         new Vector3(0.38f, 0.05f, (r + 0.3f) * (ring == 0 ? 1.1f : 0.8f)),
                         Vector3.zero, ring == 0 ? Fx.IceGlass : new Color(0.85f, 0.97f, 1f, 0.7f), mats);
                 }
             }
-            Kit04.Glow(bloom, PrimitiveType.Sphere, Vector3.zero, Vector3.one * Mathf.Max(0.5f, r),
+            ToshiroKit.Glow(bloom, PrimitiveType.Sphere, Vector3.zero, Vector3.one * Mathf.Max(0.5f, r),
                 Vector3.zero, new Color(0.75f, 0.92f, 1f, 0.3f), mats);
 
             RoundEvents.Started += Kill;
@@ -430,6 +430,6 @@ namespace JujutsuWand
             }
         }
 
-        private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; Kit04.FreeMats(mats); }
+        private void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; ToshiroKit.FreeMats(mats); }
     }
 }

@@ -82,7 +82,7 @@ namespace JujutsuWand
                 if (frozenUntil.TryGetValue(npc, out float until) && Time.time < until) continue;
                 if (Combat.BlockedByWall(origin, npc.CenterPosition, pawn.transform, npc.transform)) continue;
                 frozenUntil[npc] = Time.time + hold + 0.5f;
-                Kit04.Hit(npc, Cfg.ToshiroBankaiEnemyDamage.Value, npc.CenterPosition - origin, 3f, pawn.netIdentity, true);
+                ToshiroKit.Hit(npc, Cfg.ToshiroBankaiEnemyDamage.Value, npc.CenterPosition - origin, 3f, pawn.netIdentity, true);
                 if (ToshiroShared.Freeze(spell, npc, hold, "ToshiroBankai")) freezes++;
             }
         }

@@ -46,7 +46,7 @@ namespace JujutsuWand
             {
                 // Both codes carry the caster netId in x; the start code also carries the duration
                 // in y.
-                YAPYAP.Pawn hero = Who.Named(rotation.x, Kit04.Caster(this));
+                YAPYAP.Pawn hero = Who.Named(rotation.x, ToshiroKit.Caster(this));
                 if (code == BankaiCode)
                 {
                     Fx.ToshiroBankai(hero, rotation.y);

@@ -45,7 +45,7 @@ namespace JujutsuWand
                 PawnHurtbox player = hit.Player;
                 // Damage is held back until the projectile reaches the point, so hits match what
                 // clients see.
-                Kit04.After(seconds, () => Land(caster, point, direction, npc, player));
+                ToshiroKit.After(seconds, () => Land(caster, point, direction, npc, player));
                 RpcPlayEffect((SpellEffectType)DragonShotCode, point,
                     new Quaternion(muzzle.x, muzzle.y, muzzle.z, seconds));
             }
@@ -61,7 +61,7 @@ namespace JujutsuWand
             // friendly fire is on.
             if (npc != null && !npc.IsKilled)
             {
-                Kit04.Hit(npc, Cfg.ToshiroDragonEnemyDamage.Value, direction, 4f, caster, true);
+                ToshiroKit.Hit(npc, Cfg.ToshiroDragonEnemyDamage.Value, direction, 4f, caster, true);
                 if (ToshiroShared.Freeze(this, npc, freeze, "ToshiroDragon")) frozen++;
             }
             else if (player != null && Cfg.FriendlyFire.Value)
@@ -75,7 +75,7 @@ namespace JujutsuWand
                 {
                     // The main target was already hit above, so the splash skips it.
                     if (extra == npc) continue;
-                    Kit04.Hit(extra, Cfg.ToshiroDragonSplashDamage.Value, extra.CenterPosition - point, 2f, caster, true);
+                    ToshiroKit.Hit(extra, Cfg.ToshiroDragonSplashDamage.Value, extra.CenterPosition - point, 2f, caster, true);
                     // Splash freezes last 0.66 of the main freeze: 3 s becomes 1.98 s.
                     if (ToshiroShared.Freeze(this, extra, freeze * 0.66f, "ToshiroDragon")) frozen++;
                 }
@@ -163,11 +163,11 @@ namespace JujutsuWand
                 NpcBehaviour target = Combat.CastForMonster(caster, netIdentity, aimFrom, aimDir,
                     Mathf.Clamp(Cfg.ToshiroPillarsRange.Value, 2f, 60f), 0.8f).Npc;
                 // With no monster in range the cast is refunded and nothing is sent.
-                if (target == null) { Kit04.Refund(this, "Rokui Hyoketsu", "no monster under the crosshair"); return; }
+                if (target == null) { ToshiroKit.Refund(this, "Rokui Hyoketsu", "no monster under the crosshair"); return; }
 
                 float seconds = Mathf.Clamp(Cfg.ToshiroPillarsSeconds.Value, 0.5f, 60f);
                 int damage = Cfg.ToshiroPillarsEnemyDamage.Value;
-                Kit04.Hit(target, damage, Vector3.up, 0f, caster, true);
+                ToshiroKit.Hit(target, damage, Vector3.up, 0f, caster, true);
                 // The lock only applies if the monster survived the opening strike.
                 bool held = !target.IsKilled
                     && NpcHold.Add(target, "ToshiroPillars#" + target.netId, seconds);
@@ -176,10 +176,10 @@ namespace JujutsuWand
                     NpcBehaviour bound = target;
                     // The second strike comes when the lock ends, and only if the monster is still
                     // alive.
-                    Kit04.After(seconds, () =>
+                    ToshiroKit.After(seconds, () =>
                     {
                         if (bound != null && !bound.IsKilled)
-                            Kit04.Hit(bound, damage, Vector3.up, 2f, caster, true);
+                            ToshiroKit.Hit(bound, damage, Vector3.up, 2f, caster, true);
                     });
                 }
                 RpcPlayEffect((SpellEffectType)PrisonCode,
@@ -312,7 +312,7 @@ namespace JujutsuWand
                 RpcPlayEffect((SpellEffectType)SnowCode, center,
                     new Quaternion(radius, delay, 0f, 0f));
                 // The strike and freeze wait the same delay the snow effect shows.
-                Kit04.After(delay, () => Bloom(caster, center, radius, seconds));
+                ToshiroKit.After(delay, () => Bloom(caster, center, radius, seconds));
             }
             catch (Exception error) { Plugin.Log.LogError("Hyoten Hyakkaso failed: " + error); }
         }
@@ -332,7 +332,7 @@ namespace JujutsuWand
                 if (frozen >= cap) break;
                 if (Combat.BlockedByWall(center + Vector3.up * 2.5f,
                         target.CenterPosition, null, target.transform)) continue;
-                Kit04.Hit(target, Cfg.ToshiroFlowersEnemyDamage.Value, Vector3.up, 0f, caster, true);
+                ToshiroKit.Hit(target, Cfg.ToshiroFlowersEnemyDamage.Value, Vector3.up, 0f, caster, true);
                 // Monsters killed by the strike do not count toward the cap. Survivors count even
                 // when not held, and get a 0.6 s flash instead.
                 if (target.IsKilled) continue;

@@ -50,7 +50,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return Kit04.WandBase(catalog, new string[] { "PropWandOfElements", "PropWandOfAstral", "PropWandOfBasics" });
+            return ToshiroKit.WandBase(catalog, new string[] { "PropWandOfElements", "PropWandOfAstral", "PropWandOfBasics" });
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -60,11 +60,11 @@ namespace JujutsuWand
             if (fb == null) { Plugin.Log.LogError("Toshiro Wand: couldn't find any of the game's spells to base it on."); return false; }
             // AddSpell has no secret parameter. The arguments are display name, key, charges,
             // recharge and candidate spell names.
-            var dragon = Kit04.AddSpell<ToshiroDragonSpell>(tpl, c, fb, "Hyorinmaru", KeyDragon, Cfg.ToshiroDragonCharges.Value, Cfg.ToshiroDragonRecharge.Value, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_BAS_VENTO" });
-            var pillars = Kit04.AddSpell<ToshiroPillarsSpell>(tpl, c, fb, "Rokui Hyoketsu", KeyPillars, Cfg.ToshiroPillarsCharges.Value, Cfg.ToshiroPillarsRecharge.Value, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_TEL_TELE_LOCK" });
-            var path   = Kit04.AddSpell<ToshiroPathSpell>(tpl, c, fb, "Ice Path", KeyPath, Cfg.ToshiroPathCharges.Value, Cfg.ToshiroPathRecharge.Value, new string[] { "SPELL_FIR_LEGS", "SPELL_ICE_LOCK_FROST" });
-            var flowers = Kit04.AddSpell<ToshiroFlowersSpell>(tpl, c, fb, "Hyoten Hyakkaso", KeyFlowers, Cfg.ToshiroFlowersCharges.Value, Cfg.ToshiroFlowersRecharge.Value, new string[] { "SPELL_BAS_TEMPEST", "SPELL_ICE_LOCK_FROST" });
-            var bankai = Kit04.AddSpell<ToshiroBankaiSpell>(tpl, c, fb, "Daiguren Hyorinmaru", KeyBankai, Cfg.ToshiroBankaiCharges.Value, Cfg.ToshiroBankaiRecharge.Value, new string[] { "SPELL_BLS_AEGIS", "SPELL_ICE_LOCK_FROST" });
+            var dragon = ToshiroKit.AddSpell<ToshiroDragonSpell>(tpl, c, fb, "Hyorinmaru", KeyDragon, Cfg.ToshiroDragonCharges.Value, Cfg.ToshiroDragonRecharge.Value, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_BAS_VENTO" });
+            var pillars = ToshiroKit.AddSpell<ToshiroPillarsSpell>(tpl, c, fb, "Rokui Hyoketsu", KeyPillars, Cfg.ToshiroPillarsCharges.Value, Cfg.ToshiroPillarsRecharge.Value, new string[] { "SPELL_ICE_LOCK_FROST", "SPELL_TEL_TELE_LOCK" });
+            var path   = ToshiroKit.AddSpell<ToshiroPathSpell>(tpl, c, fb, "Ice Path", KeyPath, Cfg.ToshiroPathCharges.Value, Cfg.ToshiroPathRecharge.Value, new string[] { "SPELL_FIR_LEGS", "SPELL_ICE_LOCK_FROST" });
+            var flowers = ToshiroKit.AddSpell<ToshiroFlowersSpell>(tpl, c, fb, "Hyoten Hyakkaso", KeyFlowers, Cfg.ToshiroFlowersCharges.Value, Cfg.ToshiroFlowersRecharge.Value, new string[] { "SPELL_BAS_TEMPEST", "SPELL_ICE_LOCK_FROST" });
+            var bankai = ToshiroKit.AddSpell<ToshiroBankaiSpell>(tpl, c, fb, "Daiguren Hyorinmaru", KeyBankai, Cfg.ToshiroBankaiCharges.Value, Cfg.ToshiroBankaiRecharge.Value, new string[] { "SPELL_BLS_AEGIS", "SPELL_ICE_LOCK_FROST" });
             // The secret flag is set after AddSpell because AddSpell takes none. Only the Bankai
             // spell reads it from config.
             bankai.isSecret = Cfg.ToshiroBankaiSecret.Value;

@@ -58,7 +58,7 @@ namespace JujutsuWand
             left = Wing(-1f);
             right = Wing(1f);
             frost = Fx.NewParticles(transform, "frost", 400, 0.05f);
-            Kit04.Flash(pawn.transform.position + Vector3.up, 1.8f, new Color(0.8f, 0.95f, 1f, 0.5f), 0.5f);
+            ToshiroKit.Flash(pawn.transform.position + Vector3.up, 1.8f, new Color(0.8f, 0.95f, 1f, 0.5f), 0.5f);
             Fx.IceShatter(pawn.transform.position + Vector3.up, 2f);
             // The wings are removed at every round start and end. OnDestroy unsubscribes so the
             // static events don't keep a destroyed instance.
@@ -82,7 +82,7 @@ namespace JujutsuWand
                 // The Z tilt is mirrored by side so both fans sweep outward from the spine.
                 feather.localRotation = Quaternion.Euler(0f, side * 25f, -side * (90f - angle));
                 // The box is offset along the feather so it grows out from the wing root.
-                Kit04.Glow(feather, PrimitiveType.Cube,
+                ToshiroKit.Glow(feather, PrimitiveType.Cube,
                     new Vector3(0f, length * 0.5f, 0f),            // grow along the quill
                     new Vector3(0.12f, length, 0.04f),
                     Vector3.zero,
@@ -143,7 +143,7 @@ namespace JujutsuWand
             // The entry is removed only if it still points to this instance, so an old effect
             // being destroyed can't drop a newer one.
             if (Active.TryGetValue(id, out ToshiroWingsFx me) && me == this) Active.Remove(id);
-            Kit04.FreeMats(mats);
+            ToshiroKit.FreeMats(mats);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace JujutsuWand
 {
     // A pool of poison around the caster's floor: a hazy dome, a ring on
     // the ground and pills drifting inside it, all fading out at the end.
-    internal class MayuriDrugFx : W07Anim
+    internal class MayuriDrugFx : MayuriAnim
     {
         private Vector3 floor;
         private float radius;
@@ -65,7 +65,7 @@ namespace JujutsuWand
             // lower half sits below ground.
             dome.localScale = new Vector3(radius * 2f, radius * 0.9f, radius * 2f) * rise;
             Fx.SetColor(haze, new Color(0.60f, 1f, 0.45f, 0.12f * fade));
-            W07Anim.Ring(ring, floor + Vector3.up * 0.05f, Vector3.right, Vector3.forward,
+            MayuriAnim.Ring(ring, floor + Vector3.up * 0.05f, Vector3.right, Vector3.forward,
                 radius * rise);
             Fx.SetLine(ring, Fx.MayuriToxic, 0.6f * fade, 0.1f);
             foreach (var par in pills)
@@ -85,7 +85,7 @@ namespace JujutsuWand
 
     // The poison beast: rises out of the ground, breathes gas in a cone
     // in front of it while fully up, then sinks back down.
-    internal class MayuriBeastFx : W07Anim
+    internal class MayuriBeastFx : MayuriAnim
     {
         private Transform beast;
         private Transform jaw;

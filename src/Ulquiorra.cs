@@ -29,7 +29,7 @@ namespace JujutsuWand
             // LookRotation of a zero vector is invalid, so a cast onto its own point keeps the
             // identity rotation. The sphere's longer z scale then points along the flight.
             transform.rotation = d.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(d.normalized) : Quaternion.identity;
-            streak = W06Kit.Line(transform, "streak", 2, false);
+            streak = OrihimeKit.Line(transform, "streak", 2, false);
             transform.position = from;
         }
 
@@ -49,7 +49,7 @@ namespace JujutsuWand
             if (a >= 1f)
             {
                 Fx.PlaySound(impact, to);
-                W06BurstFx.Spawn(to, 0.6f, Fx.UlquiorraPale, Fx.UlquiorraGreen, 0.3f);
+                OrihimeBurstFx.Spawn(to, 0.6f, Fx.UlquiorraPale, Fx.UlquiorraGreen, 0.3f);
                 Destroy(gameObject);
             }
         }
@@ -171,7 +171,7 @@ namespace JujutsuWand
                 upper.SetPosition(i, c + right * u * size + up * curl * size);
                 lower.SetPosition(i, c + right * u * size - up * curl * size);
             }
-            W06Kit.Ring(pupil, c, right, up, 0.2f * size);
+            OrihimeKit.Ring(pupil, c, right, up, 0.2f * size);
             // Alpha falls to zero over the last 1.5 seconds.
             float fade = Mathf.Clamp01((until - Time.time) / 1.5f);
             Fx.SetLine(upper, Fx.UlquiorraGreen, fade, 0.05f * size * 2f);
@@ -202,7 +202,7 @@ namespace JujutsuWand
         {
             this.pawn = pawn; until = Time.time + seconds;
             // Each thread has 30 points; the loops in Update and u = i / 29 rely on that count.
-            for (int i = 0; i < 3; i++) threads[i] = W06Kit.Line(transform, "thread" + i, 30, false);
+            for (int i = 0; i < 3; i++) threads[i] = OrihimeKit.Line(transform, "thread" + i, 30, false);
             motes = Fx.NewParticles(transform, "motes", 150, -0.1f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -260,11 +260,11 @@ namespace JujutsuWand
         {
             this.caster = caster; this.from = from; this.to = to;
             this.hold = hold; this.travel = travel; this.radius = radius; this.impact = impact;
-            shaft = W06Kit.Line(transform, "shaft", 2, false);
-            for (int i = 0; i < bolts.Length; i++) bolts[i] = W06Kit.Line(transform, "bolt" + i, 8, false);
+            shaft = OrihimeKit.Line(transform, "shaft", 2, false);
+            for (int i = 0; i < bolts.Length; i++) bolts[i] = OrihimeKit.Line(transform, "bolt" + i, 8, false);
             for (int i = 0; i < arcs.Length; i++)
             {
-                arcs[i] = W06Kit.Line(transform, "arc" + i, 8, false);
+                arcs[i] = OrihimeKit.Line(transform, "arc" + i, 8, false);
                 arcs[i].enabled = false;
             }
             RoundEvents.Started += Kill;
@@ -308,7 +308,7 @@ namespace JujutsuWand
                     Fx.GamePoof(to, radius * 0.5f);
                     domeMat = Fx.Tinted(new Color(0.6f, 1f, 0.7f, 0.5f));
                     dome = Fx.Part(transform, PrimitiveType.Sphere, to, Vector3.zero, Vector3.zero, domeMat).transform;
-                    W06BurstFx.Spawn(to, radius, Color.white, Fx.UlquiorraGreen, 1f);
+                    OrihimeBurstFx.Spawn(to, radius, Color.white, Fx.UlquiorraGreen, 1f);
                 }
                 return;
             }

@@ -128,16 +128,16 @@ namespace JujutsuWand
                 // On a miss the impact point is pulled 0.2 m back along the aim.
                 Vector3 dest = hit.Found ? hit.Point : hit.Point - dir * 0.2f;
                 // Shots alternate 0.25 m left and right of the chest.
-                Vector3 from = W06Kit.Chest(caster) + dir * 0.5f + caster.transform.right * (left % 2 == 0 ? 0.25f : -0.25f);
+                Vector3 from = OrihimeKit.Chest(caster) + dir * 0.5f + caster.transform.right * (left % 2 == 0 ? 0.25f : -0.25f);
                 // The hit waits for the effect's travel at 60 m/s: 30 m away lands 0.5 s later.
                 float delayed = Vector3.Distance(from, dest) / 60f; // matched to the effect
 
                 // A local is captured so the delayed hit doesn't read fields of a runner that may
                 // be gone.
                 NetworkIdentity id = casterId;
-                W06Later.Run(delayed, "Bala", delegate()
+                OrihimeLater.Run(delayed, "Bala", delegate()
                 {
-                    W06Kit.StrikeAll(Combat.GatherSphere(id, dest, 0.8f, false), null, id, from,
+                    OrihimeKit.StrikeAll(Combat.GatherSphere(id, dest, 0.8f, false), null, id, from,
                         Mathf.Max(0, Cfg.UlquiorraBalaEnemyDamage.Value),
                         Mathf.Max(0, Cfg.UlquiorraBalaPlayerDamage.Value),
                         Mathf.Max(0, Cfg.UlquiorraBalaPropDamage.Value),

@@ -34,12 +34,12 @@ namespace JujutsuWand
             ballMat = Fx.Tinted(new Color(0.02f, 0.03f, 0.03f, 0.95f));
             ball = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.05f,
                            Vector3.zero, ballMat).transform;
-            rim = W06Kit.Line(transform, "rim", 32, true);
-            beam = W06Kit.Line(transform, "beam", 2, false);
+            rim = OrihimeKit.Line(transform, "rim", 32, true);
+            beam = OrihimeKit.Line(transform, "beam", 2, false);
             beam.enabled = false;
             for (int i = 0; i < 2; i++)
             {
-                spirals[i] = W06Kit.Line(transform, "spiral" + i, 80, false);
+                spirals[i] = OrihimeKit.Line(transform, "spiral" + i, 80, false);
                 spirals[i].enabled = false;
             }
             dark = Fx.NewParticles(transform, "dark", 300, 0f);
@@ -57,7 +57,7 @@ namespace JujutsuWand
         {
             t += Time.deltaTime;
             Vector3 dir = (end - start).normalized;
-            W06Kit.Across(dir, out Vector3 a, out Vector3 b);
+            OrihimeKit.Across(dir, out Vector3 a, out Vector3 b);
 
             if (!fired)
             {
@@ -69,7 +69,7 @@ namespace JujutsuWand
                 ball.localScale = Vector3.one * r * 2f;
                 // The ring's axes rotate at 6 rad/s around the beam direction so it spins, 15%
                 // wider than the ball.
-                W06Kit.Ring(rim, start, a * Mathf.Cos(t * 6f) + b * Mathf.Sin(t * 6f),
+                OrihimeKit.Ring(rim, start, a * Mathf.Cos(t * 6f) + b * Mathf.Sin(t * 6f),
                             Vector3.Cross(dir, a * Mathf.Cos(t * 6f) + b * Mathf.Sin(t * 6f)),
                             r * 1.15f);
                 Fx.SetLine(rim, Fx.UlquiorraGreen, 0.9f, 0.05f);
@@ -86,7 +86,7 @@ namespace JujutsuWand
                     beam.enabled = true;
                     foreach (LineRenderer lr in spirals) lr.enabled = true;
                     Fx.PlaySound(impact, end);
-                    W06BurstFx.Spawn(end, width * 1.6f, Fx.UlquiorraPale, Fx.UlquiorraGreen, 0.6f);
+                    OrihimeBurstFx.Spawn(end, width * 1.6f, Fx.UlquiorraPale, Fx.UlquiorraGreen, 0.6f);
                 }
                 // The beam is first drawn on the frame after firing.
                 return;

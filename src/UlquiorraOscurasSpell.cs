@@ -46,7 +46,7 @@ namespace JujutsuWand
 
                 Vector3 wandTip;
                 // Starts at the wand tip when there is one, else half a metre ahead of the chest.
-                Vector3 start = PokeAim.WandTip(this, out wandTip) ? wandTip : W06Kit.Chest(casterPawn) + dir * 0.5f;
+                Vector3 start = PokeAim.WandTip(this, out wandTip) ? wandTip : OrihimeKit.Chest(casterPawn) + dir * 0.5f;
                 float width = Mathf.Clamp(Cfg.UlquiorraOscurasWidth.Value, 0.3f, 5f);
                 float range = Mathf.Clamp(Cfg.UlquiorraOscurasRange.Value, 3f, 80f);
                 float endDist = Combat.FreeDistance(origin, dir, range, 0.3f, casterPawn.transform);
@@ -56,12 +56,12 @@ namespace JujutsuWand
 
                 // A moment's charge before the beam strikes.
                 float charge = Mathf.Clamp(Cfg.UlquiorraOscurasChargeSeconds.Value, 0f, 3f);
-                W06Later.Run(charge, "Cero Oscuras", delegate()
+                OrihimeLater.Run(charge, "Cero Oscuras", delegate()
                 {
                     // The capsule is gathered when the beam strikes, so whatever is on the line
                     // then is hit; start and end were fixed at cast.
                     System.Collections.Generic.List<Combat.Victim> cols = Combat.GatherCapsule(caster, start, end, width, false);
-                    int hit = W06Kit.StrikeAll(cols, null, caster, start,
+                    int hit = OrihimeKit.StrikeAll(cols, null, caster, start,
                         Mathf.Max(0, Cfg.UlquiorraOscurasEnemyDamage.Value),
                         Mathf.Max(0, Cfg.UlquiorraOscurasPlayerDamage.Value),
                         Mathf.Max(0, Cfg.UlquiorraOscurasPropDamage.Value),

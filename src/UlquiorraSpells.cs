@@ -128,7 +128,7 @@ namespace JujutsuWand
             {
                 // Nothing is healed or shown when the caster is already at full health; the cast
                 // is refunded instead.
-                if (SakuraHeal.Full(casterPawn)) { W06Kit.Refund(this, "Regeneration", "you're not hurt"); return; }
+                if (SakuraHeal.Full(casterPawn)) { OrihimeKit.Refund(this, "Regeneration", "you're not hurt"); return; }
 
                 float seconds = Mathf.Clamp(Cfg.UlquiorraRegenSeconds.Value, 0.5f, 60f);
                 int health = Mathf.Clamp(Cfg.UlquiorraRegenHealth.Value, 1, 1000);
@@ -154,7 +154,7 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             if ((int)effectType == Regen)
-                Fx.UlquiorraRegen(Who.Named(rotation.x, W06Kit.CasterOf(this)), rotation.y);
+                Fx.UlquiorraRegen(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
@@ -249,7 +249,7 @@ namespace JujutsuWand
                 // along the aim.
                 Vector3 point = saight.Found ? saight.Point : saight.Point - saightDir * 0.3f;
 
-                Vector3 from = W06Kit.Chest(casterPawn) + Vector3.up * 0.4f + casterPawn.transform.right * 0.3f;
+                Vector3 from = OrihimeKit.Chest(casterPawn) + Vector3.up * 0.4f + casterPawn.transform.right * 0.3f;
                 // Example: 20 units at speed 40 takes 0.5 seconds. The result is kept within
                 // 0.05–5 seconds.
                 float travel = Mathf.Clamp(
@@ -259,7 +259,7 @@ namespace JujutsuWand
 
                 // The blast waits for the wind-up plus the flight time, the same two spans the
                 // client animates. Caster, point and radius are fixed at cast time.
-                W06Later.Run(Hold + travel, "Lanza del Relampago", delegate
+                OrihimeLater.Run(Hold + travel, "Lanza del Relampago", delegate
                 {
                     int hit = Combat.BlastArea(caster, point, radius,
                         Mathf.Max(0, Cfg.UlquiorraLanzaEnemyDamage.Value), Mathf.Max(0, Cfg.UlquiorraLanzaPlayerDamage.Value),
@@ -285,7 +285,7 @@ namespace JujutsuWand
                 // 0.7.
                 float radius = Mathf.Floor(rotation.w / 10f) / 10f;
                 float travel = rotation.w - Mathf.Floor(rotation.w / 10f) * 10f;
-                Fx.UlquiorraLanza(W06Kit.CasterOf(this), new Vector3(rotation.x, rotation.y, rotation.z), position,
+                Fx.UlquiorraLanza(OrihimeKit.CasterOf(this), new Vector3(rotation.x, rotation.y, rotation.z), position,
                     Hold, travel, Mathf.Max(1f, radius), spellData != null ? spellData.impactEvent : new EventReference());
             }
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);

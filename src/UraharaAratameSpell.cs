@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// Aratame: every living player within the radius is healed, monsters within it are held in
     /// place for a while, and locked doors within it that need no key are unlocked.
     /// </summary>
-    public class UraharaAratameSpell : W05Spell
+    public class UraharaAratameSpell : SoulReaperSpell
     {
         protected override string Label => "Aratame";
 
@@ -25,7 +25,7 @@ namespace JujutsuWand
                 // Squared distance against the squared radius. The radius is clamped to 2..40 m,
                 // so at 10 m a player 9 m away (81 < 100) is inside.
                 if ((mate.transform.position - point).sqrMagnitude > radius * radius) continue;
-                W05.Heal(mate, heal);
+                SoulReaperShared.Heal(mate, heal);
                 gathered++;
                 // Effect 16410 takes its kind from the y component: 0 for a healed player, 1 for a
                 // held monster, 2 for an unlocked door.

@@ -71,11 +71,11 @@ namespace JujutsuWand
             if (a >= 1f)
             {
                 Fx.PlaySound(impact, to);
-                W05Draw.Burst(to, Fx.UraharaCrimson, 50, 6f, 0.15f, 0.55f, 0f, Fx.UraharaHot);
-                W05Draw.Ring(to, Vector3.up, 0.3f, radius * 1.2f, Fx.UraharaCrimson, 0.18f, 0.45f);
-                W05Draw.Shape(PrimitiveType.Sphere, to, Quaternion.identity, Vector3.one * 0.3f, Vector3.one * radius * 2f,
+                SoulReaperDraw.Burst(to, Fx.UraharaCrimson, 50, 6f, 0.15f, 0.55f, 0f, Fx.UraharaHot);
+                SoulReaperDraw.Ring(to, Vector3.up, 0.3f, radius * 1.2f, Fx.UraharaCrimson, 0.18f, 0.45f);
+                SoulReaperDraw.Shape(PrimitiveType.Sphere, to, Quaternion.identity, Vector3.one * 0.3f, Vector3.one * radius * 2f,
                     new Color(1f, 0.3f, 0.35f, 0.5f), 0.3f, 0.1f);
-                W05Draw.Shake(to, 14f, 0.3f);
+                SoulReaperDraw.Shake(to, 14f, 0.3f);
                 Destroy(gameObject);
             }
         }
@@ -218,7 +218,7 @@ namespace JujutsuWand
             if (Active.TryGetValue(caster + ":" + id, out var g) && g != null)
             {
                 if (Fx.LineMaterial != null)
-                    W05Draw.Burst(g.transform.position + Vector3.up * 1.2f, Fx.UraharaGateGlow, 25, 2f, 0.1f, 0.6f);
+                    SoulReaperDraw.Burst(g.transform.position + Vector3.up * 1.2f, Fx.UraharaGateGlow, 25, 2f, 0.1f, 0.6f);
                 Destroy(g.gameObject);
             }
         }
@@ -234,17 +234,17 @@ namespace JujutsuWand
             if (Fx.LineMaterial != null)
             {
                 woodMat = OwnedMaterials.Own(this, Fx.Solid(Fx.UraharaWood, 0.05f, false));
-                veilMat = W05Draw.Mat(new Color(Fx.UraharaGateGlow.r, Fx.UraharaGateGlow.g, Fx.UraharaGateGlow.b, 0.15f));
+                veilMat = SoulReaperDraw.Mat(new Color(Fx.UraharaGateGlow.r, Fx.UraharaGateGlow.g, Fx.UraharaGateGlow.b, 0.15f));
                 if (woodMat != null)
                 {
-                    W05Draw.Piece(transform, PrimitiveType.Cylinder, new Vector3(-0.75f, 1.2f, 0f), new Vector3(0.12f, 1.2f, 0.12f), Vector3.zero, woodMat);
-                    W05Draw.Piece(transform, PrimitiveType.Cylinder, new Vector3(0.75f, 1.2f, 0f), new Vector3(0.12f, 1.2f, 0.12f), Vector3.zero, woodMat);
-                    W05Draw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, 2.45f, 0f), new Vector3(1.9f, 0.12f, 0.16f), Vector3.zero, woodMat);
-                    W05Draw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, 2.15f, 0f), new Vector3(1.5f, 0.07f, 0.1f), Vector3.zero, woodMat);
+                    SoulReaperDraw.Piece(transform, PrimitiveType.Cylinder, new Vector3(-0.75f, 1.2f, 0f), new Vector3(0.12f, 1.2f, 0.12f), Vector3.zero, woodMat);
+                    SoulReaperDraw.Piece(transform, PrimitiveType.Cylinder, new Vector3(0.75f, 1.2f, 0f), new Vector3(0.12f, 1.2f, 0.12f), Vector3.zero, woodMat);
+                    SoulReaperDraw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, 2.45f, 0f), new Vector3(1.9f, 0.12f, 0.16f), Vector3.zero, woodMat);
+                    SoulReaperDraw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, 2.15f, 0f), new Vector3(1.5f, 0.07f, 0.1f), Vector3.zero, woodMat);
                 }
-                W05Draw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, 1.05f, 0f), new Vector3(1.38f, 2.05f, 0.02f), Vector3.zero, veilMat);
+                SoulReaperDraw.Piece(transform, PrimitiveType.Cube, new Vector3(0f, 1.05f, 0f), new Vector3(1.38f, 2.05f, 0.02f), Vector3.zero, veilMat);
                 swirl = Fx.NewParticles(transform, "swirl", 120, -0.05f);
-                W05Draw.Burst(at + Vector3.up * 1.2f, Fx.UraharaGateGlow, 20, 2f, 0.1f, 0.5f);
+                SoulReaperDraw.Burst(at + Vector3.up * 1.2f, Fx.UraharaGateGlow, 20, 2f, 0.1f, 0.5f);
             }
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;

@@ -8,7 +8,7 @@ namespace JujutsuWand
 {
     // --- Clear Nake Style Benihime ("Nake Benihime"): a burst that flies from the wand tip to where you
     // aim and goes off there, hitting monsters, players and props in its radius. ---
-    public class UraharaNakeSpell : W05Spell
+    public class UraharaNakeSpell : SoulReaperSpell
     {
         private const int Nake = 16401;
 
@@ -36,7 +36,7 @@ namespace JujutsuWand
             NetworkIdentity caster = NetworkcasterIdentity;
             // The blast lands after the flight time. The server check is repeated because the
             // server may have stopped during the wait.
-            W05.Later(travel, delegate
+            SoulReaperShared.Later(travel, delegate
             {
                 if (!NetworkServer.active) return;
                 Combat.BlastArea(caster, point, radius,
@@ -66,7 +66,7 @@ namespace JujutsuWand
     // --- Tying Benihime ("Shibari Benihime"): snaps to the floor under the monster you aim at (or under
     // the aimed point) and, after a moment, holds every monster in its radius still for a few seconds,
     // hitting each one it holds. Refunded when there's no floor there. ---
-    public class UraharaShibariSpell : W05Spell
+    public class UraharaShibariSpell : SoulReaperSpell
     {
         private const int Shibari = 16402;
 
@@ -81,7 +81,7 @@ namespace JujutsuWand
             Vector3 center;
             // Aiming at a monster uses the floor under its feet; otherwise the floor under the
             // aimed point is used.
-            if (!W05.Floor(saight.Npc != null ? saight.Npc.transform.position : saight.Point, out center))
+            if (!SoulReaperShared.Floor(saight.Npc != null ? saight.Npc.transform.position : saight.Point, out center))
             {
                 Refund("no floor under the crosshair");
                 return;
@@ -97,7 +97,7 @@ namespace JujutsuWand
             int dmg = Mathf.Max(0, Cfg.UraharaShibariEnemyDamage.Value);
             // Targets are gathered after a 0.3 second delay, so monsters that enter the radius in
             // that time are caught too.
-            W05.Later(0.3f, delegate
+            SoulReaperShared.Later(0.3f, delegate
             {
                 if (!NetworkServer.active) return;
                 int n = 0;
@@ -108,7 +108,7 @@ namespace JujutsuWand
                     if (Mathf.Abs(npc.transform.position.y - center.y) > 3f) continue;
                     // Only monsters that NpcHold.Add accepts are hit and counted.
                     if (!NpcHold.Add(npc, "UraharaShibari", seconds)) continue;
-                    W05.HitMonster(npc, dmg, Vector3.down, 0f, caster, true);
+                    SoulReaperShared.HitMonster(npc, dmg, Vector3.down, 0f, caster, true);
                     n++;
                 }
                 Plugin.Log.LogInfo("Shibari Benihime tangled " + n + " monster(s).");
@@ -134,7 +134,7 @@ namespace JujutsuWand
     // pointing; cast again elsewhere to put a second one down. With two standing, a player who steps
     // onto one is sent out of the other, just ahead of it when there's floor there and no wall in the way.
     // A third gate replaces the oldest, and the gates go away after a configured time. ---
-    public class UraharaGateSpell : W05Spell
+    public class UraharaGateSpell : SoulReaperSpell
     {
         internal const int GatePlaced = 16403;
         internal const int GateLinked = 16404;
@@ -148,7 +148,7 @@ namespace JujutsuWand
             YAPYAP.Pawn caster = casterPawn;
             Vector3 pos;
             // With no floor found, the gate goes at the caster's own position.
-            if (!W05.Floor(caster.transform.position, out pos)) pos = caster.transform.position;
+            if (!SoulReaperShared.Floor(caster.transform.position, out pos)) pos = caster.transform.position;
             // Yaw in degrees around the vertical, with 0 along +Z. Facing +X gives 90. The runner
             // turns it back into a heading with Quaternion.Euler.
             float yaw = Mathf.Atan2(caster.transform.forward.x, caster.transform.forward.z) * Mathf.Rad2Deg;
@@ -308,7 +308,7 @@ namespace JujutsuWand
                     Vector3 onOut;
                     // By default the player exits onto the destination gate itself. They land 1.2
                     // units ahead only when there is floor there.
-                    if (W05.Floor(to.Pos + heading * 1.2f, out onOut)    // Just ahead of the gate...
+                    if (SoulReaperShared.Floor(to.Pos + heading * 1.2f, out onOut)    // Just ahead of the gate...
                         && !Combat.BlockedByWall(to.Pos + Vector3.up, onOut + Vector3.up, null, null))
                         exit = onOut;                 // ...when no wall is between it and the gate.
                     Vector3 from = p.transform.position;
@@ -340,7 +340,7 @@ namespace JujutsuWand
     // --- Decoy Body ("Decoy Body"): puts the game's decoy down where you're standing, shielded from harm,
     // and optionally hides you for a while. Every second the decoy draws monsters near it onto itself;
     // when its time is up it is removed and, if a blast radius is set, goes off where it stood. ---
-    public class UraharaDecoySpell : W05Spell
+    public class UraharaDecoySpell : SoulReaperSpell
     {
         private const int DecoyPlaced = 16407;
         private const int DecoyBlown = 16408;
@@ -377,7 +377,7 @@ namespace JujutsuWand
             {
                 // The timer's end callback shows the caster again, so the hide lasts exactly the
                 // hide time.
-                W05Timed.Start("UraharaHide" + me.netId, me, hide, null, delegate (W05Timed t)
+                SoulReaperTimed.Start("UraharaHide" + me.netId, me, hide, null, delegate (SoulReaperTimed t)
                 {
                     if (me != null) PlayerHide.Show(me, "UraharaDecoy");
                 });
@@ -387,13 +387,13 @@ namespace JujutsuWand
             // The tick runs more often than once a second. next limits the lure to ages 0, 1, 2
             // and so on.
             float next = 0f;
-            W05Timed.Start("UraharaDecoy" + me.netId, me, seconds, delegate (W05Timed t)
+            SoulReaperTimed.Start("UraharaDecoy" + me.netId, me, seconds, delegate (SoulReaperTimed t)
             {
                 if (decoy == null || t.Age < next) return;
                 next = t.Age + 1f;
                 foreach (NpcBehaviour npc in Combat.FindEnemies(decoy.transform.position, lure))
-                    W05.Aggro(npc, decoy.netIdentity);
-            }, delegate (W05Timed t)
+                    SoulReaperShared.Aggro(npc, decoy.netIdentity);
+            }, delegate (SoulReaperTimed t)
             {
                 if (decoy == null) return;
                 // The position is read before the decoy is removed, for the blast and the effect.

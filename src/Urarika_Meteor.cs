@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// Meteor Shower: a crater point on the floor under the aimed spot; the configured number of
     /// rocks rains down over it at an even rate, and every rock that reaches the ground explodes.
     /// </summary>
-    public class UrarakaMeteorSpell : W16Spell
+    public class UrarakaMeteorSpell : HeroSpell
     {
         protected override string Label => "Meteor Shower";
 
@@ -42,14 +42,14 @@ namespace JujutsuWand
             foreach (UrarakaRubble.Rock rock in UrarakaRubble.Plan(seed, count, radius, seconds, height))
             {
                 Vector3 land = center + rock.Offset;
-                W16.Later(rock.Lands, delegate
+                HeroKit.Later(rock.Lands, delegate
                 {
-                    W16Util.Smash(caster, land + Vector3.up * 0.4f, 1.1f, npcDmg, plDmg, propDmg, 3f, 0.3f);
+                    HeroUtil.Smash(caster, land + Vector3.up * 0.4f, 1.1f, npcDmg, plDmg, propDmg, 3f, 0.3f);
                 });
             }
             // the same plan goes out to the other clients: the stones are visual only, but the
             // animation lands at the same moments
-            Send(21101, center, new Quaternion(radius, seconds, seed, W16Util.Pack(count, height * 10f)));
+            Send(21101, center, new Quaternion(radius, seconds, seed, HeroUtil.Pack(count, height * 10f)));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
@@ -59,7 +59,7 @@ namespace JujutsuWand
             // Unpack reverses Pack on w, giving the count and the height in tenths: 3.5 m travels
             // as 35. Fx then gets radius, seconds, seed, count and height, the same inputs Cast
             // gave Plan.
-            W16Util.Unpack(q.w, out count, out height);
+            HeroUtil.Unpack(q.w, out count, out height);
             Fx.UrarakaMeteor(pos, q.x, q.y, Mathf.RoundToInt(q.z), Mathf.RoundToInt(count), height / 10f, Impact);
             return true;
         }
@@ -121,7 +121,7 @@ namespace JujutsuWand
     /// Gravity Release: the monster under the crosshair is lifted, held in mid-air, and dropped
     /// with damage the moment the hold runs out. Protected and player-controlled monsters are refused.
     /// </summary>
-    public class UrarakaReleaseSpell : W16Spell
+    public class UrarakaReleaseSpell : HeroSpell
     {
         protected override string Label => "Gravity Release";
 
@@ -148,7 +148,7 @@ namespace JujutsuWand
             }
             // The effect lasts the hold plus the rise. x carries the monster's netId and z the
             // caster's.
-            Send(21102, W16Util.Center(npc),
+            Send(21102, HeroUtil.Center(npc),
                 new Quaternion(npc.netId, hold + UrarakaFloatRunner.Rise, (float)casterPawn.netId, 0f));
         }
 
@@ -214,8 +214,8 @@ namespace JujutsuWand
             runner.npc = npc;
             runner.start = npc.transform.position;
             // as high as asked, but no higher than the roof above the monster allows
-            float waist = Combat.HeadroomAbove(W16Util.Center(npc), npc.transform, 9f);
-            float sitsAt = Mathf.Max(0.2f, W16Util.Center(npc).y - runner.start.y);
+            float waist = Combat.HeadroomAbove(HeroUtil.Center(npc), npc.transform, 9f);
+            float sitsAt = Mathf.Max(0.2f, HeroUtil.Center(npc).y - runner.start.y);
             // Example: with 5 m of headroom above the centre and the centre 1 m above the feet,
             // the height is at most 5 - 1 - 0.3 = 3.7 m. The result is then kept within 0.5..8 m.
             runner.height = Mathf.Clamp(Mathf.Min(height, waist - sitsAt - Drop), 0.5f, 8f);
@@ -249,7 +249,7 @@ namespace JujutsuWand
                 rise = height * (1f - f * f);
             }
             else { Finish(true); return; }
-            W16Util.MoveNpc(npc, start + Vector3.up * rise);
+            HeroUtil.MoveNpc(npc, start + Vector3.up * rise);
             npc.transform.rotation = Quaternion.Euler(0f,
                 npc.transform.eulerAngles.y + Time.deltaTime * 40f, 0f);
         }
@@ -266,11 +266,11 @@ namespace JujutsuWand
                 {
                     // The monster is put back on its start point before the damage and the crash
                     // effect.
-                    W16Util.MoveNpc(npc, start);
+                    HeroUtil.MoveNpc(npc, start);
                     if (crash && Mirror.NetworkServer.active)
                     {
                         NpcHold.Release(npc, key);
-                        W16.HitMonster(npc, damage, Vector3.down, 2f, W16Util.Live(caster), true);
+                        HeroKit.HitMonster(npc, damage, Vector3.down, 2f, HeroUtil.Live(caster), true);
                         // 21103 is sent through whichever spell started the float, so both Gravity
                         // Release and No Gravity Zone handle it.
                         if (spell != null)
@@ -297,7 +297,7 @@ namespace JujutsuWand
     /// Zero Gravity: a teammate within reach may fly for a while; otherwise a loose object within
     /// reach becomes weightless.
     /// </summary>
-    public class UrarakaZeroGSpell : W16Spell
+    public class UrarakaZeroGSpell : HeroSpell
     {
         protected override string Label => "Zero Gravity";
 
@@ -310,7 +310,7 @@ namespace JujutsuWand
             Combat.TargetHit hit = Combat.CastForTarget(base.NetworkcasterIdentity, base.netIdentity, origin, fwd,
                 reach, 0.45f);
             YAPYAP.Pawn mate = hit.Player != null ? hit.Player.GetComponentInParent<YAPYAP.Pawn>() : null;
-            if (W16Util.IsMate(casterPawn, mate))
+            if (HeroUtil.IsMate(casterPawn, mate))
             {
                 // x is the teammate's netId, y the seconds, z the speed and w the climb. An x of 0
                 // marks the object case below, with the object's netId in w, or 0 if it has none.
@@ -435,7 +435,7 @@ namespace JujutsuWand
     /// <summary>
     /// Float Away: the caster becomes weightless and can fly for the configured time.
     /// </summary>
-    public class UrarakaFloatSpell : W16Spell
+    public class UrarakaFloatSpell : HeroSpell
     {
         protected override string Label => "Float Away";
 
@@ -468,7 +468,7 @@ namespace JujutsuWand
     /// No Gravity Zone: monsters and loose objects around the caster float up; players are left
     /// alone. Loose objects drop back down when the spell runs out, and props take damage then.
     /// </summary>
-    public class UrarakaFieldSpell : W16Spell
+    public class UrarakaFieldSpell : HeroSpell
     {
         protected override string Label => "No Gravity Zone";
 
@@ -481,7 +481,7 @@ namespace JujutsuWand
             Vector3 point = casterPawn.transform.position + Vector3.up;
             Transform anchor = casterPawn.transform;
             int lifted = 0;
-            foreach (YAPYAP.NpcBehaviour npc in W16Util.Monsters(point, radius, true, anchor))
+            foreach (YAPYAP.NpcBehaviour npc in HeroUtil.Monsters(point, radius, true, anchor))
             {
                 // player-controlled monsters are left alone
                 if (Combat.IsPlayerControlled(npc)) continue;
@@ -506,10 +506,10 @@ namespace JujutsuWand
                 // Prop damage comes 0.4 s after the throw. The prop may be destroyed by then,
                 // which is why it is checked again.
                 if (prop != null && propDmg > 0)
-                    W16.Later(seconds + 0.7f + 0.4f, delegate
+                    HeroKit.Later(seconds + 0.7f + 0.4f, delegate
                     {
                         if (prop != null && !prop.isDestroyed)
-                            Combat.DamageProp(prop, propDmg, Vector3.down * 3f, W16Util.Live(caster));
+                            Combat.DamageProp(prop, propDmg, Vector3.down * 3f, HeroUtil.Live(caster));
                     });
                 // At most 60 objects are floated. Monsters do not count toward this limit.
                 if (++floats >= 60) break;

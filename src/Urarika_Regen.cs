@@ -135,7 +135,7 @@ namespace JujutsuWand
                 try
                 {
                     // a 1.1m blast: it reaches whoever stands on the spot, not whoever stands nearby
-                    W06Kit.StrikeAll(Combat.GatherSphere(caster, spots[next] + Vector3.up * 0.6f, 1.1f, false),
+                    OrihimeKit.StrikeAll(Combat.GatherSphere(caster, spots[next] + Vector3.up * 0.6f, 1.1f, false),
                         null, caster, spots[next] + Vector3.up * 3f,
                         Mathf.Max(0, Cfg.UryuRegenEnemyDamage.Value),
                         Mathf.Max(0, Cfg.UryuRegenPlayerDamage.Value),

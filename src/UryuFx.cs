@@ -39,7 +39,7 @@ internal class UryuWingsFx : MonoBehaviour
         // Feathers 0–6 form the left wing and 7–13 the right. Update's side and slot split assumes
         // exactly 14.
         for (int i = 0; i < 14; i++)
-            rig.feathers.Add(W06Kit.Line(go.transform, "feather" + i, 2));
+            rig.feathers.Add(OrihimeKit.Line(go.transform, "feather" + i, 2));
         rig.motes = Fx.NewParticles(go.transform, "motes", 200, -0.05f);
         // A round starting or ending removes the wings. OnDestroy unsubscribes both handlers.
         RoundEvents.Started += rig.Kill;
@@ -118,10 +118,10 @@ internal class UryuVolleyFx : MonoBehaviour
         travel = Mathf.Clamp(Vector3.Distance(from, to) / 60f, 0.05f, 2f);
         arrows = new LineRenderer[count];
         bends = new Vector3[count];
-        W06Kit.Across(to - from, out Vector3 a, out Vector3 b);
+        OrihimeKit.Across(to - from, out Vector3 a, out Vector3 b);
         for (int i = 0; i < count; i++)
         {
-            arrows[i] = W06Kit.Line(transform, "arrow" + i, 2);
+            arrows[i] = OrihimeKit.Line(transform, "arrow" + i, 2);
             // Arrows are spaced evenly around the line of flight. Each bend is zero at launch and
             // arrival and peaks at 1.4 midway.
             float turn = (float)i / count * Mathf.PI * 2f;
@@ -135,7 +135,7 @@ internal class UryuVolleyFx : MonoBehaviour
         float k = t / travel;
         if (k >= 1f)
         {
-            W06BurstFx.Spawn(to, 0.6f, Color.white, Fx.UryuBlue, 0.35f);
+            OrihimeBurstFx.Spawn(to, 0.6f, Color.white, Fx.UryuBlue, 0.35f);
             Destroy(gameObject);
             return;
         }

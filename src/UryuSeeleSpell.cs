@@ -56,7 +56,7 @@ namespace JujutsuWand
                 if (npc != null)
                 {
                     // The pin starts when the blade arrives, not when it is cast.
-                    W06Later.Run(flight, "Seele Schneider pin", () =>
+                    OrihimeLater.Run(flight, "Seele Schneider pin", () =>
                     {
                         // The hold runs 0.2 s past the fuse so it cannot lapse before the blast,
                         // which releases it explicitly.
@@ -64,7 +64,7 @@ namespace JujutsuWand
                     });
                 }
 
-                W06Later.Run(flight + fuse, "Seele Schneider", () =>
+                OrihimeLater.Run(flight + fuse, "Seele Schneider", () =>
                 {
                     // A pinned monster has stayed put, so the blast follows it. If it died, the
                     // blast falls back to the landing point.
@@ -148,7 +148,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == 16504)
             {
-                Pawn pawn = Who.Named(rotation.x, W06Kit.CasterOf(this));
+                Pawn pawn = Who.Named(rotation.x, OrihimeKit.CasterOf(this));
                 if (pawn == null) return;
                 // Only the owning client moves its own pawn.
                 if (pawn.isLocalPlayer)
@@ -201,7 +201,7 @@ namespace JujutsuWand
         {
             if ((int)effectType == 16505)
             {
-                Fx.UryuSense(Who.Named(rotation.x, W06Kit.CasterOf(this)), position, rotation.y, rotation.z);
+                Fx.UryuSense(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), position, rotation.y, rotation.z);
                 return;
             }
             base.RpcPlayEffect(effectType, position, rotation);
@@ -243,7 +243,7 @@ namespace JujutsuWand
             int code = (int)effectType;
             if (code == 16506)
             {
-                Fx.UryuLetztWings(Who.Named(rotation.x, W06Kit.CasterOf(this)), rotation.y);
+                Fx.UryuLetztWings(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
                 return;
             }
             if (code == 16507)
@@ -315,7 +315,7 @@ namespace JujutsuWand
             nextVolley = Time.time + Mathf.Clamp(Cfg.UryuLetztEvery.Value, 0.2f, 5f);
             try
             {
-                Vector3 chest = W06Kit.Chest(caster);
+                Vector3 chest = OrihimeKit.Chest(caster);
                 NpcBehaviour npc = Combat.NearestEnemy(chest,
                     Mathf.Clamp(Cfg.UryuLetztRange.Value, 3f, 60f), true, caster.transform);
                 // A volley with no valid target just waits for the next interval.
@@ -330,7 +330,7 @@ namespace JujutsuWand
                 int damage = Mathf.Max(0, Cfg.UryuLetztEnemyDamage.Value) * arrows;
                 NetworkIdentity id = casterIdentity;
 
-                W06Later.Run(delay, "Letzt Stil volley", () =>
+                OrihimeLater.Run(delay, "Letzt Stil volley", () =>
                 {
                     if (npc == null || npc.IsKilled) return;
                     npc.CollisionHitThisFrame = false;

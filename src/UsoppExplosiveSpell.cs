@@ -18,7 +18,7 @@ namespace JujutsuWand
         /// the landing point and any monster struck. The speed is floored at 1 to avoid a divide by
         /// zero. For example, 30 m at 24 m/s gives 1.25 s.
         /// </summary>
-        public static float Aim(W14Spell spell, Pawn caster, NetworkIdentity casterId,
+        public static float Aim(OnePieceSpell spell, Pawn caster, NetworkIdentity casterId,
             float range, float speed, out Vector3 from, out Vector3 to, out NpcBehaviour npc)
         {
             Vector3 head;
@@ -38,7 +38,7 @@ namespace JujutsuWand
     }
 
     // ---------- I: Explosive Star ----------
-    public class UsoppExplosiveSpell : W14Spell
+    public class UsoppExplosiveSpell : OnePieceSpell
     {
         public override void OnSpellActivate()
         {
@@ -92,7 +92,7 @@ namespace JujutsuWand
     }
 
     // ---------- I: Tabasco Star ----------
-    public class UsoppTabascoSpell : W14Spell
+    public class UsoppTabascoSpell : OnePieceSpell
     {
         public override void OnSpellActivate()
         {
@@ -127,7 +127,7 @@ namespace JujutsuWand
                 NetworkIdentity caster = NetworkcasterIdentity;
                 uint npcId = npc.netId;
 
-                W14Later.Run(delay, () =>
+                OnePieceLater.Run(delay, () =>
                 {
                     // The monster can die while the beaker is in flight. In that case nothing
                     // starts and no flail effect is sent.
@@ -159,7 +159,7 @@ namespace JujutsuWand
             }
             if (code == 20203)
             {
-                Fx.UsoppTabascoFlail(W14Kit.NpcById(data.x), position, data.y);
+                Fx.UsoppTabascoFlail(OnePieceKit.NpcById(data.x), position, data.y);
                 Sound(position, true);
                 return true;
             }
@@ -186,7 +186,7 @@ namespace JujutsuWand
             var r = new GameObject("MOD_UsoppTabasco").AddComponent<UsoppTabascoRunner>();
             r.npc = npc;
             r.caster = caster;
-            r.key = "UsoppTabasco" + W14Kit.NewId();
+            r.key = "UsoppTabasco" + OnePieceKit.NewId();
             r.until = Time.time + seconds;
             // The first damage tick comes half a second in, not at once.
             r.next = Time.time + 0.5f;
@@ -216,7 +216,7 @@ namespace JujutsuWand
             }
             if (Time.time < next) return;
             next = Time.time + 0.5f;
-            if (perTick > 0) W14Kit.Hit(npc, perTick, Vector3.up, 0f, caster, false);
+            if (perTick > 0) OnePieceKit.Hit(npc, perTick, Vector3.up, 0f, caster, false);
         }
 
         private void OnDestroy()
@@ -229,7 +229,7 @@ namespace JujutsuWand
     }
 
     // ---------- I: Smoke Star ----------
-    public class UsoppSmokeSpell : W14Spell
+    public class UsoppSmokeSpell : OnePieceSpell
     {
         public override void OnSpellActivate()
         {
@@ -256,7 +256,7 @@ namespace JujutsuWand
                 Send(20204, floor, new Quaternion(from.x, from.y, from.z, delay));
                 // The cloud message is sent only after the flight time, so clouds appear when the
                 // ball lands.
-                W14Later.Run(delay, () =>
+                OnePieceLater.Run(delay, () =>
                 {
                     Send(20205, floor, new Quaternion(radius, seconds, 0f, 0f));
                 });
@@ -351,7 +351,7 @@ namespace JujutsuWand
     }
 
     // ---------- I: Pop Green ----------
-    public class UsoppTrampolineSpell : W14Spell
+    public class UsoppTrampolineSpell : OnePieceSpell
     {
         public override void OnSpellActivate()
         {
@@ -361,7 +361,7 @@ namespace JujutsuWand
             {
                 float range = Mathf.Clamp(Cfg.UsoppTrampolineRange.Value, 1.5f, 40f);
                 Vector3 to;
-                W14Kit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity, range, out to);
+                OnePieceKit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity, range, out to);
 
                 // A spring under your own feet is useless; put it in front.
                 Vector3 d = to - casterPawn.transform.position;
@@ -370,7 +370,7 @@ namespace JujutsuWand
                 // caster.
                 if (d.magnitude < 1.4f)
                     to = Combat.FloorBelow(casterPawn.transform.position
-                        + W14Kit.FlatAim(casterPawn) * 1.6f + Vector3.up, casterPawn.transform, 4f);
+                        + OnePieceKit.FlatAim(casterPawn) * 1.6f + Vector3.up, casterPawn.transform, 4f);
 
                 float seconds = Mathf.Clamp(Cfg.UsoppTrampolineSeconds.Value, 2f, 120f);
                 float height = Mathf.Clamp(Cfg.UsoppTrampolineHeight.Value, 1f, 20f);
@@ -378,7 +378,7 @@ namespace JujutsuWand
                 // The server keeps its own pad record. Each client builds the visible pad from the
                 // message below.
                 UsoppPadServer.Begin(to, seconds);
-                Send(20206, to, new Quaternion(seconds, height, forward, W14Kit.NewId()));
+                Send(20206, to, new Quaternion(seconds, height, forward, OnePieceKit.NewId()));
             }
             catch (Exception ex)
             {

@@ -8,16 +8,16 @@ namespace JujutsuWand;
 /// A slingshot pellet: visible ball with a particle trail, bursting on impact according to
 /// its ammo. Self-timed so lag never strands it.
 /// </summary>
-internal class UsoppPelletFx : W14Anim
+internal class UsoppPelletFx : OnePieceAnim
 {
-    private W14Spell spell;
+    private OnePieceSpell spell;
     private Vector3 from, to;
     private float travel, radius;
     private UsoppPelletKind kind;
     private Transform ball;
     private ParticleSystem trail;
 
-    public void Init(W14Spell spell, Vector3 from, Vector3 to, float travel, UsoppPelletKind kind, float radius)
+    public void Init(OnePieceSpell spell, Vector3 from, Vector3 to, float travel, UsoppPelletKind kind, float radius)
     {
         Hook();
         this.spell = spell;
@@ -32,10 +32,10 @@ internal class UsoppPelletFx : W14Anim
                     : kind == UsoppPelletKind.Explosive ? new Color(0.15f, 0.13f, 0.12f, 1f)
                     : new Color(0.55f, 0.55f, 0.58f, 1f);
         ball = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.14f, Vector3.zero,
-            W14Fx.Solid(color, kind == UsoppPelletKind.Tabasco ? 0.5f : 0f)).transform;
+            OnePieceFx.Solid(color, kind == UsoppPelletKind.Tabasco ? 0.5f : 0f)).transform;
         if (kind == UsoppPelletKind.Explosive)
             Fx.Part(ball, PrimitiveType.Cylinder, new Vector3(0f, 0.6f, 0f), new Vector3(0.12f, 0.35f, 0.12f),
-                Vector3.zero, W14Fx.Solid(new Color(0.75f, 0.65f, 0.45f, 1f), 0f));
+                Vector3.zero, OnePieceFx.Solid(new Color(0.75f, 0.65f, 0.45f, 1f), 0f));
         trail = Fx.NewParticles(transform, "trail", 120, 0.1f);
     }
 
@@ -80,8 +80,8 @@ internal class UsoppPelletFx : W14Anim
         switch (kind)
         {
             case UsoppPelletKind.Explosive:
-                W14Fx.Burst(to, radius, new Color(1f, 0.85f, 0.4f, 1f), new Color(1f, 0.4f, 0.05f, 1f), 50);
-                W14Fx.Burst(to + Vector3.up * 0.3f, radius * 0.8f, new Color(0.25f, 0.23f, 0.22f, 0.9f), new Color(0.45f, 0.42f, 0.4f, 0.8f), 20);
+                OnePieceFx.Burst(to, radius, new Color(1f, 0.85f, 0.4f, 1f), new Color(1f, 0.4f, 0.05f, 1f), 50);
+                OnePieceFx.Burst(to + Vector3.up * 0.3f, radius * 0.8f, new Color(0.25f, 0.23f, 0.22f, 0.9f), new Color(0.45f, 0.42f, 0.4f, 0.8f), 20);
                 Fx.GamePoof(to, radius * 0.5f);
                 Fx.Shake(to, 12f, 0.25f);
                 // The sound plays only when both the spell and its data are present.
@@ -95,7 +95,7 @@ internal class UsoppPelletFx : W14Anim
 }
 
 /// <summary>Rolling choking smoke: a swelling bank of particles filling the denied radius.</summary>
-internal class UsoppSmokeFx : W14Anim
+internal class UsoppSmokeFx : OnePieceAnim
 {
     private float radius, seconds;
     private ParticleSystem ps;
@@ -151,7 +151,7 @@ internal class UsoppSmokeFx : W14Anim
 }
 
 /// <summary>God Usopp's shot: a blinding crackling beam from the slingshot to the hit.</summary>
-internal class UsoppGodShotFx : W14Anim
+internal class UsoppGodShotFx : OnePieceAnim
 {
     private LineRenderer core, glow;
     private Vector3 from, to;
@@ -169,8 +169,8 @@ internal class UsoppGodShotFx : W14Anim
             line.SetPosition(0, from);
             line.SetPosition(1, to);
         }
-        W14Fx.Burst(from, 0.6f, new Color(1f, 1f, 0.85f, 1f), new Color(1f, 0.7f, 0.3f, 1f), 16);
-        W14Fx.Burst(to, 1.8f, new Color(1f, 1f, 0.9f, 1f), new Color(1f, 0.55f, 0.1f, 1f), 50);
+        OnePieceFx.Burst(from, 0.6f, new Color(1f, 1f, 0.85f, 1f), new Color(1f, 0.7f, 0.3f, 1f), 16);
+        OnePieceFx.Burst(to, 1.8f, new Color(1f, 1f, 0.9f, 1f), new Color(1f, 0.55f, 0.1f, 1f), 50);
         Fx.Shake(from, 6f, 0.2f);
         Fx.Shake(to, 14f, 0.35f);
         // The object lives 1.2 s while both lines fade out by 1.1 s.

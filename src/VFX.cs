@@ -20,7 +20,7 @@ namespace JujutsuWand {
 
     // The poke step: a ring under the feet and drops off them — followed, because
     // the caster keeps walking.
-    internal class GiyuStepFx : W12Follow {
+    internal class GiyuStepFx : DemonSlayerFollow {
         float nextRipple;
 
         public void Init(YAPYAP.Pawn pawn, float seconds) {
@@ -44,7 +44,7 @@ namespace JujutsuWand {
     }
 
     // Water Dance: an arc every 0.3 s with spray where it reaches.
-    internal class GiyuDanceFx : W12Follow {
+    internal class GiyuDanceFx : DemonSlayerFollow {
         float reach;
         float next;
         int n;
@@ -60,11 +60,11 @@ namespace JujutsuWand {
                 return;
             }
             next = t + 0.3f;
-            Vector3 side = W12Kit.Flat(pawn.transform.forward);
+            Vector3 side = DemonSlayerKit.Flat(pawn.transform.forward);
             Vector3 origin = feet + Vector3.up * 1.0f;
             // The arcs alternate sides, so the dance reads as steps.
             Vector3 dir = Quaternion.AngleAxis((n % 2 == 0 ? 1f : -1f) * UnityEngine.Random.Range(15f, 40f), side) * Vector3.up;
-            W12Arc.Play(origin + side * 0.2f, side, dir, reach, 150f, GiyuFx.Water, GiyuFx.Foam, 0.3f, 0.35f);
+            DemonSlayerArc.Play(origin + side * 0.2f, side, dir, reach, 150f, GiyuFx.Water, GiyuFx.Foam, 0.3f, 0.35f);
             for (int i = 0; i < 10; i++) {
                 // Spray lands at 0.7 of the reach.
                 Fx.Emit(ps, origin + side * reach * 0.7f + UnityEngine.Random.insideUnitSphere * 0.6f,
@@ -76,7 +76,7 @@ namespace JujutsuWand {
     }
 
     // Water Surface Slash (max): a column of water from the sky, then a boom.
-    internal class GiyuBasinFx : W12Fx {
+    internal class GiyuBasinFx : DemonSlayerFx {
         Vector3 at;
         float radius;
         FMODUnity.EventReference impact;
@@ -89,8 +89,8 @@ namespace JujutsuWand {
             this.radius = radius;
             this.impact = impact;
             life = 1.3f;
-            column = W12Kit.Line(transform, "column", 2, false, true);
-            core = W12Kit.Line(transform, "core", 2, false, false);
+            column = DemonSlayerKit.Line(transform, "column", 2, false, true);
+            core = DemonSlayerKit.Line(transform, "core", 2, false, false);
             ps = Fx.NewParticles(transform, "spray", 260, 1f);
             Hook();
         }
@@ -120,7 +120,7 @@ namespace JujutsuWand {
             // Impact happens once, on the frame the column lands.
             if (!crashed && fall >= 1f) {
                 crashed = true;
-                W12Burst.Play(at + Vector3.up * 0.1f, radius * 1.6f, GiyuFx.Water, GiyuFx.Foam,
+                DemonSlayerBurst.Play(at + Vector3.up * 0.1f, radius * 1.6f, GiyuFx.Water, GiyuFx.Foam,
                               80, 6f, 1.2f, 0.2f);
                 Fx.PlaySound(impact, at);
                 Fx.Shake(at, 10f, 0.3f);
@@ -129,7 +129,7 @@ namespace JujutsuWand {
     }
 
     // Rasho Splash (max): the pool fills and the water turns into a spiral that lifts and scatters.
-    internal class GiyuWhirlpoolFx : W12Fx {
+    internal class GiyuWhirlpoolFx : DemonSlayerFx {
         Vector3 center;
         float radius;
         readonly List<LineRenderer> rings = new List<LineRenderer>();
@@ -143,9 +143,9 @@ namespace JujutsuWand {
             life = seconds + 0.5f;
 
             for (int i = 0; i < 4; i++) {
-                rings.Add(W12Kit.Line(transform, "ring" + i, 40, true, true));
+                rings.Add(DemonSlayerKit.Line(transform, "ring" + i, 40, true, true));
             }
-            spiral = W12Kit.Line(transform, "spiral", 60, false, true);
+            spiral = DemonSlayerKit.Line(transform, "spiral", 60, false, true);
             ps = Fx.NewParticles(transform, "spray", 200, 0.6f);
             Hook();
         }
@@ -158,7 +158,7 @@ namespace JujutsuWand {
                 // Rings sit at quarter steps of the radius, each 0.04 lower and turning slower
                 // than the last.
                 float r = radius * filling * (i + 1) / rings.Count;
-                W12Kit.Circle(rings[i], center + Vector3.down * 0.04f * i, r, Vector3.right, Vector3.forward,
+                DemonSlayerKit.Circle(rings[i], center + Vector3.down * 0.04f * i, r, Vector3.right, Vector3.forward,
                               -t * (5f - i), 0.07f, 4 + i);
                 Fx.SetLine(rings[i], i % 2 == 0 ? GiyuFx.Water : GiyuFx.Foam, 0.7f * fade, 0.12f);
             }
@@ -187,7 +187,7 @@ namespace JujutsuWand {
     }
 
     // An expanding ripple ring that fades out.
-    internal class GiyuRippleFx : W12Fx {
+    internal class GiyuRippleFx : DemonSlayerFx {
         Vector3 at;
         float radius;
         Color color;
@@ -198,14 +198,14 @@ namespace JujutsuWand {
             this.radius = radius;
             this.color = color;
             life = seconds;
-            ring = W12Kit.Line(transform, "ring", 32, true, true);
+            ring = DemonSlayerKit.Line(transform, "ring", 32, true, true);
             Hook();
         }
 
         protected override void Tick(float k) {
             // Starts at 0.1 so the ring never collapses to a point.
             float r = Mathf.Lerp(0.1f, radius, k);
-            W12Kit.Circle(ring, at, r, Vector3.right, Vector3.forward, 0f, 0f, 0);
+            DemonSlayerKit.Circle(ring, at, r, Vector3.right, Vector3.forward, 0f, 0f, 0);
             Fx.SetLine(ring, color, 0.7f * (1f - k), 0.05f);
         }
     }

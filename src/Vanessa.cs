@@ -12,7 +12,7 @@ namespace JujutsuWand
     // Every thread is measured on its own, out to where the wall actually is on that thread,
     // and hits whatever lies along it.
     // ---------------------------------------------------------------------------------------
-    public class VanessaCutSpell : W08Spell
+    public class VanessaCutSpell : NoelleSpell
     {
         const int TagCut = 17901;
 
@@ -99,7 +99,7 @@ namespace JujutsuWand
     // A thread out of the wand tip wraps the monster under the pointer and holds it in place
     // for the configured time, then lets go.
     // ---------------------------------------------------------------------------------------
-    public class VanessaBindSpell : W08Spell
+    public class VanessaBindSpell : NoelleSpell
     {
         const int TagBind = 17902;
 
@@ -150,7 +150,7 @@ namespace JujutsuWand
             {
                 return false;
             }
-            NpcBehaviour monster = W08Kit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
+            NpcBehaviour monster = NoelleKit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
             if (monster == null)
             {
                 // A monster this client cannot find still counts as handled. Only its drawing is
@@ -170,7 +170,7 @@ namespace JujutsuWand
     // where Vanessa stands - on the floor, off to the side, so they arrive on their feet
     // rather than inside her.
     // ---------------------------------------------------------------------------------------
-    public class VanessaPullSpell : W08Spell
+    public class VanessaPullSpell : NoelleSpell
     {
         const int TagPull = 17903;
 
@@ -180,7 +180,7 @@ namespace JujutsuWand
         {
             Vector3 toe, look;
             PokeAim.Get(casterPawn, out toe, out look);
-            Pawn guest = W08Kit.TeammateFrom(Combat.CastForTarget(NetworkcasterIdentity, netIdentity, toe, look,
+            Pawn guest = NoelleKit.TeammateFrom(Combat.CastForTarget(NetworkcasterIdentity, netIdentity, toe, look,
                 Mathf.Clamp(Cfg.VanessaPullRange.Value, 2f, 100f), 0.6f).Player, casterPawn);
             if (guest == null)
             {
@@ -190,7 +190,7 @@ namespace JujutsuWand
 
             // Beside her, not on her: the first spot of the four that has floor under it and
             // no wall between her and it.
-            Vector3 side = W08Kit.Flat(look);
+            Vector3 side = NoelleKit.Flat(look);
             Vector3 place = casterPawn.transform.position;
             bool placed = false;
             // The candidates, in order, are ahead, right, left and behind, each 1.3 m from her. A
@@ -250,7 +250,7 @@ namespace JujutsuWand
     // Strings stretched out along the aim, walkable, with the slope capped and the length
     // cut short by the first wall in the way.
     // ---------------------------------------------------------------------------------------
-    public class VanessaBridgeSpell : W08Spell
+    public class VanessaBridgeSpell : NoelleSpell
     {
         const int TagBridge = 17904;
 
@@ -260,7 +260,7 @@ namespace JujutsuWand
         {
             Vector3 toe, look;
             PokeAim.Get(casterPawn, out toe, out look);
-            Vector3 flatLook = W08Kit.Flat(look);
+            Vector3 flatLook = NoelleKit.Flat(look);
 
             // The look slope, capped at the configured maximum, tilts the flat look.
             float maxSlope = Mathf.Clamp(Cfg.VanessaBridgeMaxSlope.Value, 0f, 60f);
@@ -310,7 +310,7 @@ namespace JujutsuWand
     // For a while, the next hits that would have dropped a player are cut apart before they
     // land, up to the configured number of saves.
     // ---------------------------------------------------------------------------------------
-    public class VanessaFateSpell : W08Spell
+    public class VanessaFateSpell : NoelleSpell
     {
         const int TagFate = 17905;
         const int TagFateSave = 17906;
@@ -353,7 +353,7 @@ namespace JujutsuWand
             }
             if (code == TagFateSave)
             {
-                Pawn pawn = W08Kit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
+                Pawn pawn = NoelleKit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
                 new GameObject("MOD_VanessaSnapFx").AddComponent<VanessaSnapFx>().Init(position, pawn);
                 Fx.PlaySound(Impact, position);
                 if (pawn != null)

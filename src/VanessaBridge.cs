@@ -8,7 +8,7 @@ namespace JujutsuWand;
 /// Thread Bridge visual: a woven span that grows from its start along the aimed direction.
 /// A thin box collider on the ground's layer makes the deck walkable once the weave is built.
 /// </summary>
-internal class VanessaBridge : W08Fx
+internal class VanessaBridge : NoelleFxBase
 {
     private Vector3 start, dir;
     private float reach, width;
@@ -49,12 +49,12 @@ internal class VanessaBridge : W08Fx
         // before expiry, inside the 1 s visual fade.
         deck.enabled = false;
 
-        for (int i = 0; i < 5; i++) warp.Add(W08Kit.Line(transform, "warp" + i, 2, false, true));
+        for (int i = 0; i < 5; i++) warp.Add(NoelleKit.Line(transform, "warp" + i, 2, false, true));
         // About 2.5 weft threads per unit, clamped to 4–100. For example, a reach of 8 gives 20.
         int threads = Mathf.Clamp(Mathf.RoundToInt(reach * 2.5f), 4, 100);
-        for (int i = 0; i < threads; i++) weft.Add(W08Kit.Line(transform, "weft" + i, 2, false, true));
-        railL = W08Kit.Line(transform, "railL", 2, false, true);
-        railR = W08Kit.Line(transform, "railR", 2, false, true);
+        for (int i = 0; i < threads; i++) weft.Add(NoelleKit.Line(transform, "weft" + i, 2, false, true));
+        railL = NoelleKit.Line(transform, "railL", 2, false, true);
+        railR = NoelleKit.Line(transform, "railR", 2, false, true);
         Hook();
     }
 
@@ -67,7 +67,7 @@ internal class VanessaBridge : W08Fx
 
         float tip = reach * advance;
         // Uses the flattened direction, so the width stays horizontal on a sloped aim.
-        Vector3 across = Vector3.Cross(Vector3.up, W08Kit.Flat(dir));
+        Vector3 across = Vector3.Cross(Vector3.up, NoelleKit.Flat(dir));
         for (int i = 0; i < warp.Count; i++)
         {
             // The five warp threads are spread evenly across the width. This needs at least two.

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // Fate Reading's thread of destiny. A crimson fate-thread runs from Vanessa to each living
     // player, drooping like a cord between them and swaying gently. Begin/Snap/EndAll are static
     // so every casting path shares the one thread set on the caster.
-    internal class VanessaFateFx : W08Fx
+    internal class VanessaFateFx : NoelleFxBase
     {
         private static VanessaFateFx current;
         private readonly Dictionary<Pawn, LineRenderer> threads = new Dictionary<Pawn, LineRenderer>();
@@ -63,7 +63,7 @@ namespace JujutsuWand
                 nextScan = Time.time + 1f;
                 foreach (Pawn p in ShadowHelpers.Players())
                     if (p != null && p != caster && !threads.ContainsKey(p))
-                        threads[p] = W08Kit.Line(transform, "fate", 20, false, true);
+                        threads[p] = NoelleKit.Line(transform, "fate", 20, false, true);
             }
             // Fades in over the first 0.5 s and out over the last 0.4 s. For example, at t = 0.25
             // the fade is 0.5.

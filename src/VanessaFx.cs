@@ -16,7 +16,7 @@ internal static class VanessaColors
 /// Destiny Threads: slender lines of fate fan out on a shared trajectory and stop where the
 /// world stops them — a visible forecast of the pierce.
 /// </summary>
-internal class VanessaThreadsFx : W08Fx
+internal class VanessaThreadsFx : NoelleFxBase
 {
     private Vector3 start;
     private readonly List<Vector3> dirs = new();
@@ -45,7 +45,7 @@ internal class VanessaThreadsFx : W08Fx
             // Each thread stops where FreeDistance ends, probed over at least 1 unit and never
             // drawn shorter than 0.5.
             reach.Add(Mathf.Max(0.5f, Combat.FreeDistance(start, d, Mathf.Max(1f, range), 0.05f, casterRoot)));
-            threads.Add(W08Kit.Line(transform, "thread" + i, 12, false, true));
+            threads.Add(NoelleKit.Line(transform, "thread" + i, 12, false, true));
         }
         glints = Fx.NewParticles(transform, "glints", 80, 0f);
         Hook();
@@ -81,7 +81,7 @@ internal class VanessaThreadsFx : W08Fx
 /// Thread Bind: a cocoon of six tilted loops around the criminal, tightening over the first
 /// half second, with three threads reaching back to the caster. Dies with them.
 /// </summary>
-internal class VanessaBindFx : W08Fx
+internal class VanessaBindFx : NoelleFxBase
 {
     private NpcBehaviour npc;
     private Vector3 from;
@@ -101,10 +101,10 @@ internal class VanessaBindFx : W08Fx
         size = Mathf.Clamp(Mathf.Max(bounds.size.x, bounds.size.z) * 0.6f, 0.4f, 3f);
         for (int i = 0; i < 6; i++)
         {
-            loops.Add(W08Kit.Line(transform, "loop" + i, 28, true, true));
+            loops.Add(NoelleKit.Line(transform, "loop" + i, 28, true, true));
             axes.Add(Quaternion.Euler(UnityEngine.Random.Range(-35f, 35f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(-35f, 35f)) * Vector3.up);
         }
-        for (int i = 0; i < 3; i++) lines.Add(W08Kit.Line(transform, "line" + i, 2, false, true));
+        for (int i = 0; i < 3; i++) lines.Add(NoelleKit.Line(transform, "line" + i, 2, false, true));
         Hook();
     }
 
@@ -122,10 +122,10 @@ internal class VanessaBindFx : W08Fx
             // The six loops are stacked evenly from -0.4 to +0.4 of the target's height. The
             // division needs at least two loops.
             float offset = ((float)i / (loops.Count - 1) - 0.5f) * air.size.y * 0.8f;
-            W08Kit.Axes(axes[i], out Vector3 axis, out Vector3 across);
+            NoelleKit.Axes(axes[i], out Vector3 axis, out Vector3 across);
             // Each loop starts at 1.8× size and tightens to size over 0.5 s.
             float radius = size * Mathf.Lerp(1.8f, 1f, tighten);
-            W08Kit.Circle(loops[i], center + Vector3.up * offset, radius, axis, across, t * 0.5f + i, 0f, 0);
+            NoelleKit.Circle(loops[i], center + Vector3.up * offset, radius, axis, across, t * 0.5f + i, 0f, 0);
             Fx.SetLine(loops[i], VanessaColors.Thread, 0.85f * tighten * fade, 0.03f);
         }
         // Three glinting threads flicker from the caster into the cocoon and fade out.
@@ -140,7 +140,7 @@ internal class VanessaBindFx : W08Fx
 }
 
 /// <summary>The world twitches through a thread anchored at Vanessa and pulls to the mark.</summary>
-internal class VanessaPullFx : W08Fx
+internal class VanessaPullFx : NoelleFxBase
 {
     private Vector3 from, was, to;
     private LineRenderer thread;
@@ -153,8 +153,8 @@ internal class VanessaPullFx : W08Fx
         this.was = was + Vector3.up;
         this.to = to + Vector3.up;
         life = 0.8f;
-        thread = W08Kit.Line(transform, "thread", 16, false, true);
-        swirl = W08Kit.Line(transform, "swirl", 30, false, true);
+        thread = NoelleKit.Line(transform, "thread", 16, false, true);
+        swirl = NoelleKit.Line(transform, "swirl", 30, false, true);
         Fx.GamePoof(was + Vector3.up, 0.5f);
         Hook();
     }

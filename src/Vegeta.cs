@@ -8,7 +8,7 @@ namespace JujutsuWand
     // charge is done, and the packing of the effect's data into the message.
     //
     // Galick Gun and Final Flash below only supply their settings.
-    public abstract class VegetaBeamSpell : W17Spell
+    public abstract class VegetaBeamSpell : GokuKitSpell
     {
         protected abstract float Charge { get; }
         protected abstract float Range { get; }
@@ -35,7 +35,7 @@ namespace JujutsuWand
             // holds later.
             Pawn caster = casterPawn;
             NetworkIdentity id = NetworkcasterIdentity;
-            W17.Later(charge, () =>
+            GokuKit.Later(charge, () =>
             {
                 // A caster who dies or is gone during the charge fires nothing, and the cast is
                 // not refunded.
@@ -48,11 +48,11 @@ namespace JujutsuWand
                 PokeAim.Get(caster, out toe, out look);
 
                 // A wall across the line ends the beam at the wall.
-                Vector3 end = W17.BeamEnd(toe, look, range, width * 0.3f, caster.transform);
+                Vector3 end = GokuKit.BeamEnd(toe, look, range, width * 0.3f, caster.transform);
                 // The beam starts 0.4 m out and hits within half the width of the line. Final
                 // Flash pushes with 14 and Galick Gun with 7.
-                int hit = W17.HitLine(id, toe + look * 0.4f, end, width * 0.5f,
-                    W17.Scaled(EnemyDamage, caster, "Vegeta"), W17.Scaled(PlayerDamage, caster, "Vegeta"), PropDamage,
+                int hit = GokuKit.HitLine(id, toe + look * 0.4f, end, width * 0.5f,
+                    GokuKit.Scaled(EnemyDamage, caster, "Vegeta"), GokuKit.Scaled(PlayerDamage, caster, "Vegeta"), PropDamage,
                     Big ? 14f : 7f, null);
 
                 Vector3 tip, start;

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // The burst does for monsters, props and players what the other beams do. The
     // blast always happens, even over nothing, and takes a moment to get there,
     // so it never reads as hitscan.
-    public class VegetaBigBangSpell : W17Spell
+    public class VegetaBigBangSpell : GokuKitSpell
     {
         private const int BigBangFx = 21903;
         protected override string Label => "Big Bang Attack";
@@ -30,11 +30,11 @@ namespace JujutsuWand
             // The damage below is scaled inside the callback, so a "Vegeta" power bonus counts
             // only if it is still active when the ball lands. Prop damage is never scaled.
             Pawn caster = casterPawn;
-            W17.Later(flight, () =>
+            GokuKit.Later(flight, () =>
             {
-                int n = W17.HitBall(who, at, radius,
-                    W17.Scaled(Mathf.Max(0, Cfg.VegetaBigBangEnemyDamage.Value), caster, "Vegeta"),
-                    W17.Scaled(Mathf.Max(0, Cfg.VegetaBigBangPlayerDamage.Value), caster, "Vegeta"),
+                int n = GokuKit.HitBall(who, at, radius,
+                    GokuKit.Scaled(Mathf.Max(0, Cfg.VegetaBigBangEnemyDamage.Value), caster, "Vegeta"),
+                    GokuKit.Scaled(Mathf.Max(0, Cfg.VegetaBigBangPlayerDamage.Value), caster, "Vegeta"),
                     Mathf.Max(0, Cfg.VegetaBigBangPropDamage.Value), 12f, 0.5f, null);
                 Plugin.Log.LogInfo($"Big Bang Attack hit {n} thing(s).");
             });
@@ -58,7 +58,7 @@ namespace JujutsuWand
 
     // Scouter: an overlay of everyone's power level, only for whoever cast it.
     // Nothing is changed for anyone else and nothing is given away.
-    public class VegetaScouterSpell : W17Spell
+    public class VegetaScouterSpell : GokuKitSpell
     {
         private const int ScouterFx = 21904;
         protected override string Label => "Scouter";
@@ -82,14 +82,14 @@ namespace JujutsuWand
     }
 
     // Saiyan Pride: a damage bonus to the caster's own blows for a while.
-    public class VegetaPrideSpell : W17Spell
+    public class VegetaPrideSpell : GokuKitSpell
     {
         private const int PrideFx = 21905;
         protected override string Label => "Saiyan Pride";
         protected override void Cast()
         {
             float seconds = Mathf.Clamp(Cfg.VegetaPrideSeconds.Value, 1f, 120f);
-            W17Power.Add(casterPawn, "Vegeta", "Pride", Cfg.VegetaPrideDamageMultiplier.Value, seconds);
+            GokuKitPower.Add(casterPawn, "Vegeta", "Pride", Cfg.VegetaPrideDamageMultiplier.Value, seconds);
             Send(PrideFx, casterPawn.transform.position,
                 new Quaternion(seconds, casterPawn.netId, 0f, 0f));
             Plugin.Log.LogInfo($"Saiyan Pride for {seconds:0}s.");

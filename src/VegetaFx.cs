@@ -28,9 +28,9 @@ namespace JujutsuWand
         {
             if (Fx.LineMaterial == null) return;
             GameObject g = new GameObject("MOD_VegetaBeam");
-            W17BeamFx beam = g.AddComponent<W17BeamFx>();
+            GokuKitBeamFx beam = g.AddComponent<GokuKitBeamFx>();
             beam.Init(null, from, to, width * 0.5f, big ? 1.1f : 0.6f, big ? Gold : Violet, big ? Cream : Lilac, false);
-            W17Fx.Burst(to, big ? Gold : Violet, big ? 90 : 40, big ? 7f : 4f, big ? 0.35f : 0.2f, 0.7f);
+            GokuKitFx.Burst(to, big ? Gold : Violet, big ? 90 : 40, big ? 7f : 4f, big ? 0.35f : 0.2f, 0.7f);
             if (big) Fx.GamePoof(to, 1.2f);
         }
 
@@ -59,7 +59,7 @@ namespace JujutsuWand
     internal class VegetaGatherFx : MonoBehaviour
     {
         private Pawn pawn;
-        private W17OrbFx orb;
+        private GokuKitOrbFx orb;
         private ParticleSystem sparks;
         private LineRenderer[] arcs;
         private float seconds;
@@ -75,10 +75,10 @@ namespace JujutsuWand
             // The orb sits on a child object so it can follow the hand while the charge grows.
             GameObject core = new GameObject("orb");
             core.transform.SetParent(transform, false);
-            orb = core.AddComponent<W17OrbFx>().Build(big ? VegetaFx.Cream : VegetaFx.Lilac, big ? VegetaFx.Gold : VegetaFx.Violet, 0.05f);
+            orb = core.AddComponent<GokuKitOrbFx>().Build(big ? VegetaFx.Cream : VegetaFx.Lilac, big ? VegetaFx.Gold : VegetaFx.Violet, 0.05f);
             sparks = Fx.NewParticles(transform, "sparks", 300, 0f);
             arcs = new LineRenderer[big ? 5 : 3];
-            for (int i = 0; i < arcs.Length; i++) arcs[i] = W17Fx.Line(transform, "arc" + i, 6, false);
+            for (int i = 0; i < arcs.Length; i++) arcs[i] = GokuKitFx.Line(transform, "arc" + i, 6, false);
             // A fallback destroy 0.15 s after full charge, in case nothing else removes the
             // gather.
             Destroy(gameObject, this.seconds + 0.15f);
@@ -90,7 +90,7 @@ namespace JujutsuWand
             // If the owner is gone or dead, the charge is dropped at once.
             if (pawn == null || pawn.IsDead) { Destroy(gameObject); return; }
             float k = Mathf.Clamp01(t / seconds);
-            Vector3 hand = W17Fx.Hand(pawn);
+            Vector3 hand = GokuKitFx.Hand(pawn);
             Vector3 fwd, wind;
             PokeAim.Get(pawn, out wind, out fwd);
             // The orb sits 0.2 ahead of the hand along the aim direction, not on the hand itself.
@@ -127,7 +127,7 @@ namespace JujutsuWand
 
     internal class VegetaBigBangFx : MonoBehaviour
     {
-        private W17OrbFx orb;
+        private GokuKitOrbFx orb;
         private Transform dome;
         private Transform ring;
         private Material domeMat;
@@ -144,9 +144,9 @@ namespace JujutsuWand
             this.impact = impact;
             GameObject core = new GameObject("orb");
             core.transform.SetParent(transform, false);
-            orb = core.AddComponent<W17OrbFx>().Build(VegetaFx.Cream, VegetaFx.Spark, 0.55f);
+            orb = core.AddComponent<GokuKitOrbFx>().Build(VegetaFx.Cream, VegetaFx.Spark, 0.55f);
             core.transform.position = from;
-            trail = W17Fx.Line(transform, "trail", 2, true);
+            trail = GokuKitFx.Line(transform, "trail", 2, true);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -176,10 +176,10 @@ namespace JujutsuWand
                 dome = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, domeMat).transform;
                 dome.position = to;
                 ring = Fx.Part(transform, PrimitiveType.Cylinder, Vector3.zero, Vector3.zero, Vector3.zero,
-                    W17Fx.Glow(new Color(0.7f, 0.85f, 1f, 0.5f))).transform;
+                    GokuKitFx.Glow(new Color(0.7f, 0.85f, 1f, 0.5f))).transform;
                 ring.position = to;
-                W17Fx.Burst(to, VegetaFx.Cream, 120, radius * 2.2f, 0.35f, 0.9f);
-                W17Fx.Burst(to, VegetaFx.Spark, 60, radius * 1.5f, 0.5f, 1.1f);
+                GokuKitFx.Burst(to, VegetaFx.Cream, 120, radius * 2.2f, 0.35f, 0.9f);
+                GokuKitFx.Burst(to, VegetaFx.Spark, 60, radius * 1.5f, 0.5f, 1.1f);
                 Fx.GamePoof(to, radius * 0.4f);
                 Fx.PlaySound(impact, to);
                 Fx.Shake(to, radius * 4f, 0.5f);
@@ -364,9 +364,9 @@ namespace JujutsuWand
             until = Time.time + Mathf.Clamp(seconds, 0.5f, 120f);
             glow = Fx.NewParticles(transform, "glow", 300, -0.2f);
             bolts = new LineRenderer[3];
-            for (int i = 0; i < bolts.Length; i++) bolts[i] = W17Fx.Line(transform, "bolt" + i, 7, false);
+            for (int i = 0; i < bolts.Length; i++) bolts[i] = GokuKitFx.Line(transform, "bolt" + i, 7, false);
             // An opening burst at chest height when the aura starts.
-            W17Fx.Burst(pawn.transform.position + Vector3.up, VegetaFx.Spark, 50, 4f, 0.15f, 0.5f);
+            GokuKitFx.Burst(pawn.transform.position + Vector3.up, VegetaFx.Spark, 50, 4f, 0.15f, 0.5f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }

@@ -58,7 +58,7 @@ namespace JujutsuWand
 
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W17.PickBase(catalog, "PropWandOfElements", "PropWandOfTelekinesis", "PropWandOfBasics");
+            return GokuKit.PickBase(catalog, "PropWandOfElements", "PropWandOfTelekinesis", "PropWandOfBasics");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
@@ -71,17 +71,17 @@ namespace JujutsuWand
             // is, without a null check.
             SpellData thump = c.Data("SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
 
-            VegetaGalickSpell galick = W17.Add<VegetaGalickSpell>(tpl, c, blast, "Galick Gun", KeyGalick,
+            VegetaGalickSpell galick = GokuKit.Add<VegetaGalickSpell>(tpl, c, blast, "Galick Gun", KeyGalick,
                 Cfg.VegetaGalickCharges.Value, Cfg.VegetaGalickRecharge.Value, false, thump, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            VegetaBigBangSpell bang = W17.Add<VegetaBigBangSpell>(tpl, c, blast, "Big Bang Attack", KeyBigBang,
+            VegetaBigBangSpell bang = GokuKit.Add<VegetaBigBangSpell>(tpl, c, blast, "Big Bang Attack", KeyBigBang,
                 Cfg.VegetaBigBangCharges.Value, Cfg.VegetaBigBangRecharge.Value, false, thump, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
             // Scouter and Saiyan Pride get null in the place where the attack spells get thump.
-            VegetaScouterSpell scouter = W17.Add<VegetaScouterSpell>(tpl, c, blast, "Scouter", KeyScouter,
+            VegetaScouterSpell scouter = GokuKit.Add<VegetaScouterSpell>(tpl, c, blast, "Scouter", KeyScouter,
                 Cfg.VegetaScouterCharges.Value, Cfg.VegetaScouterRecharge.Value, false, null, "SPELL_ILU_SCOUT", "SPELL_BAS_TEMPEST");
-            VegetaPrideSpell pride = W17.Add<VegetaPrideSpell>(tpl, c, blast, "Saiyan Pride", KeyPride,
+            VegetaPrideSpell pride = GokuKit.Add<VegetaPrideSpell>(tpl, c, blast, "Saiyan Pride", KeyPride,
                 Cfg.VegetaPrideCharges.Value, Cfg.VegetaPrideRecharge.Value, false, null, "SPELL_BAS_UPDOG", "SPELL_BAS_TEMPEST");
             // Only Final Flash takes its secret flag from config; the other four pass false.
-            VegetaFinalFlashSpell flash = W17.Add<VegetaFinalFlashSpell>(tpl, c, blast, "Final Flash", KeyFlash,
+            VegetaFinalFlashSpell flash = GokuKit.Add<VegetaFinalFlashSpell>(tpl, c, blast, "Final Flash", KeyFlash,
                 Cfg.VegetaFinalFlashCharges.Value, Cfg.VegetaFinalFlashRecharge.Value, Cfg.VegetaFinalFlashSecret.Value,
                 thump, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
 

@@ -3,9 +3,9 @@ using UnityEngine;
 namespace JujutsuWand
 {
     // Two giant hands rise from below the floor on either side of the ward, then slam down flat onto it and sink away.
-    internal class RobinHandsFx : W14Anim
+    internal class RobinHandsFx : OnePieceAnim
     {
-        private W14Spell spell;
+        private OnePieceSpell spell;
         private Vector3 floor;
         private float radius;
         private float delay;
@@ -15,7 +15,7 @@ namespace JujutsuWand
         private bool slammed;
         private ParticleSystem debris;
 
-        public void Init(W14Spell spell, Vector3 floor, float radius, float delay, Vector3 flat)
+        public void Init(OnePieceSpell spell, Vector3 floor, float radius, float delay, Vector3 flat)
         {
             Hook();
             this.spell = spell;
@@ -39,7 +39,7 @@ namespace JujutsuWand
         // a forearm, palm, four fingers and a thumb, facing in toward the middle of the ward and starting below the floor
         private Transform Hand(int s)
         {
-            Material skin = W14Fx.Solid(Fx.RobinSkin, 0.05f);
+            Material skin = OnePieceFx.Solid(Fx.RobinSkin, 0.05f);
             // Hand size follows the ward: radius 6 gives scale 2, and radius 1 gives the minimum
             // of 0.6.
             float scale = Mathf.Clamp(radius / 3f, 0.6f, 4f);
@@ -88,8 +88,8 @@ namespace JujutsuWand
             if (!slammed && fall >= 1f)
             {
                 slammed = true;
-                W14Fx.Ring(floor, radius * 1.1f, 0.6f, Fx.RobinPetal, 0.35f);
-                W14Fx.Burst(floor + Vector3.up * 0.5f, radius * 0.7f, new Color(0.75f, 0.68f, 0.6f, 0.9f), Fx.RobinPetalDeep, 60);
+                OnePieceFx.Ring(floor, radius * 1.1f, 0.6f, Fx.RobinPetal, 0.35f);
+                OnePieceFx.Burst(floor + Vector3.up * 0.5f, radius * 0.7f, new Color(0.75f, 0.68f, 0.6f, 0.9f), Fx.RobinPetalDeep, 60);
                 Fx.RobinPetals(floor + Vector3.up, radius * 0.6f, 40);
                 Fx.GamePoof(floor + Vector3.up * 0.5f, radius * 0.4f);
                 Fx.Shake(floor, radius * 4f, 0.6f);

@@ -15,7 +15,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Wand 05 shared helpers.
-    internal static class W05
+    internal static class SoulReaperShared
     {
         /// <summary>
         /// Boosts are kept per player and cleared when a round starts or ends. Expired entries are
@@ -187,7 +187,7 @@ namespace JujutsuWand
         public static void Later(float seconds, Action act, bool cleanup = false)
         {
             GameObject go = new GameObject("MOD_W05Later");
-            var l = go.AddComponent<W05Later>();
+            var l = go.AddComponent<SoulReaperLater>();
             l.Init(seconds, act, cleanup);
         }
 
@@ -227,7 +227,7 @@ namespace JujutsuWand
 
     // A small wait tied to the round. When the round changes it is dropped,
     // or run at once if cleanup is set.
-    internal class W05Later : MonoBehaviour
+    internal class SoulReaperLater : MonoBehaviour
     {
         private float at;
         private Action act;
@@ -278,23 +278,23 @@ namespace JujutsuWand
     }
 
     // A timed state on one object. Ending it restores whatever it changed.
-    internal class W05Timed : MonoBehaviour
+    internal class SoulReaperTimed : MonoBehaviour
     {
         public Pawn Pawn;
         public float Until;
-        public Action<W05Timed> Tick;
-        public Action<W05Timed> End;
+        public Action<SoulReaperTimed> Tick;
+        public Action<SoulReaperTimed> End;
         public float Age;
         private string key;
         private bool ended;
 
-        public static W05Timed Start(string key, Pawn pawn, float seconds,
-                                     Action<W05Timed> tick, Action<W05Timed> end)
+        public static SoulReaperTimed Start(string key, Pawn pawn, float seconds,
+                                     Action<SoulReaperTimed> tick, Action<SoulReaperTimed> end)
         {
             // One effect per key: starting a key again ends the old one, running its End first.
             Stop(key);
             GameObject go = new GameObject("MOD_W05Timed_" + key);
-            var t = go.AddComponent<W05Timed>();
+            var t = go.AddComponent<SoulReaperTimed>();
             t.key = key;
             t.Pawn = pawn;
             t.Until = Time.time + seconds;
@@ -306,18 +306,18 @@ namespace JujutsuWand
             return t;
         }
 
-        private static readonly Dictionary<string, W05Timed> Running = new Dictionary<string, W05Timed>();
+        private static readonly Dictionary<string, SoulReaperTimed> Running = new Dictionary<string, SoulReaperTimed>();
 
-        public static W05Timed Get(string key)
+        public static SoulReaperTimed Get(string key)
         {
-            W05Timed t;
+            SoulReaperTimed t;
             // Unity's null check skips entries whose object is already destroyed.
             return Running.TryGetValue(key, out t) && t != null ? t : null;
         }
 
         public static void Stop(string key)
         {
-            W05Timed t = Get(key);
+            SoulReaperTimed t = Get(key);
             if (t != null) t.Finish();
         }
 
@@ -350,7 +350,7 @@ namespace JujutsuWand
         {
             RoundEvents.Started -= Finish;
             RoundEvents.Ended -= Finish;
-            W05Timed t;
+            SoulReaperTimed t;
             // Destroy is deferred, so a replacement under the same key may already be registered.
             // It is only removed if it is still this object.
             if (Running.TryGetValue(key, out t) && t == this) Running.Remove(key);

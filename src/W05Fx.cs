@@ -11,17 +11,17 @@ namespace JujutsuWand
 {
     // Short-lived drawings for the wand's effects. Each sits under a holder
     // that is destroyed on a timer or when the round changes.
-    internal static class W05Draw
+    internal static class SoulReaperDraw
     {
         /// <summary>
-        /// Every drawing hangs under one of these holders. W05Life ends the holder on its timer or
+        /// Every drawing hangs under one of these holders. SoulReaperDrawLife ends the holder on its timer or
         /// at a round change.
         /// </summary>
         public static GameObject Holder(string name, Vector3 at, float life)
         {
             GameObject go = new GameObject("MOD_" + name);
             go.transform.position = at;
-            var life_ = go.AddComponent<W05Life>();
+            var life_ = go.AddComponent<SoulReaperDrawLife>();
             life_.Init(life);
             return go;
         }
@@ -57,7 +57,7 @@ namespace JujutsuWand
             // 48 points, with loop set so the last point joins the first.
             lr.positionCount = 48;
             lr.alignment = LineAlignment.TransformZ;
-            go.AddComponent<W05RingFx>().Init(lr, center, axis, from, to, c, width, life);
+            go.AddComponent<SoulReaperRingFx>().Init(lr, center, axis, from, to, c, width, life);
         }
 
         public static void Bolt(Vector3 a, Vector3 b, Color c, float width, float life,
@@ -65,7 +65,7 @@ namespace JujutsuWand
         {
             if (Fx.LineMaterial == null) return;
             GameObject go = Holder("W05Bolt", a, life);
-            go.AddComponent<W05BoltFx>().Init(a, b, c, width, life, jag);
+            go.AddComponent<SoulReaperBoltFx>().Init(a, b, c, width, life, jag);
         }
 
         // A solid shape that swells and fades.
@@ -76,7 +76,7 @@ namespace JujutsuWand
             if (Fx.LineMaterial == null) return null;
             GameObject go = Holder("W05Shape", at, life);
             go.transform.rotation = rot;
-            // Each shape gets its own tinted material. W05FadeFx destroys it with the object.
+            // Each shape gets its own tinted material. SoulReaperFadeFx destroys it with the object.
             Material mat = Fx.Tinted(c);
             GameObject piece = GameObject.CreatePrimitive(type);
             Collider col = piece.GetComponent<Collider>();
@@ -86,7 +86,7 @@ namespace JujutsuWand
             Renderer rend = piece.GetComponent<Renderer>();
             rend.sharedMaterial = mat;
             rend.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-            go.AddComponent<W05FadeFx>().Init(piece.transform, mat, fromScale, toScale, c,
+            go.AddComponent<SoulReaperFadeFx>().Init(piece.transform, mat, fromScale, toScale, c,
                                               life, fadeAt);
             return piece.transform;
         }
@@ -125,7 +125,7 @@ namespace JujutsuWand
     }
 
     // Destroys its object on a timer or as soon as the round changes.
-    internal class W05Life : MonoBehaviour
+    internal class SoulReaperDrawLife : MonoBehaviour
     {
         private float until;
 
@@ -170,7 +170,7 @@ namespace JujutsuWand
     }
 
     // A circle that eases from one radius to another while it fades.
-    internal class W05RingFx : MonoBehaviour
+    internal class SoulReaperRingFx : MonoBehaviour
     {
         private LineRenderer lr;
         private Vector3 center;
@@ -192,7 +192,7 @@ namespace JujutsuWand
             this.from = from; this.to = to; this.c = c;
             this.width = width; this.life = Mathf.Max(0.05f, life);
             lr.useWorldSpace = true;
-            // View alignment replaces the TransformZ set by W05Draw.Ring.
+            // View alignment replaces the TransformZ set by SoulReaperDraw.Ring.
             lr.alignment = LineAlignment.View;
             Draw(0f);
         }
@@ -221,7 +221,7 @@ namespace JujutsuWand
     }
 
     // A lightning stroke that reshapes every few frames, flickers, and goes.
-    internal class W05BoltFx : MonoBehaviour
+    internal class SoulReaperBoltFx : MonoBehaviour
     {
         private LineRenderer core, glow;
         private Vector3 a, b;
@@ -270,7 +270,7 @@ namespace JujutsuWand
     }
 
     // Scales one mesh and fades its material over its life.
-    internal class W05FadeFx : MonoBehaviour
+    internal class SoulReaperFadeFx : MonoBehaviour
     {
         private Transform part;
         private Material mat;

@@ -10,12 +10,12 @@ namespace JujutsuWand
 {
     // Screen markers over other players. One GameObject at a time; asking
     // again while one is on screen adds time rather than stacking.
-    internal class W05PlayerMarkers : MonoBehaviour
+    internal class SoulReaperPlayerMarkers : MonoBehaviour
     {
         /// <summary>
         /// The only live marker object, or null.
         /// </summary>
-        private static W05PlayerMarkers current;
+        private static SoulReaperPlayerMarkers current;
         private readonly Dictionary<Pawn, UnityEngine.UI.Image> marks =
             new Dictionary<Pawn, UnityEngine.UI.Image>();
         private Canvas canvas;
@@ -34,7 +34,7 @@ namespace JujutsuWand
             GameObject go = new GameObject("MOD_W05Markers");
             // Survives scene loads. Round events end it instead.
             UnityEngine.Object.DontDestroyOnLoad(go);
-            current = go.AddComponent<W05PlayerMarkers>();
+            current = go.AddComponent<SoulReaperPlayerMarkers>();
             current.canvas = go.AddComponent<Canvas>();
             current.canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             current.canvas.sortingOrder = 29000;

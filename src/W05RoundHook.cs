@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W05RoundHook
+    internal static class SoulReaperRoundHook
     {
         private static bool hooked;
 
@@ -15,8 +15,8 @@ namespace JujutsuWand
             // However many wands call this, ClearRound is subscribed only once.
             if (hooked) return;
             hooked = true;
-            RoundEvents.Started += W05.ClearRound;
-            RoundEvents.Ended += W05.ClearRound;
+            RoundEvents.Started += SoulReaperShared.ClearRound;
+            RoundEvents.Ended += SoulReaperShared.ClearRound;
         }
     }
 }

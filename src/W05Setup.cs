@@ -14,7 +14,7 @@ namespace JujutsuWand
     // a copy of a donor spell's data under its own name, charges and recharge
     // with the donor's visuals stripped, and registering that data for the
     // spell type.
-    internal static class W05Setup
+    internal static class SoulReaperSetup
     {
         public static T Add<T>(GameObject tpl, Catalog c, SpellData fallback,
                                string name, string key, int charges, float recharge,
@@ -52,7 +52,7 @@ namespace JujutsuWand
                 Plugin.Log.LogError(wand + ": couldn't find any of the game's spells to base it on.");
             // Also hooks round clearing, so boosts reset each round for any wand set up here.
             // Returns null after logging if no donor exists.
-            W05RoundHook.Ensure();
+            SoulReaperRoundHook.Ensure();
             return fb;
         }
     }

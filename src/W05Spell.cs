@@ -8,7 +8,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Base for instant spells: the server runs Cast(), effects travel as RpcPlayEffect codes.
-    public abstract class W05Spell : Spell
+    public abstract class SoulReaperSpell : Spell
     {
         protected abstract string Label { get; }
 

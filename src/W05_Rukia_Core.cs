@@ -14,7 +14,7 @@ namespace JujutsuWand
     // freezes: monsters are held and take the damage, loose objects are
     // smashed.
 
-    public class RukiaTsukishiroSpell : W05Spell
+    public class RukiaTsukishiroSpell : SoulReaperSpell
     {
         private const int TsukishiroFx = 16001;
 
@@ -31,7 +31,7 @@ namespace JujutsuWand
 
             // centre it on the ground under whatever the crosshair is on,
             // not on the point the ray happened to stop at
-            if (!W05.Floor(hit.Npc != null ? hit.Npc.transform.position
+            if (!SoulReaperShared.Floor(hit.Npc != null ? hit.Npc.transform.position
                     : hit.Player != null ? hit.Player.transform.position : hit.Point, out Vector3 hitPoint))
             {
                 // No charge is spent when no floor can be found.
@@ -49,7 +49,7 @@ namespace JujutsuWand
             NetworkIdentity rukCaster = NetworkcasterIdentity;
             int rukDmg = Mathf.Max(0, Cfg.RukiaTsukishiroEnemyDamage.Value);
             int rukProp = Mathf.Max(0, Cfg.RukiaTsukishiroPropDamage.Value);
-            W05.Later(delay, () =>
+            SoulReaperShared.Later(delay, () =>
             {
                 // The delayed callback can run after the server has stopped; then nothing is hit.
                 if (!NetworkServer.active) return;
@@ -58,7 +58,7 @@ namespace JujutsuWand
                 {
                     if (Mathf.Abs(npc.transform.position.y - hitPoint.y) > 3f) continue;
                     NpcHold.Add(npc, "RukiaTsukishiro", freeze);
-                    W05.HitMonster(npc, rukDmg, Vector3.up, 0f, rukCaster, true);
+                    SoulReaperShared.HitMonster(npc, rukDmg, Vector3.up, 0f, rukCaster, true);
                     frozenCount++;
                 }
                 // and everything loose goes too
@@ -85,7 +85,7 @@ namespace JujutsuWand
     // A travelling wave: a strip of frost slides along the cast line,
     // freezing and hurting whatever it sweeps.
 
-    public class RukiaHakurenSpell : W05Spell
+    public class RukiaHakurenSpell : SoulReaperSpell
     {
         private const int HakurenFx = 16002;
 
@@ -95,7 +95,7 @@ namespace JujutsuWand
         {
             Aim(out Vector3 eye, out Vector3 cfwd);
             Transform cast = casterPawn.transform;
-            Vector3 fwd = W05.Flat(cfwd);
+            Vector3 fwd = SoulReaperShared.Flat(cfwd);
             // from just in front of the caster
             Vector3 from = cast.position + Vector3.up * 0.8f + fwd * 0.6f;
             // how far the beam can really go: a wall between you and the
@@ -215,7 +215,7 @@ namespace JujutsuWand
     // A cage of light forms around a monster and holds it still for a few
     // seconds; it takes a hit just after the cage closes.
 
-    public class RukiaRikujokoroSpell : W05Spell
+    public class RukiaRikujokoroSpell : SoulReaperSpell
     {
         private const int RikujokoroFx = 16003;
 
@@ -246,7 +246,7 @@ namespace JujutsuWand
             // hurts it (through the freeze) shortly after the cage closes
             NetworkIdentity rukCaster = NetworkcasterIdentity;
             int rukCage = Mathf.Max(0, Cfg.RukiaRikujokoroEnemyDamage.Value);
-            W05.Later(0.35f, () => W05.HitMonster(target, rukCage, Vector3.down, 0f, rukCaster, true), false);
+            SoulReaperShared.Later(0.35f, () => SoulReaperShared.HitMonster(target, rukCage, Vector3.down, 0f, rukCaster, true), false);
 
             Send(RikujokoroFx, target.CenterPosition, new Quaternion(
                 target.netId, secs, 0f, 0f));
@@ -266,7 +266,7 @@ namespace JujutsuWand
     // ===================== Tenteikura — the Kurohitsugi =====================
     // A black ward forms around the caster for a while.
 
-    public class RukiaTenteikuraSpell : W05Spell
+    public class RukiaTenteikuraSpell : SoulReaperSpell
     {
         private const int TenteikuraFx = 16004;
 
@@ -293,7 +293,7 @@ namespace JujutsuWand
     // ===================== Hakka no Togame =====================
 
 
-    public class RukiaHakkaSpell : W05Spell
+    public class RukiaHakkaSpell : SoulReaperSpell
     {
         private const int HakkaFx = 16005;
 
@@ -326,7 +326,7 @@ namespace JujutsuWand
                 if (NpcHold.Add(npc, "RukiaHakka", freeze + 0.2f)) frozen.Add(npc);
             }
 
-            W05.Later(freeze, () =>
+            SoulReaperShared.Later(freeze, () =>
             {
                 if (!NetworkServer.active) return;
                 foreach (NpcBehaviour npc in frozen)
@@ -335,8 +335,8 @@ namespace JujutsuWand
                     if (npc == null || npc.IsKilled) continue;
                     // Each monster is pushed horizontally away from where the caster stood at cast
                     // time.
-                    Vector3 away = W05.Flat(npc.transform.position - center);
-                    W05.HitMonster(npc, enemyDamage, away, 4f, caster, true);
+                    Vector3 away = SoulReaperShared.Flat(npc.transform.position - center);
+                    SoulReaperShared.HitMonster(npc, enemyDamage, away, 4f, caster, true);
                 }
                 Combat.SmashObjects(caster, center + Vector3.up, radius,
                     propDamage, 4f);

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// <summary>Shared shell for instant spells: the cast runs on the
     /// server, effects go out through RpcPlayEffect, and subclasses can
     /// draw their own visuals by handling <see cref="Show"/>.</summary>
-    public abstract class W08Spell : Spell
+    public abstract class NoelleSpell : Spell
     {
         protected abstract string Label { get; }
         protected abstract void Cast();
@@ -18,7 +18,7 @@ namespace JujutsuWand
         protected override void Awake()
         {
             // Done before base.Awake so the base already sees the data registered by
-            // W06Kit.AddSpell.
+            // OrihimeKit.AddSpell.
             if (spellData == null) spellData = SpellDataStore.Get(this);
             base.Awake();
         }

@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// The crescent stays with the caster for the configured time (casting again extends it) and
     /// strikes the nearest enemy in reach every few seconds. It ends with the round.
     /// </remarks>
-    public class YunoZephyrSpell : W08Spell
+    public class YunoZephyrSpell : NoelleSpell
     {
         protected override string Label { get { return "Spirit of Zephyr"; } }
 
@@ -101,7 +101,7 @@ namespace JujutsuWand
         /// <summary>The crescent's place: at the caster's side and head height.</summary>
         public static Vector3 Spot(Pawn caster, float t)
         {
-            Vector3 forward = W08Kit.Flat(caster.transform.forward);
+            Vector3 forward = NoelleKit.Flat(caster.transform.forward);
             // Cross(up, forward) is the caster's right in Unity's left-handed axes.
             Vector3 side = Vector3.Cross(Vector3.up, forward);
             // Bobs 2.1 ± 0.12 m above the feet, 0.75 m to the right and 0.35 m behind.

@@ -7,7 +7,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W10
+    internal static class HermioneShared
     {
         static Shader overlay;
         static bool overlayChecked;
@@ -219,19 +219,19 @@ namespace JujutsuWand
 
     // Timed burn on the server: a clock that ticks damage, re-armed on refire
     // and torn down when a round starts or ends.
-    internal class W10Burn : MonoBehaviour
+    internal class HermioneBurn : MonoBehaviour
     {
         NpcBehaviour npc;
         NetworkIdentity caster;
         float until, next, tick;
         int damage;
 
-        static readonly Dictionary<NpcBehaviour, W10Burn> Active = new Dictionary<NpcBehaviour, W10Burn>();
+        static readonly Dictionary<NpcBehaviour, HermioneBurn> Active = new Dictionary<NpcBehaviour, HermioneBurn>();
 
         public static void Ignite(NpcBehaviour npc, NetworkIdentity caster, float seconds, int damagePerTick, float tick)
         {
             if (!NetworkServer.active || npc == null || npc.IsKilled || seconds <= 0f || damagePerTick <= 0) return;
-            W10Burn have;
+            HermioneBurn have;
             // Only one burn exists per NPC. A refire extends the end time and keeps the higher
             // damage, but the first tick rate and caster stay.
             if (Active.TryGetValue(npc, out have) && have != null)
@@ -240,7 +240,7 @@ namespace JujutsuWand
                 have.damage = Mathf.Max(have.damage, damagePerTick);
                 return;
             }
-            W10Burn b = new GameObject("MOD_W10Burn").AddComponent<W10Burn>();
+            HermioneBurn b = new GameObject("MOD_W10Burn").AddComponent<HermioneBurn>();
             // Tick is floored at 0.2 s. The first hit lands one tick after ignition, not at once.
             b.npc = npc; b.caster = caster; b.tick = Mathf.Max(0.2f, tick);
             b.next = Time.time + b.tick; b.until = Time.time + seconds; b.damage = damagePerTick;
@@ -261,14 +261,14 @@ namespace JujutsuWand
             { Destroy(gameObject); return; }
             if (Time.time < next) return;
             next = Time.time + tick;
-            W10.Hit(npc, damage, Vector3.up, 0f, caster);
+            HermioneShared.Hit(npc, damage, Vector3.up, 0f, caster);
         }
 
         void OnDestroy()
         {
             RoundEvents.Started -= Stop;
             RoundEvents.Ended -= Stop;
-            W10Burn have;
+            HermioneBurn have;
             // The entry is removed only if it still points at this instance.
             if (npc != null && Active.TryGetValue(npc, out have) && have == this) Active.Remove(npc);
         }
@@ -276,7 +276,7 @@ namespace JujutsuWand
 
     // A thrown prop breaks on a hard enough landing. Armed by the throw,
     // dropped when the short window closes or the prop is gone, and it fires once.
-    internal class W10ShatterOnLanding : MonoBehaviour
+    internal class HermioneShatterOnLanding : MonoBehaviour
     {
         NetworkPhysicsPropDestroy prop;
         NetworkIdentity caster;
@@ -315,7 +315,7 @@ namespace JujutsuWand
     }
 
     // Burn render. Keyed to a live NPC, duration clamped, torn down with it.
-    internal class W10FlamesFx : MonoBehaviour
+    internal class HermioneFlamesFx : MonoBehaviour
     {
         uint id;
         Transform target;
@@ -323,14 +323,14 @@ namespace JujutsuWand
         ParticleSystem fire;
         Color hot, deep;
 
-        static readonly Dictionary<uint, W10FlamesFx> Active = new Dictionary<uint, W10FlamesFx>();
+        static readonly Dictionary<uint, HermioneFlamesFx> Active = new Dictionary<uint, HermioneFlamesFx>();
 
         public static void Attach(uint npcId, float seconds, Color hot, Color deep)
         {
             if (Fx.LineMaterial == null || npcId == 0) return;
-            Transform t = W10.TransformById(npcId);
+            Transform t = HermioneShared.TransformById(npcId);
             if (t == null) return;
-            W10FlamesFx have;
+            HermioneFlamesFx have;
             if (Active.TryGetValue(npcId, out have) && have != null)
             {
                 // A refresh is not clamped to 30 s the way the first attach is, and the original
@@ -338,7 +338,7 @@ namespace JujutsuWand
                 have.until = Mathf.Max(have.until, Time.time + seconds);
                 return;
             }
-            W10FlamesFx f = new GameObject("MOD_W10Flames").AddComponent<W10FlamesFx>();
+            HermioneFlamesFx f = new GameObject("MOD_W10Flames").AddComponent<HermioneFlamesFx>();
             f.id = npcId; f.target = t;
             f.until = Time.time + Mathf.Clamp(seconds, 0.2f, 30f);
             f.hot = hot; f.deep = deep;
@@ -365,7 +365,7 @@ namespace JujutsuWand
 
         void OnDestroy()
         {
-            W10FlamesFx have;
+            HermioneFlamesFx have;
             if (Active.TryGetValue(id, out have) && have == this) Active.Remove(id);
         }
     }

@@ -5,7 +5,7 @@ namespace JujutsuWand
 {
     // A spell ball that travels with a short trail and vanishes the instant it arrives,
     // finishing with a burst at the impact point (slugs scatter upwards).
-    internal class W10BoltFx : MonoBehaviour
+    internal class HermioneBoltFx : MonoBehaviour
     {
         public enum Kind
         {
@@ -33,7 +33,7 @@ namespace JujutsuWand
         {
             if (Fx.LineMaterial == null) return;
             var o = new GameObject("MOD_W10Bolt");
-            var b = o.AddComponent<W10BoltFx>();
+            var b = o.AddComponent<HermioneBoltFx>();
             b.Init(kind, from, to, travel, core, edge, size);
         }
 

@@ -8,13 +8,13 @@ namespace JujutsuWand
     // style 1: sugar flowers bloom along it; style 3: a pack of spiders scuttles along it;
     // any other style: a light drifts along the route. All are cosmetic on the client
     // (no sync needed beyond the synchronised points)
-    internal class W10RouteFx : MonoBehaviour
+    internal class HermioneRouteFx : MonoBehaviour
     {
         /// <summary>
         /// One effect per route id. A later Begin with the same id replaces the earlier effect, and
         /// Point looks routes up here.
         /// </summary>
-        private static readonly Dictionary<int, W10RouteFx> Active = new Dictionary<int, W10RouteFx>();
+        private static readonly Dictionary<int, HermioneRouteFx> Active = new Dictionary<int, HermioneRouteFx>();
         public static readonly Color Gold = new Color(1f, 0.85f, 0.4f, 1f);
         public static readonly Color GoldPale = new Color(1f, 0.96f, 0.78f, 1f);
 
@@ -46,7 +46,7 @@ namespace JujutsuWand
             // only if the entry still maps to itself, so the new entry set below survives.
             if (Active.TryGetValue(id, out var old) && old != null) Object.Destroy(old.gameObject);
             var o = new GameObject("MOD_W10Route");
-            var r = o.AddComponent<W10RouteFx>();
+            var r = o.AddComponent<HermioneRouteFx>();
             r.id = id;
             r.pts = new Vector3[count];
             // Lifetime is held to between 1 and 120 seconds.

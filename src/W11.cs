@@ -5,9 +5,9 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W11
+    internal static class TanjiroShared
     {
-        public static NpcBehaviour Npc(uint id) => W08Kit.ById<NpcBehaviour>(id);
+        public static NpcBehaviour Npc(uint id) => NoelleKit.ById<NpcBehaviour>(id);
 
         /// The first named prefab whose wand carries a vanilla voice spell, else a push wand
         public static GameObject VoiceBase(Catalog catalog, params string[] names)
@@ -91,20 +91,20 @@ namespace JujutsuWand
             if (dist < 0.3f) return;
             // Speed is distance over time, with the time floored at 0.05. For example, 6 units
             // over 0.5 s gives 12 per second; the mover gets 0.4 s extra.
-            W07Mover.Begin(pawn, to + Vector3.up * 0.1f, dist / Mathf.Max(0.05f, seconds), seconds + 0.4f);
+            MayuriMover.Begin(pawn, to + Vector3.up * 0.1f, dist / Mathf.Max(0.05f, seconds), seconds + 0.4f);
         }
 
         public static void Ring(LineRenderer lr, Vector3 center, float radius, float turn = 0f)
         {
-            W08Kit.Circle(lr, center, radius, Vector3.right, Vector3.forward, turn, 0f, 0);
+            NoelleKit.Circle(lr, center, radius, Vector3.right, Vector3.forward, turn, 0f, 0);
         }
     }
 
     /// Vanilla damage over time: a once-per-second NpcBehaviour.OnHit (server side). Per npc and name, shared by
     /// every effect that adds to it: a repeat call extends the time and keeps the stronger tick.
-    internal class W11Dot : MonoBehaviour
+    internal class TanjiroDot : MonoBehaviour
     {
-        private static readonly Dictionary<string, W11Dot> Active = new Dictionary<string, W11Dot>();
+        private static readonly Dictionary<string, TanjiroDot> Active = new Dictionary<string, TanjiroDot>();
         private NpcBehaviour npc;
         private NetworkIdentity caster;
         private int perTick;
@@ -129,7 +129,7 @@ namespace JujutsuWand
             }
 
             var g = new GameObject("MOD_W11Dot");
-            var d = g.AddComponent<W11Dot>();
+            var d = g.AddComponent<TanjiroDot>();
             d.npc = npc;
             d.caster = caster;
             d.perTick = perSecond;
@@ -179,7 +179,7 @@ namespace JujutsuWand
     }
 
     /// A delayed step with the safety net of every other mod object: a round start or end destroys it.
-    internal class W11Later : MonoBehaviour
+    internal class TanjiroLater : MonoBehaviour
     {
         private System.Action act;
         private float at;
@@ -187,7 +187,7 @@ namespace JujutsuWand
         public static void Run(float delay, System.Action act)
         {
             var g = new GameObject("MOD_W11Later");
-            var d = g.AddComponent<W11Later>();
+            var d = g.AddComponent<TanjiroLater>();
             d.act = act;
             // A negative delay runs on the first Update.
             d.at = Time.time + Mathf.Max(0f, delay);

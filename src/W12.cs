@@ -16,7 +16,7 @@ namespace JujutsuWand
 
     // FLOWING DANCE. While it lasts every monster, player or prop standing close in front of the caster has
     // its health knocked off, over and over, until the dance runs out or the caster stops.
-    public class GiyuDanceSpell : W12Spell
+    public class GiyuDanceSpell : DemonSlayerSpell
     {
         /// <summary>
         /// Matched by value in Show. Each Giyu spell uses its own code from 19401 to 19406.
@@ -74,7 +74,7 @@ namespace JujutsuWand
             next = Time.time + 0.3f;
 
             float reach = Mathf.Clamp(Cfg.GiyuDanceReach.Value, 0.5f, 8f);
-            Vector3 forward = W12Kit.Flat(pawn.transform.forward);
+            Vector3 forward = DemonSlayerKit.Flat(pawn.transform.forward);
             // The sphere sits ahead of the caster. With reach 4 the centre is 2.2 ahead and 1 up,
             // with radius 2.4, so it covers from 0.2 behind the caster to 4.6 ahead.
             Vector3 middle = pawn.transform.position + Vector3.up * 1f + forward * reach * 0.55f;
@@ -97,7 +97,7 @@ namespace JujutsuWand
 
     // WATERFALL BASIN. Poke it where a monster or a prop is: a moment later a vertical column of water comes
     // down on the spot and knocks health off anything caught in it. Placed on the floor below the aim.
-    public class GiyuBasinSpell : W12Spell
+    public class GiyuBasinSpell : DemonSlayerSpell
     {
         const int BasinEffect = 19402;
 
@@ -173,7 +173,7 @@ namespace JujutsuWand
 
     // WHIRLPOOL. A swirl of water held in a spot that pulls monsters into it and chips at them while they are
     // in it. Placed like the Basin, on whatever you poke.
-    public class GiyuWhirlpoolSpell : W12Spell
+    public class GiyuWhirlpoolSpell : DemonSlayerSpell
     {
         const int WhirlpoolEffect = 19403;
 
@@ -277,7 +277,7 @@ namespace JujutsuWand
 
     // WATER STEP. A burst of quickness that costs nothing: movement speed comes from SpeedBoost and the
     // stamina drain is switched off for the same span. Both are applied on the caster's own machine only.
-    public class GiyuStepSpell : W12Spell
+    public class GiyuStepSpell : DemonSlayerSpell
     {
         const int StepEffect = 19404;
 
@@ -314,7 +314,7 @@ namespace JujutsuWand
 
     // DEAD CALM. For its span the caster is guarded, and every monster in sight within reach is cut at a
     // steady pace, each cut shown as a water arc.
-    public class GiyuCalmSpell : W12Spell
+    public class GiyuCalmSpell : DemonSlayerSpell
     {
         const int CalmEffect = 19405;
         const int CalmCutEffect = 19406;
@@ -325,7 +325,7 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.GiyuCalmSeconds.Value, 0.5f, 60f);
             // The guard is added on the server for the same span the runner lasts.
-            W12Guard.Add(casterPawn, "GiyuCalm", seconds, 0f, null);
+            DemonSlayerGuard.Add(casterPawn, "GiyuCalm", seconds, 0f, null);
             new GameObject("MOD_GiyuCalm").AddComponent<GiyuCalmRunner>().Init(this, casterPawn, seconds);
             Send(CalmEffect, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds, Mathf.Clamp(Cfg.GiyuCalmReach.Value, 0.5f, 10f), 0f));
@@ -345,7 +345,7 @@ namespace JujutsuWand
                 // The arc faces back toward the source point, falling back to forward when the two
                 // points coincide. The random spin is picked on each client, so the arcs differ
                 // between players.
-                W12Arc.Play(position, toward.sqrMagnitude > 0.0001f ? -toward.normalized : Vector3.forward, Random.onUnitSphere, 0.9f, 120f,
+                DemonSlayerArc.Play(position, toward.sqrMagnitude > 0.0001f ? -toward.normalized : Vector3.forward, Random.onUnitSphere, 0.9f, 120f,
                     GiyuFx.Water, GiyuFx.Foam, 0.18f, 0.25f);
                 Fx.PlaySound(Impact, position);
                 return true;
@@ -383,14 +383,14 @@ namespace JujutsuWand
             float reach = Mathf.Clamp(Cfg.GiyuCalmReach.Value, 0.5f, 10f);
             float every = Mathf.Clamp(Cfg.GiyuCalmCutEvery.Value, 0.1f, 5f);
             Vector3 middle = pawn.transform.position + Vector3.up * 1f;
-            foreach (NpcBehaviour npc in W12.MonstersInSight(middle, reach, pawn.transform))
+            foreach (NpcBehaviour npc in DemonSlayerShared.MonstersInSight(middle, reach, pawn.transform))
             {
                 // With a 0.5 s interval over 3 s, one monster that stays in sight is cut at about
                 // 0, 0.5, 1, 1.5, 2 and 2.5, which is six cuts.
                 float next; if (nextCut.TryGetValue(npc, out next) && Time.time < next) continue;
                 nextCut[npc] = Time.time + every;
                 // The knock-back is flat, pointing from the caster to the monster.
-                Combat.HitNpc(npc, Mathf.Max(0, Cfg.GiyuCalmCutDamage.Value), W12Kit.Flat(npc.transform.position - pawn.transform.position), 4f, pawn.netIdentity);
+                Combat.HitNpc(npc, Mathf.Max(0, Cfg.GiyuCalmCutDamage.Value), DemonSlayerKit.Flat(npc.transform.position - pawn.transform.position), 4f, pawn.netIdentity);
                 // The spell may be gone before the runner is. Damage still lands without the arc.
                 if (spell != null) spell.Cut(npc.CenterPosition, middle);
             }

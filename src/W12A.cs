@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand;
 
 /// <summary>Unknowing Fire — a dash along the aim, striking everything on the path.</summary>
-public class RengokuUnknowingSpell : W12Spell
+public class RengokuUnknowingSpell : DemonSlayerSpell
 {
     protected override string Label => "Unknowing Fire";
 
@@ -14,10 +14,10 @@ public class RengokuUnknowingSpell : W12Spell
     {
         // Only the direction is used, flattened so the dash stays level.
         PokeAim.Get(casterPawn, out _, out Vector3 direction);
-        Vector3 flat = W12Kit.Flat(direction);
+        Vector3 flat = DemonSlayerKit.Flat(direction);
         Vector3 from = casterPawn.transform.position;
 
-        Vector3 to = W12.DashEnd(casterPawn.transform, from, flat,
+        Vector3 to = DemonSlayerShared.DashEnd(casterPawn.transform, from, flat,
             Mathf.Clamp(Cfg.RengokuUnknowingDistance.Value, 1f, 30f));
 
         // Under about 0.71 m of travel (0.5 squared) the dash is refunded.
@@ -74,7 +74,7 @@ public class RengokuUnknowingSpell : W12Spell
 }
 
 /// <summary>Flame Tiger — pounces to the aimed spot and strikes around the landing.</summary>
-public class RengokuTigerSpell : W12Spell
+public class RengokuTigerSpell : DemonSlayerSpell
 {
     protected override string Label => "Flame Tiger";
 
@@ -97,18 +97,18 @@ public class RengokuTigerSpell : W12Spell
         GameObject runner = new GameObject("MOD_RengokuTiger");
         runner.AddComponent<RengokuTigerRunner>().Init(NetworkcasterIdentity, land, leap);
 
-        // Leap and radius share w through W12.Pack, and Show must W12.Unpack them in the same
+        // Leap and radius share w through DemonSlayerShared.Pack, and Show must DemonSlayerShared.Unpack them in the same
         // order.
         Send(19202, land,
             new Quaternion(tip.x, tip.y, tip.z,
-                W12.Pack(leap, Mathf.Clamp(Cfg.RengokuTigerRadius.Value, 0.5f, 12f))));
+                DemonSlayerShared.Pack(leap, Mathf.Clamp(Cfg.RengokuTigerRadius.Value, 0.5f, 12f))));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
         if (code != 19202) return false;
 
-        W12.Unpack(data.w, out float leap, out float radius);
+        DemonSlayerShared.Unpack(data.w, out float leap, out float radius);
         Vector3 tip = PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z));
 
         GameObject go = new GameObject("MOD_RengokuTigerFx");
@@ -186,7 +186,7 @@ internal class RengokuTigerRunner : MonoBehaviour
 }
 
 /// <summary>Flame Guard — a timed guard plus a burning circle in front of the caster.</summary>
-public class RengokuGuardSpell : W12Spell
+public class RengokuGuardSpell : DemonSlayerSpell
 {
     protected override string Label => "Flame Guard";
 
@@ -194,7 +194,7 @@ public class RengokuGuardSpell : W12Spell
     {
         float seconds = Mathf.Clamp(Cfg.RengokuGuardSeconds.Value, 0.5f, 60f);
         // Guard and circle share the clamped seconds.
-        W12Guard.Add(casterPawn, "RengokuGuard", seconds, 0f, null);
+        DemonSlayerGuard.Add(casterPawn, "RengokuGuard", seconds, 0f, null);
 
         GameObject go = new GameObject("MOD_RengokuGuard");
         go.AddComponent<RengokuGuardRunner>().Init(casterPawn, seconds);
@@ -240,7 +240,7 @@ internal class RengokuGuardRunner : MonoBehaviour
 
     private void Update()
     {
-        // Any of these ends the circle; the guard itself is timed separately by W12Guard.
+        // Any of these ends the circle; the guard itself is timed separately by DemonSlayerGuard.
         if (!NetworkServer.active || pawn == null || pawn.IsDead || Time.time >= until)
         {
             Destroy(gameObject);
@@ -255,7 +255,7 @@ internal class RengokuGuardRunner : MonoBehaviour
         // Integer halving: burn 15 gives 7 per tick, 14 per second; burn 1 gives nothing.
         float reach = Mathf.Clamp(Cfg.RengokuGuardReach.Value, 0.5f, 8f);
         // Taken from the caster's facing each tick, so the circle turns with them.
-        Vector3 forward = W12Kit.Flat(pawn.transform.forward);
+        Vector3 forward = DemonSlayerKit.Flat(pawn.transform.forward);
 
         // The centre is 1.1 m up and half the reach ahead, with radius 0.7 × reach. Reach 4 gives
         // a 2.8 m sphere 2 m ahead, covering 0.8 m behind to 4.8 m in front.
@@ -273,7 +273,7 @@ internal class RengokuGuardRunner : MonoBehaviour
 }
 
 /// <summary>Set Your Heart Ablaze — heals nearby players and boosts their damage for a while.</summary>
-public class RengokuHeartSpell : W12Spell
+public class RengokuHeartSpell : DemonSlayerSpell
 {
     protected override string Label => "Set Your Heart Ablaze";
 
@@ -285,9 +285,9 @@ public class RengokuHeartSpell : W12Spell
         float boost = Mathf.Clamp(Cfg.RengokuHeartDamageBoost.Value, 1f, 5f);
 
         int swung = 0;
-        foreach (Pawn pawn in W12Kit.PlayersNear(casterPawn.transform.position, radius))
+        foreach (Pawn pawn in DemonSlayerKit.PlayersNear(casterPawn.transform.position, radius))
         {
-            W12Kit.Heal(pawn, Mathf.Max(0, Cfg.RengokuHeartHeal.Value));
+            DemonSlayerKit.Heal(pawn, Mathf.Max(0, Cfg.RengokuHeartHeal.Value));
 
             // A damage multiplier for the given number of seconds.
             OrochimaruCurseBoost.Add(pawn, seconds, boost);
@@ -306,7 +306,7 @@ public class RengokuHeartSpell : W12Spell
         if (code != 19204) return false;
 
         // The netId arrives as a float and is rounded back to a uint.
-        Pawn who = W12Kit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
+        Pawn who = DemonSlayerKit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
         if (who != null)
             new GameObject("MOD_RengokuHeartFx").AddComponent<RengokuHeartFx>().Init(who, data.y);
 
@@ -316,15 +316,15 @@ public class RengokuHeartSpell : W12Spell
 }
 
 /// <summary>Rengoku — a serpent of fire that runs along a line, striking each body
-/// once and leaving monsters burning (`W12Dot`).</summary>
-public class RengokuPurgatorySpell : W12Spell
+/// once and leaving monsters burning (`DemonSlayerDot`).</summary>
+public class RengokuPurgatorySpell : DemonSlayerSpell
 {
     protected override string Label => "Rengoku";
 
     protected override void Cast()
     {
         PokeAim.Get(casterPawn, out _, out Vector3 direction);
-        Vector3 flat = W12Kit.Flat(direction);
+        Vector3 flat = DemonSlayerKit.Flat(direction);
         // Starts 0.8 m ahead of the caster.
         Vector3 from = casterPawn.transform.position + flat * 0.8f;
 
@@ -357,7 +357,7 @@ public class RengokuPurgatorySpell : W12Spell
 }
 
 /// <summary>The serpent's hit test, server-side: one capsule per frame at the head
-/// of the run, once per body, and every monster it lights up keeps burning (`W12Dot`).</summary>
+/// of the run, once per body, and every monster it lights up keeps burning (`DemonSlayerDot`).</summary>
 internal class RengokuSurgeRunner : MonoBehaviour
 {
     /// <summary>
@@ -407,7 +407,7 @@ internal class RengokuSurgeRunner : MonoBehaviour
 
             // Each body the serpent lights up keeps burning after the swipe.
             if (one.Npc != null && !one.Npc.IsKilled)
-                W12Dot.Add(one.Npc, "RengokuBurn",
+                DemonSlayerDot.Add(one.Npc, "RengokuBurn",
                     Cfg.RengokuPurgatoryBurnPerSecond.Value,
                     Mathf.Clamp(Cfg.RengokuPurgatoryBurnSeconds.Value, 0f, 60f),
                     caster, 1);

@@ -6,7 +6,7 @@ namespace JujutsuWand
     // -------- wand 12 (Demon Slayer: Nezuko) --------
 
     // Picks the first of the named wands that carries a voice spell; otherwise the wand with Push.
-    internal static class W12Setup
+    internal static class DemonSlayerSetup
     {
         /// <summary>
         /// Names are tried in the given order. A missing prefab, component or voice spell skips to

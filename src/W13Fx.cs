@@ -7,7 +7,7 @@ using static JujutsuWand.Fx;
 namespace JujutsuWand
 {
     // --- Gum-Gum Pistol: fist shoots out to the target and snaps back ---
-    internal class LuffyArmFx : W13Fx
+    internal class LuffyArmFx : SanjiKitFx
     {
         private Pawn pawn;
         private Vector3 from, to;
@@ -65,15 +65,15 @@ namespace JujutsuWand
             var flash = hit ? Mathf.Clamp01((t - travel) / 0.3f) : 0f;
             Vector3 r, f;
             // Falls back to forward when the target is at the shoulder.
-            W13Kit.Axes((to - shoulder).sqrMagnitude > 0.0001f ? (to - shoulder).normalized : Vector3.forward, out r, out f);
-            W13Kit.Circle(ring, to, Mathf.Lerp(0.2f, 1.1f, flash), r, f, 0f, 0f, 0);
+            SanjiKit.Axes((to - shoulder).sqrMagnitude > 0.0001f ? (to - shoulder).normalized : Vector3.forward, out r, out f);
+            SanjiKit.Circle(ring, to, Mathf.Lerp(0.2f, 1.1f, flash), r, f, 0f, 0f, 0);
             SetLine(ring, LuffyColors.Pop, hit ? 1f - flash : 0f, 0.07f);
             return true;
         }
     }
 
     // --- Gum-Gum Gatling: a handful of fists popping out around the caster ---
-    internal class LuffyGatlingFx : W13Fx
+    internal class LuffyGatlingFx : SanjiKitFx
     {
         private Pawn pawn;
         private Spell spell;
@@ -115,7 +115,7 @@ namespace JujutsuWand
             var tip = PokeAim.WandTip(spell, out origin) ? origin : eye + dir * 0.3f;
             var far = Combat.FreeDistance(eye, dir, reach, 0.2f, pawn.transform);
             Vector3 r, f;
-            W13Kit.Axes(dir, out r, out f);
+            SanjiKit.Axes(dir, out r, out f);
             // After `seconds`, the arms hide and the blur fades out. The effect stays hooked for
             // another 0.25 s.
             var live = t < seconds;
@@ -137,7 +137,7 @@ namespace JujutsuWand
                 // The arm's base is spread by 15% of the fist's sideways offset.
                 arms[i].Set(tip + wide * 0.15f, fist, live && ext > 0.1f);
                 // blur streak trailing each fist
-                W13Kit.Straight(blur[i], fist - dir * 0.9f, fist);
+                SanjiKit.Straight(blur[i], fist - dir * 0.9f, fist);
                 SetLine(blur[i], LuffyColors.Pop, live ? ext * 0.35f : 0f, 0.22f);
             }
             return true;
@@ -145,7 +145,7 @@ namespace JujutsuWand
     }
 
     // --- Gum-Gum Rocket: twin arms grab beside the target, then the local caster is flung toward it ---
-    internal class LuffyRocketFx : W13Fx
+    internal class LuffyRocketFx : SanjiKitFx
     {
         private Pawn pawn;
         private Spell spell;
@@ -193,7 +193,7 @@ namespace JujutsuWand
                 // Only the owning client moves its pawn. Other clients only draw the arms.
                 if (pawn.isLocalPlayer)
                 {
-                    W13Mover.Begin(pawn, target, speed, maxTime);
+                    SanjiKitMover.Begin(pawn, target, speed, maxTime);
                 }
             }
             if (flying)
@@ -210,7 +210,7 @@ namespace JujutsuWand
     }
 
     // --- Balloon: blown up, held, pops ---
-    internal class LuffyBalloonFx : W13Fx
+    internal class LuffyBalloonFx : SanjiKitFx
     {
         private Pawn pawn;
         private float seconds;
@@ -249,7 +249,7 @@ namespace JujutsuWand
                 var wob = 1f + Mathf.Sin(t * 9f) * 0.04f;
                 ball.position = up;
                 ball.localScale = new Vector3(2.3f * wob, 2.1f / wob, 2.3f * wob) * Mathf.Lerp(0.4f, 1f, grow);
-                W13Kit.Tint(mat, LuffyColors.Skin, 0.45f);
+                SanjiKit.Tint(mat, LuffyColors.Skin, 0.45f);
                 return true;
             }
             // Runs once: hides the ball and throws all 24 bits in a single burst.
@@ -264,14 +264,14 @@ namespace JujutsuWand
             }
             // The ring expands from 1 to 2.2 and fades out over 0.4 s.
             var burst = Mathf.Clamp01((t - seconds) / 0.4f);
-            W13Kit.Circle(pop, up, Mathf.Lerp(1f, 2.2f, burst), Vector3.right, Vector3.forward, 0f, 0f, 0);
+            SanjiKit.Circle(pop, up, Mathf.Lerp(1f, 2.2f, burst), Vector3.right, Vector3.forward, 0f, 0f, 0);
             SetLine(pop, LuffyColors.Pop, 1f - burst, 0.08f);
             return true;
         }
     }
 
     // --- Bounce on Me: expanding ring and wiggling rubber squiggles ---
-    internal class LuffyBounceFx : W13Fx
+    internal class LuffyBounceFx : SanjiKitFx
     {
         private Vector3 at, dir;
         private readonly List<LineRenderer> squiggles = new List<LineRenderer>();
@@ -280,7 +280,7 @@ namespace JujutsuWand
         public void Init(Vector3 at, Vector3 dir)
         {
             this.at = at;
-            this.dir = W13Kit.Flat(dir);
+            this.dir = SanjiKit.Flat(dir);
             Hook(0.45f);
             ring = Line("ring", 28, true);
             for (var i = 0; i < 3; i++)
@@ -292,10 +292,10 @@ namespace JujutsuWand
         protected override bool Tick(float k, float dt)
         {
             Vector3 r, f;
-            W13Kit.Axes(dir, out r, out f);
+            SanjiKit.Axes(dir, out r, out f);
             // The radius grows from 0.3 to 1.1 as k goes from 0 to 1, while the ripple amplitude
             // shrinks to zero.
-            W13Kit.Circle(ring, at, 0.3f + k * 0.8f, r, f, 0f, 0.15f * (1f - k), 3);
+            SanjiKit.Circle(ring, at, 0.3f + k * 0.8f, r, f, 0f, 0.15f * (1f - k), 3);
             SetLine(ring, LuffyColors.Pop, 1f - k, 0.07f);
             for (var s = 0; s < squiggles.Count; s++)
             {
@@ -315,7 +315,7 @@ namespace JujutsuWand
     }
 
     // --- Hot Hot Hot: steam curling off the caster ---
-    internal class LuffySteamFx : W13Fx
+    internal class LuffySteamFx : SanjiKitFx
     {
         private Pawn pawn;
         private float seconds;
@@ -355,7 +355,7 @@ namespace JujutsuWand
             }
             // Pulses between 0.35 and 0.65 while steaming, then goes dark.
             var pulse = t < seconds ? 0.5f + Mathf.Sin(t * 5f) * 0.15f : 0f;
-            W13Kit.Circle(glow, at + Vector3.up, 0.55f, Vector3.right, Vector3.forward, t, 0.08f, 5);
+            SanjiKit.Circle(glow, at + Vector3.up, 0.55f, Vector3.right, Vector3.forward, t, 0.08f, 5);
             SetLine(glow, LuffyColors.Flush, pulse, 0.12f);
             // Keeps running 1.5 s past emission so the puffs, which live up to 1.4 s, can finish.
             return t < seconds + 1.5f;

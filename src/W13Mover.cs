@@ -7,7 +7,7 @@ using YAPYAP;
 
 // One shared blink/dash driver instead of a mover per spell.
 [DefaultExecutionOrder(-1000)]
-internal class W13Mover : MonoBehaviour
+internal class SanjiKitMover : MonoBehaviour
 {
     /// <summary>Carries <paramref name="pawn"/> to <paramref name="target"/> at roughly <paramref name="speed"/>
     /// (capped at what the path allows) for at most <paramref name="maxTime"/> seconds.</summary>
@@ -21,7 +21,7 @@ internal class W13Mover : MonoBehaviour
         }
         // A mover already on the pawn is reused, so a second Begin retargets the running move
         // instead of stacking two drivers.
-        W13Mover mover = pawn.GetComponent<W13Mover>() ?? pawn.gameObject.AddComponent<W13Mover>();
+        SanjiKitMover mover = pawn.GetComponent<SanjiKitMover>() ?? pawn.gameObject.AddComponent<SanjiKitMover>();
         mover.pawn = pawn;
         mover.body = pawn.ControllerStateMachine != null ? pawn.ControllerStateMachine.Rigidbody : null;
         mover.movement = pawn.ControllerStateMachine != null && pawn.ControllerStateMachine.MoveJumpState != null

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 internal static class RobinAim
 {
     /// <summary>The living monster the crosshair rests on, or null.</summary>
-    public static NpcBehaviour Monster(W14Spell spell, Pawn caster, NetworkIdentity casterId, float range)
+    public static NpcBehaviour Monster(OnePieceSpell spell, Pawn caster, NetworkIdentity casterId, float range)
     {
         PokeAim.Get(caster, out var from, out var direction);
         NpcBehaviour npc = Combat.CastForMonster(casterId, spell.netIdentity, from, direction,
@@ -20,7 +20,7 @@ internal static class RobinAim
 }
 
 /// <summary>Clutch — hits the aimed monster half a second after the cast.</summary>
-public class RobinClutchSpell : W14Spell
+public class RobinClutchSpell : OnePieceSpell
 {
     public override void OnSpellActivate()
     {
@@ -43,10 +43,10 @@ public class RobinClutchSpell : W14Spell
             int dmg = Mathf.Max(0, Cfg.RobinClutchEnemyDamage.Value);
             // The 0.5 s matches the delay sent in y for the arms effect. The monster is rechecked
             // when the hit lands.
-            W14Later.Run(0.5f, () =>
+            OnePieceLater.Run(0.5f, () =>
             {
                 if (npc == null || npc.IsKilled) return;
-                W14Kit.Hit(npc, dmg, Vector3.up, 4f, caster, true);
+                OnePieceKit.Hit(npc, dmg, Vector3.up, 4f, caster, true);
             });
 
             Send(20401, npc.CenterPosition,
@@ -61,7 +61,7 @@ public class RobinClutchSpell : W14Spell
     protected override bool Play(int code, Vector3 position, Quaternion data)
     {
         if (code != 20401) return false;
-        Fx.RobinArms(W14Kit.NpcById(data.x), position, data.y, false);
+        Fx.RobinArms(OnePieceKit.NpcById(data.x), position, data.y, false);
         Sound(position, true);
         return true;
     }

@@ -1,5 +1,5 @@
 // =================================================================
-// W14ClingFx.cs — sparkling trail that follows a target for a while.
+// OnePieceClingFx.cs — sparkling trail that follows a target for a while.
 // =================================================================
 using UnityEngine;
 
@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// around its body and drift upward so it reads as a trail. Self-destroys
     /// when the target is gone or the time runs out.
     /// </summary>
-    class W14ClingFx : W14Anim
+    class OnePieceClingFx : OnePieceAnim
     {
         Transform target;
         float until, acc;
@@ -21,9 +21,9 @@ namespace JujutsuWand
         public static void On(Transform target, float seconds, Color a, Color b, float rate, float rise, float size)
         {
             // Nothing is spawned while effects are off or when there is no target.
-            if (!W14Fx.On || target == null) return;
+            if (!OnePieceFx.On || target == null) return;
             var go = new GameObject("MOD_W14Cling");
-            go.AddComponent<W14ClingFx>().Init(target, seconds, a, b, rate, rise, size);
+            go.AddComponent<OnePieceClingFx>().Init(target, seconds, a, b, rate, rise, size);
         }
 
         void Init(Transform target, float seconds, Color a, Color b, float rate, float rise, float size)

@@ -54,7 +54,7 @@ namespace JujutsuWand
                 PokeAim.Get(casterPawn, out Vector3 origin, out Vector3 dir);
                 Combat.TargetHit hit = Combat.CastForTarget(NetworkcasterIdentity, netIdentity, origin, dir,
                     Mathf.Clamp(Cfg.RonBrokenSlugsRange.Value, 3f, 60f), 0.6f);
-                if (!hit.Found) { W10.Refund(this, "Eat Slugs", "nobody under the crosshair"); return; }
+                if (!hit.Found) { HermioneShared.Refund(this, "Eat Slugs", "nobody under the crosshair"); return; }
 
                 int hits = Mathf.Clamp(Cfg.RonBrokenSlugsHits.Value, 1, 10);
                 // The eating begins when the volley arrives, so the client needs the
@@ -90,7 +90,7 @@ namespace JujutsuWand
             }
             if ((int)effectType == BackfireCode)
             {
-                Fx.RonBrokenBackfire(W10.ById(rotation.x), rotation.y);
+                Fx.RonBrokenBackfire(HermioneShared.ById(rotation.x), rotation.y);
                 return;
             }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
@@ -141,7 +141,7 @@ namespace JujutsuWand
                 // one was set.
                 if (npc != null && !npc.IsKilled)
                 {
-                    W10.Hit(npc, Mathf.Max(0, Cfg.RonBrokenSlugsDamage.Value), Vector3.up, 0f, caster);
+                    HermioneShared.Hit(npc, Mathf.Max(0, Cfg.RonBrokenSlugsDamage.Value), Vector3.up, 0f, caster);
                     // The hold is applied once, after the first bite that leaves the monster
                     // alive. A hold of 0 s is allowed.
                     if (!stuck && !npc.IsKilled && !Combat.IsProtectedNpc(npc))
@@ -205,7 +205,7 @@ namespace JujutsuWand
                 // No room to step up into: refund instead of the knight standing in the wall.
                 if (Combat.BlockedByWall(from + Vector3.up * 0.8f,
                         start + Vector3.up * 0.8f, casterPawn.transform))
-                { W10.Refund(this, "Checkmate", "no room in front of you"); return; }
+                { HermioneShared.Refund(this, "Checkmate", "no room in front of you"); return; }
 
                 float range = Mathf.Clamp(Cfg.RonBrokenCheckmateDistance.Value, 2f, 60f);
                 // The march stops short of the first wall met at knee height.
@@ -402,20 +402,20 @@ namespace JujutsuWand
 
             Vector3[] route = null;
             string aimed = null;
-            YAPYAP.XilanhuaChest near = W10.NearestChest(start, range);
+            YAPYAP.XilanhuaChest near = HermioneShared.NearestChest(start, range);
             if (near != null)
             {
-                route = W10.Route(start, near.transform.position, 1.5f, 80);
+                route = HermioneShared.Route(start, near.transform.position, 1.5f, 80);
                 aimed = "a chest";
             }
             // A chest with no route falls through to loot, and loot with no route falls through to
             // the exit.
             if (route == null)
             {
-                YAPYAP.ValuableObject loot = W10.NearestLoot(start, range);
+                YAPYAP.ValuableObject loot = HermioneShared.NearestLoot(start, range);
                 if (loot != null)
                 {
-                    route = W10.Route(start, loot.transform.position, 1.5f, 80);
+                    route = HermioneShared.Route(start, loot.transform.position, 1.5f, 80);
                     aimed = "loot";
                 }
             }
@@ -424,7 +424,7 @@ namespace JujutsuWand
                     out Vector3[] toExit) != default(ExitRoute.Kind) &&
                 toExit != null && toExit.Length > 1)
             {
-                route = W10.Resample(toExit, 1.5f, 80);
+                route = HermioneShared.Resample(toExit, 1.5f, 80);
                 aimed = "the exit";
             }
             if (route == null)
@@ -436,7 +436,7 @@ namespace JujutsuWand
             // The caster leaves Holding only once a route exists.
             Holding.Remove(casterPawn);
 
-            W10.SendRoute(this, OrbCode, OrbPointCode, W10.NewId(), route,
+            HermioneShared.SendRoute(this, OrbCode, OrbPointCode, HermioneShared.NewId(), route,
                 Mathf.Clamp(Cfg.RonBrokenDeluminatorOrbSeconds.Value, 2f, 120f), 2);
             Plugin.Log.LogInfo("Deluminator: the light floats toward " + aimed + ".");
         }
@@ -448,7 +448,7 @@ namespace JujutsuWand
             // The light pulled in: the holder is hidden on their own screen.
             if (code == DeluminateCode)
             {
-                Pawn holder = W10.ById(rotation.x);
+                Pawn holder = HermioneShared.ById(rotation.x);
                 // Only the holder's own client hides them, for the dark seconds.
                 if (holder != null && holder.isLocalPlayer)
                     LocalHide.Add(holder, "RonBrokenDeluminator", rotation.y);
@@ -460,7 +460,7 @@ namespace JujutsuWand
             if (code == OrbCode)
             {
                 // The fields arrive as floats and are rounded back to ints.
-                W10RouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y),
+                HermioneRouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y),
                     rotation.z, Mathf.RoundToInt(rotation.w));
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
                 return;
@@ -468,7 +468,7 @@ namespace JujutsuWand
             // A point of the loose light's route.
             if (code == OrbPointCode)
             {
-                W10RouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
+                HermioneRouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
                 return;
             }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);

@@ -6,7 +6,7 @@ using YAPYAP;
 
 // The look of the kit's own effects, sharing the stock FX materials and the game's look where it is
 // available.
-internal static class W14Fx
+internal static class OnePieceFx
 {
     /// <summary>True when there are materials to draw with.</summary>
     public static bool On
@@ -79,7 +79,7 @@ internal static class W14Fx
             return;
         }
         GameObject go = new GameObject("MOD_W14Burst");
-        go.AddComponent<W14BurstFx>().Init(at, radius, core, glow, count);
+        go.AddComponent<OnePieceBurstFx>().Init(at, radius, core, glow, count);
     }
 
     /// <summary>A glowing ring on the ground that grows out and fades (a spell's telegraph of where it
@@ -91,7 +91,7 @@ internal static class W14Fx
             return;
         }
         GameObject go = new GameObject("MOD_W14Ring");
-        go.AddComponent<W14RingFx>().Init(at, radius, time, color, width);
+        go.AddComponent<OnePieceRingFx>().Init(at, radius, time, color, width);
     }
 
     /// <summary>Set a line's points to a circle around <paramref name="center"/> with a little wobble.</summary>
@@ -119,7 +119,7 @@ internal static class W14Fx
 
 // ---- base for the effects: ends them with the round ----------------------------------------------------
 
-internal abstract class W14Anim : MonoBehaviour
+internal abstract class OnePieceAnim : MonoBehaviour
 {
     protected float t;
 
@@ -150,7 +150,7 @@ internal abstract class W14Anim : MonoBehaviour
 
 // ---- a burst of sparks with a spreading ring -----------------------------------------------------------
 
-internal class W14BurstFx : W14Anim
+internal class OnePieceBurstFx : OnePieceAnim
 {
     public void Init(Vector3 at, float radius, Color core, Color glow, int count)
     {
@@ -171,7 +171,7 @@ internal class W14BurstFx : W14Anim
         ring.sharedMaterial = Fx.SoftLine;
         ring.loop = true;
         ring.positionCount = 36;
-        light = W14Fx.AddLight(gameObject, glow, this.radius * 3f, 2.5f);
+        light = OnePieceFx.AddLight(gameObject, glow, this.radius * 3f, 2.5f);
         // The whole burst lives 1.4 s; the ring finishes at 0.45 s and the light at 0.6 s.
         Destroy(gameObject, 1.4f);
     }
@@ -184,7 +184,7 @@ internal class W14BurstFx : W14Anim
         float grow = Mathf.Clamp01(t / 0.45f);
         if (ring != null)
         {
-            W14Fx.Circle(ring, transform.position, radius * grow, Vector3.right, Vector3.forward, 0.04f, t * 9f);
+            OnePieceFx.Circle(ring, transform.position, radius * grow, Vector3.right, Vector3.forward, 0.04f, t * 9f);
             Fx.SetLine(ring, glow, 1f - grow, 0.15f * (1f - grow) + 0.02f);
         }
         if (light != null)
@@ -201,7 +201,7 @@ internal class W14BurstFx : W14Anim
 
 // ---- a ground ring that grows out and fades ----------------------------------------------------------
 
-internal class W14RingFx : W14Anim
+internal class OnePieceRingFx : OnePieceAnim
 {
     public void Init(Vector3 at, float radius, float time, Color color, float width)
     {
@@ -230,7 +230,7 @@ internal class W14RingFx : W14Anim
         }
         // The square root eases out: halfway through, the ring has covered about 71% of the way
         // from 0.2 to radius.
-        W14Fx.Circle(ring, transform.position, Mathf.Lerp(0.2f, radius, Mathf.Sqrt(u)), Vector3.right, Vector3.forward, 0.02f, t * 4f);
+        OnePieceFx.Circle(ring, transform.position, Mathf.Lerp(0.2f, radius, Mathf.Sqrt(u)), Vector3.right, Vector3.forward, 0.02f, t * 4f);
         // Alpha falls as 1 − u², so it is still 0.75 halfway through.
         Fx.SetLine(ring, color, 1f - u * u, width);
     }
@@ -244,18 +244,18 @@ internal class W14RingFx : W14Anim
 
 // ---- a cloud that hangs in the air for a while and rains a little ------------------------------------------
 
-internal class W14CloudFx : W14Anim
+internal class OnePieceCloudFx : OnePieceAnim
 {
     /// <summary>A cloud <paramref name="height"/> above <paramref name="follow"/> (or above a fixed point
     /// when there is nothing to follow), <paramref name="radius"/> across, lasting <paramref name="seconds"/>.</summary>
-    public static W14CloudFx Make(Vector3 at, Transform follow, float height, float radius, float seconds,
+    public static OnePieceCloudFx Make(Vector3 at, Transform follow, float height, float radius, float seconds,
         Color top, Color under, float rainRadius)
     {
-        if (!W14Fx.On)
+        if (!OnePieceFx.On)
         {
             return null;
         }
-        W14CloudFx cloud = new GameObject("MOD_W14Cloud").AddComponent<W14CloudFx>();
+        OnePieceCloudFx cloud = new GameObject("MOD_W14Cloud").AddComponent<OnePieceCloudFx>();
         cloud.Init(at, follow, height, radius, seconds, top, under, rainRadius);
         return cloud;
     }

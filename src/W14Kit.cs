@@ -6,7 +6,7 @@ using YAPYAP;
 
 // ---- helpers shared by the kit's spells ----------------------------------------------------------
 
-internal static class W14Kit
+internal static class OnePieceKit
 {
     private static int nextId = 1;
 
@@ -224,7 +224,7 @@ internal static class W14Kit
         }
         spell.spellData = d;
         spell.isSecret = secret;
-        // Stored per spell type so W14Spell.Awake can find it for instances that arrive without
+        // Stored per spell type so OnePieceSpell.Awake can find it for instances that arrive without
         // data.
         SpellDataStore.Set(typeof(T), d);
         return spell;

@@ -6,7 +6,7 @@ using UnityEngine;
 using YAPYAP;
 
 // Runs a step a little later, where a spell's own effect isn't enough on its own.
-internal class W14Later : MonoBehaviour
+internal class OnePieceLater : MonoBehaviour
 {
     /// <summary>Run <paramref name="action"/> after <paramref name="delay"/> seconds (right away for 0 or less).</summary>
     public static void Run(float delay, Action action)
@@ -23,7 +23,7 @@ internal class W14Later : MonoBehaviour
             return;
         }
         // Each pending step gets its own GameObject.
-        W14Later later = new GameObject("MOD_W14Later").AddComponent<W14Later>();
+        OnePieceLater later = new GameObject("MOD_W14Later").AddComponent<OnePieceLater>();
         later.action = action;
         later.at = Time.time + delay;
         // A round starting or ending cancels the step, so it never fires into the next round.
@@ -95,7 +95,7 @@ internal class W14Later : MonoBehaviour
 //
 // Every move here is time-based, not frame-based: this runs at the physics tick, and the climb speed
 // is a velocity, so the rise time follows from the height.
-internal class W14Launch : MonoBehaviour
+internal class OnePieceLaunch : MonoBehaviour
 {
     /// <summary>Lift the pawn <paramref name="height"/> metres and push them <paramref name="forward"/>
     /// along <paramref name="dir"/> while they climb.</summary>
@@ -107,7 +107,7 @@ internal class W14Launch : MonoBehaviour
             return;
         }
         // An existing launch is reused and restarted from the beginning.
-        W14Launch launch = pawn.GetComponent<W14Launch>() ?? pawn.gameObject.AddComponent<W14Launch>();
+        OnePieceLaunch launch = pawn.GetComponent<OnePieceLaunch>() ?? pawn.gameObject.AddComponent<OnePieceLaunch>();
         launch.Setup(pawn, dir, height, forward);
     }
 

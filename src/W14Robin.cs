@@ -18,7 +18,7 @@ namespace JujutsuWand
     // Cien Fleur. Arms bloom on the monster under the crosshair and hold it in place for
     // the flower's life; when the life runs out the monster is free again. No monster, or
     // one that can't be held, refunds the cast.
-    public class RobinCienSpell : W14Spell
+    public class RobinCienSpell : OnePieceSpell
     {
         private const int CienCode = 20402;
 
@@ -41,7 +41,7 @@ namespace JujutsuWand
                 // The protection check runs first, so a protected monster is never handed to
                 // NpcHold. A fresh id per cast keeps each hold's key distinct.
                 if (Combat.IsProtectedNpc(monster) ||
-                    !NpcHold.Add(monster, "RobinCien" + W14Kit.NewId(), hold))
+                    !NpcHold.Add(monster, "RobinCien" + OnePieceKit.NewId(), hold))
                 { Refund("Cien Fleur", "that monster can't be held"); return; }
 
                 // The monster's netId travels in a float slot and Play reads it back from data.x,
@@ -55,7 +55,7 @@ namespace JujutsuWand
         protected override bool Play(int code, Vector3 position, Quaternion data)
         {
             if (code != CienCode) return false;
-            Fx.RobinArms(W14Kit.NpcById(data.x), position, data.y, true);
+            Fx.RobinArms(OnePieceKit.NpcById(data.x), position, data.y, true);
             Sound(position, false);
             return true;
         }
@@ -63,7 +63,7 @@ namespace JujutsuWand
 
     // Ojos Fleur. An eye opens a short way ahead along the aim, stopping short of a wall;
     // every monster inside its radius (at most 16) is marked for the eye's seconds.
-    public class RobinOjosSpell : W14Spell
+    public class RobinOjosSpell : OnePieceSpell
     {
         private const int ZoneCode = 20403;
         private const int RevealCode = 20404;
@@ -92,7 +92,7 @@ namespace JujutsuWand
                 float radius = Mathf.Clamp(Cfg.RobinOjosRevealRadius.Value, 0f, 60f);
                 int max = 16;
                 int revealed = 0;
-                foreach (NpcBehaviour npc in W14Kit.Monsters(center, radius))
+                foreach (NpcBehaviour npc in OnePieceKit.Monsters(center, radius))
                 {
                     // At most 16 reveal messages go out per cast. Any further monsters are skipped
                     // in the order Monsters yields them.
@@ -130,7 +130,7 @@ namespace JujutsuWand
 
     // Alas Fleur. Wings carry the caster: the flight lasts the configured seconds at the
     // configured speed and climb.
-    public class RobinAlasSpell : W14Spell
+    public class RobinAlasSpell : OnePieceSpell
     {
         private const int AlasCode = 20405;
 
@@ -167,7 +167,7 @@ namespace JujutsuWand
 
     // Gigante Mano. Two hands rise over where the caster aims and fall after a short
     // delay, blasting everything within the radius of that point.
-    public class RobinManoSpell : W14Spell
+    public class RobinManoSpell : OnePieceSpell
     {
         private const int ManoCode = 20406;
 
@@ -177,7 +177,7 @@ namespace JujutsuWand
             if (!NetworkServer.active || casterPawn == null) return;
             try
             {
-                W14Kit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity,
+                OnePieceKit.AimPoint(casterPawn, NetworkcasterIdentity, netIdentity,
                     Mathf.Clamp(Cfg.RobinManoRange.Value, 3f, 80f), out Vector3 zeroGround);
 
                 float delay = Mathf.Clamp(Cfg.RobinManoDelay.Value, 0.2f, 4f);
@@ -193,7 +193,7 @@ namespace JujutsuWand
                     Mathf.Max(0, Cfg.RobinManoPropDamage.Value),
                     16f, "Gigante Mano");
 
-                Vector3 flat = W14Kit.FlatAim(casterPawn);
+                Vector3 flat = OnePieceKit.FlatAim(casterPawn);
                 // The flat aim has no height, so only its x and z travel, next to the radius and
                 // the delay.
                 Send(ManoCode, zeroGround, new Quaternion(radius, delay, flat.x, flat.z));

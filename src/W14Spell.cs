@@ -6,7 +6,7 @@ using YAPYAP;
 
 // Shared by every spell in the kit: the instant-cast shape and relaying a one-off effect to everyone.
 
-public abstract class W14Spell : Spell
+public abstract class OnePieceSpell : Spell
 {
     public override bool IsInstantCast
     {

@@ -1,5 +1,5 @@
 // =================================================================
-// W15.cs — SHARED TOOLS FOR THE NEW SPELLS.
+// LawKit.cs — SHARED TOOLS FOR THE NEW SPELLS.
 // Every new spell asked for the same plumbing: returning charges, identity lookups
 // by netId, damaging with knockback, gathering victims that no wall hides, moving
 // things, and picking the wand a spell is grafted onto. Having it here keeps those
@@ -14,7 +14,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    static class W15
+    static class LawKit
     {
         // Per-process correlation ids for requests that need an answer from the owner.
         // Wraps long before it could collide.
@@ -276,7 +276,7 @@ namespace JujutsuWand
 
     /// <summary>Run an action after a delay. Destroys itself at round start/end
     /// (RoundEvents); the action is cleared on kill so it can never fire stale logic.</summary>
-    class W15Later : MonoBehaviour
+    class LawKitLater : MonoBehaviour
     {
         Action act;
         float at;
@@ -288,7 +288,7 @@ namespace JujutsuWand
             // try/catch below.
             if (delay <= 0f) { act(); return; }
             var go = new GameObject("MOD_W15Later");
-            var l = go.AddComponent<W15Later>();
+            var l = go.AddComponent<LawKitLater>();
             l.act = act;
             l.at = Time.time + delay;
             // Either round event kills a pending action.
@@ -326,7 +326,7 @@ namespace JujutsuWand
 
     /// <summary>Drives the local player's body toward a point — stops on arrival, when
     /// stuck, on death or when the time runs out; keeps the player invulnerable meanwhile.</summary>
-    class W15Mover : MonoBehaviour
+    class LawKitMover : MonoBehaviour
     {
         Pawn pawn;
         Rigidbody body;
@@ -340,7 +340,7 @@ namespace JujutsuWand
             // Only the local player's own pawn is driven.
             if (pawn == null || !pawn.isLocalPlayer) return;
             // An existing mover is reused, so a second Begin retargets instead of stacking.
-            W15Mover mv = pawn.GetComponent<W15Mover>() ?? pawn.gameObject.AddComponent<W15Mover>();
+            LawKitMover mv = pawn.GetComponent<LawKitMover>() ?? pawn.gameObject.AddComponent<LawKitMover>();
             mv.pawn = pawn;
             mv.body = pawn.ControllerStateMachine != null ? pawn.ControllerStateMachine.Rigidbody : null;
             mv.movement = pawn.ControllerStateMachine != null && pawn.ControllerStateMachine.MoveJumpState != null
@@ -390,7 +390,7 @@ namespace JujutsuWand
 
         public static bool Moving(Pawn pawn)
         {
-            W15Mover mv = pawn != null ? pawn.GetComponent<W15Mover>() : null;
+            LawKitMover mv = pawn != null ? pawn.GetComponent<LawKitMover>() : null;
             return mv != null && mv.enabled;
         }
 

@@ -1,5 +1,5 @@
 // =================================================================
-// W15Fx.cs — ONE-SHOT VISUAL ANIMATIONS for the new spells.
+// LawKitFx.cs — ONE-SHOT VISUAL ANIMATIONS for the new spells.
 // Nothing is spawned while Fx.LineMaterial is missing.
 // Each animation is a small component that plays its life curve and self-destructs;
 // all of them die with the round (RoundEvents), like every other effect.
@@ -11,7 +11,7 @@ namespace JujutsuWand
 {
     /// <summary>Base of the one-shot animations: counts its life, hands Tick the 0..1
     /// progress, owns the materials it tints and dies with the round.</summary>
-    abstract class W15Anim : MonoBehaviour
+    abstract class LawKitAnim : MonoBehaviour
     {
         protected float t;
         protected float life = 1f;
@@ -84,36 +84,36 @@ namespace JujutsuWand
     }
 
     /// <summary>Entry points that spawn the animations below.</summary>
-    static class W15Fx
+    static class LawKitFx
     {
         public static void Flash(Vector3 at, Color c, float size, float life)
         {
             // Every entry point spawns nothing while Fx.LineMaterial is missing.
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W15Flash").AddComponent<W15FlashFx>().Init(at, c, size, life);
+            new GameObject("MOD_W15Flash").AddComponent<LawKitFlashFx>().Init(at, c, size, life);
         }
 
         public static void Ring(Vector3 at, Vector3 normal, Color c, float radius, float life, float width = 0.15f)
         {
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W15Ring").AddComponent<W15RingFx>().Init(at, normal, c, radius, life, width);
+            new GameObject("MOD_W15Ring").AddComponent<LawKitRingFx>().Init(at, normal, c, radius, life, width);
         }
 
         public static void Sparks(Vector3 at, Color c, int count, float speed, float size, float life, float gravity = 0.5f)
         {
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W15Sparks").AddComponent<W15SparksFx>().Init(at, c, count, speed, size, life, gravity);
+            new GameObject("MOD_W15Sparks").AddComponent<LawKitSparksFx>().Init(at, c, count, speed, size, life, gravity);
         }
 
         public static void Bolt(Vector3 a, Vector3 b, Color c, float width, float life)
         {
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W15Bolt").AddComponent<W15BoltFx>().Init(a, b, c, width, life);
+            new GameObject("MOD_W15Bolt").AddComponent<LawKitBoltFx>().Init(a, b, c, width, life);
         }
     }
 
     /// <summary>A soft expanding light ball that fades — the classic impact pop.</summary>
-    class W15FlashFx : W15Anim
+    class LawKitFlashFx : LawKitAnim
     {
         Transform ball;
         Material mat;
@@ -144,7 +144,7 @@ namespace JujutsuWand
 
     /// <summary>An expanding ring flat on a chosen plane, drawn as a looped soft line
     /// that widens and fades as it grows.</summary>
-    class W15RingFx : W15Anim
+    class LawKitRingFx : LawKitAnim
     {
         LineRenderer lr;
         Vector3 a, b;
@@ -185,7 +185,7 @@ namespace JujutsuWand
 
     /// <summary>A brief burst of particles — impact detail. Bright-mixed colours,
     /// a little gravity.</summary>
-    class W15SparksFx : W15Anim
+    class LawKitSparksFx : LawKitAnim
     {
         ParticleSystem ps;
 
@@ -209,7 +209,7 @@ namespace JujutsuWand
 
     /// <summary>A jagged electric bolt between two points that reshapes every few frames and
     /// fades.</summary>
-    class W15BoltFx : W15Anim
+    class LawKitBoltFx : LawKitAnim
     {
         LineRenderer core, glow;
         Vector3 a, b;

@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W16
+    internal static class HeroKit
     {
         private static readonly Dictionary<Pawn, List<Boost>> Boosts = new Dictionary<Pawn, List<Boost>>();
         private static readonly Dictionary<string, int> GuardSerial = new Dictionary<string, int>();
@@ -156,7 +156,7 @@ namespace JujutsuWand
         public static void Later(float seconds, Action act, bool cleanup = false)
         {
             GameObject holder = new GameObject("MOD_W16Later");
-            holder.AddComponent<W16Later>().Init(seconds, act, cleanup);
+            holder.AddComponent<HeroLater>().Init(seconds, act, cleanup);
         }
 
         public static void ClearRound()

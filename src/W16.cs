@@ -8,7 +8,7 @@ namespace JujutsuWand;
 /// Draws a frost arc across a horizontal fan in front of a point. The sweep finishes early in its
 /// life, and the rest of the time it only fades.
 /// </summary>
-internal class BrookSweepFx : W15Anim
+internal class BrookSweepFx : LawKitAnim
 {
     private static readonly Color Ice = new Color(0.6f, 0.9f, 1f);
     private LineRenderer arc, glow;
@@ -57,7 +57,7 @@ internal class BrookSweepFx : W15Anim
     }
 }
 
-internal class BrookFrostFx : W15Anim
+internal class BrookFrostFx : LawKitAnim
 {
     private static readonly Color Ice = new Color(0.65f, 0.9f, 1f, 0.55f);
     private readonly System.Collections.Generic.List<Transform> shards = new System.Collections.Generic.List<Transform>();
@@ -90,7 +90,7 @@ internal class BrookFrostFx : W15Anim
         if (t >= hold && !broke)
         {
             broke = true;
-            W15Fx.Sparks(transform.position + Vector3.up, Ice, 24, 4f, 0.1f, 0.6f, 1f);
+            LawKitFx.Sparks(transform.position + Vector3.up, Ice, 24, 4f, 0.1f, 0.6f, 1f);
             foreach (Transform s in shards)
                 if (s != null) s.gameObject.SetActive(false);
         }
@@ -99,7 +99,7 @@ internal class BrookFrostFx : W15Anim
     }
 }
 
-internal class BrookSoulFx : W15Anim
+internal class BrookSoulFx : LawKitAnim
 {
     private static readonly Color Pale = new Color(0.85f, 0.95f, 1f);
     private Transform orb;
@@ -148,7 +148,7 @@ internal class BrookSoulFx : W15Anim
 }
 
 // Notes circling upward around a head.
-internal class BrookNotesFx : W15Anim
+internal class BrookNotesFx : LawKitAnim
 {
     private static readonly Color[] Colors =
     {
@@ -208,7 +208,7 @@ internal class BrookNotesFx : W15Anim
     }
 }
 
-internal class BrookSleepFx : W15Anim
+internal class BrookSleepFx : LawKitAnim
 {
     private static readonly Color Dream = new Color(0.8f, 0.75f, 1f);
     private readonly System.Collections.Generic.List<LineRenderer> zs = new System.Collections.Generic.List<LineRenderer>();
@@ -217,7 +217,7 @@ internal class BrookSleepFx : W15Anim
     public void Init(uint npcId, Vector3 at, float seconds)
     {
         Begin(Mathf.Max(0.5f, seconds));
-        npc = W15.Npc(npcId);
+        npc = LawKit.Npc(npcId);
         transform.position = at;
         for (int i = 0; i < 3; i++) zs.Add(Line("z" + i, Fx.LineMaterial, 4));
     }

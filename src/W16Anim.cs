@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// A hand-drawn effect that lives on its own for a short while and then cleans itself up.
     /// It is also removed when a round starts or ends.
     /// </summary>
-    internal abstract class W16Anim : MonoBehaviour
+    internal abstract class HeroAnim : MonoBehaviour
     {
         protected float life = 1f;
         protected float t;

@@ -3,13 +3,13 @@ using UnityEngine;
 
 namespace JujutsuWand
 {
-    internal static class W16Draw
+    internal static class HeroDraw
     {
         public static GameObject Holder(string name, Vector3 at, float life)
         {
             GameObject g = new GameObject("MOD_" + name);
             g.transform.position = at;
-            g.AddComponent<W16Life>().Init(life);
+            g.AddComponent<HeroLife>().Init(life);
             return g;
         }
 
@@ -36,14 +36,14 @@ namespace JujutsuWand
             lr.loop = true;
             lr.positionCount = 48;
             lr.alignment = LineAlignment.TransformZ;
-            g.AddComponent<W16RingFx>().Init(lr, center, axis, from, to, c, width, life);
+            g.AddComponent<HeroRingFx>().Init(lr, center, axis, from, to, c, width, life);
         }
 
         public static void Bolt(Vector3 a, Vector3 b, Color c, float width, float life, float jag = 0.35f)
         {
             if (Fx.LineMaterial == null) return;
             GameObject g = Holder("W16Bolt", a, life);
-            g.AddComponent<W16BoltFx>().Init(a, b, c, width, life, jag);
+            g.AddComponent<HeroBoltFx>().Init(a, b, c, width, life, jag);
         }
 
         public static Transform Shape(PrimitiveType type, Vector3 at, Quaternion rot, Vector3 fromScale, Vector3 toScale, Color c, float life, float fadeAt = 0.5f)
@@ -60,7 +60,7 @@ namespace JujutsuWand
             Renderer rnd = part.GetComponent<Renderer>();
             rnd.sharedMaterial = mat;
             rnd.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-            g.AddComponent<W16FadeFx>().Init(part.transform, mat, fromScale, toScale, c, life, fadeAt);
+            g.AddComponent<HeroFadeFx>().Init(part.transform, mat, fromScale, toScale, c, life, fadeAt);
             return part.transform;
         }
 
@@ -90,7 +90,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class W16Life : MonoBehaviour
+    internal class HeroLife : MonoBehaviour
     {
         private float until;
 
@@ -136,7 +136,7 @@ namespace JujutsuWand
     }
 
     // A ring that spreads and fades.
-    internal class W16RingFx : MonoBehaviour
+    internal class HeroRingFx : MonoBehaviour
     {
         private LineRenderer lr;
         private Vector3 center;
@@ -194,7 +194,7 @@ namespace JujutsuWand
     }
 
     // A jagged flash between two points.
-    internal class W16BoltFx : MonoBehaviour
+    internal class HeroBoltFx : MonoBehaviour
     {
         private LineRenderer core;
         private LineRenderer glow;
@@ -252,7 +252,7 @@ namespace JujutsuWand
     }
 
     // Something scaling up while fading.
-    internal class W16FadeFx : MonoBehaviour
+    internal class HeroFadeFx : MonoBehaviour
     {
         private Transform part;
         private Material mat;

@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // A delayed effect that is dropped when the round changes, or run then if it cleans up.
-    internal class W16Later : MonoBehaviour
+    internal class HeroLater : MonoBehaviour
     {
         private float at;
         private Action act;
@@ -56,24 +56,24 @@ namespace JujutsuWand
     }
 
     // A timed effect ticked every frame. Only one of a key is alive at a time.
-    internal class W16Timed : MonoBehaviour
+    internal class HeroTimed : MonoBehaviour
     {
-        private static readonly Dictionary<string, W16Timed> Running = new Dictionary<string, W16Timed>();
+        private static readonly Dictionary<string, HeroTimed> Running = new Dictionary<string, HeroTimed>();
 
         public Pawn Pawn;
         public float Until;
-        public System.Action<W16Timed> Tick;
-        public System.Action<W16Timed> End;
+        public System.Action<HeroTimed> Tick;
+        public System.Action<HeroTimed> End;
         public float Age;
         private string key;
         private bool ended;
 
-        public static W16Timed Start(string key, Pawn pawn, float seconds, System.Action<W16Timed> tick, System.Action<W16Timed> end)
+        public static HeroTimed Start(string key, Pawn pawn, float seconds, System.Action<HeroTimed> tick, System.Action<HeroTimed> end)
         {
             // An effect already running under this key is finished first, and its End runs before
             // the new one is registered.
             Stop(key);
-            W16Timed t = new GameObject("MOD_W16Timed_" + key).AddComponent<W16Timed>();
+            HeroTimed t = new GameObject("MOD_W16Timed_" + key).AddComponent<HeroTimed>();
             t.key = key;
             t.Pawn = pawn;
             t.Until = Time.time + seconds;
@@ -85,9 +85,9 @@ namespace JujutsuWand
             return t;
         }
 
-        public static W16Timed Get(string key)
+        public static HeroTimed Get(string key)
         {
-            W16Timed t;
+            HeroTimed t;
             // A destroyed Unity object left in the registry reads as null, so it is reported as
             // not running.
             return Running.TryGetValue(key, out t) && t != null ? t : null;
@@ -95,7 +95,7 @@ namespace JujutsuWand
 
         public static void Stop(string key)
         {
-            W16Timed old = Get(key);
+            HeroTimed old = Get(key);
             if (old != null) old.Finish();
         }
 
@@ -125,7 +125,7 @@ namespace JujutsuWand
         {
             RoundEvents.Started -= Finish;
             RoundEvents.Ended -= Finish;
-            W16Timed me;
+            HeroTimed me;
             // The old object's destruction is deferred, so by then a newer effect may hold this
             // key. Only the registry entry that is still this object is removed.
             if (Running.TryGetValue(key, out me) && me == this) Running.Remove(key);

@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// Carries the caster in a straight line by steering his own Rigidbody and the game's movement
     /// component. It stops when he arrives, meets a wall, stops getting anywhere, or runs out of time.
     /// </summary>
-    internal class W16Mover : MonoBehaviour
+    internal class HeroMover : MonoBehaviour
     {
         private Pawn pawn;
         private Rigidbody body;
@@ -27,7 +27,7 @@ namespace JujutsuWand
         {
             if (pawn == null || !pawn.isLocalPlayer) return;   // the body is his own; the server's copy follows it
             // Calling Begin again on a pawn already travelling retargets the same component.
-            W16Mover m = pawn.GetComponent<W16Mover>() ?? pawn.gameObject.AddComponent<W16Mover>();
+            HeroMover m = pawn.GetComponent<HeroMover>() ?? pawn.gameObject.AddComponent<HeroMover>();
             m.pawn = pawn;
             m.body = pawn.ControllerStateMachine != null ? pawn.ControllerStateMachine.Rigidbody : null;
             m.movement = pawn.ControllerStateMachine != null && pawn.ControllerStateMachine.MoveJumpState != null

@@ -1,6 +1,6 @@
 namespace JujutsuWand
 {
-    internal static class W16RoundHook
+    internal static class HeroRoundHook
     {
         private static bool hooked;
 
@@ -9,8 +9,8 @@ namespace JujutsuWand
             // Subscribes only once, so repeated setups add no duplicate handlers.
             if (hooked) return;
             hooked = true;
-            RoundEvents.Started += W16.ClearRound;
-            RoundEvents.Ended += W16.ClearRound;
+            RoundEvents.Started += HeroKit.ClearRound;
+            RoundEvents.Ended += HeroKit.ClearRound;
         }
     }
 }

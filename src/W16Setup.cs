@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W16Setup
+    internal static class HeroSetup
     {
         public static T Add<T>(GameObject tpl, Catalog c, SpellData fallback, string name, string key, int charges, float recharge, bool secret, params string[] donors) where T : Spell
         {
@@ -39,7 +39,7 @@ namespace JujutsuWand
             if (f == null) Plugin.Log.LogError(wand + ": couldn't find any of the game's spells to base it on.");
             // Round clearing is hooked here, so every setup that asks for a fallback also gets
             // boosts reset between rounds.
-            W16RoundHook.Ensure();
+            HeroRoundHook.Ensure();
             return f;
         }
     }

@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public abstract class W16Spell : Spell
+    public abstract class HeroSpell : Spell
     {
         public override bool IsInstantCast { get { return true; } }
 

@@ -10,7 +10,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Shared helpers for the second wave of wands.</summary>
-    internal static class W16Util
+    internal static class HeroUtil
     {
         /// <summary>The pawn behind a spell's caster identity, or null if it can't be found.</summary>
         public static Pawn Caster(Spell s)

@@ -10,7 +10,7 @@ using Mirror;
 namespace JujutsuWand
 {
     /// <summary>Shared helpers for the third wave of wands.</summary>
-    internal static class W17
+    internal static class GokuKit
     {
         /// <summary>Build a spell on a copy of another wand: same feel, own name, own charge pool.</summary>
         public static T Add<T>(GameObject tpl, Catalog c, SpellData fallback, string name, string key,
@@ -24,7 +24,7 @@ namespace JujutsuWand
             s.spellData = d;
             s.isSecret = secret;
             // The data is registered by type so that instances with no spellData pick it up in
-            // W17Spell.Awake.
+            // GokuKitSpell.Awake.
             SpellDataStore.Set(typeof(T), d);
             return s;
         }
@@ -201,7 +201,7 @@ namespace JujutsuWand
         {
             if (action == null) return;
             // The step gets its own object so it outlives the spell or caster that scheduled it.
-            new GameObject("MOD_W17Later").AddComponent<W17Later>().Init(seconds, action);
+            new GameObject("MOD_W17Later").AddComponent<GokuKitLater>().Init(seconds, action);
         }
 
         /// <summary>Trade hit points for a cast. False if the caster has 1 or less; otherwise he is kept
@@ -222,7 +222,7 @@ namespace JujutsuWand
         public static int Scaled(int damage, Pawn caster, string wand)
         {
             // For example, 40 damage at a 1.5 boost becomes 60.
-            return Mathf.RoundToInt(damage * W17Power.Of(caster, wand));
+            return Mathf.RoundToInt(damage * GokuKitPower.Of(caster, wand));
         }
     }
 
@@ -230,7 +230,7 @@ namespace JujutsuWand
     /// A base every spell of this wave shares: an instant cast carried out on the server, and an effect
     /// message each wand can handle itself.
     /// </summary>
-    public abstract class W17Spell : Spell
+    public abstract class GokuKitSpell : Spell
     {
         public override bool IsInstantCast { get { return true; } }
         protected abstract string Label { get; }
@@ -276,7 +276,7 @@ namespace JujutsuWand
             catch (Exception ex) { Plugin.Log.LogWarning(Label + ": an effect message couldn't be sent (" + ex.Message + ")."); }
         }
 
-        protected void Refund(string why) { W17.Refund(this, Label, why); }
+        protected void Refund(string why) { GokuKit.Refund(this, Label, why); }
 
         /// <summary>The player a sent id stands for, falling back on the caster.</summary>
         protected Pawn Named(float id)
@@ -289,7 +289,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Carries out one delayed step on the server, dropped when a round starts or ends.</summary>
-    internal class W17Later : MonoBehaviour
+    internal class GokuKitLater : MonoBehaviour
     {
         private float at;
         private Action action;
@@ -326,7 +326,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Borrowed power multipliers per caster and wand, dropped when they expire or the caster is down.</summary>
-    internal static class W17Power
+    internal static class GokuKitPower
     {
         private class Boost { public string Wand, Key; public float Mult, Until; }
         private static readonly Dictionary<Pawn, List<Boost>> Boosts = new Dictionary<Pawn, List<Boost>>();
@@ -358,7 +358,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Shared visual helpers for this wave.</summary>
-    internal static class W17Fx
+    internal static class GokuKitFx
     {
         private static readonly Dictionary<int, Material> Glows = new Dictionary<int, Material>();
 
@@ -415,7 +415,7 @@ namespace JujutsuWand
         public static void Burst(Vector3 at, Color color, int count, float speed, float size, float life)
         {
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W17Burst").AddComponent<W17BurstFx>().Init(at, color, count, speed, size, life);
+            new GameObject("MOD_W17Burst").AddComponent<GokuKitBurstFx>().Init(at, color, count, speed, size, life);
         }
 
         /// <summary>A pawn's hand position, or zero without a pawn.</summary>
@@ -426,7 +426,7 @@ namespace JujutsuWand
         }
     }
 
-    internal class W17BurstFx : MonoBehaviour
+    internal class GokuKitBurstFx : MonoBehaviour
     {
         private float life;
 

@@ -95,8 +95,8 @@ internal class ByakuyaBoltFx : MonoBehaviour
         glow.positionCount = 2;
         glow.SetPosition(0, from);
         glow.SetPosition(1, to);
-        Kit04.Flash(to, 0.5f, new Color(1f, 1f, 1f, 0.7f), 0.2f);
-        Kit04.Burst(to, 18, 5f, 0.06f, Life, Color.white, new Color(0.8f, 0.85f, 1f), 0f, 0f);
+        ToshiroKit.Flash(to, 0.5f, new Color(1f, 1f, 1f, 0.7f), 0.2f);
+        ToshiroKit.Burst(to, 18, 5f, 0.06f, Life, Color.white, new Color(0.8f, 0.85f, 1f), 0f, 0f);
         Shake(from, 6f, 0.15f);
     }
 
@@ -130,7 +130,7 @@ internal class ByakuyaSwordRingFx : MonoBehaviour
     {
         this.npc = npc;
         this.seconds = Mathf.Clamp(seconds, 0.5f, 60f);
-        center = Kit04.FloorAt(at);
+        center = ToshiroKit.FloorAt(at);
         Collider body = npc != null ? npc.GetComponentInChildren<Collider>() : null;
         // The ring radius is the larger horizontal half-extent of the first child collider plus
         // 0.5, clamped to 0.9–3. For example, 0.6 gives 1.1. Without a collider the radius is 1.4.
@@ -152,9 +152,9 @@ internal class ByakuyaSwordRingFx : MonoBehaviour
             blade.localRotation = Quaternion.Euler(-8f, 0f, 0f);
             // The blade spans 0.05 to 1.65, the guard sits at 1.7 and the grip reaches about 2.16,
             // so the point faces down. Materials collect in mats for release in OnDestroy.
-            Kit04.Glow(blade, PrimitiveType.Cube, new Vector3(0f, 0.85f, 0f), new Vector3(0.09f, 1.6f, 0.02f), Vector3.zero, new Color(0.92f, 0.94f, 1f, 0.85f), mats);
-            Kit04.Glow(blade, PrimitiveType.Cube, new Vector3(0f, 1.7f, 0f), new Vector3(0.32f, 0.05f, 0.06f), Vector3.zero, new Color(1f, 0.75f, 0.85f, 0.9f), mats);
-            Kit04.Glow(blade, PrimitiveType.Cube, new Vector3(0f, 1.95f, 0f), new Vector3(0.05f, 0.42f, 0.05f), Vector3.zero, new Color(0.35f, 0.3f, 0.4f, 0.9f), mats);
+            ToshiroKit.Glow(blade, PrimitiveType.Cube, new Vector3(0f, 0.85f, 0f), new Vector3(0.09f, 1.6f, 0.02f), Vector3.zero, new Color(0.92f, 0.94f, 1f, 0.85f), mats);
+            ToshiroKit.Glow(blade, PrimitiveType.Cube, new Vector3(0f, 1.7f, 0f), new Vector3(0.32f, 0.05f, 0.06f), Vector3.zero, new Color(1f, 0.75f, 0.85f, 0.9f), mats);
+            ToshiroKit.Glow(blade, PrimitiveType.Cube, new Vector3(0f, 1.95f, 0f), new Vector3(0.05f, 0.42f, 0.05f), Vector3.zero, new Color(0.35f, 0.3f, 0.4f, 0.9f), mats);
         }
         floorRing = Fx.NewLine(transform, "floor");
         floorRing.sharedMaterial = Fx.SoftLine;
@@ -197,7 +197,7 @@ internal class ByakuyaSwordRingFx : MonoBehaviour
     {
         RoundEvents.Started -= Kill;
         RoundEvents.Ended -= Kill;
-        Kit04.FreeMats(mats);
+        ToshiroKit.FreeMats(mats);
     }
 }
 
@@ -222,7 +222,7 @@ internal class ByakuyaPetalStormFx : MonoBehaviour
             glints.Add(glint);
         }
         // caster is dereferenced here, so Init needs a live caster.
-        Kit04.Flash(caster.transform.position + Vector3.up, 2f, new Color(1f, 0.7f, 0.85f, 0.45f), 0.6f);
+        ToshiroKit.Flash(caster.transform.position + Vector3.up, 2f, new Color(1f, 0.7f, 0.85f, 0.45f), 0.6f);
         RoundEvents.Started += Kill;
         RoundEvents.Ended += Kill;
     }
@@ -296,8 +296,8 @@ internal class ChadDirectoFx : MonoBehaviour
         this.impact = impact;
         mat = Fx.Tinted(new Color(0.85f, 0.95f, 1f, 0.95f));
         orb = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.45f, 0.45f, 0.6f), Vector3.zero, mat).transform;
-        streak = W06Kit.Line(transform, "streak", 2, false);
-        ring = W06Kit.Line(transform, "ring", 24, true);
+        streak = OrihimeKit.Line(transform, "streak", 2, false);
+        ring = OrihimeKit.Line(transform, "ring", 24, true);
         transform.position = from;
         Vector3 dir = to - from;
         // Avoids a zero look vector when both points match. This orientation also sets the
@@ -321,17 +321,17 @@ internal class ChadDirectoFx : MonoBehaviour
         streak.SetPosition(0, Vector3.Lerp(from, to, Mathf.Max(0f, f - 0.3f)));
         streak.SetPosition(1, p);
         Fx.SetLine(streak, Fx.ChadEnergy, 0.7f, 0.25f);
-        W06Kit.Across(to - from, out Vector3 side, out Vector3 up);
+        OrihimeKit.Across(to - from, out Vector3 side, out Vector3 up);
         // The ring sits 0.3 behind the orb, and its radius ping-pongs between 0.35 and 0.55 about
         // every 0.13 seconds.
-        W06Kit.Ring(ring, p - transform.forward * 0.3f, side, up, 0.35f + Mathf.PingPong(t * 3f, 0.2f));
+        OrihimeKit.Ring(ring, p - transform.forward * 0.3f, side, up, 0.35f + Mathf.PingPong(t * 3f, 0.2f));
         Fx.SetLine(ring, Color.white, 0.5f, 0.03f);
         // The impact sound and burst play once, on the frame the shot arrives, and then the shot
         // is destroyed.
         if (f >= 1f)
         {
             Fx.PlaySound(impact, to);
-            W06BurstFx.Spawn(to, radius, Color.white, Fx.ChadEnergy, 0.45f);
+            OrihimeBurstFx.Spawn(to, radius, Color.white, Fx.ChadEnergy, 0.45f);
             Destroy(gameObject);
         }
     }

@@ -3,7 +3,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // A beam from the caster's hand to where the ray lands: a bright core in a wide glow, an optional spiral winding around it, and sparks along it. It follows the caster's aim while the caster lives and goes away with the round or at the end of its life.
-    internal class W17BeamFx : MonoBehaviour
+    internal class GokuKitBeamFx : MonoBehaviour
     {
         LineRenderer glow, core, spiral;
         ParticleSystem bits;
@@ -15,7 +15,7 @@ namespace JujutsuWand
         bool twist;
 
         // while the caster lives, from/to are taken again each frame from the caster's hand and aim
-        public W17BeamFx Init(Pawn caster, Vector3 from, Vector3 to, float width, float life, Color color, Color coreColor, bool twist)
+        public GokuKitBeamFx Init(Pawn caster, Vector3 from, Vector3 to, float width, float life, Color color, Color coreColor, bool twist)
         {
             this.caster = caster;
             this.from = from;
@@ -29,9 +29,9 @@ namespace JujutsuWand
             this.color = color;
             this.coreColor = coreColor;
             this.twist = twist;
-            glow = W17Fx.Line(transform, "glow", 2);
-            core = W17Fx.Line(transform, "core", 2);
-            if (twist) spiral = W17Fx.Line(transform, "spiral", 48);
+            glow = GokuKitFx.Line(transform, "glow", 2);
+            core = GokuKitFx.Line(transform, "core", 2);
+            if (twist) spiral = GokuKitFx.Line(transform, "spiral", 48);
             bits = Fx.NewParticles(transform, "bits", 200, 0f);
             // These are static events, so OnDestroy must remove the handlers or they would outlive
             // the beam.
@@ -54,9 +54,9 @@ namespace JujutsuWand
             if (caster != null && !caster.IsDead)
             {
                 PokeAim.Get(caster, out Vector3 p, out Vector3 d);
-                Vector3 hand = W17Fx.Hand(caster);
+                Vector3 hand = GokuKitFx.Hand(caster);
                 from = hand;
-                to = W17.BeamEnd(p, d, range, 0.3f, caster.transform);
+                to = GokuKit.BeamEnd(p, d, range, 0.3f, caster.transform);
             }
 
             // It ramps in over 0.12 s and out over the last 0.25 s. For a 1 s life: t 0.06 gives
@@ -73,7 +73,7 @@ namespace JujutsuWand
             if (spiral != null)
             {
                 Vector3 ax = to - from; float len = ax.magnitude;
-                W17Fx.Axes(ax, out Vector3 a, out Vector3 b);
+                GokuKitFx.Axes(ax, out Vector3 a, out Vector3 b);
                 int n = spiral.positionCount;
                 for (int i = 0; i < n; i++)
                 {
@@ -99,7 +99,7 @@ namespace JujutsuWand
     }
 
     // A glowing ball with a pulsing halo around it and sparks trailing off it. Everything under it is parented, so destroying the object takes it all away.
-    internal class W17OrbFx : MonoBehaviour
+    internal class GokuKitOrbFx : MonoBehaviour
     {
         public Transform Ball, Halo;
         public ParticleSystem Sparks;
@@ -107,13 +107,13 @@ namespace JujutsuWand
 
         float t;
 
-        public W17OrbFx Build(Color core, Color color, float size)
+        public GokuKitOrbFx Build(Color core, Color color, float size)
         {
             Color = color;
             Size = size;
-            Ball = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * size, Vector3.zero, W17Fx.Glow(core)).transform;
+            Ball = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * size, Vector3.zero, GokuKitFx.Glow(core)).transform;
             Halo = Fx.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * size * 1.6f, Vector3.zero,
-                W17Fx.Glow(new Color(color.r, color.g, color.b, 0.35f))).transform;
+                GokuKitFx.Glow(new Color(color.r, color.g, color.b, 0.35f))).transform;
             Sparks = Fx.NewParticles(transform, "sparks", 200, 0f);
             return this;
         }

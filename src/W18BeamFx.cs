@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace JujutsuWand {
     // Generic beam: a jittering colored line with a core line, an impact burst and sparks along it.
-    internal class W18BeamFx : W18Fx {
+    internal class FriezaKitBeamFx : FriezaKitFx {
         private Vector3 from;
         private Vector3 to;
         private float width;
@@ -22,7 +22,7 @@ namespace JujutsuWand {
             outer = Line("outer", 8, color, width);
             inner = Line("inner", 8, coreColor, width * 0.4f);
             // The impact burst plays once at spawn, not per Tick.
-            W18Burst.At(end, width * 1.5f, color, 40);
+            FriezaKitBurst.At(end, width * 1.5f, color, 40);
         }
 
         protected override void Tick(float k) {

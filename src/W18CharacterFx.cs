@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Find the local player's pawn (null in menus).
-    internal static class W18Local
+    internal static class FriezaKitLocal
     {
         public static Pawn LocalPawn()
         {
@@ -18,7 +18,7 @@ namespace JujutsuWand
     // ── Krillin ───────────────────────────────────────────────────────────
     // The disc flies from start to end, spinning with a jagged glowing rim and throwing sparks,
     // and bursts where it lands.
-    internal class KrillinDiscFx : W18Fx
+    internal class KrillinDiscFx : FriezaKitFx
     {
         private Vector3 start, end;
         private float travel, scale;
@@ -41,7 +41,7 @@ namespace JujutsuWand
             transform.rotation = Quaternion.LookRotation(flat.normalized);
 
             Material mat = Glow(new Color(1f, 0.95f, 0.55f, 0.8f));
-            disc = W18.Part(transform, PrimitiveType.Cylinder, Vector3.zero,
+            disc = FriezaKit.Part(transform, PrimitiveType.Cylinder, Vector3.zero,
                 new Vector3(1.1f, 0.012f, 1.1f) * scale, Vector3.zero, mat).transform;
             rim = Line("rim", 36, Fx.KrillinYellow, 0.05f);
             rim.loop = true;
@@ -72,14 +72,14 @@ namespace JujutsuWand
         protected override void OnDestroy()
         {
             // The landing burst plays only if the disc got through at least 90% of its travel.
-            if (t >= travel * 0.9f) W18Burst.At(end, 0.6f * scale, Fx.KrillinYellow, 14);
+            if (t >= travel * 0.9f) FriezaKitBurst.At(end, 0.6f * scale, Fx.KrillinYellow, 14);
             base.OnDestroy();
         }
     }
 
     // A ki bullet: hidden for its delay, then falls from the burst point onto its target with a
     // streak behind it, following the NPC while it lives, and bursts on arrival.
-    internal class KrillinBulletFx : W18Fx
+    internal class KrillinBulletFx : FriezaKitFx
     {
         private Vector3 from, land;
         private uint npcId;
@@ -97,7 +97,7 @@ namespace JujutsuWand
             Begin(this.delay + Fall);
             transform.position = burst;
 
-            ball = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero,
+            ball = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero,
                 Vector3.one * 0.22f, Vector3.zero, Glow(Fx.KrillinKi)).transform;
             // The ball stays hidden until the delay has passed.
             ball.gameObject.SetActive(false);
@@ -107,7 +107,7 @@ namespace JujutsuWand
         protected override void Tick(float k)
         {
             if (t < delay) return;
-            NpcBehaviour npc = W18.Npc(npcId);
+            NpcBehaviour npc = FriezaKit.Npc(npcId);
             if (npc != null && !npc.IsKilled) land = npc.CenterPosition; // follow the target while it lives
             float g = Mathf.Clamp01((t - delay) / Fall);
             ball.gameObject.SetActive(true);
@@ -123,14 +123,14 @@ namespace JujutsuWand
         protected override void OnDestroy()
         {
             // The burst plays only if at least 80% of the fall took place.
-            if (t >= delay + Fall * 0.8f) W18Burst.At(land, 0.9f, Fx.KrillinKi, 10);
+            if (t >= delay + Fall * 0.8f) FriezaKitBurst.At(land, 0.9f, Fx.KrillinKi, 10);
             base.OnDestroy();
         }
     }
 
     // Krillin's flare: a white flash at the eye that grows while a ring widens and rays reach
     // out, all fading together with a bright light.
-    internal class KrillinFlareFx : W18Fx
+    internal class KrillinFlareFx : FriezaKitFx
     {
         private float radius;
         private Transform glare;
@@ -146,7 +146,7 @@ namespace JujutsuWand
             transform.position = eye;
             Begin(0.9f);
             glareMat = Glow(new Color(1f, 1f, 0.9f, 0.9f));
-            glare = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.3f,
+            glare = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.3f,
                 Vector3.zero, glareMat).transform;
             ring = Line("ring", 48, Color.white, 0.2f);
             ring.loop = true;
@@ -186,7 +186,7 @@ namespace JujutsuWand
 
     // Three flickering afterimages and a streak between where the body was and where it
     // reappears, with a poof on arrival.
-    internal class KrillinAfterimageFx : W18Fx
+    internal class KrillinAfterimageFx : FriezaKitFx
     {
         private static readonly Color Ghost = new Color(1f, 0.85f, 0.6f, 0.45f);
         private readonly List<Material> ghosts = new List<Material>();
@@ -212,14 +212,14 @@ namespace JujutsuWand
                 // i / 4 places the ghosts at 25%, 50% and 75% of the way.
                 g.position = Vector3.Lerp(from, to, i / 4f);
                 g.rotation = rot;
-                W18.Part(g, PrimitiveType.Capsule, new Vector3(0f, 0.95f, 0f), new Vector3(0.5f, 0.6f, 0.35f), Vector3.zero, mat);
-                W18.Part(g, PrimitiveType.Sphere, new Vector3(0f, 1.7f, 0f), Vector3.one * 0.32f, Vector3.zero, mat);
+                FriezaKit.Part(g, PrimitiveType.Capsule, new Vector3(0f, 0.95f, 0f), new Vector3(0.5f, 0.6f, 0.35f), Vector3.zero, mat);
+                FriezaKit.Part(g, PrimitiveType.Sphere, new Vector3(0f, 1.7f, 0f), Vector3.one * 0.32f, Vector3.zero, mat);
             }
             streak = Line("streak", 2, Ghost, 0.6f);
             streak.SetPosition(0, from + Vector3.up);
             streak.SetPosition(1, to + Vector3.up);
             // The fallback burst plays only when the game's poof reports failure.
-            if (!Fx.GamePoof(to + Vector3.up, 0f)) W18Burst.At(to + Vector3.up, 0.6f, Fx.KrillinKi, 8);
+            if (!Fx.GamePoof(to + Vector3.up, 0f)) FriezaKitBurst.At(to + Vector3.up, 0.6f, Fx.KrillinKi, 8);
         }
 
         protected override void Tick(float k)
@@ -231,9 +231,9 @@ namespace JujutsuWand
     }
 
     // A full-screen coloured veil that fades out, removed at once when a round starts or ends.
-    internal class W18ScreenFlash : MonoBehaviour
+    internal class FriezaKitScreenFlash : MonoBehaviour
     {
-        private static W18ScreenFlash current;
+        private static FriezaKitScreenFlash current;
         private UnityEngine.UI.Image veil;
         private Color color;
         private float life, t;
@@ -256,7 +256,7 @@ namespace JujutsuWand
             r.anchorMax = Vector2.one;
             r.offsetMin = Vector2.zero;
             r.offsetMax = Vector2.zero;
-            current = go.AddComponent<W18ScreenFlash>();
+            current = go.AddComponent<FriezaKitScreenFlash>();
             current.veil = img;
             current.color = color;
             // The floor keeps t / life finite in Update.

@@ -6,7 +6,7 @@ namespace JujutsuWand
     // The third wand's effects are drawn locally: glowing spheres, rings, trails and spark bursts.
 
     // common base for the third wand's effect objects - a set lifetime, owned materials, and going away with the round
-    internal abstract class W18Fx : MonoBehaviour
+    internal abstract class FriezaKitFx : MonoBehaviour
     {
         protected float life = 1f, t;
         protected readonly List<Material> mats = new List<Material>();
@@ -82,7 +82,7 @@ namespace JujutsuWand
     }
 
     // a ball that bursts outward and fades, with a ring flung out after it and a shower of sparks - where a shot lands, and wherever else something pops
-    internal class W18Burst : W18Fx
+    internal class FriezaKitBurst : FriezaKitFx
     {
         Transform ball;
         Material ballMat;
@@ -95,7 +95,7 @@ namespace JujutsuWand
         {
             // Nothing is spawned until the line material exists.
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W18Burst").AddComponent<W18Burst>().Init(at, radius, color, sparks);
+            new GameObject("MOD_W18Burst").AddComponent<FriezaKitBurst>().Init(at, radius, color, sparks);
         }
 
         void Init(Vector3 at, float radius, Color color, int count)
@@ -106,7 +106,7 @@ namespace JujutsuWand
             transform.position = at;
             Begin(0.6f);
             ballMat = Glow(color);
-            ball = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, ballMat).transform;
+            ball = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.1f, Vector3.zero, ballMat).transform;
             ring = Line("ring", 32, color, 0.08f);
             ring.loop = true;
             // The spark pool holds at least 8.
@@ -123,15 +123,15 @@ namespace JujutsuWand
             float grow = Mathf.Lerp(0.3f, 2f, Mathf.Sqrt(k)) * radius;
             ball.localScale = Vector3.one * grow;
             // The ball starts at 60% alpha and fades to nothing.
-            W18Fx.Fade(ballMat, color, (1f - k) * 0.6f);
-            W18Fx.Circle(ring, transform.position + Vector3.up * 0.05f, grow * 0.9f, Vector3.right, Vector3.forward, 0f, 0f);
+            FriezaKitFx.Fade(ballMat, color, (1f - k) * 0.6f);
+            FriezaKitFx.Circle(ring, transform.position + Vector3.up * 0.05f, grow * 0.9f, Vector3.right, Vector3.forward, 0f, 0f);
             // The width goes from 0.14 down to 0.02 and never reaches zero.
             Fx.SetLine(ring, color, 1f - k, 0.12f * (1f - k) + 0.02f);
         }
     }
 
     // a bright sphere travelling from a hand to where a spell lands, with a wake behind it and (maybe) a burst on arrival
-    internal class W18Shot : W18Fx
+    internal class FriezaKitShot : FriezaKitFx
     {
         Vector3 from, to;
         float travel, burst;
@@ -146,7 +146,7 @@ namespace JujutsuWand
         internal static void Fly(Vector3 from, Vector3 to, float travel, Color color, float size, float burst)
         {
             if (Fx.LineMaterial == null) return;
-            new GameObject("MOD_W18Shot").AddComponent<W18Shot>().Init(from, to, travel, color, size, burst);
+            new GameObject("MOD_W18Shot").AddComponent<FriezaKitShot>().Init(from, to, travel, color, size, burst);
         }
 
         void Init(Vector3 from, Vector3 to, float travel, Color color, float size, float burst)
@@ -157,9 +157,9 @@ namespace JujutsuWand
             // Life runs 0.02 s past travel, so the ball is near the target in the last frames.
             Begin(this.travel + 0.02f);
             mat = Glow(color);
-            ball = W18.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * size, Vector3.zero, mat).transform;
+            ball = FriezaKit.Part(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * size, Vector3.zero, mat).transform;
             // The white core is parented to the ball at 0.55 of its scale, so it pulses with it.
-            W18.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.55f, Vector3.zero, Glow(Color.white));
+            FriezaKit.Part(ball, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.55f, Vector3.zero, Glow(Color.white));
             trail = Line("trail", 12, color, size * 0.6f);
             transform.position = from;
         }
@@ -181,7 +181,7 @@ namespace JujutsuWand
         {
             // A shot cut off before 90% of its travel, such as by a round change, ends without a
             // burst.
-            if (burst > 0f && t >= travel * 0.9f) W18Burst.At(to, burst, color);
+            if (burst > 0f && t >= travel * 0.9f) FriezaKitBurst.At(to, burst, color);
             base.OnDestroy();
         }
     }

@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Shared bits for the third wand: giving a charge back, finding an effect's owner by net id, striking things along a line or in a sphere, finding a safe spot, a one-shot delayed step on the server, and small mesh and material helpers.
-    internal static class W18
+    internal static class FriezaKit
     {
         // Gives a charge back when a cast turned out to be pointless, so whiffing costs nothing.
         internal static void Refund(Spell s, string why)
@@ -138,7 +138,7 @@ namespace JujutsuWand
         {
             if (act == null) return;
             // The object owns its own lifetime; nothing needs to keep hold of it.
-            new GameObject("MOD_W18Later").AddComponent<W18Later>().Init(delay, act);
+            new GameObject("MOD_W18Later").AddComponent<FriezaKitLater>().Init(delay, act);
         }
 
         // every live player's pawn within a radius
@@ -193,7 +193,7 @@ namespace JujutsuWand
     }
 
     // runs an action once after a delay, on the server, and goes away with the round - so a delayed step never lands after the game's reset
-    internal class W18Later : MonoBehaviour
+    internal class FriezaKitLater : MonoBehaviour
     {
         Action act;
         float at;

@@ -7,14 +7,14 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Common base for the third wand's casts: instant casts, spell data filled in from the store when the spell has none, effects relayed over the game's own effect rpc, and a few small helpers.
-    public abstract class W18Spell : Spell
+    public abstract class FriezaKitSpell : Spell
     {
         public override bool IsInstantCast => true;
 
         // fills in the spell's data before the base Awake reads it
         protected override void Awake()
         {
-            // It only fills data when none is set, so data set by W18Setup.Add is kept.
+            // It only fills data when none is set, so data set by FriezaKitSetup.Add is kept.
             if (spellData == null) spellData = SpellDataStore.Get(this);
             base.Awake();
         }
@@ -30,7 +30,7 @@ namespace JujutsuWand
     }
 
     // fills every tracked spell back up to full charges when a round starts, on the server
-    internal static class W18RaidRefill
+    internal static class FriezaKitRaidRefill
     {
         readonly static List<Spell> Live = new List<Spell>();
         static bool hooked;
@@ -58,7 +58,7 @@ namespace JujutsuWand
     }
 
     // helpers for setting up the wand: picking the base prefab to copy, a fallback spell donor, and adding and registering a spell on the copy
-    internal static class W18Setup
+    internal static class FriezaKitSetup
     {
         // the first of the known wand prefabs whose spell is a voice spell, else a wand carrying the push spell
         internal static GameObject PickBase(Catalog catalog)

@@ -6,7 +6,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    internal static class W19
+    internal static class EdwardKit
     {
         public static T Add<T>(GameObject tpl, Catalog c, SpellData fallback, string name, string key, int charges, float recharge, bool secret, params string[] baseSpells) where T : Spell
         {
@@ -99,7 +99,7 @@ namespace JujutsuWand
         public static void HitNpc(NpcBehaviour npc, int damage, Vector3 dir, float force, NetworkIdentity caster)
         {
             if (npc == null || npc.IsKilled || Combat.IsFriendlyNpc(npc)) return;
-            // The flag is reset before every hit, as Strike and W19Dot ticks also do.
+            // The flag is reset before every hit, as Strike and EdwardKitDot ticks also do.
             npc.CollisionHitThisFrame = false;
             Combat.HitNpc(npc, Mathf.Max(0, damage), dir, force, caster);
         }
@@ -125,7 +125,7 @@ namespace JujutsuWand
         public static void Shake(Vector3 at, float reach, float strength) { try { Fx.Shake(at, reach, strength); } catch (Exception) { } }
     }
 
-    internal static class W19Power
+    internal static class EdwardKitPower
     {
         struct Boost { public float Until, Mult; }
         static readonly Dictionary<string, Boost> Boosts = new Dictionary<string, Boost>();
@@ -164,7 +164,7 @@ namespace JujutsuWand
     }
 
     // Tiny run-later hook, dropped when a round starts or ends.
-    internal class W19Later : MonoBehaviour
+    internal class EdwardKitLater : MonoBehaviour
     {
         System.Action act;
         float at;
@@ -174,8 +174,8 @@ namespace JujutsuWand
             if (act == null) return;
             // A non-positive delay runs the action immediately on the caller, and its exceptions
             // are logged.
-            if (delay <= 0f) { try { act(); } catch (Exception e) { Plugin.Log.LogWarning("W19 delayed step failed: " + e.Message); } return; }
-            var w = new GameObject("MOD_W19Later").AddComponent<W19Later>();
+            if (delay <= 0f) { try { act(); } catch (Exception e) { Plugin.Log.LogWarning("EdwardKit delayed step failed: " + e.Message); } return; }
+            var w = new GameObject("MOD_W19Later").AddComponent<EdwardKitLater>();
             w.act = act; w.at = Time.time + delay;
             RoundEvents.Started += w.Drop;
             RoundEvents.Ended += w.Drop;
@@ -192,7 +192,7 @@ namespace JujutsuWand
             // The action is cleared before it is invoked, so it runs at most once.
             var a = act; act = null;
             try { if (a != null) a(); }
-            catch (Exception e) { Plugin.Log.LogWarning("W19 delayed step failed: " + e.Message); }
+            catch (Exception e) { Plugin.Log.LogWarning("EdwardKit delayed step failed: " + e.Message); }
             Destroy(gameObject);
         }
 
@@ -206,9 +206,9 @@ namespace JujutsuWand
         }
     }
 
-    internal class W19Dot : MonoBehaviour
+    internal class EdwardKitDot : MonoBehaviour
     {
-        static readonly Dictionary<string, W19Dot> Active = new Dictionary<string, W19Dot>();
+        static readonly Dictionary<string, EdwardKitDot> Active = new Dictionary<string, EdwardKitDot>();
         NpcBehaviour npc;
         NetworkIdentity caster;
         string key;
@@ -221,14 +221,14 @@ namespace JujutsuWand
             // There is one DoT per kind and NPC. Reapplying extends to the later end time and
             // keeps the higher damage. The interval and caster stay from the first application.
             string key = kind + npc.netId;
-            W19Dot existing;
+            EdwardKitDot existing;
             if (Active.TryGetValue(key, out existing) && existing != null)
             {
                 existing.until = Mathf.Max(existing.until, Time.time + seconds);
                 existing.damage = Mathf.Max(existing.damage, damage);
                 return;
             }
-            var d = new GameObject("MOD_W19Dot").AddComponent<W19Dot>();
+            var d = new GameObject("MOD_W19Dot").AddComponent<EdwardKitDot>();
             d.npc = npc; d.caster = caster; d.key = key; d.damage = damage;
             // The interval is floored at 0.2 s, and the first tick comes one interval after
             // applying. For example, every 0.5 over 2 s gives up to four ticks.
@@ -256,15 +256,15 @@ namespace JujutsuWand
         {
             RoundEvents.Started -= Stop;
             RoundEvents.Ended -= Stop;
-            W19Dot d;
+            EdwardKitDot d;
             // The entry is removed only if it still points at this instance.
             if (key != null && Active.TryGetValue(key, out d) && d == this) Active.Remove(key);
         }
     }
 
-    internal class W19Guard : MonoBehaviour
+    internal class EdwardKitGuard : MonoBehaviour
     {
-        static readonly Dictionary<string, W19Guard> Active = new Dictionary<string, W19Guard>();
+        static readonly Dictionary<string, EdwardKitGuard> Active = new Dictionary<string, EdwardKitGuard>();
         Pawn pawn;
         string key;
         float until, factor;
@@ -275,14 +275,14 @@ namespace JujutsuWand
             // Keyed by guard name and pawn. Re-adding extends to the later end and keeps the
             // smaller factor, which is the stronger reduction.
             string key = "W19Guard_" + name + "_" + pawn.netId;
-            W19Guard guard;
+            EdwardKitGuard guard;
             if (Active.TryGetValue(key, out guard) && guard != null)
             {
                 guard.until = Mathf.Max(guard.until, Time.time + seconds);
                 guard.factor = Mathf.Min(guard.factor, Mathf.Clamp01(factor));
                 return;
             }
-            guard = new GameObject("MOD_W19Guard").AddComponent<W19Guard>();
+            guard = new GameObject("MOD_W19Guard").AddComponent<EdwardKitGuard>();
             guard.pawn = pawn; guard.key = key; guard.until = Time.time + seconds; guard.factor = Mathf.Clamp01(factor);
             Active[key] = guard;
             // The priority is chosen once from the first factor; re-adding does not change it.
@@ -294,7 +294,7 @@ namespace JujutsuWand
         public static void Remove(Pawn pawn, string name)
         {
             if (pawn == null) return;
-            W19Guard guard;
+            EdwardKitGuard guard;
             if (Active.TryGetValue("W19Guard_" + name + "_" + pawn.netId, out guard) && guard != null) guard.Stop();
         }
 
@@ -318,12 +318,12 @@ namespace JujutsuWand
             // Expiry, death, Remove and round events all end the reduction by destroying the
             // guard, which drops the filter.
             PlayerHits.RemoveFilter(key);
-            W19Guard guard;
+            EdwardKitGuard guard;
             if (key != null && Active.TryGetValue(key, out guard) && guard == this) Active.Remove(key);
         }
     }
 
-    internal static class W19Mat
+    internal static class EdwardKitMat
     {
         static readonly Dictionary<Color, Material> Solids = new Dictionary<Color, Material>();
 
@@ -341,7 +341,7 @@ namespace JujutsuWand
         }
     }
 
-    internal abstract class W19Fx : MonoBehaviour
+    internal abstract class EdwardKitFx : MonoBehaviour
     {
         protected float t;
         protected float life = 1f;
@@ -406,7 +406,7 @@ namespace JujutsuWand
     }
 
     // Short-lived sparkles.
-    internal class W19Puff : MonoBehaviour
+    internal class EdwardKitPuff : MonoBehaviour
     {
         float until;
 
@@ -415,7 +415,7 @@ namespace JujutsuWand
             // No puff is made when the line material is unavailable.
             if (Fx.LineMaterial == null) return;
             var host = new GameObject("MOD_W19Puff"); host.transform.position = at;
-            var puff = host.AddComponent<W19Puff>();
+            var puff = host.AddComponent<EdwardKitPuff>();
             var ps = Fx.NewParticles(host.transform, "p", Mathf.Clamp(count, 1, 300), gravity);
             for (int i = 0; i < count; i++)
             {
@@ -434,7 +434,7 @@ namespace JujutsuWand
         void OnDestroy() { RoundEvents.Started -= Kill; RoundEvents.Ended -= Kill; }
     }
 
-    internal class W19Marker : MonoBehaviour
+    internal class EdwardKitMarker : MonoBehaviour
     {
         static Canvas canvas;
         RectTransform rect;
@@ -460,7 +460,7 @@ namespace JujutsuWand
                 }
                 var root = new GameObject("marker");
                 root.transform.SetParent(canvas.transform, false);
-                var m = root.AddComponent<W19Marker>();
+                var m = root.AddComponent<EdwardKitMarker>();
                 m.rect = root.AddComponent<RectTransform>();
                 m.rect.sizeDelta = new Vector2(34f, 34f);
                 m.ring = Make(root.transform, "ring", 34f, color);

@@ -9,7 +9,7 @@ using YAPYAP;
 namespace JujutsuWand;
 
 /// <summary>Blood Hammer — a delayed slam on the floor ahead of the caster.</summary>
-public class PowerHammerSpell : W19Spell
+public class PowerHammerSpell : EdwardKitSpell
 {
     protected override string Label => "Blood Hammer";
 
@@ -17,14 +17,14 @@ public class PowerHammerSpell : W19Spell
     {
         Aim(out _, out var direction);
         Transform self = casterPawn.transform;
-        Vector3 flat = W19.Flat(direction);
+        Vector3 flat = EdwardKit.Flat(direction);
 
         // Reach runs 1 to 8 m and is tested at chest height with a 0.3 m radius. The slam sits 0.3
         // m short of any wall but never nearer than 0.8 m. With reach 5 and a wall at 2 m it lands
         // at 1.7 m; with a wall at 0.5 m it still lands at 0.8 m.
         float maxReach = Mathf.Clamp(Cfg.PowerHammerDistance.Value, 1f, 8f);
         float free = Combat.FreeDistance(self.position + Vector3.up, flat, maxReach, 0.3f, self);
-        Vector3 slam = W19.Floor(
+        Vector3 slam = EdwardKit.Floor(
             self.position + flat * Mathf.Max(0.8f, Mathf.Min(maxReach, free - 0.3f)) + Vector3.up * 0.5f, self);
 
         float radius = Mathf.Clamp(Cfg.PowerHammerRadius.Value, 0.5f, 10f);
@@ -38,7 +38,7 @@ public class PowerHammerSpell : W19Spell
 
         // The 0.45 s delay is also sent as the effect's w, so the visual and the damage land
         // together; change both.
-        W19Later.Run(0.45f, () => Combat.SmashArea(caster, slam, radius, npc, pl, prop, force, 0.6f));
+        EdwardKitLater.Run(0.45f, () => Combat.SmashArea(caster, slam, radius, npc, pl, prop, force, 0.6f));
 
         // Yaw in degrees about world up: 0 faces +z and 90 faces +x.
         float yaw = Mathf.Atan2(flat.x, flat.z) * Mathf.Rad2Deg;
@@ -65,7 +65,7 @@ public class PowerHammerSpell : W19Spell
 
 /// <summary>Blood Spear — a fan of spears that actually fly, landing their hits
 /// when each spear would arrive.</summary>
-public class PowerSpearSpell : W19Spell
+public class PowerSpearSpell : EdwardKitSpell
 {
     protected override string Label => "Blood Spear";
 
@@ -103,11 +103,11 @@ public class PowerSpearSpell : W19Spell
             // keeps the flags packed below unambiguous.
             Combat.TargetHit wounded = hit;
 
-            W19Later.Run(flight, () =>
+            EdwardKitLater.Run(flight, () =>
             {
                 // A monster killed during the flight isn't hit again.
                 if (wounded.Npc != null && !wounded.Npc.IsKilled)
-                    W19.HitNpc(wounded.Npc, npc, shaft, 3f, caster);
+                    EdwardKit.HitNpc(wounded.Npc, npc, shaft, 3f, caster);
                 else if (wounded.Player != null)
                 {
                     // Players take spear damage only with friendly fire on and player damage above
@@ -156,7 +156,7 @@ public class PowerSpearSpell : W19Spell
 }
 
 /// <summary>Blood Shield — a timed guard on the caster.</summary>
-public class PowerShieldSpell : W19Spell
+public class PowerShieldSpell : EdwardKitSpell
 {
     protected override string Label => "Blood Shield";
 
@@ -165,7 +165,7 @@ public class PowerShieldSpell : W19Spell
         float seconds = Mathf.Clamp(Cfg.PowerShieldSeconds.Value, 0.5f, 30f);
         // The same clamped seconds drive the guard and the visual sent below, so both end
         // together.
-        W19Guard.Add(casterPawn, "PowerShield", seconds, 0f);
+        EdwardKitGuard.Add(casterPawn, "PowerShield", seconds, 0f);
         Send(22903, casterPawn.transform.position,
             new Quaternion(casterPawn.netId, seconds, 0f, 0f));
     }
@@ -182,7 +182,7 @@ public class PowerShieldSpell : W19Spell
 }
 
 /// <summary>Blood Bond — holds the aimed monster and hits it.</summary>
-public class PowerBondSpell : W19Spell
+public class PowerBondSpell : EdwardKitSpell
 {
     protected override string Label => "Blood Bond";
 
@@ -214,7 +214,7 @@ public class PowerBondSpell : W19Spell
         }
 
         // Zero force, so the bond hits without knocking the monster away.
-        W19.HitNpc(npc, Mathf.Max(0, Cfg.PowerBondDamage.Value), Vector3.down, 0f, NetworkcasterIdentity);
+        EdwardKit.HitNpc(npc, Mathf.Max(0, Cfg.PowerBondDamage.Value), Vector3.down, 0f, NetworkcasterIdentity);
 
         Send(22904, npc.transform.position,
             new Quaternion(npc.netId, seconds, 0f, 0f));
@@ -225,7 +225,7 @@ public class PowerBondSpell : W19Spell
         if (code != 22904) return false;
         Fx.PlaySound(CastSound, pos);
         new GameObject("MOD_PowerBond").AddComponent<PowerBondFx>()
-            .Init(W19.Id(q.x), pos, q.y, Impact, 0f);
+            .Init(EdwardKit.Id(q.x), pos, q.y, Impact, 0f);
         return true;
     }
 }
@@ -233,7 +233,7 @@ public class PowerBondSpell : W19Spell
 /// <summary>Blood Devil — every monster around the caster, nearest first.
 ///
 /// The hits are staggered, 0.05 s apart, starting 0.8 s after the cast.</summary>
-public class PowerDevilSpell : W19Spell
+public class PowerDevilSpell : EdwardKitSpell
 {
     protected override string Label => "Blood Devil";
 
@@ -264,11 +264,11 @@ public class PowerDevilSpell : W19Spell
             float at = 0.8f + n * 0.05f;
             NpcBehaviour target = one;
 
-            W19Later.Run(at, () =>
+            EdwardKitLater.Run(at, () =>
             {
                 // The monster may have died or been destroyed during the wait.
                 if (target == null || target.IsKilled) return;
-                W19.HitNpc(target, dmg, Vector3.down, 0f, caster);
+                EdwardKit.HitNpc(target, dmg, Vector3.down, 0f, caster);
                 // Bind 0 means damage only. Protected monsters are still hit but never held or
                 // marked.
                 if (bind > 0f && !Combat.IsProtectedNpc(target))
@@ -293,7 +293,7 @@ public class PowerDevilSpell : W19Spell
         if (code == 22906)
         {
             new GameObject("MOD_PowerDevilBond").AddComponent<PowerBondFx>()
-                .Init(W19.Id(q.x), pos, q.y, Impact, q.z);
+                .Init(EdwardKit.Id(q.x), pos, q.y, Impact, q.z);
             return true;
         }
         if (code != 22905) return false;

@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public abstract class W19Spell : Spell
+    public abstract class EdwardKitSpell : Spell
     {
         protected abstract string Label { get; }
         protected abstract void Cast();

@@ -57,7 +57,7 @@ namespace JujutsuWand
             if (Time.time >= nextHurt)
             {
                 nextHurt = Time.time + 0.6f;
-                W19.HitNpc(npc, Mathf.Max(0, Cfg.RoySmotherDamage.Value), Vector3.up, 0f, caster);
+                EdwardKit.HitNpc(npc, Mathf.Max(0, Cfg.RoySmotherDamage.Value), Vector3.up, 0f, caster);
             }
         }
 
@@ -73,7 +73,7 @@ namespace JujutsuWand
 
     // ===================== Roy — Flare =====================
 
-    public class RoyFlareSpell : W19Spell
+    public class RoyFlareSpell : EdwardKitSpell
     {
         private const int FlareFx = 22704;
 
@@ -110,14 +110,14 @@ namespace JujutsuWand
                 caster != null ? caster.transform : null, pos, q.y, q.z);
             // The marker is only for other players; the caster's own client skips it.
             if (caster != null && !caster.isLocalPlayer)
-                W19Marker.Show(pos, caster.transform, q.y, RoyFx.Flame);
+                EdwardKitMarker.Show(pos, caster.transform, q.y, RoyFx.Flame);
             return true;
         }
     }
 
     // ===================== Roy — Flame Alchemy =====================
 
-    public class RoyAlchemySpell : W19Spell
+    public class RoyAlchemySpell : EdwardKitSpell
     {
         private const int PillarFx = 22705;
 
@@ -156,9 +156,9 @@ namespace JujutsuWand
                 float delay = 0.35f + count * 0.12f;
                 // The floor is taken now, as the fallback spot if the monster is gone when the
                 // pillar erupts.
-                Vector3 floor = W19.Floor(npc.transform.position + Vector3.up * 0.3f, npc.transform);
+                Vector3 floor = EdwardKit.Floor(npc.transform.position + Vector3.up * 0.3f, npc.transform);
                 NpcBehaviour target = npc;
-                W19Later.Run(delay, () =>
+                EdwardKitLater.Run(delay, () =>
                 {
                     // The pillar erupts under wherever the monster is at that moment, not where it
                     // stood at cast time.
@@ -171,7 +171,7 @@ namespace JujutsuWand
                         if (v.Npc != null) v.Npc.CollisionHitThisFrame = false;
                         Combat.Strike(v, caster, Vector3.up, dmg, 0, propDmg, 4f);
                         if (v.Npc != null)
-                            W19Dot.Apply(v.Npc, "RoyBurn", 5, 0.5f, 3f, caster);
+                            EdwardKitDot.Apply(v.Npc, "RoyBurn", 5, 0.5f, 3f, caster);
                     }
                 });
                 // Payload: x is the monster netId, y this pillar's delay, z the radius.
@@ -198,7 +198,7 @@ namespace JujutsuWand
                     ? NetworkcasterIdentity.transform.position : pos);
 
             GameObject go = new GameObject("MOD_RoyPillar");
-            go.AddComponent<RoyPillarFx>().Init(W19.Id(q.x), pos, q.y, q.z, Impact);
+            go.AddComponent<RoyPillarFx>().Init(EdwardKit.Id(q.x), pos, q.y, q.z, Impact);
             return true;
         }
     }

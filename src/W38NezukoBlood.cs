@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// Flame — lets a friend borrow her flame, healing them and quickening them; Awakened Form —
     /// sheds the restraint, worth more power and less to hurt her, and burns what is around her.
     /// </summary>
-    public class NezukoBloodSpell : W12Spell
+    public class NezukoBloodSpell : DemonSlayerSpell
     {
         private const int Code = 19101;
 
@@ -34,15 +34,15 @@ namespace JujutsuWand
             // clients.
             new GameObject("MOD_NezukoBlood").AddComponent<NezukoBloodRunner>()
                 .Init(NetworkcasterIdentity, aimed, delay, radius);
-            // w carries delay and radius packed by W12.Pack. Show unpacks them in the same order
-            // with W12.Unpack.
-            Send(Code, aimed, new Quaternion(from.x, from.y, from.z, W12.Pack(delay, radius)));
+            // w carries delay and radius packed by DemonSlayerShared.Pack. Show unpacks them in the same order
+            // with DemonSlayerShared.Unpack.
+            Send(Code, aimed, new Quaternion(from.x, from.y, from.z, DemonSlayerShared.Pack(delay, radius)));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
             if (code != Code) { return false; }
-            float delay, radius; W12.Unpack(data.w, out delay, out radius);
+            float delay, radius; DemonSlayerShared.Unpack(data.w, out delay, out radius);
             Vector3 start = PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z));
             new GameObject("MOD_NezukoBloodFx").AddComponent<NezukoBloodFx>()
                 .Init(start, position, delay, radius, Impact);
@@ -96,7 +96,7 @@ namespace JujutsuWand
                     // to 0..60s.
                     if (v.Npc != null && !v.Npc.IsKilled)
                     {
-                        W12Dot.Add(v.Npc, "NezukoBurn", Cfg.NezukoBloodBurnPerSecond.Value,
+                        DemonSlayerDot.Add(v.Npc, "NezukoBurn", Cfg.NezukoBloodBurnPerSecond.Value,
                             Mathf.Clamp(Cfg.NezukoBloodBurnSeconds.Value, 0f, 60f), caster, 1);
                     }
                 }

@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// Flame — lets a friend borrow her flame, healing them and quickening them; Awakened Form —
     /// sheds the restraint, worth more power and less to hurt her, and burns what is around her.
     /// </summary>
-    public class NezukoPurifySpell : W12Spell
+    public class NezukoPurifySpell : DemonSlayerSpell
     {
         private const int Code = 19104;
 
@@ -20,11 +20,11 @@ namespace JujutsuWand
         protected override void Cast()
         {
             // With no teammate aimed at within range, the flame goes to the caster.
-            Pawn target = W12.AimedMate(this, casterPawn,
+            Pawn target = DemonSlayerShared.AimedMate(this, casterPawn,
                 Mathf.Clamp(Cfg.NezukoPurifyRange.Value, 2f, 100f)) ?? casterPawn;
             // Healing happens on the server in Cast. Clients only get the speed change and
             // visuals.
-            W12Kit.Heal(target, Mathf.Max(0, Cfg.NezukoPurifyHeal.Value));
+            DemonSlayerKit.Heal(target, Mathf.Max(0, Cfg.NezukoPurifyHeal.Value));
             float speedSeconds = Mathf.Clamp(Cfg.NezukoPurifySpeedSeconds.Value, 0f, 60f);
             // Carrier: target netId, speed seconds, speed factor, caster netId.
             Send(Code, target.transform.position,
@@ -37,7 +37,7 @@ namespace JujutsuWand
         {
             if (code != Code) { return false; }
             // netIds travel as floats and are rounded back to uint.
-            Pawn target = W12Kit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
+            Pawn target = DemonSlayerKit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
             Pawn caster = CasterNamed(data.w);
             if (target == null) { return true; }
             // A duration of 0 sends no speed change, only the visuals.
@@ -56,7 +56,7 @@ namespace JujutsuWand
     /// Flame — lets a friend borrow her flame, healing them and quickening them; Awakened Form —
     /// sheds the restraint, worth more power and less to hurt her, and burns what is around her.
     /// </summary>
-    public class NezukoAwakenSpell : W12Spell
+    public class NezukoAwakenSpell : DemonSlayerSpell
     {
         private const int Code = 19105;
 
@@ -66,7 +66,7 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.NezukoAwakenSeconds.Value, 1f, 600f);
             // Damage taken is scaled by a factor held to 0..1 for the duration.
-            W12Guard.Add(casterPawn, "NezukoAwaken", seconds,
+            DemonSlayerGuard.Add(casterPawn, "NezukoAwaken", seconds,
                 Mathf.Clamp01(Cfg.NezukoAwakenDamageTaken.Value), null);
             // Outgoing damage is boosted by a factor held to 1..5 for the same seconds.
             OrochimaruCurseBoost.Add(casterPawn, seconds,
@@ -133,7 +133,7 @@ namespace JujutsuWand
                 // Two ticks a second at half the configured burn, at least 1 per tick. Burn 10
                 // gives 5 per tick, 10 per second; burn 1 still deals 1 per tick.
                 npc.OnHit(Mathf.Max(1, burn / 2),
-                    W12Kit.Flat(npc.transform.position - pawn.transform.position), false, pawn.netIdentity);
+                    DemonSlayerKit.Flat(npc.transform.position - pawn.transform.position), false, pawn.netIdentity);
             }
         }
 

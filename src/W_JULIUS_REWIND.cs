@@ -7,7 +7,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // W_JULIUS_REWIND: Chrono Anastasis. Rewind someone's health a few seconds.
-    public class JuliusRewindSpell : W09Spell
+    public class JuliusRewindSpell : CharmySpellBase
     {
         private const SpellEffectType RewindEffect = (SpellEffectType)18405;
 
@@ -35,7 +35,7 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.JuliusRewindSeconds.Value, 1f, 30f);
 
                 // With no teammate aimed at within range, the caster rewinds themself.
-                Pawn target = W09.AimedMate(base.casterPawn, base.NetworkcasterIdentity, base.netIdentity, range) ?? base.casterPawn;
+                Pawn target = CharmyShared.AimedMate(base.casterPawn, base.NetworkcasterIdentity, base.netIdentity, range) ?? base.casterPawn;
                 PawnHurtbox hb = target.Hurtbox;
                 if ((UnityEngine.Object)hb == (UnityEngine.Object)null || target.IsDead) { Refund("Chrono Anastasis", "nobody to rewind"); return; }
 

@@ -62,7 +62,7 @@ sealed class UlquiorraWandDef : CustomWand
         { KeyLanza,   "A spear of green lightning, thrown where you aim. It explodes like a bomb." },
     };
 
-    protected override GameObject PickBase(Catalog catalog) => W06Kit.PickBase(catalog, new[] { "PropWandOfAstral", "PropWandOfDestruction", "PropWandOfBasics" });
+    protected override GameObject PickBase(Catalog catalog) => OrihimeKit.PickBase(catalog, new[] { "PropWandOfAstral", "PropWandOfDestruction", "PropWandOfBasics" });
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -77,11 +77,11 @@ sealed class UlquiorraWandDef : CustomWand
 
         // Every base lookup ends in ?? fb, so each spell gets a non-null SpellData even when its
         // preferred spells are absent.
-        var oscuras = W06Kit.AddSpell<UlquiorraOscurasSpell>(tpl, c.Data("SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST") ?? fb, "Cero Oscuras", KeyOscuras, Cfg.UlquiorraOscurasCharges.Value, Cfg.UlquiorraOscurasRecharge.Value, heavy);
-        var bala    = W06Kit.AddSpell<UlquiorraBalaSpell>(tpl, c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST") ?? fb, "Bala", KeyBala, Cfg.UlquiorraBalaCharges.Value, Cfg.UlquiorraBalaRecharge.Value, piercing);
-        var sight   = W06Kit.AddSpell<UlquiorraSightSpell>(tpl, c.Data("SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT") ?? fb, "Shared Sight", KeySight, Cfg.UlquiorraSightCharges.Value, Cfg.UlquiorraSightRecharge.Value, null);
-        var regen   = W06Kit.AddSpell<UlquiorraRegenSpell>(tpl, c.Data("SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA") ?? fb, "Regeneration", KeyRegen, Cfg.UlquiorraRegenCharges.Value, Cfg.UlquiorraRegenRecharge.Value, null);
-        var lanza   = W06Kit.AddSpell<UlquiorraLanzaSpell>(tpl, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST") ?? fb, "Lanza del Relampago", KeyLanza, Cfg.UlquiorraLanzaCharges.Value, Cfg.UlquiorraLanzaRecharge.Value, heavy);
+        var oscuras = OrihimeKit.AddSpell<UlquiorraOscurasSpell>(tpl, c.Data("SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST") ?? fb, "Cero Oscuras", KeyOscuras, Cfg.UlquiorraOscurasCharges.Value, Cfg.UlquiorraOscurasRecharge.Value, heavy);
+        var bala    = OrihimeKit.AddSpell<UlquiorraBalaSpell>(tpl, c.Data("SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST") ?? fb, "Bala", KeyBala, Cfg.UlquiorraBalaCharges.Value, Cfg.UlquiorraBalaRecharge.Value, piercing);
+        var sight   = OrihimeKit.AddSpell<UlquiorraSightSpell>(tpl, c.Data("SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT") ?? fb, "Shared Sight", KeySight, Cfg.UlquiorraSightCharges.Value, Cfg.UlquiorraSightRecharge.Value, null);
+        var regen   = OrihimeKit.AddSpell<UlquiorraRegenSpell>(tpl, c.Data("SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA") ?? fb, "Regeneration", KeyRegen, Cfg.UlquiorraRegenCharges.Value, Cfg.UlquiorraRegenRecharge.Value, null);
+        var lanza   = OrihimeKit.AddSpell<UlquiorraLanzaSpell>(tpl, c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST") ?? fb, "Lanza del Relampago", KeyLanza, Cfg.UlquiorraLanzaCharges.Value, Cfg.UlquiorraLanzaRecharge.Value, heavy);
         // The secret flag comes from config and is set after creation, on the fifth spell only.
         lanza.isSecret = Cfg.UlquiorraLanzaSecret.Value;
 

@@ -52,26 +52,26 @@ sealed class UraharaWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog) =>
-        W05Setup.PickBase(catalog, "PropWandOfMinorArcanes", "PropWandOfTelekinesis", "PropWandOfBasics");
+        SoulReaperSetup.PickBase(catalog, "PropWandOfMinorArcanes", "PropWandOfTelekinesis", "PropWandOfBasics");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
         // Fallback is given the wand's display name. A null result ends Setup with false before
         // any spell is created.
-        SpellData fallback = W05Setup.Fallback(c, "Urahara Wand");
+        SpellData fallback = SoulReaperSetup.Fallback(c, "Urahara Wand");
         if (fallback == null) return false;
 
         // Each Add gets the shared fallback plus two named base spells. The bool before the spell
         // IDs is false for the first four and takes the Aratame secret setting for the fifth.
-        var nake = W05Setup.Add<UraharaNakeSpell>(tpl, c, fallback, "Nake Benihime", KeyNake, Cfg.UraharaNakeCharges.Value, Cfg.UraharaNakeRecharge.Value, false,
+        var nake = SoulReaperSetup.Add<UraharaNakeSpell>(tpl, c, fallback, "Nake Benihime", KeyNake, Cfg.UraharaNakeCharges.Value, Cfg.UraharaNakeRecharge.Value, false,
             "SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST");
-        var shibari = W05Setup.Add<UraharaShibariSpell>(tpl, c, fallback, "Shibari Benihime", KeyShibari, Cfg.UraharaShibariCharges.Value, Cfg.UraharaShibariRecharge.Value, false,
+        var shibari = SoulReaperSetup.Add<UraharaShibariSpell>(tpl, c, fallback, "Shibari Benihime", KeyShibari, Cfg.UraharaShibariCharges.Value, Cfg.UraharaShibariRecharge.Value, false,
             "SPELL_ARC_GRAB_ANA", "SPELL_TEL_TELE_LOCK");
-        var gate = W05Setup.Add<UraharaGateSpell>(tpl, c, fallback, "Gate", KeyGate, Cfg.UraharaGateCharges.Value, Cfg.UraharaGateRecharge.Value, false,
+        var gate = SoulReaperSetup.Add<UraharaGateSpell>(tpl, c, fallback, "Gate", KeyGate, Cfg.UraharaGateCharges.Value, Cfg.UraharaGateRecharge.Value, false,
             "SPELL_ARC_TELE_PORT_ANA", "SPELL_ARC_BLINK");
-        var decoy = W05Setup.Add<UraharaDecoySpell>(tpl, c, fallback, "Decoy Body", KeyDecoy, Cfg.UraharaDecoyCharges.Value, Cfg.UraharaDecoyRecharge.Value, false,
+        var decoy = SoulReaperSetup.Add<UraharaDecoySpell>(tpl, c, fallback, "Decoy Body", KeyDecoy, Cfg.UraharaDecoyCharges.Value, Cfg.UraharaDecoyRecharge.Value, false,
             "SPELL_ILL_DECOY", "SPELL_ILU_POOF");
-        var aratame = W05Setup.Add<UraharaAratameSpell>(tpl, c, fallback, "Aratame", KeyAratame, Cfg.UraharaAratameCharges.Value, Cfg.UraharaAratameRecharge.Value, Cfg.UraharaAratameSecret.Value,
+        var aratame = SoulReaperSetup.Add<UraharaAratameSpell>(tpl, c, fallback, "Aratame", KeyAratame, Cfg.UraharaAratameCharges.Value, Cfg.UraharaAratameRecharge.Value, Cfg.UraharaAratameSecret.Value,
             "SPELL_BLS_MERCI", "SPELL_BLS_BUB_ANA");
 
         // This order fixes which spell is first through fifth. Aratame must stay the one its
@@ -128,23 +128,23 @@ sealed class UrarakaWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog) =>
-        W16Setup.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
+        HeroSetup.PickBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
         // A null fallback means none of the base spells was found. This return happens before any
         // Add, so tpl is left untouched.
-        SpellData fallback = W16Setup.Fallback(c, "Uraraka Wand");
+        SpellData fallback = HeroSetup.Fallback(c, "Uraraka Wand");
         if (fallback == null) return false;
 
         // Each spell names two base spells after the shared fallback. Zero Gravity and Float Away
         // list the same pair in opposite order.
-        var meteor  = W16Setup.Add<UrarakaMeteorSpell>(tpl, c, fallback, "Meteor Shower", KeyMeteor, Cfg.UrarakaMeteorCharges.Value, Cfg.UrarakaMeteorRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-        var release = W16Setup.Add<UrarakaReleaseSpell>(tpl, c, fallback, "Gravity Release", KeyRelease, Cfg.UrarakaReleaseCharges.Value, Cfg.UrarakaReleaseRecharge.Value, false, "SPELL_TEL_TELE_LOCK", "SPELL_TEL_TELE_BLAST");
-        var zeroG   = W16Setup.Add<UrarakaZeroGSpell>(tpl, c, fallback, "Zero Gravity", KeyZeroG, Cfg.UrarakaZeroGCharges.Value, Cfg.UrarakaZeroGRecharge.Value, false, "SPELL_TEL_FLOAT_DOG", "SPELL_BAS_UPDOG");
-        var floatsp = W16Setup.Add<UrarakaFloatSpell>(tpl, c, fallback, "Float Away", KeyFloat, Cfg.UrarakaFloatCharges.Value, Cfg.UrarakaFloatRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG");
+        var meteor  = HeroSetup.Add<UrarakaMeteorSpell>(tpl, c, fallback, "Meteor Shower", KeyMeteor, Cfg.UrarakaMeteorCharges.Value, Cfg.UrarakaMeteorRecharge.Value, false, "SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
+        var release = HeroSetup.Add<UrarakaReleaseSpell>(tpl, c, fallback, "Gravity Release", KeyRelease, Cfg.UrarakaReleaseCharges.Value, Cfg.UrarakaReleaseRecharge.Value, false, "SPELL_TEL_TELE_LOCK", "SPELL_TEL_TELE_BLAST");
+        var zeroG   = HeroSetup.Add<UrarakaZeroGSpell>(tpl, c, fallback, "Zero Gravity", KeyZeroG, Cfg.UrarakaZeroGCharges.Value, Cfg.UrarakaZeroGRecharge.Value, false, "SPELL_TEL_FLOAT_DOG", "SPELL_BAS_UPDOG");
+        var floatsp = HeroSetup.Add<UrarakaFloatSpell>(tpl, c, fallback, "Float Away", KeyFloat, Cfg.UrarakaFloatCharges.Value, Cfg.UrarakaFloatRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG");
         // Only No Gravity Zone reads a secret setting from config. Every other spell passes false.
-        var field   = W16Setup.Add<UrarakaFieldSpell>(tpl, c, fallback, "No Gravity Zone", KeyField, Cfg.UrarakaFieldCharges.Value, Cfg.UrarakaFieldRecharge.Value, Cfg.UrarakaFieldSecret.Value, "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
+        var field   = HeroSetup.Add<UrarakaFieldSpell>(tpl, c, fallback, "No Gravity Zone", KeyField, Cfg.UrarakaFieldCharges.Value, Cfg.UrarakaFieldRecharge.Value, Cfg.UrarakaFieldSecret.Value, "SPELL_BAS_TEMPEST", "SPELL_TEL_TELE_BLAST");
 
         // This order is the wand's spell order. No Gravity Zone stays fifth so the secret setting
         // lands on it.
@@ -200,7 +200,7 @@ sealed class UsoppWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog) =>
-        W14Kit.Base(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
+        OnePieceKit.Base(catalog, "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -211,19 +211,19 @@ sealed class UsoppWandDef : CustomWand
 
         // heavy may be null and is shared by Explosive Star and God Shot.
         SpellData heavy = c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
-        var sling = W14Kit.Add<UsoppExplosiveSpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_FIR_BALLS" },
+        var sling = OnePieceKit.Add<UsoppExplosiveSpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_FIR_BALLS" },
             "Explosive Star", KeyExplosive, Cfg.UsoppExplosiveCharges.Value, Cfg.UsoppExplosiveRecharge.Value, heavy, false);
         // The extra spell data here is a single lookup with no ?? fallback, so it is null when
         // that spell is missing.
-        var tabasco = W14Kit.Add<UsoppTabascoSpell>(tpl, c, fallback, new[] { "SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST" },
+        var tabasco = OnePieceKit.Add<UsoppTabascoSpell>(tpl, c, fallback, new[] { "SPELL_FIR_BALLS", "SPELL_TEL_TELE_BLAST" },
             "Tabasco Star", KeyTabasco, Cfg.UsoppTabascoCharges.Value, Cfg.UsoppTabascoRecharge.Value, c.Data("SPELL_TEL_TELE_BLAST"), false);
         // Smoke Star and Pop Green pass null for the extra spell data.
-        var smoke = W14Kit.Add<UsoppSmokeSpell>(tpl, c, fallback, new[] { "SPELL_ILU_POOF", "SPELL_ILU_SCOUT" },
+        var smoke = OnePieceKit.Add<UsoppSmokeSpell>(tpl, c, fallback, new[] { "SPELL_ILU_POOF", "SPELL_ILU_SCOUT" },
             "Smoke Star", KeySmoke, Cfg.UsoppSmokeCharges.Value, Cfg.UsoppSmokeRecharge.Value, null, false);
-        var tramp = W14Kit.Add<UsoppTrampolineSpell>(tpl, c, fallback, new[] { "SPELL_BAS_UPDOG", "SPELL_BAS_VENTO" },
+        var tramp = OnePieceKit.Add<UsoppTrampolineSpell>(tpl, c, fallback, new[] { "SPELL_BAS_UPDOG", "SPELL_BAS_VENTO" },
             "Pop Green", KeyTrampoline, Cfg.UsoppTrampolineCharges.Value, Cfg.UsoppTrampolineRecharge.Value, null, false);
         // God Shot alone takes its secret flag from config. The four before it pass false.
-        var godshot = W14Kit.Add<UsoppGodShotSpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
+        var godshot = OnePieceKit.Add<UsoppGodShotSpell>(tpl, c, fallback, new[] { "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO" },
             "God Shot", KeyGodShot, Cfg.UsoppGodShotCharges.Value, Cfg.UsoppGodShotRecharge.Value, heavy, Cfg.UsoppGodShotSecret.Value);
 
         // This order is the wand's spell order, with God Shot fifth.
@@ -275,7 +275,7 @@ sealed class UryuWandDef : CustomWand
     };
 
     protected override GameObject PickBase(Catalog catalog) =>
-        W06Kit.PickBase(catalog, new[] { "PropWandOfBlessed", "PropWandOfBasics", "PropWandOfElements" });
+        OrihimeKit.PickBase(catalog, new[] { "PropWandOfBlessed", "PropWandOfBasics", "PropWandOfElements" });
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -289,11 +289,11 @@ sealed class UryuWandDef : CustomWand
         SpellData heavy = c.Data("SPELL_FIR_MINE", "SPELL_TEL_TELE_BLAST");
 
         // Each ?? fb keeps the base SpellData non-null when neither preferred spell exists.
-        var regen  = W06Kit.AddSpell<UryuRegenSpell>(tpl, c.Data("SPELL_ARC_LUX_ANA", "SPELL_BAS_VENTO") ?? fb, "Licht Regen", KeyRegen, Cfg.UryuRegenCharges.Value, Cfg.UryuRegenRecharge.Value, unbound);
-        var seele  = W06Kit.AddSpell<UryuSeeleSpell>(tpl, c.Data("SPELL_ARC_LUX_ANA", "SPELL_TEL_TELE_BLAST") ?? fb, "Seele Schneider", KeySeele, Cfg.UryuSeeleCharges.Value, Cfg.UryuSeeleRecharge.Value, heavy);
-        var hiren  = W06Kit.AddSpell<UryuHirenSpell>(tpl, c.Data("SPELL_ARC_BLINK", "SPELL_BAS_UPDOG") ?? fb, "Hirenkyaku", KeyHiren, Cfg.UryuHirenCharges.Value, Cfg.UryuHirenRecharge.Value, null);
-        var sense  = W06Kit.AddSpell<UryuSenseSpell>(tpl, c.Data("SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT") ?? fb, "Reishi Sense", KeySense, Cfg.UryuSenseCharges.Value, Cfg.UryuSenseRecharge.Value, null);
-        var letzt  = W06Kit.AddSpell<UryuLetztSpell>(tpl, c.Data("SPELL_BLS_AEGIS", "SPELL_ARC_LUX_ANA") ?? fb, "Letzt Stil", KeyLetzt, Cfg.UryuLetztCharges.Value, Cfg.UryuLetztRecharge.Value, unbound);
+        var regen  = OrihimeKit.AddSpell<UryuRegenSpell>(tpl, c.Data("SPELL_ARC_LUX_ANA", "SPELL_BAS_VENTO") ?? fb, "Licht Regen", KeyRegen, Cfg.UryuRegenCharges.Value, Cfg.UryuRegenRecharge.Value, unbound);
+        var seele  = OrihimeKit.AddSpell<UryuSeeleSpell>(tpl, c.Data("SPELL_ARC_LUX_ANA", "SPELL_TEL_TELE_BLAST") ?? fb, "Seele Schneider", KeySeele, Cfg.UryuSeeleCharges.Value, Cfg.UryuSeeleRecharge.Value, heavy);
+        var hiren  = OrihimeKit.AddSpell<UryuHirenSpell>(tpl, c.Data("SPELL_ARC_BLINK", "SPELL_BAS_UPDOG") ?? fb, "Hirenkyaku", KeyHiren, Cfg.UryuHirenCharges.Value, Cfg.UryuHirenRecharge.Value, null);
+        var sense  = OrihimeKit.AddSpell<UryuSenseSpell>(tpl, c.Data("SPELL_ARC_ASTRAL_EYES", "SPELL_ILU_SCOUT") ?? fb, "Reishi Sense", KeySense, Cfg.UryuSenseCharges.Value, Cfg.UryuSenseRecharge.Value, null);
+        var letzt  = OrihimeKit.AddSpell<UryuLetztSpell>(tpl, c.Data("SPELL_BLS_AEGIS", "SPELL_ARC_LUX_ANA") ?? fb, "Letzt Stil", KeyLetzt, Cfg.UryuLetztCharges.Value, Cfg.UryuLetztRecharge.Value, unbound);
         // The secret flag is set after creation, and only on the fifth spell.
         letzt.isSecret = Cfg.UryuLetztSecret.Value;
 
@@ -374,11 +374,11 @@ sealed class VanessaWandDef : CustomWand
 
         // Each Add passes the secret flag before its two base spell IDs. Only Red Thread of Fate
         // reads that flag from config.
-        var cut    = W08Kit.Add<VanessaCutSpell>(tpl, c, fb, "String Cut", KeyCut, Cfg.VanessaCutCharges.Value, Cfg.VanessaCutRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-        var bind   = W08Kit.Add<VanessaBindSpell>(tpl, c, fb, "Thread Bind", KeyBind, Cfg.VanessaBindCharges.Value, Cfg.VanessaBindRecharge.Value, false, "SPELL_TEL_TELE_LOCK", "SPELL_ICE_LOCK_FROST");
-        var pull   = W08Kit.Add<VanessaPullSpell>(tpl, c, fb, "Thread Pull", KeyPull, Cfg.VanessaPullCharges.Value, Cfg.VanessaPullRecharge.Value, false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_SWAP");
-        var bridge = W08Kit.Add<VanessaBridgeSpell>(tpl, c, fb, "Thread Bridge", KeyBridge, Cfg.VanessaBridgeCharges.Value, Cfg.VanessaBridgeRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_BLS_AEGIS");
-        var fate   = W08Kit.Add<VanessaFateSpell>(tpl, c, fb, "Red Thread of Fate", KeyFate, Cfg.VanessaFateCharges.Value, Cfg.VanessaFateRecharge.Value, Cfg.VanessaFateSecret.Value, "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI");
+        var cut    = NoelleKit.Add<VanessaCutSpell>(tpl, c, fb, "String Cut", KeyCut, Cfg.VanessaCutCharges.Value, Cfg.VanessaCutRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
+        var bind   = NoelleKit.Add<VanessaBindSpell>(tpl, c, fb, "Thread Bind", KeyBind, Cfg.VanessaBindCharges.Value, Cfg.VanessaBindRecharge.Value, false, "SPELL_TEL_TELE_LOCK", "SPELL_ICE_LOCK_FROST");
+        var pull   = NoelleKit.Add<VanessaPullSpell>(tpl, c, fb, "Thread Pull", KeyPull, Cfg.VanessaPullCharges.Value, Cfg.VanessaPullRecharge.Value, false, "SPELL_ARC_GRAB_ANA", "SPELL_ARC_SWAP");
+        var bridge = NoelleKit.Add<VanessaBridgeSpell>(tpl, c, fb, "Thread Bridge", KeyBridge, Cfg.VanessaBridgeCharges.Value, Cfg.VanessaBridgeRecharge.Value, false, "SPELL_BAS_UPDOG", "SPELL_BLS_AEGIS");
+        var fate   = NoelleKit.Add<VanessaFateSpell>(tpl, c, fb, "Red Thread of Fate", KeyFate, Cfg.VanessaFateCharges.Value, Cfg.VanessaFateRecharge.Value, Cfg.VanessaFateSecret.Value, "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI");
 
         // This array order is the wand's spell order, with Red Thread of Fate fifth.
         voice.spells = new Spell[] { cut, bind, pull, bridge, fate };

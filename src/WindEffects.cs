@@ -9,7 +9,7 @@ namespace JujutsuWand
 
     /// <summary>The long-range shower. A ring turns over the zone while wind blades fall
     /// on the spots planned by <see cref="YunoShowerPlan"/> and leave fading scars.</summary>
-    internal class YunoShowerFx : W08Fx
+    internal class YunoShowerFx : NoelleFxBase
     {
         private FMODUnity.EventReference impact;
         private LineRenderer zone;
@@ -39,21 +39,21 @@ namespace JujutsuWand
                     At = center + offsets[i],
                     Time = times[i],
                     Yaw = Random.Range(0f, 360f),
-                    Arc = W08Kit.Line(transform, "arc" + i, 9, false, true),
-                    Scar = W08Kit.Line(transform, "scar" + i, 2, false, true),
+                    Arc = NoelleKit.Line(transform, "arc" + i, 9, false, true),
+                    Scar = NoelleKit.Line(transform, "scar" + i, 2, false, true),
                 };
                 // Both lines start invisible. Tick skips a blade until its time comes.
                 Fx.SetLine(b.Arc, YunoColors.Wind, 0f, 0.1f);
                 Fx.SetLine(b.Scar, YunoColors.WindDeep, 0f, 0.06f);
                 blades.Add(b);
             }
-            zone = W08Kit.Line(transform, "zone", 48, true, true);
+            zone = NoelleKit.Line(transform, "zone", 48, true, true);
             Hook();
         }
 
         protected override void Tick(float k)
         {
-            W08Kit.Circle(zone, center + Vector3.up * 0.05f, radius, Vector3.right,
+            NoelleKit.Circle(zone, center + Vector3.up * 0.05f, radius, Vector3.right,
                 Vector3.forward, t * 0.6f, 0f, 0);
             // This is 0 at k = 0 and k = 1 and peaks at 0.35 at k = 0.5.
             Fx.SetLine(zone, YunoColors.Wind, 0.35f * Mathf.Sin(k * Mathf.PI), 0.05f);
@@ -122,7 +122,7 @@ namespace JujutsuWand
 
     /// <summary>The close-range gust. Wavy streaks blast out along the aim and
     /// peel back - the whole arc travels as one crest.</summary>
-    internal class YunoGustFx : W08Fx
+    internal class YunoGustFx : NoelleFxBase
     {
         private Vector3 origin;
         private Vector3 dir;
@@ -140,7 +140,7 @@ namespace JujutsuWand
             int count = 14;
             for (int i = 0; i < count; i++)
             {
-                streaks.Add(W08Kit.Line(transform, "streak" + i, 12,
+                streaks.Add(NoelleKit.Line(transform, "streak" + i, 12,
                     false, true));
                 // Slot i is jittered by ±0.3 over 13 gaps. Mathf.Lerp clamps its t, so the outer
                 // streaks never leave the cone.
@@ -196,7 +196,7 @@ namespace JujutsuWand
 
     /// <summary>The repeated loop around one carrier. Two spiral ribbons wind around
     /// the target while a wake trails behind it.</summary>
-    internal class YunoWindRibbonsFx : W08Fx
+    internal class YunoWindRibbonsFx : NoelleFxBase
     {
         private Transform target;
         private LineRenderer wake;
@@ -208,9 +208,9 @@ namespace JujutsuWand
             life = Mathf.Clamp(seconds, 0.5f, 600f) + 0.5f;
             int count = 2;
             for (int i = 0; i < count; i++)
-                ribbons.Add(W08Kit.Line(transform, "ribbon" + i, 28,
+                ribbons.Add(NoelleKit.Line(transform, "ribbon" + i, 28,
                     false, true));
-            wake = W08Kit.Line(transform, "wake", 16, false, true);
+            wake = NoelleKit.Line(transform, "wake", 16, false, true);
             Hook();
         }
 
@@ -268,7 +268,7 @@ namespace JujutsuWand
 
     /// <summary>The buff drone. A glowing orb with two wings and a swirl follows its
     /// carrier.</summary>
-    internal class YunoZephyrFx : W08Fx
+    internal class YunoZephyrFx : NoelleFxBase
     {
         private static readonly Dictionary<Pawn, YunoZephyrFx> Active = new Dictionary<Pawn, YunoZephyrFx>();
 
@@ -304,14 +304,14 @@ namespace JujutsuWand
             life = Mathf.Clamp(seconds, 1f, 600f);
             // Starting at the anchor keeps the first Lerp from sweeping in from the world origin.
             transform.position = YunoZephyrRunner.Spot(pawn, Time.time);
-            core = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.22f,
+            core = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.22f,
                 new Color(0.9f, 1f, 0.95f, 0.95f), mats);
-            shell = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero,
+            shell = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero,
                 Vector3.one * 0.45f, new Color(0.5f, 1f, 0.75f, 0.3f), mats);
             for (int i = 0; i < 2; i++)
-                wings.Add(W08Kit.Line(transform, "wing" + i, 14,
+                wings.Add(NoelleKit.Line(transform, "wing" + i, 14,
                     false, true));
-            swirl = W08Kit.Line(transform, "swirl", 36, false, true);
+            swirl = NoelleKit.Line(transform, "swirl", 36, false, true);
             motes = Fx.NewParticles(transform, "motes", 80, -0.02f);
             Fx.GamePoof(transform.position, 0.4f);
             Hook();
@@ -340,9 +340,9 @@ namespace JujutsuWand
                 * Mathf.Max(0.01f, alpha);
             // The tint is skipped when fewer than two materials were registered.
             if (mats.Count > 1)
-                W08Kit.Tint(mats[1], new Color(0.5f, 1f, 0.75f, 1f), 0.3f * alpha);
+                NoelleKit.Tint(mats[1], new Color(0.5f, 1f, 0.75f, 1f), 0.3f * alpha);
 
-            var facing = pawn != null ? W08Kit.Flat(pawn.transform.forward) : Vector3.forward;
+            var facing = pawn != null ? NoelleKit.Flat(pawn.transform.forward) : Vector3.forward;
             var side = Vector3.Cross(Vector3.up, facing);
             float lift = Mathf.Sin(t * 3.5f) * 0.35f;
             for (int i = 0; i < wings.Count; i++)
@@ -394,7 +394,7 @@ namespace JujutsuWand
 
     /// <summary>The interception flare. A pale wisp flies to the nomination target
     /// and flashes there as the command lands.</summary>
-    internal class YunoCrescentFx : W08Fx
+    internal class YunoCrescentFx : NoelleFxBase
     {
         private Vector3 from;
         private Vector3 to;
@@ -409,8 +409,8 @@ namespace JujutsuWand
             this.to = to;
             // The wisp flies for Flight, then the flare plays for 0.35 s.
             life = Flight + 0.35f;
-            arc = W08Kit.Line(transform, "arc", 9, false, true);
-            flare = W08Kit.Line(transform, "flare", 20, true, true);
+            arc = NoelleKit.Line(transform, "arc", 9, false, true);
+            flare = NoelleKit.Line(transform, "flare", 20, true, true);
             Hook();
         }
 
@@ -419,7 +419,7 @@ namespace JujutsuWand
             var dir = to - from;
             var fwd = dir.sqrMagnitude > 1e-4f ? dir.normalized : Vector3.forward;
             Vector3 side, up;
-            W08Kit.Axes(fwd, out side, out up);
+            NoelleKit.Axes(fwd, out side, out up);
 
             if (t < Flight)
             {
@@ -441,7 +441,7 @@ namespace JujutsuWand
                 // e runs 0 to 1 over the flare. The radius grows from 0.2 to 0.9 while alpha falls
                 // from 0.8.
                 float e = (t - Flight) / 0.35f;
-                W08Kit.Circle(flare, to, Mathf.Lerp(0.2f, 0.9f, e),
+                NoelleKit.Circle(flare, to, Mathf.Lerp(0.2f, 0.9f, e),
                     side, up, e * 3f, 0.25f,
                     4);
                 Fx.SetLine(flare, YunoColors.Wind, 0.8f * (1f - e), 0.06f);

@@ -62,7 +62,7 @@ namespace JujutsuWand
             }
             flatFwd.Normalize();
             Vector3 right, up;
-            Kit04.Axes(flatFwd, out right, out up);
+            ToshiroKit.Axes(flatFwd, out right, out up);
             // When the local owner is in first person, the streaks are drawn at a quarter of the
             // strength.
             var firstPerson = pawn.isLocalPlayer && Bones.InFirstPerson(pawn);
@@ -112,7 +112,7 @@ namespace JujutsuWand
             this.fwd = fwd.normalized;
             this.range = range;
             Vector3 _, u;
-            Kit04.Axes(this.fwd, out right, out u);
+            ToshiroKit.Axes(this.fwd, out right, out u);
             const int N = 12;
             for (var i = 0; i < N; i++)
             {
@@ -202,7 +202,7 @@ namespace JujutsuWand
             var dist = dir0.magnitude;
             var dir = dist > 0.001f ? dir0 / dist : Vector3.forward;
             Vector3 a, b;
-            Kit04.Axes(dir, out a, out b);
+            ToshiroKit.Axes(dir, out a, out b);
             // The back point trails the head by 35% of the path.
             var tail = Mathf.Max(0f, k - 0.35f);
             var head = Vector3.Lerp(from, to, k);
@@ -235,9 +235,9 @@ namespace JujutsuWand
             if (!burst && k >= 1f)
             {
                 burst = true;
-                Kit04.Ring(to, 0.2f, radius * 1.3f, LugiaSilver, 0.2f, 0.4f, dir);
-                Kit04.Burst(to, 40, 6f, 0.15f, 0.5f, LugiaSilver, LugiaBlue, 0f, 0f);
-                Kit04.Flash(to, radius * 0.6f, new Color(0.8f, 0.9f, 1f, 0.5f), 0.3f);
+                ToshiroKit.Ring(to, 0.2f, radius * 1.3f, LugiaSilver, 0.2f, 0.4f, dir);
+                ToshiroKit.Burst(to, 40, 6f, 0.15f, 0.5f, LugiaSilver, LugiaBlue, 0f, 0f);
+                ToshiroKit.Flash(to, radius * 0.6f, new Color(0.8f, 0.9f, 1f, 0.5f), 0.3f);
             }
             // The object is removed 0.35 s after arrival, when the fade reaches zero.
             if (burst && t >= travel + 0.35f)

@@ -4,7 +4,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Black binding clouds (smoke) + concealment halo ring, fading out near the end of its lifetime.
-    internal class YamiCloakFx : W08Fx
+    internal class YamiCloakFx : NoelleFxBase
     {
         private Pawn pawn;
         private ParticleSystem smoke;
@@ -17,7 +17,7 @@ namespace JujutsuWand
             // half a second.
             life = Mathf.Clamp(seconds, 0.5f, 600f);
             smoke = Fx.NewParticles(transform, "smoke", 200, -0.15f);
-            halo = W08Kit.Line(transform, "halo", 32, true, true);
+            halo = NoelleKit.Line(transform, "halo", 32, true, true);
             // Forty puffs at spawn make the cloak appear dense at once instead of building up one
             // puff per tick.
             if (smoke != null)
@@ -49,14 +49,14 @@ namespace JujutsuWand
                     new Color(0.05f, 0.03f, 0.08f, 0.55f * fade));
 
             // The halo radius breathes between 0.5 and 0.6 around chest height.
-            W08Kit.Circle(halo, foot + Vector3.up * 0.95f, 0.55f + Mathf.Sin(t * 3f) * 0.05f, Vector3.right, Vector3.up, t * 1.5f, 0.2f, 3);
+            NoelleKit.Circle(halo, foot + Vector3.up * 0.95f, 0.55f + Mathf.Sin(t * 3f) * 0.05f, Vector3.right, Vector3.up, t * 1.5f, 0.2f, 3);
             // Alpha flickers between 0.25 and 0.5 on Perlin noise, then scales with the fade.
             Fx.SetLine(halo, YamiColors.Edge, (0.25f + Mathf.PerlinNoise(t * 4f, 0f) * 0.25f) * fade, 0.04f);
         }
     }
 
     // Dark Hours' expanding wave. The wave grows out to `radius` and fades at the end, visual only.
-    internal class YamiShoutFx : W08Fx
+    internal class YamiShoutFx : NoelleFxBase
     {
         private Vector3 center;
         private float radius;
@@ -69,8 +69,8 @@ namespace JujutsuWand
             // The ring radius is capped at 25 whatever the caller passes.
             this.radius = Mathf.Min(radius, 25f);
             life = 0.8f;
-            ring = W08Kit.Line(transform, "ring", 64, true, true);
-            inner = W08Kit.Line(transform, "inner", 64, true, true);
+            ring = NoelleKit.Line(transform, "ring", 64, true, true);
+            inner = NoelleKit.Line(transform, "inner", 64, true, true);
             Fx.Shake(center, 12f, 0.2f);
             Hook();
         }
@@ -80,8 +80,8 @@ namespace JujutsuWand
             // The square root makes the wave rush out and then slow down: at k 0.25 it is already
             // at half the radius.
             float r = radius * Mathf.Sqrt(k);
-            W08Kit.Circle(ring, center + Vector3.up * 0.1f, r, Vector3.right, Vector3.forward, 0f, 0.04f, 12);
-            W08Kit.Circle(inner, center + Vector3.up * 0.15f, r * 0.8f, Vector3.right, Vector3.forward, k * 2f, 0.06f, 7);
+            NoelleKit.Circle(ring, center + Vector3.up * 0.1f, r, Vector3.right, Vector3.forward, 0f, 0.04f, 12);
+            NoelleKit.Circle(inner, center + Vector3.up * 0.15f, r * 0.8f, Vector3.right, Vector3.forward, k * 2f, 0.06f, 7);
             // Both rings lose alpha linearly with k and reach zero as k reaches 1.
             Fx.SetLine(ring, YamiColors.Dark, 0.85f * (1f - k), 0.35f);
             Fx.SetLine(inner, YamiColors.Edge, 0.7f * (1f - k), 0.08f);
@@ -89,7 +89,7 @@ namespace JujutsuWand
     }
 
     // Just Resolve's flame wisps at shoulder height and a band at the feet.
-    internal class YamiResolveFx : W08Fx
+    internal class YamiResolveFx : NoelleFxBase
     {
         private Pawn pawn;
         private ParticleSystem flames;
@@ -100,7 +100,7 @@ namespace JujutsuWand
             this.pawn = pawn;
             life = Mathf.Clamp(seconds, 0.5f, 600f);
             flames = Fx.NewParticles(transform, "flames", 120, -0.4f);
-            band = W08Kit.Line(transform, "band", 24, true, true);
+            band = NoelleKit.Line(transform, "band", 24, true, true);
             Hook();
         }
 
@@ -115,7 +115,7 @@ namespace JujutsuWand
             // the peak stays below 1: at life 0.5, t 0.25 the fade is about 0.26.
             float fade = Mathf.Clamp01(t / 0.3f) * Mathf.Clamp01((life - t) / 0.8f);
             Vector3 foot = pawn.transform.position;
-            Vector3 fwd = W08Kit.Flat(pawn.transform.forward);
+            Vector3 fwd = NoelleKit.Flat(pawn.transform.forward);
             // Perpendicular to the flattened facing, so wisps sit 0.28 to either side, on the
             // shoulders, whatever the pitch.
             Vector3 right = Vector3.Cross(Vector3.up, fwd);
@@ -126,13 +126,13 @@ namespace JujutsuWand
                 Fx.Emit(flames, p, Vector3.up * Random.Range(0.6f, 1.2f), Random.Range(0.07f, 0.14f), 0.5f,
                     Random.value < 0.7f ? new Color(0.12f, 0.05f, 0.2f, 0.8f * fade) : new Color(0.6f, 0.4f, 0.9f, 0.8f * fade));
             }
-            W08Kit.Circle(band, foot + Vector3.up * 0.05f, 0.5f, Vector3.right, Vector3.forward, t * 2f, 0.1f, 4);
+            NoelleKit.Circle(band, foot + Vector3.up * 0.05f, 0.5f, Vector3.right, Vector3.forward, t * 2f, 0.1f, 4);
             Fx.SetLine(band, YamiColors.Edge, 0.35f * fade, 0.05f);
         }
     }
 
     // The Soft Landing Zone: a rift that punches out from the start point, spreads open, then closes.
-    internal class YamiRiftFx : W08Fx
+    internal class YamiRiftFx : NoelleFxBase
     {
         private Vector3 start;
         private Vector3 dir;
@@ -149,9 +149,9 @@ namespace JujutsuWand
             this.dir = dir.sqrMagnitude > 0.0001f ? dir.normalized : Vector3.forward;
             this.range = range;
             life = 1.3f;
-            gap = W08Kit.Line(transform, "gap", 2, false, false);
-            lipA = W08Kit.Line(transform, "lipA", 2, false, true);
-            lipB = W08Kit.Line(transform, "lipB", 2, false, true);
+            gap = NoelleKit.Line(transform, "gap", 2, false, false);
+            lipA = NoelleKit.Line(transform, "lipA", 2, false, true);
+            lipB = NoelleKit.Line(transform, "lipB", 2, false, true);
             shards = Fx.NewParticles(transform, "shards", 120, 0f);
             Fx.Shake(start, 20f, 0.35f);
             Hook();
@@ -163,7 +163,7 @@ namespace JujutsuWand
             float reach = Mathf.Clamp01(t / 0.12f);
             Vector3 end = start + dir * range * reach;
             Vector3 right, up;
-            W08Kit.Axes(dir, out right, out up);
+            NoelleKit.Axes(dir, out right, out up);
             Vector3 mid = start + dir * range * 0.5f;
             // The lip axis is perpendicular to both the rift and the camera ray, so the rift opens
             // sideways on screen; with no camera it measures from start.

@@ -11,7 +11,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class YamiCloakSpell : W08Spell
+    public class YamiCloakSpell : NoelleSpell
     {
         private const int CloakWave = 17703;
         private const string CloakKey = "YamiDarkCloak";

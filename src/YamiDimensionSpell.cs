@@ -11,7 +11,7 @@ using Mirror;
 
 namespace JujutsuWand
 {
-    public class YamiDimensionSpell : W08Spell
+    public class YamiDimensionSpell : NoelleSpell
     {
         private const int DimensionWave = 17705;
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Three dark crescent arcs, a fraction apart in time and leaning a touch differently, each one dragging smoke behind it.</summary>
-    internal class YamiCrescentsFx : W08Fx
+    internal class YamiCrescentsFx : NoelleFxBase
     {
         private readonly List<LineRenderer> cores = new List<LineRenderer>();
         private readonly List<LineRenderer> edges = new List<LineRenderer>();
@@ -36,8 +36,8 @@ namespace JujutsuWand
             life = 0.92f;
             for (int i = 0; i < 3; i++)
             {
-                cores.Add(W08Kit.Line(transform, "core" + i, 15, false, false));
-                edges.Add(W08Kit.Line(transform, "edge" + i, 15, false, true));
+                cores.Add(NoelleKit.Line(transform, "core" + i, 15, false, false));
+                edges.Add(NoelleKit.Line(transform, "edge" + i, 15, false, true));
             }
             smoke = Fx.NewParticles(transform, "smoke", 160, -0.1f);
             Hook();
@@ -45,7 +45,7 @@ namespace JujutsuWand
 
         protected override void Tick(float k)
         {
-            Vector3 chord = Vector3.Cross(Vector3.up, W08Kit.Flat(dir));
+            Vector3 chord = Vector3.Cross(Vector3.up, NoelleKit.Flat(dir));
             for (int a = 0; a < 3; a++)
             {
                 float p = Mathf.Clamp01((t - delays[a]) / Flight);
@@ -81,7 +81,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A dark sphere that opens, pulses and closes again, ringed by two turning circles, with darkness drawn inward from all round.</summary>
-    internal class YamiHoleFx : W08Fx
+    internal class YamiHoleFx : NoelleFxBase
     {
         private Vector3 center;
         private float radius;
@@ -97,9 +97,9 @@ namespace JujutsuWand
             // The extra 0.4 s is the closing time.
             life = Mathf.Clamp(seconds, 0.3f, 30f) + 0.4f;
             transform.position = center;
-            sphere = W08Kit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.05f, new Color(0.02f, 0.01f, 0.04f, 0.97f), mats);
-            ring = W08Kit.Line(transform, "ring", 48, true, true);
-            ring2 = W08Kit.Line(transform, "ring2", 48, true, true);
+            sphere = NoelleKit.Shape(transform, PrimitiveType.Sphere, Vector3.zero, Vector3.one * 0.05f, new Color(0.02f, 0.01f, 0.04f, 0.97f), mats);
+            ring = NoelleKit.Line(transform, "ring", 48, true, true);
+            ring2 = NoelleKit.Line(transform, "ring2", 48, true, true);
             motes = Fx.NewParticles(transform, "motes", 220, 0f);
             Hook();
         }
@@ -116,8 +116,8 @@ namespace JujutsuWand
             sphere.transform.localScale = Vector3.one * Mathf.Max(0.01f, r);
             Vector3 axis1 = Quaternion.Euler(18f, t * 20f, 0f) * Vector3.right;
             Vector3 axis2 = Quaternion.Euler(18f, t * 20f, 0f) * Vector3.forward;
-            W08Kit.Circle(ring, center, r * 1.6f, axis1, axis2, t * 6f, 0.07f, 5);
-            W08Kit.Circle(ring2, center, r * 2.1f, axis2, -axis1, -t * 4f, 0.1f, 3);
+            NoelleKit.Circle(ring, center, r * 1.6f, axis1, axis2, t * 6f, 0.07f, 5);
+            NoelleKit.Circle(ring2, center, r * 2.1f, axis2, -axis1, -t * 4f, 0.1f, 3);
             Fx.SetLine(ring, YamiColors.Edge, 0.85f * present, 0.12f);
             Fx.SetLine(ring2, YamiColors.Pale, 0.4f * present, 0.05f);
             if (motes == null || present <= 0.05f) return;

@@ -15,7 +15,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class YamiHoleSpell : W08Spell
+    public class YamiHoleSpell : NoelleSpell
     {
         private const int HoleWave = 17702;
 
@@ -30,7 +30,7 @@ namespace JujutsuWand
                 Mathf.Clamp(Cfg.YamiHoleRange.Value, 2f, 60f), 0.4f);
             // When nothing is found, the point is pulled 0.6 m back toward the caster before it is
             // dropped to the floor. The eye then floats 1.2 m above that floor.
-            Vector3 point = W08Kit.Floor(hit.Found ? hit.Point : hit.Point - dir * 0.6f,
+            Vector3 point = NoelleKit.Floor(hit.Found ? hit.Point : hit.Point - dir * 0.6f,
                 casterPawn.transform) + Vector3.up * 1.2f;
 
             float seconds = Mathf.Clamp(Cfg.YamiHoleSeconds.Value, 0.5f, 30f);

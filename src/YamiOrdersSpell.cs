@@ -12,7 +12,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    public class YamiOrdersSpell : W08Spell
+    public class YamiOrdersSpell : NoelleSpell
     {
         private const int OrdersWave = 17704;
 

@@ -14,7 +14,7 @@ using Mirror;
 
 namespace JujutsuWand
 {
-    public class YamiSlashSpell : W08Spell
+    public class YamiSlashSpell : NoelleSpell
     {
         private const int SlashWave = 17701;
 
@@ -26,7 +26,7 @@ namespace JujutsuWand
             Vector3 aim, look;
             PokeAim.Get(casterPawn, out aim, out look);
             // mostly level, with only a little of the aim's pitch
-            Vector3 dir = (W08Kit.Flat(look) + Vector3.up * Mathf.Clamp(look.y, -0.3f, 0.3f)).normalized;
+            Vector3 dir = (NoelleKit.Flat(look) + Vector3.up * Mathf.Clamp(look.y, -0.3f, 0.3f)).normalized;
             Vector3 chest = casterPawn.transform.position + new Vector3(0f, 1.1f, 0f);
             float max = Mathf.Clamp(Cfg.YamiSlashRange.Value, 2f, 60f);
             // the crescent ends on the first wall instead of passing it
@@ -34,7 +34,7 @@ namespace JujutsuWand
             // The cut reaches at least 1.5 m even when a wall is right in front.
             float reach = Mathf.Max(1.5f, free);
             float width = Mathf.Clamp(Cfg.YamiSlashWidth.Value, 0.5f, 10f);
-            Vector3 horiz = Vector3.Cross(Vector3.up, W08Kit.Flat(dir)); // the fan's sideways axis
+            Vector3 horiz = Vector3.Cross(Vector3.up, NoelleKit.Flat(dir)); // the fan's sideways axis
             HashSet<UnityEngine.Object> done = new HashSet<UnityEngine.Object>();
             int cut = 0;
 

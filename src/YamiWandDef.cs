@@ -80,16 +80,16 @@ namespace JujutsuWand
 
             // No impact-sound donor is passed for this wand's spells, unlike the Vegeta and
             // Venusaur wands.
-            YamiSlashSpell slash = W08Kit.Add<YamiSlashSpell>(tpl, c, fallback, "Avidya Slash", KeySlash,
+            YamiSlashSpell slash = NoelleKit.Add<YamiSlashSpell>(tpl, c, fallback, "Avidya Slash", KeySlash,
                 Cfg.YamiSlashCharges.Value, Cfg.YamiSlashRecharge.Value, false, "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
-            YamiHoleSpell hole = W08Kit.Add<YamiHoleSpell>(tpl, c, fallback, "Black Hole", KeyHole,
+            YamiHoleSpell hole = NoelleKit.Add<YamiHoleSpell>(tpl, c, fallback, "Black Hole", KeyHole,
                 Cfg.YamiHoleCharges.Value, Cfg.YamiHoleRecharge.Value, false, "SPELL_TEL_TELE_LOCK", "SPELL_BAS_TEMPEST");
-            YamiCloakSpell cloak = W08Kit.Add<YamiCloakSpell>(tpl, c, fallback, "Dark Cloak", KeyCloak,
+            YamiCloakSpell cloak = NoelleKit.Add<YamiCloakSpell>(tpl, c, fallback, "Dark Cloak", KeyCloak,
                 Cfg.YamiCloakCharges.Value, Cfg.YamiCloakRecharge.Value, false, "SPELL_ILU_SCOUT", "SPELL_ARC_BLINK");
-            YamiOrdersSpell orders = W08Kit.Add<YamiOrdersSpell>(tpl, c, fallback, "Captain's Orders", KeyOrders,
+            YamiOrdersSpell orders = NoelleKit.Add<YamiOrdersSpell>(tpl, c, fallback, "Captain's Orders", KeyOrders,
                 Cfg.YamiOrdersCharges.Value, Cfg.YamiOrdersRecharge.Value, false, "SPELL_BLS_AEGIS", "SPELL_BLS_MERCI");
             // Only Dimension Slash reads a secret flag from config; the other four pass false.
-            YamiDimensionSpell dim = W08Kit.Add<YamiDimensionSpell>(tpl, c, fallback, "Dimension Slash", KeyDimension,
+            YamiDimensionSpell dim = NoelleKit.Add<YamiDimensionSpell>(tpl, c, fallback, "Dimension Slash", KeyDimension,
                 Cfg.YamiDimensionCharges.Value, Cfg.YamiDimensionRecharge.Value, Cfg.YamiDimensionSecret.Value,
                 "SPELL_TEL_TELE_BLAST", "SPELL_BAS_VENTO");
 

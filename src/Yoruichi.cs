@@ -10,7 +10,7 @@ namespace JujutsuWand
     // Shunko: lightning around her body for a while, zapping nearby enemies and
     // props at intervals.
 
-    public class YoruichiShunkoSpell : W05Spell
+    public class YoruichiShunkoSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Shunko"; } }
 
@@ -26,7 +26,7 @@ namespace JujutsuWand
             // The closure captures this and the tick keeps moving it forward. Because it starts at
             // 0, the first tick zaps straight away.
             float next = 0f;
-            W05Timed.Start("YoruichiShunko" + me.netId, me, seconds, delegate(W05Timed t)
+            SoulReaperTimed.Start("YoruichiShunko" + me.netId, me, seconds, delegate(SoulReaperTimed t)
             {
                 // Ticks that come before the next due time are skipped. The next one is due at
                 // least every seconds after the last, for example 0.5 s apart when every is 0.5.
@@ -37,7 +37,7 @@ namespace JujutsuWand
                 bool any = false;
                 foreach (NpcBehaviour hit in Combat.FindEnemies(where, radius))
                 {
-                    W05.HitMonster(hit, enemy, W05.Flat(hit.transform.position - where), 2f, id, true);
+                    SoulReaperShared.HitMonster(hit, enemy, SoulReaperShared.Flat(hit.transform.position - where), 2f, id, true);
                     any = true;
                 }
                 if (Combat.SmashObjects(id, where, radius,
@@ -66,7 +66,7 @@ namespace JujutsuWand
     }
 
     // Brilliant Step: dash to where you look, hitting what you pass.
-    public class YoruichiRaijuSpell : W05Spell
+    public class YoruichiRaijuSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Raiju Senko"; } }
 
@@ -78,11 +78,11 @@ namespace JujutsuWand
             float range = Mathf.Clamp(Cfg.YoruichiRaijuRange.Value, 2f, 40f);
             Vector3 end;
             // If there is no usable dash point, the cast is refunded and nothing is hit.
-            if (!W05.DashPoint(me, dir, range, out end)) { Refund("no room to dash"); return; }
+            if (!SoulReaperShared.DashPoint(me, dir, range, out end)) { Refund("no room to dash"); return; }
             Vector3 from = me.transform.position;
             float width = Mathf.Clamp(Cfg.YoruichiRaijuWidth.Value, 0.5f, 8f);
             NetworkIdentity id = NetworkcasterIdentity;
-            Vector3 flat = W05.Flat(end - from);
+            Vector3 flat = SoulReaperShared.Flat(end - from);
             int hit = 0;
             // The sweep uses the start and end captured before the teleport, so it covers the
             // whole path she passes over.
@@ -112,7 +112,7 @@ namespace JujutsuWand
     }
 
     // Cat form: hidden and faster for a while; casting again ends it early.
-    public class YoruichiCatSpell : W05Spell
+    public class YoruichiCatSpell : SoulReaperSpell
     {
         /// <summary>
         /// Every cast is bracketed: state is saved in BeforeCast and restored on deactivate. Keep
@@ -135,7 +135,7 @@ namespace JujutsuWand
         {
             // Casting again releases her out of it.
             if (NetworkServer.active && NetworkcasterIdentity != null &&
-                W05Timed.Get(Key(NetworkcasterIdentity.GetComponent<Pawn>())) != null)
+                SoulReaperTimed.Get(Key(NetworkcasterIdentity.GetComponent<Pawn>())) != null)
                 return !isCasting && !IsOnCooldown && isInitialized;
             return base.CanCast();
         }
@@ -146,7 +146,7 @@ namespace JujutsuWand
         protected override void Cast()
         {
             Pawn me = casterPawn;
-            W05Timed cat = W05Timed.Get(Key(me));
+            SoulReaperTimed cat = SoulReaperTimed.Get(Key(me));
             if (cat != null)
             {
                 // Finish runs the end delegate below, so releasing early also shows her again and
@@ -159,7 +159,7 @@ namespace JujutsuWand
             // She is hidden before the timer starts. Both normal expiry and early release go
             // through the end delegate, which shows her again.
             PlayerHide.Hide(me, "YoruichiCat");
-            W05Timed.Start(Key(me), me, seconds, null, delegate(W05Timed t)
+            SoulReaperTimed.Start(Key(me), me, seconds, null, delegate(SoulReaperTimed t)
             {
                 if (me != null) PlayerHide.Show(me, "YoruichiCat");
                 // The end message is guarded so a failure while she or the spell is gone cannot
@@ -215,7 +215,7 @@ namespace JujutsuWand
     }
 
     // Carry: dash to where you look, taking a teammate along.
-    public class YoruichiCarrySpell : W05Spell
+    public class YoruichiCarrySpell : SoulReaperSpell
     {
         protected override string Label { get { return "Carry"; } }
 
@@ -224,14 +224,14 @@ namespace JujutsuWand
             Pawn me = casterPawn;
             float reach = Mathf.Clamp(Cfg.YoruichiCarryReach.Value, 1f, 30f);
             // A teammate she is aiming at within reach takes priority over the nearest one.
-            Pawn other = W05.AimedTeammate(me, NetworkcasterIdentity, reach);
+            Pawn other = SoulReaperShared.AimedTeammate(me, NetworkcasterIdentity, reach);
             if (other == null)
             {
                 // Otherwise the closest teammate within three metres.
                 float best = 9f;
                 foreach (Pawn p in ShadowHelpers.Players())
                 {
-                    if (!W05.Teammate(p, me)) continue;
+                    if (!SoulReaperShared.Teammate(p, me)) continue;
                     float d = (p.transform.position - me.transform.position).sqrMagnitude;
                     if (d < best) { best = d; other = p; }
                 }
@@ -242,20 +242,20 @@ namespace JujutsuWand
             Aim(out eye, out dir);
             Vector3 land;
             float range = Mathf.Clamp(Cfg.YoruichiCarryRange.Value, 2f, 60f);
-            if (!W05.DashPoint(me, dir, range, out land)) { Refund("no room to dash"); return; }
+            if (!SoulReaperShared.DashPoint(me, dir, range, out land)) { Refund("no room to dash"); return; }
 
             Vector3 from = me.transform.position, theirFrom = other.transform.position;
             // Put them a small step off to the side, onto real ground.
-            Vector3 side = Vector3.Cross(Vector3.up, W05.Flat(land - from)) * 1.1f;
+            Vector3 side = Vector3.Cross(Vector3.up, SoulReaperShared.Flat(land - from)) * 1.1f;
             Vector3 theirLand = land;
             Vector3 tried;
             // The right side is tried first, then the left. A side counts only if it has floor and
             // no wall between it and her landing spot. If neither side qualifies, the teammate
             // lands on her exact spot.
-            if (W05.Floor(land + side, out tried) &&
+            if (SoulReaperShared.Floor(land + side, out tried) &&
                 !Combat.BlockedByWall(land + Vector3.up, tried + Vector3.up, me.transform, other.transform))
                 theirLand = tried;
-            else if (W05.Floor(land - side, out tried) &&
+            else if (SoulReaperShared.Floor(land - side, out tried) &&
                 !Combat.BlockedByWall(land + Vector3.up, tried + Vector3.up, me.transform, other.transform))
                 theirLand = tried;
 
@@ -287,7 +287,7 @@ namespace JujutsuWand
 
     // Raiju Senkei: for a while she is guarded and faster, lightning strikes
     // enemies around her and a clap blasts the area at intervals.
-    public class YoruichiSenkeiSpell : W05Spell
+    public class YoruichiSenkeiSpell : SoulReaperSpell
     {
         protected override string Label { get { return "Raiju Senkei"; } }
 
@@ -302,7 +302,7 @@ namespace JujutsuWand
             // The first strike comes 0.2 s in and the first clap 0.6 s in, after which they run on
             // their own intervals.
             float nextStrike = 0.2f, nextClap = 0.6f;
-            W05Timed.Start("YoruichiSenkei" + me.netId, me, seconds, delegate(W05Timed t)
+            SoulReaperTimed.Start("YoruichiSenkei" + me.netId, me, seconds, delegate(SoulReaperTimed t)
             {
                 Vector3 where = me.transform.position + Vector3.up;
                 if (t.Age >= nextStrike)
@@ -315,7 +315,7 @@ namespace JujutsuWand
                         // Enemies behind a wall are skipped and do not count toward the limit of 4
                         // strikes per tick.
                         if (Combat.BlockedByWall(where, hit.CenterPosition, me.transform, hit.transform)) continue;
-                        W05.HitMonster(hit, enemy, W05.Flat(hit.transform.position - where), 1f, id, true);
+                        SoulReaperShared.HitMonster(hit, enemy, SoulReaperShared.Flat(hit.transform.position - where), 1f, id, true);
                         strikes.Add(hit);
                         if (strikes.Count >= 4) break;
                     }
@@ -333,10 +333,10 @@ namespace JujutsuWand
                         Mathf.Max(0, Cfg.YoruichiSenkeiPropDamage.Value), 7f, 0.4f);
                     if (this != null) Send(16309, me.transform.position, new Quaternion(clapRadius, 0, 0, 0));
                 }
-            }, delegate(W05Timed t) { W05.Unguard(me, "YoruichiSenkei"); });
+            }, delegate(SoulReaperTimed t) { SoulReaperShared.Unguard(me, "YoruichiSenkei"); });
             // The damage-taken fraction is clamped to 0..1 and the guard lasts the same seconds as
             // the timer.
-            W05.Guard(me, "YoruichiSenkei", Mathf.Clamp01(Cfg.YoruichiSenkeiDamageTaken.Value), seconds);
+            SoulReaperShared.Guard(me, "YoruichiSenkei", Mathf.Clamp01(Cfg.YoruichiSenkeiDamageTaken.Value), seconds);
             // The payload is seconds in x, netId in y, speed in z and strike radius in w.
             Send(16307, me.transform.position,
                 new Quaternion(seconds, me.netId, Mathf.Clamp(Cfg.YoruichiSenkeiSpeed.Value, 1f, 4f), radius));

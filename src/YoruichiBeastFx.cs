@@ -21,16 +21,16 @@ namespace JujutsuWand
         {
             this.a = a;
             this.b = b;
-            mat = W05Draw.Mat(new Color(Fx.YoruichiGold.r, Fx.YoruichiGold.g, Fx.YoruichiGold.b, 0.8f));
+            mat = SoulReaperDraw.Mat(new Color(Fx.YoruichiGold.r, Fx.YoruichiGold.g, Fx.YoruichiGold.b, 0.8f));
             Vector3 d = b - a;
             // A zero-length path keeps identity rotation, because LookRotation needs a non-zero
             // direction.
             transform.rotation = d.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(d.normalized) : Quaternion.identity;
 
             // A blurred body with two streaks trailing behind it.
-            W05Draw.Piece(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.7f, 0.6f, 1.4f), Vector3.zero, mat);
-            W05Draw.Piece(transform, PrimitiveType.Cube, new Vector3(0.22f, 0.35f, -0.35f), new Vector3(0.08f, 0.08f, 0.9f), new Vector3(-30f, 12f, 0f), mat);
-            W05Draw.Piece(transform, PrimitiveType.Cube, new Vector3(-0.22f, 0.35f, -0.35f), new Vector3(0.08f, 0.08f, 0.9f), new Vector3(-30f, -12f, 0f), mat);
+            SoulReaperDraw.Piece(transform, PrimitiveType.Sphere, Vector3.zero, new Vector3(0.7f, 0.6f, 1.4f), Vector3.zero, mat);
+            SoulReaperDraw.Piece(transform, PrimitiveType.Cube, new Vector3(0.22f, 0.35f, -0.35f), new Vector3(0.08f, 0.08f, 0.9f), new Vector3(-30f, 12f, 0f), mat);
+            SoulReaperDraw.Piece(transform, PrimitiveType.Cube, new Vector3(-0.22f, 0.35f, -0.35f), new Vector3(0.08f, 0.08f, 0.9f), new Vector3(-30f, -12f, 0f), mat);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }

@@ -57,7 +57,7 @@ namespace JujutsuWand
 
             // The cat appears out of a poof: the game's own one when it's there, a dark burst otherwise.
             if (!Fx.GamePoof(last + Vector3.up * 0.5f, 0.8f) && Fx.LineMaterial != null)
-                W05Draw.Burst(last + Vector3.up * 0.5f, new Color(0.3f, 0.25f, 0.35f, 0.8f), 25, 2f, 0.3f, 0.6f);
+                SoulReaperDraw.Burst(last + Vector3.up * 0.5f, new Color(0.3f, 0.25f, 0.35f, 0.8f), 25, 2f, 0.3f, 0.6f);
             // Without a line material no puppet is built and no round events are hooked; the empty
             // object still follows the player and ends on its deadline.
             if (Fx.LineMaterial == null)
@@ -73,17 +73,17 @@ namespace JujutsuWand
             body = new GameObject("cat").transform;
             body.SetParent(transform, false);
             // Body + head + ears + four legs + two gold eyes, all in one small puppet under body.
-            W05Draw.Piece(body, PrimitiveType.Capsule, new Vector3(0f, 0.28f, 0f), new Vector3(0.22f, 0.25f, 0.22f), new Vector3(90f, 0f, 0f), black);
-            W05Draw.Piece(body, PrimitiveType.Sphere, new Vector3(0f, 0.42f, 0.27f), new Vector3(0.2f, 0.18f, 0.19f), Vector3.zero, black);
-            W05Draw.Piece(body, PrimitiveType.Cube, new Vector3(0.06f, 0.53f, 0.27f), new Vector3(0.06f, 0.07f, 0.03f), new Vector3(0f, 0f, 45f), black);
-            W05Draw.Piece(body, PrimitiveType.Cube, new Vector3(-0.06f, 0.53f, 0.27f), new Vector3(0.06f, 0.07f, 0.03f), new Vector3(0f, 0f, 45f), black);
-            W05Draw.Piece(body, PrimitiveType.Sphere, new Vector3(0.045f, 0.44f, 0.36f), new Vector3(0.035f, 0.03f, 0.02f), Vector3.zero, eye);
-            W05Draw.Piece(body, PrimitiveType.Sphere, new Vector3(-0.045f, 0.44f, 0.36f), new Vector3(0.035f, 0.03f, 0.02f), Vector3.zero, eye);
+            SoulReaperDraw.Piece(body, PrimitiveType.Capsule, new Vector3(0f, 0.28f, 0f), new Vector3(0.22f, 0.25f, 0.22f), new Vector3(90f, 0f, 0f), black);
+            SoulReaperDraw.Piece(body, PrimitiveType.Sphere, new Vector3(0f, 0.42f, 0.27f), new Vector3(0.2f, 0.18f, 0.19f), Vector3.zero, black);
+            SoulReaperDraw.Piece(body, PrimitiveType.Cube, new Vector3(0.06f, 0.53f, 0.27f), new Vector3(0.06f, 0.07f, 0.03f), new Vector3(0f, 0f, 45f), black);
+            SoulReaperDraw.Piece(body, PrimitiveType.Cube, new Vector3(-0.06f, 0.53f, 0.27f), new Vector3(0.06f, 0.07f, 0.03f), new Vector3(0f, 0f, 45f), black);
+            SoulReaperDraw.Piece(body, PrimitiveType.Sphere, new Vector3(0.045f, 0.44f, 0.36f), new Vector3(0.035f, 0.03f, 0.02f), Vector3.zero, eye);
+            SoulReaperDraw.Piece(body, PrimitiveType.Sphere, new Vector3(-0.045f, 0.44f, 0.36f), new Vector3(0.035f, 0.03f, 0.02f), Vector3.zero, eye);
             for (int i = 0; i < 4; i++)
             {
                 float sx = i % 2 == 0 ? 0.06f : -0.06f;
                 float sz = i < 2 ? 0.12f : -0.12f;
-                W05Draw.Piece(body, PrimitiveType.Cylinder, new Vector3(sx, 0.08f, sz), new Vector3(0.05f, 0.08f, 0.05f), Vector3.zero, black);
+                SoulReaperDraw.Piece(body, PrimitiveType.Cylinder, new Vector3(sx, 0.08f, sz), new Vector3(0.05f, 0.08f, 0.05f), Vector3.zero, black);
             }
 
             tail = Fx.NewLine(body, "tail");
@@ -105,7 +105,7 @@ namespace JujutsuWand
                 return;
             Vector3 at = transform.position + Vector3.up * 0.4f;
             if (!Fx.GamePoof(at, 0.8f) && Fx.LineMaterial != null)
-                W05Draw.Burst(at, new Color(0.3f, 0.25f, 0.35f, 0.8f), 25, 2f, 0.3f, 0.6f);
+                SoulReaperDraw.Burst(at, new Color(0.3f, 0.25f, 0.35f, 0.8f), 25, 2f, 0.3f, 0.6f);
             Destroy(gameObject);
         }
 
@@ -135,7 +135,7 @@ namespace JujutsuWand
             float bob = speed > 0.3f ? Mathf.Abs(Mathf.Sin(phase)) * 0.06f : 0f;
             body.localPosition = Vector3.up * bob;
             // A standing cat turns to match the player's facing; a moving one faces its own step.
-            Vector3 facing = speed > 0.3f ? step : W05.Flat(pawn.transform.forward);
+            Vector3 facing = speed > 0.3f ? step : SoulReaperShared.Flat(pawn.transform.forward);
             if (facing.sqrMagnitude > 0.0001f)
                 body.rotation = Quaternion.Slerp(body.rotation, Quaternion.LookRotation(facing.normalized), Time.deltaTime * 12f);
 

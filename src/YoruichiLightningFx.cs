@@ -65,7 +65,7 @@ namespace JujutsuWand
             Vector3 foot = pawn.transform.position;
             // First-person handling applies only to the local player's own pawn.
             bool first = pawn.isLocalPlayer && Bones.InFirstPerson(pawn);
-            Vector3 chest = Bones.Position(pawn, HumanBodyBones.Chest) - W05.Flat(Bones.Facing(pawn)) * 0.2f;
+            Vector3 chest = Bones.Position(pawn, HumanBodyBones.Chest) - SoulReaperShared.Flat(Bones.Facing(pawn)) * 0.2f;
             Color tint = beast ? Fx.YoruichiGold : Fx.YoruichiBolt;
 
             if (Time.time >= next)

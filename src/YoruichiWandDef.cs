@@ -51,26 +51,26 @@ namespace JujutsuWand
         /// </summary>
         protected override GameObject PickBase(Catalog catalog)
         {
-            return W05Setup.PickBase(catalog, "PropWandOfElements", "PropWandOfMinorArcanes", "PropWandOfBasics");
+            return SoulReaperSetup.PickBase(catalog, "PropWandOfElements", "PropWandOfMinorArcanes", "PropWandOfBasics");
         }
 
         protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
         {
             // Null when no base spell is found. This method then returns false and adds no log
             // message of its own.
-            SpellData fallback = W05Setup.Fallback(c, "Yoruichi Wand");
+            SpellData fallback = SoulReaperSetup.Fallback(c, "Yoruichi Wand");
             if (fallback == null) return false;
             // Each spell names two donor spells. Only Raiju Senkei takes its secret flag from
             // config; the rest pass false.
-            YoruichiShunkoSpell shunko = W05Setup.Add<YoruichiShunkoSpell>(tpl, c, fallback, "Shunko", KeyShunko,
+            YoruichiShunkoSpell shunko = SoulReaperSetup.Add<YoruichiShunkoSpell>(tpl, c, fallback, "Shunko", KeyShunko,
                 Cfg.YoruichiShunkoCharges.Value, Cfg.YoruichiShunkoRecharge.Value, false, "SPELL_ARC_LUX_ANA", "SPELL_BLS_AEGIS");
-            YoruichiRaijuSpell raiju = W05Setup.Add<YoruichiRaijuSpell>(tpl, c, fallback, "Raiju Senko", KeyRaiju,
+            YoruichiRaijuSpell raiju = SoulReaperSetup.Add<YoruichiRaijuSpell>(tpl, c, fallback, "Raiju Senko", KeyRaiju,
                 Cfg.YoruichiRaijuCharges.Value, Cfg.YoruichiRaijuRecharge.Value, false, "SPELL_ARC_BLINK", "SPELL_TEL_TELE_BLAST");
-            YoruichiCatSpell cat = W05Setup.Add<YoruichiCatSpell>(tpl, c, fallback, "Cat Form", KeyCat,
+            YoruichiCatSpell cat = SoulReaperSetup.Add<YoruichiCatSpell>(tpl, c, fallback, "Cat Form", KeyCat,
                 Cfg.YoruichiCatCharges.Value, Cfg.YoruichiCatRecharge.Value, false, "SPELL_ILU_SHRINK", "SPELL_ILU_POOF");
-            YoruichiCarrySpell carry = W05Setup.Add<YoruichiCarrySpell>(tpl, c, fallback, "Carry", KeyCarry,
+            YoruichiCarrySpell carry = SoulReaperSetup.Add<YoruichiCarrySpell>(tpl, c, fallback, "Carry", KeyCarry,
                 Cfg.YoruichiCarryCharges.Value, Cfg.YoruichiCarryRecharge.Value, false, "SPELL_ARC_BLINK", "SPELL_ARC_SWAP");
-            YoruichiSenkeiSpell senkei = W05Setup.Add<YoruichiSenkeiSpell>(tpl, c, fallback, "Raiju Senkei", KeySenkei,
+            YoruichiSenkeiSpell senkei = SoulReaperSetup.Add<YoruichiSenkeiSpell>(tpl, c, fallback, "Raiju Senkei", KeySenkei,
                 Cfg.YoruichiSenkeiCharges.Value, Cfg.YoruichiSenkeiRecharge.Value, Cfg.YoruichiSenkeiSecret.Value,
                 "SPELL_ARC_LUX_ANA", "SPELL_BAS_TEMPEST");
 

@@ -8,7 +8,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // Tornado Fang: a whirlwind that runs ahead along where you look.
-    public class YunoTornadoSpell : W08Spell
+    public class YunoTornadoSpell : NoelleSpell
     {
         protected override string Label { get { return "Tornado Fang"; } }
 
@@ -18,7 +18,7 @@ namespace JujutsuWand
             PokeAim.Get(casterPawn, out eye, out dir);
             // Only the horizontal part of the aim is used, and only x and z are sent. Clients
             // rebuild it with y = 0.
-            Vector3 look = W08Kit.Flat(dir);
+            Vector3 look = NoelleKit.Flat(dir);
             // The tornado starts about waist height and 0.8 m ahead of her.
             Vector3 start = casterPawn.transform.position + Vector3.up * 0.9f + look * 0.8f;
             float range = Mathf.Clamp(Cfg.YunoTornadoRange.Value, 3f, 80f);
@@ -122,7 +122,7 @@ namespace JujutsuWand
 
     // Wind Blade Shower: blades fall one after another over an area around
     // where you aim.
-    public class YunoShowerSpell : W08Spell
+    public class YunoShowerSpell : NoelleSpell
     {
         protected override string Label { get { return "Wind Blade Shower"; } }
 
@@ -134,7 +134,7 @@ namespace JujutsuWand
             Combat.TargetHit target = Combat.CastForTarget(NetworkcasterIdentity, netIdentity, eye, dir, range, 0.6f);
             // When nothing was hit, it backs off 0.3 m from the end of the ray before finding
             // floor.
-            Vector3 center = W08Kit.Floor(target.Found ? target.Point : target.Point - dir * 0.3f,
+            Vector3 center = NoelleKit.Floor(target.Found ? target.Point : target.Point - dir * 0.3f,
                 casterPawn.transform);
             // The seed travels in a float component, and clients round it back with RoundToInt.
             int seed = BellatrixShared.NewId();
@@ -234,7 +234,7 @@ namespace JujutsuWand
     }
 
     // Gust: compressed air straight out in front.
-    public class YunoGustSpell : W08Spell
+    public class YunoGustSpell : NoelleSpell
     {
         protected override string Label { get { return "Gust"; } }
 
@@ -242,7 +242,7 @@ namespace JujutsuWand
         {
             Vector3 eye, dir;
             PokeAim.Get(casterPawn, out eye, out dir);
-            Vector3 look = W08Kit.Flat(dir);
+            Vector3 look = NoelleKit.Flat(dir);
             float range = Mathf.Clamp(Cfg.YunoGustRange.Value, 2f, 40f);
             // The half angle ranges from 5 to 90 degrees, so 180 means a full half-circle in
             // front.
@@ -295,7 +295,7 @@ namespace JujutsuWand
     }
 
     // Spirit Dive: flight for a while, driven on the caster's own client.
-    public class YunoDiveSpell : W08Spell
+    public class YunoDiveSpell : NoelleSpell
     {
         protected override string Label { get { return "Spirit Dive"; } }
 

@@ -14,7 +14,7 @@ namespace JujutsuWand
     // The Spiral Valley clip: a tornado marches out from the caster along a straight path,
     // tight at the ground and flaring up its height, then folds back in ~0.5 s as it dies at
     // max range. Visual only.
-    internal class YunoTornadoFx : W08Fx
+    internal class YunoTornadoFx : NoelleFxBase
     {
         private readonly System.Collections.Generic.List<LineRenderer> helices = new System.Collections.Generic.List<LineRenderer>();
 
@@ -40,8 +40,8 @@ namespace JujutsuWand
             transform.position = start;
 
             for (int i = 0; i < 3; i++) // three counter-phased helices
-                helices.Add(W08Kit.Line(transform, "helix" + i, 40, false, true));
-            foot = W08Kit.Line(transform, "foot", 32, true, true);
+                helices.Add(NoelleKit.Line(transform, "helix" + i, 40, false, true));
+            foot = NoelleKit.Line(transform, "foot", 32, true, true);
             dust = Fx.NewParticles(transform, "dust", 240, -0.05f);
             Hook();
         }
@@ -82,7 +82,7 @@ namespace JujutsuWand
             gr = Vector3.right;
             gu = Vector3.forward;
             // Sits 0.05 above the helix base at 60% of radius.
-            W08Kit.Circle(foot, origin + Vector3.down * 0.85f, radius * 0.6f, gr, gu, -t * 15f, 0.15f, 5);
+            NoelleKit.Circle(foot, origin + Vector3.down * 0.85f, radius * 0.6f, gr, gu, -t * 15f, 0.15f, 5);
             Fx.SetLine(foot, YunoColors.WindDeep, 0.6f * fade, 0.12f);
 
             // A little outward dust while it's still marching.

@@ -89,19 +89,19 @@ internal sealed class YunoWandDef : CustomWand
 
         // The bool is the secret flag; only Zephyr reads it from config. The trailing names are
         // the spell's own preferred data sources, with donor as the fallback.
-        var tornado = W08Kit.Add<YunoTornadoSpell>(tpl, c, donor, "Tornado Fang", KeyTornado,
+        var tornado = NoelleKit.Add<YunoTornadoSpell>(tpl, c, donor, "Tornado Fang", KeyTornado,
             Cfg.YunoTornadoCharges.Value, Cfg.YunoTornadoRecharge.Value, false,
             "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
-        var shower = W08Kit.Add<YunoShowerSpell>(tpl, c, donor, "Wind Blade Shower", KeyShower,
+        var shower = NoelleKit.Add<YunoShowerSpell>(tpl, c, donor, "Wind Blade Shower", KeyShower,
             Cfg.YunoShowerCharges.Value, Cfg.YunoShowerRecharge.Value, false,
             "SPELL_BAS_VENTO", "SPELL_BAS_TEMPEST");
-        var gust = W08Kit.Add<YunoGustSpell>(tpl, c, donor, "Gust", KeyGust,
+        var gust = NoelleKit.Add<YunoGustSpell>(tpl, c, donor, "Gust", KeyGust,
             Cfg.YunoGustCharges.Value, Cfg.YunoGustRecharge.Value, false,
             "SPELL_BAS_VENTO");
-        var dive = W08Kit.Add<YunoDiveSpell>(tpl, c, donor, "Spirit Dive", KeyDive,
+        var dive = NoelleKit.Add<YunoDiveSpell>(tpl, c, donor, "Spirit Dive", KeyDive,
             Cfg.YunoDiveCharges.Value, Cfg.YunoDiveRecharge.Value, false,
             "SPELL_BAS_UPDOG", "SPELL_TEL_FLOAT_DOG", "SPELL_BAS_VENTO");
-        var zephyr = W08Kit.Add<YunoZephyrSpell>(tpl, c, donor, "Spirit of Zephyr", KeyZephyr,
+        var zephyr = NoelleKit.Add<YunoZephyrSpell>(tpl, c, donor, "Spirit of Zephyr", KeyZephyr,
             Cfg.YunoZephyrCharges.Value, Cfg.YunoZephyrRecharge.Value, Cfg.YunoZephyrSecret.Value, "SPELL_BAS_TEMPEST", "SPELL_BAS_VENTO");
 
         // This replaces the base wand's spell list. The order here is the order the spells appear

@@ -15,7 +15,7 @@ namespace JujutsuWand
     /// <summary>
     /// Lightning dancing along the cast direction, with a burst of sparks.
     /// </summary>
-    internal class ZenitsuBoltTrailFx : W08Fx
+    internal class ZenitsuBoltTrailFx : NoelleFxBase
     {
         private Vector3 a, b;
         private float size;
@@ -30,8 +30,8 @@ namespace JujutsuWand
         public void Init(Vector3 a, Vector3 b, float seconds, float size)
         {
             this.a = a; this.b = b; this.size = size; life = seconds;
-            glow = W08Kit.Line(transform, "glow", pts.Length, false, true);
-            core = W08Kit.Line(transform, "core", pts.Length, false, true);
+            glow = NoelleKit.Line(transform, "glow", pts.Length, false, true);
+            core = NoelleKit.Line(transform, "core", pts.Length, false, true);
             var sp = Fx.NewParticles(transform, "sparks", 120, 0.5f);
             // One burst of 40 sparks scattered along the bolt.
             for (var i = 0; i < 40; i++)
@@ -63,7 +63,7 @@ namespace JujutsuWand
     }
 
     /// <summary>A flaming dragon thrusting along the cast, jaws snapping at its head.</summary>
-    internal class ZenitsuDragonFx : W08Fx
+    internal class ZenitsuDragonFx : NoelleFxBase
     {
         private Vector3 a, b;
         private float dash;
@@ -79,10 +79,10 @@ namespace JujutsuWand
             // The floor keeps t / dash finite for a zero-length cast; the extra 0.9 s is the fade
             // tail after the thrust lands.
             this.a = a; this.b = b; dash = Mathf.Max(0.05f, seconds); life = seconds + 0.9f;
-            flame = W08Kit.Line(transform, "flame", pts.Length, false, true);
-            bolt = W08Kit.Line(transform, "bolt", pts.Length, false, true);
-            jawTop = W08Kit.Line(transform, "jt", 3, false, true);
-            jawBottom = W08Kit.Line(transform, "jb", 3, false, true);
+            flame = NoelleKit.Line(transform, "flame", pts.Length, false, true);
+            bolt = NoelleKit.Line(transform, "bolt", pts.Length, false, true);
+            jawTop = NoelleKit.Line(transform, "jt", 3, false, true);
+            jawBottom = NoelleKit.Line(transform, "jb", 3, false, true);
             embers = Fx.NewParticles(transform, "embers", 600, -0.4f);
             Hook();
         }
@@ -141,7 +141,7 @@ namespace JujutsuWand
     }
 
     /// <summary>Thunder yelp: expanding bolt rings around Zenitsu.</summary>
-    internal class ZenitsuScreamFx : W08Fx
+    internal class ZenitsuScreamFx : NoelleFxBase
     {
         private readonly LineRenderer[] rings = new LineRenderer[4];
         private float radius;
@@ -153,7 +153,7 @@ namespace JujutsuWand
             this.radius = Mathf.Max(1f, radius);
             life = 0.9f;
             for (var i = 0; i < rings.Length; i++)
-                rings[i] = W08Kit.Line(transform, "ring" + i, 36, true, true);
+                rings[i] = NoelleKit.Line(transform, "ring" + i, 36, true, true);
             Hook();
         }
 

@@ -20,7 +20,7 @@ namespace JujutsuWand;
 internal sealed class ZenitsuWandDef : CustomWand
 {
     /// <summary>
-    /// The key strings connect Phrases, SpellAbout and each W08Kit.Add call. Renaming one in only
+    /// The key strings connect Phrases, SpellAbout and each NoelleKit.Add call. Renaming one in only
     /// one place breaks the link for that spell.
     /// </summary>
     public const string KeyThunderclap  = "ZENITSU_THUNDERCLAP_AND_FLASH";
@@ -58,10 +58,10 @@ internal sealed class ZenitsuWandDef : CustomWand
     protected override Type? KeepSpellType => null;
 
     /// <summary>
-    /// The names are passed in order; W11.VoiceBase resolves them to the base wand.
+    /// The names are passed in order; TanjiroShared.VoiceBase resolves them to the base wand.
     /// </summary>
     protected override GameObject? PickBase(Catalog catalog)
-        => W11.VoiceBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
+        => TanjiroShared.VoiceBase(catalog, "PropWandOfTelekinesis", "PropWandOfBasics", "PropWandOfElements");
 
     protected override bool Setup(GameObject tpl, VoiceSpell voice, Catalog c)
     {
@@ -76,21 +76,21 @@ internal sealed class ZenitsuWandDef : CustomWand
 
         // The bool after the recharge is the secret flag. Only Flaming Thunder God reads it from
         // config; the rest are fixed to false.
-        var thunderclap = W08Kit.Add<ZenitsuThunderclapSpell>(tpl, c, donor, "Thunderclap and Flash", KeyThunderclap,
+        var thunderclap = NoelleKit.Add<ZenitsuThunderclapSpell>(tpl, c, donor, "Thunderclap and Flash", KeyThunderclap,
             Cfg.ZenitsuThunderclapCharges.Value, Cfg.ZenitsuThunderclapRecharge.Value, false,
             "SPELL_ARC_BLINK", "SPELL_TEL_TELE_BLAST");
-        var sixfold = W08Kit.Add<ZenitsuSixfoldSpell>(tpl, c, donor, "Sixfold", KeySixfold,
+        var sixfold = NoelleKit.Add<ZenitsuSixfoldSpell>(tpl, c, donor, "Sixfold", KeySixfold,
             Cfg.ZenitsuSixfoldCharges.Value, Cfg.ZenitsuSixfoldRecharge.Value, false,
             "SPELL_ARC_BLINK", "SPELL_TEL_TELE_BLAST");
-        var scream = W08Kit.Add<ZenitsuPanicScreamSpell>(tpl, c, donor, "Panic Scream", KeyPanicScream,
+        var scream = NoelleKit.Add<ZenitsuPanicScreamSpell>(tpl, c, donor, "Panic Scream", KeyPanicScream,
             Cfg.ZenitsuPanicScreamCharges.Value, Cfg.ZenitsuPanicScreamRecharge.Value, false,
             "SPELL_BAS_VENTO", "SPELL_TEL_TELE_BLAST");
         // Sharp Hearing prefers scout and light data over the blink and blast sources the dash
         // spells use.
-        var hearing = W08Kit.Add<ZenitsuHearingSpell>(tpl, c, donor, "Sharp Hearing", KeyHearing,
+        var hearing = NoelleKit.Add<ZenitsuHearingSpell>(tpl, c, donor, "Sharp Hearing", KeyHearing,
             Cfg.ZenitsuHearingCharges.Value, Cfg.ZenitsuHearingRecharge.Value, false,
             "SPELL_ILU_SCOUT", "SPELL_ARC_LUX_ANA");
-        var god = W08Kit.Add<ZenitsuThunderGodSpell>(tpl, c, donor, "Flaming Thunder God", KeyThunderGod,
+        var god = NoelleKit.Add<ZenitsuThunderGodSpell>(tpl, c, donor, "Flaming Thunder God", KeyThunderGod,
             Cfg.ZenitsuThunderGodCharges.Value, Cfg.ZenitsuThunderGodRecharge.Value, Cfg.ZenitsuThunderGodSecret.Value,
             "SPELL_FIR_MINE", "SPELL_ARC_BLINK");
 

@@ -78,7 +78,7 @@ namespace JujutsuWand
         {
             if (effectType == ZoraDisguiseEffect)
             {
-                var pawn = W10.ById(rotation.x);
+                var pawn = HermioneShared.ById(rotation.x);
                 if (pawn == null) return;
 
                 // z above 0.5 means on, and 0 means off.

@@ -19,7 +19,7 @@ namespace JujutsuWand
         /// <summary>`seconds` is how long it holds; after that it breaks into ash.</summary>
         public static void Attach(uint npcId, float seconds)
         {
-            var target = W10.TransformById(npcId);
+            var target = HermioneShared.TransformById(npcId);
             // Without a target or the shared line material nothing is created and no round
             // handlers are added.
             if (target == null || Fx.LineMaterial == null) return;
@@ -181,7 +181,7 @@ namespace JujutsuWand
                     // The volume is a cylinder: within 3 m of the centre vertically and within
                     // radius horizontally.
                     if (Mathf.Abs(o.transform.position.y - at.y) >= 3f) continue;
-                    if (W07Kit.Flat(o.transform.position - at).magnitude > radius) continue;
+                    if (MayuriKit.Flat(o.transform.position - at).magnitude > radius) continue;
                     // The 0.6 s hide spans more than two 0.25 s checks, so it stays unbroken while
                     // the player is inside and ends at most 0.6 s after they leave or the cloud
                     // stops checking.

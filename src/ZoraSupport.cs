@@ -18,7 +18,7 @@ namespace JujutsuWand
                 Vector3 aim, land;
                 // When the aim finds no floor, the traps are scattered around the caster's own
                 // position instead.
-                if (!W10.AimFloor(this, casterPawn, Mathf.Clamp(Cfg.ZoraTrapRange.Value, 2f, 60f), out aim, out land))
+                if (!HermioneShared.AimFloor(this, casterPawn, Mathf.Clamp(Cfg.ZoraTrapRange.Value, 2f, 60f), out aim, out land))
                     aim = casterPawn.transform.position;
 
                 int count = Mathf.Clamp(Cfg.ZoraFieldCount.Value, 1, 30);
@@ -55,7 +55,7 @@ namespace JujutsuWand
                     SetTrap(casterPawn, hit.position, spots.Count % 2, false);
                 }
                 // Placing no trap at all refunds the cast.
-                if (spots.Count == 0) { W10.Refund(this, "Trap Field", "no floor around there"); return; }
+                if (spots.Count == 0) { HermioneShared.Refund(this, "Trap Field", "no floor around there"); return; }
                 Plugin.Log.LogInfo($"Trap Field: {spots.Count} trap(s) set.");
             }
             catch (System.Exception e) { Plugin.Log.LogError("Trap Field failed: " + e); }
@@ -138,7 +138,7 @@ namespace JujutsuWand
                 foreach (var npc in Combat.FindEnemies(spot + Vector3.up * 0.8f, trigger + 1f))
                 {
                     if (npc == null || npc.IsKilled || Combat.IsPlayerControlled(npc)) continue;
-                    float d = W07Kit.Flat(npc.transform.position - spot).magnitude;
+                    float d = MayuriKit.Flat(npc.transform.position - spot).magnitude;
                     if (d > trigger) continue;
                     if (Mathf.Abs(npc.transform.position.y - spot.y) > 2f) continue;
                     Fire(npc);
@@ -169,7 +169,7 @@ namespace JujutsuWand
                 foreach (var e in hit)
                 {
                     if (e == null || e.IsKilled || burn <= 0f) continue;
-                    W10Burn.Ignite(e, caster, burn, Mathf.Max(0, Cfg.ZoraBurningBurnDamage.Value), 0.5f);
+                    HermioneBurn.Ignite(e, caster, burn, Mathf.Max(0, Cfg.ZoraBurningBurnDamage.Value), 0.5f);
                     // Each other enemy caught is reported with id -1 and kind 2; the one that
                     // triggered the trap is reported below with the trap's own id.
                     if (spell != null && e != npc) spell.SvTrapFired(-1, 2, e.CenterPosition, e.netId, burn);
@@ -179,7 +179,7 @@ namespace JujutsuWand
             {
                 // Ash Trap.
                 burn = Mathf.Clamp(Cfg.ZoraAshTrapHoldSeconds.Value, 0.5f, 30f);
-                W10.Hit(npc, Mathf.Max(0, Cfg.ZoraAshTrapDamage.Value), Vector3.up, 0f, caster);
+                HermioneShared.Hit(npc, Mathf.Max(0, Cfg.ZoraAshTrapDamage.Value), Vector3.up, 0f, caster);
                 // Killed or protected NPCs are not held. The key includes the trap id, so each
                 // trap's hold is separate.
                 if (!npc.IsKilled && !Combat.IsProtectedNpc(npc))
@@ -236,7 +236,7 @@ namespace JujutsuWand
             try
             {
                 Vector3 p;
-                if (!W10.AimFloor(this, casterPawn, Mathf.Clamp(Cfg.ZoraBlinderRange.Value, 2f, 60f),
+                if (!HermioneShared.AimFloor(this, casterPawn, Mathf.Clamp(Cfg.ZoraBlinderRange.Value, 2f, 60f),
                     out p, out Vector3 land)) p = casterPawn.transform.position;
 
                 float r = Mathf.Clamp(Cfg.ZoraBlinderRadius.Value, 1f, 20f);
@@ -279,7 +279,7 @@ namespace JujutsuWand
         {
             this.at = at; this.radius = radius; until = Time.time + seconds;
             // The key is unique per cloud, so holds from two clouds never share a key.
-            key = "ZoraAshBlind" + W10.NewId();
+            key = "ZoraAshBlind" + HermioneShared.NewId();
             RoundEvents.Started += Stop;
             RoundEvents.Ended += Stop;
         }

@@ -25,7 +25,7 @@ namespace JujutsuWand
         internal void SetTrap(Pawn owner, Vector3 spot, int kind, bool counted)
         {
             // One id links a glyph's set, fired and fade effects on every client.
-            int shown = W10.NewId();
+            int shown = HermioneShared.NewId();
             float seconds = Mathf.Clamp(Cfg.ZoraTrapSeconds.Value, 3f, 600f);
             ZoraTrapRunner.Begin(this, owner, NetworkcasterIdentity, shown, spot, kind, seconds, counted);
             // x is the id, y the kind and z the lifetime. The id stays exact as a float only up to
@@ -79,9 +79,9 @@ namespace JujutsuWand
         protected void SetAimedTrap(int kind, string what)
         {
             Vector3 spot, normal;
-            if (!W10.AimFloor(this, casterPawn, Mathf.Clamp(Cfg.ZoraTrapRange.Value, 2f, 60f), out spot, out normal))
+            if (!HermioneShared.AimFloor(this, casterPawn, Mathf.Clamp(Cfg.ZoraTrapRange.Value, 2f, 60f), out spot, out normal))
             {
-                W10.Refund(this, what, "no floor to set it on there");
+                HermioneShared.Refund(this, what, "no floor to set it on there");
                 return;
             }
             // Aimed traps always pass counted as true.

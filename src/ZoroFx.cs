@@ -16,7 +16,7 @@ namespace JujutsuWand
 
     /// <summary>Living Wrath Absorbing Stance: a steel trail along the dash and
     /// three cuts opening just past its end, the level one green.</summary>
-    class ZoroDashFx : W13Fx
+    class ZoroDashFx : SanjiKitFx
     {
         Vector3 start, end;
         LineRenderer trail;
@@ -32,7 +32,7 @@ namespace JujutsuWand
             Hook(0.7f);
             trail = Line("trail", 2, false);
             // Three cut axes: two diagonals and one level.
-            Vector3 f = W13Kit.Flat(end - start);
+            Vector3 f = SanjiKit.Flat(end - start);
             Vector3 horiz = Vector3.Cross(Vector3.up, f);
             axes.Add((horiz + Vector3.up * 0.6f).normalized);
             axes.Add((horiz - Vector3.up * 0.6f).normalized);
@@ -48,17 +48,17 @@ namespace JujutsuWand
 
         protected override bool Tick(float k, float dt)
         {
-            W13Kit.Straight(trail, start, end);
+            SanjiKit.Straight(trail, start, end);
             Fx.SetLine(trail, ZoroColors.Steel, (1f - k) * 0.6f, 0.05f);
             // The cuts reach full length 0.12 s in, when each runs 1.6 m either side of a hub 0.6
             // f past the dash end.
             float open = Mathf.Clamp01(t / 0.12f);
-            Vector3 f = W13Kit.Flat(end - start);
+            Vector3 f = SanjiKit.Flat(end - start);
             for (int i = 0; i < cuts.Count; i++)
             {
                 Vector3 hub = end + f * 0.6f;
                 float len = 1.6f * open;
-                W13Kit.Straight(cuts[i], hub - axes[i] * len, hub + axes[i] * len);
+                SanjiKit.Straight(cuts[i], hub - axes[i] * len, hub + axes[i] * len);
                 Fx.SetLine(cuts[i], i == 2 ? ZoroColors.Green : ZoroColors.Steel, 1f - k, 0.07f);
             }
             return true;
@@ -67,7 +67,7 @@ namespace JujutsuWand
 
     /// <summary>Lord of the Crossroads: a wide white-green crescent thrown
     /// `travel` metres ahead, holding a little after it lands.</summary>
-    class ZoroCrescentFx : W13Fx
+    class ZoroCrescentFx : SanjiKitFx
     {
         Vector3 from, to;
         float travel, width;
@@ -138,7 +138,7 @@ namespace JujutsuWand
 
     /// <summary>Twin Helix Serpents: four alternating steel and green spirals
     /// around one spot that widen and rise as they fade.</summary>
-    class ZoroTwisterFx : W13Fx
+    class ZoroTwisterFx : SanjiKitFx
     {
         Vector3 at;
         float radius;
@@ -192,7 +192,7 @@ namespace JujutsuWand
 
     /// <summary>Three Sword Stance: a dusty swirl where it starts and a green one
     /// where it ends, spinning opposite ways as they fade.</summary>
-    class ZoroLostFx : W13Fx
+    class ZoroLostFx : SanjiKitFx
     {
         Vector3 a, b;
         LineRenderer swirlA, swirlB;
@@ -233,7 +233,7 @@ namespace JujutsuWand
 
     /// <summary>Asura's Wrath: six ghost blades orbit the body, each with a thin
     /// green edge, under a faint halo.</summary>
-    class ZoroAsuraFx : W13Fx
+    class ZoroAsuraFx : SanjiKitFx
     {
         YAPYAP.Pawn pawn;
         float seconds;
@@ -280,10 +280,10 @@ namespace JujutsuWand
                 blades[i].gameObject.SetActive(fade > 0.05f);
                 // Each strikes a thin green edge forward from its hilt.
                 Vector3 tip = blades[i].position + blades[i].forward * 0.9f;
-                W13Kit.Straight(edges[i], blades[i].position, tip);
+                SanjiKit.Straight(edges[i], blades[i].position, tip);
                 Fx.SetLine(edges[i], ZoroColors.Green, fade * 0.7f, 0.03f);
             }
-            W13Kit.Circle(halo, c, 1.25f, Vector3.right, Vector3.forward, t, 0.06f, 9);
+            SanjiKit.Circle(halo, c, 1.25f, Vector3.right, Vector3.forward, t, 0.06f, 9);
             Fx.SetLine(halo, ZoroColors.Ghost, fade * 0.4f, 0.04f);
             return true;
         }
@@ -291,7 +291,7 @@ namespace JujutsuWand
 
     /// <summary>Unnamed Blade: a ghost streak closing in on the target over a
     /// short steel-green slash.</summary>
-    class ZoroStrikeFx : W13Fx
+    class ZoroStrikeFx : SanjiKitFx
     {
         Vector3 from, at;
         LineRenderer streak;
@@ -312,7 +312,7 @@ namespace JujutsuWand
         protected override bool Tick(float k, float dt)
         {
             // The tail moves from from toward at, so the streak shortens onto the target.
-            W13Kit.Straight(streak, Vector3.Lerp(from, at, k), at);
+            SanjiKit.Straight(streak, Vector3.Lerp(from, at, k), at);
             Fx.SetLine(streak, ZoroColors.Ghost, 1f - k, 0.05f);
             return true;
         }

@@ -6,7 +6,7 @@ namespace JujutsuWand
 {
     /// <summary>Tatsumaki. A whirlwind around Zoro - everything in it is thrown up in a
     /// spin, and enemies are held in place shortly after.</summary>
-    public class ZoroTatsumakiSpell : W13Spell
+    public class ZoroTatsumakiSpell : SanjiKitSpell
     {
         private const int Tatsumaki = 19903;
 
@@ -26,7 +26,7 @@ namespace JujutsuWand
                 if (Combat.BlockedByWall(center, v.Point, casterPawn.transform, v.Root)) continue;
 
                 // Spinning: sideways and up, not straight off the ground.
-                Vector3 sideways = Vector3.Cross(Vector3.up, W13Kit.Flat(v.Point - center));
+                Vector3 sideways = Vector3.Cross(Vector3.up, SanjiKit.Flat(v.Point - center));
                 // Sideways is the tangent around the centre, so targets spin, with lift weighted
                 // 1.6 against 0.6. A target straight above the centre gets no sideways push.
                 Vector3 force = (Vector3.up * 1.6f + sideways * 0.6f).normalized;
@@ -44,7 +44,7 @@ namespace JujutsuWand
                 NpcBehaviour npc = v.Npc;
                 // The callback returns false, so it runs once after the delay and checks again
                 // that the NPC is still alive before holding it.
-                W13Repeat.Run("ZoroTatsumakiLand", 0.6f, 1f, 0f, i =>
+                SanjiKitRepeat.Run("ZoroTatsumakiLand", 0.6f, 1f, 0f, i =>
                 {
                     if (npc != null && !npc.IsKilled) NpcHold.Add(npc, "ZoroTatsumaki", stun);
                     return false;

@@ -6,7 +6,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     /// <summary>Oni Giri. Zoro's dash: he cuts through everything along the way.</summary>
-    public class ZoroOniSpell : W13Spell
+    public class ZoroOniSpell : SanjiKitSpell
     {
         private const int OniGiri = 19901;
 
@@ -15,14 +15,14 @@ namespace JujutsuWand
         protected override void Cast()
         {
             Vector3 from = casterPawn.transform.position;
-            Vector3 aim = W13Kit.FlatAim(casterPawn);
+            Vector3 aim = SanjiKit.FlatAim(casterPawn);
             // The dash length is clamped to 1–30 m along the flat aim before ReachAlong shortens
             // it.
-            Vector3 to = W13Kit.ReachAlong(from, aim,
+            Vector3 to = SanjiKit.ReachAlong(from, aim,
                 Mathf.Clamp(Cfg.ZoroOniDistance.Value, 1f, 30f), casterPawn.transform);
 
             // The sweep runs 1 m above the ground and extends past the landing point by aim.
-            int hits = W13Kit.Sweep(NetworkcasterIdentity, from + Vector3.up, to + Vector3.up + aim,
+            int hits = SanjiKit.Sweep(NetworkcasterIdentity, from + Vector3.up, to + Vector3.up + aim,
                 Mathf.Clamp(Cfg.ZoroOniWidth.Value, 0.3f, 5f), aim,
                 Mathf.Max(0, Cfg.ZoroOniEnemyDamage.Value), Mathf.Max(0, Cfg.ZoroOniPlayerDamage.Value),
                 Mathf.Max(0, Cfg.ZoroOniPropDamage.Value), Mathf.Clamp(Cfg.ZoroOniForce.Value, 0f, 60f));
@@ -43,7 +43,7 @@ namespace JujutsuWand
 
             // Only the owning client moves its pawn; the other clients only show the effect.
             if (who != null && who.isLocalPlayer)
-                W13Mover.Begin(who, position + Vector3.up * 0.1f, 40f, 0.6f);
+                SanjiKitMover.Begin(who, position + Vector3.up * 0.1f, 40f, 0.6f);
 
             new GameObject("MOD_ZoroOniFx").AddComponent<ZoroDashFx>().Init(started, position);
             Fx.PlaySound(CastSound, started);
@@ -54,7 +54,7 @@ namespace JujutsuWand
 
     /// <summary>36 Pound Phoenix. A slash that travels forward and keeps hitting on
     /// the way.</summary>
-    public class ZoroPhoenixSpell : W13Spell
+    public class ZoroPhoenixSpell : SanjiKitSpell
     {
         private const int PhoenixBurst = 19902;
 
@@ -76,14 +76,14 @@ namespace JujutsuWand
             int hits = 0;
 
             const float step = 0.05f;
-            W13Repeat.Run("ZoroPhoenix", 0f, step, seconds, i =>
+            SanjiKitRepeat.Run("ZoroPhoenix", 0f, step, seconds, i =>
             {
                 // Each 0.05 s tick sweeps from one step behind to one step ahead, so the segments
                 // overlap. For example, at speed 20 and i = 3 the sweep covers 2 m to 4 m. The
                 // already set keeps a target from being hit twice.
                 float a = Mathf.Max(0f, (i - 1) * step * speed);
                 float b = Mathf.Min(range, (i + 1) * step * speed);
-                hits += W13Kit.Sweep(caster, origin + dir * a, origin + dir * b, width, dir,
+                hits += SanjiKit.Sweep(caster, origin + dir * a, origin + dir * b, width, dir,
                     Mathf.Max(0, Cfg.ZoroPhoenixEnemyDamage.Value),
                     Mathf.Max(0, Cfg.ZoroPhoenixPlayerDamage.Value),
                     Mathf.Max(0, Cfg.ZoroPhoenixPropDamage.Value), 8f, already);

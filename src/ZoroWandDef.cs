@@ -56,7 +56,7 @@ namespace JujutsuWand {
             };
         }
         protected override GameObject PickBase(Catalog catalog) {
-            return W13Kit.PickBase(catalog, new[] { "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements" });
+            return SanjiKit.PickBase(catalog, new[] { "PropWandOfBasics", "PropWandOfTelekinesis", "PropWandOfElements" });
         }
 
         /// <summary>
@@ -74,21 +74,21 @@ namespace JujutsuWand {
             // With no base spell found, none of the five spells can be built, so setup stops and
             // returns false.
             if (data == null) { Plugin.Log.LogError("Zoro Wand: couldn't find any of the game's spells to base it on."); return false; }
-            var oni = W13Kit.Add<ZoroOniSpell>(tpl, c, data, "Oni Giri", KeyOni,
+            var oni = SanjiKit.Add<ZoroOniSpell>(tpl, c, data, "Oni Giri", KeyOni,
                 Cfg.ZoroOniCharges.Value, Cfg.ZoroOniRecharge.Value, false,
                 new[]{ "SPELL_ARC_BLINK","SPELL_BAS_VENTO" });
-            var phx = W13Kit.Add<ZoroPhoenixSpell>(tpl, c, data, "36 Pound Phoenix", KeyPhoenix,
+            var phx = SanjiKit.Add<ZoroPhoenixSpell>(tpl, c, data, "36 Pound Phoenix", KeyPhoenix,
                 Cfg.ZoroPhoenixCharges.Value, Cfg.ZoroPhoenixRecharge.Value, false,
                 new[]{ "SPELL_BAS_VENTO","SPELL_TEL_TELE_BLAST" });
-            var tat = W13Kit.Add<ZoroTatsumakiSpell>(tpl, c, data, "Tatsumaki", KeyTatsumaki,
+            var tat = SanjiKit.Add<ZoroTatsumakiSpell>(tpl, c, data, "Tatsumaki", KeyTatsumaki,
                 Cfg.ZoroTatsumakiCharges.Value, Cfg.ZoroTatsumakiRecharge.Value, false,
                 new[]{ "SPELL_BAS_TEMPEST","SPELL_BAS_VENTO" });
-            var lost = W13Kit.Add<ZoroLostSpell>(tpl, c, data, "Lost", KeyLost,
+            var lost = SanjiKit.Add<ZoroLostSpell>(tpl, c, data, "Lost", KeyLost,
                 Cfg.ZoroLostCharges.Value, Cfg.ZoroLostRecharge.Value, false,
                 new[]{ "SPELL_ARC_BLINK","SPELL_TEL_TELE_LOCK" });
             // Only Asura takes this flag from settings (ZoroAsuraSecret); the other four spells
             // always pass false.
-            var asura = W13Kit.Add<ZoroAsuraSpell>(tpl, c, data, "Asura", KeyAsura,
+            var asura = SanjiKit.Add<ZoroAsuraSpell>(tpl, c, data, "Asura", KeyAsura,
                 Cfg.ZoroAsuraCharges.Value, Cfg.ZoroAsuraRecharge.Value, Cfg.ZoroAsuraSecret.Value,
                 new[]{ "SPELL_BAS_TEMPEST","SPELL_FIR_MINE" });
 

@@ -72,7 +72,7 @@ namespace JujutsuWand
     internal class GokuKameFx : MonoBehaviour
     {
         private Pawn caster;
-        private W17OrbFx orb;
+        private GokuKitOrbFx orb;
         private ParticleSystem inflow;
         private float charge, beam, range, width, t;
         private bool fired;
@@ -84,7 +84,7 @@ namespace JujutsuWand
             this.range = range; this.width = width; this.impact = impact;
             GameObject go = new GameObject("orb");
             go.transform.SetParent(transform, false);
-            orb = go.AddComponent<W17OrbFx>().Build(GokuFx.White, GokuFx.Blue, 0.05f);
+            orb = go.AddComponent<GokuKitOrbFx>().Build(GokuFx.White, GokuFx.Blue, 0.05f);
             inflow = Fx.NewParticles(transform, "inflow", 200, 0f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
@@ -102,7 +102,7 @@ namespace JujutsuWand
             // Lives charge + beam + 0.3 s; a 1 s charge and a 2 s beam end after 3.3 s. A missing
             // or dead caster ends it at once.
             if (caster == null || caster.IsDead || t > charge + beam + 0.3f) { Destroy(gameObject); return; }
-            Vector3 hand = W17Fx.Hand(caster);
+            Vector3 hand = GokuKitFx.Hand(caster);
             Vector3 aim, fwd;
             PokeAim.Get(caster, out fwd, out aim);
             Vector3 muzzle = hand + aim * 0.25f;
@@ -132,7 +132,7 @@ namespace JujutsuWand
                     GameObject go = new GameObject("beam");
                     // The beam starts at the hand, not at the orb's muzzle, and runs range along
                     // the aim.
-                    go.AddComponent<W17BeamFx>().Init(caster, hand, hand + aim * range, width * 0.5f, beam,
+                    go.AddComponent<GokuKitBeamFx>().Init(caster, hand, hand + aim * range, width * 0.5f, beam,
                         GokuFx.Blue, GokuFx.White, false);
                     Fx.PlaySound(impact, hand);
                     // Only the caster's own client shakes.
@@ -170,11 +170,11 @@ namespace JujutsuWand
             // Both ends are raised 1.1 above the given points.
             this.from = from + Vector3.up * 1.1f;
             this.to = to + Vector3.up * 1.1f;
-            coil = W17Fx.Line(transform, "coil", 64, true);
-            coil2 = W17Fx.Line(transform, "coil2", 64, true);
-            core = W17Fx.Line(transform, "core", 2, true);
-            W17Fx.Burst(this.to, GokuFx.Gold, 40, 5f, 0.18f, 0.6f);
-            W17Fx.Burst(this.to, GokuFx.GoldLight, 20, 2.5f, 0.3f, 0.4f);
+            coil = GokuKitFx.Line(transform, "coil", 64, true);
+            coil2 = GokuKitFx.Line(transform, "coil2", 64, true);
+            core = GokuKitFx.Line(transform, "core", 2, true);
+            GokuKitFx.Burst(this.to, GokuFx.Gold, 40, 5f, 0.18f, 0.6f);
+            GokuKitFx.Burst(this.to, GokuFx.GoldLight, 20, 2.5f, 0.3f, 0.4f);
             // Removed 0.1 s after the fade reaches zero.
             Destroy(gameObject, Life + 0.1f);
         }
@@ -187,7 +187,7 @@ namespace JujutsuWand
             Vector3 axis = to - from;
             float len = axis.magnitude;
             Vector3 perp1, perp2;
-            W17Fx.Axes(axis, out perp1, out perp2);
+            GokuKitFx.Axes(axis, out perp1, out perp2);
             int n = coil.positionCount;
             // The coils and core stretch out from the start to the target over the first 0.15 s.
             float extend = Mathf.Clamp01(t / 0.15f);
@@ -227,7 +227,7 @@ namespace JujutsuWand
         {
             c = at; this.leaving = leaving;
             for (int i = 0; i < 5; i++)
-                streaks.Add(W17Fx.Line(transform, "streak" + i, 2, true));
+                streaks.Add(GokuKitFx.Line(transform, "streak" + i, 2, true));
             // Removed at 0.5 s, just after Life.
             Destroy(gameObject, 0.5f);
         }
@@ -275,7 +275,7 @@ namespace JujutsuWand
             flame = Fx.NewParticles(transform, "flame", 400, -0.3f);
             licks = new LineRenderer[6];
             for (int i = 0; i < licks.Length; i++)
-                licks[i] = W17Fx.Line(transform, "lick" + i, 8, true);
+                licks[i] = GokuKitFx.Line(transform, "lick" + i, 8, true);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;
         }
@@ -331,7 +331,7 @@ namespace JujutsuWand
     internal class GokuBombChargeFx : MonoBehaviour
     {
         private Pawn pawn;
-        private W17OrbFx orb;
+        private GokuKitOrbFx orb;
         private ParticleSystem motes;
         private float charge, radius, t;
 
@@ -340,7 +340,7 @@ namespace JujutsuWand
             this.pawn = pawn; this.charge = charge; this.radius = radius;
             GameObject go = new GameObject("orb");
             go.transform.SetParent(transform, false);
-            orb = go.AddComponent<W17OrbFx>().Build(GokuFx.White, GokuFx.Sky, 0.1f);
+            orb = go.AddComponent<GokuKitOrbFx>().Build(GokuFx.White, GokuFx.Sky, 0.1f);
             motes = Fx.NewParticles(transform, "motes", 500, 0f);
             RoundEvents.Started += Kill;
             RoundEvents.Ended += Kill;

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using YAPYAP;
 using static JujutsuWand.Fx;
-using static JujutsuWand.W05Draw;
+using static JujutsuWand.SoulReaperDraw;
 
 namespace JujutsuWand
 {

@@ -8,7 +8,7 @@ namespace JujutsuWand
 {
     /// Punch barrage: a rock fist strikes forward once per hit, alternating
     /// sides, with a burst, ring and sound at each impact; the last hit is larger.
-    internal class KirishimaPunchFx : W16Anim
+    internal class KirishimaPunchFx : HeroAnim
     {
         private Pawn pawn;
         private int hits;
@@ -28,13 +28,13 @@ namespace JujutsuWand
             var red = Solid(Fx.KirishimaRed, 0.25f);
             fist = new GameObject("fist").transform;
             fist.SetParent(transform, false);
-            W16Draw.Piece(fist, PrimitiveType.Cube, Vector3.zero, new Vector3(0.26f, 0.22f, 0.30f),
+            HeroDraw.Piece(fist, PrimitiveType.Cube, Vector3.zero, new Vector3(0.26f, 0.22f, 0.30f),
                 new Vector3(0f, 0f, 8f), metal);
-            W16Draw.Piece(fist, PrimitiveType.Cube, new Vector3(0f, 0.09f, 0.05f),
+            HeroDraw.Piece(fist, PrimitiveType.Cube, new Vector3(0f, 0.09f, 0.05f),
                 new Vector3(0.2f, 0.08f, 0.22f), new Vector3(10f, 25f, 0f), metal);
-            W16Draw.Piece(fist, PrimitiveType.Cube, new Vector3(0.10f, -0.06f, -0.04f),
+            HeroDraw.Piece(fist, PrimitiveType.Cube, new Vector3(0.10f, -0.06f, -0.04f),
                 new Vector3(0.08f, 0.12f, 0.24f), new Vector3(0f, 0f, -20f), red);
-            W16Draw.Piece(fist, PrimitiveType.Cylinder, new Vector3(0f, 0f, -0.32f),
+            HeroDraw.Piece(fist, PrimitiveType.Cylinder, new Vector3(0f, 0f, -0.32f),
                 new Vector3(0.16f, 0.25f, 0.16f), new Vector3(90f, 0f, 0f), metal);
             // The extra 0.3 s covers the fist shrinking after the last hit. For example, 6 hits
             // every 0.15 s run 1.2 s.
@@ -55,8 +55,8 @@ namespace JujutsuWand
             // The local player punches where the camera looks, and others along their body's
             // facing.
             Vector3 f = pawn.isLocalPlayer && Camera.main != null
-                ? W16.Flat(Camera.main.transform.forward)
-                : W16.Flat(pawn.transform.forward);
+                ? HeroKit.Flat(Camera.main.transform.forward)
+                : HeroKit.Flat(pawn.transform.forward);
             // Left/right strikes: they alternate, each offset to its own side.
             Vector3 side = Vector3.Cross(Vector3.up, f) * (arm % 2 == 0 ? 0.25f : -0.25f);
             Vector3 guard = pawn.transform.position + Vector3.up * 1.25f + side + f * 0.3f;
@@ -74,8 +74,8 @@ namespace JujutsuWand
             if (arm != shown && k2 >= 0.45f)
             {
                 shown = arm;
-                W16Draw.Burst(impactAt, Fx.KirishimaRock, 10, 3f, 0.10f, 0.4f, 3f, Fx.KirishimaRed);
-                W16Draw.Ring(impactAt, f, 0.10f, arm == hits - 1 ? 1.2f : 0.7f,
+                HeroDraw.Burst(impactAt, Fx.KirishimaRock, 10, 3f, 0.10f, 0.4f, 3f, Fx.KirishimaRed);
+                HeroDraw.Ring(impactAt, f, 0.10f, arm == hits - 1 ? 1.2f : 0.7f,
                     Fx.KirishimaCrack, 0.06f, 0.25f);
                 Fx.PlaySound(impact, impactAt);
             }
@@ -89,7 +89,7 @@ namespace JujutsuWand
 
     /// Charge stance: rock and red dust rise around him and a red streak
     /// trails behind, winding down at the end.
-    internal class KirishimaChargeFx : W16Anim
+    internal class KirishimaChargeFx : HeroAnim
     {
         private Pawn pawn;
         private ParticleSystem dust;

@@ -8,7 +8,7 @@ namespace JujutsuWand
 {
     // FEATHER BLADES - a fan of feathers cast along the aim. Each feather
     // looks for its own target and hits on its own.
-    public class HawksFeatherBladesSpell : W17Spell
+    public class HawksFeatherBladesSpell : GokuKitSpell
     {
         protected override string Label { get { return "Feather Blades"; } }
 
@@ -92,7 +92,7 @@ namespace JujutsuWand
 
     // FEATHER SAVE - drags the nearest monsters in front of you away from
     // you and leaves them stunned.
-    public class HawksFeatherSaveSpell : W17Spell
+    public class HawksFeatherSaveSpell : GokuKitSpell
     {
         protected override string Label { get { return "Feather Save"; } }
 
@@ -150,7 +150,7 @@ namespace JujutsuWand
         protected override bool Effect(int code, Vector3 position, Quaternion q)
         {
             if (code != 21602) return false;
-            HawksFx.Swarm(position, W17.Id(q.x), q.y);
+            HawksFx.Swarm(position, GokuKit.Id(q.x), q.y);
             return true;
         }
     }
@@ -252,7 +252,7 @@ namespace JujutsuWand
 
     // FIERCE WINGS - lets the caster fly for a while. Everyone gets the same
     // message; the bearer's own client drives the flight.
-    public class HawksFierceWingsSpell : W17Spell
+    public class HawksFierceWingsSpell : GokuKitSpell
     {
         protected override string Label { get { return "Fierce Wings"; } }
 
@@ -283,7 +283,7 @@ namespace JujutsuWand
 
     // FEATHER SEARCH - every monster inside the range is marked for everyone
     // for a while.
-    public class HawksFeatherSearchSpell : W17Spell
+    public class HawksFeatherSearchSpell : GokuKitSpell
     {
         protected override string Label { get { return "Feather Search"; } }
 
@@ -323,7 +323,7 @@ namespace JujutsuWand
             }
             if (code == 21605)
             {
-                uint id = W17.Id(q.x);
+                uint id = GokuKit.Id(q.x);
                 SaiRevealFx.Reveal(id, q.y, HawksFx.Red);
                 HawksFx.Marker(id, q.y, q.z);
                 return true;
@@ -334,7 +334,7 @@ namespace JujutsuWand
 
     // FEATHER STORM - a storm of feathers around the bearer for a few
     // seconds, hitting everything caught in it.
-    public class HawksFeatherStormSpell : W17Spell
+    public class HawksFeatherStormSpell : GokuKitSpell
     {
         protected override string Label { get { return "Feather Storm"; } }
 

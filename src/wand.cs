@@ -136,7 +136,7 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.OrihimeSantenSeconds.Value, 0.5f, 120f);
                 int hits = Mathf.Max(1, Cfg.OrihimeSantenHits.Value);
                 // With nobody under the crosshair, the shield goes on the caster.
-                Pawn target = W06Kit.AimedTeammate(casterPawn, NetworkcasterIdentity, range, 0.6f) ?? casterPawn;
+                Pawn target = OrihimeKit.AimedTeammate(casterPawn, NetworkcasterIdentity, range, 0.6f) ?? casterPawn;
                 int serial = OrihimeSantenRunner.Begin(this, target, seconds, hits);
                 // The rotation carries data: x the target's netId, y the duration, z the caster's netId, w the serial.
                 RpcPlayEffect((SpellEffectType)Fx.OrihimeSantenCode, target.transform.position,
@@ -280,7 +280,7 @@ namespace JujutsuWand
                 PokeAim.Get(casterPawn, out camera, out forward);
                 // The cut starts at the wand tip when one is found. Otherwise it starts half a
                 // metre ahead of the chest.
-                Vector3 start = PokeAim.WandTip(this, out Vector3 tip) ? tip : W06Kit.Chest(casterPawn) + forward * 0.5f;
+                Vector3 start = PokeAim.WandTip(this, out Vector3 tip) ? tip : OrihimeKit.Chest(casterPawn) + forward * 0.5f;
                 // This measures the distance from the camera to the first obstruction along the
                 // aim, with the range clamped to 2–60 m, so the end point is not placed behind a
                 // wall.
@@ -351,7 +351,7 @@ namespace JujutsuWand
                 // A capsule is swept from the previous frame's point to the current one, so a low
                 // frame rate leaves no gaps in the path. The done set limits each target to one
                 // strike for the whole cut.
-                W06Kit.StrikeAll(Combat.GatherCapsule(caster, last, cur, 0.8f, false), done, caster, last,
+                OrihimeKit.StrikeAll(Combat.GatherCapsule(caster, last, cur, 0.8f, false), done, caster, last,
                     Mathf.Max(0, Cfg.OrihimeKotenEnemyDamage.Value),
                     Mathf.Max(0, Cfg.OrihimeKotenPlayerDamage.Value),
                     Mathf.Max(0, Cfg.OrihimeKotenPropDamage.Value), 6f);
@@ -400,7 +400,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 16606) Fx.OrihimeShiten(Who.Named(rotation.x, W06Kit.CasterOf(this)), rotation.y);
+            if (code == 16606) Fx.OrihimeShiten(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
             else if (code == 16607)
             {
                 int id = Mathf.RoundToInt(rotation.w);
@@ -466,7 +466,7 @@ namespace JujutsuWand
             NetworkIdentity id = casterIdentity;
             OrihimeShitenSpell s = spell;
             uint cid = casterId;
-            W06Later.Run(0f, "Shiten Koshun reflect", delegate
+            OrihimeLater.Run(0f, "Shiten Koshun reflect", delegate
             {
                 // If there is no live NPC attacker, for example when the hit came from a player,
                 // the effect plays at the shield point and no damage is reflected.
@@ -555,13 +555,13 @@ namespace JujutsuWand
                 if (revive != null)
                 {
                     Pawn target = revive;
-                    Vector3 spot = W06Kit.Floor(revivePoint, 3f);
+                    Vector3 spot = OrihimeKit.Floor(revivePoint, 3f);
                     float grace = Mathf.Clamp(Cfg.OrihimeRejectGraceSeconds.Value, 0f, 30f);
                     // The revive happens first. The teleport waits 0.15 s and is skipped if the
                     // target has died again by then.
                     target.Hurtbox.SvDoRevive();
                     if (grace > 0f) PlayerShield.Add(target, "OrihimeReject", grace);
-                    W06Later.Run(0.15f, "Rejection", delegate
+                    OrihimeLater.Run(0.15f, "Rejection", delegate
                     {
                         if (target != null && !target.IsDead) target.SvTeleport(spot, false, false);
                     });
@@ -572,12 +572,12 @@ namespace JujutsuWand
                 }
 
                 // With no aimed teammate, the caster heals itself.
-                Pawn ally = W06Kit.AimedTeammate(casterPawn, NetworkcasterIdentity, range, 0.6f) ?? casterPawn;
+                Pawn ally = OrihimeKit.AimedTeammate(casterPawn, NetworkcasterIdentity, range, 0.6f) ?? casterPawn;
                 PawnHurtbox box = ally.Hurtbox;
                 // Nothing to do here, so the cast is refunded.
                 if (box == null || box.Health >= box.MaxHealth)
                 {
-                    W06Kit.Refund(this, "Rejection", "nobody is down or hurt");
+                    OrihimeKit.Refund(this, "Rejection", "nobody is down or hurt");
                     return;
                 }
                 box.SvApplyHeal(box.MaxHealth);
