@@ -174,7 +174,7 @@ namespace JujutsuWand
             if (act == null) return;
             // A non-positive delay runs the action immediately on the caller, and its exceptions
             // are logged.
-            if (delay <= 0f) { try { act(); } catch (Exception e) { Plugin.Log.LogWarning("EdwardKit delayed step failed: " + e.Message); } return; }
+            if (delay <= 0f) { try { act(); } catch (Exception e) { Plugin.Log.LogWarning("W19 delayed step failed: " + e.Message); } return; }
             var w = new GameObject("MOD_W19Later").AddComponent<EdwardKitLater>();
             w.act = act; w.at = Time.time + delay;
             RoundEvents.Started += w.Drop;
@@ -192,7 +192,7 @@ namespace JujutsuWand
             // The action is cleared before it is invoked, so it runs at most once.
             var a = act; act = null;
             try { if (a != null) a(); }
-            catch (Exception e) { Plugin.Log.LogWarning("EdwardKit delayed step failed: " + e.Message); }
+            catch (Exception e) { Plugin.Log.LogWarning("W19 delayed step failed: " + e.Message); }
             Destroy(gameObject);
         }
 

@@ -1,6 +1,6 @@
 // =================================================================
-// LawKit.cs — SHARED TOOLS FOR THE NEW SPELLS.
-// Every new spell asked for the same plumbing: returning charges, identity lookups
+// Shared tools for spells added onto wand templates.
+// Such spells all need the same plumbing: returning charges, identity lookups
 // by netId, damaging with knockback, gathering victims that no wall hides, moving
 // things, and picking the wand a spell is grafted onto. Having it here keeps those
 // spell files about the actual gameplay.

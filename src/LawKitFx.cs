@@ -1,5 +1,5 @@
 // =================================================================
-// LawKitFx.cs — ONE-SHOT VISUAL ANIMATIONS for the new spells.
+// One-shot visual animations for the spells built on the shared spell tools.
 // Nothing is spawned while Fx.LineMaterial is missing.
 // Each animation is a small component that plays its life curve and self-destructs;
 // all of them die with the round (RoundEvents), like every other effect.

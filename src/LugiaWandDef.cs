@@ -5,7 +5,7 @@ using static JujutsuWand.ToshiroKit;
 
 namespace JujutsuWand
 {
-    // Wand #9 — Lugia (Pokemon). Five ToshiroKit spells:
+    // Lugia (Pokemon). Five ToshiroKit spells:
     //   "Aeroblast"    — hit the first monster, its shockwave shoves the rest
     //   "Whirlwind"    — blow every monster in front of you way back
     //   "Tailwind"     — team speed + stamina buff

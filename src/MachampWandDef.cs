@@ -5,7 +5,7 @@ using static JujutsuWand.ToshiroKit;
 
 namespace JujutsuWand
 {
-    // Wand #10 — Machamp (Pokemon). Five ToshiroKit spells:
+    // Machamp (Pokemon). Five ToshiroKit spells:
     //   "Dynamic Punch" — heavy punch: dazes, then confuses
     //   "Seismic Toss"  — grab a monster, slam it down with a shockwave
     //   "Bulk Up"       — half damage taken, half knockback

@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    // Wand #12 — Madara Uchiha (Naruto). Four spells:
+    // Madara Uchiha (Naruto). Four spells:
     //   "Perfect Susanoo"  — an armored warrior carries you and reflects your hits
     //   "Heavenly Meteorite" — meteor + second (Stinkwink)
     //   "Limbo"            — a shadow clone that only you can see fights and breaks furniture (Poof)

@@ -4,7 +4,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    // Wand #11 — Mahito (Jujutsu Kaisen). Four spells:
+    // Mahito (Jujutsu Kaisen). Four spells:
     //   "Idle Transfiguration"  — touch a monster: reshape its soul into a harmless
     //                             little creature, badly hurt when it snaps back
     //   "Transfigured Humans"   — toss little bodies that grow into brutes and fight for you

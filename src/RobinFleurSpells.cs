@@ -8,7 +8,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // ------------------------------------------------------------------
-    // Robin's spells (W14):
+    // Robin's spells:
     //   "Cien Fleur"   -> petals: grabs a monster and holds it in place
     //   "Ojos Fleur"   -> eyes:   shows the area, revealing monsters
     //   "Alas Fleur"   -> wings:  carries you

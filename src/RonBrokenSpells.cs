@@ -9,7 +9,7 @@ using YAPYAP;
 namespace JujutsuWand
 {
     // ------------------------------------------------------------------
-    // Ron's cracked spells (W14): Eat Slugs, Checkmate and the Deluminator.
+    // Ron's cracked spells: Eat Slugs, Checkmate and the Deluminator.
     // ------------------------------------------------------------------
 
     // Eat Slugs. The spell may backfire on the caster; otherwise slugs fly from the wand

@@ -5,7 +5,7 @@ using YAPYAP;
 
 namespace JujutsuWand
 {
-    // --- Secondary wind (W08) -------------------------------------------------------------------
+    // --- Secondary wind -------------------------------------------------------------------------
 
     /// <summary>The long-range shower. A ring turns over the zone while wind blades fall
     /// on the spots planned by <see cref="YunoShowerPlan"/> and leave fading scars.</summary>
