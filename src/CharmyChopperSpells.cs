@@ -8,9 +8,9 @@ namespace JujutsuWand
 {
     public class CharmySleepSpell : CharmySpellBase
     {
-        internal const int CloudFx = 18002;
-        internal const int SleepZFx = 18003;
-        internal const int WakeFx = 18004;
+        internal const int CloudFx = Fx.CharmySleepCloudCode;
+        internal const int SleepZFx = Fx.CharmySleepZCode;
+        internal const int WakeFx = Fx.CharmySleepWakeCode;
 
         public override void OnSpellActivate()
         {
@@ -135,7 +135,7 @@ namespace JujutsuWand
 
     public class CharmyCookSpell : CharmySpellBase
     {
-        private const int CookFx = 18005;
+        private const int CookFx = Fx.CharmyCookCode;
 
         public override void OnSpellActivate()
         {
@@ -197,7 +197,7 @@ namespace JujutsuWand
 
     public class CharmyCloudSpell : CharmySpellBase
     {
-        private const int RideFx = 18006;
+        private const int RideFx = Fx.CharmyCloudCode;
         /// <summary>
         /// Added before packing the caster netId into w so that netId 0 still carries a sign. For
         /// example, netId 7 is sent as 7.25 for third person and as -7.25 otherwise, and the
@@ -241,9 +241,9 @@ namespace JujutsuWand
 
     public class CharmyGiantSpell : CharmySpellBase
     {
-        internal const int GrowFx = 18007;
-        internal const int StompFx = 18008;
-        internal const int ShrinkFx = 18009;
+        internal const int GrowFx = Fx.CharmyGiantCode;
+        internal const int StompFx = Fx.CharmyGiantStompCode;
+        internal const int ShrinkFx = Fx.CharmyGiantEndCode;
 
         public override void OnSpellActivate()
         {
@@ -360,7 +360,7 @@ namespace JujutsuWand
 
     public class ChopperHeavySpell : OnePieceSpell
     {
-        private const int HeavyFx = 20301;
+        private const int HeavyFx = Fx.ChopperHeavyCode;
 
         public override void OnSpellActivate()
         {
@@ -415,7 +415,7 @@ namespace JujutsuWand
 
     public class ChopperHornSpell : OnePieceSpell
     {
-        private const int HornFx = 20302;
+        private const int HornFx = Fx.ChopperHornCode;
 
         public override void OnSpellActivate()
         {
@@ -481,7 +481,7 @@ namespace JujutsuWand
 
     public class ChopperDoctorSpell : OnePieceSpell
     {
-        private const int DoctorFx = 20303;
+        private const int DoctorFx = Fx.ChopperDoctorCode;
 
         public override void OnSpellActivate()
         {
@@ -512,7 +512,7 @@ namespace JujutsuWand
 
     public class ChopperWalkSpell : OnePieceSpell
     {
-        private const int WalkFx = 20304;
+        private const int WalkFx = Fx.ChopperWalkCode;
 
         public override void OnSpellActivate()
         {
@@ -548,8 +548,8 @@ namespace JujutsuWand
 
     public class ChopperMonsterSpell : OnePieceSpell
     {
-        private const int MonsterGrowFx = 20305;
-        private const int MonsterStompFx = 20306;
+        private const int MonsterGrowFx = Fx.ChopperMonsterCode;
+        private const int MonsterStompFx = Fx.ChopperStompCode;
 
         public override void OnSpellActivate()
         {

@@ -353,23 +353,23 @@ namespace JujutsuWand
                 // Each code packs its arguments into the rotation's four components instead of a
                 // real rotation. Returning true means the code belongs here, even when nothing is
                 // drawn; false lets the caller try other handlers.
-                case 11601:
+                case HanamiBudsCode:
                     if (LineMaterial == null) return true;
                     // rotation.w names the caster (casterPawn is the fallback), rotation.x is
                     // rounded to an id, and y and z are passed through as numbers.
                     HanamiBudsFx.Begin(Who.Named(rotation.w, casterPawn),
                         (uint)Mathf.RoundToInt(rotation.x), position, rotation.y, rotation.z);
                     return true;
-                case 11602:
+                case HanamiFieldCode:
                     if (LineMaterial == null) return true;
                     var vines = new GameObject("MOD_HanamiField").AddComponent<HanamiFieldFx>();
                     vines.Init((uint)Mathf.RoundToInt(rotation.x), position, rotation.y);
                     return true;
-                case 11603:
+                case HanamiFieldCastCode:
                     if (LineMaterial == null) return true;
                     HanamiPetals.Burst(Who.Named(rotation.x, casterPawn), position);
                     return true;
-                case 11604:
+                case HanamiRootsCode:
                     if (LineMaterial == null) return true;
                     var banner = new GameObject("MOD_HanamiRoots").AddComponent<HanamiRootsFx>();
                     // x and y form a flat direction on the ground plane; z and w are plain values,
@@ -377,13 +377,13 @@ namespace JujutsuWand
                     banner.Init(position, new Vector3(rotation.x, 0f, rotation.y), rotation.z, rotation.w,
                         sd != null ? sd.impactEvent : default);
                     return true;
-                case 11605:
+                case HanamiDomainCode:
                     // rotation.w is rounded to the domain id that a later 11606 uses to end it.
                     if (LineMaterial == null) return true;
                     HanamiDomainFx.Begin(Who.Named(rotation.z, casterPawn),
                         Mathf.RoundToInt(rotation.w), position, rotation.x, rotation.y);
                     return true;
-                case 11606:
+                case HanamiDomainEndCode:
                     // This runs without the line material check, so a domain that is up always
                     // gets its end.
                     HanamiDomainFx.End(Mathf.RoundToInt(rotation.x));

@@ -275,7 +275,7 @@ internal static partial class Fx
         // round trip.
         switch (code)
         {
-            case 11501:
+            case MahitoTouchCode:
                 // Every code this method owns returns true, even when nothing is drawn, so a
                 // missing material never makes an owned code look unhandled.
                 if (LineMaterial == null) return true;
@@ -284,42 +284,42 @@ internal static partial class Fx
                 // Without spell data the default EventReference is used.
                 Smack(position, data != null ? data.impactEvent : default);
                 return true;
-            case 11502:
+            case MahitoReshapeCode:
                 // Reshape Begin and End, for NPCs (11502/11503) and for players (11511/11512), run
                 // without the material check, so an end code always reaches its effect.
                 MahitoReshapeFx.Begin((uint)Mathf.RoundToInt(rotation.x),
                     rotation.y, Mathf.RoundToInt(rotation.z));
                 return true;
-            case 11503:
+            case MahitoReshapeEndCode:
                 MahitoReshapeFx.End((uint)Mathf.RoundToInt(rotation.x),
                     Mathf.RoundToInt(rotation.y));
                 return true;
-            case 11511:
+            case MahitoPlayerReshapeCode:
                 MahitoPlayerReshapeFx.Begin((uint)Mathf.RoundToInt(rotation.x),
                     rotation.y, Mathf.RoundToInt(rotation.z));
                 return true;
-            case 11512:
+            case MahitoPlayerReshapeEndCode:
                 MahitoPlayerReshapeFx.End((uint)Mathf.RoundToInt(rotation.x),
                     Mathf.RoundToInt(rotation.y));
                 return true;
-            case 11504:
+            case MahitoTossCode:
                 if (LineMaterial == null) return true;
                 new GameObject("MOD_MahitoToss").AddComponent<MahitoTossFx>()
                     .Init(Who.Named(rotation.y, caster), position, rotation.x);
                 return true;
-            case 11505:
+            case MahitoBruteCode:
                 new GameObject("MOD_MahitoBrute").AddComponent<MahitoBruteFx>()
                     .Init((uint)Mathf.RoundToInt(rotation.x), rotation.y, rotation.z,
                         Mathf.RoundToInt(rotation.w));
                 return true;
-            case 11506:
+            case MahitoBruteHitCode:
                 // x, y and z are passed as a direction vector built from the rotation slots.
                 Slash(position, new Vector3(rotation.x, rotation.y, rotation.z),
                     new Color(0.95f, 0.8f, 0.8f, 1f), new Color(0.55f, 0.15f, 0.3f, 1f),
                     0.7f, 1, 2);
                 Smack(position, data != null ? data.impactEvent : default);
                 return true;
-            case 11507:
+            case MahitoBruteGoneCode:
                 MahitoBruteFx.Forget((uint)Mathf.RoundToInt(rotation.x));
                 // The brute is forgotten first in every case. If GamePoof returns false, a larger
                 // burst (size 1, 30 bits) stands in for it; if it returns true, a smaller burst
@@ -329,7 +329,7 @@ internal static partial class Fx
                 else if (LineMaterial != null)
                     MahitoBits.Burst(position + Vector3.up, 0.8f, 18);
                 return true;
-            case 11508:
+            case MahitoIsomerCode:
                 if (LineMaterial == null) return true;
                 // x and y form a flat direction with no vertical part; z and w are passed through
                 // unchanged.
@@ -339,13 +339,13 @@ internal static partial class Fx
                         rotation.z, rotation.w,
                         data != null ? data.impactEvent : default);
                 return true;
-            case 11509:
+            case MahitoDomainCode:
                 if (LineMaterial == null) return true;
                 // The domain id travels in w for Begin, but End (11510) reads it from x.
                 MahitoDomainFx.Begin(Mathf.RoundToInt(rotation.w), position,
                     rotation.x, rotation.y);
                 return true;
-            case 11510:
+            case MahitoDomainEndCode:
                 MahitoDomainFx.End(Mathf.RoundToInt(rotation.x));
                 return true;
             // Codes outside this set return false so the caller can offer them to another handler.

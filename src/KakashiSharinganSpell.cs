@@ -20,8 +20,8 @@ namespace JujutsuWand
         /// Both ids travel as SpellEffectType values through RpcPlayEffect and must not clash with
         /// the game's own effect types or the 8501-8503 ids used by the other spells in this mod.
         /// </summary>
-        private const SpellEffectType EyeEffect = (SpellEffectType)8504;
-        private const SpellEffectType CopyEffect = (SpellEffectType)8505;
+        private const SpellEffectType EyeEffect = (SpellEffectType)Fx.KakashiSharinganCode;
+        private const SpellEffectType CopyEffect = (SpellEffectType)Fx.KakashiPhantomCode;
 
         public override bool IsInstantCast => true;
 

@@ -32,7 +32,7 @@ internal static class KrillinShared
 ///</summary>
 public class KrillinDiscSpell : FriezaKitSpell
 {
-    private const int FireCode = 22301;
+    private const int FireCode = Fx.KrillinDiscCode;
 
     public override void OnSpellActivate()
     {

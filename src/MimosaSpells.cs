@@ -11,7 +11,7 @@ namespace JujutsuWand
     // Thorn Whip: instant spell. SERVER fires a virtual strip along the aim. RpcPlayEffect draws it.
     public class MimosaWhipSpell : Spell
     {
-        const int WhipEffect = 18501;
+        const int WhipEffect = Fx.MimosaWhipCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()
@@ -87,10 +87,10 @@ namespace JujutsuWand
     // Plant Trap: a deferred spell, but it may MISS.
     public class MimosaTrapSpell : Spell
     {
-        const int BudEffect = 18502;
-        const int SnapEffect = 18503;
-        const int BiteEffect = 18504;
-        const int GoneEffect = 18505;
+        const int BudEffect = Fx.MimosaBudCode;
+        const int SnapEffect = Fx.MimosaSnapCode;
+        const int BiteEffect = Fx.MimosaBiteCode;
+        const int GoneEffect = Fx.MimosaWitherCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()
@@ -297,7 +297,7 @@ namespace JujutsuWand
     // Healing Cloak: pick a teammate, they glow and heal until it runs out.
     public class MimosaCloakSpell : Spell
     {
-        const int CloakEffect = 18506;
+        const int CloakEffect = Fx.MimosaCloakCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()
@@ -404,8 +404,8 @@ namespace JujutsuWand
     // Flower Guide: a trail of flowers to the nearest loot, the path is made on the host.
     public class MimosaGuideSpell : Spell
     {
-        const int GuideEffect = 18507;
-        const int FlowerEffect = 18508;
+        const int GuideEffect = Fx.MimosaRouteCode;
+        const int FlowerEffect = Fx.MimosaRoutePointCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()
@@ -465,7 +465,7 @@ namespace JujutsuWand
     // Sanctuary: a plant ring that heals every player inside it until it runs out.
     public class MimosaSanctuarySpell : Spell
     {
-        const int SanctuaryEffect = 18509;
+        const int SanctuaryEffect = Fx.MimosaSanctuaryCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()

@@ -36,7 +36,7 @@ namespace JujutsuWand
         /// through RpcPlayEffect. Each spell's override catches its own codes before falling back
         /// to base, so each code needs its own value.
         /// </summary>
-        private const int TreeEffect = 8703;
+        private const int TreeEffect = Fx.YamatoTreeCode;
 
         public override bool IsInstantCast => true;
 
@@ -279,10 +279,10 @@ namespace JujutsuWand
 
     public class YamatoWoodCloneSpell : Spell, IHelperArmySpell
     {
-        private const int SproutEffect = 8704;
-        private const int CloneEffect = 8705;
-        private const int SplintersEffect = 8706;
-        private const int GoneEffect = 8707;
+        private const int SproutEffect = Fx.YamatoSproutCode;
+        private const int CloneEffect = Fx.YamatoCloneDressCode;
+        private const int SplintersEffect = Fx.YamatoCloneHitCode;
+        private const int GoneEffect = Fx.YamatoCloneGoneCode;
 
         public override bool IsInstantCast => true;
 
@@ -392,7 +392,7 @@ namespace JujutsuWand
         /// </summary>
         public const string KeyPrefix = "YamatoSuppress:";
 
-        private const int SuppressEffect = 8708;
+        private const int SuppressEffect = Fx.YamatoSuppressCode;
 
         /// <summary>
         /// This is static, so the round events are hooked only once for all casts, and the handlers

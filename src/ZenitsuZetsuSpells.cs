@@ -49,14 +49,14 @@ namespace JujutsuWand
 
             // The caster's netId rides in w as a float, which holds whole numbers exactly only up
             // to 16777216. Show reads the caster back from w.
-            Send(18901, from,
+            Send(Fx.ZenitsuThunderclapCode, from,
                 new Quaternion(end.x, end.y, end.z, (float)casterPawn.netId));
             Plugin.Log.LogInfo(string.Format("Thunderclap and Flash hit {0} thing(s).", hits));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 18901) return false;
+            if (code != Fx.ZenitsuThunderclapCode) return false;
             var end = new Vector3(data.x, data.y, data.z);
             var who = CasterNamed(data.w);
             TanjiroShared.Carry(who, end, Seconds);
@@ -147,7 +147,7 @@ namespace JujutsuWand
                     // horizontally, at the monster's own height.
                     Vector3 land = d.sqrMagnitude > 1f
                         ? p - d.normalized * 0.9f : p;
-                    Send(18902, land,
+                    Send(Fx.ZenitsuSixfoldCode, land,
                         new Quaternion(pawn.netId, index, every, npc.netId));
                 });
             }
@@ -156,7 +156,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 18902) return false;
+            if (code != Fx.ZenitsuSixfoldCode) return false;
             Pawn caster = CasterNamed(data.x);
             // When the caster isn't found, the trail starts at the landing point and has no
             // length.
@@ -205,13 +205,13 @@ namespace JujutsuWand
                 staggered++;
             }
             // Sent even when nothing was hit. The radius rides in x to size the effect.
-            Send(18903, mouth, new Quaternion(radius, 0f, 0f, 0f));
+            Send(Fx.ZenitsuScreamCode, mouth, new Quaternion(radius, 0f, 0f, 0f));
             Plugin.Log.LogInfo(string.Format("Panic Scream staggered {0} monster(s).", staggered));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 18903) return false;
+            if (code != Fx.ZenitsuScreamCode) return false;
             new GameObject("MOD_ZenitsuScream").AddComponent<ZenitsuScreamFx>()
                 .Init(position, data.x);
             Fx.PlaySound(CastSound, position);
@@ -231,7 +231,7 @@ namespace JujutsuWand
 
         protected override void Cast()
         {
-            Send(18904, casterPawn.transform.position,
+            Send(Fx.ZenitsuHearingCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId,
                     Mathf.Clamp(Cfg.ZenitsuHearingSeconds.Value, 1f, 120f),
                     Mathf.Clamp(Cfg.ZenitsuHearingRadius.Value, 3f, 150f), 0f));
@@ -239,7 +239,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 18904) return false;
+            if (code != Fx.ZenitsuHearingCode) return false;
             Pawn listener = CasterNamed(data.x);
             // Only the caster's own client starts the markers. Other clients still take the code
             // and do nothing.
@@ -284,14 +284,14 @@ namespace JujutsuWand
                 Mathf.Max(0, Cfg.ZenitsuThunderGodPropDamage.Value),
                 16f);
 
-            Send(18905, from,
+            Send(Fx.ZenitsuThunderGodCode, from,
                 new Quaternion(end.x, end.y, end.z, (float)casterPawn.netId));
             Plugin.Log.LogInfo(string.Format("Flaming Thunder God hit {0} thing(s).", hits));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 18905) return false;
+            if (code != Fx.ZenitsuThunderGodCode) return false;
             var end = new Vector3(data.x, data.y, data.z);
             TanjiroShared.Carry(CasterNamed(data.w), end, Seconds);
             new GameObject("MOD_ZenitsuThunderGod").AddComponent<ZenitsuDragonFx>()
@@ -565,7 +565,7 @@ namespace JujutsuWand
                 }
                 float seconds = Mathf.Clamp(Cfg.ZetsuMayflyDuration.Value, 1f, 120f);
                 ZetsuMayflyRunner.Begin(this, casterPawn, seconds);
-                RpcPlayEffect((SpellEffectType)12101, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.ZetsuMayflyDiveCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, seconds,
                         Mathf.Clamp(Cfg.ZetsuMayflySpeed.Value, 1f, 6f), 0f));
                 Plugin.Log.LogInfo(string.Format("Mayfly for up to {0:0}s.", seconds));
@@ -580,13 +580,13 @@ namespace JujutsuWand
         public void SvRise(uint pawnId, Vector3 at)
         {
             // 12102 is the rise that clears the hide and speed set by 12101.
-            RpcPlayEffect((SpellEffectType)12102, at, new Quaternion(pawnId, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.ZetsuMayflyRiseCode, at, new Quaternion(pawnId, 0f, 0f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion
             (SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 12101)
+            if ((int)effectType == Fx.ZetsuMayflyDiveCode)
             {
                 Pawn who = Who.Named(rotation.x,
                     NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null);
@@ -598,7 +598,7 @@ namespace JujutsuWand
                 Fx.ZetsuMayflyDive(who, position, rotation.y,
                     spellData != null ? spellData.startEvent : default(EventReference));
             }
-            else if ((int)effectType == 12102)
+            else if ((int)effectType == Fx.ZetsuMayflyRiseCode)
             {
                 Pawn who = Who.Named(rotation.x, null);
                 if (who != null)
@@ -662,7 +662,7 @@ namespace JujutsuWand
                 float grace = Cfg.ZetsuSporeRevealSeconds.Value > 0.5f
                     ? Mathf.Min(Cfg.ZetsuSporeRevealSeconds.Value, 3600f)
                     : 3600f;
-                RpcPlayEffect((SpellEffectType)12103, me,
+                RpcPlayEffect((SpellEffectType)Fx.ZetsuSporeCastCode, me,
                     new Quaternion(casterPawn.netId, radius, 0f, 0f));
                 foreach (NpcBehaviour npc in near)
                 {
@@ -670,7 +670,7 @@ namespace JujutsuWand
                     // away waits 0.5 s, one 1 unit away 0.3 s, and anything past 20 units 2.5 s.
                     float delay = Mathf.Clamp(Vector3.Distance(me, npc.CenterPosition) / 8f, 0.3f, 2.5f);
                     ZetsuSporeRunner.Add(npc, NetworkcasterIdentity, grace, delay);
-                    RpcPlayEffect((SpellEffectType)12104, npc.CenterPosition,
+                    RpcPlayEffect((SpellEffectType)Fx.ZetsuSporeLatchCode, npc.CenterPosition,
                         new Quaternion(npc.netId, grace, delay, 0f));
                 }
                 Plugin.Log.LogInfo(string.Format("Spore Technique: {0} monster(s) covered in spores.", near.Count));
@@ -684,10 +684,10 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion
             (SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 12103)
+            if ((int)effectType == Fx.ZetsuSporeCastCode)
                 Fx.ZetsuSporeCloud(position, rotation.y,
                     spellData != null ? spellData.startEvent : default(EventReference));
-            else if ((int)effectType == 12104)
+            else if ((int)effectType == Fx.ZetsuSporeLatchCode)
                 Fx.ZetsuSporeLatch((uint)Mathf.RoundToInt(rotation.x), rotation.y, rotation.z);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion
                 (effectType, position, rotation);
