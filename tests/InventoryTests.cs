@@ -2,7 +2,7 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Issue 9: the inventory size setting, the inventory bar and the extra slot keys.</summary>
+    /// <summary>The inventory size setting, the inventory bar and the extra slot keys.</summary>
     public class InventoryTests
     {
         [Fact]

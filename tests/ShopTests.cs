@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Issue 8: the shop, the pocket potion, map loot, the beginner tree and the grimoire, as a player meets them.</summary>
+    /// <summary>The shop, the pocket potion, map loot, the beginner tree and the grimoire, as a player meets them.</summary>
     public class ShopTests
     {
         [Fact]

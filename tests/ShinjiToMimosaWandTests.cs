@@ -2,8 +2,8 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 17: each taken from the dungeon loot and every spell said, checking what it did to the level.</summary>
-    public class Wands_17
+    /// <summary>Each wand here is taken from the dungeon loot and every spell is said, checking what it did to the level.</summary>
+    public class ShinjiToMimosaWandTests
     {
         [Fact] public void Shinji() => WandSession.Cast("Shinji", "Shinji Wand",
             "SAKA NAH DAY|Sakanade|Monster 1 is locked in place", "SHACK A HO|Shakkaho|Monster 1 took 50", "MASK CERO|Cero|Monster 2 took 35",

@@ -3,10 +3,10 @@ using Xunit;
 namespace JujutsuWand.Tests
 {
     /// <summary>
-    /// The wands of issue 11, taken from the dungeon loot and held: each spell said by its
+    /// The wands here, taken from the dungeon loot and held: each spell said by its
     /// phrase casts and does what it should (or is refunded as its code says).
     /// </summary>
-    public class Wands_11
+    public class JujutsuToSaiWandTests
     {
         [Fact]
         public void JujutsuWand() => WandSession.Cast("JujutsuWand", "Jujutsu Wand",

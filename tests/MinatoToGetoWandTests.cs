@@ -3,10 +3,10 @@ using Xunit;
 namespace JujutsuWand.Tests
 {
     /// <summary>
-    /// Wands of issue 13: each is taken from the dungeon loot, held, and every spell said
+    /// Each wand here is taken from the dungeon loot, held, and every spell said
     /// by its default phrase; each cast and a line of what it did to the level must show.
     /// </summary>
-    public class Wands_13
+    public class MinatoToGetoWandTests
     {
         [Fact]
         public void MinatoWand() => WandSession.Cast("Minato", "Minato Wand",

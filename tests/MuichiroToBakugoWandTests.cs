@@ -2,9 +2,9 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 19: each is taken from the dungeon loot and every spell's phrase is said,
+    /// <summary>Each wand here is taken from the dungeon loot and every spell's phrase is said,
     /// each step checked for its cast and a line showing what it did to the level.</summary>
-    public class Wands_19
+    public class MuichiroToBakugoWandTests
     {
         [Fact] public void Muichiro() => WandSession.Cast("Muichiro", "Muichiro Wand",
             "LINGERING MIST|Lingering Mist|[status] Monster 1 is locked in place",

@@ -2,8 +2,8 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 18: each taken from the dungeon loot and every spell said.</summary>
-    public class Wands_18
+    /// <summary>Each wand here is taken from the dungeon loot and every spell is said.</summary>
+    public class ZoraToTengenWandTests
     {
         // Monster 3 waits by the teammate; /turn 14 aims at it past the two that chase the player.
         // A trap aimed at Monster 3 lands some 2 m short of it, and Monster 3 stands still: a wider trigger reaches it.

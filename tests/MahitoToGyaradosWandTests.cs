@@ -3,10 +3,10 @@ using Xunit;
 namespace JujutsuWand.Tests
 {
     /// <summary>
-    /// The wands of issue 14, taken from the dungeon loot and held: each spell said by its
+    /// The wands here, taken from the dungeon loot and held: each spell said by its
     /// phrase casts and does what it should (or is refunded as its code says).
     /// </summary>
-    public class Wands_14
+    public class MahitoToGyaradosWandTests
     {
         [Fact]
         public void MahitoWand() => WandSession.Cast("Mahito", "Mahito Wand",

@@ -2,8 +2,8 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Issue 15: each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
-    public class Wands_15
+    /// <summary>Each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
+    public class AlakazamToLugiaWandTests
     {
         [Fact] public void Alakazam() => WandSession.Cast("Alakazam", "Alakazam Wand",
             "PSYCHIC|Psychic|[status] Monster 1 is locked in place|[damage] Monster 1 took 60 from Player",

@@ -2,9 +2,9 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Wands of issue 21: each is taken from the dungeon loot and every spell's phrase is said,
+    /// <summary>Each wand here is taken from the dungeon loot and every spell's phrase is said,
     /// with a line after it showing what it did to the level.</summary>
-    public class Wands_21
+    public class GonToSaitamaWandTests
     {
         [Fact] public void Gon() => WandSession.Cast("Gon", "Gon Wand",
             "JAN KEN PAPER|Paper|[damage] Monster 1 took 60",

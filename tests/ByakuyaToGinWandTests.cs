@@ -2,8 +2,8 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Issue 16: each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
-    public class Wands_16
+    /// <summary>Each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
+    public class ByakuyaToGinWandTests
     {
         // A potion of vigour raises the player's max health, so a heal has room to show.
         private const string Vigour = "/buy Potion of Vigour;/key 2;/use;/key 1";

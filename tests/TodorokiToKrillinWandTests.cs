@@ -2,8 +2,8 @@ using Xunit;
 
 namespace JujutsuWand.Tests
 {
-    /// <summary>Issue 20: each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
-    public class Wands_20
+    /// <summary>Each wand taken from the dungeon loot, every spell said by its default phrase.</summary>
+    public class TodorokiToKrillinWandTests
     {
         [Fact] public void Todoroki() => WandSession.Cast("Todoroki", "Todoroki Wand",
             "FLASH FIRE FIST|Flashfire Fist|[damage] Monster 1 took 55 from Player",
