@@ -16,8 +16,8 @@ public class HashiramaThousandHandsSpell : Spell
     /// Effect ids are cast to SpellEffectType and sent through RpcPlayEffect; they must not collide
     /// with the game's own values or the ids used by the other wood spells (9804 to 9807).
     /// </summary>
-    private const int HandsEffect = 9808;
-    private const int PalmEffect = 9809;
+    private const int HandsEffect = Fx.HashiramaHandsCode;
+    private const int PalmEffect = Fx.HashiramaPalmCode;
 
     public override bool IsInstantCast => true;
 

@@ -15,7 +15,7 @@ namespace JujutsuWand
 {
     public class CrackPipeSpell : Spell
     {
-        private const SpellEffectType CrackPipeBurst = (SpellEffectType)7602;
+        private const SpellEffectType CrackPipeBurst = (SpellEffectType)Fx.CrackPipeCode;
 
         public override bool IsInstantCast => true;
 
@@ -74,7 +74,7 @@ namespace JujutsuWand
 
     public class CrackSpeedSpell : Spell
     {
-        private const SpellEffectType CrackSpeedBoostEffect = (SpellEffectType)7603;
+        private const SpellEffectType CrackSpeedBoostEffect = (SpellEffectType)Fx.CrackSpeedCode;
 
         public override bool IsInstantCast => true;
 
@@ -191,7 +191,7 @@ namespace JujutsuWand
 
     public class CrackFlightSpell : Spell
     {
-        private const SpellEffectType CrackFlightEffect = (SpellEffectType)7604;
+        private const SpellEffectType CrackFlightEffect = (SpellEffectType)Fx.CrackFlightCode;
 
         public override bool IsInstantCast => true;
 
@@ -406,7 +406,7 @@ namespace JujutsuWand
 
     public class DagonWaterTorrentSpell : Spell
     {
-        private const SpellEffectType DagonTorrentEffect = (SpellEffectType)9501;
+        private const SpellEffectType DagonTorrentEffect = (SpellEffectType)Fx.DagonTorrentCode;
 
         public override bool IsInstantCast => true;
 
@@ -543,7 +543,7 @@ namespace JujutsuWand
 
     public class DagonDeathSwarmSpell : Spell
     {
-        private const SpellEffectType DagonSwarmEffect = (SpellEffectType)9502;
+        private const SpellEffectType DagonSwarmEffect = (SpellEffectType)Fx.DagonSwarmCode;
 
         public override bool IsInstantCast => true;
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
     // One roll decides whether the whole slash is a critical.
     public class AbsolSlashSpell : Spell
     {
-        private const SpellEffectType FxSlash = (SpellEffectType)15601;
+        private const SpellEffectType FxSlash = (SpellEffectType)Fx.AbsolSlashCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -94,7 +94,7 @@ namespace JujutsuWand
     // someone close by. With friendly fire on, a player can be hit too.
     public class AbsolSuckerSpell : Spell
     {
-        private const SpellEffectType FxSucker = (SpellEffectType)15602;
+        private const SpellEffectType FxSucker = (SpellEffectType)Fx.AbsolSuckerCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -12,7 +12,7 @@ namespace JujutsuWand
     // where it stands, for a configured time.
     public class AbsolMeanLookSpell : Spell
     {
-        private const SpellEffectType FxMeanLook = (SpellEffectType)15603;
+        private const SpellEffectType FxMeanLook = (SpellEffectType)Fx.AbsolMeanLookCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -161,7 +161,7 @@ namespace JujutsuWand
     // radius.
     public class AbsolSenseSpell : Spell
     {
-        private const SpellEffectType FxSense = (SpellEffectType)15604;
+        private const SpellEffectType FxSense = (SpellEffectType)Fx.AbsolSenseCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -206,8 +206,8 @@ namespace JujutsuWand
     // the countdown runs out collapse.
     public class AbsolPerishSpell : Spell
     {
-        private const SpellEffectType FxPerish = (SpellEffectType)15605;
-        private const SpellEffectType FxPerishMark = (SpellEffectType)15606;
+        private const SpellEffectType FxPerish = (SpellEffectType)Fx.AbsolPerishCode;
+        private const SpellEffectType FxPerishMark = (SpellEffectType)Fx.AbsolPerishMarkCode;
 
         public override bool IsInstantCast { get { return true; } }
 

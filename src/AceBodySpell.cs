@@ -9,7 +9,7 @@ namespace JujutsuWand
         // ToF 20504 — body burst: caster, fire seconds, unused, unused
         protected override bool PlayAce(int code, Vector3 position, Quaternion data)
         {
-            if (code != 20504) return false;
+            if (code != Fx.AceBodyCode) return false;
             // Data.x is the caster's netId carried as a float, and Named turns it back into his
             // pawn.
             Fx.AceBody(Named(data.x), data.y);
@@ -26,7 +26,7 @@ namespace JujutsuWand
                 // The shield lasts 0.5–30 s, and the same seconds go to clients for the burst
                 // effect.
                 PlayerShield.Add(casterPawn, "AceFlameBody", seconds);
-                Send(20504, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0, 0));
+                Send(Fx.AceBodyCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0, 0));
                 Plugin.Log.LogInfo("Flame Body for " + seconds.ToString("0.#") + "s.");
             }
             catch (System.Exception e) { Plugin.Log.LogError("Flame Body failed: " + e); }

@@ -12,13 +12,13 @@ namespace JujutsuWand
         // ToF 20506 — sun flies: start x,y,z, (travel seconds + radius*10 * 100)
         protected override bool PlayAce(int code, Vector3 position, Quaternion data)
         {
-            if (code == 20505)
+            if (code == Fx.AceEnteiChargeCode)
             {
                 Fx.AceSunGrow(Named(data.x), data.y);
                 Sound(position);
                 return true;
             }
-            if (code == 20506)
+            if (code == Fx.AceEnteiThrowCode)
             {
                 // The hundreds over ten give the radius and the rest gives the travel seconds,
                 // which stay under 100 because travel is capped at 8. For example, 3001.5 leaves
@@ -42,7 +42,7 @@ namespace JujutsuWand
                 NetworkIdentity caster = NetworkcasterIdentity;
                 // Pawn and caster are taken now, because the throw runs only after the charge
                 // delay.
-                Send(20505, pawn.transform.position, new Quaternion(pawn.netId, charge, 0, 0));
+                Send(Fx.AceEnteiChargeCode, pawn.transform.position, new Quaternion(pawn.netId, charge, 0, 0));
                 OnePieceLater.Run(charge, delegate { Throw(pawn, caster); });
             }
             catch (System.Exception e) { Plugin.Log.LogError("Great Flame Commandment failed: " + e); }
@@ -68,7 +68,7 @@ namespace JujutsuWand
             // right after the blast the area burns
             OnePieceLater.Run(travel + 0.05f, delegate { AceBurn.Area(this, target, radius, caster); });
             // Radius in tenths times 100 plus travel time: radius 3 and 1.5 s pack to 3001.5.
-            Send(20506, target, new Quaternion(start.x, start.y, start.z, travel + Mathf.Round(radius * 10) * 100));
+            Send(Fx.AceEnteiThrowCode, target, new Quaternion(start.x, start.y, start.z, travel + Mathf.Round(radius * 10) * 100));
         }
     }
 }

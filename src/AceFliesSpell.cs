@@ -14,7 +14,7 @@ namespace JujutsuWand
         {
             // Data.z carries the fly's index along the volley, so only the first fly plays the
             // sound.
-            if (code != 20502) return false;
+            if (code != Fx.AceFliesCode) return false;
             Fx.AceFirefly(OnePieceKit.NpcById(data.x), position, data.y, Mathf.RoundToInt(data.z));
             if (data.z < 0.5f) Sound(position);
             return true;
@@ -56,7 +56,7 @@ namespace JujutsuWand
                         if (npc == null || npc.IsKilled) return;
                         OnePieceKit.Hit(npc, dmg, Vector3.up, 3f, caster, true);
                     });
-                    Send(20502, me, new Quaternion(npc.netId, delay, i, 0));
+                    Send(Fx.AceFliesCode, me, new Quaternion(npc.netId, delay, i, 0));
                 }
                 Plugin.Log.LogInfo("Fire Flies: " + flies + " fire flies after " + monsters.Count + " monster(s).");
             }

@@ -11,7 +11,7 @@ namespace JujutsuWand
         // ToF 20503 — a wall stands: center, flat direction (x,z), width, seconds
         protected override bool PlayAce(int code, Vector3 position, Quaternion data)
         {
-            if (code != 20503) return false;
+            if (code != Fx.AcePillarCode) return false;
             Fx.AceWall(position, new Vector3(data.x, 0, data.y), data.z, data.w);
             Sound(position);
             return true;
@@ -31,7 +31,7 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.AcePillarSeconds.Value, 1, 60);
                 float width = Mathf.Clamp(Cfg.AcePillarWidth.Value, 1, 20);
                 AcePillarRunner.Begin(this, NetworkcasterIdentity, center, flat, width, seconds);
-                Send(20503, center, new Quaternion(flat.x, flat.z, width, seconds));
+                Send(Fx.AcePillarCode, center, new Quaternion(flat.x, flat.z, width, seconds));
             }
             catch (System.Exception e) { Plugin.Log.LogError("Fire Pillar failed: " + e); }
         }

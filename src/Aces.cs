@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// <summary>Temporary burning damage over time for one NPC.</summary>
     internal class AceBurn : MonoBehaviour
     {
-        internal const int FxAceBurn = 20507;
+        internal const int FxAceBurn = Fx.AceBurnCode;
 
         private NpcBehaviour npc;
         private NetworkIdentity caster;
@@ -115,7 +115,7 @@ namespace JujutsuWand
     /// <summary>Throws a fireball: a delayed blast at the landing spot, then sets every monster near it alight.</summary>
     public class AceFistSpell : AceSpell
     {
-        private const int FxAceFist = 20501;
+        private const int FxAceFist = Fx.AceFistCode;
 
         public override void OnSpellActivate()
         {

@@ -26,12 +26,12 @@ namespace JujutsuWand
             float height = Mathf.Clamp(Cfg.AizenDankuHeight.Value, 1, 8);
             // Yaw is measured from +z toward +x, as Unity measures it, so facing +x gives 90°.
             float deg = Mathf.Atan2(flat.x, flat.z) * Mathf.Rad2Deg;
-            Send(16205, c, new Quaternion(deg, seconds, width, height));
+            Send(Fx.AizenDankuCode, c, new Quaternion(deg, seconds, width, height));
             Plugin.Log.LogInfo("Danku for " + seconds.ToString("0") + "s.");
         }
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 16205) return false;
+            if (code != Fx.AizenDankuCode) return false;
             Fx.PlaySound(CastSound, pos);
             Fx.AizenDanku(pos, q.x, q.y, q.z, q.w);
             return true;

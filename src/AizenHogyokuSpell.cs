@@ -17,13 +17,13 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.AizenHogyokuSeconds.Value, 2, 120);
             me.NotifyTeleported();
                 // The caster's netId goes in w, since x to z carry seconds, speed and climb.
-                Send(16206, me.transform.position, new Quaternion(seconds,
+                Send(Fx.AizenHogyokuCode, me.transform.position, new Quaternion(seconds,
                     Mathf.Clamp(Cfg.AizenHogyokuSpeed.Value, 1, 40),
                     Mathf.Clamp(Cfg.AizenHogyokuClimb.Value, 0.5f, 30), me.netId));
         }
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 16206) return false;
+            if (code != Fx.AizenHogyokuCode) return false;
             Pawn me = Named(q.w);
             // An unknown caster still returns true, as the code belongs to this spell.
             if (me == null) return true;

@@ -33,12 +33,12 @@ namespace JujutsuWand
                 NpcHold.Release(npc, holdKey);
                 SoulReaperShared.HitMonster(npc, dmg, Vector3.up, 0f, caster, true);
             });
-            Send(16201, npc.transform.position, new Quaternion(npc.netId, seconds, 0, 0));
+            Send(Fx.AizenKurohitsugiCode, npc.transform.position, new Quaternion(npc.netId, seconds, 0, 0));
             Plugin.Log.LogInfo("Kurohitsugi on " + npc.name + ".");
         }
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 16201) return false;
+            if (code != Fx.AizenKurohitsugiCode) return false;
             Fx.PlaySound(CastSound, pos);
             // The netId travels as a float and is rounded back to a uint here.
             Fx.AizenKurohitsugi((uint)Mathf.RoundToInt(q.x), pos, q.y, Impact);

@@ -62,19 +62,19 @@ namespace JujutsuWand
                 {
                     // the mirror clearing, at the spot it ended: the id's pawn may be gone
                     if (this != null && NetworkServer.active)
-                        Send(16204, at, new Quaternion(me != null ? (int)me.netId : 0, 0, 0, 0));
+                        Send(Fx.AizenKyokaEndCode, at, new Quaternion(me != null ? (int)me.netId : 0, 0, 0, 0));
                 }
                 catch (System.Exception) { }
             });
             // The host hides him here; clients hide him through 16203 for the same seconds.
             PlayerHide.Hide(me, "AizenKyoka");
-            Send(16203, body, new Quaternion(me.netId, seconds, 0, 0));
+            Send(Fx.AizenKyokaCode, body, new Quaternion(me.netId, seconds, 0, 0));
             Plugin.Log.LogInfo("Kyoka Suigetsu for " + seconds.ToString("0") + "s" +
                 (decoy == null ? " (no illusion: the game's decoy wasn't found)" : "") + ".");
         }
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 16203)
+            if (code == Fx.AizenKyokaCode)
             {
                 Pawn me = Named(q.x);
                 if (me != null) LocalHide.Add(me, "AizenKyoka", q.y);
@@ -82,7 +82,7 @@ namespace JujutsuWand
                 Fx.AizenMirror(pos, true);
                 return true;
             }
-            if (code == 16204)
+            if (code == Fx.AizenKyokaEndCode)
             {
                 Pawn me = Named(q.x);
                 if (me != null) LocalHide.Remove(me, "AizenKyoka");

@@ -51,12 +51,12 @@ namespace JujutsuWand
             }
             // Width in tenths times 100 plus the blast radius, which stays under 100 because it is
             // capped at 10: width 1.5 and blast 2.5 pack to 1502.5.
-            Send(16202, end, new Quaternion(hand.x, hand.y, hand.z, Mathf.Round(width * 10) * 100 + blast));
+            Send(Fx.AizenRaikohoCode, end, new Quaternion(hand.x, hand.y, hand.z, Mathf.Round(width * 10) * 100 + blast));
             Plugin.Log.LogInfo("Raikoho hit " + n + " thing(s).");
         }
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 16202) return false;
+            if (code != Fx.AizenRaikohoCode) return false;
             // 1502.5 unpacks as width 15 (tenths, so 1.5 m) and blast 2.5.
             float width = Mathf.Floor(q.w / 100f);
             float blast = q.w - width * 100f;

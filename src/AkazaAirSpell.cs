@@ -28,11 +28,11 @@ namespace JujutsuWand
                    Mathf.Max(0, Cfg.AkazaAirPropDamage.Value), Mathf.Clamp(Cfg.AkazaAirForce.Value, 0, 80),this.Label);
             // Radius in tenths times 1000 plus travel time, which stays under 5 s: radius 2 and
             // 0.8 s pack to 20000.8.
-            Send(19701, at, new Quaternion(start.x, start.y, start.z, time + Mathf.Round(radius * 10) * 1000));
+            Send(Fx.AkazaAirCode, at, new Quaternion(start.x, start.y, start.z, time + Mathf.Round(radius * 10) * 1000));
         }
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19701) return false;
+            if (code != Fx.AkazaAirCode) return false;
             // The thousands hold the radius in tenths and the rest holds the travel time, so
             // 20000.8 leaves seconds = 20 and radius = 0.8.
             float seconds = Mathf.Floor(data.w / 1000f);

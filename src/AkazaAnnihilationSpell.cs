@@ -13,9 +13,9 @@ namespace JujutsuWand
     /// </summary>
     public class AkazaAnnihilationSpell : SanjiKitSpell
     {
-        private const int AkazaAnnihilationChannel = 19705;
-        private const int AkazaAnnihilationBlowChannel = 19706;
-        private const int AkazaAnnihilationFinalChannel = 19707;
+        private const int AkazaAnnihilationChannel = Fx.AkazaAnnihilationCode;
+        private const int AkazaAnnihilationBlowChannel = Fx.AkazaBlowCode;
+        private const int AkazaAnnihilationFinalChannel = Fx.AkazaFinalCode;
 
         protected override string Label { get { return "Annihilation Type"; } }
 

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class AkazaChaosSpell : SanjiKitSpell
     {
-        private const int AkazaChaosChannel = 19702;
+        private const int AkazaChaosChannel = Fx.AkazaChaosCode;
 
         protected override string Label { get { return "Chaotic Type"; } }
 

@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// </summary>
     public class AkazaCompassSpell : SanjiKitSpell
     {
-        private const int AkazaCompassChannel = 19704;
+        private const int AkazaCompassChannel = Fx.AkazaCompassCode;
 
         protected override string Label { get { return "Compass Needle"; } }
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// </summary>
     public class AkazaLegSpell : SanjiKitSpell
     {
-        private const int AkazaLegChannel = 19703;
+        private const int AkazaLegChannel = Fx.AkazaLegCode;
 
         protected override string Label { get { return "Leg Stance"; } }
 

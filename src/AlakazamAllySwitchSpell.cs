@@ -22,7 +22,7 @@ namespace JujutsuWand;
 /// </summary>
 public class AlakazamAllySwitchSpell : Spell
 {
-    private const SpellEffectType AllySwitchEffect = (SpellEffectType)14406;
+    private const SpellEffectType AllySwitchEffect = (SpellEffectType)Fx.AlakazamSwitchCode;
 
     public override bool IsInstantCast => true;
 

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class AlakazamFutureSightSpell : Spell
     {
-        private const SpellEffectType AlakazamFutureChannel = (SpellEffectType)14403;
+        private const SpellEffectType AlakazamFutureChannel = (SpellEffectType)Fx.AlakazamFutureCode;
 
         public override bool IsInstantCast { get { return true; } }
 

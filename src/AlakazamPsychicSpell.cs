@@ -14,8 +14,8 @@ namespace JujutsuWand
     /// </summary>
     public class AlakazamPsychicSpell : Spell
     {
-        private const SpellEffectType AlakazamPsychicChannel = (SpellEffectType)14401;
-        private const SpellEffectType AlakazamPsychicLandedChannel = (SpellEffectType)14402;
+        private const SpellEffectType AlakazamPsychicChannel = (SpellEffectType)Fx.AlakazamPsychicCode;
+        private const SpellEffectType AlakazamPsychicLandedChannel = (SpellEffectType)Fx.AlakazamPsychicLandCode;
 
         public override bool IsInstantCast { get { return true; } }
 

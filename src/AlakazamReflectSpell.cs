@@ -23,7 +23,7 @@ namespace JujutsuWand;
 /// </summary>
 public class AlakazamReflectSpell : Spell
 {
-    private const SpellEffectType ReflectEffect = (SpellEffectType)14405;
+    private const SpellEffectType ReflectEffect = (SpellEffectType)Fx.AlakazamReflectCode;
 
     public override bool IsInstantCast => true;
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// </summary>
     public class AlakazamTeleportSpell : Spell
     {
-        private const SpellEffectType AlakazamTeleportChannel = (SpellEffectType)14404;
+        private const SpellEffectType AlakazamTeleportChannel = (SpellEffectType)Fx.AlakazamTeleportCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -24,7 +24,7 @@ namespace JujutsuWand;
 /// </summary>
 public class AllMightTexasSpell : HeroSpell
 {
-    private const int TexasCode = 21501;
+    private const int TexasCode = Fx.AllMightTexasCode;
 
     protected override string Label => "Texas Smash";
 
@@ -61,7 +61,7 @@ public class AllMightTexasSpell : HeroSpell
 /// </summary>
 public class AllMightCarolinaSpell : HeroSpell
 {
-    private const int CarolinaCode = 21502;
+    private const int CarolinaCode = Fx.AllMightCarolinaCode;
 
     protected override string Label => "Carolina Smash";
 
@@ -96,8 +96,8 @@ public class AllMightCarolinaSpell : HeroSpell
 /// </summary>
 public class AllMightHereSpell : HeroSpell
 {
-    private const int HereCode = 21503;
-    private const int StreakCode = 21504;
+    private const int HereCode = Fx.AllMightHereCode;
+    private const int StreakCode = Fx.AllMightHereFromCode;
 
     protected override string Label => "Now I Am Here";
 
@@ -175,7 +175,7 @@ public class AllMightHereSpell : HeroSpell
 /// <summary>SMILE BRIGHT is a wide heal and morale pulse for the caster and nearby players.</summary>
 public class AllMightSmileSpell : HeroSpell
 {
-    private const int SmileCode = 21505;
+    private const int SmileCode = Fx.AllMightSmileCode;
 
     protected override string Label => "Smile Bright";
 
@@ -214,8 +214,8 @@ public class AllMightSmileSpell : HeroSpell
 /// </summary>
 public class AllMightUnitedSpell : HeroSpell
 {
-    private const int UnitedCode = 21506;
-    private const int CraterCode = 21507;
+    private const int UnitedCode = Fx.AllMightLeapCode;
+    private const int CraterCode = Fx.AllMightBlastCode;
 
     protected override string Label => "United States Of Smash";
 

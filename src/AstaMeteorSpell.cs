@@ -22,8 +22,8 @@ namespace JujutsuWand;
 /// </summary>
 public class AstaMeteorSpell : Spell
 {
-    private const SpellEffectType MeteorEffect = (SpellEffectType)17401;
-    private const SpellEffectType MeteorImpactEffect = (SpellEffectType)17402;
+    private const SpellEffectType MeteorEffect = (SpellEffectType)Fx.AstaMeteorLeapCode;
+    private const SpellEffectType MeteorImpactEffect = (SpellEffectType)Fx.AstaMeteorImpactCode;
 
     public override bool IsInstantCast => true;
 

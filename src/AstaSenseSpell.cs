@@ -17,7 +17,7 @@ namespace JujutsuWand
             try {
                 // Nothing is kept on the server. The payload is x = caster netId, y = seconds
                 // (1–120), z = range (5–150).
-                RpcPlayEffect((SpellEffectType)17406,casterPawn.transform.position,new Quaternion((float)casterPawn.netId,Mathf.Clamp(Cfg.AstaSenseSeconds.Value,1,120),Mathf.Clamp(Cfg.AstaSenseRange.Value,5,150),0));
+                RpcPlayEffect((SpellEffectType)Fx.AstaSenseCode,casterPawn.transform.position,new Quaternion((float)casterPawn.netId,Mathf.Clamp(Cfg.AstaSenseSeconds.Value,1,120),Mathf.Clamp(Cfg.AstaSenseRange.Value,5,150),0));
             } catch (Exception e) { Plugin.Log.LogError("Ki Sense failed: " + e); }
         }
         /// <summary>
@@ -25,6 +25,6 @@ namespace JujutsuWand
         /// </summary>
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
-        {if((int)effectType==17406)Fx.AstaSense(Who.Named(rotation.x,null),position,rotation.y,rotation.z);else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType,position,rotation);}
+        {if((int)effectType==Fx.AstaSenseCode)Fx.AstaSense(Who.Named(rotation.x,null),position,rotation.y,rotation.z);else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType,position,rotation);}
     }
 }

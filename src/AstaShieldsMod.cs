@@ -17,16 +17,16 @@ namespace JujutsuWand
             try{
                 float sec=Mathf.Clamp(Cfg.AstaGuardSeconds.Value,.5f,60);
                 AstaGuardRunner.Begin(this,casterPawn,sec);
-                RpcPlayEffect((SpellEffectType)17404,casterPawn.transform.position,new Quaternion((float)casterPawn.netId,sec,0,0));
+                RpcPlayEffect((SpellEffectType)Fx.AstaGuardCode,casterPawn.transform.position,new Quaternion((float)casterPawn.netId,sec,0,0));
             }catch(Exception e){ Plugin.Log.LogError("Anti-Magic Guard failed: "+e); }
         }
         public void SvBlocked(Pawn pawn, Vector3 from)
-        { RpcPlayEffect((SpellEffectType)17405, from, new Quaternion((float)pawn.netId, 0, 0, 0)); }
+        { RpcPlayEffect((SpellEffectType)Fx.AstaGuardBlockCode, from, new Quaternion((float)pawn.netId, 0, 0, 0)); }
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType==17404){ Fx.AstaGuard(Who.Named(rotation.x,null),rotation.y); return; }
-            if ((int)effectType==17405) { Fx.AstaGuardBlock(Who.Named(rotation.x, null), position, spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference)); return; }
+            if ((int)effectType==Fx.AstaGuardCode){ Fx.AstaGuard(Who.Named(rotation.x,null),rotation.y); return; }
+            if ((int)effectType==Fx.AstaGuardBlockCode) { Fx.AstaGuardBlock(Who.Named(rotation.x, null), position, spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference)); return; }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }

@@ -22,7 +22,7 @@ namespace JujutsuWand;
 /// </summary>
 public class AstaThrustSpell : Spell
 {
-    private const SpellEffectType ThrustEffect = (SpellEffectType)17403;
+    private const SpellEffectType ThrustEffect = (SpellEffectType)Fx.AstaThrustCode;
 
     public override bool IsInstantCast => true;
 

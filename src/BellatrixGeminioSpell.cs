@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// Custom effect id cast into SpellEffectType; the RPC override below claims this value and
         /// passes every other one to the base class.
         /// </summary>
-        private const int GeminioFx = 12708;
+        private const int GeminioFx = Fx.BellatrixGeminioCode;
 
         public override bool IsInstantCast => true;
 

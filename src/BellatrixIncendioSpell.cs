@@ -1,8 +1,8 @@
 using System; using System.Collections.Generic; using System.Linq; using System.Text; using BepInEx; using BepInEx.Logging; using HarmonyLib; using UnityEngine; using Mirror; using YAPYAP;
 namespace JujutsuWand {
 public class BellatrixIncendioSpell : Spell {
-    private const SpellEffectType StreamEffect=(SpellEffectType)12701;
-    private const SpellEffectType BurnEffect=(SpellEffectType)12702;
+    private const SpellEffectType StreamEffect=(SpellEffectType)Fx.BellatrixIncendioCode;
+    private const SpellEffectType BurnEffect=(SpellEffectType)Fx.BellatrixBurnCode;
     /// <summary>
     /// Every spell instance alive, for sending burn visuals when the source spell is gone.
     /// </summary>

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // SKULL BASH. PackBash(windup, duration).
     public class BlastoiseBashSpell : Spell
     {
-        private const int BashFx = 14901;
+        private const int BashFx = Fx.BlastoiseBashCode;
 
         public override bool IsInstantCast => true;
 

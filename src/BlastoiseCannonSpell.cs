@@ -11,7 +11,7 @@ namespace JujutsuWand;
 
 public class BlastoiseCannonSpell : YAPYAP.Spell
 {
-    private const int EffectCannon = 14906;
+    private const int EffectCannon = Fx.BlastoiseCannonCode;
 
     public override bool IsInstantCast => true;
 

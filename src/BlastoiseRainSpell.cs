@@ -10,7 +10,7 @@ namespace JujutsuWand;
 
 public class BlastoiseRainSpell : YAPYAP.Spell
 {
-    private const int EffectRain = 14905;
+    private const int EffectRain = Fx.BlastoiseRainCode;
 
     public override bool IsInstantCast => true;
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     // RAPID SPIN — timed spin that flings whatever it touches.
     public class BlastoiseSpinSpell : Spell
     {
-        private const int SpinFx = 14902;
+        private const int SpinFx = Fx.BlastoiseSpinCode;
 
         public override bool IsInstantCast => true;
 

@@ -15,8 +15,8 @@ namespace JujutsuWand;
 
 public class BlastoiseWithdrawSpell : YAPYAP.Spell
 {
-    private const int EffectShell = 14903;
-    private const int EffectShellEnd = 14904;
+    private const int EffectShell = Fx.BlastoiseShellCode;
+    private const int EffectShellEnd = Fx.BlastoiseShellEndCode;
     private const string ShellKey = "BlastoiseShell";
 
     private readonly FreeRecast free = new FreeRecast();

@@ -35,7 +35,7 @@ namespace JujutsuWand
         /// Cast onto the game's effect enum. It must differ from the game's own values and from
         /// ReverseEffect, since the RPC override branches on it.
         /// </summary>
-        internal const SpellEffectType FlyEffect = (SpellEffectType)13001;
+        internal const SpellEffectType FlyEffect = (SpellEffectType)Fx.SecretFlyCode;
 
         internal abstract FlySettings Settings { get; }
         protected abstract string Label { get; }
@@ -127,7 +127,7 @@ namespace JujutsuWand
     /// <summary>An instant cast that heals the caster and every living player within a radius.</summary>
     public abstract class SecretReverseSpell : YAPYAP.Spell
     {
-        internal const SpellEffectType ReverseEffect = (SpellEffectType)13002;
+        internal const SpellEffectType ReverseEffect = (SpellEffectType)Fx.SecretReverseCode;
 
         internal abstract ReverseSettings Settings { get; }
         protected abstract string Label { get; }

@@ -7,8 +7,8 @@ namespace JujutsuWand
     /// </summary>
     public class BrookConcertSpell : YAPYAP.Spell
     {
-        private const int ConcertFx = 20708;
-        private const int SleepFallFx = 20709;
+        private const int ConcertFx = Fx.BrookConcertCode;
+        private const int SleepFallFx = Fx.BrookSleepCode;
 
         public override bool IsInstantCast => true;
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// </summary>
     public class BrookSoulSongSpell : YAPYAP.Spell
     {
-        private const int SongFx = 20707;
+        private const int SongFx = Fx.BrookSongCode;
 
         public override bool IsInstantCast => true;
 

@@ -4,8 +4,8 @@ namespace JujutsuWand
 {
     public class BrookSoulWalkSpell : YAPYAP.Spell
     {
-        private const int TravelFx = 20705;
-        private const int RevealFx = 20706;
+        private const int TravelFx = Fx.BrookWalkCode;
+        private const int RevealFx = Fx.BrookWalkMarkCode;
 
         public override bool IsInstantCast => true;
 

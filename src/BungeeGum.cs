@@ -83,7 +83,7 @@ namespace JujutsuWand
 
 				// The quaternion only carries numbers to clients: x is the stuck object's net id,
 				// 0 meaning a fixed point.
-				RpcPlayEffect((SpellEffectType)7901, point, new Quaternion(
+				RpcPlayEffect((SpellEffectType)Fx.BungeeCode, point, new Quaternion(
 					stuck != null ? (int)stuck.netId : 0, speed, duration, 0f));
 
 				Plugin.Log.LogInfo(string.Format("Bungee Gum stuck {0:0.#}m away", distance)
@@ -103,13 +103,13 @@ namespace JujutsuWand
 		/// <summary>Server: plays the impact where the wielder lands.</summary>
 		public void SvImpact(Vector3 at)
 		{
-			RpcPlayEffect((SpellEffectType)7902, at, Quaternion.identity);
+			RpcPlayEffect((SpellEffectType)Fx.BungeeHitCode, at, Quaternion.identity);
 		}
 
 		protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
 		{
 			int kind = (int)effectType;
-			if (kind == 7901)
+			if (kind == Fx.BungeeCode)
 			{
 				// x = stuck network id (0 = the point in space), y = speed, z = seconds.
 				Pawn pawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
@@ -124,7 +124,7 @@ namespace JujutsuWand
 				if (pawn != null && pawn.isLocalPlayer) BungeePull.Begin(pawn, position, stuckTo, rotation.y, rotation.z);
 				Fx.BungeeGum(this, pawn != null ? pawn.transform : null, position, stuckTo, rotation.z);
 			}
-			else if (kind == 7902)
+			else if (kind == Fx.BungeeHitCode)
 			{
 				Fx.BungeeSplat(position, spellData != null ? spellData.impactEvent : default(EventReference));
 			}

@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// </summary>
     public class ByakuyaByakuraiSpell : YAPYAP.Spell
     {
-        private const int ByakuraiFx = 15802;
+        private const int ByakuraiFx = Fx.ByakuyaByakuraiCode;
 
         public override bool IsInstantCast => true;
 

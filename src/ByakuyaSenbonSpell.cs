@@ -36,7 +36,7 @@ namespace JujutsuWand
     /// </summary>
     public class ByakuyaSenbonSpell : YAPYAP.Spell
     {
-        private const int SenbonFx = 15801;
+        private const int SenbonFx = Fx.ByakuyaSenbonCode;
 
         public override bool IsInstantCast => true;
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// </summary>
     public class ByakuyaSenkeiSpell : YAPYAP.Spell
     {
-        private const int SenkeiFx = 15803;
+        private const int SenkeiFx = Fx.ByakuyaSenkeiCode;
 
         public override bool IsInstantCast => true;
 

@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// </summary>
     public class ByakuyaUtsusemiSpell : YAPYAP.Spell
     {
-        private const int UtsusemiFx = 15804;
+        private const int UtsusemiFx = Fx.ByakuyaUtsusemiCode;
 
         public override bool IsInstantCast => true;
 

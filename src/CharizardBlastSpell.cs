@@ -13,12 +13,12 @@ namespace JujutsuWand
 {
     public class CharizardBlastBurnSpell : Spell
     {
-        internal const int BlastBurnFx = 14005;
+        internal const int BlastBurnFx = Fx.CharizardBlastCode;
         /// <summary>
         /// This has the same value as CharizardFlamethrowerSpell.BurnFx. Both overrides decode it
         /// the same way, since burns from the ring are applied through this spell.
         /// </summary>
-        internal const int BurnFx = 14010;
+        internal const int BurnFx = Fx.CharizardBurnCode;
 
         public override bool IsInstantCast => true;
 

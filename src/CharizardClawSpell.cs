@@ -12,7 +12,7 @@ namespace JujutsuWand
 {
     public class CharizardDragonClawSpell : Spell
     {
-        internal const int DragonClawFx = 14002;
+        internal const int DragonClawFx = Fx.CharizardClawCode;
 
         public override bool IsInstantCast => true;
 

@@ -13,8 +13,8 @@ namespace JujutsuWand
 {
     public class CharizardFlamethrowerSpell : Spell
     {
-        internal const int FlamethrowerFx = 14001;
-        internal const int BurnFx = 14010;
+        internal const int FlamethrowerFx = Fx.CharizardFlameCode;
+        internal const int BurnFx = Fx.CharizardBurnCode;
 
         public override bool IsInstantCast => true;
 

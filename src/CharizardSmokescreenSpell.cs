@@ -11,7 +11,7 @@ namespace JujutsuWand
 {
     public class CharizardSmokescreenSpell : Spell
     {
-        internal const int SmokeFx = 14003;
+        internal const int SmokeFx = Fx.CharizardSmokeCode;
 
         public override bool IsInstantCast => true;
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
 {
     public class CharizardSunnyDaySpell : Spell
     {
-        internal const int SunnyFx = 14004;
+        internal const int SunnyFx = Fx.CharizardSunCode;
 
         public override bool IsInstantCast => true;
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
 {
     public class CharmyMouthSpell : CharmySpellBase
     {
-        internal const int CharmyMouthFx = 18001;
+        internal const int CharmyMouthFx = Fx.CharmyMouthCode;
 
         public override void OnSpellActivate()
         {

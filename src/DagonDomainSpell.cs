@@ -15,9 +15,9 @@ namespace JujutsuWand
     /// </summary>
     public class DagonDomainSpell : Spell
     {
-        private const int DomainOutFx = 9504;
-        private const int DomainStrikeFx = 9505;
-        private const int DomainEndFx = 9506;
+        private const int DomainOutFx = Fx.DagonDomainCode;
+        private const int DomainStrikeFx = Fx.DagonDomainStrikeCode;
+        private const int DomainEndFx = Fx.DagonDomainEndCode;
 
         public override bool IsInstantCast => true;
 

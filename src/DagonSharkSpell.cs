@@ -15,7 +15,7 @@ namespace JujutsuWand
     /// </summary>
     public class DagonSharkSpell : Spell
     {
-        private const int SharkOutFx = 9503;
+        private const int SharkOutFx = Fx.DagonSharkCode;
 
         public override bool IsInstantCast => true;
 

@@ -14,8 +14,8 @@ namespace JujutsuWand
     /// </summary>
     public class DeidaraC0Spell : Spell
     {
-        private const int ChargeFx = 9105;
-        private const int CancelFx = 9106;
+        private const int ChargeFx = Fx.DeidaraC0Code;
+        private const int CancelFx = Fx.DeidaraC0CancelCode;
 
         public override bool IsInstantCast => true;
 

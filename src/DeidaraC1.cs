@@ -15,8 +15,8 @@ namespace JujutsuWand
     /// </summary>
     public class DeidaraC1Spell : Spell
     {
-        private const int BombFx = 9101;
-        private const int BombBoomFx = 9102;
+        private const int BombFx = Fx.DeidaraC1LaunchCode;
+        private const int BombBoomFx = Fx.DeidaraC1BoomCode;
 
         public override bool IsInstantCast => true;
 

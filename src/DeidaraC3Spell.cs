@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class DeidaraC3Spell : Spell
     {
-        private const int MeteorFx = 9104;
+        private const int MeteorFx = Fx.DeidaraC3Code;
 
         public override bool IsInstantCast => true;
 

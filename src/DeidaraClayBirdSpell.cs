@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class DeidaraClayBirdSpell : Spell
     {
-        private const int BirdFx = 9103;
+        private const int BirdFx = Fx.DeidaraClayBirdCode;
 
         public override bool IsInstantCast => true;
 

@@ -7,7 +7,7 @@ namespace JujutsuWand
     // Black Whip: the whip flies out to the surface the caster is looking at and yanks them straight to it.
     public class DekuBlackwhipSpell : Spell
     {
-        private const SpellEffectType DekuWhipFX = (SpellEffectType)20804;
+        private const SpellEffectType DekuWhipFX = (SpellEffectType)Fx.DekuWhipCode;
 
         public override bool IsInstantCast => true;
 

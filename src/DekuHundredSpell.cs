@@ -9,7 +9,7 @@ namespace JujutsuWand;
 /// in front of the caster.</summary>
 public class DekuHundredSpell : Spell
 {
-    private const int PunchEffect = 20805;
+    private const int PunchEffect = Fx.DekuHundredCode;
 
     public override bool IsInstantCast => true;
 

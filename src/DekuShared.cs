@@ -36,7 +36,7 @@ namespace JujutsuWand
     // Detroit Smash: a punch in a straight line along the aim.
     public class DekuDetroitSpell : Spell
     {
-        private const SpellEffectType DekuPunchFX = (SpellEffectType)20801;
+        private const SpellEffectType DekuPunchFX = (SpellEffectType)Fx.DekuDetroitCode;
 
         public override bool IsInstantCast => true;
 
@@ -80,7 +80,7 @@ namespace JujutsuWand
     // Delaware Smash: an air burst where the aim lands, hitting everything around that spot.
     public class DekuDelawareSpell : Spell
     {
-        private const SpellEffectType DekuAirBulletFX = (SpellEffectType)20802;
+        private const SpellEffectType DekuAirBulletFX = (SpellEffectType)Fx.DekuDelawareCode;
 
         public override bool IsInstantCast => true;
 
@@ -139,7 +139,7 @@ namespace JujutsuWand
     // Full Cowl: the caster gets a green aura and, for a while, more speed, stamina and a jump boost.
     public class DekuFullCowlSpell : Spell
     {
-        private const SpellEffectType DekuCowlFX = (SpellEffectType)20803;
+        private const SpellEffectType DekuCowlFX = (SpellEffectType)Fx.DekuCowlCode;
 
         public override bool IsInstantCast => true;
 

@@ -7,7 +7,7 @@ namespace JujutsuWand;
 /// instead of eating a cooldown for nothing.</summary>
 public class DenjiDrinkSpell : EdwardKitSpell
 {
-    private const int DrinkEffect = 22804;
+    private const int DrinkEffect = Fx.DenjiDrinkCode;
 
     protected override string Label => "Blood Drink";
 

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 /// a speed boost.</summary>
 public class DenjiFormSpell : EdwardKitSpell
 {
-    private const int FormEffect = 22805;
+    private const int FormEffect = Fx.DenjiFormCode;
 
     protected override string Label => "Saw Devil";
 

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 /// short.</summary>
 public class DenjiGrappleSpell : EdwardKitSpell
 {
-    private const int GrappleEffect = 22803;
+    private const int GrappleEffect = Fx.DenjiGrappleCode;
 
     protected override string Label => "Chain Grapple";
 

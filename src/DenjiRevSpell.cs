@@ -8,7 +8,7 @@ namespace JujutsuWand;
 /// damage and is knocked away, then briefly held in place.</summary>
 public class DenjiRevSpell : EdwardKitSpell
 {
-    private const int RevEffect = 22802;
+    private const int RevEffect = Fx.DenjiRevCode;
 
     protected override string Label => "Rev";
 

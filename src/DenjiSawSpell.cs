@@ -9,7 +9,7 @@ namespace JujutsuWand;
 /// of the caster for a few seconds, shredding whatever sits at its tip.</summary>
 public class DenjiSawSpell : EdwardKitSpell
 {
-    private const int SawEffect = 22801;
+    private const int SawEffect = Fx.DenjiSawCode;
 
     protected override string Label => "Chainsaw";
 

@@ -12,8 +12,8 @@ namespace JujutsuWand
         /// Custom codes cast to SpellEffectType; they must stay apart from 15301 to 15303 used by
         /// the other Ditto spells.
         /// </summary>
-        private const int DittoCopy = 15304;
-        private const int DittoHush = 15305;
+        private const int DittoCopy = Fx.DittoCopyCode;
+        private const int DittoHush = Fx.DittoHushCode;
 
         public static void Hush(Spell spell, Pawn pawn, UnityEngine.GameObject prefab)
         {

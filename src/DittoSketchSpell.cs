@@ -16,7 +16,7 @@ namespace JujutsuWand
         /// Effect ids travel over the RPC and must stay distinct; 15101–15104 belong to the
         /// Dragonite spells.
         /// </summary>
-        private const int SketchEffect = 15304;
+        private const int SketchEffect = Fx.DittoCopyCode;
 
         private static bool hooked;
 

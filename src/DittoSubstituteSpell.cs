@@ -10,7 +10,7 @@ namespace JujutsuWand
     // invulnerable, and enemies nearby are drawn to it for the configured seconds.
     public class DittoSubstituteSpell : Spell
     {
-        private const int DittoSubstitute = 15303;
+        private const int DittoSubstitute = Fx.DittoSubstituteCode;
 
         public override bool IsInstantCast => true;
 

@@ -9,8 +9,8 @@ namespace JujutsuWand
     // configured seconds; one RPC tells every client to start the disguise, and another to end it.
     public class DittoTransformSpell : Spell
     {
-        private const int DittoTransform = 15301;
-        private const int DittoTransformEnd = 15302;
+        private const int DittoTransform = Fx.DittoTransformCode;
+        private const int DittoTransformEnd = Fx.DittoTransformEndCode;
 
         /// <summary>
         /// Save runs before base activation and Restore after base deactivation; Keep is called

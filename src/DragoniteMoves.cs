@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// </summary>
     public class DragoniteRushSpell : Spell
     {
-        private const int RushEffect = 15101;
+        private const int RushEffect = Fx.DragoniteRushCode;
 
         public override bool IsInstantCast
         {
@@ -160,7 +160,7 @@ namespace JujutsuWand
 
     public class DragoniteHurricaneSpell : Spell
     {
-        private const int HurricaneEffect = 15102;
+        private const int HurricaneEffect = Fx.DragoniteHurricaneCode;
 
         public override bool IsInstantCast
         {
@@ -295,7 +295,7 @@ namespace JujutsuWand
 
     public class DragoniteRoostSpell : Spell
     {
-        private const int RoostEffect = 15103;
+        private const int RoostEffect = Fx.DragoniteRoostCode;
 
         public override bool IsInstantCast
         {
@@ -384,7 +384,7 @@ namespace JujutsuWand
 
     public class DragoniteTailSpell : Spell
     {
-        private const int TailEffect = 15104;
+        private const int TailEffect = Fx.DragoniteTailCode;
 
         public override bool IsInstantCast
         {

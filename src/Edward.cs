@@ -46,14 +46,14 @@ namespace JujutsuWand
             float yaw = Mathf.Atan2(facing.x, facing.z) * Mathf.Rad2Deg;
             // Fields are x yaw, y seconds, z width, w height. Show hands them to EdwardWallFx in
             // that same order.
-            Send(22604, where, new Quaternion(yaw, seconds, width, height));
+            Send(Fx.EdwardWallCode, where, new Quaternion(yaw, seconds, width, height));
             Plugin.Log.LogInfo(string.Format("Alchemy Wall for {0:0}s.", seconds));
         }
 
         protected override bool Show(int code, Vector3 pos, Quaternion q)
         {
             // Returning false leaves codes that are not this spell's to other handlers.
-            if (code != 22604) return false;
+            if (code != Fx.EdwardWallCode) return false;
             Fx.PlaySound(CastSound, pos);
             new GameObject("MOD_EdwardWall").AddComponent<EdwardWallFx>().Init(pos, q.x, q.y, q.z, q.w);
             return true;
@@ -75,13 +75,13 @@ namespace JujutsuWand
             // With 0 plating no guard is added, but the effect is still sent with y = 0.
             if (plating > 0f)
                 EdwardKitGuard.Add(target, "EdwardRepair", plating, Mathf.Clamp01(Cfg.EdwardRepairArmorDamage.Value));
-            Send(22605, target.transform.position, new Quaternion(target.netId, plating, 0f, 0f));
+            Send(Fx.EdwardRepairCode, target.transform.position, new Quaternion(target.netId, plating, 0f, 0f));
             Plugin.Log.LogInfo(string.Format("Repair: {0} healed {1}, plated for {2:0}s.", target.PlayerName, healed, plating));
         }
 
         protected override bool Show(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 22605) return false;
+            if (code != Fx.EdwardRepairCode) return false;
             Fx.PlaySound(CastSound, pos);
             // The target may not resolve on this client. The circle then falls back to the sent
             // position, and the plating gets no transform to follow.
@@ -101,13 +101,13 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.EdwardStoneSeconds.Value, 1f, 120f);
             float multiplier = Mathf.Clamp(Cfg.EdwardStoneMultiplier.Value, 1f, 10f);
             EdwardKitPower.Set(casterPawn, "Edward", seconds, multiplier);
-            Send(22606, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
+            Send(Fx.EdwardStoneCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
             Plugin.Log.LogInfo(string.Format("Philosopher's Stone: Edward spells x{0:0.#} for {1:0}s.", multiplier, seconds));
         }
 
         protected override bool Show(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 22606) return false;
+            if (code != Fx.EdwardStoneCode) return false;
             Fx.PlaySound(CastSound, pos);
             Pawn caster = CasterNamed(q.x);
             EdwardFx.Circle(pos, 2.2f, 1.6f, EdwardFx.Red);

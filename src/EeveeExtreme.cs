@@ -11,7 +11,7 @@ namespace JujutsuWand
     // both get a short shield, and a running boost is handed over.
     public class EeveeBatonSpell : Spell
     {
-        internal const SpellEffectType SwapEffect = (SpellEffectType)15405;
+        internal const SpellEffectType SwapEffect = (SpellEffectType)Fx.EeveeBatonCode;
 
         public override bool IsInstantCast => true;
 
@@ -88,9 +88,9 @@ namespace JujutsuWand
     // taken, and repeats each of the caster's other spells once.
     public class EeveeBoostSpell : Spell
     {
-        internal const SpellEffectType HelpUsedEffect = (SpellEffectType)15404;
-        internal const SpellEffectType BoostEffect = (SpellEffectType)15406;
-        internal const SpellEffectType BoostEndEffect = (SpellEffectType)15407;
+        internal const SpellEffectType HelpUsedEffect = (SpellEffectType)Fx.EeveeHelpUsedCode;
+        internal const SpellEffectType BoostEffect = (SpellEffectType)Fx.EeveeBoostCode;
+        internal const SpellEffectType BoostEndEffect = (SpellEffectType)Fx.EeveeBoostEndCode;
 
         public override bool IsInstantCast => true;
 

@@ -46,7 +46,7 @@ namespace JujutsuWand
                 float duration = Mathf.Clamp(Cfg.EeveeHelpWaitSeconds.Value, 1f, 300f);
                 EeveeHelpRunner.Begin(this, target, duration);
                 // Fields are x teammate netId and y duration, for the mark shown on clients.
-                RpcPlayEffect((SpellEffectType)15403, target.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.EeveeHelpCode, target.transform.position,
                     new Quaternion(target.netId, duration, 0f, 0f));
                 Plugin.Log.LogInfo("Helping Hand on " + target.PlayerName + ".");
             }
@@ -57,13 +57,13 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 15403)
+            if (code == Fx.EeveeHelpCode)
             {
                 Fx.EeveeHelp(SakuraHeal.PawnById((uint)Mathf.RoundToInt(rotation.x)), rotation.y);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default(EventReference), position);
                 return;
             }
-            if (code == 15404)
+            if (code == Fx.EeveeHelpUsedCode)
             {
                 Fx.EeveeHelpUsed(SakuraHeal.PawnById((uint)Mathf.RoundToInt(rotation.x)));
                 return;
@@ -142,7 +142,7 @@ namespace JujutsuWand
             {
                 // Errors are swallowed so that a failure while sending the lapse effect cannot
                 // interrupt teardown.
-                try { spell.RpcPlayEffect((SpellEffectType)15404, pawn.transform.position,
+                try { spell.RpcPlayEffect((SpellEffectType)Fx.EeveeHelpUsedCode, pawn.transform.position,
                         new Quaternion(pawn.netId, 1f, 0f, 0f)); }
                 catch (Exception) { }
             }

@@ -73,7 +73,7 @@ namespace JujutsuWand
 
                 new GameObject("MOD_EeveeQuickRunner").AddComponent<EeveeQuickRunner>()
                     .Init(NetworkcasterIdentity, target, prop, dir, travel);
-                RpcPlayEffect((SpellEffectType)15402, destination,
+                RpcPlayEffect((SpellEffectType)Fx.EeveeQuickCode, destination,
                     new Quaternion(casterPawn.netId, travel, (struck || prop != null) ? 1f : 0f, 0f));
             }
             catch (Exception e) { Plugin.Log.LogError("Quick Attack failed: " + e); }
@@ -82,7 +82,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 15402)
+            if ((int)effectType == Fx.EeveeQuickCode)
             {
                 Pawn caster = VenusaurKit.CasterOf(this, rotation.x);
                 if (caster == null) return;

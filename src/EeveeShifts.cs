@@ -67,7 +67,7 @@ namespace JujutsuWand
                     DittoCasts.Hush(announcer, pawn, card);
                     if (announcer != null)
                         announcer.RpcPlayEffect(
-                            (SpellEffectType)15404, pawn.transform.position,
+                            (SpellEffectType)Fx.EeveeHelpUsedCode, pawn.transform.position,
                             new Quaternion(pawn.netId, 0f, 0f, 0f));
                 }
             }

@@ -80,7 +80,7 @@ namespace JujutsuWand
                     // get, so damage coincides with the visible impact.
                     new GameObject("MOD_EeveeSwiftRunner").AddComponent<EeveeSwiftRunner>().Init(npc, NetworkcasterIdentity, count, sweep + arrive);
                     // Fields are x monster netId, y star count, z speed, w sweep delay.
-                    RpcPlayEffect((SpellEffectType)15401, from,
+                    RpcPlayEffect((SpellEffectType)Fx.EeveeSwiftCode, from,
                         new Quaternion(npc.netId, count, flight, sweep));
                 }
                 Plugin.Log.LogInfo("Swift: " + stars + " star(s) at " + victims + " monster(s).");
@@ -91,7 +91,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 15401)
+            if ((int)effectType == Fx.EeveeSwiftCode)
             {
                 Fx.EeveeSwift(PokeAim.StartPoint(this, position), (uint)Mathf.RoundToInt(rotation.x),
                               Mathf.RoundToInt(rotation.y), rotation.z, rotation.w);

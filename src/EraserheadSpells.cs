@@ -12,7 +12,7 @@ namespace JujutsuWand
     // ground a moment later.
     public class EraserheadSlamSpell : HeroSpell
     {
-        const int SlamFx = 21401;
+        const int SlamFx = Fx.EraserheadSlamCode;
 
         protected override string Label => "Cloth Slam";
 
@@ -58,8 +58,8 @@ namespace JujutsuWand
     // Erase - stops a monster where it is until the caster looks away.
     public class EraserheadEraseSpell : HeroSpell
     {
-        internal const int StareFx = 21402;
-        internal const int StareEndFx = 21403;
+        internal const int StareFx = Fx.EraserheadStareCode;
+        internal const int StareEndFx = Fx.EraserheadStareEndCode;
 
         protected override string Label => "Erase";
 
@@ -222,7 +222,7 @@ namespace JujutsuWand
     // up there.
     public class EraserheadSwingSpell : HeroSpell
     {
-        const int SwingFx = 21404;
+        const int SwingFx = Fx.EraserheadSwingCode;
 
         protected override string Label => "Capture Swing";
 
@@ -288,7 +288,7 @@ namespace JujutsuWand
     // Goggles On - a timed goggles effect on the caster, with a radius.
     public class EraserheadGogglesSpell : HeroSpell
     {
-        const int GogglesFx = 21405;
+        const int GogglesFx = Fx.EraserheadGogglesCode;
 
         protected override string Label => "Goggles On";
 

@@ -18,8 +18,8 @@ namespace JujutsuWand
         /// matched here falls through to the base, so these must not clash with codes the base
         /// handles.
         /// </summary>
-        private const int SpearFly = 23302;
-        private const int SpearBoom = 23303;
+        private const int SpearFly = Fx.ErenSpearCode;
+        private const int SpearBoom = Fx.ErenSpearBoomCode;
 
         protected override void Awake()
         {
@@ -126,7 +126,7 @@ namespace JujutsuWand
     /// </summary>
     public class ErenGearSpell : Spell
     {
-        private const int GearPull = 23304;
+        private const int GearPull = Fx.ErenGearCode;
 
         protected override void Awake()
         {
@@ -226,7 +226,7 @@ namespace JujutsuWand
     /// </summary>
     public class ErenSignalSpell : Spell
     {
-        private const int SignalFlare = 23305;
+        private const int SignalFlare = Fx.ErenSignalCode;
 
         protected override void Awake()
         {
@@ -285,9 +285,9 @@ namespace JujutsuWand
     /// </summary>
     public class ErenTitanSpell : Spell
     {
-        internal const int TitanOn = 23306;
-        internal const int TitanStomp = 23307;
-        internal const int TitanOff = 23308;
+        internal const int TitanOn = Fx.ErenTitanCode;
+        internal const int TitanStomp = Fx.ErenTitanStompCode;
+        internal const int TitanOff = Fx.ErenTitanEndCode;
 
         protected override void Awake()
         {

@@ -11,7 +11,7 @@ namespace JujutsuWand
     // by that no wall shields.
     public class ErenSpinSpell : Spell
     {
-        internal const SpellEffectType SpinEffect = (SpellEffectType)23301;
+        internal const SpellEffectType SpinEffect = (SpellEffectType)Fx.ErenSpinCode;
 
         public override bool IsInstantCast => true;
 

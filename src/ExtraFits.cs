@@ -293,7 +293,7 @@ namespace JujutsuWand
     // =========================================================================
     public class KisameSharkBombSpell : Spell
     {
-        private const SpellEffectType SharkBombEffect = (SpellEffectType)10301;
+        private const SpellEffectType SharkBombEffect = (SpellEffectType)Fx.KisameSharkBombCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -376,9 +376,9 @@ namespace JujutsuWand
     // =========================================================================
     public class KisameSamehadaSpell : Spell
     {
-        private const SpellEffectType SummonEffect = (SpellEffectType)10302;
-        private const SpellEffectType SwingEffect = (SpellEffectType)10303;
-        private const SpellEffectType EndEffect = (SpellEffectType)10304;
+        private const SpellEffectType SummonEffect = (SpellEffectType)Fx.KisameSwordSummonCode;
+        private const SpellEffectType SwingEffect = (SpellEffectType)Fx.KisameSwordSwingCode;
+        private const SpellEffectType EndEffect = (SpellEffectType)Fx.KisameSwordEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -18,8 +18,8 @@ namespace JujutsuWand
         public const int Floor = 1;
         public const int Around = 2;
 
-        public const int GateOpen = 18201;
-        public const int GateClose = 18202;
+        public const int GateOpen = Fx.FinralGateOpenCode;
+        public const int GateClose = Fx.FinralGateCloseCode;
 
         /// <summary>
         /// Range with ints excludes the top, so ids run from 1 to 7,999,999. All are below 2^24, so

@@ -13,7 +13,7 @@ namespace JujutsuWand;
 /// </summary>
 public class PokeFireBlastSpell : Spell
 {
-    private const SpellEffectType FireBlastEffect = (SpellEffectType)7502;
+    private const SpellEffectType FireBlastEffect = (SpellEffectType)Fx.FireBlastCode;
 
     public override bool IsInstantCast => true;
 

@@ -16,8 +16,8 @@ namespace JujutsuWand
     /// </summary>
     public class JiraiyaFlameBulletSpell : Spell
     {
-        private const SpellEffectType FlameEffect = (SpellEffectType)8801;
-        private const SpellEffectType FirePatchEffect = (SpellEffectType)8808;
+        private const SpellEffectType FlameEffect = (SpellEffectType)Fx.JiraiyaFlameBulletCode;
+        private const SpellEffectType FirePatchEffect = (SpellEffectType)Fx.JiraiyaFirePatchCode;
 
         public override bool IsInstantCast { get { return true; } }
 

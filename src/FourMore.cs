@@ -19,7 +19,7 @@ namespace JujutsuWand
         /// <summary>
         /// Matched by value in the RPC handler, with Roar as 22102.
         /// </summary>
-        const int MasenkoEffect = 22101;
+        const int MasenkoEffect = Fx.GohanMasenkoCode;
 
         public override void OnSpellActivate()
         {
@@ -64,7 +64,7 @@ namespace JujutsuWand
     //   stun. Crashes are caught.
     public class GohanRoarSpell : FriezaKitSpell
     {
-        const int RoarEffect = 22102;
+        const int RoarEffect = Fx.GohanRoarCode;
 
         public override void OnSpellActivate()
         {

@@ -13,7 +13,7 @@ public class FriezaBeamSpell : FriezaKitSpell
     /// These numeric ids lie outside the named values. Each must differ from the others and from
     /// any the base class handles, or the overrides would intercept them.
     /// </summary>
-    private const SpellEffectType BeamEffect = (SpellEffectType)22201;
+    private const SpellEffectType BeamEffect = (SpellEffectType)Fx.FriezaBeamCode;
 
     public override void OnSpellActivate()
     {
@@ -59,8 +59,8 @@ public class FriezaBeamSpell : FriezaKitSpell
 
 public class FriezaSaucerSpell : FriezaKitSpell
 {
-    private const SpellEffectType SaucerEffect = (SpellEffectType)22202;
-    private const SpellEffectType SaucerEndEffect = (SpellEffectType)22203;
+    private const SpellEffectType SaucerEffect = (SpellEffectType)Fx.FriezaSaucerCode;
+    private const SpellEffectType SaucerEndEffect = (SpellEffectType)Fx.FriezaSaucerEndCode;
 
     public override void OnSpellActivate()
     {
@@ -256,8 +256,8 @@ internal class FriezaSaucerRunner : MonoBehaviour
 
 public class FriezaTelekinesisSpell : FriezaKitSpell
 {
-    private const SpellEffectType LiftEffect = (SpellEffectType)22204;
-    private const SpellEffectType SlamEffect = (SpellEffectType)22205;
+    private const SpellEffectType LiftEffect = (SpellEffectType)Fx.FriezaTelekinesisCode;
+    private const SpellEffectType SlamEffect = (SpellEffectType)Fx.FriezaTelekinesisSlamCode;
 
     public override void OnSpellActivate()
     {

@@ -15,7 +15,7 @@ public class GaaraSandCloudSpell : Spell
     /// <summary>
     /// An id outside the game's own effect values, carried through RpcPlayEffect.
     /// </summary>
-    private const int CloudStartEffect = 9005;
+    private const int CloudStartEffect = Fx.GaaraCloudCode;
 
     public override bool IsInstantCast => true;
 

@@ -20,8 +20,8 @@ public class GaaraSandCoffinSpell : Spell
     /// Effect ids outside the game's own SpellEffectType values, carried through the shared
     /// RpcPlayEffect.
     /// </summary>
-    private const int CoffinStartEffect = 9001;
-    private const int CoffinPumpEffect = 9002;
+    private const int CoffinStartEffect = Fx.GaaraCoffinCode;
+    private const int CoffinPumpEffect = Fx.GaaraCoffinSqueezeCode;
 
     public override bool IsInstantCast => true;
 

@@ -17,8 +17,8 @@ public class GaaraSandShieldSpell : Spell
     /// <summary>
     /// Ids outside the game's own effect values, carried through RpcPlayEffect.
     /// </summary>
-    private const int ShieldStartEffect = 9003;
-    private const int ShieldWallEffect = 9004;
+    private const int ShieldStartEffect = Fx.GaaraShieldCode;
+    private const int ShieldWallEffect = Fx.GaaraShieldWallCode;
 
     public override bool IsInstantCast => true;
 

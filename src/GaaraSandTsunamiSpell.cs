@@ -9,7 +9,7 @@ namespace JujutsuWand
 {
     public class GaaraSandTsunamiSpell : Spell
     {
-        private const int SandTsunamiFx = 9006;
+        private const int SandTsunamiFx = Fx.GaaraTsunamiCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -13,8 +13,8 @@ namespace JujutsuWand
     // its own, pops him up with a blast that strikes everything nearby.
     public class GarchompDigSpell : Spell
     {
-        const SpellEffectType DigEffect = (SpellEffectType)15203;
-        const SpellEffectType PopEffect = (SpellEffectType)15204;
+        const SpellEffectType DigEffect = (SpellEffectType)Fx.GarchompDigCode;
+        const SpellEffectType PopEffect = (SpellEffectType)Fx.GarchompDigPopCode;
 
         public override bool IsInstantCast => true;
         readonly FreeRecast free = new FreeRecast();

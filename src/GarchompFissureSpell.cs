@@ -11,7 +11,7 @@ namespace JujutsuWand
     // it for a moment, then it is released and slammed straight down.
     public class GarchompFissureSpell : Spell
     {
-        const SpellEffectType FissureEffect = (SpellEffectType)15206;
+        const SpellEffectType FissureEffect = (SpellEffectType)Fx.GarchompFissureCode;
 
         public const float Delay = 0.8f; // how long the pit stays open before the drop (shared with the fx)
 

@@ -53,7 +53,7 @@ namespace JujutsuWand
                 }
 
                 // rotation.x carries the radius.
-                RpcPlayEffect((SpellEffectType)15201, ground, new Quaternion(radius, 0f, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.GarchompQuakeCode, ground, new Quaternion(radius, 0f, 0f, 0f));
                 Plugin.Log.LogInfo($"Earthquake: {hits} hit(s).");
             }
             catch (System.Exception e) { Plugin.Log.LogError("Earthquake failed: " + e); }
@@ -62,7 +62,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 15201)
+            if ((int)effectType == Fx.GarchompQuakeCode)
             {
                 Fx.GarchompQuake(position, rotation.x,
                     spellData != null ? spellData.impactEvent : default(EventReference));

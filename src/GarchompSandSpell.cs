@@ -9,7 +9,7 @@ namespace JujutsuWand
     // fraction of their speed. Built on the Trick Room zone.
     public class GarchompSandSpell : Spell
     {
-        const SpellEffectType SandEffect = (SpellEffectType)15205;
+        const SpellEffectType SandEffect = (SpellEffectType)Fx.GarchompSandCode;
 
         public override bool IsInstantCast => true;
 

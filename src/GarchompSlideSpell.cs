@@ -61,7 +61,7 @@ namespace JujutsuWand
                 // Rocks (1..30) sit in the last two digits with the seed above them. The largest
                 // value, 9999830, stays below 2^24, so the float holds it exactly. The packing
                 // only works while rocks stays below 100.
-                RpcPlayEffect((SpellEffectType)15202, centre, new Quaternion(width, seed * 100f + rocks, fieldR, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.GarchompSlideCode, centre, new Quaternion(width, seed * 100f + rocks, fieldR, 0f));
             }
             catch (System.Exception e) { Plugin.Log.LogError("Rock Slide failed: " + e); }
         }
@@ -69,7 +69,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 15202)
+            if ((int)effectType == Fx.GarchompSlideCode)
             {
                 int packed = Mathf.RoundToInt(rotation.y);     // seed * 100 + rocks
                 // packed % 100 is the rock count and packed / 100 the seed, so 432112 gives 12

@@ -12,7 +12,7 @@ namespace JujutsuWand
     // or struck and pushed outward, away from the burst center, and upward.
     public class GardevoirMoonSpell : Spell
     {
-        const SpellEffectType MoonEffect = (SpellEffectType)14701;
+        const SpellEffectType MoonEffect = (SpellEffectType)Fx.GardevoirMoonCode;
 
         public override bool IsInstantCast => true;
 

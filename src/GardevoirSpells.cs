@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// </summary>
     public class GardevoirPulseSpell : Spell
     {
-        private const SpellEffectType PulseEffect = (SpellEffectType)14703;
+        private const SpellEffectType PulseEffect = (SpellEffectType)Fx.GardevoirPulseCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -96,8 +96,8 @@ namespace JujutsuWand
     /// </summary>
     public class GardevoirWishSpell : Spell
     {
-        private const SpellEffectType WishEffect = (SpellEffectType)14704;
-        private const SpellEffectType WishGrantEffect = (SpellEffectType)14705;
+        private const SpellEffectType WishEffect = (SpellEffectType)Fx.GardevoirWishCode;
+        private const SpellEffectType WishGrantEffect = (SpellEffectType)Fx.GardevoirWishGrantCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -216,7 +216,7 @@ namespace JujutsuWand
     /// </summary>
     public class GardevoirMistSpell : Spell
     {
-        private const SpellEffectType MistEffect = (SpellEffectType)14706;
+        private const SpellEffectType MistEffect = (SpellEffectType)Fx.GardevoirMistCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -317,7 +317,7 @@ namespace JujutsuWand
     /// </summary>
     public class GaucheRaySpell : CharmySpellBase
     {
-        private const SpellEffectType RayEffect = (SpellEffectType)18301;
+        private const SpellEffectType RayEffect = (SpellEffectType)Fx.GaucheRayCode;
 
         public override void OnSpellActivate()
         {
@@ -392,8 +392,8 @@ namespace JujutsuWand
     /// </summary>
     public class GaucheShieldSpell : CharmySpellBase
     {
-        private const SpellEffectType ShieldEffect = (SpellEffectType)18302;
-        internal const SpellEffectType ShatterEffect = (SpellEffectType)18303;
+        private const SpellEffectType ShieldEffect = (SpellEffectType)Fx.GaucheShieldCode;
+        internal const SpellEffectType ShatterEffect = (SpellEffectType)Fx.GaucheShieldBreakCode;
 
         public override void OnSpellActivate()
         {
@@ -542,8 +542,8 @@ namespace JujutsuWand
     /// </summary>
     public class GaucheCloneSpell : CharmySpellBase
     {
-        private const SpellEffectType CloneEffect = (SpellEffectType)18304;
-        internal const SpellEffectType CloneDownEffect = (SpellEffectType)18305;
+        private const SpellEffectType CloneEffect = (SpellEffectType)Fx.GaucheCloneCode;
+        internal const SpellEffectType CloneDownEffect = (SpellEffectType)Fx.GaucheCloneEndCode;
 
         public override void OnSpellActivate()
         {

@@ -12,7 +12,7 @@ namespace JujutsuWand
     // are struck and pushed away. Walls still cut the line from the cast's start.
     public class GardevoirVoiceSpell : Spell
     {
-        const SpellEffectType VoiceEffect = (SpellEffectType)14702;
+        const SpellEffectType VoiceEffect = (SpellEffectType)Fx.GardevoirVoiceCode;
 
         public override bool IsInstantCast => true;
 

@@ -15,8 +15,8 @@ namespace JujutsuWand
     // monster can't fire; the next one round the ring is tried instead.
     public class GaucheEndlessSpell : CharmySpellBase
     {
-        const int RingEffect = 18308;
-        internal const int BeamEffect = 18309;
+        const int RingEffect = Fx.GaucheEndlessCode;
+        internal const int BeamEffect = Fx.GaucheEndlessBeamCode;
 
         public override void OnSpellActivate()
         {

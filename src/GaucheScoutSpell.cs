@@ -13,8 +13,8 @@ namespace JujutsuWand
     // within the reveal radius of that spot is shown on every screen.
     public class GaucheScoutSpell : CharmySpellBase
     {
-        const int ScoutEffect = 18306;
-        const int RevealEffect = 18307;
+        const int ScoutEffect = Fx.GaucheScoutCode;
+        const int RevealEffect = Fx.GaucheScoutRevealCode;
 
         public override void OnSpellActivate()
         {

@@ -75,8 +75,8 @@ internal class GengarCurseRunner : MonoBehaviour
 /// also goes down - strong enough that nothing in the game survives it.</summary>
 public class GengarDestinyBondSpell : Spell
 {
-    const SpellEffectType BondEffect = (SpellEffectType)14106;
-    const SpellEffectType BondHitEffect = (SpellEffectType)14107;
+    const SpellEffectType BondEffect = (SpellEffectType)Fx.GengarBondCode;
+    const SpellEffectType BondHitEffect = (SpellEffectType)Fx.GengarBondHitCode;
 
     public override bool IsInstantCast => true;
 
@@ -360,7 +360,7 @@ internal static class GetoCurses
 public class GetoAbsorbSpell : Spell
 {
     public const float AbsorbTime = 1.5f;
-    const SpellEffectType AbsorbEffect = (SpellEffectType)11401;
+    const SpellEffectType AbsorbEffect = (SpellEffectType)Fx.GetoAbsorbCode;
     static readonly List<GetoAbsorbSpell> Live = new List<GetoAbsorbSpell>();
     static bool hooked;
 
@@ -553,10 +553,10 @@ internal class GetoAbsorbRunner : MonoBehaviour
 /// stored, or no room to spawn, returns its charge.</summary>
 public class GetoReleaseSpell : Spell, IHelperArmySpell
 {
-    const SpellEffectType PoolEffect = (SpellEffectType)11402;
-    const SpellEffectType CurseEffect = (SpellEffectType)11403;
-    const SpellEffectType SlashEffect = (SpellEffectType)11404;
-    const SpellEffectType CurseGoneEffect = (SpellEffectType)11405;
+    const SpellEffectType PoolEffect = (SpellEffectType)Fx.GetoPoolCode;
+    const SpellEffectType CurseEffect = (SpellEffectType)Fx.GetoCurseCode;
+    const SpellEffectType SlashEffect = (SpellEffectType)Fx.GetoCurseHitCode;
+    const SpellEffectType CurseGoneEffect = (SpellEffectType)Fx.GetoCurseGoneCode;
 
     public override bool IsInstantCast => true;
 

@@ -12,7 +12,7 @@ namespace JujutsuWand
     // is no monster under the crosshair or not enough health to pay.
     public class GengarCurseSpell : Spell
     {
-        const int CurseEffect = 14105;
+        const int CurseEffect = Fx.GengarCurseCode;
 
         public override bool IsInstantCast => true;
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     // the globe passes through on its way is hit once; walls stop it.
     public class GengarShadowBallSpell : Spell
     {
-        const int BallEffect = 14101;
+        const int BallEffect = Fx.GengarBallCode;
 
         public override bool IsInstantCast => true;
 
@@ -157,8 +157,8 @@ namespace JujutsuWand
     // under the crosshair.
     public class GengarHypnosisSpell : Spell
     {
-        const int HypnosisEffect = 14102;
-        const int WakeEffect = 14103;
+        const int HypnosisEffect = Fx.GengarHypnosisCode;
+        const int WakeEffect = Fx.GengarWakeCode;
 
         public override bool IsInstantCast => true;
 

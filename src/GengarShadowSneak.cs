@@ -14,7 +14,7 @@ namespace JujutsuWand
     // there is no floor to come up on.
     public class GengarShadowSneakSpell : Spell
     {
-        const int SneakEffect = 14104;
+        const int SneakEffect = Fx.GengarSneakCode;
 
         public override bool IsInstantCast => true;
 

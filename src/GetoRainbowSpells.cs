@@ -9,7 +9,7 @@ namespace JujutsuWand;
 // Rainbow Dragon rushes forward from the caster and rams everything in its lane.
 public class GetoDragonSpell : Spell
 {
-    private const int DragonEffect = 11406;
+    private const int DragonEffect = Fx.GetoDragonCode;
 
     public override bool IsInstantCast => true;
 

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 // holds widens the blast and adds to its damage.
 public class GetoUzumakiSpell : Spell
 {
-    private const int UzumakiEffect = 11407;
+    private const int UzumakiEffect = Fx.GetoUzumakiCode;
 
     public override bool IsInstantCast => true;
 

@@ -38,7 +38,7 @@ internal static class GinBlade
 
 public class GinShinsoSpell : Spell
 {
-    private const int ShinsoEffect = 17101;
+    private const int ShinsoEffect = Fx.GinShinsoCode;
 
     public override bool IsInstantCast => true;
 
@@ -88,7 +88,7 @@ public class GinShinsoSpell : Spell
 
 public class GinButorenSpell : Spell
 {
-    private const int StabEffect = 17102;
+    private const int StabEffect = Fx.GinButorenCode;
 
     public override bool IsInstantCast => true;
 
@@ -235,7 +235,7 @@ internal class GinButorenRunner : MonoBehaviour
 
 public class GinSnapSpell : Spell
 {
-    private const int SnapEffect = 17103;
+    private const int SnapEffect = Fx.GinSnapCode;
 
     public override bool IsInstantCast => true;
 
@@ -306,7 +306,7 @@ public class GinSnapSpell : Spell
 
 public class GinShedSpell : Spell
 {
-    private const int ShedEffect = 17104;
+    private const int ShedEffect = Fx.GinShedCode;
 
     public override bool IsInstantCast => true;
 

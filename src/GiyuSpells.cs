@@ -21,7 +21,7 @@ namespace JujutsuWand
         /// <summary>
         /// Matched by value in Show. Each Giyu spell uses its own code from 19401 to 19406.
         /// </summary>
-        const int DanceEffect = 19401;
+        const int DanceEffect = Fx.GiyuDanceCode;
 
         protected override string Label { get { return "Flowing Dance"; } }
 
@@ -99,7 +99,7 @@ namespace JujutsuWand
     // down on the spot and knocks health off anything caught in it. Placed on the floor below the aim.
     public class GiyuBasinSpell : DemonSlayerSpell
     {
-        const int BasinEffect = 19402;
+        const int BasinEffect = Fx.GiyuBasinCode;
 
         protected override string Label { get { return "Waterfall Basin"; } }
 
@@ -175,7 +175,7 @@ namespace JujutsuWand
     // in it. Placed like the Basin, on whatever you poke.
     public class GiyuWhirlpoolSpell : DemonSlayerSpell
     {
-        const int WhirlpoolEffect = 19403;
+        const int WhirlpoolEffect = Fx.GiyuWhirlpoolCode;
 
         protected override string Label { get { return "Whirlpool"; } }
 
@@ -279,7 +279,7 @@ namespace JujutsuWand
     // stamina drain is switched off for the same span. Both are applied on the caster's own machine only.
     public class GiyuStepSpell : DemonSlayerSpell
     {
-        const int StepEffect = 19404;
+        const int StepEffect = Fx.GiyuStepCode;
 
         protected override string Label { get { return "Water Step"; } }
 
@@ -316,8 +316,8 @@ namespace JujutsuWand
     // steady pace, each cut shown as a water arc.
     public class GiyuCalmSpell : DemonSlayerSpell
     {
-        const int CalmEffect = 19405;
-        const int CalmCutEffect = 19406;
+        const int CalmEffect = Fx.GiyuCalmCode;
+        const int CalmCutEffect = Fx.GiyuCalmCutCode;
 
         protected override string Label { get { return "Dead Calm"; } }
 

@@ -60,7 +60,7 @@ namespace JujutsuWand
                 });
                 // The rotation carries caster netId, target netId and delay. As floats, netIds
                 // stay exact only up to 16,777,216.
-                Send(22103, target.transform.position,
+                Send(Fx.GohanSenzuCode, target.transform.position,
                     new Quaternion(casterPawn.netId, target.netId, delay, 0f));
                 Plugin.Log.LogInfo("Senzu Bean for " + target.PlayerName + ".");
             }
@@ -71,7 +71,7 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             // 22103 is this spell's own effect code; every other code goes to the base handler.
-            if ((int)effectType == 22103)
+            if ((int)effectType == Fx.GohanSenzuCode)
             {
                 Fx.GohanSenzu(CasterFrom(rotation.x), SakuraHeal.PawnById(FriezaKit.Id(rotation.y)),
                     position, rotation.z);
@@ -97,7 +97,7 @@ namespace JujutsuWand
                 casterPawn.NotifyTeleported();
                 // The rotation carries duration, speed, climb and the caster netId, already
                 // clamped on the server so every client gets the same values.
-                Send(22104, casterPawn.transform.position, new Quaternion(
+                Send(Fx.GohanFlightCode, casterPawn.transform.position, new Quaternion(
                     duration,
                     Mathf.Clamp(Cfg.GohanFlightSpeed.Value, 1f, 40f),
                     Mathf.Clamp(Cfg.GohanFlightClimb.Value, 0.5f, 30f),
@@ -109,7 +109,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 22104)
+            if ((int)effectType == Fx.GohanFlightCode)
             {
                 Pawn owner = CasterFrom(rotation.w);
                 if (owner == null) return;
@@ -150,7 +150,7 @@ namespace JujutsuWand
 
                 // The charge effect goes out at once with the windup length, so clients time the
                 // charge to match the delayed beam.
-                Send(22105, me.transform.position,
+                Send(Fx.GohanFatherSonChargeCode, me.transform.position,
                     new Quaternion(windup, me.netId, 0f, 0f));
                 FriezaKit.Later(windup, () =>
                 {
@@ -171,7 +171,7 @@ namespace JujutsuWand
                     // The spell object can be destroyed during the windup; then damage still
                     // applies but no fire effect is sent.
                     if (this != null)
-                        Send(22106, end, new Quaternion(origin.x, origin.y, origin.z, width));
+                        Send(Fx.GohanFatherSonFireCode, end, new Quaternion(origin.x, origin.y, origin.z, width));
                     Plugin.Log.LogInfo("Father-Son Kamehameha hit " + hits + " thing(s).");
                 });
             }
@@ -182,14 +182,14 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 22105)
+            if (t == Fx.GohanFatherSonChargeCode)
             {
                 Fx.GohanFatherSonCharge(CasterFrom(rotation.y), rotation.x);
                 Fx.PlaySound(spellData != null ? spellData.startEvent : new EventReference(),
                     position);
                 return;
             }
-            if (t == 22106)
+            if (t == Fx.GohanFatherSonFireCode)
             {
                 Fx.GohanFatherSonFire(new Vector3(rotation.x, rotation.y, rotation.z),
                     position, Mathf.Max(0.3f, rotation.w));

@@ -13,7 +13,7 @@ namespace JujutsuWand
         /// Custom effect code that the RPC handler below matches on; it must differ from the other
         /// spells' codes.
         /// </summary>
-        const SpellEffectType GojoPurpleFx = (SpellEffectType)11105;
+        const SpellEffectType GojoPurpleFx = (SpellEffectType)Fx.GojoPurpleCode;
 
         public override bool IsInstantCast
         {

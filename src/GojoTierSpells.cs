@@ -124,7 +124,7 @@ namespace JujutsuWand
                 GameObject runnerObj = new GameObject("MOD_GojoBlue");
                 GojoBlueRunner runner = runnerObj.AddComponent<GojoBlueRunner>();
                 runner.Init(this, NetworkcasterIdentity, point, radius, seconds, id);
-                RpcPlayEffect((SpellEffectType)11101, point,
+                RpcPlayEffect((SpellEffectType)Fx.GojoBlueCode, point,
                     new Quaternion(radius, seconds, id, casterPawn.netId));
                 Plugin.Log.LogInfo("Amplified Blue: pulling " + radius.ToString("0.#")
                     + "m around the point for " + seconds.ToString("0.#") + "s.");
@@ -134,20 +134,20 @@ namespace JujutsuWand
 
         public void SvCollapse(int id, Vector3 point, float radius)
         {
-            RpcPlayEffect((SpellEffectType)11102, point, new Quaternion(id, radius, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.GojoBlueEndCode, point, new Quaternion(id, radius, 0f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 11101)
+            if (t == Fx.GojoBlueCode)
             {
                 Fx.GojoBlue(this, position, rotation.x, rotation.y,
                     Mathf.RoundToInt(rotation.z));
                 return;
             }
-            if (t == 11102)
+            if (t == Fx.GojoBlueEndCode)
             {
                 Fx.GojoBlueCollapse(this, position, Mathf.RoundToInt(rotation.x), rotation.y,
                     spellData != null ? spellData.impactEvent : new EventReference());
@@ -421,7 +421,7 @@ namespace JujutsuWand
                 GameObject runnerObj = new GameObject("MOD_GojoRed");
                 GojoRedRunner runner = runnerObj.AddComponent<GojoRedRunner>();
                 runner.Init(this, NetworkcasterIdentity, start, end, side, id);
-                RpcPlayEffect((SpellEffectType)11103, start,
+                RpcPlayEffect((SpellEffectType)Fx.GojoRedCode, start,
                     new Quaternion(end.x, end.y, end.z, side * id));
             }
             catch (Exception ex) { Plugin.Log.LogError("Reversal Red failed: " + ex); }
@@ -429,7 +429,7 @@ namespace JujutsuWand
 
         public void SvBurst(int id, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)11104, at,
+            RpcPlayEffect((SpellEffectType)Fx.GojoRedBurstCode, at,
                 new Quaternion(id, Mathf.Clamp(Cfg.GojoRedBlastRadius.Value, 1f, 15f), 0f, 0f));
         }
 
@@ -437,14 +437,14 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 11103)
+            if (t == Fx.GojoRedCode)
             {
                 Vector3 end = new Vector3(rotation.x, rotation.y, rotation.z);
                 int packed = Mathf.RoundToInt(rotation.w);
                 Fx.GojoRed(this, position, end, packed < 0 ? -1 : 1, Mathf.Abs(packed));
                 return;
             }
-            if (t == 11104)
+            if (t == Fx.GojoRedBurstCode)
             {
                 Fx.GojoRedBurst(this, position, Mathf.RoundToInt(rotation.x), rotation.y,
                     spellData != null ? spellData.impactEvent : new EventReference());

@@ -9,7 +9,7 @@ namespace JujutsuWand
 {
     public class GojoVoidSpell : Spell
     {
-        const SpellEffectType GojoVoidFx = (SpellEffectType)11106;
+        const SpellEffectType GojoVoidFx = (SpellEffectType)Fx.GojoVoidCode;
 
         public override bool IsInstantCast
         {

@@ -8,11 +8,11 @@ namespace JujutsuWand
 {
     public class GokuSpiritBombSpell : GokuKitSpell
     {
-        internal const int GokuBombFx = 21805;
+        internal const int GokuBombFx = Fx.GokuBombChargeCode;
         /// <summary>
         /// Second code, for the throw; the first one only shows the charging ball.
         /// </summary>
-        internal const int GokuBombAt = 21806;
+        internal const int GokuBombAt = Fx.GokuBombThrowCode;
 
         protected override string Label { get { return "Spirit Bomb"; } }
 

@@ -7,7 +7,7 @@ namespace JujutsuWand
 {
     public class GokuKamehamehaSpell : GokuKitSpell
     {
-        const int GokuKameFx = 21801;
+        const int GokuKameFx = Fx.GokuKameCode;
 
         protected override string Label { get { return "Kamehameha"; } }
 

@@ -7,7 +7,7 @@ namespace JujutsuWand
 {
     public class GokuDragonFistSpell : GokuKitSpell
     {
-        const int GokuFistFx = 21802;
+        const int GokuFistFx = Fx.GokuFistCode;
 
         protected override string Label { get { return "Dragon Fist"; } }
 
@@ -61,7 +61,7 @@ namespace JujutsuWand
 
     public class GokuTransmissionSpell : GokuKitSpell
     {
-        const int GokuTransmitFx = 21803;
+        const int GokuTransmitFx = Fx.GokuTransmissionCode;
 
         protected override string Label { get { return "Instant Transmission"; } }
 
@@ -102,7 +102,7 @@ namespace JujutsuWand
 
     public class GokuKaiokenSpell : GokuKitSpell
     {
-        const int GokuKaiokenFx = 21804;
+        const int GokuKaiokenFx = Fx.GokuKaiokenCode;
 
         protected override string Label { get { return "Kaio-ken"; } }
 

@@ -72,7 +72,7 @@ namespace JujutsuWand
                 float windup = Mathf.Clamp(Cfg.GonRockWindup.Value, 0f, 3f);
                 // The windup time rides in x and the caster's netId in y. The client handler reads
                 // them back in the same slots.
-                Send(22401, me.transform.position, new Quaternion(windup, me.netId, 0f, 0f));
+                Send(Fx.GonRockChargeCode, me.transform.position, new Quaternion(windup, me.netId, 0f, 0f));
 
                 FriezaKit.Later(windup, () =>
                 {
@@ -102,7 +102,7 @@ namespace JujutsuWand
                     // The spell object may be gone after the delay. The blast still applies, but
                     // the effect is sent only while the object exists.
                     if (this != null)
-                        Send(22402, impact, new Quaternion(radius, adult ? 1f : 0f, ground.y, 0f));
+                        Send(Fx.GonRockHitCode, impact, new Quaternion(radius, adult ? 1f : 0f, ground.y, 0f));
 
                     Plugin.Log.LogInfo($"Rock hit {hit} thing(s){(adult ? " (Adult Form)" : "")}.");
                 });
@@ -113,13 +113,13 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 22401)
+            if (t == Fx.GonRockChargeCode)
             {
                 Fx.GonRockCharge(CasterFrom(rotation.y), rotation.x);
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default, position);
                 return;
             }
-            if (t == 22402)
+            if (t == Fx.GonRockHitCode)
             {
                 Fx.GonRockHit(position, rotation.x, rotation.y > 0.5f, rotation.z);
                 PlayImpact(position);
@@ -162,7 +162,7 @@ namespace JujutsuWand
                 });
                 // w packs both values: radius×10, rounded, times 10, plus travel. Travel is
                 // clamped to at most 8, so it stays under 10 and can be split back out.
-                Send(22403, center, new Quaternion(launch.x, launch.y, launch.z,
+                Send(Fx.GonPaperCode, center, new Quaternion(launch.x, launch.y, launch.z,
                     travel + Mathf.Round(radius * 10f) * 10f));
             }
             catch (Exception ex) { Plugin.Log.LogError("Paper failed: " + ex); }
@@ -170,7 +170,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 22403)
+            if ((int)effectType == Fx.GonPaperCode)
             {
                 // Example: radius 3 and travel 0.8 give w = 300.8. Here radius becomes 30
                 // (radius×10) and travel becomes 0.8, and Fly gets 30/10 = 3.
@@ -226,7 +226,7 @@ namespace JujutsuWand
                 }
                 // Only the flat forward x and z are sent. The client rebuilds the direction with y
                 // = 0.
-                Send(22404, center, new Quaternion(fwd.x, fwd.z, reach, pawn.netId));
+                Send(Fx.GonScissorsCode, center, new Quaternion(fwd.x, fwd.z, reach, pawn.netId));
                 Plugin.Log.LogInfo($"Scissors cut {cut} thing(s).");
             }
             catch (Exception ex) { Plugin.Log.LogError("Scissors failed: " + ex); }
@@ -234,7 +234,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 22404)
+            if ((int)effectType == Fx.GonScissorsCode)
             {
                 Fx.GonScissors(position, new Vector3(rotation.x, 0f, rotation.y), rotation.z);
                 PlayImpact(position);
@@ -254,14 +254,14 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.GonZetsuSeconds.Value, 1f, 120f);
                 // The server only announces the duration. Hiding is applied on each client, and
                 // only for the caster's own client.
-                Send(22405, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
+                Send(Fx.GonZetsuCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
             }
             catch (Exception ex) { Plugin.Log.LogError("Zetsu failed: " + ex); }
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 22405)
+            if ((int)effectType == Fx.GonZetsuCode)
             {
                 Pawn pawn = CasterFrom(rotation.x);
                 if (pawn == null) return;
@@ -284,7 +284,7 @@ namespace JujutsuWand
                 // Server-side state, so the damage spells see the form. Size and speed are effects
                 // on the clients.
                 GonAdultState.Set(casterPawn, seconds);
-                Send(22406, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds,
+                Send(Fx.GonAdultCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds,
                     Mathf.Clamp(Cfg.GonAdultScale.Value, 1f, 2.5f), Mathf.Clamp(Cfg.GonAdultSpeed.Value, 1f, 3f)));
                 Plugin.Log.LogInfo($"Adult Form for {seconds:0}s.");
             }
@@ -293,7 +293,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 22406)
+            if ((int)effectType == Fx.GonAdultCode)
             {
                 Pawn pawn = CasterFrom(rotation.x);
                 if (pawn == null) return;

@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// <summary>Ice Make: Bridge.</summary>
     public class GrayBridgeSpell : Spell
     {
-        private const int BridgeCode = 23106;
+        private const int BridgeCode = Fx.GrayBridgeCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -105,7 +105,7 @@ namespace JujutsuWand
                         else if (player != null && Cfg.FriendlyFire.Value) Combat.HitPlayer(player, playerDamage, 4f, push, caster, true);
                         else if (prop != null && !prop.isDestroyed) Combat.DamageProp(prop, propDamage, push * 4f, caster);
                     });
-                    RpcPlayEffect((SpellEffectType)23101, end,
+                    RpcPlayEffect((SpellEffectType)Fx.GrayLanceCode, end,
                         new Quaternion(start.x, start.y, start.z, arrive + (mult > 1.01f ? 10f : 0f)));
                 }
             }
@@ -115,7 +115,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion
             (SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 23101)
+            if ((int)effectType == Fx.GrayLanceCode)
             {
                 bool mega = rotation.w >= 10f;
                 float arrive = mega ? rotation.w - 10f : rotation.w;
@@ -163,7 +163,7 @@ namespace JujutsuWand
                 // patch.
                 new GameObject("MOD_GrayFloor").AddComponent<GrayFloorRunner>().Init(this, NetworkcasterIdentity, center, radius, seconds, mult);
 
-                RpcPlayEffect((SpellEffectType)23102, center,
+                RpcPlayEffect((SpellEffectType)Fx.GrayFloorCode, center,
                     new Quaternion(radius, seconds, mult > 1.01f ? 1f : 0f, 0f));
                 Plugin.Log.LogInfo($"Ice Make: Floor, {radius:0.#} m for {seconds:0}s.");
             }
@@ -174,13 +174,13 @@ namespace JujutsuWand
             (SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 23102)
+            if (t == Fx.GrayFloorCode)
             {
                 GrayFx.Floor(position, rotation.x, rotation.y, rotation.z > 0.5f);
                 Fx.PlaySound(spellData != null ? spellData.castEvent : default, position);
                 return;
             }
-            if (t == 23108)
+            if (t == Fx.GraySlipCode)
             {
                 JinwooKitBurstFx.Play(position + Vector3.up * 0.1f, 1.1f, GrayFx.Ice, GrayFx.Frost, 14, true);
                 return;
@@ -247,7 +247,7 @@ namespace JujutsuWand
                 Vector3 push = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0.2f, UnityEngine.Random.Range(-1f, 1f));
                 JinwooKit.Hit(npc, damage, push, 2f, caster);
                 // If the effect call throws, the spell is dropped and later slips play no effect.
-                try { if (spell != null) spell.RpcPlayEffect((SpellEffectType)23108, at, Quaternion.identity); }
+                try { if (spell != null) spell.RpcPlayEffect((SpellEffectType)Fx.GraySlipCode, at, Quaternion.identity); }
                 catch (Exception) { spell = null; }
             }
         }

@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// <summary>Ice Devil Slayer transformation.</summary>
     public class GrayDevilSpell : Spell
     {
-        private const int DevilCode = 23107;
+        private const int DevilCode = Fx.GrayDevilCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -12,9 +12,9 @@ namespace JujutsuWand
         /// them. They must not clash with the game's own effect types or with the other codes in
         /// this set.
         /// </summary>
-        internal const int ShieldCode = 23103;
-        internal const int HitCode = 23104;
-        internal const int EndCode = 23105;
+        internal const int ShieldCode = Fx.GrayShieldCode;
+        internal const int HitCode = Fx.GrayShieldBlockCode;
+        internal const int EndCode = Fx.GrayShieldEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

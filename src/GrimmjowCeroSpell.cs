@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// <summary>Grimmjow: Cero.</summary>
     public class GrimmjowCeroSpell : Spell
     {
-        private const int CeroCode = 16801;
+        private const int CeroCode = Fx.GrimmjowCeroCode;
 
         public override bool IsInstantCast { get { return true; } }
 

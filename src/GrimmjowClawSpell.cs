@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// <summary>Grimmjow: Desgarron, slash.</summary>
     public class GrimmjowClawSpell : Spell
     {
-        private const int ClawCode = 16802;
+        private const int ClawCode = Fx.GrimmjowClawCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -105,11 +105,11 @@ namespace JujutsuWand
     /// <summary>Grimmjow: Hierro, harder skin.</summary>
     public class GrimmjowHierroSpell : Spell
     {
-        private const int HierroCode = 16803;
+        private const int HierroCode = Fx.GrimmjowHierroCode;
         /// <summary>
         /// The runner sends GuardCode through this spell on each reduced hit.
         /// </summary>
-        private const int GuardCode = 16804;
+        private const int GuardCode = Fx.GrimmjowSparkCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -20,9 +20,9 @@ namespace JujutsuWand
         /// These codes are cast to SpellEffectType and matched by value in the RPC override below,
         /// so the three must stay distinct.
         /// </summary>
-        internal const int PanteraEffect = 16806;
-        internal const int PanteraSlashEffect = 16807;
-        internal const int PanteraEndEffect = 16808;
+        internal const int PanteraEffect = Fx.GrimmjowPanteraCode;
+        internal const int PanteraSlashEffect = Fx.GrimmjowPanteraSlashCode;
+        internal const int PanteraEndEffect = Fx.GrimmjowPanteraEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

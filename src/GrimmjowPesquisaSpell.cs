@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// <summary>Grimmjow: Pesquisa, tracing.</summary>
     public class GrimmjowPesquisaSpell : Spell
     {
-        private const int PesquisaCode = 16805;
+        private const int PesquisaCode = Fx.GrimmjowPesquisaCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -29,7 +29,7 @@ namespace JujutsuWand
     /// <summary>Hydro Pump — a blast of water that hits and pushes whatever is in front.</summary>
     public class GyaradosHydroPumpSpell : Spell
     {
-        private const int PumpEffect = 14301;
+        private const int PumpEffect = Fx.GyaradosPumpCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -154,7 +154,7 @@ namespace JujutsuWand
     /// <summary>Dragon Dance — a burst of speed and stronger attacks.</summary>
     public class GyaradosDragonDanceSpell : Spell
     {
-        private const int DanceEffect = 14302;
+        private const int DanceEffect = Fx.GyaradosDanceCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -205,7 +205,7 @@ namespace JujutsuWand
     /// <summary>Intimidate — every monster in a radius backs away for a while.</summary>
     public class GyaradosIntimidateSpell : Spell
     {
-        private const int IntimidateEffect = 14303;
+        private const int IntimidateEffect = Fx.GyaradosIntimidateCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -346,7 +346,7 @@ namespace JujutsuWand
     /// <summary>Waterfall — launches the caster upward and forward.</summary>
     public class GyaradosWaterfallSpell : Spell
     {
-        private const int WaterfallEffect = 14304;
+        private const int WaterfallEffect = Fx.GyaradosWaterfallCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -172,7 +172,7 @@ namespace JujutsuWand
                 go.AddComponent<HanamiDomainRunner>().Init(this, casterPawn,
                     NetworkcasterIdentity, center, radius, seconds, castId);
                 // The rotation is packed as x radius, y seconds, z caster netId, w cast id.
-                RpcPlayEffect((SpellEffectType)11605, center,
+                RpcPlayEffect((SpellEffectType)Fx.HanamiDomainCode, center,
                     new Quaternion(radius, seconds,
                         (float)casterPawn.netId, castId));
 
@@ -192,7 +192,7 @@ namespace JujutsuWand
         {
             // The start event also plays the spell's custom sound at the centre, or a default
             // EventReference when spellData is missing.
-            if ((int)effectType == 11605)
+            if ((int)effectType == Fx.HanamiDomainCode)
             {
                 Fx.PlaySound(spellData != null ? spellData.customEvent
                                                : default(EventReference),
@@ -370,7 +370,7 @@ namespace JujutsuWand
             if (!early) return;
             // The end event carries the cast id in rotation.x, matching rotation.w of the start
             // event.
-            MahitoSenderList.Hanami.Send(spell, 11606, Vector3.zero,
+            MahitoSenderList.Hanami.Send(spell, Fx.HanamiDomainEndCode, Vector3.zero,
                 new Quaternion(castId, 0f, 0f, 0f));
         }
     }

@@ -12,8 +12,8 @@ namespace JujutsuWand;
 /// </summary>
 public class HashiramaDeepForestSpell : Spell
 {
-    private const int TreeEffect = 9804;
-    private const int TangleEffect = 9805;
+    private const int TreeEffect = Fx.HashiramaTreeCode;
+    private const int TangleEffect = Fx.HashiramaTangleCode;
 
     // Counts casts so holds from two woods never share a key.
     private static int nextCast;

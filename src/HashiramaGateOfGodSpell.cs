@@ -12,8 +12,8 @@ namespace JujutsuWand;
 /// </summary>
 public class HashiramaGateOfGodSpell : Spell
 {
-    private const int GateEffect = 9806;
-    private const int PinEffect = 9807;
+    private const int GateEffect = Fx.HashiramaGateCode;
+    private const int PinEffect = Fx.HashiramaPinCode;
 
     // Half the width of the strip the gates cover.
     public const float HalfWidth = 2.5f;

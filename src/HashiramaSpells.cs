@@ -211,7 +211,7 @@ namespace JujutsuWand
                     npc, player, seconds, id);
                 // The rotation is packed as x target netId, y 0 for a monster or 2 for a player, z
                 // seconds, w id. The handler below reads the same slots.
-                RpcPlayEffect((SpellEffectType)9801, burst,
+                RpcPlayEffect((SpellEffectType)Fx.HashiramaDragonCode, burst,
                     new Quaternion((float)targetId,
                         npc != null ? 0f : 2f, seconds, id));
 
@@ -228,13 +228,13 @@ namespace JujutsuWand
 
         public void SvPulse(int id, Vector3 at, int healed)
         {
-            RpcPlayEffect((SpellEffectType)9802, at,
+            RpcPlayEffect((SpellEffectType)Fx.HashiramaDragonPulseCode, at,
                 new Quaternion(id, healed, 0f, 0f));
         }
 
         public void SvEnd(int id, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)9803, at,
+            RpcPlayEffect((SpellEffectType)Fx.HashiramaDragonEndCode, at,
                 new Quaternion(id, 0f, 0f, 0f));
         }
 
@@ -245,7 +245,7 @@ namespace JujutsuWand
             Transform caster = NetworkcasterIdentity != null
                 ? NetworkcasterIdentity.transform
                 : null;
-            if (kind == 9801)
+            if (kind == Fx.HashiramaDragonCode)
             {
                 int id = Mathf.RoundToInt(rotation.w);
                 int targetId = Mathf.RoundToInt(rotation.x);
@@ -257,12 +257,12 @@ namespace JujutsuWand
                     casterRoot, spellData != null
                         ? spellData.impactEvent : default(EventReference));
             }
-            else if (kind == 9802)
+            else if (kind == Fx.HashiramaDragonPulseCode)
             {
                 Fx.HashiramaDragonPulse(Mathf.RoundToInt(rotation.x),
                     position, rotation.y, caster);
             }
-            else if (kind == 9803)
+            else if (kind == Fx.HashiramaDragonEndCode)
             {
                 Fx.HashiramaDragonEnd(Mathf.RoundToInt(rotation.x));
             }

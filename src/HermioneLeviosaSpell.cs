@@ -71,7 +71,7 @@ namespace JujutsuWand
                     { HermioneShared.Refund(this, "Leviosa", "that monster can't be lifted"); return; }
                     // Rotation packs x = target netId, y = seconds, z = caster netId, and w = 0
                     // for a monster or 1 for a prop.
-                    RpcPlayEffect((SpellEffectType)12201,
+                    RpcPlayEffect((SpellEffectType)Fx.HermioneLeviosaCode,
                         hit.Npc.CenterPosition,
                         new Quaternion(hit.Npc.netId, seconds, casterPawn.netId, 0f));
                     return;
@@ -87,7 +87,7 @@ namespace JujutsuWand
                     && body.GetComponentInParent<Pawn>() == null)
                 {
                     HermioneLeviosaRunner.Begin(this, casterPawn, null, body, seconds);
-                    RpcPlayEffect((SpellEffectType)12201, body.worldCenterOfMass,
+                    RpcPlayEffect((SpellEffectType)Fx.HermioneLeviosaCode, body.worldCenterOfMass,
                         new Quaternion(bodyId.netId, seconds, casterPawn.netId, 1f));
                     return;
                 }
@@ -101,7 +101,7 @@ namespace JujutsuWand
         // everyone from there.
         public void SvDropped(uint targetId, uint casterId, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)12202, at,
+            RpcPlayEffect((SpellEffectType)Fx.HermioneLeviosaEndCode, at,
                 new Quaternion(targetId, casterId, 0f, 0f));
         }
 
@@ -109,14 +109,14 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 12201)
+            if (code == Fx.HermioneLeviosaCode)
             {
                 // The ids travel as floats and are rounded back to uint here.
                 Fx.HermioneLeviosa(this, (uint)Mathf.RoundToInt(rotation.x),
                     rotation.y, HermioneShared.ById(rotation.z));
                 Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
             }
-            else if (code == 12202)
+            else if (code == Fx.HermioneLeviosaEndCode)
             {
                 Fx.HermioneLeviosaEnd((uint)Mathf.RoundToInt(rotation.x), position,
                     spellData != null ? spellData.impactEvent : default(EventReference));

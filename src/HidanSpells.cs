@@ -287,7 +287,7 @@ namespace JujutsuWand
                 int before = hb != null ? hb.Health : 0;
                 string note;
                 bool ok = HidanCuts.Cut(casterPawn, dmg, out note);
-                RpcPlayEffect((SpellEffectType)10509, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.HidanCutCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, ok ? 1f : 0f, 0f, 0f));
                 Plugin.Log.LogInfo(ok
                     ? "Cut Self: a " + dmg + " damage cut (health " + before + " -> " +
@@ -300,7 +300,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 10509)
+            if ((int)effectType == Fx.HidanCutCode)
             {
                 Pawn who = HidanUtil.PawnById(HidanUtil.Id(rotation.x));
                 // y is 1 or 0, so a check above 0.5 reads the success flag without exact float
@@ -336,14 +336,14 @@ namespace JujutsuWand
                     // Without Immortality the cuts could kill, so the spell is refunded and only a
                     // fizzle effect plays.
                     HidanUtil.GiveBack(this, "Baker", "Immortality isn't on (it would kill you)");
-                    RpcPlayEffect((SpellEffectType)10511, casterPawn.transform.position, new Quaternion(casterPawn.netId, 0f, 0f, 0f));
+                    RpcPlayEffect((SpellEffectType)Fx.HidanFizzleCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, 0f, 0f, 0f));
                     return;
                 }
                 int cuts = Mathf.Clamp(Cfg.HidanBakerCuts.Value, 1, 60);
                 float seconds = Mathf.Clamp(Cfg.HidanBakerSeconds.Value, 0.3f, 15f);
                 int dmg = Mathf.Clamp(Cfg.HidanCutDamage.Value, 1, 100000);
                 HidanBakerRunner.Begin(casterPawn, cuts, seconds, dmg);
-                RpcPlayEffect((SpellEffectType)10510, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.HidanBakerCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, cuts, seconds, 0f));
                 Plugin.Log.LogInfo("Baker: " + cuts + " cuts of " + dmg + " over " + seconds.ToString("0.#") + "s.");
             }
@@ -353,14 +353,14 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 10510)
+            if ((int)effectType == Fx.HidanBakerCode)
             {
                 Pawn who = HidanUtil.PawnById(HidanUtil.Id(rotation.x));
                 if (who != null) Fx.HidanBaker(who, Mathf.RoundToInt(rotation.y), rotation.z,
                     spellData != null ? spellData.impactEvent : default(EventReference));
                 return;
             }
-            if ((int)effectType == 10511)
+            if ((int)effectType == Fx.HidanFizzleCode)
             {
                 Pawn who = HidanUtil.PawnById(HidanUtil.Id(rotation.x));
                 if (who != null) Fx.HidanFizzle(who);

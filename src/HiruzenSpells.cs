@@ -36,27 +36,27 @@ namespace JujutsuWand
         public void SvThrow(Vector3 from, Vector3 split, float time)
         {
             // The split point rides in xyz and the flight time in w.
-            RpcPlayEffect((SpellEffectType)10001, from, new Quaternion(split.x, split.y, split.z, time));
+            RpcPlayEffect((SpellEffectType)Fx.HiruzenShurikenThrowCode, from, new Quaternion(split.x, split.y, split.z, time));
         }
 
         public void SvChild(Vector3 split, Vector3 end, float time, bool sticks)
         {
             // The sign of w carries the stick flag: a positive time means a surface star that
             // sticks, and the client reads it back with Abs and a sign check.
-            RpcPlayEffect((SpellEffectType)10002, split, new Quaternion(end.x, end.y, end.z, sticks ? time : -time));
+            RpcPlayEffect((SpellEffectType)Fx.HiruzenShurikenChildCode, split, new Quaternion(end.x, end.y, end.z, sticks ? time : -time));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int kind = (int)effectType;
-            if (kind == 10001)
+            if (kind == Fx.HiruzenShurikenThrowCode)
             {
                 Fx.HiruzenShurikenThrow(PokeAim.StartPoint(this, position),
                     new Vector3(rotation.x, rotation.y, rotation.z), rotation.w);
                 return;
             }
-            if (kind == 10002)
+            if (kind == Fx.HiruzenShurikenChildCode)
             {
                 Fx.HiruzenShurikenChild(position, new Vector3(rotation.x, rotation.y, rotation.z),
                     Mathf.Abs(rotation.w), rotation.w > 0f,

@@ -13,7 +13,7 @@ namespace JujutsuWand;
 /// </summary>
 public class PokeHyperBeamSpell : Spell
 {
-    private const SpellEffectType HyperBeamEffect = (SpellEffectType)7503;
+    private const SpellEffectType HyperBeamEffect = (SpellEffectType)Fx.HyperBeamCode;
 
     public override bool IsInstantCast => true;
 

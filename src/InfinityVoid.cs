@@ -151,7 +151,7 @@ namespace JujutsuWand
                 NaoyaHoldRunner.Begin(npc, key, seconds);
                 // Quaternion packs the monster's netId in x, the duration in y, and 0 in z for
                 // "not a released frame".
-                RpcPlayEffect((YAPYAP.SpellEffectType)11702,
+                RpcPlayEffect((YAPYAP.SpellEffectType)Fx.NaoyaFrameCode,
                     npc.CenterPosition, new Quaternion(npc.netId, seconds, 0f, 0f));
                 Plugin.Log.LogInfo($"Frame Freeze: {npc.name} frozen for {seconds:0.#}s.");
             }
@@ -160,7 +160,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(YAPYAP.SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 11702)
+            if ((int)effectType == Fx.NaoyaFrameCode)
             {
                 // Unpacks what the server packed: x back to the id, y as seconds, z > 0.5 as the
                 // released flag. No sound for this spell.

@@ -68,7 +68,7 @@ namespace JujutsuWand
 
                 // The caster-side start point and travel time ride in the rotation quaternion (xyz
                 // = start, w = seconds) so every client can draw the same flight.
-                this.RpcPlayEffect((SpellEffectType)10003, end, new Quaternion(start.x, start.y, start.z, travel));
+                this.RpcPlayEffect((SpellEffectType)Fx.HiruzenDragonCode, end, new Quaternion(start.x, start.y, start.z, travel));
             }
             catch (Exception e)
             {
@@ -78,7 +78,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if (effectType == (SpellEffectType)10003)
+            if (effectType == (SpellEffectType)Fx.HiruzenDragonCode)
             {
                 // Unpacks the start point packed into the rotation by OnSpellActivate; rotation.w
                 // carries the travel time.
@@ -290,22 +290,22 @@ namespace JujutsuWand
         {
             // Packs the caster netId plus duration and form time into the quaternion; netId goes
             // through a float, so very large ids lose precision.
-            this.RpcPlayEffect((SpellEffectType)10004, caster.transform.position, new Quaternion((float)caster.netId, duration, formTime, 0f));
+            this.RpcPlayEffect((SpellEffectType)Fx.HiruzenEnmaSummonCode, caster.transform.position, new Quaternion((float)caster.netId, duration, formTime, 0f));
         }
 
         public void SvSwing(Pawn caster, Vector3 at, float yaw, float reach, bool hit)
         {
-            this.RpcPlayEffect((SpellEffectType)10005, at, new Quaternion((float)caster.netId, yaw, reach, hit ? 1f : 0f));
+            this.RpcPlayEffect((SpellEffectType)Fx.HiruzenEnmaSwingCode, at, new Quaternion((float)caster.netId, yaw, reach, hit ? 1f : 0f));
         }
 
         public void SvExtend(Pawn caster, Vector3 end, bool hit)
         {
-            this.RpcPlayEffect((SpellEffectType)10006, end, new Quaternion((float)caster.netId, hit ? 1f : 0f, 0f, 0f));
+            this.RpcPlayEffect((SpellEffectType)Fx.HiruzenEnmaExtendCode, end, new Quaternion((float)caster.netId, hit ? 1f : 0f, 0f, 0f));
         }
 
         public void SvEnd(uint casterNetId, Vector3 at)
         {
-            this.RpcPlayEffect((SpellEffectType)10007, at, new Quaternion((float)casterNetId, 0f, 0f, 0f));
+            this.RpcPlayEffect((SpellEffectType)Fx.HiruzenEnmaEndCode, at, new Quaternion((float)casterNetId, 0f, 0f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
@@ -313,7 +313,7 @@ namespace JujutsuWand
             int kind = (int)effectType;
             // Codes 10004–10007 are the staff's own effects; every other code falls through to the
             // base spell.
-            if (kind == 10004 || kind == 10005 || kind == 10006 || kind == 10007)
+            if (kind == Fx.HiruzenEnmaSummonCode || kind == Fx.HiruzenEnmaSwingCode || kind == Fx.HiruzenEnmaExtendCode || kind == Fx.HiruzenEnmaEndCode)
             {
                 uint casterNetId = (uint)Mathf.RoundToInt(rotation.x);
                 Pawn caster = SakuraHeal.PawnById(casterNetId);
@@ -328,21 +328,21 @@ namespace JujutsuWand
                 }
                 EventReference sound = impactEvent;
 
-                if (kind == 10004)
+                if (kind == Fx.HiruzenEnmaSummonCode)
                 {
                     if (caster != null)
                     {
                         Fx.HiruzenEnmaSummon(caster, rotation.y, rotation.z);
                     }
                 }
-                else if (kind == 10005)
+                else if (kind == Fx.HiruzenEnmaSwingCode)
                 {
                     if (caster != null)
                     {
                         Fx.HiruzenEnmaSwing(caster, rotation.y, rotation.z, rotation.w > 0.5f, sound);
                     }
                 }
-                else if (kind == 10006)
+                else if (kind == Fx.HiruzenEnmaExtendCode)
                 {
                     if (caster != null)
                     {

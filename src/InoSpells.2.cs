@@ -369,7 +369,7 @@ namespace JujutsuWand
         /// arguments: x is the net id, y the seconds, z is 1 for a player and 0 for a monster, w
         /// the facing.
         /// </summary>
-        private const SpellEffectType InoDishesEffect = (SpellEffectType)9610;
+        private const SpellEffectType InoDishesEffect = (SpellEffectType)Fx.InoDishesCode;
 
         public override void OnSpellActivate()
         {
@@ -466,7 +466,7 @@ namespace JujutsuWand
         /// <summary>
         /// The effect carries only the duration in x and the radius in y; the position is unused.
         /// </summary>
-        private const SpellEffectType InoAnalyzeEffect = (SpellEffectType)9611;
+        private const SpellEffectType InoAnalyzeEffect = (SpellEffectType)Fx.InoAnalyzeCode;
 
         public override void OnSpellActivate()
         {

@@ -111,7 +111,7 @@ namespace JujutsuWand
                     InoConfusionRunner.Begin(this, npc, seconds, Mathf.Max(0, Cfg.InoMindControlBlowDamage.Value));
                     // The quaternion carries target netId, seconds, and a 0 flag meaning a monster
                     // target.
-                    this.RpcPlayEffect((SpellEffectType)9601, npc.CenterPosition, new Quaternion((float)npc.netId, seconds, 0f, 0f));
+                    this.RpcPlayEffect((SpellEffectType)Fx.InoMindWaveCode, npc.CenterPosition, new Quaternion((float)npc.netId, seconds, 0f, 0f));
                     Plugin.Log.LogInfo(string.Format("Mind Control: {0} is confused for {1:0.#}s.", npc.name, seconds));
                     return;
                 }
@@ -133,7 +133,7 @@ namespace JujutsuWand
                     float seconds = Mathf.Clamp(Cfg.InoMindControlPlayerSeconds.Value, 1f, 30f);
                     // The z flag 1 marks a player target, so clients scramble that player's
                     // controls instead of confusing a monster.
-                    this.RpcPlayEffect((SpellEffectType)9601, victim.transform.position + Vector3.up * 1.2f, new Quaternion((float)victim.netId, seconds, 1f, 0f));
+                    this.RpcPlayEffect((SpellEffectType)Fx.InoMindWaveCode, victim.transform.position + Vector3.up * 1.2f, new Quaternion((float)victim.netId, seconds, 1f, 0f));
                     Plugin.Log.LogInfo(string.Format("Mind Control: {0}'s controls are scrambled for {1:0.#}s.", victim.PlayerName, seconds));
                     return;
                 }
@@ -148,13 +148,13 @@ namespace JujutsuWand
 
         public void SvBlow(Vector3 at)
         {
-            this.RpcPlayEffect((SpellEffectType)9602, at, Quaternion.identity);
+            this.RpcPlayEffect((SpellEffectType)Fx.InoBlowCode, at, Quaternion.identity);
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int kind = (int)effectType;
-            if (kind == 9601)
+            if (kind == Fx.InoMindWaveCode)
             {
                 Pawn caster = this.CasterOnThisMachine;
                 uint netId = (uint)Mathf.RoundToInt(rotation.x);
@@ -163,7 +163,7 @@ namespace JujutsuWand
                 Fx.InoMindWave(this, caster, netId, position, rotation.y, wonky, this.Sound(2));
                 return;
             }
-            if (kind == 9602)
+            if (kind == Fx.InoBlowCode)
             {
                 Fx.Smack(position, this.Sound(2));
                 return;

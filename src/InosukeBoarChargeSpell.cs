@@ -42,13 +42,13 @@ public class InosukeBoarChargeSpell : NoelleSpell
             }
         }
         // w carries the caster net id, so each client can move that pawn along the dash.
-        Send(19003, start, new Quaternion(end.x, end.y, end.z, casterPawn.netId));
+        Send(Fx.InosukeBoarCode, start, new Quaternion(end.x, end.y, end.z, casterPawn.netId));
         Plugin.Log.LogInfo($"Boar Charge hit {hit} thing(s).");
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19003)
+        if (code != Fx.InosukeBoarCode)
         {
             return false;
         }

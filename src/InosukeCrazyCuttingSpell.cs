@@ -44,7 +44,7 @@ public class InosukeCrazyCuttingSpell : NoelleSpell
                 }
                 // x is the caster net id, y the slash index, z the radius, and w a random angle
                 // from 0 to 360.
-                Send(19001, spot,
+                Send(Fx.InosukeCrazyCode, spot,
                     new Quaternion(pawn.netId, index, radius, UnityEngine.Random.value * 360f));
             });
         }
@@ -52,7 +52,7 @@ public class InosukeCrazyCuttingSpell : NoelleSpell
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19001)
+        if (code != Fx.InosukeCrazyCode)
         {
             return false;
         }

@@ -13,7 +13,7 @@ public class InosukeJointDislocationSpell : NoelleSpell
         // The runner works server-side. The speed boost is applied only on the caster's machine
         // when the effect arrives.
         InosukeLooseRunner.Begin(casterPawn, seconds);
-        Send(19005, casterPawn.transform.position,
+        Send(Fx.InosukeJointCode, casterPawn.transform.position,
             new Quaternion(casterPawn.netId, seconds,
                 Mathf.Clamp(Cfg.InosukeJointDislocationSpeedMultiplier.Value, 1f, 4f), 0f));
         Plugin.Log.LogInfo($"Joint Dislocation for {seconds:0}s.");
@@ -21,7 +21,7 @@ public class InosukeJointDislocationSpell : NoelleSpell
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19005)
+        if (code != Fx.InosukeJointCode)
         {
             return false;
         }

@@ -33,14 +33,14 @@ public class InosukePiercingFangSpell : NoelleSpell
                     Mathf.Max(0, Cfg.InosukePiercingFangPropDamage.Value), 8f, null);
                 // position is the start point. x, y and z give the end point, and w the stab
                 // index.
-                Send(19002, start, new Quaternion(end.x, end.y, end.z, index));
+                Send(Fx.InosukeFangCode, start, new Quaternion(end.x, end.y, end.z, index));
             });
         }
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19002)
+        if (code != Fx.InosukeFangCode)
         {
             return false;
         }

@@ -11,7 +11,7 @@ public class InosukeSpatialAwarenessSpell : NoelleSpell
     {
         Pawn pawn = casterPawn;
         // x is the net id, y the seconds (1–120) and z the radius (3–150).
-        Send(19004, pawn.transform.position,
+        Send(Fx.InosukeAwarenessCode, pawn.transform.position,
             new Quaternion(pawn.netId,
                 Mathf.Clamp(Cfg.InosukeSpatialAwarenessSeconds.Value, 1f, 120f),
                 Mathf.Clamp(Cfg.InosukeSpatialAwarenessRadius.Value, 3f, 150f), 0f));
@@ -19,7 +19,7 @@ public class InosukeSpatialAwarenessSpell : NoelleSpell
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19004)
+        if (code != Fx.InosukeAwarenessCode)
         {
             return false;
         }

@@ -23,8 +23,8 @@ namespace JujutsuWand
         /// Effect ids sent through RpcPlayEffect as a SpellEffectType; they must not clash with
         /// other spells' ids, since the override below claims them by value.
         /// </summary>
-        private const int CrowBeginEffect = 10210;
-        private const int CrowEndEffect = 10211;
+        private const int CrowBeginEffect = Fx.ItachiCrowCode;
+        private const int CrowEndEffect = Fx.ItachiCrowEndCode;
 
         // instant cast: one press transforms you
         public override bool IsInstantCast => true;

@@ -48,10 +48,10 @@ namespace JujutsuWand
     // time runs out, it dies or it gets sealed.
     public class ItachiDratavexSpell : Spell
     {
-        private const SpellEffectType TrapEffect = (SpellEffectType)10201;
-        private const SpellEffectType EndEffect = (SpellEffectType)10202;
-        private const SpellEffectType IllusionEffect = (SpellEffectType)10203;
-        private const SpellEffectType CastEffect = (SpellEffectType)10204;
+        private const SpellEffectType TrapEffect = (SpellEffectType)Fx.ItachiDratavexCode;
+        private const SpellEffectType EndEffect = (SpellEffectType)Fx.ItachiDratavexEndCode;
+        private const SpellEffectType IllusionEffect = (SpellEffectType)Fx.ItachiIllusionCode;
+        private const SpellEffectType CastEffect = (SpellEffectType)Fx.ItachiDratavexCastCode;
 
         public override bool IsInstantCast => true;
 

@@ -19,9 +19,9 @@ namespace JujutsuWand
         /// Effect ids claimed by this spell's RpcPlayEffect override; they must stay distinct from
         /// the other spells'.
         /// </summary>
-        private const int SusanooBeginEffect = 10220;
-        private const int SusanooEndEffect = 10221;
-        private const int SusanooBlockEffect = 10222;
+        private const int SusanooBeginEffect = Fx.ItachiSusanooCode;
+        private const int SusanooEndEffect = Fx.ItachiSusanooEndCode;
+        private const int SusanooBlockEffect = Fx.ItachiSusanooBlockCode;
 
         public override bool IsInstantCast => true;
 

@@ -20,8 +20,8 @@ namespace JujutsuWand
         /// </summary>
         public const float SealAt = 1.35f;
 
-        private const int SealBeginEffect = 10230;
-        private const int SealReturnEffect = 10231;
+        private const int SealBeginEffect = Fx.ItachiTotsukaCode;
+        private const int SealReturnEffect = Fx.ItachiTotsukaReturnCode;
 
         public override bool IsInstantCast => true;
 

@@ -17,7 +17,7 @@ namespace JujutsuWand
         /// Custom effect id shared by server and clients; it must not collide with the other
         /// spells' effect ids.
         /// </summary>
-        private const SpellEffectType SliceEffect = (SpellEffectType)7101;
+        private const SpellEffectType SliceEffect = (SpellEffectType)Fx.SlashCode;
 
         // Fires and dismisses on the same frame it is cast.
         public override bool IsInstantCast { get { return true; } }

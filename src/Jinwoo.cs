@@ -18,10 +18,10 @@ namespace JujutsuWand
         /// These codes are cast to SpellEffectType and handled in the override below. Any value not
         /// matched there falls through to the base handler.
         /// </summary>
-        internal const int RiseCode = 23408;
-        internal const int MoveCode = 23409;
-        internal const int StrikeCode = 23410;
-        internal const int OverCode = 23411;
+        internal const int RiseCode = Fx.JinwooAriseCode;
+        internal const int MoveCode = Fx.JinwooShadowMoveCode;
+        internal const int StrikeCode = Fx.JinwooShadowStrikeCode;
+        internal const int OverCode = Fx.JinwooShadowEndCode;
 
         public override bool IsInstantCast
         {

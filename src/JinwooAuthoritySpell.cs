@@ -11,7 +11,7 @@ namespace JujutsuWand
     // runs out.
     public class JinwooAuthoritySpell : Spell
     {
-        const int EffectAuthority = 23402;
+        const int EffectAuthority = Fx.JinwooAuthorityCode;
 
         public override bool IsInstantCast
         {

@@ -12,8 +12,8 @@ namespace JujutsuWand
     // only, one per caster, and expires after its time.
     public class JinwooExchangeSpell : Spell
     {
-        const int EffectMark = 23405;
-        const int EffectExchange = 23406;
+        const int EffectMark = Fx.JinwooMarkCode;
+        const int EffectExchange = Fx.JinwooSwapCode;
 
         /// <summary>
         /// Marks are static and keyed by pawn, so one caster has one shadow no matter which spell

@@ -11,7 +11,7 @@ namespace JujutsuWand
     // of the first wall.
     public class JinwooRushSpell : Spell
     {
-        const int EffectRush = 23401;
+        const int EffectRush = Fx.JinwooRushCode;
 
         public override bool IsInstantCast
         {

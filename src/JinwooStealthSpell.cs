@@ -12,8 +12,8 @@ namespace JujutsuWand
     // back in when the stealth ends.
     public class JinwooStealthSpell : Spell
     {
-        internal const int EffectStealth = 23403;
-        internal const int EffectStealthEnd = 23404;
+        internal const int EffectStealth = Fx.JinwooStealthCode;
+        internal const int EffectStealthEnd = Fx.JinwooStealthEndCode;
 
         public override bool IsInstantCast
         {

@@ -23,9 +23,9 @@ namespace JujutsuWand
         /// SpellEffectType values or with another spell's ids, or the RPC switch below would route
         /// them to the wrong handler.
         /// </summary>
-        private const SpellEffectType JiraiyaToadArrive = (SpellEffectType)8805;
-        private const SpellEffectType JiraiyaToadLeap = (SpellEffectType)8806;
-        private const SpellEffectType JiraiyaToadLeave = (SpellEffectType)8807;
+        private const SpellEffectType JiraiyaToadArrive = (SpellEffectType)Fx.JiraiyaToadArriveCode;
+        private const SpellEffectType JiraiyaToadLeap = (SpellEffectType)Fx.JiraiyaToadLeapCode;
+        private const SpellEffectType JiraiyaToadLeave = (SpellEffectType)Fx.JiraiyaToadLeaveCode;
 
         public override bool IsInstantCast => true;
 

@@ -13,8 +13,8 @@ namespace JujutsuWand
     // impale anything close.
     public class JiraiyaNeedleJizoSpell : Spell
     {
-        private const int PillarCode = 8802;
-        private const int HitCode = 8803;
+        private const int PillarCode = Fx.JiraiyaJizoCode;
+        private const int HitCode = Fx.JiraiyaJizoPrickCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class JiraiyaToadSageSpell : Spell
     {
-        private const SpellEffectType SageEffect = (SpellEffectType)8804;
+        private const SpellEffectType SageEffect = (SpellEffectType)Fx.JiraiyaToadSageCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -12,9 +12,9 @@ namespace JujutsuWand
     /// </summary>
     public class JogoDomainSpell : Spell
     {
-        private const int DomainOpenEffect = 9405;
-        private const int GeyserWarnEffect = 9406;
-        private const int DomainCloseEffect = 9408;
+        private const int DomainOpenEffect = Fx.JogoDomainCode;
+        private const int GeyserWarnEffect = Fx.JogoGeyserCode;
+        private const int DomainCloseEffect = Fx.JogoDomainEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -24,8 +24,8 @@ namespace JujutsuWand
         /// These values must not clash with other SpellEffectType values, including the toad
         /// spell's 8805..8807.
         /// </summary>
-        private const SpellEffectType JogoEmberInsectLaunch = (SpellEffectType)9401;
-        private const SpellEffectType JogoEmberInsectBurst = (SpellEffectType)9402;
+        private const SpellEffectType JogoEmberInsectLaunch = (SpellEffectType)Fx.JogoInsectLaunchCode;
+        private const SpellEffectType JogoEmberInsectBurst = (SpellEffectType)Fx.JogoInsectBurstCode;
 
         public override bool IsInstantCast => true;
 

@@ -14,8 +14,8 @@ namespace JujutsuWand
         /// Own effect ids beyond the game's SpellEffectType members; they must not clash with the
         /// other Jogo spells' ids.
         /// </summary>
-        private const int TornadoBurnEffect = 9404;
-        private const int TornadoColumnEffect = 9407;
+        private const int TornadoBurnEffect = Fx.JogoTornadoFireCode;
+        private const int TornadoColumnEffect = Fx.JogoTornadoColumnCode;
 
         protected override void Awake()
         {

@@ -13,7 +13,7 @@ namespace JujutsuWand
     public class JogoVolcanoSpell : Spell
     {
         // Own effect id, beyond the game's SpellEffectType members.
-        private const int EruptEffect = 9403;
+        private const int EruptEffect = Fx.JogoVolcanoCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -45,7 +45,7 @@ namespace JujutsuWand
                 JolteonParalysisRunner.Begin(npc, NetworkcasterIdentity, seconds);
                 // The Quaternion carries plain floats: x is the monster's netId and y is the
                 // duration. Ids up to 16,777,216 survive the float round trip exactly.
-                RpcPlayEffect((SpellEffectType)14802, start, new Quaternion(npc.netId, seconds, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.JolteonWaveCode, start, new Quaternion(npc.netId, seconds, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Thunder Wave: {0} paralysed for {1:0.#}s.", npc.name, seconds));
             }
             catch (Exception e) { Plugin.Log.LogError("Thunder Wave failed: " + e); }
@@ -53,7 +53,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 14802)
+            if ((int)effectType == Fx.JolteonWaveCode)
             {
                 // Rounding turns the netId back into an integer after its trip as a float.
                 Fx.JolteonWave(PokeAim.StartPoint(this, position), (uint)Mathf.RoundToInt(rotation.x), rotation.y);
@@ -184,7 +184,7 @@ namespace JujutsuWand
                 // them.
                 float mult = Mathf.Clamp(Cfg.JolteonAgilityMultiplier.Value, 1.05f, 4f);
                 // x carries the caster's netId, y the duration and z the multiplier.
-                RpcPlayEffect((SpellEffectType)14803, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.JolteonAgilityCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, seconds, mult, 0f));
                 Plugin.Log.LogInfo(string.Format("Agility: x{0:0.##} speed for {1:0}s.", mult, seconds));
             }
@@ -193,7 +193,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 14803)
+            if ((int)effectType == Fx.JolteonAgilityCode)
             {
                 Pawn who = Who.Named(rotation.x, base.NetworkcasterIdentity != null ? base.NetworkcasterIdentity.GetComponent<Pawn>() : null);
                 if (who == null) return;
@@ -263,7 +263,7 @@ namespace JujutsuWand
 
                 // Sent for the miss too, starting at the wand tip, with w > 0.5 only when something was actually struck.
                 Vector3 from; Vector3 tip = PokeAim.WandTip(this, out from) ? from : start;
-                RpcPlayEffect((SpellEffectType)14804, hit.Point, new Quaternion(tip.x, tip.y, tip.z, zapped ? 1f : 0f));
+                RpcPlayEffect((SpellEffectType)Fx.JolteonZapCode, hit.Point, new Quaternion(tip.x, tip.y, tip.z, zapped ? 1f : 0f));
 
                 // The teammate search runs whether or not the bolt hit anything.
                 Pawn mate = NearestMate(Mathf.Clamp(Cfg.JolteonSwitchMateRange.Value, 1f, 200f));
@@ -283,7 +283,7 @@ namespace JujutsuWand
                 mate.SvTeleport(from2, false, false);
                 // The effect carries both ends of the swap: position is the caster's old spot and
                 // xyz is the teammate's old spot.
-                RpcPlayEffect((SpellEffectType)14805, from2, new Quaternion(to.x, to.y, to.z, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.JolteonSwapCode, from2, new Quaternion(to.x, to.y, to.z, 0f));
                 Plugin.Log.LogInfo("Volt Switch: swapped places with " + mate.PlayerName + ".");
             }
             catch (Exception e) { Plugin.Log.LogError("Volt Switch failed: " + e); }
@@ -314,7 +314,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int kind = (int)effectType;
-            if (kind == 14804)
+            if (kind == Fx.JolteonZapCode)
             {
                 Vector3 fromPos = PokeAim.StartPoint(this, new Vector3(rotation.x, rotation.y, rotation.z));
                 Vector3 to = position;
@@ -324,7 +324,7 @@ namespace JujutsuWand
                 EventReference impactSound = spellData != null ? spellData.impactEvent : default(EventReference);
                 Fx.JolteonBolt(fromPos, to, didHit, impactSound);
             }
-            else if (kind == 14805)
+            else if (kind == Fx.JolteonSwapCode)
             {
                 Fx.JolteonSwap(position, new Vector3(rotation.x, rotation.y, rotation.z));
             }
@@ -384,7 +384,7 @@ namespace JujutsuWand
 
                 // The ring effect is sent before any strike, so it shows even if every strike
                 // fails.
-                RpcPlayEffect((SpellEffectType)14806, center, new Quaternion(casterPawn.netId, radius, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.JolteonDischargeCode, center, new Quaternion(casterPawn.netId, radius, 0f, 0f));
                 int hit = 0;
                 foreach (Combat.Victim v in found)
                 {
@@ -399,7 +399,7 @@ namespace JujutsuWand
                     if (Combat.Strike(v, caster, d, enemy, 0, prop, 8f)) hit++;
                     // An arc is drawn to every kept target, including those where Strike returned
                     // false. The log counts only the successful strikes.
-                    RpcPlayEffect((SpellEffectType)14807, center, new Quaternion(v.Point.x, v.Point.y, v.Point.z, 0f));
+                    RpcPlayEffect((SpellEffectType)Fx.JolteonArcCode, center, new Quaternion(v.Point.x, v.Point.y, v.Point.z, 0f));
                 }
                 Plugin.Log.LogInfo(string.Format("Discharge: struck {0} thing(s).", hit));
             }
@@ -409,7 +409,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int kind = (int)effectType;
-            if (kind == 14806)
+            if (kind == Fx.JolteonDischargeCode)
             {
                 Pawn who = Who.Named(rotation.x, base.NetworkcasterIdentity != null ? base.NetworkcasterIdentity.GetComponent<Pawn>() : null);
                 Transform body = who != null ? who.transform : null;
@@ -418,7 +418,7 @@ namespace JujutsuWand
                 EventReference discharge = spellData != null ? spellData.impactEvent : default(EventReference);
                 Fx.JolteonDischarge(body, at, radius, discharge);
             }
-            else if (kind == 14807)
+            else if (kind == Fx.JolteonArcCode)
             {
                 Fx.JolteonArc(position, new Vector3(rotation.x, rotation.y, rotation.z));
             }

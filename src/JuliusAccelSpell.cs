@@ -9,7 +9,7 @@ namespace JujutsuWand
     // W_JULIUS_ACCEL: Time Acceleration. Everyone in radius moves faster for a little.
     public class JuliusAccelSpell : CharmySpellBase
     {
-        private const SpellEffectType AccelEffect = (SpellEffectType)18404;
+        private const SpellEffectType AccelEffect = (SpellEffectType)Fx.JuliusAccelCode;
 
         public override void OnSpellActivate()
         {

@@ -55,7 +55,7 @@ namespace JujutsuWand
                 GameObject go = new GameObject("MOD_JuliusBomb");
                 go.AddComponent<JuliusBombRunner>().Init(this, caster, follow, at, fuse, radius);
                 // x carries the carrier's id (0 for none) and y the fuse.
-                RpcPlayEffect((SpellEffectType)18401, at, new Quaternion(bomb, fuse, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.JuliusBombCode, at, new Quaternion(bomb, fuse, 0f, 0f));
             }
             catch (Exception e) { Plugin.Log.LogError("Time Bomb failed: " + e); }
         }
@@ -63,12 +63,12 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int kind = (int)effectType;
-            if (kind == 18401)
+            if (kind == Fx.JuliusBombCode)
             {
                 Fx.JuliusClockBomb((uint)Mathf.RoundToInt(rotation.x), position, rotation.y);
                 Sound(position, false);
             }
-            else if (kind == 18402)
+            else if (kind == Fx.JuliusBombBoomCode)
             {
                 Fx.JuliusBoom(position, rotation.x);
                 Sound(position, true);
@@ -123,7 +123,7 @@ namespace JujutsuWand
                     Mathf.Max(0, Cfg.JuliusBombPropDamage.Value), 10f, 0.4f);
                 // The blast is resolved even if the spell is gone. Only the visual needs the spell
                 // to send the RPC.
-                if (spell != null) spell.RpcPlayEffect((SpellEffectType)18402, at, new Quaternion(radius, 0f, 0f, 0f));
+                if (spell != null) spell.RpcPlayEffect((SpellEffectType)Fx.JuliusBombBoomCode, at, new Quaternion(radius, 0f, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Time Bomb hit {0} thing(s).", hit));
             }
             catch (Exception e) { Plugin.Log.LogError("Time Bomb explosion failed: " + e); }
@@ -167,7 +167,7 @@ namespace JujutsuWand
                     Refund("Chrono Stasis", "no monster that can be frozen under the crosshair");
                     return;
                 }
-                RpcPlayEffect((SpellEffectType)18403, npc.CenterPosition, new Quaternion(npc.netId, seconds, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.JuliusStasisCode, npc.CenterPosition, new Quaternion(npc.netId, seconds, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Chrono Stasis on {0} for {1:0}s.", npc.name, seconds));
             }
             catch (Exception e) { Plugin.Log.LogError("Chrono Stasis failed: " + e); }
@@ -175,7 +175,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 18403)
+            if ((int)effectType == Fx.JuliusStasisCode)
             {
                 Fx.JuliusStasis((uint)Mathf.RoundToInt(rotation.x), position, rotation.y);
                 Sound(position, false);

@@ -9,7 +9,7 @@ namespace JujutsuWand
     // W_JULIUS_STOP: Time Stop. Monsters in radius stop where they are.
     public class JuliusStopSpell : CharmySpellBase
     {
-        private const SpellEffectType StopEffect = (SpellEffectType)18406;
+        private const SpellEffectType StopEffect = (SpellEffectType)Fx.JuliusStopCode;
 
         public override void OnSpellActivate()
         {

@@ -12,8 +12,8 @@ namespace JujutsuWand
     /// a fixed cadence. If nothing's there to hunt, the charge comes back.
     public class KakashiHoundsSpell : Spell
     {
-        private const SpellEffectType StartEffect = (SpellEffectType)8502;
-        private const SpellEffectType EndEffect = (SpellEffectType)8503;
+        private const SpellEffectType StartEffect = (SpellEffectType)Fx.KakashiHoundsCode;
+        private const SpellEffectType EndEffect = (SpellEffectType)Fx.KakashiHoundsEndCode;
 
         /// <summary>
         /// The counter is static and shared by all casts, so each cast gets its own id for EndFor.

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// then a capped slash where it lands.
     public class KakashiLightningSpell : Spell
     {
-        private const SpellEffectType StrikeEffect = (SpellEffectType)8501;
+        private const SpellEffectType StrikeEffect = (SpellEffectType)Fx.KakashiLightningCode;
 
         public override bool IsInstantCast => true;
 

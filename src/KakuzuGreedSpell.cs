@@ -12,7 +12,7 @@ namespace JujutsuWand
         /// Must differ from every effect type the base handler plays, or that effect would be
         /// swallowed here.
         /// </summary>
-        private const SpellEffectType GreedThreadsEffect = (SpellEffectType)10608;
+        private const SpellEffectType GreedThreadsEffect = (SpellEffectType)Fx.KakuzuGreedCode;
 
         public override void OnSpellActivate()
         {

@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// <summary>
         /// Must not equal any effect type the base handler plays.
         /// </summary>
-        private const SpellEffectType HeartEffect = (SpellEffectType)10609;
+        private const SpellEffectType HeartEffect = (SpellEffectType)Fx.KakuzuHeartCode;
 
         public override bool IsInstantCast => true;
 

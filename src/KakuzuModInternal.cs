@@ -228,7 +228,7 @@ internal class KakuzuThreadsRunner : MonoBehaviour
 /// </summary>
 public class KakuzuSpearSpell : Spell
 {
-    private const int StoneSkinFx = 10602, StoneChipFx = 10603, StoneEndFx = 10610;
+    private const int StoneSkinFx = Fx.KakuzuSpearCode, StoneChipFx = Fx.KakuzuSpearChipCode, StoneEndFx = Fx.KakuzuSpearEndCode;
 
     public override bool IsInstantCast => true;
 
@@ -402,7 +402,7 @@ internal class KakuzuSpearRunner : MonoBehaviour
 /// </summary>
 public class KakuzuBeastsSpell : Spell
 {
-    private const int BeastsFx = 10604, BeastFireFx = 10605, BeastWindFx = 10606, BeastsEndFx = 10607;
+    private const int BeastsFx = Fx.KakuzuBeastsCode, BeastFireFx = Fx.KakuzuFireCode, BeastWindFx = Fx.KakuzuWindCode, BeastsEndFx = Fx.KakuzuBeastsEndCode;
 
     public override bool IsInstantCast => true;
 

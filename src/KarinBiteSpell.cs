@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// <summary>Healing Bite: spend some of your own health to heal another hurt player. The cost must leave you with at least 1 health. If the bite cannot happen, the charge comes back; a successful cast is not refunded.</summary>
     public class KarinBiteSpell : Spell
     {
-        private const SpellEffectType BiteEffect = (SpellEffectType)12003;
+        private const SpellEffectType BiteEffect = (SpellEffectType)Fx.KarinBiteCode;
 
         public override bool IsInstantCast => true;
 

@@ -15,8 +15,8 @@ namespace JujutsuWand
     //   • If nothing was caught, the charge is returned.
     public class KarinChainsSpell : Spell
     {
-        private const int ChainsFx = 12004;
-        private const int HoldFx = 12005;
+        private const int ChainsFx = Fx.KarinChainsBurstCode;
+        private const int HoldFx = Fx.KarinChainCode;
 
         public override bool IsInstantCast => true;
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// <summary>
         /// Must not equal any effect type the base handler plays.
         /// </summary>
-        private const SpellEffectType KaguraEffect = (SpellEffectType)12001;
+        private const SpellEffectType KaguraEffect = (SpellEffectType)Fx.KarinKaguraCode;
 
         public override bool IsInstantCast => true;
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// <summary>Chakra Lock-On: marks one monster for the caster - the one poked at if any, otherwise the best-placed monster inside a cone in front. No target, and the charge comes back.</summary>
     public class KarinLockOnSpell : Spell
     {
-        private const SpellEffectType LockOnEffect = (SpellEffectType)12002;
+        private const SpellEffectType LockOnEffect = (SpellEffectType)Fx.KarinLockOnCode;
 
         public override bool IsInstantCast => true;
 

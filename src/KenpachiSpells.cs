@@ -18,7 +18,7 @@ namespace JujutsuWand
 
     public class KenpachiNozarashiSpell : SoulReaperSpell
     {
-        private const int NozarashiFx = 16101;
+        private const int NozarashiFx = Fx.KenpachiNozarashiCode;
 
         protected override string Label => "Nozarashi";
 
@@ -85,7 +85,7 @@ namespace JujutsuWand
 
     public class KenpachiPressureSpell : SoulReaperSpell
     {
-        private const int PressureFx = 16102;
+        private const int PressureFx = Fx.KenpachiPressureCode;
 
         protected override string Label => "Spiritual Pressure";
 
@@ -124,7 +124,7 @@ namespace JujutsuWand
 
     public class KenpachiBellsSpell : SoulReaperSpell
     {
-        private const int BellsFx = 16103;
+        private const int BellsFx = Fx.KenpachiBellsCode;
 
         protected override string Label => "Bells";
 
@@ -167,7 +167,7 @@ namespace JujutsuWand
 
     public class KenpachiEyepatchSpell : SoulReaperSpell
     {
-        private const int EyepatchFx = 16104;
+        private const int EyepatchFx = Fx.KenpachiEyepatchCode;
 
         protected override string Label => "Eyepatch Off";
 
@@ -201,7 +201,7 @@ namespace JujutsuWand
 
     public class KenpachiBankaiSpell : SoulReaperSpell
     {
-        private const int BankaiFx = 16105;
+        private const int BankaiFx = Fx.KenpachiBankaiCode;
 
         protected override string Label => "Bankai";
 

@@ -14,10 +14,10 @@ public class KibaCloneSpell : Spell, IHelperArmySpell
     /// Effect ids share the SpellEffectType channel with the base game's values, so they must stay
     /// distinct from those and from the other spells' ids.
     /// </summary>
-    private const int FxSpot = 9711;
-    private const int FxDress = 9712;
-    private const int FxHit = 9713;
-    private const int FxGone = 9714;
+    private const int FxSpot = Fx.KibaCloneSpotCode;
+    private const int FxDress = Fx.KibaCloneDressCode;
+    private const int FxHit = Fx.KibaCloneHitCode;
+    private const int FxGone = Fx.KibaCloneGoneCode;
 
     public override bool IsInstantCast => true;
 

@@ -10,7 +10,7 @@ namespace JujutsuWand;
 /// </summary>
 public class KibaMarkSpell : Spell
 {
-    private const int FxMark = 9721;
+    private const int FxMark = Fx.KibaMarkCode;
 
     public override bool IsInstantCast => true;
 

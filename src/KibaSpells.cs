@@ -78,8 +78,8 @@ namespace JujutsuWand
     /// on the server, and the effects play for everyone.</summary>
     public class KibaFangSpell : Spell
     {
-        private const int FangFx = 9701;
-        private const int HitFx = 9702;
+        private const int FangFx = Fx.KibaFangCode;
+        private const int HitFx = Fx.KibaFangHitCode;
 
         public override bool IsInstantCast => true;
 

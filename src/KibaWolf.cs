@@ -9,9 +9,9 @@ namespace JujutsuWand;
 /// few seconds; it can't start while Fang Over Fang is running.</summary>
 public class KibaWolfSpell : Spell
 {
-    private const int FxWolf = 9731;
-    private const int FxWolfHit = 9732;
-    private const int FxWolfEnd = 9733;
+    private const int FxWolf = Fx.KibaWolfCode;
+    private const int FxWolfHit = Fx.KibaWolfHitCode;
+    private const int FxWolfEnd = Fx.KibaWolfEndCode;
 
     public override bool IsInstantCast => true;
 

@@ -33,8 +33,8 @@ internal static class KillerBRounds
 /// for the length of the hold.</summary>
 public class KillerBSevenSwordsSpell : Spell
 {
-    private const int FxSwords = 11001;
-    private const int FxSwordHit = 11002;
+    private const int FxSwords = Fx.KillerBSwordsCode;
+    private const int FxSwordHit = Fx.KillerBSwordsHitCode;
 
     public override bool IsInstantCast => true;
 

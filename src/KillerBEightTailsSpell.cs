@@ -15,9 +15,9 @@ namespace JujutsuWand
     /// </summary>
     public class KillerBEightTailsSpell : Spell
     {
-        private const int TransformEffect = 11008;
-        private const int EndEffect = 11009;
-        private const int SlamEffect = 11010;
+        private const int TransformEffect = Fx.KillerBBeastCode;
+        private const int EndEffect = Fx.KillerBBeastEndCode;
+        private const int SlamEffect = Fx.KillerBSlamCode;
 
         public override bool IsInstantCast => true;
 

@@ -16,8 +16,8 @@ namespace JujutsuWand
         /// Ids follow the ink spell's and must not collide with ids the base clone spell
         /// dispatches.
         /// </summary>
-        private const int CloneEffect = 11006;
-        private const int VanishEffect = 11007;
+        private const int CloneEffect = Fx.KillerBCloneAppearCode;
+        private const int VanishEffect = Fx.KillerBCloneVanishCode;
 
         public override string CloneLabel     => "Octopus Clone";
         public override int    CloneCount     => Cfg.KillerBCloneCount.Value;

@@ -20,9 +20,9 @@ namespace JujutsuWand
         /// Effect ids are ints cast to SpellEffectType and matched in the RPC dispatch below; they
         /// must stay distinct across spells sharing that dispatch.
         /// </summary>
-        private const int InkEffect = 11003;
-        private const int InkHitEffect = 11004;
-        private const int InkHitPlayerEffect = 11005;
+        private const int InkEffect = Fx.KillerBInkCode;
+        private const int InkHitEffect = Fx.KillerBInkHitCode;
+        private const int InkHitPlayerEffect = Fx.KillerBInkPlayerCode;
 
         public override bool IsInstantCast => true;
 

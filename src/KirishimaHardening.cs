@@ -14,12 +14,12 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.KirishimaHardenSeconds.Value, 0.5f, 60f);
             HeroKit.Guard(casterPawn, "KirishimaHarden", Mathf.Clamp01(Cfg.KirishimaHardenDamageTaken.Value), seconds);
             KirishimaSteady.Add(casterPawn, "KirishimaHarden", seconds);
-            Send(21303, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
+            Send(Fx.KirishimaHardenCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 21303) { return false; }
+            if (code != Fx.KirishimaHardenCode) { return false; }
             Pawn pawn = Named(q.x);
             if (pawn != null) { Fx.KirishimaRockSkin(pawn, q.y, false, CastSound); }
             return true;

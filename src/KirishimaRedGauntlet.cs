@@ -42,13 +42,13 @@ namespace JujutsuWand
             }
             // Packs netId, punch count, spacing and reach. The 0.18 must match the spacing used in
             // Cast.
-            Send(21301, casterPawn.transform.position, new Quaternion(casterPawn.netId, hits, 0.18f, reach));
+            Send(Fx.KirishimaGauntletCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, hits, 0.18f, reach));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
             // Other codes return false so they are not handled here.
-            if (code != 21301) { return false; }
+            if (code != Fx.KirishimaGauntletCode) { return false; }
             Pawn p = Named(q.x);
             if (p != null) { Fx.KirishimaPunches(p, Mathf.RoundToInt(q.y), q.z, q.w, Impact); }
             return true;
@@ -69,12 +69,12 @@ namespace JujutsuWand
             // Duration is travel time plus 0.25 s. For example, 12 m at 24 m/s gives 0.75 s.
             float time = Vector3.Distance(casterPawn.transform.position, end) / speed + 0.25f;
             KirishimaChargeRunner.Begin(casterPawn, time, Mathf.Clamp(Cfg.KirishimaChargeWidth.Value, 0.3f, 5f));
-            Send(21302, end, new Quaternion(casterPawn.netId, speed, time, 0f));
+            Send(Fx.KirishimaChargeCode, end, new Quaternion(casterPawn.netId, speed, time, 0f));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 21302) { return false; }
+            if (code != Fx.KirishimaChargeCode) { return false; }
             Pawn p = Named(q.x);
             if (p == null) { return true; }
             // Only the owning client moves its pawn, and it moves for 0.3 s longer than the server

@@ -17,15 +17,15 @@ namespace JujutsuWand
             if (ally == null) { Refund("no teammate under the crosshair"); return; }
             float seconds = Mathf.Clamp(Cfg.KirishimaGuardSeconds.Value, 1f, 120f);
             KirishimaGuardLink.Begin(this, casterPawn, ally, seconds);
-            Send(21304, ally.transform.position, new Quaternion(casterPawn.netId, ally.netId, seconds, 0f));
+            Send(Fx.KirishimaGuardCode, ally.transform.position, new Quaternion(casterPawn.netId, ally.netId, seconds, 0f));
             Plugin.Log.LogInfo($"Take The Hit: hits on {ally.PlayerName} go to {casterPawn.PlayerName} for {seconds:0}s.");
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
             // Teammate netIds travel as floats and are rounded back.
-            if (code == 21304) { Fx.KirishimaLink(Named(q.x), SakuraHeal.PawnById((uint)Mathf.RoundToInt(q.y)), q.z, CastSound); return true; }
-            if (code == 21305) { Fx.KirishimaLinkFlash(Named(q.x), SakuraHeal.PawnById((uint)Mathf.RoundToInt(q.y)), Impact); return true; }
+            if (code == Fx.KirishimaGuardCode) { Fx.KirishimaLink(Named(q.x), SakuraHeal.PawnById((uint)Mathf.RoundToInt(q.y)), q.z, CastSound); return true; }
+            if (code == Fx.KirishimaGuardHitCode) { Fx.KirishimaLinkFlash(Named(q.x), SakuraHeal.PawnById((uint)Mathf.RoundToInt(q.y)), Impact); return true; }
             return false;
         }
     }
@@ -80,7 +80,7 @@ namespace JujutsuWand
                 finally { passing = false; }
             });
             // A failed flash effect must not undo the redirect.
-            try { if (spell != null) { spell.RpcPlayEffect((SpellEffectType)21305, mate.transform.position, new Quaternion(guard.netId, mate.netId, 0f, 0f)); } }
+            try { if (spell != null) { spell.RpcPlayEffect((SpellEffectType)Fx.KirishimaGuardHitCode, mate.transform.position, new Quaternion(guard.netId, mate.netId, 0f, 0f)); } }
             catch (System.Exception) { }
         }
 
@@ -112,12 +112,12 @@ namespace JujutsuWand
             KirishimaSteady.Add(casterPawn, "KirishimaUnbreakable", seconds);
             HeroKit.AddPower(casterPawn, "KirishimaUnbreakable",
                 Mathf.Clamp(Cfg.KirishimaUnbreakableDamageBoost.Value, 1f, 5f), seconds);
-            Send(21306, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
+            Send(Fx.KirishimaUnbreakableCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 21306) { return false; }
+            if (code != Fx.KirishimaUnbreakableCode) { return false; }
             Pawn pawn = Named(q.x);
             if (pawn != null) { Fx.KirishimaRockSkin(pawn, q.y, true, CastSound); }
             return true;

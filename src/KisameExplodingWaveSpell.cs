@@ -74,7 +74,7 @@ namespace JujutsuWand
                 // The Quaternion is only a carrier for four floats: x range, y seconds, z yaw, w
                 // angle. The handler must read them in the same slots.
                 RpcPlayEffect(
-                    (SpellEffectType)10305,
+                    (SpellEffectType)Fx.KisameWaveCode,
                     source,
                     new Quaternion(range, seconds, yaw, angle));
 
@@ -89,7 +89,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             // Claims only effect 10305 and passes every other type to the base handler.
-            if ((int)(SpellEffectType)10305 == (int)effectType)
+            if ((int)(SpellEffectType)Fx.KisameWaveCode == (int)effectType)
             {
                 Pawn caster = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
                 Vector3 center = position;

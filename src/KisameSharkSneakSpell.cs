@@ -85,7 +85,7 @@ namespace JujutsuWand
         public void SvMode(Pawn who, bool on, float remaining)
         {
             RpcPlayEffect(
-                (SpellEffectType)10308,
+                (SpellEffectType)Fx.KisameSneakCode,
                 who.transform.position,
                 new Quaternion(on ? 1f : 0f, Mathf.Clamp(Cfg.KisameSneakSpeed.Value, 1f, 6f), who.netId, Mathf.Max(0f, remaining)));
         }
@@ -93,7 +93,7 @@ namespace JujutsuWand
         public void SvDive(Pawn who, bool sunk, float remaining)
         {
             RpcPlayEffect(
-                (SpellEffectType)10309,
+                (SpellEffectType)Fx.KisameSneakDiveCode,
                 who.transform.position,
                 new Quaternion(sunk ? 1f : 0f, 0f, who.netId, Mathf.Max(0.5f, remaining)));
         }
@@ -102,13 +102,13 @@ namespace JujutsuWand
         {
             int type = (int)effectType;
 
-            if (type == 10308 || type == 10309)
+            if (type == Fx.KisameSneakCode || type == Fx.KisameSneakDiveCode)
             {
                 uint whoId = (uint)Mathf.RoundToInt(rotation.z);
                 Pawn who = KisameWater.PawnById(whoId);
                 FMODUnity.EventReference sound = spellData != null ? spellData.impactEvent : default(FMODUnity.EventReference);
 
-                if (type == 10308)
+                if (type == Fx.KisameSneakCode)
                 {
                     Fx.KisameSneakMode(who, position, rotation.x > 0.5f, rotation.y, rotation.w);
                 }
@@ -130,7 +130,7 @@ namespace JujutsuWand
 
                 // Turning the mode off also clears the local hide, in case no surfacing dive
                 // arrived.
-                if (type == 10308 && !(rotation.x > 0.5f))
+                if (type == Fx.KisameSneakCode && !(rotation.x > 0.5f))
                 {
                     LocalHide.Remove(who, "KisameSneak");
                 }

@@ -115,21 +115,21 @@ namespace JujutsuWand
             // Packs target id, remaining time, kind and prison id into the quaternion slots x, y,
             // z, w.
             RpcPlayEffect(
-                (SpellEffectType)10306,
+                (SpellEffectType)Fx.KisamePrisonCode,
                 at,
                 new Quaternion(r.TargetId, r.Remaining, r.Kind, r.Id));
         }
 
         public void SvEnd(int prisonId, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)10307, at, new Quaternion(prisonId, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.KisamePrisonEndCode, at, new Quaternion(prisonId, 0f, 0f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int type = (int)effectType;
 
-            if (type == 10306)
+            if (type == Fx.KisamePrisonCode)
             {
                 // Ids travel as floats and are rounded back. Float precision keeps integers exact
                 // only up to 2^24, so larger net ids could arrive changed.
@@ -144,7 +144,7 @@ namespace JujutsuWand
                 return;
             }
 
-            if (type == 10307)
+            if (type == Fx.KisamePrisonEndCode)
             {
                 int trapId = Mathf.RoundToInt(rotation.x);
                 Vector3 pos = position;

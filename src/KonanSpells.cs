@@ -119,7 +119,7 @@ namespace JujutsuWand
 
                 // The quaternion only carries data here. xyz is the start point and w is cuts*10 +
                 // travel. For example, 3 cuts with 0.4 s travel send w = 30.4.
-                RpcPlayEffect((SpellEffectType)10801, end,
+                RpcPlayEffect((SpellEffectType)Fx.KonanShurikenCode, end,
                     new Quaternion(from.x, from.y, from.z, cuts * 10f + travel));
             }
             catch (Exception ex)
@@ -131,7 +131,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if (effectType == (SpellEffectType)10801)
+            if (effectType == (SpellEffectType)Fx.KonanShurikenCode)
             {
                 // This unpacks w. Floor(w/10) gives the cut count and the remainder gives travel,
                 // so 30.4 gives 3 cuts and 0.4 s. The +0.001 keeps a w just under a multiple of
@@ -263,7 +263,7 @@ namespace JujutsuWand
                     free.Keep(this);
                     // The caster's netId rides in x so every client folds the right pawn. Any id
                     // above 0.5 counts as present.
-                    RpcPlayEffect((SpellEffectType)10803, casterPawn.transform.position,
+                    RpcPlayEffect((SpellEffectType)Fx.KonanWingsFoldCode, casterPawn.transform.position,
                         new Quaternion(casterPawn.netId, 0f, 0f, 0f));
                     Plugin.Log.LogInfo("Paper Wings folded away.");
                     return;
@@ -283,7 +283,7 @@ namespace JujutsuWand
                 // from now.
                 KonanHost.SetWings(casterPawn, Time.time + 0.8f + duration + 0.5f);
 
-                RpcPlayEffect((SpellEffectType)10802, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.KonanWingsCode, casterPawn.transform.position,
                     new Quaternion(duration,
                         Mathf.Clamp(Cfg.KonanWingsSpeed.Value, 1f, 40f),
                         Mathf.Clamp(Cfg.KonanWingsClimb.Value, 0.5f, 30f),
@@ -302,7 +302,7 @@ namespace JujutsuWand
         {
             switch (effectType)
             {
-                case SpellEffectType kw when kw == (SpellEffectType)10802:
+                case SpellEffectType kw when kw == (SpellEffectType)Fx.KonanWingsCode:
                 {
                     Pawn pawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
                     if (pawn == null) return;
@@ -313,7 +313,7 @@ namespace JujutsuWand
                     Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
                     break;
                 }
-                case SpellEffectType kw when kw == (SpellEffectType)10803:
+                case SpellEffectType kw when kw == (SpellEffectType)Fx.KonanWingsFoldCode:
                 {
                     // A netId below 0.5 means none was sent, and the caster is used instead.
                     Pawn target = rotation.x > 0.5f ? SakuraHeal.PawnById((uint)Mathf.RoundToInt(rotation.x)) : null;
@@ -385,7 +385,7 @@ namespace JujutsuWand
                 if (KonanHost.HasWings(casterPawn))
                 {
                     KonanHost.ClearWings(casterPawn);
-                    RpcPlayEffect((SpellEffectType)10803, casterPawn.transform.position,
+                    RpcPlayEffect((SpellEffectType)Fx.KonanWingsFoldCode, casterPawn.transform.position,
                         new Quaternion(casterPawn.netId, 0f, 0f, 0f));
                 }
 
@@ -393,7 +393,7 @@ namespace JujutsuWand
                 casterPawn.NotifyTeleported();
                 KonanDispersalRunner.Begin(this, casterPawn, seconds);
 
-                RpcPlayEffect((SpellEffectType)10804, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.KonanDispersalCode, casterPawn.transform.position,
                     new Quaternion(seconds,
                         Mathf.Clamp(Cfg.KonanDispersalSpeed.Value, 1f, 40f),
                         Mathf.Clamp(Cfg.KonanDispersalClimb.Value, 0.5f, 30f),
@@ -411,7 +411,7 @@ namespace JujutsuWand
         public void SvReform(Pawn pawn)
         {
             if (pawn != null)
-                RpcPlayEffect((SpellEffectType)10805, pawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.KonanReformCode, pawn.transform.position,
                     new Quaternion(pawn.netId, 0f, 0f, 0f));
         }
 
@@ -422,7 +422,7 @@ namespace JujutsuWand
             Pawn pawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
             // Only the reform and fold effects pack a netId in x. For 10804, x holds the duration
             // instead.
-            if (rotation.x > 0.5f && (kind == 10805 || kind == 10803))
+            if (rotation.x > 0.5f && (kind == Fx.KonanReformCode || kind == Fx.KonanWingsFoldCode))
             {
                 Pawn target = SakuraHeal.PawnById((uint)Mathf.RoundToInt(rotation.x));
                 if (target != null) pawn = target;
@@ -430,7 +430,7 @@ namespace JujutsuWand
 
             switch (effectType)
             {
-                case SpellEffectType kd when kd == (SpellEffectType)10804:
+                case SpellEffectType kd when kd == (SpellEffectType)Fx.KonanDispersalCode:
                     if (pawn == null) return;
                     KonanCloudFx.Begin(pawn, rotation.x);
                     // The local hide lasts 2 s past the maximum so it cannot lapse before the
@@ -444,7 +444,7 @@ namespace JujutsuWand
                     Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
                     break;
 
-                case SpellEffectType kd when kd == (SpellEffectType)10805:
+                case SpellEffectType kd when kd == (SpellEffectType)Fx.KonanReformCode:
                     KonanCloudFx.Reform(pawn, position);
                     LocalHide.Remove(pawn, "KonanDispersal");
                     if (pawn != null && pawn.isLocalPlayer)
@@ -456,7 +456,7 @@ namespace JujutsuWand
                     Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
                     break;
 
-                case SpellEffectType kw when kw == (SpellEffectType)10803:
+                case SpellEffectType kw when kw == (SpellEffectType)Fx.KonanWingsFoldCode:
                     KonanWingsFx.Fold(pawn);
                     break;
 
@@ -609,7 +609,7 @@ namespace JujutsuWand
 
                 // x is the radius and y is the duration. Clients add 0.8 s to the dome so it lasts
                 // past the final fuses, which are at most 0.55 s.
-                RpcPlayEffect((SpellEffectType)10806, center,
+                RpcPlayEffect((SpellEffectType)Fx.KonanOceanCode, center,
                     new Quaternion(radius, duration, 0f, 0f));
 
                 Plugin.Log.LogInfo($"Paper Ocean: a {radius:0}m sea of tags for {duration:0}s.");
@@ -622,21 +622,21 @@ namespace JujutsuWand
 
         public void SvTag(Vector3 at, float fuse, float blastRadius)
         {
-            RpcPlayEffect((SpellEffectType)10807, at,
+            RpcPlayEffect((SpellEffectType)Fx.KonanOceanTagCode, at,
                 new Quaternion(fuse, blastRadius, 0f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if (effectType == (SpellEffectType)10806)
+            if (effectType == (SpellEffectType)Fx.KonanOceanCode)
             {
                 Fx.DomainDome(DomainStyle.PaperOcean, position, null, rotation.x, rotation.y + 0.8f);
                 Fx.KonanOceanSea(position, rotation.x, rotation.y + 0.8f);
                 Fx.PlaySound(spellData != null ? spellData.customEvent : default(EventReference), position);
                 return;
             }
-            if (effectType == (SpellEffectType)10807)
+            if (effectType == (SpellEffectType)Fx.KonanOceanTagCode)
             {
                 EventReference bang = GameParts.ExplosionSfx.IsNull
                     ? (spellData != null ? spellData.impactEvent : default(EventReference))

@@ -11,7 +11,7 @@ namespace JujutsuWand
     // they stood. Nearby monsters are drawn to the decoy until its time runs out, it dies, or the round ends.
     public class KrillinAfterimageSpell : FriezaKitSpell
     {
-        const int AfterimageFx = 22305;
+        const int AfterimageFx = Fx.KrillinAfterimageCode;
 
         public override void OnSpellActivate()
         {

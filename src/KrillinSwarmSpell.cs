@@ -13,7 +13,7 @@ namespace JujutsuWand
     // are fanned into empty space - no wasted throws. Every disc goes through the shared Krillin launch.
     public class KrillinSwarmSpell : FriezaKitSpell
     {
-        const int DiscFx = 22306;
+        const int DiscFx = Fx.KrillinSwarmCode;
 
         public override void OnSpellActivate()
         {

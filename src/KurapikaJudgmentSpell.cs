@@ -12,7 +12,7 @@ namespace JujutsuWand
     // out, and Emperor Time keeps Kurapika healing while it strikes and binds nearby monsters.
     public class KurapikaJudgmentSpell : FriezaKitSpell
     {
-        const int JudgmentFx = 22501;
+        const int JudgmentFx = Fx.KurapikaJudgmentCode;
 
         public override void OnSpellActivate()
         {
@@ -66,7 +66,7 @@ namespace JujutsuWand
     // Chain Jail: holds the monster under the crosshair in place for a while. Protected monsters cannot be held.
     public class KurapikaJailSpell : FriezaKitSpell
     {
-        const int JailFx = 22502;
+        const int JailFx = Fx.KurapikaJailCode;
 
         public override void OnSpellActivate()
         {
@@ -104,7 +104,7 @@ namespace JujutsuWand
     // aimed at is already at full health.
     public class KurapikaHolySpell : FriezaKitSpell
     {
-        const int HolyFx = 22503;
+        const int HolyFx = Fx.KurapikaHolyCode;
 
         public override void OnSpellActivate()
         {
@@ -139,7 +139,7 @@ namespace JujutsuWand
     // the route to the exit.
     public class KurapikaDowsingSpell : FriezaKitSpell
     {
-        const int DowsingFx = 22504;
+        const int DowsingFx = Fx.KurapikaDowsingCode;
 
         public override void OnSpellActivate()
         {
@@ -209,8 +209,8 @@ namespace JujutsuWand
     // monster in the radius is struck and briefly bound (monsters not yet bound are preferred).
     public class KurapikaEmperorSpell : FriezaKitSpell
     {
-        const int EmperorFx = 22505;
-        const int EmperorStrikeFx = 22506;
+        const int EmperorFx = Fx.KurapikaEmperorCode;
+        const int EmperorStrikeFx = Fx.KurapikaEmperorStrikeCode;
 
         public override void OnSpellActivate()
         {

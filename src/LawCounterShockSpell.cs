@@ -10,7 +10,7 @@ namespace JujutsuWand
     // whatever) is inside the burst radius is struck and shoved.
     public class LawCounterShockSpell : Spell
     {
-        const int LawShockFx = 20601;
+        const int LawShockFx = Fx.LawShockCode;
 
         // resolves the moment the cast begins
         public override bool IsInstantCast { get { return true; } }

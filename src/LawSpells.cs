@@ -46,7 +46,7 @@ namespace JujutsuWand
                 // The quaternion carries no rotation here. x is the radius and y is how long the
                 // room effect lasts, which is the lift time plus 0.6 s. For example, radius 8 and
                 // lift 1 send (8, 1.6, 0, 0).
-                RpcPlayEffect((SpellEffectType)20602, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.LawTaktCode, casterPawn.transform.position,
                     new Quaternion(radius, lift + 0.6f, 0f, 0f)); // x reused as radius
                 Plugin.Log.LogInfo($"Room Takt lifted {taken} thing(s).");
             }
@@ -55,18 +55,18 @@ namespace JujutsuWand
 
         public void SvLanded(Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)20603, at, Quaternion.identity);
+            RpcPlayEffect((SpellEffectType)Fx.LawTaktLandCode, at, Quaternion.identity);
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             switch ((int)effectType)
             {
-                case 20602:
+                case Fx.LawTaktCode:
                     Fx.LawRoom(position, rotation.x, rotation.y, new Color(0.35f, 0.65f, 1f, 1f));
                     Fx.PlaySound(spellData != null ? spellData.castEvent : default, position);
                     break;
-                case 20603:
+                case Fx.LawTaktLandCode:
                     LawKitFx.Ring(position + Vector3.up * 0.1f, Vector3.up,
                         new Color(0.45f, 0.75f, 1f, 1f), 2f, 0.45f, 0.15f);
                     LawKitFx.Sparks(position + Vector3.up * 0.3f,
@@ -369,14 +369,14 @@ namespace JujutsuWand
 
                 casterPawn.SvTeleport(theirs, false, false);
                 // Flash where I was and where I landed.
-                RpcPlayEffect((SpellEffectType)20604, mine, new Quaternion(theirs.x, theirs.y, theirs.z, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.LawShamblesCode, mine, new Quaternion(theirs.x, theirs.y, theirs.z, 0f));
             }
             catch (Exception e) { Plugin.Log.LogError("Shambles failed: " + e); }
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 20604)
+            if ((int)effectType == Fx.LawShamblesCode)
             {
                 Vector3 other = new Vector3(rotation.x, rotation.y, rotation.z);
                 var c = new Color(0.35f, 0.65f, 1f, 1f);
@@ -414,14 +414,14 @@ namespace JujutsuWand
                 float radius = Mathf.Clamp(Cfg.LawScanRadius.Value, 3f, 60f);
                 float seconds = Mathf.Clamp(Cfg.LawScanSeconds.Value, 1f, 60f);
                 Vector3 center = casterPawn.transform.position;
-                RpcPlayEffect((SpellEffectType)20605, center, new Quaternion(radius, seconds, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.LawScanCode, center, new Quaternion(radius, seconds, 0f, 0f));
 
                 // One outline per monster, each as its own effect message.
                 int count = 0;
                 foreach (var npc in Combat.FindEnemies(center, radius))
                 {
                     if (npc == null || npc.IsKilled || npc.netIdentity == null) continue;
-                    RpcPlayEffect((SpellEffectType)20606, npc.CenterPosition,
+                    RpcPlayEffect((SpellEffectType)Fx.LawScanMarkCode, npc.CenterPosition,
                         new Quaternion(npc.netId, seconds, 0f, 0f));
                     // At most 40 outline messages are sent per cast.
                     if (++count >= 40) break;
@@ -435,12 +435,12 @@ namespace JujutsuWand
         {
             switch ((int)effectType)
             {
-                case 20605:
+                case Fx.LawScanCode:
                     Fx.LawRoom(position, rotation.x, 1.2f, new Color(0.55f, 0.85f, 1f, 1f));
                     Fx.LawShowLoot(position, rotation.x);
                     Fx.PlaySound(spellData != null ? spellData.castEvent : default, position);
                     break;
-                case 20606:
+                case Fx.LawScanMarkCode:
                     SaiRevealFx.Reveal((uint)Mathf.RoundToInt(rotation.x), rotation.y,
                         new Color(0.45f, 0.8f, 1f, 0.8f));
                     break;
@@ -496,7 +496,7 @@ namespace JujutsuWand
                         NpcHold.Release(npc, key);
                         LawKit.Hit(npc, dmg, Vector3.up, 0f, caster, true);
                     });
-                    RpcPlayEffect((SpellEffectType)20607, npc.CenterPosition,
+                    RpcPlayEffect((SpellEffectType)Fx.LawGammaCode, npc.CenterPosition,
                         new Quaternion(startPos.x, startPos.y, startPos.z, hold));
                 }
                 else if (target.Player != null && Cfg.FriendlyFire.Value)
@@ -509,7 +509,7 @@ namespace JujutsuWand
                         // player has moved.
                         if (hb != null) Combat.HitPlayer(hb, dmg, 0f, Vector3.up, caster, true);
                     });
-                    RpcPlayEffect((SpellEffectType)20607, target.Point,
+                    RpcPlayEffect((SpellEffectType)Fx.LawGammaCode, target.Point,
                         new Quaternion(startPos.x, startPos.y, startPos.z, hold));
                 }
                 else
@@ -523,7 +523,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 20607)
+            if ((int)effectType == Fx.LawGammaCode)
             {
                 var from = PokeAim.StartPoint(this, new Vector3(rotation.x, rotation.y, rotation.z));
                 Fx.LawGamma(from, position, rotation.w, spellData != null ? spellData.impactEvent : default);
@@ -568,7 +568,7 @@ namespace JujutsuWand
                     : Combat.CastForTarget(NetworkcasterIdentity, netIdentity, origin, dir, range, 0.3f).Point;
                 float speed = Mathf.Clamp(Cfg.LucarioSphereSpeed.Value, 3f, 60f);
                 LucarioSphereRunner.Begin(NetworkcasterIdentity, casterPawn, target, aimFrom, to, speed);
-                RpcPlayEffect((SpellEffectType)14201, to, new Quaternion(aimFrom.x, aimFrom.y, aimFrom.z,
+                RpcPlayEffect((SpellEffectType)Fx.LucarioSphereCode, to, new Quaternion(aimFrom.x, aimFrom.y, aimFrom.z,
                     (target != null ? target.netId : 0) * 100f + Mathf.Min(99f, speed)));
             }
             catch (Exception e) { Plugin.Log.LogError("Aura Sphere failed: " + e); }
@@ -592,7 +592,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 14201)
+            if ((int)effectType == Fx.LucarioSphereCode)
             {
                 // The speed rides in the low digits of the netId field so a
                 // slower cast still looks slower.

@@ -152,7 +152,7 @@ public class LuckChainsSpell : CharmySpellBase
                 NpcBehaviour next = i + 1 < bound.Count ? bound[i + 1] : null;
                 // x = this one's netId, y = the next one to tie it to, z = bind seconds,
                 // and w is the caster's netId on the first link only, so the chain starts at them.
-                RpcPlayEffect((SpellEffectType)18103, n.CenterPosition,
+                RpcPlayEffect((SpellEffectType)Fx.LuckChainCode, n.CenterPosition,
                     new Quaternion(n.netId,
                         next != null ? next.netId : 0f,
                         seconds,
@@ -166,7 +166,7 @@ public class LuckChainsSpell : CharmySpellBase
 
     public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType != 18103)
+        if ((int)effectType != Fx.LuckChainCode)
         {
             base.RpcPlayEffect(effectType, position, rotation);
             return;
@@ -196,7 +196,7 @@ public class LuckBootsSpell : CharmySpellBase
         {
             float seconds = Mathf.Clamp(Cfg.LuckBootsSeconds.Value, 1f, 300f);
             // x = caster netId, y = seconds, z = speed multiplier clamped to 1–4.
-            RpcPlayEffect((SpellEffectType)18104, casterPawn.transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.LuckBootsCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds,
                     Mathf.Clamp(Cfg.LuckBootsSpeed.Value, 1f, 4f), 0f));
             Plugin.Log.LogInfo(string.Format("Thunder God's Boots for {0:0}s.", seconds));
@@ -206,7 +206,7 @@ public class LuckBootsSpell : CharmySpellBase
 
     public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType != 18104)
+        if ((int)effectType != Fx.LuckBootsCode)
         {
             base.RpcPlayEffect(effectType, position, rotation);
             return;
@@ -241,7 +241,7 @@ public class LuckRoarSpell : CharmySpellBase
         {
             float seconds = Mathf.Clamp(Cfg.LuckRoarSeconds.Value, 1f, 60f);
             float radius = Mathf.Clamp(Cfg.LuckRoarRadius.Value, 2f, 50f);
-            RpcPlayEffect((SpellEffectType)18105, casterPawn.transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.LuckRoarCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds, radius, 0f));
 
             // The runner is its own object. It keeps the spell so it can send bolt effects, and it
@@ -258,14 +258,14 @@ public class LuckRoarSpell : CharmySpellBase
         // monster.
         switch ((int)effectType)
         {
-            case 18105:
+            case Fx.LuckRoarCode:
             {
                 Pawn caster = Named(rotation.x);
                 if (caster != null) Fx.LuckStorm(caster, rotation.y, rotation.z);
                 Sound(position, false);
                 break;
             }
-            case 18106:
+            case Fx.LuckRoarBoltCode:
                 Fx.LuckSkyBolt(position, rotation.x > 0.5f);
                 Sound(position, true);
                 break;
@@ -326,7 +326,7 @@ internal class LuckRoarRunner : MonoBehaviour
                 // other calls fill with push force.
                 Combat.HitNpc(pick, Mathf.Max(0, Cfg.LuckRoarEnemyDamage.Value),
                     Vector3.up, Combat.IsProtectedNpc(pick) ? 0f : 5f, pawn.netIdentity);
-                spell.RpcPlayEffect((SpellEffectType)18106, pick.transform.position, new Quaternion(1f, 0f, 0f, 0f));
+                spell.RpcPlayEffect((SpellEffectType)Fx.LuckRoarBoltCode, pick.transform.position, new Quaternion(1f, 0f, 0f, 0f));
             }
             else
             {
@@ -335,7 +335,7 @@ internal class LuckRoarRunner : MonoBehaviour
                 Vector2 off = UnityEngine.Random.insideUnitCircle * radius * 0.7f;
                 // The ground is searched from 1.5 m above a random point within 70% of the radius.
                 Vector3 ground = Combat.GroundBelow(me + new Vector3(off.x, 1.5f, off.y), pawn.transform, 6f);
-                spell.RpcPlayEffect((SpellEffectType)18106, ground, new Quaternion(0f, 0f, 0f, 0f));
+                spell.RpcPlayEffect((SpellEffectType)Fx.LuckRoarBoltCode, ground, new Quaternion(0f, 0f, 0f, 0f));
             }
         }
         catch (System.Exception e) { Plugin.Log.LogWarning("Thunder God's Roar strike: " + e.Message); }

@@ -43,12 +43,12 @@ public class LuffyPistolSpell : SanjiKitSpell
 
         // x, y, z carry the start point and w the flight time, so clients draw the arm over the
         // same delay as the hit.
-        Send(19801, point, new Quaternion(start.x, start.y, start.z, flight));
+        Send(Fx.LuffyPistolCode, point, new Quaternion(start.x, start.y, start.z, flight));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19801) return false;
+        if (code != Fx.LuffyPistolCode) return false;
         Vector3 start = PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z));
         Pawn caster = NetworkcasterIdentity != null
             ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
@@ -96,13 +96,13 @@ public class LuffyGatlingSpell : SanjiKitSpell
             Plugin.Log.LogInfo(string.Format("Gum-Gum Gatling: {0} hit(s).", total));
         });
 
-        Send(19802, pawn.transform.position,
+        Send(Fx.LuffyGatlingCode, pawn.transform.position,
             new Quaternion(pawn.netId, seconds, reach, width));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19802) return false;
+        if (code != Fx.LuffyGatlingCode) return false;
         Pawn caster = CasterNamed(data.x);
         // The code is still handled when the caster is unknown; nothing is shown.
         if (caster == null) return true;
@@ -150,14 +150,14 @@ public class LuffyRocketSpell : SanjiKitSpell
         float travel = Vector3.Distance(landing, casterPawn.transform.position) / speed + 0.8f;
         casterPawn.NotifyTeleported();
 
-        Send(19803, landing, new Quaternion(casterPawn.netId, speed, travel, 0f));
+        Send(Fx.LuffyRocketCode, landing, new Quaternion(casterPawn.netId, speed, travel, 0f));
         Plugin.Log.LogInfo(string.Format("Gum-Gum Rocket: {0:0.#} m.",
             Vector3.Distance(landing, casterPawn.transform.position)));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19803) return false;
+        if (code != Fx.LuffyRocketCode) return false;
         Pawn caster = CasterNamed(data.x);
         if (caster == null) return true;
         new GameObject("MOD_LuffyRocketFx").AddComponent<LuffyRocketFx>()
@@ -198,18 +198,18 @@ public class LuffyBalloonSpell : SanjiKitSpell
                 (away + Vector3.up * 0.35f).normalized,
                 Mathf.Clamp(Cfg.LuffyBalloonBounceForce.Value, 0f, 120f), caster);
             // Only x and z of the flat direction are sent; Show rebuilds it with y = 0.
-            Send(19805,
+            Send(Fx.LuffyBounceCode,
                 pawn.transform.position + Vector3.up + away * 0.9f,
                 new Quaternion(away.x, away.z, 0f, 0f));
         });
 
-        Send(19804, pawn.transform.position,
+        Send(Fx.LuffyBalloonCode, pawn.transform.position,
             new Quaternion(pawn.netId, seconds, 0f, 0f));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code == 19804)
+        if (code == Fx.LuffyBalloonCode)
         {
             Pawn caster = CasterNamed(data.x);
             if (caster != null)
@@ -218,7 +218,7 @@ public class LuffyBalloonSpell : SanjiKitSpell
             Fx.PlaySound(CastSound, position);
             return true;
         }
-        if (code == 19805)
+        if (code == Fx.LuffyBounceCode)
         {
             new GameObject("MOD_LuffyBounceFx").AddComponent<LuffyBounceFx>()
                 .Init(position, new Vector3(data.x, 0f, data.y));
@@ -244,7 +244,7 @@ public class LuffyGearSpell : SanjiKitSpell
         // on the caster's client.
         OrochimaruCurseBoost.Add(casterPawn, seconds,
             Mathf.Clamp(Cfg.LuffyGearDamage.Value, 1f, 5f));
-        Send(19806, casterPawn.transform.position,
+        Send(Fx.LuffyGearCode, casterPawn.transform.position,
             new Quaternion(casterPawn.netId, seconds,
                 Mathf.Clamp(Cfg.LuffyGearSpeed.Value, 1f, 4f), 0f));
         Plugin.Log.LogInfo(string.Format("Gear Second for {0:0}s.", seconds));
@@ -252,7 +252,7 @@ public class LuffyGearSpell : SanjiKitSpell
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19806) return false;
+        if (code != Fx.LuffyGearCode) return false;
         Pawn pawn = CasterNamed(data.x);
         if (pawn == null) return true;
         // Speed is applied only on the caster's own client. The steam effect shows for everyone.

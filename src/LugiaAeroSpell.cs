@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// </summary>
     public class LugiaAeroSpell : Spell
     {
-        const SpellEffectType LugiaAeroEffect = (SpellEffectType)15701;
+        const SpellEffectType LugiaAeroEffect = (SpellEffectType)Fx.LugiaAeroCode;
 
         public override bool IsInstantCast => true;
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class LugiaSafeguardSpell : Spell
     {
-        const SpellEffectType LugiaSafeguardEffect = (SpellEffectType)15704;
+        const SpellEffectType LugiaSafeguardEffect = (SpellEffectType)Fx.LugiaSafeguardCode;
 
         public override bool IsInstantCast => true;
 

@@ -14,8 +14,8 @@ namespace JujutsuWand
     /// </summary>
     public class LugiaSkySpell : Spell
     {
-        const SpellEffectType LugiaSkyEffect = (SpellEffectType)15705;
-        const SpellEffectType LugiaSkyDiveEffect = (SpellEffectType)15706;
+        const SpellEffectType LugiaSkyEffect = (SpellEffectType)Fx.LugiaSkyChargeCode;
+        const SpellEffectType LugiaSkyDiveEffect = (SpellEffectType)Fx.LugiaSkyDiveCode;
 
         public override bool IsInstantCast => true;
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class LugiaTailwindSpell : Spell
     {
-        const SpellEffectType LugiaTailwindEffect = (SpellEffectType)15703;
+        const SpellEffectType LugiaTailwindEffect = (SpellEffectType)Fx.LugiaTailwindCode;
 
         public override bool IsInstantCast => true;
 

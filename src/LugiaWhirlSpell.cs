@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// </summary>
     public class LugiaWhirlSpell : Spell
     {
-        const SpellEffectType LugiaWhirlEffect = (SpellEffectType)15702;
+        const SpellEffectType LugiaWhirlEffect = (SpellEffectType)Fx.LugiaWhirlCode;
 
         public override bool IsInstantCast => true;
 

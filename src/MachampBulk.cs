@@ -12,8 +12,8 @@ namespace JujutsuWand
     // incoming hits (damage and impact force) until it ends. (The Bulk Up.)
     public class MachampBulkSpell : Spell
     {
-        private const int BulkStart = 15504;
-        private const int BulkEnd = 15505;
+        private const int BulkStart = Fx.MachampBulkCode;
+        private const int BulkEnd = Fx.MachampBulkEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

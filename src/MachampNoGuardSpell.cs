@@ -35,7 +35,7 @@ namespace JujutsuWand
                 // The duration is kept between 1 and 300 s, so a setting of 0.5 becomes 1.
                 float t = Mathf.Clamp(Cfg.MachampNoGuardSeconds.Value, 1f, 300f);
                 uint id = casterPawn.netId;
-                MachampBuffRunner r = MachampBuffRunner.Begin(this, casterPawn, "noguard", t, 15509, h =>
+                MachampBuffRunner r = MachampBuffRunner.Begin(this, casterPawn, "noguard", t, Fx.MachampNoGuardEndCode, h =>
                 {
                     float m = Mathf.Clamp(Cfg.MachampNoGuardDamageTaken.Value, 1f, 10f);
                     h.Damage = Mathf.RoundToInt(h.Damage * m);
@@ -55,7 +55,7 @@ namespace JujutsuWand
         {
             int ty = (int)effectType;
             // Effect 15509 gets the same aura but no cast sound.
-            if (ty == Fx.MachampNoGuardCode || ty == 15509)
+            if (ty == Fx.MachampNoGuardCode || ty == Fx.MachampNoGuardEndCode)
             {
                 MachampShared.Aura(this, ty, Fx.MachampNoGuardCode, "noguard", rotation);
                 if (ty == Fx.MachampNoGuardCode)

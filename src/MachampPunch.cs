@@ -17,7 +17,7 @@ namespace JujutsuWand
         /// Effect code sent through the RPC's SpellEffectType; the override below handles it and
         /// passes every other code to the base.
         /// </summary>
-        private const int FxType = 15501;
+        private const int FxType = Fx.MachampPunchCode;
 
         public override bool IsInstantCast { get { return true; } }
 

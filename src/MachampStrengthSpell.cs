@@ -12,8 +12,8 @@ namespace JujutsuWand
     // sends monsters and loose objects you walk into flying. (The Strength.)
     public class MachampStrengthSpell : Spell
     {
-        private const int FxStart = 15506;
-        private const int FxEnd = 15507;
+        private const int FxStart = Fx.MachampStrengthCode;
+        private const int FxEnd = Fx.MachampStrengthEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

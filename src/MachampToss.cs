@@ -15,8 +15,8 @@ namespace JujutsuWand
         /// <summary>
         /// Rise plays when the lift starts, and Slam plays at impact.
         /// </summary>
-        private const int TossRise = 15502;
-        private const int TossSlam = 15503;
+        private const int TossRise = Fx.MachampTossLiftCode;
+        private const int TossSlam = Fx.MachampTossSlamCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -16,9 +16,9 @@ namespace JujutsuWand
         /// These codes travel as the SpellEffectType of the effect message. They must match the
         /// cases in the handler below, and any other code falls through to the base spell.
         /// </summary>
-        private const int ItachiDratavex = 11909;
-        private const int MadaraTrapPulled = 11910;
-        private const int MadaraTrapReleased = 11911;
+        private const int ItachiDratavex = Fx.MadaraDratavexCastCode;
+        private const int MadaraTrapPulled = Fx.MadaraDratavexTrapCode;
+        private const int MadaraTrapReleased = Fx.MadaraDratavexEndCode;
 
         public override bool IsInstantCast => true;
 

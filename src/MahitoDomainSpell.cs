@@ -15,8 +15,8 @@ namespace JujutsuWand
     {
         public override bool IsInstantCast => true;
 
-        internal const int PerfectionOpened = 11509;
-        internal const int PerfectionClosed = 11510;
+        internal const int PerfectionOpened = Fx.MahitoDomainCode;
+        internal const int PerfectionClosed = Fx.MahitoDomainEndCode;
 
         /// <summary>
         /// Static, so ids count up across every bubble cast in this process.

@@ -12,10 +12,10 @@ namespace JujutsuWand
     {
         public override bool IsInstantCast => true;
 
-        const int HelperSpot = 11504;
-        const int HelperDress = 11505;
-        const int HelperHit = 11506;
-        const int HelperGone = 11507;
+        const int HelperSpot = Fx.MahitoTossCode;
+        const int HelperDress = Fx.MahitoBruteCode;
+        const int HelperHit = Fx.MahitoBruteHitCode;
+        const int HelperGone = Fx.MahitoBruteGoneCode;
 
         protected override void Awake()
         {

@@ -19,7 +19,7 @@ namespace JujutsuWand
         /// Effect id sent as a SpellEffectType. The base effect handler never sees it, because
         /// Fx.MahitoHandle takes it first.
         /// </summary>
-        const int IsomerPress = 11508;
+        const int IsomerPress = Fx.MahitoIsomerCode;
 
         protected override void Awake()
         {

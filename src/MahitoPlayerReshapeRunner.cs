@@ -58,7 +58,7 @@ namespace JujutsuWand
         {
             // The quaternion carries four floats: x is the target's net id, y the seconds, z the
             // serial. An extension sends the same serial again.
-            MahitoSenderList.Mahito.Send(spell, 11511, pawn.transform.position,
+            MahitoSenderList.Mahito.Send(spell, Fx.MahitoPlayerReshapeCode, pawn.transform.position,
                 new Quaternion(pawnId, seconds, serial, 0f));
         }
 
@@ -85,7 +85,7 @@ namespace JujutsuWand
             {
                 if (pawn != null) PlayerHide.Show(pawn, HideKey);
                 if (NetworkServer.active)
-                    MahitoSenderList.Mahito.Send(spell, 11512,
+                    MahitoSenderList.Mahito.Send(spell, Fx.MahitoPlayerReshapeEndCode,
                         pawn != null ? pawn.transform.position : Vector3.zero, new Quaternion(pawnId, serial, 0f, 0f));
             }
             catch (Exception) { }

@@ -13,7 +13,7 @@ namespace JujutsuWand
         /// <summary>
         /// Handled together with the runner's codes in Fx.MahitoHandle.
         /// </summary>
-        private const int MahitoReshape = 11501;
+        private const int MahitoReshape = Fx.MahitoTouchCode;
 
         public override bool IsInstantCast => true;
 

@@ -17,8 +17,8 @@ namespace JujutsuWand
         /// <summary>
         /// Handled by Fx.MahitoHandle in the touch spell. Changing one side breaks the other.
         /// </summary>
-        private const int MahitoTransfig = 11502;
-        private const int MahitoTransfigEnd = 11503;
+        private const int MahitoTransfig = Fx.MahitoReshapeCode;
+        private const int MahitoTransfigEnd = Fx.MahitoReshapeEndCode;
 
         private static int serials;
         private static bool hooked;

@@ -11,9 +11,9 @@ namespace JujutsuWand
         /// These ints are cast to SpellEffectType. The RPC handlers match on them and pass anything
         /// else to base.
         /// </summary>
-        private const int CabinetFx = 12806;
-        private const int CabinetUseFx = 12807;
-        private const int CabinetClearFx = 12808;
+        private const int CabinetFx = Fx.MalfoyCabinetPlaceCode;
+        private const int CabinetUseFx = Fx.MalfoyCabinetUseCode;
+        private const int CabinetClearFx = Fx.MalfoyCabinetClearCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -336,7 +336,7 @@ namespace JujutsuWand
     /// <summary>Darkness Powder. A dark cloud around the caster.</summary>
     public class MalfoyPowderSpell : Spell
     {
-        private const int PowderFx = 12809;
+        private const int PowderFx = Fx.MalfoyPowderCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -395,9 +395,9 @@ namespace JujutsuWand
     /// <summary>Fiendfyre.</summary>
     public class MalfoyFiendSpell : Spell
     {
-        private const int FiendFx = 12810;
-        private const int FiendMoveFx = 12811;
-        private const int FiendEndFx = 12812;
+        private const int FiendFx = Fx.MalfoyFiendBeginCode;
+        private const int FiendMoveFx = Fx.MalfoyFiendMoveCode;
+        private const int FiendEndFx = Fx.MalfoyFiendEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -68,7 +68,7 @@ namespace JujutsuWand
     {
         public override bool IsInstantCast => true;
 
-        const int Everte = 12801;
+        const int Everte = Fx.MalfoyEverteCode;
 
         protected override void Awake()
         {
@@ -228,10 +228,10 @@ namespace JujutsuWand
     {
         public override bool IsInstantCast => true;
 
-        const int Serpent = 12802;
-        const int SerpentMove = 12803;
-        const int Bite = 12804;
-        const int SerpentGone = 12805;
+        const int Serpent = Fx.MalfoySerpentSpawnCode;
+        const int SerpentMove = Fx.MalfoySerpentMoveCode;
+        const int Bite = Fx.MalfoySerpentBiteCode;
+        const int SerpentGone = Fx.MalfoySerpentGoneCode;
 
         protected override void Awake()
         {

@@ -43,7 +43,7 @@ namespace JujutsuWand
                     NetworkcasterIdentity, floor, aim, secs);
                 // The fields are (yaw, seconds, range 2..40, angle 5..90), unpacked for the
                 // beast's visual and sound.
-                RpcPlayEffect((SpellEffectType)17308, floor,
+                RpcPlayEffect((SpellEffectType)Fx.MayuriBeastCode, floor,
                     new Quaternion(yaw, secs,
                         Mathf.Clamp(Cfg.MayuriBeastRange.Value, 2f, 40f),
                         Mathf.Clamp(Cfg.MayuriBeastAngle.Value, 5f, 90f)));
@@ -56,7 +56,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 17308)
+            if ((int)effectType == Fx.MayuriBeastCode)
             {
                 Fx.MayuriBeast(position, rotation.x, rotation.y, rotation.z,
                     rotation.w,

@@ -77,7 +77,7 @@ namespace JujutsuWand
                         // in x and y. A float holds integer ids exactly only up to 16,777,216. The
                         // receiver rounds x back.
                         RpcPlayEffect(
-                            (SpellEffectType)17302,
+                            (SpellEffectType)Fx.MayuriParalyzedCode,
                             v.Npc.CenterPosition,
                             new Quaternion(v.Npc.netId, seconds, 0f, 0f));
                         paded++;
@@ -85,7 +85,7 @@ namespace JujutsuWand
                 }
                 // Sent even when nothing was hit. Aim x and z, range and angle are packed into the
                 // quaternion, and the receiver rebuilds the aim with y = 0.
-                RpcPlayEffect((SpellEffectType)17301, chest,
+                RpcPlayEffect((SpellEffectType)Fx.MayuriJizoCode, chest,
                     new Quaternion(flat.x, flat.z, range, angle));
                 if (paded > 0)
                     Plugin.Log.LogInfo("Ashisogi Jizo: " + paded
@@ -103,14 +103,14 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 17301)
+            if (t == Fx.MayuriJizoCode)
             {
                 Fx.MayuriJizoSlash(position,
                     new Vector3(rotation.x, 0f, rotation.y), rotation.z,
                     rotation.w, spellData != null ? spellData.impactEvent : default(EventReference));
                 return;
             }
-            if (t == 17302)
+            if (t == Fx.MayuriParalyzedCode)
             {
                 Fx.MayuriParalyzed(
                     (uint)Mathf.RoundToInt(rotation.x), rotation.y);
@@ -165,7 +165,7 @@ namespace JujutsuWand
                 // The visual is given one second more than the runner's lifetime, which uses the
                 // same 1..60 clamp. A setting of 5 makes the doll explode by 5 s while its visual
                 // lasts 6 s. The third field is the yaw in degrees.
-                RpcPlayEffect((SpellEffectType)17303, floor,
+                RpcPlayEffect((SpellEffectType)Fx.MayuriDollSpawnCode, floor,
                     new Quaternion((float)id,
                         Mathf.Clamp(Cfg.MayuriDollSeconds.Value, 1f, 60f) + 1f,
                         Quaternion.LookRotation(aim).eulerAngles.y, 0f));
@@ -179,14 +179,14 @@ namespace JujutsuWand
         /// <summary>The doll's hops, to every client.</summary>
         public void SvMove(int id, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)17304, at,
+            RpcPlayEffect((SpellEffectType)Fx.MayuriDollMoveCode, at,
                 new Quaternion((float)id, 0f, 0f, 0f));
         }
 
         /// <summary>The boom, to every client.</summary>
         public void SvBoom(int id, Vector3 at, float radius)
         {
-            RpcPlayEffect((SpellEffectType)17305, at,
+            RpcPlayEffect((SpellEffectType)Fx.MayuriDollBoomCode, at,
                 new Quaternion((float)id, radius, 0f, 0f));
         }
 
@@ -195,17 +195,17 @@ namespace JujutsuWand
         {
             int t = (int)effectType;
             int id = Mathf.RoundToInt(rotation.x);
-            if (t == 17303)
+            if (t == Fx.MayuriDollSpawnCode)
             {
                 Fx.MayuriDoll(id, position, rotation.y, rotation.z);
                 return;
             }
-            if (t == 17304)
+            if (t == Fx.MayuriDollMoveCode)
             {
                 Fx.MayuriDollMove(id, position);
                 return;
             }
-            if (t == 17305)
+            if (t == Fx.MayuriDollBoomCode)
             {
                 Fx.MayuriDollBoom(id, position, rotation.y,
                     spellData != null ? spellData.impactEvent : default(EventReference));
@@ -355,7 +355,7 @@ namespace JujutsuWand
                 MayuriLiquidRunner.Begin(this, casterPawn, seconds);
                 // The fields are (netId, seconds, speed 1..4, 1). A w of 1 marks the start, and
                 // SvEnd sends w = 0. The receiver tests w > 0.5.
-                RpcPlayEffect((SpellEffectType)17306, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.MayuriLiquidCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, seconds,
                         Mathf.Clamp(Cfg.MayuriLiquidSpeed.Value, 1f, 4f), 1f));
             }
@@ -368,14 +368,14 @@ namespace JujutsuWand
         /// <summary>Ends the puddle, to every client.</summary>
         public void SvEnd(Pawn pawn)
         {
-            RpcPlayEffect((SpellEffectType)17306, pawn.transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.MayuriLiquidCode, pawn.transform.position,
                 new Quaternion(pawn.netId, 0f, 1f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 17306)
+            if ((int)effectType == Fx.MayuriLiquidCode)
             {
                 // A pawn that does not resolve from the packed id is ignored.
                 Pawn pawn = Who.Named(rotation.x, null);
@@ -519,7 +519,7 @@ namespace JujutsuWand
                     Mathf.Clamp(Cfg.MayuriDrugEnemySpeed.Value, 0.02f, 1f), 1f);
                 TrickRoomServer.Ensure();
                 // Only radius and seconds reach clients; the height is not sent.
-                RpcPlayEffect((SpellEffectType)17307, floor,
+                RpcPlayEffect((SpellEffectType)Fx.MayuriDrugCode, floor,
                     new Quaternion(radius, secs, 0f, 0f));
                 Plugin.Log.LogInfo("Superhuman Drug: monsters slowed within "
                     + radius.ToString("0") + "m for " + secs.ToString("0") + "s.");
@@ -533,7 +533,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 17307)
+            if ((int)effectType == Fx.MayuriDrugCode)
             {
                 Fx.MayuriDrugCloud(position, rotation.x, rotation.y);
                 return;

@@ -55,7 +55,7 @@ namespace JujutsuWand {
                 // ritual effect.
                 MegumiGeneralRunner.Begin(this, casterPawn, base.NetworkcasterIdentity, spot, facing);
                 // ritual length rides in x, the spot in y/z/w
-                RpcPlayEffect((SpellEffectType)9213, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.MegumiRitualCode, casterPawn.transform.position,
                     new Quaternion(RitualTime, spot.x, spot.y, spot.z));
             } catch (Exception e) {
                 Plugin.Log.LogError("Divine General failed: " + e);
@@ -63,39 +63,39 @@ namespace JujutsuWand {
         }
 
         public void SvDress(Pawn general, float duration) {
-            RpcPlayEffect((SpellEffectType)9214, general.transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.MegumiGeneralCode, general.transform.position,
                 new Quaternion((float)general.netId, duration, RiseTime, 0f));
         }
 
         public void SvStrike(uint generalId, Vector3 at, Vector3 dir) {
             // The id rides in w here, since x/y/z carry the strike direction.
-            RpcPlayEffect((SpellEffectType)9215, at, new Quaternion(dir.x, dir.y, dir.z, (float)generalId));
+            RpcPlayEffect((SpellEffectType)Fx.MegumiGeneralStrikeCode, at, new Quaternion(dir.x, dir.y, dir.z, (float)generalId));
         }
 
         public void SvState(uint generalId, Vector3 at, int state, float amount) {
-            RpcPlayEffect((SpellEffectType)9216, at, new Quaternion((float)generalId, (float)state, amount, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.MegumiGeneralStateCode, at, new Quaternion((float)generalId, (float)state, amount, 0f));
         }
 
         public void SvGone(uint generalId, Vector3 at) {
-            RpcPlayEffect((SpellEffectType)9217, at, new Quaternion((float)generalId, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.MegumiGeneralGoneCode, at, new Quaternion((float)generalId, 0f, 0f, 0f));
         }
 
         /// <summary>
         /// Effect ids 9213..9217 are unpacked here; any other id goes to the game's own handler.
         /// </summary>
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation) {
-            if (effectType == (SpellEffectType)9213)
+            if (effectType == (SpellEffectType)Fx.MegumiRitualCode)
                 Fx.MegumiRitual(base.NetworkcasterIdentity != null ? base.NetworkcasterIdentity.GetComponent<Pawn>() : null,
                     position, rotation.x, new Vector3(rotation.y, rotation.z, rotation.w));
-            else if (effectType == (SpellEffectType)9214)
+            else if (effectType == (SpellEffectType)Fx.MegumiGeneralCode)
                 Fx.MegumiGeneral((uint)Mathf.RoundToInt(rotation.x), rotation.y, rotation.z);
-            else if (effectType == (SpellEffectType)9215)
+            else if (effectType == (SpellEffectType)Fx.MegumiGeneralStrikeCode)
                 Fx.MegumiGeneralStrike((uint)Mathf.RoundToInt(rotation.w), position, new Vector3(rotation.x, rotation.y, rotation.z),
                     spellData != null ? spellData.impactEvent : default(EventReference));
-            else if (effectType == (SpellEffectType)9216)
+            else if (effectType == (SpellEffectType)Fx.MegumiGeneralStateCode)
                 Fx.MegumiGeneralState((uint)Mathf.RoundToInt(rotation.x), position, Mathf.RoundToInt(rotation.y), rotation.z,
                     spellData != null ? spellData.customEvent : default(EventReference));
-            else if (effectType == (SpellEffectType)9217)
+            else if (effectType == (SpellEffectType)Fx.MegumiGeneralGoneCode)
                 Fx.MegumiGeneralGone((uint)Mathf.RoundToInt(rotation.x), position);
             else
                 base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);

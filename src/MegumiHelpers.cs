@@ -225,11 +225,11 @@ internal static class MegumiHelpers
 // Divine Dogs: wolves rise beside the caster and fight for a while.
 public class MegumiDivineDogsSpell : Spell, IHelperArmySpell
 {
-    private const int EffectHandSign = 9201;
-    private const int EffectPool = 9202;
-    private const int EffectWolf = 9203;
-    private const int EffectWolfHit = 9204;
-    private const int EffectWolfGone = 9205;
+    private const int EffectHandSign = Fx.MegumiHandSignCode;
+    private const int EffectPool = Fx.MegumiPoolCode;
+    private const int EffectWolf = Fx.MegumiWolfCode;
+    private const int EffectWolfHit = Fx.MegumiWolfBiteCode;
+    private const int EffectWolfGone = Fx.MegumiWolfGoneCode;
 
     private int dressed;
 
@@ -351,8 +351,8 @@ public class MegumiSummonBirdSpell : Spell
     public const float DiveTime = 0.6f;
     public const float RiseTime = 1.1f;
 
-    private const int EffectBird = 9206;
-    private const int EffectDive = 9207;
+    private const int EffectBird = Fx.MegumiBirdCode;
+    private const int EffectDive = Fx.MegumiBirdDiveCode;
 
     public override bool IsInstantCast => true;
 
@@ -583,8 +583,8 @@ public class MegumiSummonElephantSpell : Spell
     public const float SprayDelay = 0.9f;
     public const float BaseHeight = 3.3f;
 
-    private const int EffectElephant = 9208;
-    private const int EffectSpray = 9209;
+    private const int EffectElephant = Fx.MegumiElephantCode;
+    private const int EffectSpray = Fx.MegumiElephantSprayCode;
 
     public override bool IsInstantCast => true;
 

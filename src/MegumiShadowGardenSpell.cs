@@ -39,7 +39,7 @@ namespace JujutsuWand {
                 // zone really started.
                 MegumiGardenRunner.Begin(this, casterPawn, base.NetworkcasterIdentity, floor, size, duration);
                 // radius rides in x, duration in y
-                RpcPlayEffect((SpellEffectType)9210, floor, new Quaternion(size, duration, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.MegumiGardenCode, floor, new Quaternion(size, duration, 0f, 0f));
                 Plugin.Log.LogInfo("Chimera Shadow Garden: " + size.ToString("0") + "m for " + duration.ToString("0") + "s.");
             } catch (Exception e) {
                 Plugin.Log.LogError("Chimera Shadow Garden failed: " + e);
@@ -47,22 +47,22 @@ namespace JujutsuWand {
         }
 
         public void SvSink(Pawn who, bool sunk, float remaining) {
-            RpcPlayEffect((SpellEffectType)9211, ((MonoBehaviour)who).transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.MegumiSinkCode, ((MonoBehaviour)who).transform.position,
                 new Quaternion(sunk ? 1f : 0f, Mathf.Clamp(Cfg.MegumiGardenSinkSpeed.Value, 1f, 5f),
                                (float)who.netId, Mathf.Max(0.5f, remaining)));
         }
 
         public void SvStrike(NpcBehaviour npc, int kind, float side) {
-            RpcPlayEffect((SpellEffectType)9212, ((MonoBehaviour)npc).transform.position,
+            RpcPlayEffect((SpellEffectType)Fx.MegumiGardenStrikeCode, ((MonoBehaviour)npc).transform.position,
                 new Quaternion((float)npc.netId, (float)kind, side, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation) {
-            if (effectType == (SpellEffectType)9210)
+            if (effectType == (SpellEffectType)Fx.MegumiGardenCode)
                 Fx.MegumiGarden(position, rotation.x, rotation.y);
-            else if (effectType == (SpellEffectType)9211)
+            else if (effectType == (SpellEffectType)Fx.MegumiSinkCode)
                 Fx.MegumiSink(MegumiHelpers.PawnById((uint)Mathf.RoundToInt(rotation.z)), position, rotation.x > 0.5f, rotation.y, rotation.w);
-            else if (effectType == (SpellEffectType)9212)
+            else if (effectType == (SpellEffectType)Fx.MegumiGardenStrikeCode)
                 Fx.MegumiGardenStrike(position, (uint)Mathf.RoundToInt(rotation.x),
                     Mathf.RoundToInt(rotation.y), rotation.z, spellData != null ? spellData.impactEvent : default(EventReference));
             else

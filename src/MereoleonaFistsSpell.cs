@@ -48,12 +48,12 @@ namespace JujutsuWand
             // w packs round(radius × 10) × 1000 plus the flight time, which stays below 1000 so
             // the two never mix. Example: radius 2.5 and flight 0.5 give 25000.5. Show then finds
             // 25 in "seconds" and 0.5 in "blast".
-            Send(17801, hitAt, new Quaternion(from.x, from.y, from.z, flight + Mathf.Round(blast * 10f) * 1000f));
+            Send(Fx.MereoleonaFistCode, hitAt, new Quaternion(from.x, from.y, from.z, flight + Mathf.Round(blast * 10f) * 1000f));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17801) return false;
+            if (code != Fx.MereoleonaFistCode) return false;
 
             float seconds = Mathf.Floor(data.w / 1000f);
             float blast = data.w - seconds * 1000f;

@@ -23,12 +23,12 @@ namespace JujutsuWand
 
             new GameObject("MOD_MereoleonaLion").AddComponent<MereoleonaLionRunner>().Init(NetworkcasterIdentity, origin, direction, travel, speed);
             // Only x and z of the flattened direction are sent; Show rebuilds it with y = 0.
-            Send(17802, origin, new Quaternion(direction.x, direction.z, travel, speed));
+            Send(Fx.MereoleonaLionCode, origin, new Quaternion(direction.x, direction.z, travel, speed));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17802) return false;
+            if (code != Fx.MereoleonaLionCode) return false;
             new GameObject("MOD_MereoleonaLionFx").AddComponent<MereoleonaLionFx>().Init(position, new Vector3(data.x, 0f, data.y), data.z, data.w, Impact);
             Fx.PlaySound(CastSound, position);
             return true;

@@ -29,13 +29,13 @@ namespace JujutsuWand
 
             Vector3 start, aimed;
             PokeAim.Get(casterPawn, out start, out aimed);
-            Send(17803, center, new Quaternion(aimed.x, aimed.z, radius, casterPawn.netId));
+            Send(Fx.MereoleonaRoarCode, center, new Quaternion(aimed.x, aimed.z, radius, casterPawn.netId));
             Plugin.Log.LogInfo($"Leonine Roar stunned {stunned} monster(s).");
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17803) return false;
+            if (code != Fx.MereoleonaRoarCode) return false;
             new GameObject("MOD_MereoleonaRoarFx").AddComponent<MereoleonaRoarFx>().Init(position, new Vector3(data.x, 0f, data.y), data.z);
             Fx.PlaySound(CastSound, position);
             Fx.PlaySound(Impact, position);

@@ -13,13 +13,13 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.MereoleonaZoneSeconds.Value, 1f, 600f);
             MereoleonaZoneRunner.Begin(casterPawn, seconds);
-            Send(17804, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds,
+            Send(Fx.MereoleonaZoneCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds,
                 Mathf.Clamp(Cfg.MereoleonaZoneBurnRadius.Value, 0.5f, 8f), 0f));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17804) return false;
+            if (code != Fx.MereoleonaZoneCode) return false;
             Pawn caster = CasterNamed(data.x);
             if (caster != null) new GameObject("MOD_MereoleonaZoneFx").AddComponent<MereoleonaZoneFx>().Init(caster, data.y, data.z);
             Fx.PlaySound(CastSound, position);

@@ -13,7 +13,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------------------
     public class UsoppGodShotSpell : OnePieceSpell
     {
-        const int TagShot = 20207;
+        const int TagShot = Fx.UsoppGodShotCode;
 
         public override void OnSpellActivate()
         {

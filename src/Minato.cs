@@ -14,7 +14,7 @@ namespace JujutsuWand
     // Same Rasengan, drawn with the outfit's lightness.
     public class MinatoRasenganSpell : NarutoRasenganSpell
     {
-        const int RasenganEffect = 7701;
+        const int RasenganEffect = Fx.RasenganCode;
 
         /// <summary>
         /// The payload carries the start point in xyz and the power in w.

@@ -14,8 +14,8 @@ namespace JujutsuWand;
 /// </summary>
 public class MinatoFlashRasenganSpell : Spell
 {
-    private const int EffectFlashOrb = 10104;
-    private const int EffectFlashImpact = 10105;
+    private const int EffectFlashOrb = Fx.MinatoFlashCode;
+    private const int EffectFlashImpact = Fx.MinatoFlashImpactCode;
 
     public override bool IsInstantCast => true;
 

@@ -31,9 +31,9 @@ namespace JujutsuWand
     /// The mark is held server-side keyed by the caster's pawn (see MinatoMarks).</summary>
     public class MinatoThunderGodSpell : Spell
     {
-        private const int MarkEffect = 10101;
-        private const int WarpEffect = 10102;
-        private const int ClearEffect = 10103;
+        private const int MarkEffect = Fx.MinatoMarkCode;
+        private const int WarpEffect = Fx.MinatoMarkJumpCode;
+        private const int ClearEffect = Fx.MinatoMarkClearCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
         /// Effect id sent through RpcPlayEffect. It must differ from every other code these
         /// overrides match on.
         /// </summary>
-        private const int BarrierCode = 23204;
+        private const int BarrierCode = Fx.MobBarrierCode;
 
         public override bool IsInstantCast => true;
 

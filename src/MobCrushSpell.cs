@@ -14,7 +14,7 @@ namespace JujutsuWand
         /// Effect id sent through RpcPlayEffect. It must differ from every other code these
         /// overrides match on.
         /// </summary>
-        private const int CrushCode = 23201;
+        private const int CrushCode = Fx.MobCrushCode;
 
         public override bool IsInstantCast => true;
 

@@ -14,9 +14,9 @@ namespace JujutsuWand
         /// Two effect ids, one for the charge and one for the blast. Both must differ from all
         /// other codes.
         /// </summary>
-        private const int ChargeCode = 23205;
+        private const int ChargeCode = Fx.MobHundredChargeCode;
 
-        private const int UnloadCode = 23206;
+        private const int UnloadCode = Fx.MobHundredBlastCode;
 
         public override bool IsInstantCast => true;
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
         /// Effect id sent through RpcPlayEffect. It must differ from every other code these
         /// overrides match on.
         /// </summary>
-        private const int LevitateCode = 23203;
+        private const int LevitateCode = Fx.MobLevitateCode;
 
         public override bool IsInstantCast => true;
 

@@ -14,7 +14,7 @@ namespace JujutsuWand
         /// Effect id sent through RpcPlayEffect. It must differ from every other code these
         /// overrides match on.
         /// </summary>
-        private const int PushCode = 23202;
+        private const int PushCode = Fx.MobPushCode;
 
         public override bool IsInstantCast => true;
 

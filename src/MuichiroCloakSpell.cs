@@ -27,14 +27,14 @@ namespace JujutsuWand
 
             // One packet per player, so each client hides each player on its own.
             foreach (Pawn p in players)
-                Send(19604, p.transform.position,
+                Send(Fx.MuichiroCloakCode, p.transform.position,
                      new Quaternion(p.netId, seconds, 0f, 0f));
             Plugin.Log.LogInfo("Mist Cloak on " + players.Count + " player(s) for " + seconds.ToString("0") + "s.");
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19604) return false;
+            if (code != Fx.MuichiroCloakCode) return false;
             Pawn pawn = SanjiKit.ById<Pawn>(SanjiKit.Id(data.x));
             // The code is still ours, so report it handled even if the player is gone.
             if (pawn == null) return true;                       // stale

@@ -26,7 +26,7 @@ namespace JujutsuWand
             string hideKey = HoldKeys.New(HideKey);
             PlayerHide.Hide(pawn, hideKey);
             // The cloud's centre is fixed at the cast position even if the caster moves away.
-            Send(19605, center, new Quaternion(radius, seconds, pawn.netId, 0f));
+            Send(Fx.MuichiroCloudsCode, center, new Quaternion(radius, seconds, pawn.netId, 0f));
 
             int strikes = 0;
             // Waves start a beat after the cloud appears; each wave strikes one
@@ -45,7 +45,7 @@ namespace JujutsuWand
                 // With damage configured to 0 the strike still lands and its slash is still shown.
                 Combat.HitNpc(target, dmg, dir, 4f, caster);
                 strikes++;
-                Send(19606, target.CenterPosition, new Quaternion(dir.x, dir.z, 0f, 0f));
+                Send(Fx.MuichiroCloudsStrikeCode, target.CenterPosition, new Quaternion(dir.x, dir.z, 0f, 0f));
                 return true;
             }, delegate
             {
@@ -57,7 +57,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code == 19605)
+            if (code == Fx.MuichiroCloudsCode)
             {
                 // The caster's id was sent in data.z, not data.x.
                 Pawn pawn = SanjiKit.ById<Pawn>(SanjiKit.Id(data.z));
@@ -67,7 +67,7 @@ namespace JujutsuWand
                 Fx.PlaySound(CastSound, position);
                 return true;
             }
-            if (code == 19606)
+            if (code == Fx.MuichiroCloudsStrikeCode)
             {
                 // The direction comes flat as x and z and is rebuilt with y = 0.
                 Fx.Slash(position, new Vector3(data.x, 0f, data.y),

@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// <summary>
         /// Effect id passed to Send. It must differ from every other code Show matches on.
         /// </summary>
-        private const int FlowCode = 19602;
+        private const int FlowCode = Fx.MuichiroFlowCode;
 
         protected override string Label => "Shifting Flow";
 

@@ -14,7 +14,7 @@ namespace JujutsuWand
         /// <summary>
         /// Effect id passed to Send. It must differ from every other code Show matches on.
         /// </summary>
-        private const int MistCode = 19603;
+        private const int MistCode = Fx.MuichiroMistCode;
 
         protected override string Label => "Lingering Mist";
 

@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// <summary>
         /// Effect id passed to Send. It must differ from every other code Show matches on.
         /// </summary>
-        private const int SeaCode = 19601;
+        private const int SeaCode = Fx.MuichiroSeaCode;
 
         protected override string Label => "Sea of Clouds";
 

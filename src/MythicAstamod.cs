@@ -25,14 +25,14 @@ namespace JujutsuWand
                 float sec=Mathf.Clamp(Cfg.AstaBlackSeconds.Value,1,300);
                 AstaFormRunner.Begin(casterPawn,sec);
                 // The payload is x = caster netId, y = seconds and z = speed multiplier (1–3).
-                RpcPlayEffect((SpellEffectType)17407,casterPawn.transform.position,new Quaternion((float)casterPawn.netId,sec,Mathf.Clamp(Cfg.AstaBlackSpeed.Value,1,3),0));
+                RpcPlayEffect((SpellEffectType)Fx.AstaBlackCode,casterPawn.transform.position,new Quaternion((float)casterPawn.netId,sec,Mathf.Clamp(Cfg.AstaBlackSpeed.Value,1,3),0));
                 Plugin.Log.LogInfo(string.Format("Black Asta for {0:0}s.", sec));
             } catch (Exception e) { Plugin.Log.LogError("Black Asta failed: " + e); }
         }
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType==17407) {
+            if ((int)effectType==Fx.AstaBlackCode) {
                 // A client that cannot resolve the caster shows nothing.
                 Pawn c=Who.Named(rotation.x,null);if(c==null)return;
                 // Speed and stamina are applied only on the caster's own client; other clients

@@ -15,7 +15,7 @@ namespace JujutsuWand
     // or a breakable valuable - or nothing, and the miss is logged.
     public class NamelessAvadaSpell : Spell
     {
-        private const int AvadaEffect = 12613;
+        private const int AvadaEffect = Fx.NamelessAvadaCode;
 
         public override bool IsInstantCast => true;
 

@@ -20,8 +20,8 @@ namespace JujutsuWand
         /// Custom codes cast to SpellEffectType. The RPC override below picks them out and passes
         /// anything else to the base.
         /// </summary>
-        private const int CrucioEffect = 12611;
-        private const int CrucioEndEffect = 12612;
+        private const int CrucioEffect = Fx.NamelessCrucioCode;
+        private const int CrucioEndEffect = Fx.NamelessCrucioEndCode;
 
         private readonly FreeRecast free = new FreeRecast();
 

@@ -10,9 +10,9 @@ namespace JujutsuWand {
         /// These ids go through the shared effect RPC and are handled here before the base handler,
         /// so they must not clash with other effect ids.
         /// </summary>
-        private const int EffectNamelessHorcruxPlaced = 12608;
-        private const int EffectNamelessHorcruxSaved = 12609;
-        private const int EffectNamelessHorcruxEnded = 12610;
+        private const int EffectNamelessHorcruxPlaced = Fx.NamelessHorcruxCode;
+        private const int EffectNamelessHorcruxSaved = Fx.NamelessHorcruxSavedCode;
+        private const int EffectNamelessHorcruxEnded = Fx.NamelessHorcruxEndCode;
 
         public override bool IsInstantCast {
             get { return true; }

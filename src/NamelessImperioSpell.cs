@@ -12,8 +12,8 @@ namespace JujutsuWand {
         /// These ids go through the shared effect RPC and are handled here before the base handler,
         /// so they must not clash with other effect ids.
         /// </summary>
-        private const int EffectNamelessImperioBegin = 12606;
-        private const int EffectNamelessImperioEnd = 12607;
+        private const int EffectNamelessImperioBegin = Fx.NamelessImperioStartCode;
+        private const int EffectNamelessImperioEnd = Fx.NamelessImperioEndCode;
 
         public override bool IsInstantCast {
             get { return true; }

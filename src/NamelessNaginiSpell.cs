@@ -97,27 +97,27 @@ namespace JujutsuWand
         public void SvStart(uint casterId, int castId, float speed, float seconds, Vector3 head)
         {
             // casterId, castId, speed, seconds travel in x, y, z, w.
-            RpcPlayEffect((SpellEffectType)12602, head,
+            RpcPlayEffect((SpellEffectType)Fx.NamelessNaginiStartCode, head,
                 new Quaternion(casterId, castId, speed, seconds));
         }
 
         public void SvPoint(int castId, int index, int count, int version, Vector3 p)
         {
             // castId, index, count and version travel as floats and are rounded back on receipt.
-            RpcPlayEffect((SpellEffectType)12603, p,
+            RpcPlayEffect((SpellEffectType)Fx.NamelessNaginiPointCode, p,
                 new Quaternion(castId, index, count, version));
         }
 
         public void SvBite(int castId, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)12604, at,
+            RpcPlayEffect((SpellEffectType)Fx.NamelessNaginiBiteCode, at,
                 new Quaternion(castId, 0f, 0f, 0f));
         }
 
         public void SvEnd(int castId, uint casterId, Vector3 at)
         {
             // The handler reads only castId from this packet.
-            RpcPlayEffect((SpellEffectType)12605, at,
+            RpcPlayEffect((SpellEffectType)Fx.NamelessNaginiEndCode, at,
                 new Quaternion(castId, casterId, 0f, 0f));
         }
 
@@ -125,15 +125,15 @@ namespace JujutsuWand
         {
             switch ((int)effectType)
             {
-                case 12602:
+                case Fx.NamelessNaginiStartCode:
                     Fx.NamelessNaginiStart(Who.Named(rotation.x, null), Mathf.RoundToInt(rotation.y),
                         rotation.z, rotation.w, position);
                     break;
-                case 12603:
+                case Fx.NamelessNaginiPointCode:
                     Fx.NamelessNaginiPoint(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y),
                         Mathf.RoundToInt(rotation.z), Mathf.RoundToInt(rotation.w), position);
                     break;
-                case 12604:
+                case Fx.NamelessNaginiBiteCode:
                     {
                         int cid = Mathf.RoundToInt(rotation.x);
                         Vector3 p = position;
@@ -141,7 +141,7 @@ namespace JujutsuWand
                             spellData != null ? spellData.impactEvent : default(FMODUnity.EventReference));
                         break;
                     }
-                case 12605:
+                case Fx.NamelessNaginiEndCode:
                     Fx.NamelessNaginiEnd(Mathf.RoundToInt(rotation.x), position);
                     break;
                 default:

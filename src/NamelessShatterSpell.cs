@@ -118,7 +118,7 @@ namespace JujutsuWand
 
                     // Everyone sees it break; the effect carries the first monster hit
                     // and the index of this prop.
-                    RpcPlayEffect((SpellEffectType)12601, center,
+                    RpcPlayEffect((SpellEffectType)Fx.NamelessShatterCode, center,
                         new Quaternion(hitId, broken, 0f, 0f));
                     // Counted after the effect is sent, so the first prop carries index 0.
                     broken++;
@@ -135,7 +135,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if (effectType == (SpellEffectType)12601)
+            if (effectType == (SpellEffectType)Fx.NamelessShatterCode)
             {
                 Vector3 p = position;
                 // Ids and the index travel as floats, so they are rounded back to ints.

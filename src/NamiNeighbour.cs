@@ -23,7 +23,7 @@ namespace JujutsuWand
         /// Sent through Send. Play returns false for any other code so the code can be handled
         /// elsewhere.
         /// </summary>
-        private const int ThunderCode = 20101;
+        private const int ThunderCode = Fx.NamiThunderCode;
 
         public override void OnSpellActivate()
         {
@@ -77,7 +77,7 @@ namespace JujutsuWand
     /// a visual rebuilt on each client.
     public class NamiRainSpell : OnePieceSpell
     {
-        private const int RainCode = 20102;
+        private const int RainCode = Fx.NamiRainCode;
 
         public override void OnSpellActivate()
         {
@@ -129,8 +129,8 @@ namespace JujutsuWand
     /// going is refunded.
     public class NamiMirageSpell : OnePieceSpell
     {
-        private const int MirageStartCode = 20103;
-        private const int MirageEndCode = 20104;
+        private const int MirageStartCode = Fx.NamiMirageCode;
+        private const int MirageEndCode = Fx.NamiMirageEndCode;
 
         public override void OnSpellActivate()
         {

@@ -174,12 +174,12 @@ namespace JujutsuWand {
                     if (copy == null) continue;
                     // The rotation carries data rather than a turn. Copies send all zeros, while
                     // the caster's flash puts the netId in x and 1 in y.
-                    if (spell != null) spell.Send(20104, copy.transform.position, new Quaternion(0f, 0f, 0f, 0f));
+                    if (spell != null) spell.Send(Fx.NamiMirageEndCode, copy.transform.position, new Quaternion(0f, 0f, 0f, 0f));
                     Decoys.Remove(copy);
                 }
 
                 // A flash where the caster really stands.
-                if (spell != null && caster != null) spell.Send(20104, caster.transform.position, new Quaternion(casterId, 1f, 0f, 0f));
+                if (spell != null && caster != null) spell.Send(Fx.NamiMirageEndCode, caster.transform.position, new Quaternion(casterId, 1f, 0f, 0f));
             }
         }
 
@@ -207,7 +207,7 @@ namespace JujutsuWand {
                 }
                 NamiNavigatorRunner.Begin(this, casterPawn, seconds);
                 // z = 1 makes Play sound once. Refreshes send z = 0, so they stay silent.
-                Send(20105, first, new Quaternion(casterPawn.netId, seconds, 1f, 0f));
+                Send(Fx.NamiNavigatorCode, first, new Quaternion(casterPawn.netId, seconds, 1f, 0f));
                 Plugin.Log.LogInfo(string.Format("Navigator: pointing the way to the exit ({0}) for {1:0}s.", kind, seconds));
             } catch (Exception e) { Plugin.Log.LogError("Navigator failed: " + e); }
         }
@@ -217,7 +217,7 @@ namespace JujutsuWand {
         /// and then nothing is drawn.
         /// </summary>
         protected override bool Play(int code, Vector3 position, Quaternion data) {
-            if (code != 20105) return false;
+            if (code != Fx.NamiNavigatorCode) return false;
             Pawn caster = Named(data.x);
             if (caster == null) return true;
             Fx.NamiCompass(caster, position, data.y);
@@ -289,7 +289,7 @@ namespace JujutsuWand {
                     ExitRoute.Kind kind;
                     // A failed refresh sends nothing this tick. The next try comes a second later.
                     if (Next(caster, out point, out kind) && spell != null)
-                        spell.Send(20105, point, new Quaternion(caster.netId, until - Time.time, 0f, 0f));
+                        spell.Send(Fx.NamiNavigatorCode, point, new Quaternion(caster.netId, until - Time.time, 0f, 0f));
                 } catch (Exception e) { Plugin.Log.LogWarning("Navigator update: " + e.Message); }
             }
 
@@ -311,20 +311,20 @@ namespace JujutsuWand {
                 float seconds = Mathf.Clamp(Cfg.NamiZeusSeconds.Value, 2f, 120f);
                 // The caster's identity is kept for attributing the strikes.
                 NamiZeusRunner.Begin(this, casterPawn, NetworkcasterIdentity, seconds);
-                Send(20106, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
+                Send(Fx.NamiZeusCode, casterPawn.transform.position, new Quaternion(casterPawn.netId, seconds, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Zeus Breeze Tempo for {0:0}s.", seconds));
             } catch (Exception e) { Plugin.Log.LogError("Zeus Breeze Tempo failed: " + e); }
         }
 
         protected override bool Play(int code, Vector3 position, Quaternion data) {
-            if (code == 20106) {
+            if (code == Fx.NamiZeusCode) {
                 Pawn caster = Named(data.x);
                 if (caster != null) Fx.NamiZeusCloud(caster, data.y);
                 // The sound plays even if the caster can't be resolved.
                 Sound(position, false);
                 return true;
             }
-            if (code == 20107) {
+            if (code == Fx.NamiZeusZapCode) {
                 Pawn caster = Named(data.x);
                 Fx.NamiZeusZap(caster, position);
                 Sound(position, true);
@@ -400,7 +400,7 @@ namespace JujutsuWand {
                     OnePieceKit.Hit(best, Mathf.Max(0, Cfg.NamiZeusEnemyDamage.Value),
                                (best.transform.position - head).normalized + Vector3.up * 0.3f, 6f, casterId, true);
                     // The zap is drawn at the monster's centre, not at its feet.
-                    if (spell != null) spell.Send(20107, best.CenterPosition, new Quaternion(caster.netId, 0f, 0f, 0f));
+                    if (spell != null) spell.Send(Fx.NamiZeusZapCode, best.CenterPosition, new Quaternion(caster.netId, 0f, 0f, 0f));
                 } catch (Exception e) { Plugin.Log.LogWarning("Zeus Breeze Tempo strike: " + e.Message); }
             }
 

@@ -172,7 +172,7 @@ namespace JujutsuWand {
         /// A custom effect code, cast to SpellEffectType and caught in the RPC override before the
         /// base handler.
         /// </summary>
-        const int NaoyaHop = 11701;
+        const int NaoyaHop = Fx.NaoyaHopCode;
 
         // Instant on purpose: the run itself is the delay.
         public override bool IsInstantCast { get { return true; } }

@@ -13,7 +13,7 @@ namespace JujutsuWand
         /// <summary>
         /// An effect sent with this value is drawn by the override below, not by the base handler.
         /// </summary>
-        private const SpellEffectType RasenshurikenBlades = (SpellEffectType)7709;
+        private const SpellEffectType RasenshurikenBlades = (SpellEffectType)Fx.RasenshurikenCode;
 
         public override bool IsInstantCast { get { return true; } }
 

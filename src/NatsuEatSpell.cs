@@ -6,7 +6,7 @@ namespace JujutsuWand
     /// <summary>Flame Eating: heal the caster a little.</summary>
     public class NatsuEatSpell : EdwardKitSpell
     {
-        private const int EatCode = 23004;
+        private const int EatCode = Fx.NatsuEatCode;
 
         protected override string Label => "Flame Eating";
 

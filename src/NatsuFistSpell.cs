@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class NatsuFistSpell : EdwardKitSpell
     {
-        private const int FistCode = 23002;
+        private const int FistCode = Fx.NatsuFistCode;
 
         protected override string Label => "Fire Dragon's Iron Fist";
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// changes the damage the caster takes and fades on its own.</summary>
     public class NatsuForceSpell : EdwardKitSpell
     {
-        private const int ForceCode = 23005;
+        private const int ForceCode = Fx.NatsuForceCode;
 
         protected override string Label => "Dragon Force";
 

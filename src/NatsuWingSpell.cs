@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class NatsuWingSpell : EdwardKitSpell
     {
-        private const int WingCode = 23003;
+        private const int WingCode = Fx.NatsuWingCode;
 
         protected override string Label => "Fire Dragon's Wing Slash";
 

@@ -32,7 +32,7 @@ namespace JujutsuWand
 
 			// x = duration, y = multiplier. Only the wielder's own client applies
 			// the boost.
-			RpcPlayEffect((SpellEffectType)7903, casterPawn.transform.position,
+			RpcPlayEffect((SpellEffectType)Fx.GodspeedCode, casterPawn.transform.position,
 				new Quaternion(duration, multiplier, 0f, 0f));
 
 			Plugin.Log.LogInfo(string.Format("Godspeed: x{0:0.#} speed for {1:0}s.", multiplier, duration));
@@ -40,7 +40,7 @@ namespace JujutsuWand
 
 		protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
 		{
-			if ((int)effectType == 7903)
+			if ((int)effectType == Fx.GodspeedCode)
 			{
 				Pawn pawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
 				// Arguments go as multiplier then duration, the reverse of their order in the

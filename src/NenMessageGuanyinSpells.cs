@@ -112,8 +112,8 @@ namespace JujutsuWand
         /// These codes are cast to SpellEffectType and caught by the override below before the base
         /// handler sees them.
         /// </summary>
-        private const int GuanyinCode = 7904;
-        private const int GuanyinPalmCode = 7905;
+        private const int GuanyinCode = Fx.GuanyinCode;
+        private const int GuanyinPalmCode = Fx.GuanyinPalmCode;
 
         public override bool IsInstantCast => true;
 

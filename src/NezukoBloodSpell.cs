@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// </summary>
     public class NezukoBloodSpell : DemonSlayerSpell
     {
-        private const int Code = 19101;
+        private const int Code = Fx.NezukoBloodCode;
 
         protected override string Label { get { return "Exploding Blood"; } }
 

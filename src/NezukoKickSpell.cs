@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class NezukoKickSpell : DemonSlayerSpell
     {
-        private const int Code = 19102;
+        private const int Code = Fx.NezukoKickCode;
 
         protected override string Label { get { return "Demon Kick"; } }
 

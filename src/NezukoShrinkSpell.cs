@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// </summary>
     public class NezukoShrinkSpell : DemonSlayerSpell
     {
-        private const int Code = 19103;
+        private const int Code = Fx.NezukoShrinkCode;
 
         private readonly FreeRecast free = new FreeRecast();
         /// <summary>

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class NezukoPurifySpell : DemonSlayerSpell
     {
-        private const int Code = 19104;
+        private const int Code = Fx.NezukoPurifyCode;
 
         protected override string Label { get { return "Purifying Flame"; } }
 
@@ -58,7 +58,7 @@ namespace JujutsuWand
     /// </summary>
     public class NezukoAwakenSpell : DemonSlayerSpell
     {
-        private const int Code = 19105;
+        private const int Code = Fx.NezukoAwakenCode;
 
         protected override string Label { get { return "Awakened Form"; } }
 

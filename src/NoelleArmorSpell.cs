@@ -16,7 +16,7 @@ namespace JujutsuWand
 
     public class NoelleArmorSpell : NoelleSpell
     {
-        private const int ArmorFx = 17604;
+        private const int ArmorFx = Fx.NoelleArmorCode;
 
         protected override string Label
         {

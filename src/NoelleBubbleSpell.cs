@@ -19,7 +19,7 @@ namespace JujutsuWand
 
     public class NoelleBubbleSpell : NoelleSpell
     {
-        private const int BubbleFx = 17602;
+        private const int BubbleFx = Fx.NoelleBubbleCode;
 
         protected override string Label
         {

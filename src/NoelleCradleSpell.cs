@@ -18,7 +18,7 @@ namespace JujutsuWand
 
     public class NoelleCradleSpell : NoelleSpell
     {
-        private const int CradleFx = 17603;
+        private const int CradleFx = Fx.NoelleCradleCode;
 
         protected override string Label
         {

@@ -19,11 +19,11 @@ namespace JujutsuWand
 
     public class NoelleLairSpell : NoelleSpell
     {
-        private const int LairFx = 17605;
+        private const int LairFx = Fx.NoelleLairCode;
         /// <summary>
         /// LairFx marks the flood, sent once per cast. SpearFx marks each strike.
         /// </summary>
-        private const int SpearFx = 17606;
+        private const int SpearFx = Fx.NoelleLairSpearCode;
 
         protected override string Label
         {

@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// </summary>
     public class NoelleRoarSpell : NoelleSpell
     {
-        private const int RoarCode = 17601;
+        private const int RoarCode = Fx.NoelleRoarCode;
 
         protected override string Label { get { return "Sea Dragon's Roar"; } }
 

@@ -8,9 +8,9 @@ using YAPYAP;
 /// <summary>Obito's Izanagi: for a while, the caster's next death is undone.</summary>
 public class ObitoIzanagiSpell : Spell
 {
-    private const int IzanagiBeginEffect = 10903;
-    private const int IzanagiSavedEffect = 10904;
-    private const int IzanagiEndEffect = 10905;
+    private const int IzanagiBeginEffect = Fx.ObitoIzanagiCode;
+    private const int IzanagiSavedEffect = Fx.ObitoIzanagiSavedCode;
+    private const int IzanagiEndEffect = Fx.ObitoIzanagiEndCode;
 
     public override bool IsInstantCast => true;
 

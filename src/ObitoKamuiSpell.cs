@@ -92,7 +92,7 @@ namespace JujutsuWand
                 bool through = Cfg.ObitoKamuiWalkThrough.Value;
                 ObitoKamuiRunner.Begin(this, casterPawn, seconds);
                 // x carries the caster's netId, y the duration, z the walk-through flag.
-                RpcPlayEffect((SpellEffectType)10901, // ObitoKamuiStart
+                RpcPlayEffect((SpellEffectType)Fx.ObitoKamuiCode, // ObitoKamuiStart
                               casterPawn.transform.position,
                               new Quaternion(casterPawn.netId, seconds,
                                              through ? 1f : 0f, 0f));
@@ -108,7 +108,7 @@ namespace JujutsuWand
         public void SvEnd(uint pawnId, Vector3 at)
         {
             // Only x, the caster's netId, is read by the end handler.
-            RpcPlayEffect((SpellEffectType)10902, at, // ObitoKamuiEnd
+            RpcPlayEffect((SpellEffectType)Fx.ObitoKamuiEndCode, at, // ObitoKamuiEnd
                           new Quaternion(pawnId, 0, 0, 0));
         }
 
@@ -117,7 +117,7 @@ namespace JujutsuWand
             Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 10901) // ObitoKamuiStart
+            if (code == Fx.ObitoKamuiCode) // ObitoKamuiStart
             {
                 Pawn p = SakuraHeal.PawnById((uint)Mathf.RoundToInt(rotation.x));
                 if (p != null)
@@ -133,7 +133,7 @@ namespace JujutsuWand
                 LocalHide.Add(p, "ObitoKamui", rotation.y + 1f);
                 return;
             }
-            if (code == 10902) // ObitoKamuiEnd
+            if (code == Fx.ObitoKamuiEndCode) // ObitoKamuiEnd
             {
                 Fx.ObitoKamuiEnd(
                             (uint)Mathf.RoundToInt(rotation.x),

@@ -7,10 +7,10 @@ using YAPYAP;
 /// <summary>Obito's Ten-Tails Jinchuriki: a timed form with orbs; casting again while it runs fires an orb.</summary>
 public class ObitoTenTailsSpell : Spell
 {
-    private const int TenTailsBeginEffect = 10906;
-    private const int TenTailsFireEffect = 10907;
-    private const int TenTailsBlockEffect = 10908;
-    private const int TenTailsEndEffect = 10909;
+    private const int TenTailsBeginEffect = Fx.ObitoTenTailsCode;
+    private const int TenTailsFireEffect = Fx.ObitoTenTailsFireCode;
+    private const int TenTailsBlockEffect = Fx.ObitoTenTailsBlockCode;
+    private const int TenTailsEndEffect = Fx.ObitoTenTailsEndCode;
 
     public override bool IsInstantCast => true;
 

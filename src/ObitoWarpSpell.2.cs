@@ -10,7 +10,7 @@ using YAPYAP;
 /// </summary>
 public class ObitoWarpSpell : NarutoRaijinSpell
 {
-    private const int KamuiFlashEffect = 7705;
+    private const int KamuiFlashEffect = Fx.RaijinCode;
 
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
         SpellEffectType effectType, Vector3 position, Quaternion rotation)

@@ -21,7 +21,7 @@ public class OrochimaruShadowSnakesSpell : Spell
     /// The same value must be matched in the RPC override, or clients fall through to the base
     /// effect.
     /// </summary>
-    private const SpellEffectType ShadowSnakesEffect = (SpellEffectType)8901;
+    private const SpellEffectType ShadowSnakesEffect = (SpellEffectType)Fx.OrochimaruSnakesCode;
 
     public override bool IsInstantCast => true;
 

@@ -76,7 +76,7 @@ namespace JujutsuWand
                 // The victim netId travels as a float in rotation.x, and a float holds whole
                 // numbers exactly only up to 16777216. A larger netId would arrive rounded and
                 // point at a different object.
-                RpcPlayEffect((SpellEffectType)8902, impact.Point, new Quaternion(
+                RpcPlayEffect((SpellEffectType)Fx.OrochimaruKusanagiCode, impact.Point, new Quaternion(
                     victimId, stabDelay, kind, 0f));
             }
             catch (Exception e)
@@ -88,7 +88,7 @@ namespace JujutsuWand
         // code-1 play: rotation.x = victim netId, .y = stab delay, .z = victim kind (0 none, 1 NPC, 2 prop, 3 player).
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 8902)
+            if ((int)effectType == Fx.OrochimaruKusanagiCode)
             {
                 Pawn ownerPawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
                 // Without spell data, a default event reference is passed, so the visuals still
@@ -215,7 +215,7 @@ namespace JujutsuWand
                         OrochimaruCurseBoost.Add(pawn, fxDuration, fxMultiplier);
                         // For an ally, rotation.y is the boost duration. The speed factor is sent
                         // for the effect only, and the server applies only the damage multiplier.
-                        RpcPlayEffect((SpellEffectType)8903, pawn.transform.position,
+                        RpcPlayEffect((SpellEffectType)Fx.OrochimaruHeavenCurseCode, pawn.transform.position,
                             new Quaternion(pawn.netId, fxDuration, fxSpeed, 1f));
                         Plugin.Log.LogInfo("Curse Mark of Heaven: " + pawn.PlayerName + " does x"
                             + fxMultiplier.ToString("0.##") + " damage and moves x" + fxSpeed.ToString("0.##")
@@ -236,7 +236,7 @@ namespace JujutsuWand
                     // rotation.w is the target kind: 1 for an ally, 2 for a monster, 3 for a prop.
                     // rotation.z holds the speed multiplier for an ally and the damage interval
                     // otherwise.
-                    RpcPlayEffect((SpellEffectType)8903, impact.Npc.transform.position, new Quaternion(impact.Npc.netId, durationFx, interval, 2f));
+                    RpcPlayEffect((SpellEffectType)Fx.OrochimaruHeavenCurseCode, impact.Npc.transform.position, new Quaternion(impact.Npc.netId, durationFx, interval, 2f));
                     Plugin.Log.LogInfo("Curse Mark of Heaven cursed " + impact.Npc.name + ".");
                     return;
                 }
@@ -249,7 +249,7 @@ namespace JujutsuWand
                 {
                     OrochimaruDotRunner.Begin(null, null, hitProp, caster, Cfg.HeavenCursePropDamage.Value,
                         interval, false, durationFx, 1f, "Curse Mark of Heaven");
-                    RpcPlayEffect((SpellEffectType)8903, hitProp.transform.position, new Quaternion(hitProp.netId, durationFx, interval, 3f));
+                    RpcPlayEffect((SpellEffectType)Fx.OrochimaruHeavenCurseCode, hitProp.transform.position, new Quaternion(hitProp.netId, durationFx, interval, 3f));
                     Plugin.Log.LogInfo("Curse Mark of Heaven cursed " + hitProp.name + ".");
                     return;
                 }
@@ -266,7 +266,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 8903)
+            if ((int)effectType == Fx.OrochimaruHeavenCurseCode)
             {
                 Pawn ownerPawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
                 Fx.OrochimaruHeavenCurse(ownerPawn, (uint)Mathf.RoundToInt(rotation.x), position, rotation.y,
@@ -492,7 +492,7 @@ namespace JujutsuWand
         // Entrance burst.
         public void SvErupt(Vector3 spot, float delay, float duration, float size)
         {
-            RpcPlayEffect((SpellEffectType)8904, spot, new Quaternion(delay, duration, size, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.OrochimaruSnakeEruptCode, spot, new Quaternion(delay, duration, size, 0f));
         }
 
         // The run from one point to the next; rotation carries the start point and the travel time.
@@ -500,7 +500,7 @@ namespace JujutsuWand
         {
             // The start point fills x, y and z, and the travel time goes in w. The end point
             // travels as the effect position.
-            RpcPlayEffect((SpellEffectType)8905, to, new Quaternion(from.x, from.y, from.z, time));
+            RpcPlayEffect((SpellEffectType)Fx.OrochimaruSnakeMoveCode, to, new Quaternion(from.x, from.y, from.z, time));
         }
 
         // Squeeze pulse on a held monster.
@@ -508,25 +508,25 @@ namespace JujutsuWand
         {
             // The monster's netId goes in x and the pulse index in y. Both are whole numbers sent
             // as floats and rounded back on clients.
-            RpcPlayEffect((SpellEffectType)8906, npc.transform.position, new Quaternion(npc.netId, pulse, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.OrochimaruSnakeSqueezeCode, npc.transform.position, new Quaternion(npc.netId, pulse, 0f, 0f));
         }
 
         // Withdrawing under the ground.
         public void SvSink(Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)8907, at, Quaternion.identity);
+            RpcPlayEffect((SpellEffectType)Fx.OrochimaruSnakeSinkCode, at, Quaternion.identity);
         }
 
         // The held target dropped at the end of the run.
         public void SvRelease(Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)8908, at, Quaternion.identity);
+            RpcPlayEffect((SpellEffectType)Fx.OrochimaruSnakeReleaseCode, at, Quaternion.identity);
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 8904)
+            if (code == Fx.OrochimaruSnakeEruptCode)
             {
                 Fx.OrochimaruSnakeErupt(this, NetworkcasterIdentity != null ? NetworkcasterIdentity.transform : null, position,
                     rotation.x, rotation.y, rotation.z,
@@ -534,10 +534,10 @@ namespace JujutsuWand
                     spellData != null ? spellData.customEvent : default(EventReference));
                 return;
             }
-            if (code == 8905) { Fx.OrochimaruSnakeMove(this, new Vector3(rotation.x, rotation.y, rotation.z), position, rotation.w); return; }
-            if (code == 8906) { Fx.OrochimaruSnakeSqueeze(this, (uint)Mathf.RoundToInt(rotation.x), position, Mathf.RoundToInt(rotation.y)); return; }
-            if (code == 8907) { Fx.OrochimaruSnakeSink(this, position); return; }
-            if (code == 8908) { Fx.OrochimaruSnakeRelease(this, position); return; }
+            if (code == Fx.OrochimaruSnakeMoveCode) { Fx.OrochimaruSnakeMove(this, new Vector3(rotation.x, rotation.y, rotation.z), position, rotation.w); return; }
+            if (code == Fx.OrochimaruSnakeSqueezeCode) { Fx.OrochimaruSnakeSqueeze(this, (uint)Mathf.RoundToInt(rotation.x), position, Mathf.RoundToInt(rotation.y)); return; }
+            if (code == Fx.OrochimaruSnakeSinkCode) { Fx.OrochimaruSnakeSink(this, position); return; }
+            if (code == Fx.OrochimaruSnakeReleaseCode) { Fx.OrochimaruSnakeRelease(this, position); return; }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }

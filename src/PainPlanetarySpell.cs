@@ -14,9 +14,9 @@ namespace JujutsuWand
     /// lets every object it took go, until it breaks up on its own.</summary>
     public class PainPlanetarySpell : Spell
     {
-        private const int GatherEffect = 10703;
-        private const int AnchorEffect = 10704;
-        private const int CrumbleEffect = 10705;
+        private const int GatherEffect = Fx.PainPlanetaryCode;
+        private const int AnchorEffect = Fx.PainPlanetaryAnchorCode;
+        private const int CrumbleEffect = Fx.PainPlanetaryCrumbleCode;
 
         public override bool IsInstantCast => true;
 

@@ -197,7 +197,7 @@ namespace JujutsuWand
 
                 // The Quaternion carries no rotation here; it just carries radius, shatter radius
                 // and size to the clients.
-                RpcPlayEffect((SpellEffectType)10701, origin, new Quaternion(radius, breakR, size, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.PainPushCode, origin, new Quaternion(radius, breakR, size, 0f));
                 Plugin.Log.LogInfo($"Almighty Push: threw {thrown} monster(s), {pushed} player(s) and {toppled} object(s), smashed {smashed}.");
             }
             catch (Exception e) { Plugin.Log.LogError("Almighty Push failed: " + e); }
@@ -207,7 +207,7 @@ namespace JujutsuWand
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             // Only this effect ID is handled here; every other one goes to the base spell.
-            if ((int)effectType == 10701)
+            if ((int)effectType == Fx.PainPushCode)
             {
                 Transform caster = NetworkcasterIdentity != null ? NetworkcasterIdentity.transform : null;
                 Vector3 pos = position;
@@ -324,7 +324,7 @@ namespace JujutsuWand
                 if (lobValuables.Count > 0) lobbed = PainLobRunner.Begin(lobValuables, caster, size);
 
                 // Radius and size travel in the Quaternion's x and y.
-                RpcPlayEffect((SpellEffectType)10702, origin, new Quaternion(radius, size, 0f, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.PainPullCode, origin, new Quaternion(radius, size, 0f, 0f));
                 Plugin.Log.LogInfo($"Universal Pull: yanked {pushed} monster(s), {thrown} player(s) and {lobbed} object(s).");
             }
             catch (Exception e) { Plugin.Log.LogError("Universal Pull failed: " + e); }
@@ -333,7 +333,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 10702)
+            if ((int)effectType == Fx.PainPullCode)
             {
                 Transform caster = NetworkcasterIdentity != null ? NetworkcasterIdentity.transform : null;
                 Vector3 pos = position;

@@ -13,7 +13,7 @@ namespace JujutsuWand;
 /// </summary>
 public class RonPatronusSpell : Spell
 {
-    private const SpellEffectType PatronusEffect = (SpellEffectType)7401;
+    private const SpellEffectType PatronusEffect = (SpellEffectType)Fx.PatronusCode;
 
     public override bool IsInstantCast => true;
 

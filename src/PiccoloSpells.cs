@@ -9,8 +9,8 @@ namespace JujutsuWand
 {
     public class PiccoloCannonSpell : GokuKitSpell
     {
-        private const int ChargeCode = 22001;
-        private const int FireCode = 22002;
+        private const int ChargeCode = Fx.PiccoloCannonChargeCode;
+        private const int FireCode = Fx.PiccoloCannonBeamCode;
 
         protected override string Label { get { return "Special Beam Cannon"; } }
 
@@ -73,7 +73,7 @@ namespace JujutsuWand
 
     public class PiccoloHellzoneSpell : GokuKitSpell
     {
-        private const int HellzoneCode = 22003;
+        private const int HellzoneCode = Fx.PiccoloHellzoneCode;
 
         protected override string Label { get { return "Hellzone Grenade"; } }
 
@@ -139,7 +139,7 @@ namespace JujutsuWand
 
     public class PiccoloStretchSpell : GokuKitSpell
     {
-        private const int StretchCode = 22004;
+        private const int StretchCode = Fx.PiccoloArmCode;
 
         protected override string Label { get { return "Stretch Arm"; } }
 
@@ -240,7 +240,7 @@ namespace JujutsuWand
 
     public class PiccoloRegenerateSpell : GokuKitSpell
     {
-        private const int RegenerateCode = 22005;
+        private const int RegenerateCode = Fx.PiccoloRegenCode;
 
         protected override string Label { get { return "Regenerate"; } }
 
@@ -319,9 +319,9 @@ namespace JujutsuWand
 
     public class PiccoloGiantSpell : GokuKitSpell
     {
-        internal const int GiantStartCode = 22006;
-        internal const int GiantEndCode = 22007;
-        internal const int StompCode = 22008;
+        internal const int GiantStartCode = Fx.PiccoloGiantCode;
+        internal const int GiantEndCode = Fx.PiccoloGiantEndCode;
+        internal const int StompCode = Fx.PiccoloStompCode;
 
         protected override string Label { get { return "Giant Form"; } }
 

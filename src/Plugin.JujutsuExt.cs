@@ -5,7 +5,7 @@ namespace JujutsuWand {
 /// arrival.
 /// </summary>
 public class BakugoHowitzerSpell : Spell {
-    private const SpellEffectType HowitzerEffect=(SpellEffectType)20906;
+    private const SpellEffectType HowitzerEffect=(SpellEffectType)Fx.BakugoHowitzerCode;
     public override bool IsInstantCast { get { return true; } }
     protected override void Awake() { if (spellData == null) spellData = SpellDataStore.Get(this); base.Awake(); }
     public override void OnSpellActivate() {

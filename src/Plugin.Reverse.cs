@@ -5,7 +5,7 @@ namespace JujutsuWand {
 /// everyone in a small radius around where the caster stood.
 /// </summary>
 public class BakugoBlastJumpSpell : Spell {
-    private const SpellEffectType BlastJumpEffect=(SpellEffectType)20905;
+    private const SpellEffectType BlastJumpEffect=(SpellEffectType)Fx.BakugoJumpCode;
     public override bool IsInstantCast { get { return true; } }
     protected override void Awake() { if (spellData == null) spellData = SpellDataStore.Get(this); base.Awake(); }
     public override void OnSpellActivate() {

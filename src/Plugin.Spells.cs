@@ -141,7 +141,7 @@ internal class LucarioSphereRunner : MonoBehaviour
 /// </summary>
 public class LucarioForcePalmSpell : Spell
 {
-    const SpellEffectType ForcePalmEffect = (SpellEffectType)14202;
+    const SpellEffectType ForcePalmEffect = (SpellEffectType)Fx.LucarioPalmCode;
 
     public override bool IsInstantCast
     {
@@ -297,7 +297,7 @@ internal class LucarioLateHold : MonoBehaviour
 /// </summary>
 public class LucarioExtremeSpeedSpell : Spell
 {
-    const SpellEffectType ExtremeSpeedEffect = (SpellEffectType)14203;
+    const SpellEffectType ExtremeSpeedEffect = (SpellEffectType)Fx.LucarioSpeedCode;
 
     public override bool IsInstantCast
     {
@@ -408,8 +408,8 @@ public class LucarioExtremeSpeedSpell : Spell
 
 public class LucarioDetectSpell : Spell
 {
-    const SpellEffectType DetectEffect = (SpellEffectType)14204;
-    const SpellEffectType DodgedEffect = (SpellEffectType)14205;
+    const SpellEffectType DetectEffect = (SpellEffectType)Fx.LucarioDetectCode;
+    const SpellEffectType DodgedEffect = (SpellEffectType)Fx.LucarioDodgeCode;
 
     public override bool IsInstantCast
     {
@@ -570,7 +570,7 @@ internal class LucarioDetectRunner : MonoBehaviour
 
 public class LucarioAuraStaffSpell : Spell
 {
-    const SpellEffectType AuraStaffEffect = (SpellEffectType)14206;
+    const SpellEffectType AuraStaffEffect = (SpellEffectType)Fx.LucarioStaffCode;
 
     public override bool IsInstantCast
     {
@@ -715,7 +715,7 @@ internal class LucarioStaffRunner : MonoBehaviour
 
 public class LuckOrbSpell : CharmySpellBase
 {
-    const SpellEffectType LuckOrbEffect = (SpellEffectType)18101;
+    const SpellEffectType LuckOrbEffect = (SpellEffectType)Fx.LuckOrbCode;
 
     public override void OnSpellActivate()
     {
@@ -779,7 +779,7 @@ public class LuckOrbSpell : CharmySpellBase
 
 public class LuckGlovesSpell : CharmySpellBase
 {
-    const SpellEffectType LuckGlovesEffect = (SpellEffectType)18102;
+    const SpellEffectType LuckGlovesEffect = (SpellEffectType)Fx.LuckGlovesCode;
 
     public override void OnSpellActivate()
     {

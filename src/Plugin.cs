@@ -24,7 +24,7 @@ namespace JujutsuWand
         /// <summary>
         /// Cast and Show must agree on this code.
         /// </summary>
-        const int MereoleonaVolcanoEffect = 17805;
+        const int MereoleonaVolcanoEffect = Fx.MereoleonaVolcanoCode;
 
         protected override string Label { get { return "Volcano"; } }
 
@@ -164,7 +164,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------
     public class MewtwoStrikeSpell : Spell
     {
-        const SpellEffectType MewtwoStrikeEffect = (SpellEffectType)14601;
+        const SpellEffectType MewtwoStrikeEffect = (SpellEffectType)Fx.MewtwoStrikeCode;
 
         public override bool IsInstantCast { get { return true; } }
         protected override void Awake()
@@ -347,9 +347,9 @@ namespace JujutsuWand
     // ---------------------------------------------------------------
     public class MewtwoConfusionSpell : Spell
     {
-        const SpellEffectType MewtwoConfusionPulseEffect = (SpellEffectType)14602;
-        const SpellEffectType MewtwoConfusedEffect = (SpellEffectType)14603;
-        const SpellEffectType MewtwoConfusionLashEffect = (SpellEffectType)14604;
+        const SpellEffectType MewtwoConfusionPulseEffect = (SpellEffectType)Fx.MewtwoConfusionCode;
+        const SpellEffectType MewtwoConfusedEffect = (SpellEffectType)Fx.MewtwoConfusedCode;
+        const SpellEffectType MewtwoConfusionLashEffect = (SpellEffectType)Fx.MewtwoLashCode;
 
         public override bool IsInstantCast { get { return true; } }
         protected override void Awake()
@@ -556,7 +556,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------
     public class MewtwoBarrierSpell : Spell
     {
-        const SpellEffectType MewtwoShieldedEffect = (SpellEffectType)14605;
+        const SpellEffectType MewtwoShieldedEffect = (SpellEffectType)Fx.MewtwoBarrierCode;
 
         public override bool IsInstantCast { get { return true; } }
         protected override void Awake()
@@ -608,7 +608,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------
     public class MewtwoRecoverSpell : Spell
     {
-        const SpellEffectType MewtwoRecoverEffect = (SpellEffectType)14606;
+        const SpellEffectType MewtwoRecoverEffect = (SpellEffectType)Fx.MewtwoRecoverCode;
 
         public override bool IsInstantCast { get { return true; } }
         protected override void Awake()
@@ -660,8 +660,8 @@ namespace JujutsuWand
     // ---------------------------------------------------------------
     public class MewtwoBoostSpell : Spell
     {
-        const SpellEffectType MewtwoGatherEffect = (SpellEffectType)14607;
-        const SpellEffectType MewtwoBurstEffect = (SpellEffectType)14608;
+        const SpellEffectType MewtwoGatherEffect = (SpellEffectType)Fx.MewtwoBoostCode;
+        const SpellEffectType MewtwoBurstEffect = (SpellEffectType)Fx.MewtwoBurstCode;
 
         public override bool IsInstantCast { get { return true; } }
         protected override void Awake()

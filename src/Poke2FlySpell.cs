@@ -12,7 +12,7 @@ namespace JujutsuWand;
 /// </summary>
 public class Poke2FlySpell : Spell
 {
-    private const SpellEffectType FlyEffect = (SpellEffectType)8106;
+    private const SpellEffectType FlyEffect = (SpellEffectType)Fx.FlyCode;
 
     public override bool IsInstantCast => true;
 

@@ -9,7 +9,7 @@ namespace JujutsuWand;
 /// </summary>
 public class PokeQuakeSpell : Spell
 {
-    private const SpellEffectType QuakeEffect = (SpellEffectType)7504;
+    private const SpellEffectType QuakeEffect = (SpellEffectType)Fx.QuakeCode;
 
     public override bool IsInstantCast => true;
 

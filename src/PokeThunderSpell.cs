@@ -8,7 +8,7 @@ namespace JujutsuWand;
 /// </summary>
 public class PokeThunderSpell : Spell
 {
-    private const SpellEffectType ThunderEffect = (SpellEffectType)7501;
+    private const SpellEffectType ThunderEffect = (SpellEffectType)Fx.ThunderCode;
 
     public override bool IsInstantCast => true;
 

@@ -45,13 +45,13 @@ public class PowerHammerSpell : EdwardKitSpell
 
         // The Quaternion only carries four floats: caster netId, yaw, radius and delay. Show reads
         // them back in that order.
-        Send(22901, slam, new Quaternion(casterPawn.netId, yaw, radius, 0.45f));
+        Send(Fx.PowerHammerCode, slam, new Quaternion(casterPawn.netId, yaw, radius, 0.45f));
     }
 
     protected override bool Show(int code, Vector3 pos, Quaternion q)
     {
         // Any other code returns false untouched.
-        if (code != 22901) return false;
+        if (code != Fx.PowerHammerCode) return false;
 
         Fx.PlaySound(CastSound, pos);
         Pawn who = CasterNamed(q.x);
@@ -127,14 +127,14 @@ public class PowerSpearSpell : EdwardKitSpell
 
             // The travel time rides in the Quaternion's w (it is never used as a
             // rotation), +100 flags "something was hit" and +1000 marks the first spear.
-            Send(22902, at,
+            Send(Fx.PowerSpearCode, at,
                 new Quaternion(tip.x, tip.y, tip.z, flight + (wounded.Found ? 100f : 0f) + (i == 0 ? 1000f : 0f)));
         }
     }
 
     protected override bool Show(int code, Vector3 pos, Quaternion q)
     {
-        if (code != 22902) return false;
+        if (code != Fx.PowerSpearCode) return false;
 
         float flight = q.w;
         // Unpack the largest flag first. A first spear that hit after 0.4 s arrives as 1100.4,
@@ -166,13 +166,13 @@ public class PowerShieldSpell : EdwardKitSpell
         // The same clamped seconds drive the guard and the visual sent below, so both end
         // together.
         EdwardKitGuard.Add(casterPawn, "PowerShield", seconds, 0f);
-        Send(22903, casterPawn.transform.position,
+        Send(Fx.PowerShieldCode, casterPawn.transform.position,
             new Quaternion(casterPawn.netId, seconds, 0f, 0f));
     }
 
     protected override bool Show(int code, Vector3 pos, Quaternion q)
     {
-        if (code != 22903) return false;
+        if (code != Fx.PowerShieldCode) return false;
         Fx.PlaySound(CastSound, pos);
         Pawn who = CasterNamed(q.x);
         new GameObject("MOD_PowerShield").AddComponent<PowerShieldFx>()
@@ -216,13 +216,13 @@ public class PowerBondSpell : EdwardKitSpell
         // Zero force, so the bond hits without knocking the monster away.
         EdwardKit.HitNpc(npc, Mathf.Max(0, Cfg.PowerBondDamage.Value), Vector3.down, 0f, NetworkcasterIdentity);
 
-        Send(22904, npc.transform.position,
+        Send(Fx.PowerBondCode, npc.transform.position,
             new Quaternion(npc.netId, seconds, 0f, 0f));
     }
 
     protected override bool Show(int code, Vector3 pos, Quaternion q)
     {
-        if (code != 22904) return false;
+        if (code != Fx.PowerBondCode) return false;
         Fx.PlaySound(CastSound, pos);
         new GameObject("MOD_PowerBond").AddComponent<PowerBondFx>()
             .Init(EdwardKit.Id(q.x), pos, q.y, Impact, 0f);
@@ -277,26 +277,26 @@ public class PowerDevilSpell : EdwardKitSpell
 
             // Each monster gets its own mark, staggered the same way as its damage.
             if (!Combat.IsProtectedNpc(one))
-                Send(22906, one.transform.position,
+                Send(Fx.PowerDevilBondCode, one.transform.position,
                     new Quaternion(one.netId, bind, at, 0f));
 
             n++;
         }
 
         // The rain goes out even when no monster was found.
-        Send(22905, me, new Quaternion(casterPawn.netId, radius, 2.2f, 0f));
+        Send(Fx.PowerDevilCode, me, new Quaternion(casterPawn.netId, radius, 2.2f, 0f));
         Plugin.Log.LogInfo($"Blood Devil: {n} monster(s) under the rain.");
     }
 
     protected override bool Show(int code, Vector3 pos, Quaternion q)
     {
-        if (code == 22906)
+        if (code == Fx.PowerDevilBondCode)
         {
             new GameObject("MOD_PowerDevilBond").AddComponent<PowerBondFx>()
                 .Init(EdwardKit.Id(q.x), pos, q.y, Impact, q.z);
             return true;
         }
-        if (code != 22905) return false;
+        if (code != Fx.PowerDevilCode) return false;
 
         Fx.PlaySound(CastSound, pos);
         new GameObject("MOD_PowerRain").AddComponent<PowerRainFx>().Init(pos, q.y, q.z);

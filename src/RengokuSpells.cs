@@ -54,13 +54,13 @@ public class RengokuUnknowingSpell : DemonSlayerSpell
 
         // The start point rides in x, y and z, and w is unused. Show draws the streak from it to
         // the landing.
-        Send(19201, to, new Quaternion(from.x, from.y, from.z, 0f));
+        Send(Fx.RengokuUnknowingCode, to, new Quaternion(from.x, from.y, from.z, 0f));
         Plugin.Log.LogInfo($"Unknowing Fire: {Vector3.Distance(from, to):0.#}m, hit {hit}.");
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19201) return false;
+        if (code != Fx.RengokuUnknowingCode) return false;
 
         Vector3 src = new Vector3(data.x, data.y, data.z);
 
@@ -99,14 +99,14 @@ public class RengokuTigerSpell : DemonSlayerSpell
 
         // Leap and radius share w through DemonSlayerShared.Pack, and Show must DemonSlayerShared.Unpack them in the same
         // order.
-        Send(19202, land,
+        Send(Fx.RengokuTigerCode, land,
             new Quaternion(tip.x, tip.y, tip.z,
                 DemonSlayerShared.Pack(leap, Mathf.Clamp(Cfg.RengokuTigerRadius.Value, 0.5f, 12f))));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19202) return false;
+        if (code != Fx.RengokuTigerCode) return false;
 
         DemonSlayerShared.Unpack(data.w, out float leap, out float radius);
         Vector3 tip = PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z));
@@ -199,13 +199,13 @@ public class RengokuGuardSpell : DemonSlayerSpell
         GameObject go = new GameObject("MOD_RengokuGuard");
         go.AddComponent<RengokuGuardRunner>().Init(casterPawn, seconds);
 
-        Send(19203, casterPawn.transform.position,
+        Send(Fx.RengokuGuardCode, casterPawn.transform.position,
             new Quaternion(casterPawn.netId, seconds, 0f, 0f));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19203) return false;
+        if (code != Fx.RengokuGuardCode) return false;
 
         Pawn who = CasterNamed(data.x);
         // No visual if the caster isn't found on this peer.
@@ -293,7 +293,7 @@ public class RengokuHeartSpell : DemonSlayerSpell
             OrochimaruCurseBoost.Add(pawn, seconds, boost);
 
             // One message per player touched, each showing that player's own effect.
-            Send(19204, pawn.transform.position,
+            Send(Fx.RengokuHeartCode, pawn.transform.position,
                 new Quaternion(pawn.netId, seconds, 0f, 0f));
             swung++;
         }
@@ -303,7 +303,7 @@ public class RengokuHeartSpell : DemonSlayerSpell
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19204) return false;
+        if (code != Fx.RengokuHeartCode) return false;
 
         // The netId arrives as a float and is rounded back to a uint.
         Pawn who = DemonSlayerKit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
@@ -338,12 +338,12 @@ public class RengokuPurgatorySpell : DemonSlayerSpell
 
         // Only x and z of the direction travel, and Show rebuilds it with y 0. Run and speed fill
         // z and w.
-        Send(19205, from, new Quaternion(flat.x, flat.z, run, speed));
+        Send(Fx.RengokuPurgatoryCode, from, new Quaternion(flat.x, flat.z, run, speed));
     }
 
     protected override bool Show(int code, Vector3 position, Quaternion data)
     {
-        if (code != 19205) return false;
+        if (code != Fx.RengokuPurgatoryCode) return false;
 
         Vector3 flat = new Vector3(data.x, 0f, data.y);
         new GameObject("MOD_RengokuSerpentFx").AddComponent<RengokuSerpentFx>()

@@ -49,7 +49,7 @@ public class RobinClutchSpell : OnePieceSpell
                 OnePieceKit.Hit(npc, dmg, Vector3.up, 4f, caster, true);
             });
 
-            Send(20401, npc.CenterPosition,
+            Send(Fx.RobinClutchCode, npc.CenterPosition,
                 new Quaternion(npc.netId, 0.5f, 0f, 0f));
         }
         catch (Exception e)
@@ -60,7 +60,7 @@ public class RobinClutchSpell : OnePieceSpell
 
     protected override bool Play(int code, Vector3 position, Quaternion data)
     {
-        if (code != 20401) return false;
+        if (code != Fx.RobinClutchCode) return false;
         Fx.RobinArms(OnePieceKit.NpcById(data.x), position, data.y, false);
         Sound(position, true);
         return true;

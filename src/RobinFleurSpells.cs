@@ -20,7 +20,7 @@ namespace JujutsuWand
     // one that can't be held, refunds the cast.
     public class RobinCienSpell : OnePieceSpell
     {
-        private const int CienCode = 20402;
+        private const int CienCode = Fx.RobinCienCode;
 
         public override void OnSpellActivate()
         {
@@ -65,8 +65,8 @@ namespace JujutsuWand
     // every monster inside its radius (at most 16) is marked for the eye's seconds.
     public class RobinOjosSpell : OnePieceSpell
     {
-        private const int ZoneCode = 20403;
-        private const int RevealCode = 20404;
+        private const int ZoneCode = Fx.RobinOjosCode;
+        private const int RevealCode = Fx.RobinOjosRevealCode;
 
         public override void OnSpellActivate()
         {
@@ -132,7 +132,7 @@ namespace JujutsuWand
     // configured speed and climb.
     public class RobinAlasSpell : OnePieceSpell
     {
-        private const int AlasCode = 20405;
+        private const int AlasCode = Fx.RobinAlasCode;
 
         public override void OnSpellActivate()
         {
@@ -169,7 +169,7 @@ namespace JujutsuWand
     // delay, blasting everything within the radius of that point.
     public class RobinManoSpell : OnePieceSpell
     {
-        private const int ManoCode = 20406;
+        private const int ManoCode = Fx.RobinManoCode;
 
         public override void OnSpellActivate()
         {

@@ -10,7 +10,7 @@ namespace JujutsuWand;
 /// </summary>
 public class RonAvadaSpell : Spell
 {
-    private const SpellEffectType AvadaEffect = (SpellEffectType)7403;
+    private const SpellEffectType AvadaEffect = (SpellEffectType)Fx.AvadaCode;
 
     public override bool IsInstantCast => true;
 

@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// </summary>
     public class RonBrokenCarSpell : Spell
     {
-        private const int CarFx = 12308;
+        private const int CarFx = Fx.RonBrokenCarCode;
 
         public override bool IsInstantCast => true;
 

@@ -17,8 +17,8 @@ namespace JujutsuWand
     // arrive. Nobody under the crosshair refunds the cast.
     public class RonBrokenSlugsSpell : Spell
     {
-        private const int SlugsCode = 12301;
-        private const int BackfireCode = 12302;
+        private const int SlugsCode = Fx.RonBrokenSlugsCode;
+        private const int BackfireCode = Fx.RonBrokenBackfireCode;
 
         public override bool IsInstantCast => true;
 
@@ -175,7 +175,7 @@ namespace JujutsuWand
     // flat aim, stopping short of walls and striking whatever it meets on the way.
     public class RonBrokenCheckmateSpell : Spell
     {
-        private const int CheckmateCode = 12303;
+        private const int CheckmateCode = Fx.RonBrokenCheckmateCode;
 
         public override bool IsInstantCast => true;
 
@@ -321,9 +321,9 @@ namespace JujutsuWand
     // put back. With nowhere to go, the light stays in your hand.
     public class RonBrokenDeluminatorSpell : Spell
     {
-        private const int DeluminateCode = 12304;
-        private const int OrbCode = 12305;
-        private const int OrbPointCode = 12306;
+        private const int DeluminateCode = Fx.RonBrokenDarkCode;
+        private const int OrbCode = Fx.RonBrokenRouteCode;
+        private const int OrbPointCode = Fx.RonBrokenRoutePointCode;
 
         /// <summary>
         /// Holding and the hook are static. That means one subscription serves every instance, and

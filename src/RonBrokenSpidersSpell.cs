@@ -10,9 +10,9 @@ namespace JujutsuWand
     /// </summary>
     public class RonBrokenSpidersSpell : Spell
     {
-        private const int RouteStartFx = 12305;
-        private const int RoutePointFx = 12306;
-        private const int MarkFx = 12307;
+        private const int RouteStartFx = Fx.RonBrokenRouteCode;
+        private const int RoutePointFx = Fx.RonBrokenRoutePointCode;
+        private const int MarkFx = Fx.RonBrokenMarkCode;
 
         public override bool IsInstantCast => true;
 

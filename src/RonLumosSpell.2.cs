@@ -10,7 +10,7 @@ namespace JujutsuWand;
 /// </summary>
 public class RonLumosSpell : Spell
 {
-    private const SpellEffectType LumosEffect = (SpellEffectType)7402;
+    private const SpellEffectType LumosEffect = (SpellEffectType)Fx.LumosCode;
 
     public override bool IsInstantCast => true;
 

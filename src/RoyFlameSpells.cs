@@ -75,7 +75,7 @@ namespace JujutsuWand
 
     public class RoyFlareSpell : EdwardKitSpell
     {
-        private const int FlareFx = 22704;
+        private const int FlareFx = Fx.RoyFlareCode;
 
         protected override string Label => "Flare";
 
@@ -119,7 +119,7 @@ namespace JujutsuWand
 
     public class RoyAlchemySpell : EdwardKitSpell
     {
-        private const int PillarFx = 22705;
+        private const int PillarFx = Fx.RoyAlchemyCode;
 
         protected override string Label => "Flame Alchemy";
 

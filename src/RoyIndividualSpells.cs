@@ -27,12 +27,12 @@ namespace JujutsuWand
                     EdwardKitDot.Apply(enemy, "RoyBurn", burn, 0.5f, seconds, caster);
             var tip = Tip(start);
             // w carries the blast radius for the visual.
-            Send(22701, center, new Quaternion(tip.x, tip.y, tip.z, radius));
+            Send(Fx.RoySnapCode, center, new Quaternion(tip.x, tip.y, tip.z, radius));
         }
         protected override bool Show(int code, Vector3 pos, Quaternion q)
         {
             // Returning false lets codes owned by other spells be handled elsewhere.
-            if (code != 22701) return false;
+            if (code != Fx.RoySnapCode) return false;
             Fx.PlaySound(CastSound, pos);
             RoyFx.Snap(StartAt(new Vector3(q.x, q.y, q.z)), pos, q.w, Impact);
             return true;
@@ -85,12 +85,12 @@ namespace JujutsuWand
                     .Init(caster, points, width, length / speed, seconds, Mathf.Max(0, Cfg.RoyLaneBurnDamage.Value));
             float yaw = Mathf.Atan2(flat.x, flat.z) * Mathf.Rad2Deg;
             // The payload is yaw in degrees, length, speed and burn seconds.
-            Send(22702, body.position, new Quaternion(yaw, length, speed, seconds));
+            Send(Fx.RoyLaneCode, body.position, new Quaternion(yaw, length, speed, seconds));
             Plugin.Log.LogInfo($"Flame Lane: {length:0.0} m.");
         }
         protected override bool Show(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 22702) return false;
+            if (code != Fx.RoyLaneCode) return false;
             Fx.PlaySound(CastSound, pos);
             RoyFx.Lane(pos, q.x, q.y, q.z, q.w, Impact);
             return true;
@@ -157,11 +157,11 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.RoySmotherSeconds.Value, 0.5f, 30f);
             new GameObject("MOD_RoySmother").AddComponent<RoySmotherRunner>().Init(npc, NetworkcasterIdentity, seconds);
             // The payload is the monster's netId and the smother duration.
-            Send(22703, npc.CenterPosition, new Quaternion(npc.netId, seconds, 0f, 0f));
+            Send(Fx.RoySmotherCode, npc.CenterPosition, new Quaternion(npc.netId, seconds, 0f, 0f));
         }
         protected override bool Show(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 22703) return false;
+            if (code != Fx.RoySmotherCode) return false;
             Fx.PlaySound(CastSound, pos);
             new GameObject("MOD_RoySmotherFx").AddComponent<RoySmotherFx>().Init(EdwardKit.Id(q.x), pos, q.y);
             return true;

@@ -16,7 +16,7 @@ namespace JujutsuWand
 
     public class RukiaTsukishiroSpell : SoulReaperSpell
     {
-        private const int TsukishiroFx = 16001;
+        private const int TsukishiroFx = Fx.RukiaTsukishiroCode;
 
         protected override string Label => "Tsukishiro";
 
@@ -87,7 +87,7 @@ namespace JujutsuWand
 
     public class RukiaHakurenSpell : SoulReaperSpell
     {
-        private const int HakurenFx = 16002;
+        private const int HakurenFx = Fx.RukiaHakurenCode;
 
         protected override string Label => "Hakuren";
 
@@ -217,7 +217,7 @@ namespace JujutsuWand
 
     public class RukiaRikujokoroSpell : SoulReaperSpell
     {
-        private const int RikujokoroFx = 16003;
+        private const int RikujokoroFx = Fx.RukiaRikujokoroCode;
 
         protected override string Label => "Rikujokoro";
 
@@ -268,7 +268,7 @@ namespace JujutsuWand
 
     public class RukiaTenteikuraSpell : SoulReaperSpell
     {
-        private const int TenteikuraFx = 16004;
+        private const int TenteikuraFx = Fx.RukiaTenteikuraCode;
 
         protected override string Label => "Tenteikura";
 
@@ -295,7 +295,7 @@ namespace JujutsuWand
 
     public class RukiaHakkaSpell : SoulReaperSpell
     {
-        private const int HakkaFx = 16005;
+        private const int HakkaFx = Fx.RukiaHakkaCode;
 
         protected override string Label => "Hakka no Togame";
 

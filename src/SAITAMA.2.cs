@@ -17,7 +17,7 @@ namespace JujutsuWand
         /// Effect ids are private to this spell. The RPC override below plays only this id and
         /// passes every other id to the base handler.
         /// </summary>
-        private const int PunchEffect = 23501;
+        private const int PunchEffect = Fx.SaitamaPunchCode;
 
         public override bool IsInstantCast => true;
 
@@ -137,7 +137,7 @@ namespace JujutsuWand
     /// </summary>
     public class SaitamaBarrageSpell : Spell
     {
-        private const int BarrageEffect = 23502;
+        private const int BarrageEffect = Fx.SaitamaBarrageCode;
 
         public override bool IsInstantCast => true;
 
@@ -274,7 +274,7 @@ namespace JujutsuWand
     /// </summary>
     public class SaitamaHopsSpell : Spell
     {
-        private const int HopsEffect = 23503;
+        private const int HopsEffect = Fx.SaitamaHopsCode;
 
         public override bool IsInstantCast => true;
 
@@ -330,7 +330,7 @@ namespace JujutsuWand
     /// </summary>
     public class SaitamaBargainSpell : Spell
     {
-        private const int BargainEffect = 23504;
+        private const int BargainEffect = Fx.SaitamaBargainCode;
 
         public override bool IsInstantCast => true;
 
@@ -423,8 +423,8 @@ namespace JujutsuWand
     /// </summary>
     public class SaitamaSeriousSpell : Spell
     {
-        private const int WindUpEffect = 23505;
-        private const int SeriousEffect = 23506;
+        private const int WindUpEffect = Fx.SaitamaSeriousCode;
+        private const int SeriousEffect = Fx.SaitamaSeriousBlastCode;
 
         public override bool IsInstantCast => true;
 

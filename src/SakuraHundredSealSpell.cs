@@ -13,7 +13,7 @@ public class SakuraHundredSealSpell : Spell
     /// <summary>
     /// Custom effect code. It must differ from the other effect codes this spell handles.
     /// </summary>
-    private const int SealStart = 8407;
+    private const int SealStart = Fx.SakuraSealCode;
 
     public override bool IsInstantCast => true;
     protected override void Awake()

@@ -14,9 +14,9 @@ public class SakuraMysticalPalmSpell : Spell
     /// Custom effect codes sent through RpcPlayEffect. Each must match a case in the handler below,
     /// and none may equal a code the base handler knows, or that case would capture it.
     /// </summary>
-    private const int PalmStart = 8402;
-    private const int PalmStop = 8403;
-    private const int PalmNone = 8404;
+    private const int PalmStart = Fx.SakuraPalmStartCode;
+    private const int PalmStop = Fx.SakuraPalmStopCode;
+    private const int PalmNone = Fx.SakuraPalmFullCode;
 
     public override bool IsInstantCast => true;
     protected override void Awake()

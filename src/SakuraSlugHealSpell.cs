@@ -14,8 +14,8 @@ public class SakuraSlugHealSpell : Spell
     /// <summary>
     /// Custom effect codes. They must differ from every other effect code this spell handles.
     /// </summary>
-    private const int CoverOn = 8405;
-    private const int CoverOff = 8406;
+    private const int CoverOn = Fx.SakuraSlugOnCode;
+    private const int CoverOff = Fx.SakuraSlugOffCode;
 
     public override bool IsInstantCast => true;
     protected override void Awake()

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class SanjiConcasseSpell : SanjiKitSpell
     {
-        private const int ConcasseCode = 20002;
+        private const int ConcasseCode = Fx.SanjiConcasseCode;
 
         protected override string Label => "Concasse";
 

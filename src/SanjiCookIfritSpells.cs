@@ -15,8 +15,8 @@ namespace JujutsuWand
     /// </summary>
     public class SanjiCookSpell : SanjiKitSpell
     {
-        private const int CookCode = 20004;
-        private const int PlateCode = 20005;
+        private const int CookCode = Fx.SanjiCookCode;
+        private const int PlateCode = Fx.SanjiPlateCode;
 
         protected override string Label => "Cooking";
 
@@ -97,8 +97,8 @@ namespace JujutsuWand
 
     public class SanjiIfritSpell : SanjiKitSpell
     {
-        private const int IfritCode = 20006;
-        private const int KickCode = 20007;
+        private const int IfritCode = Fx.SanjiIfritCode;
+        private const int KickCode = Fx.SanjiIfritKickCode;
 
         protected override string Label => "Ifrit Jambe";
 

@@ -11,7 +11,7 @@ public class SanjiDiableSpell : SanjiKitSpell
     /// <summary>
     /// Custom effect code that Show matches on.
     /// </summary>
-    private const int KickCode = 20001;
+    private const int KickCode = Fx.SanjiDiableCode;
 
     protected override string Label => "Diable Jambe";
     protected override void Cast()

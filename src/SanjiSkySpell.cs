@@ -113,7 +113,7 @@ namespace JujutsuWand
 
     public class SanjiSkySpell : SanjiKitSpell
     {
-        private const int SkyCode = 20003;
+        private const int SkyCode = Fx.SanjiSkyCode;
 
         protected override string Label => "Sky Walk";
 

@@ -370,7 +370,7 @@ namespace JujutsuWand
     public class SasoriIronSandSpell : SasoriSpellBase
     {
         public const float GatherSeconds = 1.1f;
-        public const int EffectCode = 10406;
+        public const int EffectCode = Fx.SasoriDrizzleCode;
 
         public override void OnSpellActivate()
         {
@@ -527,7 +527,7 @@ namespace JujutsuWand
     public class SasoriPuppetsSpell : SasoriSpellBase
     {
         public const float DropSeconds = 1.2f;
-        public const int EffectCode = 10407;
+        public const int EffectCode = Fx.SasoriPuppetsCode;
 
         public override void OnSpellActivate()
         {

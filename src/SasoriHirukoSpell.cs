@@ -75,19 +75,19 @@ namespace JujutsuWand
         {
             // x is the netId, y the duration, z the speed factor clamped to 0.1–1, and w is 1 for
             // third person.
-            RpcPlayEffect((SpellEffectType)10403, pawn.transform.position, new Quaternion(pawn.netId, duration, Mathf.Clamp(Cfg.SasoriHirukoSpeed.Value, 0.1f, 1f), Cfg.SasoriHirukoThirdPerson.Value ? 1f : 0f));
+            RpcPlayEffect((SpellEffectType)Fx.SasoriHirukoCode, pawn.transform.position, new Quaternion(pawn.netId, duration, Mathf.Clamp(Cfg.SasoriHirukoSpeed.Value, 0.1f, 1f), Cfg.SasoriHirukoThirdPerson.Value ? 1f : 0f));
         }
         public void SvExit(uint pawnId, Vector3 at)
         {
-            RpcPlayEffect((SpellEffectType)10404, at, new Quaternion(pawnId, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.SasoriHirukoEndCode, at, new Quaternion(pawnId, 0f, 0f, 0f));
         }
         public void SvStab(uint pawnId, Vector3 target)
         {
-            RpcPlayEffect((SpellEffectType)10405, target, new Quaternion(pawnId, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.SasoriHirukoStabCode, target, new Quaternion(pawnId, 0f, 0f, 0f));
         }
         protected override bool OnEffect(int code, Vector3 position, Quaternion rotation)
         {
-            if (code == 10403)
+            if (code == Fx.SasoriHirukoCode)
             {
                 Pawn pawn = SakuraHeal.PawnById((uint)Mathf.RoundToInt(rotation.x));
                 if (pawn == null)
@@ -109,7 +109,7 @@ namespace JujutsuWand
                 }
                 return true;
             }
-            if (code == 10404)
+            if (code == Fx.SasoriHirukoEndCode)
             {
                 int exitId = Mathf.RoundToInt(rotation.x);
                 Fx.SasoriHirukoEnd((uint)exitId, position);
@@ -121,7 +121,7 @@ namespace JujutsuWand
                 }
                 return true;
             }
-            if (code == 10405)
+            if (code == Fx.SasoriHirukoStabCode)
             {
                 int puppetId = Mathf.RoundToInt(rotation.x);
                 Vector3 at = position;

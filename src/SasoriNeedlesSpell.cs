@@ -95,7 +95,7 @@ namespace JujutsuWand
                     }
                 }
                 // w carries the packed range and angle, and xyz carry the aim direction.
-                RpcPlayEffect((SpellEffectType)10401, origin, new Quaternion(dir.x, dir.y, dir.z, SasoriHelpers.Pack(range, coneAngle)));
+                RpcPlayEffect((SpellEffectType)Fx.SasoriNeedleCode, origin, new Quaternion(dir.x, dir.y, dir.z, SasoriHelpers.Pack(range, coneAngle)));
                 Plugin.Log.LogInfo("Poison Needle Barrage hit " + hitEnemies + " monster(s), " + hitPlayers + " player(s) and " + hitProps + " object(s).");
             }
             catch (Exception ex)
@@ -121,7 +121,7 @@ namespace JujutsuWand
         }
         protected override bool OnEffect(int code, Vector3 position, Quaternion rotation)
         {
-            if (code != 10401)
+            if (code != Fx.SasoriNeedleCode)
             {
                 return false;
             }

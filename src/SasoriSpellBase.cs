@@ -40,13 +40,13 @@ namespace JujutsuWand
         {
             // x carries the target netId as a float. It reads back exactly only while ids stay
             // below 2^24.
-            RpcPlayEffect((SpellEffectType)10402, at, new Quaternion(targetId, seconds, kind, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.SasoriPoisonCode, at, new Quaternion(targetId, seconds, kind, 0f));
         }
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
             // The poison marker is handled before OnEffect, so subclasses never see code 10402.
-            if (code == 10402)
+            if (code == Fx.SasoriPoisonCode)
             {
                 Fx.SasoriPoisoned((uint)Mathf.RoundToInt(rotation.x), position, rotation.y);
                 return;

@@ -12,8 +12,8 @@ namespace JujutsuWand
     /// </summary>
     public class SasukeAmaterasuSpell : Spell
     {
-        private const SpellEffectType AmaterasuEffect = (SpellEffectType)8003;
-        private const SpellEffectType AmaterasuEndEffect = (SpellEffectType)8004;
+        private const SpellEffectType AmaterasuEffect = (SpellEffectType)Fx.AmaterasuCode;
+        private const SpellEffectType AmaterasuEndEffect = (SpellEffectType)Fx.AmaterasuEndCode;
 
         public override bool IsInstantCast
         {

@@ -18,7 +18,7 @@ namespace JujutsuWand
         /// Effect ids are cast past the game's own enum values; clients must share them, since the
         /// RPC override below matches on this exact value.
         /// </summary>
-        private const SpellEffectType ChidoriEffect = (SpellEffectType)8001;
+        private const SpellEffectType ChidoriEffect = (SpellEffectType)Fx.SasukeChidoriCode;
 
         public override bool IsInstantCast
         {

@@ -11,7 +11,7 @@ namespace JujutsuWand
     /// </summary>
     public class SasukeCurseMarkSpell : Spell
     {
-        private const SpellEffectType CurseEffect = (SpellEffectType)8005;
+        private const SpellEffectType CurseEffect = (SpellEffectType)Fx.CurseCode;
 
         public override bool IsInstantCast
         {

@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// </summary>
     public class SasukeGenjutsuSpell : Spell
     {
-        private const SpellEffectType IllusionEffect = (SpellEffectType)8002;
+        private const SpellEffectType IllusionEffect = (SpellEffectType)Fx.GenjutsuCode;
 
         public override bool IsInstantCast
         {

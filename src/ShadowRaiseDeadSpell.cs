@@ -10,10 +10,10 @@ namespace JujutsuWand
     // shared HelperArmyRunner. No room for the portals: the charge comes back.
     public class ShadowRaiseDeadSpell : Spell, IHelperArmySpell
     {
-        private const SpellEffectType PortalEffect = (SpellEffectType)8305;
-        private const SpellEffectType SkeletonEffect = (SpellEffectType)8306;
-        private const SpellEffectType SkeletonHitEffect = (SpellEffectType)8307;
-        private const SpellEffectType SkeletonGoneEffect = (SpellEffectType)8308;
+        private const SpellEffectType PortalEffect = (SpellEffectType)Fx.RaisePortalCode;
+        private const SpellEffectType SkeletonEffect = (SpellEffectType)Fx.SkeletonCode;
+        private const SpellEffectType SkeletonHitEffect = (SpellEffectType)Fx.SkeletonHitCode;
+        private const SpellEffectType SkeletonGoneEffect = (SpellEffectType)Fx.SkeletonCrumbleCode;
 
         public override bool IsInstantCast => true;
 

@@ -18,7 +18,7 @@ namespace JujutsuWand
         /// Each spell has its own effect value. The handler below deals only with this one and
         /// passes the rest to the base class.
         /// </summary>
-        private const SpellEffectType ShotEffect = (SpellEffectType)18701;
+        private const SpellEffectType ShotEffect = (SpellEffectType)Fx.SecreShotCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -175,7 +175,7 @@ namespace JujutsuWand
     /// non-monsters are ignored.</summary>
     public class SecreSealSpell : Spell
     {
-        private const SpellEffectType SealEffect = (SpellEffectType)18702;
+        private const SpellEffectType SealEffect = (SpellEffectType)Fx.SecreSealCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -234,7 +234,7 @@ namespace JujutsuWand
     /// teammate is in sight, by a set amount of health.</summary>
     public class SecreWoundSpell : Spell
     {
-        private const SpellEffectType WoundEffect = (SpellEffectType)18703;
+        private const SpellEffectType WoundEffect = (SpellEffectType)Fx.SecreWoundCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -282,8 +282,8 @@ namespace JujutsuWand
     /// configured flight speed and climb rate.</summary>
     public class SecreBirdSpell : Spell
     {
-        private const SpellEffectType BirdFormEffect = (SpellEffectType)18704;
-        private const SpellEffectType BirdEndEffect = (SpellEffectType)18705;
+        private const SpellEffectType BirdFormEffect = (SpellEffectType)Fx.SecreBirdCode;
+        private const SpellEffectType BirdEndEffect = (SpellEffectType)Fx.SecreBirdEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -435,7 +435,7 @@ namespace JujutsuWand
     /// carry.</summary>
     public class SecreManaSpell : Spell
     {
-        private const SpellEffectType ManaEffect = (SpellEffectType)18706;
+        private const SpellEffectType ManaEffect = (SpellEffectType)Fx.SecreManaCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -615,7 +615,7 @@ namespace JujutsuWand
     /// every interval for the duration.</summary>
     public class ShadowHealBatSpell : Spell
     {
-        private const SpellEffectType HealBatEffect = (SpellEffectType)8301;
+        private const SpellEffectType HealBatEffect = (SpellEffectType)Fx.HealBatCode;
 
         public override bool IsInstantCast { get { return true; } }
 

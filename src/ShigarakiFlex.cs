@@ -11,7 +11,7 @@ namespace JujutsuWand
     // hit only with Friendly Fire switched on. Otherwise a breakable in reach crumbles.
     public class ShigarakiDecaySpell : GokuKitSpell
     {
-        private const int DecayCode = 21701;
+        private const int DecayCode = Fx.ShigarakiDecayCode;
 
         protected override string Label { get { return "Decay"; } }
 
@@ -136,8 +136,8 @@ namespace JujutsuWand
     // a few seconds through NpcHold.
     public class ShigarakiAuraSpell : GokuKitSpell
     {
-        private const int AuraCode = 21702;
-        private const int DreadCode = 21703;
+        private const int AuraCode = Fx.ShigarakiAuraCode;
+        private const int DreadCode = Fx.ShigarakiDreadCode;
 
         protected override string Label { get { return "Menacing Aura"; } }
 
@@ -177,7 +177,7 @@ namespace JujutsuWand
     // clients. Keyed-lock doors want the KeyedDoors switch on.
     public class ShigarakiDoorSpell : GokuKitSpell
     {
-        private const int DoorCode = 21704;
+        private const int DoorCode = Fx.ShigarakiDoorCode;
 
         protected override string Label { get { return "Decay Door"; } }
 
@@ -246,7 +246,7 @@ namespace JujutsuWand
     // Warp Gate: aim and step between two gates.
     public class ShigarakiWarpSpell : GokuKitSpell
     {
-        private const int WarpCode = 21705;
+        private const int WarpCode = Fx.ShigarakiWarpCode;
 
         protected override string Label { get { return "Warp Gate"; } }
 
@@ -293,7 +293,7 @@ namespace JujutsuWand
     // expands, everything it reaches is struck once: enemies, players, and breakables.
     public class ShigarakiWaveSpell : GokuKitSpell
     {
-        private const int WaveCode = 21706;
+        private const int WaveCode = Fx.ShigarakiWaveCode;
 
         protected override string Label { get { return "Decay Wave"; } }
 

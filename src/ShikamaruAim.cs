@@ -89,7 +89,7 @@ internal static class ShikamaruAim
         {
             // The ids travel as quaternion floats, which hold whole numbers exactly only up to
             // 16,777,216; HandleEnd rounds them back. kind goes in z.
-            spell.RpcPlayEffect((SpellEffectType)11806, Vector3.zero, new Quaternion(npcId, casterId, kind, 0f));
+            spell.RpcPlayEffect((SpellEffectType)Fx.ShikamaruEndCode, Vector3.zero, new Quaternion(npcId, casterId, kind, 0f));
         }
         catch (System.Exception ex) { Plugin.Log.LogWarning("Shikamaru Wand: couldn't end a shadow effect (" + ex.Message + ")."); }
     }
@@ -100,7 +100,7 @@ internal static class ShikamaruAim
     public static bool HandleEnd(int code, Quaternion rotation)
     {
         // Other codes are left for the caller to pass on to the stock handler.
-        if (code != 11806) { return false; }
+        if (code != Fx.ShikamaruEndCode) { return false; }
         Fx.ShikamaruEnd(
             (uint)Mathf.RoundToInt(rotation.x),
             (uint)Mathf.RoundToInt(rotation.y),
@@ -187,7 +187,7 @@ public class ShikamaruPossessionSpell : Spell
             // Packing: x is the Monster's netId, y the travel time, z the hold duration, w the
             // caster's netId. The client handler below reads the same slots.
             RpcPlayEffect(
-                (SpellEffectType)11801,
+                (SpellEffectType)Fx.ShikamaruShadowCode,
                 target.transform.position,
                 new Quaternion(target.netId, travel, duration, casterPawn.netId));
 
@@ -205,7 +205,7 @@ public class ShikamaruPossessionSpell : Spell
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
         SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 11801)
+        if ((int)effectType == Fx.ShikamaruShadowCode)
         {
             Fx.ShikamaruShadow(
                 Who.Named(rotation.w, NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null),
@@ -454,7 +454,7 @@ public class ShikamaruNeckBindSpell : Spell
 
             // Packing: x is the Monster's netId, y the duration, w the caster's netId.
             RpcPlayEffect(
-                (SpellEffectType)11802,
+                (SpellEffectType)Fx.ShikamaruNeckCode,
                 target.transform.position,
                 new Quaternion(target.netId, duration, 0f, casterPawn.netId));
 
@@ -470,7 +470,7 @@ public class ShikamaruNeckBindSpell : Spell
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
         SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 11802)
+        if ((int)effectType == Fx.ShikamaruNeckCode)
         {
             Pawn pawn = Who.Named(rotation.w, NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null);
             uint monster = (uint)Mathf.RoundToInt(rotation.x);

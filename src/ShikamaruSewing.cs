@@ -71,7 +71,7 @@ public class ShikamaruSewingSpell : Spell
                 if (!NpcHold.Add(npc, key, Reach + duration)) { continue; }
                 pinned.Add(npc);
                 RpcPlayEffect(
-                    (SpellEffectType)11803,
+                    (SpellEffectType)Fx.ShikamaruSewCode,
                     npc.CenterPosition,
                     new Quaternion(npc.netId, duration, Reach, casterPawn.netId));
             }
@@ -95,7 +95,7 @@ public class ShikamaruSewingSpell : Spell
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
         SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 11803)
+        if ((int)effectType == Fx.ShikamaruSewCode)
         {
             Pawn pawn = Who.Named(rotation.w, NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null);
             uint monster = (uint)Mathf.RoundToInt(rotation.x);

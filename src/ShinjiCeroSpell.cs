@@ -58,7 +58,7 @@ namespace JujutsuWand
 
                 Vector3 mouth = Bones.Mouth(casterPawn);
                 // x, y and z carry the mouth position and w the blast radius.
-                RpcPlayEffect((SpellEffectType)17204, impact, new Quaternion(mouth.x, mouth.y, mouth.z, radius));
+                RpcPlayEffect((SpellEffectType)Fx.ShinjiCeroCode, impact, new Quaternion(mouth.x, mouth.y, mouth.z, radius));
             }
             catch (Exception ex) { Plugin.Log.LogError("Shinji Cero failed: " + ex); }
         }
@@ -66,7 +66,7 @@ namespace JujutsuWand
         // The beam starts at the caster's mouth.
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 17204)
+            if ((int)effectType == Fx.ShinjiCeroCode)
             {
                 // Each client looks up the caster itself, to tell whether it is the caster's own
                 // view.

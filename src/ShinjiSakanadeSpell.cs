@@ -40,7 +40,7 @@ namespace JujutsuWand
                 Vector3 flat = MayuriKit.FlatAim(casterPawn);
                 // x and z carry the flat aim direction, z also the range and w the cone angle; the
                 // client rebuilds the direction with y = 0.
-                RpcPlayEffect((SpellEffectType)17201, self.position,
+                RpcPlayEffect((SpellEffectType)Fx.ShinjiSakanadeCode, self.position,
                     new Quaternion(flat.x, flat.z, range, Cfg.ShinjiSakanadeAngle.Value));
 
                 // Counts only monsters that were really held, which decides the refund below.
@@ -61,7 +61,7 @@ namespace JujutsuWand
                             npc.transform.rotation = Quaternion.LookRotation(away.normalized);
                     }
                     catch (Exception) { }
-                    RpcPlayEffect((SpellEffectType)17202, npc.CenterPosition,
+                    RpcPlayEffect((SpellEffectType)Fx.ShinjiDazedCode, npc.CenterPosition,
                         new Quaternion(npc.netId, seconds, 0f, 0f));
                     dazed++;
                 }
@@ -78,8 +78,8 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 17201) { Fx.ShinjiSakanadeHaze(position, new Vector3(rotation.x, 0f, rotation.y), rotation.z, rotation.w); return; }
-            if (t == 17202) { Fx.ShinjiDazed((uint)Mathf.RoundToInt(rotation.x), rotation.y); return; }
+            if (t == Fx.ShinjiSakanadeCode) { Fx.ShinjiSakanadeHaze(position, new Vector3(rotation.x, 0f, rotation.y), rotation.z, rotation.w); return; }
+            if (t == Fx.ShinjiDazedCode) { Fx.ShinjiDazed((uint)Mathf.RoundToInt(rotation.x), rotation.y); return; }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }

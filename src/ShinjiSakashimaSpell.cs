@@ -56,11 +56,11 @@ namespace JujutsuWand
                 }
 
                 // x carries the radius and y the seconds, for the ring visual.
-                RpcPlayEffect((SpellEffectType)17206, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.ShinjiSakashimaCode, casterPawn.transform.position,
                     new Quaternion(radius, lifeSeconds, 0f, 0f));
                 // Each victim gets the same dazed mark as Sakanade's.
                 foreach (var npc in caught)
-                    RpcPlayEffect((SpellEffectType)17202, npc.CenterPosition,
+                    RpcPlayEffect((SpellEffectType)Fx.ShinjiDazedCode, npc.CenterPosition,
                         new Quaternion(npc.netId, lifeSeconds, 0f, 0f));
 
                 // The runner receives only the monsters that were actually held, with the same
@@ -76,17 +76,17 @@ namespace JujutsuWand
         {
             // The target point travels as the RPC position, the origin packed in x, y and z; w is
             // unused.
-            RpcPlayEffect((SpellEffectType)17207, to, new Quaternion(from.x, from.y, from.z, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.ShinjiBlowCode, to, new Quaternion(from.x, from.y, from.z, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 17206) { Fx.ShinjiSakashima(position, rotation.x); return; }
+            if (t == Fx.ShinjiSakashimaCode) { Fx.ShinjiSakashima(position, rotation.x); return; }
             // The netId comes back from a float and is rounded to a uint.
-            if (t == 17202) { Fx.ShinjiDazed((uint)Mathf.RoundToInt(rotation.x), rotation.y); return; }
+            if (t == Fx.ShinjiDazedCode) { Fx.ShinjiDazed((uint)Mathf.RoundToInt(rotation.x), rotation.y); return; }
             // Without spell data the blow plays with an empty event reference.
-            if (t == 17207) { Fx.ShinjiBlow(new Vector3(rotation.x, rotation.y, rotation.z), position, spellData != null ? spellData.impactEvent : default(EventReference)); return; }
+            if (t == Fx.ShinjiBlowCode) { Fx.ShinjiBlow(new Vector3(rotation.x, rotation.y, rotation.z), position, spellData != null ? spellData.impactEvent : default(EventReference)); return; }
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }

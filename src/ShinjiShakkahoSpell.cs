@@ -48,14 +48,14 @@ namespace JujutsuWand
                 // w packs two values. Radius is kept to one decimal and scaled by 1000, with the
                 // delay added: radius 2.5 and delay 1.3 give 2501.3. This works only because the
                 // delay is always under 100.
-                RpcPlayEffect((SpellEffectType)17203, impact, new Quaternion(start.x, start.y, start.z, delay + Mathf.Round(radius * 10f) * 100f));
+                RpcPlayEffect((SpellEffectType)Fx.ShinjiShakkahoCode, impact, new Quaternion(start.x, start.y, start.z, delay + Mathf.Round(radius * 10f) * 100f));
             }
             catch (Exception ex) { Plugin.Log.LogError("Shakkaho failed: " + ex); }
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 17203)
+            if ((int)effectType == Fx.ShinjiShakkahoCode)
             {
                 // Undoes the packing: floor(2501.3 / 100) = 25, which becomes radius 2.5.
                 float radius = Mathf.Floor(rotation.w / 100f) / 10f;

@@ -60,7 +60,7 @@ namespace JujutsuWand
             Vector3 tip = Tip(eye);
             // The quaternion is a four-float payload: xyz is the wand tip and w is the poison
             // stack count. Show reads w back with RoundToInt.
-            Send(19301, hit.Point, new Quaternion(tip.x, tip.y, tip.z, poison));
+            Send(Fx.ShinobuCapriceCode, hit.Point, new Quaternion(tip.x, tip.y, tip.z, poison));
         }
 
         private bool StabProp(Combat.TargetHit hit, Vector3 dir)
@@ -80,7 +80,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19301) return false;
+            if (code != Fx.ShinobuCapriceCode) return false;
             ShinobuFx.Stab(PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z)), position,
                 Mathf.RoundToInt(data.w));
             ShinobuFx.Butterfly(position, 0.5f, 0.6f);
@@ -108,13 +108,13 @@ namespace JujutsuWand
             // visuals.
             new GameObject("MOD_ShinobuEye").AddComponent<ShinobuEyeRunner>().Init(this, npc, stabs);
             // Net ids travel as floats and are turned back into uint with RoundToInt in Show.
-            Send(19302, npc.CenterPosition,
+            Send(Fx.ShinobuEyeCode, npc.CenterPosition,
                 new Quaternion(npc.netId, stabs, casterPawn.netId, 0f));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19302) return false;
+            if (code != Fx.ShinobuEyeCode) return false;
             NpcBehaviour npc = DemonSlayerKit.ById<NpcBehaviour>((uint)Mathf.RoundToInt(data.x));
             new GameObject("MOD_ShinobuEyeFx").AddComponent<ShinobuEyeFx>()
                 .Init(npc != null ? npc.transform : null, position, Mathf.RoundToInt(data.y));
@@ -178,7 +178,7 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.ShinobuStepsSeconds.Value, 1f, 600f);
             // y carries the duration (1–600 s) and z the speed multiplier (1–4).
-            Send(19303, casterPawn.transform.position,
+            Send(Fx.ShinobuStepsCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId,
                     seconds,
                     Mathf.Clamp(Cfg.ShinobuStepsSpeed.Value, 1f, 4f), 0f));
@@ -186,7 +186,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19303) return false;
+            if (code != Fx.ShinobuStepsCode) return false;
             Pawn pawn = CasterNamed(data.x);
             // The code is still claimed as handled when the caster is unknown on this client.
             if (pawn == null) return true;
@@ -215,14 +215,14 @@ namespace JujutsuWand
             DemonSlayerKit.Heal(patient, Mathf.Max(0, Cfg.ShinobuMedicineHeal.Value));
 
             Vector3 vial = Tip(casterPawn.transform.position + Vector3.up * 1.3f);
-            Send(19304, vial,
+            Send(Fx.ShinobuMedicineCode, vial,
                 new Quaternion(patient.netId, casterPawn.netId, 0f, 0f));
             Plugin.Log.LogInfo("Medicine for " + patient.PlayerName + ".");
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19304) return false;
+            if (code != Fx.ShinobuMedicineCode) return false;
             Pawn patient = DemonSlayerKit.ById<Pawn>((uint)Mathf.RoundToInt(data.x));
             if (patient != null)
                 new GameObject("MOD_ShinobuMedicineFx").AddComponent<ShinobuVialFx>().Init(position, patient);
@@ -250,12 +250,12 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.ShinobuCloudSeconds.Value, 1f, 120f);
             new GameObject("MOD_ShinobuCloud").AddComponent<ShinobuCloudRunner>()
                 .Init(NetworkcasterIdentity, place, radius, seconds);
-            Send(19305, place, new Quaternion(radius, seconds, 0f, 0f));
+            Send(Fx.ShinobuCloudCode, place, new Quaternion(radius, seconds, 0f, 0f));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19305) return false;
+            if (code != Fx.ShinobuCloudCode) return false;
             new GameObject("MOD_ShinobuCloudFx")
                 .AddComponent<ShinobuCloudFx>().Init(position, data.x, data.y);
             Fx.PlaySound(CastSound, position);

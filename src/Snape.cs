@@ -26,7 +26,7 @@ namespace JujutsuWand
                     Mathf.Clamp(Cfg.SnapeSectumsempraBleedSeconds.Value, 0f, 60f));
                 // x is the monster's net id and y the bleed seconds. z and w are the aim's x and
                 // z, used as the flat direction of the gash.
-                Send(12501, hit.Npc.CenterPosition,
+                Send(Fx.SnapeSectumCode, hit.Npc.CenterPosition,
                     new Quaternion(hit.Npc.netId,
                         Mathf.Clamp(Cfg.SnapeSectumsempraBleedSeconds.Value, 0f, 60f), dir.x, dir.z));
             }
@@ -37,7 +37,7 @@ namespace JujutsuWand
                     Combat.HitPlayer(hit.Player, Mathf.Max(0, Cfg.SnapeSectumsempraPlayerDamage.Value), 2f, dir,
                         caster, true);
                 // x = 0 marks "no monster". Show only looks up ids above 0.5.
-                Send(12501, hit.Point, new Quaternion(0f, 0f, dir.x, dir.z));
+                Send(Fx.SnapeSectumCode, hit.Point, new Quaternion(0f, 0f, dir.x, dir.z));
             }
             else
             {
@@ -47,7 +47,7 @@ namespace JujutsuWand
                 {
                     Combat.DamageProp(prop, Mathf.Max(0, Cfg.SnapeSectumsempraPropDamage.Value),
                         dir * 4f, caster);
-                    Send(12501, hit.Point, new Quaternion(0f, 0f, dir.x, dir.z));
+                    Send(Fx.SnapeSectumCode, hit.Point, new Quaternion(0f, 0f, dir.x, dir.z));
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 12501) return false;
+            if (code != Fx.SnapeSectumCode) return false;
 
             NpcBehaviour victim = data.x > 0.5f
                 ? TanjiroShared.Npc((uint)Mathf.RoundToInt(data.x)) : null;
@@ -105,7 +105,7 @@ namespace JujutsuWand
                 // Drop damage lands once, after the hold time, and only if the monster is still
                 // alive then.
                 TanjiroLater.Run(hold, () => end(hold));
-                Send(12502, npc.CenterPosition,
+                Send(Fx.SnapeLevicorpusCode, npc.CenterPosition,
                     new Quaternion(npc.netId, hold, 0f, 0f));
                 Plugin.Log.LogInfo("Levicorpus on " + npc.name + ".");
                 return;
@@ -139,12 +139,12 @@ namespace JujutsuWand
                 if (prop != null && prop.isDestroyed == false)
                     Combat.DamageProp(prop, dmg, Vector3.down * 2f, caster);
             });
-            Send(12502, Transmute.BoundsOf(prop.gameObject).center, new Quaternion(0f, 0.6f, 1f, 0f));
+            Send(Fx.SnapeLevicorpusCode, Transmute.BoundsOf(prop.gameObject).center, new Quaternion(0f, 0.6f, 1f, 0f));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 12502) return false;
+            if (code != Fx.SnapeLevicorpusCode) return false;
             NpcBehaviour victim = data.x > 0.5f
                 ? TanjiroShared.Npc((uint)Mathf.RoundToInt(data.x)) : null;
             new GameObject("MOD_SnapeLevicorpus")
@@ -184,9 +184,9 @@ namespace JujutsuWand
 
             // 12503 opens the mind window and marker at the monster. 12506 draws the trail to the
             // destination. Both only act on the caster's own client.
-            Send(12503, npc.CenterPosition,
+            Send(Fx.SnapeLegilimensCode, npc.CenterPosition,
                 new Quaternion(casterPawn.netId, npc.netId, seconds, 0f));
-            Send(12506, destination,
+            Send(Fx.SnapeRouteCode, destination,
                 new Quaternion(casterPawn.netId, npc.netId, seconds, 0f));
             Plugin.Log.LogInfo("Legilimens: looking through the eyes of " + npc.name + ".");
         }
@@ -195,15 +195,15 @@ namespace JujutsuWand
         {
             switch (code)
             {
-                case 12503:
-                case 12506:
+                case Fx.SnapeLegilimensCode:
+                case Fx.SnapeRouteCode:
                 {
                     Pawn caster = CasterNamed(data.x);
                     NpcBehaviour victim = TanjiroShared.Npc((uint)Mathf.RoundToInt(data.y));
                     // Every client hears the cast sound, once, from the 12503 message.
-                    if (code == 12503) Fx.PlaySound(CastSound, position);
+                    if (code == Fx.SnapeLegilimensCode) Fx.PlaySound(CastSound, position);
                     if (caster == null || caster.isLocalPlayer == false || victim == null) return true;
-                    if (code == 12503)
+                    if (code == Fx.SnapeLegilimensCode)
                     {
                         SnapeMindWindow.Open(victim, data.z);
                         TanjiroMarker.Add(victim.transform, victim.transform.position,
@@ -244,7 +244,7 @@ namespace JujutsuWand
             // Speed and seconds are packed into w as round(speed×10)×1000 + seconds. Speed 2.5 and
             // 30 s give 25×1000 + 30 = 25030. This keeps one decimal of speed and needs seconds
             // below 1000, which the 120 s clamp ensures.
-            Send(12504, from,
+            Send(Fx.SnapeDoeCode, from,
                 new Quaternion(deer.x, deer.y, deer.z,
                     Mathf.Round(speed * 10f) * 1000f + seconds));
 
@@ -255,7 +255,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 12504) return false;
+            if (code != Fx.SnapeDoeCode) return false;
             // Unpacking 25030: floor(25.03) = 25, giving speed 2.5, and 25030 − 25000 = 30 s.
             float speed = Mathf.Floor(data.w / 1000f) / 10f;
             float seconds = (data.w - Mathf.Floor(data.w / 1000f) * 1000f);
@@ -279,7 +279,7 @@ namespace JujutsuWand
             // caster's client in Show.
             SnapeSmokeRunner.Begin(casterPawn, NetworkcasterIdentity, seconds);
             // y carries seconds, z flight speed (1–40) and w climb rate (0.5–30).
-            Send(12505, casterPawn.transform.position,
+            Send(Fx.SnapeSmokeCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId,
                     seconds,
                     Mathf.Clamp(Cfg.SnapeDarkSmokeSpeed.Value, 1f, 40f),
@@ -290,7 +290,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 12505) return false;
+            if (code != Fx.SnapeSmokeCode) return false;
             Pawn caster = CasterNamed(data.x);
             // The code is claimed even when the caster can't be found, but nothing is shown.
             if (caster == null) return true;

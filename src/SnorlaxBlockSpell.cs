@@ -17,8 +17,8 @@ namespace JujutsuWand
         /// must stay distinct from every other code routed through it: 14506, 14507 and 14508 are
         /// taken in this file.
         /// </summary>
-        private const int BlockCode = 14506;
-        private const int BlockEndCode = 14507;
+        private const int BlockCode = Fx.SnorlaxBlockCode;
+        private const int BlockEndCode = Fx.SnorlaxBlockEndCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()
@@ -215,7 +215,7 @@ namespace JujutsuWand
     // current health and deals more damage for a while after.
     public class SnorlaxDrumSpell : Spell
     {
-        private const int DrumCode = 14508;
+        private const int DrumCode = Fx.SnorlaxDrumCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()

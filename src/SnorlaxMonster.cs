@@ -101,8 +101,8 @@ namespace JujutsuWand
     /// <summary>Leap up and come straight down where you are looking. Damage in a circle.</summary>
     public class SnorlaxSlamSpell : Spell
     {
-        private const int EffectSlam = 14501;
-        private const int EffectImpact = 14502;
+        private const int EffectSlam = Fx.SnorlaxSlamCode;
+        private const int EffectImpact = Fx.SnorlaxSlamImpactCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -478,7 +478,7 @@ namespace JujutsuWand
     /// <summary>Put the monster under the crosshair to sleep for a while.</summary>
     public class SnorlaxYawnSpell : Spell
     {
-        private const int EffectYawn = 14503;
+        private const int EffectYawn = Fx.SnorlaxYawnCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -585,8 +585,8 @@ namespace JujutsuWand
     /// <summary>Sleep in place for a while, then wake up healed.</summary>
     public class SnorlaxRestSpell : Spell
     {
-        private const int EffectRest = 14504;
-        private const int EffectWake = 14505;
+        private const int EffectRest = Fx.SnorlaxRestCode;
+        private const int EffectWake = Fx.SnorlaxWakeCode;
 
         public override bool IsInstantCast { get { return true; } }
 

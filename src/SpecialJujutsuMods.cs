@@ -33,13 +33,13 @@ namespace JujutsuWand
                 Vector3 end, tip=PokeAim.WandTip(this,out end)?end:o;
                 // The rotation is a payload, not a rotation: xyz carries the wand tip (or the aim
                 // origin if there is none) and w carries the blast radius.
-                RpcPlayEffect((SpellEffectType)20901,p,new Quaternion(tip.x,tip.y,tip.z,rad));
+                RpcPlayEffect((SpellEffectType)Fx.BakugoApCode,p,new Quaternion(tip.x,tip.y,tip.z,rad));
             } catch(Exception e){ Plugin.Log.LogError("AP Shot failed: "+e); }
         }
         /// <summary>
         /// Unpacks the payload from the cast: xyz is the beam start and w is the blast radius.
         /// </summary>
-        protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType,Vector3 position,Quaternion rotation){ if((int)effectType==20901){ Fx.BakugoBeam(PokeAim.StartPoint(this,new Vector3(rotation.x,rotation.y,rotation.z)),position); Fx.BakugoBlast(position,rotation.w,false); Fx.PlaySound(spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference),position); }else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType,position,rotation); }
+        protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType,Vector3 position,Quaternion rotation){ if((int)effectType==Fx.BakugoApCode){ Fx.BakugoBeam(PokeAim.StartPoint(this,new Vector3(rotation.x,rotation.y,rotation.z)),position); Fx.BakugoBlast(position,rotation.w,false); Fx.PlaySound(spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference),position); }else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType,position,rotation); }
     }
 
     public class BakugoClusterSpell : YAPYAP.Spell
@@ -74,13 +74,13 @@ namespace JujutsuWand
                     // w packs radius + 1000 × delay in hundredths, e.g. radius 2.5 with delay 0.36
                     // gives 36002.5. The radius is clamped to at most 5, so it never spills into
                     // the thousands.
-                    RpcPlayEffect((SpellEffectType)20902,to,new Quaternion(tip.x,tip.y,tip.z,rad+1000*Mathf.Round(delay*100)));
+                    RpcPlayEffect((SpellEffectType)Fx.BakugoClusterCode,to,new Quaternion(tip.x,tip.y,tip.z,rad+1000*Mathf.Round(delay*100)));
                 }
             } catch(Exception e){ Plugin.Log.LogError("Cluster Blast failed: "+e); }
         }
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType,Vector3 position,Quaternion rotation)
         {
-            if ((int)effectType==20902)
+            if ((int)effectType==Fx.BakugoClusterCode)
             {
                 // Reverses the packing: 36002.5 gives burst 36, delay 0.36 and a remainder of 2.5.
                 float burst=Mathf.Floor(rotation.w/1000f), flight=rotation.w-burst*1000f, delay=burst/100f;
@@ -104,12 +104,12 @@ namespace JujutsuWand
                 int count=0;
                 // Only monsters that NpcHold accepts get the daze effect and are counted.
                 // Protected NPCs are never held.
-                foreach(var m in LawKit.Monsters(p,r,owner)){if(Combat.IsProtectedNpc(m))continue;if(NpcHold.Add(m,"BakugoStun",sec)){RpcPlayEffect((SpellEffectType)20904,m.transform.position,new Quaternion((float)m.netId,sec,0,0));count++;}}
+                foreach(var m in LawKit.Monsters(p,r,owner)){if(Combat.IsProtectedNpc(m))continue;if(NpcHold.Add(m,"BakugoStun",sec)){RpcPlayEffect((SpellEffectType)Fx.BakugoDazeCode,m.transform.position,new Quaternion((float)m.netId,sec,0,0));count++;}}
                 // Zero turns the player flash off on every client. The flash is only possible with
                 // friendly fire on.
                 float fr=Cfg.FriendlyFire.Value?Mathf.Clamp(Cfg.BakugoStunPlayerFlashSeconds.Value,0,5):0;
                 // x is the radius, y is the flash seconds and z is the caster's netId.
-                RpcPlayEffect((SpellEffectType)20903,p,new Quaternion(r,fr,(float)NetworkcasterIdentity.netId,0));
+                RpcPlayEffect((SpellEffectType)Fx.BakugoStunCode,p,new Quaternion(r,fr,(float)NetworkcasterIdentity.netId,0));
                 Plugin.Log.LogInfo("Stun Grenade dazed "+count+" monster(s).");
             }catch(Exception e){Plugin.Log.LogError("Stun Grenade failed: "+e);}
         }
@@ -118,8 +118,8 @@ namespace JujutsuWand
             // Each client flashes only its own local player, and only when that player is in the
             // radius, its netId differs from z and no wall stands between the blast and head
             // height.
-            if((int)effectType==20903){Fx.BakugoFlash(position,rotation.x);float fr=rotation.y;if(fr>.01f)foreach(var pl in LawKit.PlayersNear(position,rotation.x)){if(pl.isLocalPlayer&&(int)pl.netId!=Mathf.RoundToInt(rotation.z)&&!Combat.BlockedByWall(position,pl.transform.position+Vector3.up*1.5f,null,pl.transform))BakugoScreenFlash.Show(fr);}Fx.PlaySound(spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference),position);}
-            else if((int)effectType==20904)Fx.BakugoDaze((uint)Mathf.RoundToInt(rotation.x),position,rotation.y);
+            if((int)effectType==Fx.BakugoStunCode){Fx.BakugoFlash(position,rotation.x);float fr=rotation.y;if(fr>.01f)foreach(var pl in LawKit.PlayersNear(position,rotation.x)){if(pl.isLocalPlayer&&(int)pl.netId!=Mathf.RoundToInt(rotation.z)&&!Combat.BlockedByWall(position,pl.transform.position+Vector3.up*1.5f,null,pl.transform))BakugoScreenFlash.Show(fr);}Fx.PlaySound(spellData!=null?spellData.impactEvent:default(FMODUnity.EventReference),position);}
+            else if((int)effectType==Fx.BakugoDazeCode)Fx.BakugoDaze((uint)Mathf.RoundToInt(rotation.x),position,rotation.y);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType,position,rotation);
         }
     }

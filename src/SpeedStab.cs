@@ -57,7 +57,7 @@ namespace JujutsuWand
                 uint target = npc != null ? npc.netId : prop.netId;
                 // Start position goes in xyz and the target's netId in w, so clients can draw the
                 // stab out and back.
-                RpcPlayEffect((YAPYAP.SpellEffectType)11703, spot,
+                RpcPlayEffect((YAPYAP.SpellEffectType)Fx.NaoyaStabCode, spot,
                     new Quaternion(start.x, start.y, start.z, target));
                 Plugin.Log.LogInfo($"Speed Stab: {thing.name}, {Vector3.Distance(start, spot):0.#}m away.");
             }
@@ -66,7 +66,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(YAPYAP.SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 11703)
+            if ((int)effectType == Fx.NaoyaStabCode)
             {
                 Pawn pawn = NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null;
                 // The client reads its own config with the same clamp, so the return animation

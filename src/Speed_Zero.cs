@@ -38,7 +38,7 @@ namespace JujutsuWand
             casterPawn.NotifyTeleported();
             // The destination rides in the quaternion's x, y and z, and the caster's netId in w.
             // Show reads x, y and z back as the end point.
-            Send(19904, here, new Quaternion(spot.x, spot.y, spot.z, (float)casterPawn.netId));
+            Send(Fx.ZoroLostCode, here, new Quaternion(spot.x, spot.y, spot.z, (float)casterPawn.netId));
             casterPawn.SvTeleport(spot, false, false);
             Plugin.Log.LogInfo($"Lost: wandered {Vector3.Distance(here, spot):0} m{(loot ? " (next to some loot)" : "")}.");
         }
@@ -99,7 +99,7 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 19904) return false;
+            if (code != Fx.ZoroLostCode) return false;
             Vector3 dest = new Vector3(data.x, data.y, data.z);
             new GameObject("MOD_ZoroLostFx").AddComponent<ZoroLostFx>().Init(position, dest);
             // There is a poof at both ends, raised 1 m off the floor.
@@ -127,7 +127,7 @@ namespace JujutsuWand
             Pawn pawn = casterPawn;
             int strikes = 0;
             // x carries the caster's netId and y the duration. Show looks the caster up from x.
-            Send(19905, pawn.transform.position, new Quaternion((float)pawn.netId, seconds, 0, 0));          // data.y = seconds, for the wind-up
+            Send(Fx.ZoroAsuraCode, pawn.transform.position, new Quaternion((float)pawn.netId, seconds, 0, 0));          // data.y = seconds, for the wind-up
             SanjiKitRepeat.Run("ZoroAsura", 0.3f, every, seconds - 0.3f, k =>
             {
                 // A destroyed or dead caster yields false here. Every other tick yields true.
@@ -145,7 +145,7 @@ namespace JujutsuWand
                     strikes++;
                     // The flat direction goes in x and y, and the netId in z. Show reads the
                     // caster from data.z.
-                    Send(19906, foe.CenterPosition, new Quaternion(to.x, to.z, (float)pawn.netId, 0));
+                    Send(Fx.ZoroAsuraStrikeCode, foe.CenterPosition, new Quaternion(to.x, to.z, (float)pawn.netId, 0));
                     return true;
                 }
                 NetworkPhysicsPropDestroy dent = Combat.NearestBreakable(from, reach, false);
@@ -154,7 +154,7 @@ namespace JujutsuWand
                     Vector3 to = SanjiKit.Flat(dent.transform.position - from);
                     // Props get the flat direction scaled by 4 as their push.
                     Combat.DamageProp(dent, Mathf.Max(0, Cfg.ZoroAsuraPropDamage.Value), to * 4f, caster);
-                    Send(19906, dent.transform.position, new Quaternion(to.x, to.z, (float)pawn.netId, 0));
+                    Send(Fx.ZoroAsuraStrikeCode, dent.transform.position, new Quaternion(to.x, to.z, (float)pawn.netId, 0));
                 }
                 return true;
             }, () => Plugin.Log.LogInfo($"Asura: {strikes} strike(s)."));
@@ -162,14 +162,14 @@ namespace JujutsuWand
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code == 19905)
+            if (code == Fx.ZoroAsuraCode)
             {
                 Pawn who = CasterNamed(data.x);
                 if (who != null) new GameObject("MOD_ZoroAsuraFx").AddComponent<ZoroAsuraFx>().Init(who, data.y);
                 Fx.PlaySound(CastSound, position);
                 return true;
             }
-            if (code == 19906)
+            if (code == Fx.ZoroAsuraStrikeCode)
             {
                 Pawn who = CasterNamed(data.z);
                 // If the caster is not found locally, the strike line starts at the hit point

@@ -43,7 +43,7 @@ namespace JujutsuWand
                 // The quaternion carries data rather than a rotation: x is the caster's netId, y
                 // the seconds, z the speed multiplier clamped to 1..3. A float holds whole numbers
                 // exactly only up to 16,777,216.
-                RpcPlayEffect((SpellEffectType)17205, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.ShinjiMaskCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, seconds, Mathf.Clamp(Cfg.ShinjiMaskSpeed.Value, 1f, 3f), 0f));
             }
             catch (Exception ex) { Plugin.Log.LogError("Hollow Mask failed: " + ex); }
@@ -51,7 +51,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 17205)
+            if ((int)effectType == Fx.ShinjiMaskCode)
             {
                 // rotation.x is the netId packed on the server.
                 Pawn pawn = Who.Named(rotation.x);

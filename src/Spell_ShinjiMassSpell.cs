@@ -74,7 +74,7 @@ namespace JujutsuWand
                 float life = Spread + pull + 0.6f;
                 // The ring is placed on the floor below the caster. x is the radius, y the spread
                 // and z the lifetime.
-                RpcPlayEffect((SpellEffectType)11804, Combat.FloorBelow(center + Vector3.up * 0.5f, src, 3f), new Quaternion(radius, Spread, life, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.ShikamaruMassCode, Combat.FloorBelow(center + Vector3.up * 0.5f, src, 3f), new Quaternion(radius, Spread, life, 0f));
                 new GameObject("MOD_ShikamaruMass").AddComponent<ShikamaruMassRunner>().Init(this, NetworkcasterIdentity, list, radius, pull);
                 Plugin.Log.LogInfo("Mass Shadow Possession: " + list.Count + " monster(s) in a " + radius.ToString("0") + "m circle.");
             }
@@ -85,14 +85,14 @@ namespace JujutsuWand
         public void SvGrab(NpcBehaviour npc, float pull)
         {
             // The netId travels as a float in x, and the pull seconds in y.
-            RpcPlayEffect((SpellEffectType)11805, npc.transform.position, new Quaternion(npc.netId, pull, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.ShikamaruGrabCode, npc.transform.position, new Quaternion(npc.netId, pull, 0f, 0f));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 11804) { Fx.ShikamaruMass(position, rotation.x, rotation.y, rotation.z, spellData != null ? spellData.customEvent : default(EventReference)); return; }
-            if (t == 11805) { Fx.ShikamaruGrab((uint)Mathf.RoundToInt(rotation.x), rotation.y, spellData != null ? spellData.impactEvent : default(EventReference)); return; }
+            if (t == Fx.ShikamaruMassCode) { Fx.ShikamaruMass(position, rotation.x, rotation.y, rotation.z, spellData != null ? spellData.customEvent : default(EventReference)); return; }
+            if (t == Fx.ShikamaruGrabCode) { Fx.ShikamaruGrab((uint)Mathf.RoundToInt(rotation.x), rotation.y, spellData != null ? spellData.impactEvent : default(EventReference)); return; }
             // Effect types that ShikamaruAim handles stop here before reaching the base handler.
             if (ShikamaruAim.HandleEnd(t, rotation)) return;
             base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);

@@ -9,8 +9,8 @@ namespace JujutsuWand
     /// <summary>Leap up, then crash into the ground on landing.</summary>
     public class Poke2BodySlamSpell : Spell
     {
-        private const int LeapCode = 8101;
-        private const int ImpactCode = 8102;
+        private const int LeapCode = Fx.BodySlamCode;
+        private const int ImpactCode = Fx.BodySlamImpactCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -18,7 +18,7 @@ namespace JujutsuWand
         /// Sent to clients cast as a SpellEffectType and matched again in the RPC handler below, so
         /// it must differ from any effect code the base handler uses.
         /// </summary>
-        const int MeteorEffect = 15105;
+        const int MeteorEffect = Fx.DragoniteMeteorCode;
 
         public override bool IsInstantCast => true;
 
@@ -156,7 +156,7 @@ namespace JujutsuWand
     /// <summary>Firestorm. Flames circle you for a while.</summary>
     public class DumbledoreFirestormSpell : NoelleSpell
     {
-        const int FirestormEffect = 12401;
+        const int FirestormEffect = Fx.DumbledoreFirestormCode;
 
         protected override string Label { get { return "Firestorm"; } }
 

@@ -6,8 +6,8 @@ namespace JujutsuWand
     /// <summary>Water Shield. A sphere of water guards you, then bursts outward.</summary>
     public class DumbledoreWaterShieldSpell : NoelleSpell
     {
-        const int ShieldEffect = 12402;
-        const int BurstEffect = 12403;
+        const int ShieldEffect = Fx.DumbledoreWaterShieldCode;
+        const int BurstEffect = Fx.DumbledoreWaterBurstCode;
 
         protected override string Label { get { return "Water Shield"; } }
 
@@ -62,7 +62,7 @@ namespace JujutsuWand
     /// <summary>Fawkes. You vanish in flame to the nearest teammate, or a random safe spot, with fire where you left and where you land.</summary>
     public class DumbledoreFawkesSpell : NoelleSpell
     {
-        const int FawkesEffect = 12404;
+        const int FawkesEffect = Fx.DumbledoreFawkesCode;
 
         protected override string Label { get { return "Fawkes"; } }
 
@@ -157,8 +157,8 @@ namespace JujutsuWand
     /// <summary>Elder Wand. A wand floats beside you for a while and fires bolts at the nearest monster.</summary>
     public class DumbledoreElderWandSpell : NoelleSpell
     {
-        const int WandEffect = 12405;
-        const int BoltEffect = 12406;
+        const int WandEffect = Fx.DumbledoreElderWandCode;
+        const int BoltEffect = Fx.DumbledoreElderBoltCode;
 
         protected override string Label { get { return "Elder Wand"; } }
 

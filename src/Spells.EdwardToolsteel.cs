@@ -22,7 +22,7 @@ namespace JujutsuWand
     /// <summary>Stone Spikes. Spikes rise from the ground in a row out to your aim.</summary>
     public class EdwardSpikesSpell : EdwardKitSpell
     {
-        const int SpikesEffect = 22601;
+        const int SpikesEffect = Fx.EdwardSpikesCode;
 
         protected override string Label { get { return "Stone Spikes"; } }
 
@@ -86,8 +86,8 @@ namespace JujutsuWand
     /// <summary>Earth Hands. Hands of earth close round a few monsters and hold them where they stand.</summary>
     public class EdwardHandsSpell : EdwardKitSpell
     {
-        const int HandEffect = 22602;
-        const int HandsEffect = 22603;
+        const int HandEffect = Fx.EdwardHandsCode;
+        const int HandsEffect = Fx.EdwardCircleCode;
 
         protected override string Label { get { return "Earth Hands"; } }
 

@@ -250,7 +250,7 @@ public class HermioneConfringoSpell : Spell
             new GameObject("MOD_HermioneConfringo").AddComponent<HermioneConfringoBlast>().Init(this, NetworkcasterIdentity, point, travel);
             // The rotation carries no rotation here: xyz is the wand tip and w is the travel time.
             // The override below unpacks it in the same order.
-            RpcPlayEffect((SpellEffectType)12203, point, new Quaternion(tip.x, tip.y, tip.z, travel));
+            RpcPlayEffect((SpellEffectType)Fx.HermioneConfringoCode, point, new Quaternion(tip.x, tip.y, tip.z, travel));
         }
         catch (System.Exception e)
         {
@@ -260,12 +260,12 @@ public class HermioneConfringoSpell : Spell
 
     public void SvBurning(uint npcId, float seconds, Vector3 at)
     {
-        RpcPlayEffect((SpellEffectType)12204, at, new Quaternion(npcId, seconds, 0f, 0f));
+        RpcPlayEffect((SpellEffectType)Fx.HermioneBurnCode, at, new Quaternion(npcId, seconds, 0f, 0f));
     }
 
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 12203)
+        if ((int)effectType == Fx.HermioneConfringoCode)
         {
             Vector3 tip = PokeAim.StartPoint(this, new Vector3(rotation.x, rotation.y, rotation.z));
             Vector3 spot = position;
@@ -273,7 +273,7 @@ public class HermioneConfringoSpell : Spell
             Fx.HermioneConfringo(tip, spot, t, spellData != null ? spellData.impactEvent : default(EventReference));
             return;
         }
-        if ((int)effectType == 12204)
+        if ((int)effectType == Fx.HermioneBurnCode)
         {
             HermioneFlamesFx.Attach((uint)Mathf.RoundToInt(rotation.x), rotation.y, Fx.HermioneFireHot, Fx.HermioneFireDeep);
             return;
@@ -373,7 +373,7 @@ public class HermioneRevelioSpell : Spell
             Vector3 caster = casterPawn.transform.position;
             uint casterId = casterPawn.netId;
             // one pulse from the caster's side reaches every machine on its own
-            RpcPlayEffect((SpellEffectType)12205, caster, new Quaternion(radius, casterId, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.HermioneRevelioPulseCode, caster, new Quaternion(radius, casterId, 0f, 0f));
 
             int monsters = 0;
             foreach (var npc in Combat.FindEnemies(caster, radius))
@@ -383,7 +383,7 @@ public class HermioneRevelioSpell : Spell
                 if (npc.netIdentity == null) continue;
                 // The payload packs x as the target id, y as seconds, z as the caster id, and w as
                 // 0 for a monster.
-                RpcPlayEffect((SpellEffectType)12206, npc.CenterPosition, new Quaternion(npc.netId, seconds, casterId, 0f));
+                RpcPlayEffect((SpellEffectType)Fx.HermioneRevelioMarkCode, npc.CenterPosition, new Quaternion(npc.netId, seconds, casterId, 0f));
                 monsters++;
             }
             int players = 0;
@@ -394,7 +394,7 @@ public class HermioneRevelioSpell : Spell
                 if ((p.transform.position - caster).sqrMagnitude > radius * radius) continue;
                 // A w of 1 marks a player outline. The receiver tests w > 0.5 because the flag
                 // arrives as a float.
-                RpcPlayEffect((SpellEffectType)12206, p.transform.position, new Quaternion(p.netId, seconds, casterId, 1f));
+                RpcPlayEffect((SpellEffectType)Fx.HermioneRevelioMarkCode, p.transform.position, new Quaternion(p.netId, seconds, casterId, 1f));
                 players++;
             }
             Plugin.Log.LogInfo($"Revelio: {monsters} monster(s) and {players} player(s) outlined.");
@@ -407,14 +407,14 @@ public class HermioneRevelioSpell : Spell
 
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 12205)
+        if ((int)effectType == Fx.HermioneRevelioPulseCode)
         {
             // a pulse at the caster, seen and heard on every machine
             Fx.HermioneRevelioPulse(position, rotation.x);
             Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
             return;
         }
-        if ((int)effectType == 12206)
+        if ((int)effectType == Fx.HermioneRevelioMarkCode)
         {
             // the outline appears on the caster's own machine, and nowhere else
             var subject = HermioneShared.ById(rotation.z);
@@ -462,7 +462,7 @@ public class HermioneAlohomoraSpell : Spell
             var sent = HermioneShared.Resample(route, 1.5f, 80);
             // The route is sent as one header effect (12207) followed by one effect per point
             // (12208), and the same id ties them together.
-            HermioneShared.SendRoute(this, 12207, 12208, HermioneShared.NewId(), sent,
+            HermioneShared.SendRoute(this, Fx.HermioneRouteCode, Fx.HermioneRoutePointCode, HermioneShared.NewId(), sent,
                 Mathf.Clamp(Cfg.HermioneAlohomoraSeconds.Value, 2f, 120f), 0);
             Plugin.Log.LogInfo($"Alohomora: the way to the exit ({kind}, {sent.Length} points).");
         }
@@ -474,14 +474,14 @@ public class HermioneAlohomoraSpell : Spell
 
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 12207)
+        if ((int)effectType == Fx.HermioneRouteCode)
         {
             HermioneRouteFx.Begin(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), rotation.z,
                 Mathf.RoundToInt(rotation.w));
             Fx.PlaySound(spellData != null ? spellData.startEvent : default(EventReference), position);
             return;
         }
-        if ((int)effectType == 12208)
+        if ((int)effectType == Fx.HermioneRoutePointCode)
         {
             HermioneRouteFx.Point(Mathf.RoundToInt(rotation.x), Mathf.RoundToInt(rotation.y), position);
             return;
@@ -558,7 +558,7 @@ public class HermioneTimeTurnerSpell : Spell
             // Health only ever rises, and never above the maximum. For example, with 40 now, 70
             // then and a maximum of 60, health becomes 60.
             if (hurt != null && hp > hurt.Health) hurt.SvSetHealth(Mathf.Min(hp, hurt.MaxHealth));
-            RpcPlayEffect((SpellEffectType)12209, from,
+            RpcPlayEffect((SpellEffectType)Fx.HermioneTimeTurnerCode, from,
                 new Quaternion(spot.x, spot.y, spot.z, casterPawn.netId));
             Plugin.Log.LogInfo($"Time-Turner: back {seconds:0}s ({Vector3.Distance(from, spot):0.#}m), health {hp}.");
         }
@@ -570,7 +570,7 @@ public class HermioneTimeTurnerSpell : Spell
 
     protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
     {
-        if ((int)effectType == 12209)
+        if ((int)effectType == Fx.HermioneTimeTurnerCode)
         {
             var caster = HermioneShared.ById(rotation.w);
             // the spot it left and the spot it's at now, both known on every machine

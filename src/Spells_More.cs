@@ -15,8 +15,8 @@ namespace JujutsuWand
 ///</summary>
 public class KrillinScatterSpell : FriezaKitSpell
 {
-    private const int OrbCode = 22302;
-    private const int BulletCode = 22303;
+    private const int OrbCode = Fx.KrillinScatterCode;
+    private const int BulletCode = Fx.KrillinScatterBulletCode;
 
     public override void OnSpellActivate()
     {
@@ -128,7 +128,7 @@ public class KrillinScatterSpell : FriezaKitSpell
 ///</summary>
 public class KrillinFlareSpell : FriezaKitSpell
 {
-    private const int FlareCode = 22304;
+    private const int FlareCode = Fx.KrillinFlareCode;
 
     public override void OnSpellActivate()
     {

@@ -13,7 +13,7 @@ namespace JujutsuWand
     // of the others still in flight.
     public class StarrkMetrallaSpell : Spell
     {
-        private const int ShotCode = 17001;
+        private const int ShotCode = Fx.StarrkMetrallaShotCode;
 
         public override bool IsInstantCast => true;
         protected override void Awake()
@@ -247,8 +247,8 @@ namespace JujutsuWand
 
     public class StarrkLobosSpell : StarrkWolvesSpell
     {
-        protected override int SpawnCode => 17002;
-        protected override int BlastCode => 17003;
+        protected override int SpawnCode => Fx.StarrkLobosRunCode;
+        protected override int BlastCode => Fx.StarrkLobosBlastCode;
         protected override string Label => "Lobos";
         internal override StarrkWolfSettings Settings() => new StarrkWolfSettings
         {
@@ -265,8 +265,8 @@ namespace JujutsuWand
 
     public class StarrkStampedeSpell : StarrkWolvesSpell
     {
-        protected override int SpawnCode => 17006;
-        protected override int BlastCode => 17007;
+        protected override int SpawnCode => Fx.StarrkStampedeRunCode;
+        protected override int BlastCode => Fx.StarrkStampedeBlastCode;
         protected override string Label => "Los Lobos";
         internal override StarrkWolfSettings Settings() => new StarrkWolfSettings
         {

@@ -19,7 +19,7 @@ namespace JujutsuWand
         /// Cast to SpellEffectType and sent through the ordinary effect RPC; the handler below
         /// picks it out by this value.
         /// </summary>
-        const int SiestaEffect = 17004;
+        const int SiestaEffect = Fx.StarrkSiestaCode;
 
         private readonly FreeRecast free = new FreeRecast();
 

@@ -16,10 +16,10 @@ namespace JujutsuWand
         /// Each id is matched in the effect handler below; all four differ from the other Sukuna
         /// effects 11301–11303.
         /// </summary>
-        const int ShrineEffect = 11304;
-        const int ShrineSlashEffect = 11305;
-        const int ShrineSweepEffect = 11306;
-        const int ShrineEndEffect = 11307;
+        const int ShrineEffect = Fx.SukunaShrineCode;
+        const int ShrineSlashEffect = Fx.SukunaShrineSlashCode;
+        const int ShrineSweepEffect = Fx.SukunaShrineSweepCode;
+        const int ShrineEndEffect = Fx.SukunaShrineEndCode;
 
         public override bool IsInstantCast => true;
 

@@ -75,7 +75,7 @@ namespace JujutsuWand
 
     public class SukunaDismantleSpell : Spell
     {
-        const int DismantleEffect = 11301;
+        const int DismantleEffect = Fx.SukunaDismantleCode;
 
         public override bool IsInstantCast => true;
 
@@ -155,7 +155,7 @@ namespace JujutsuWand
 
     public class SukunaCleaveSpell : Spell
     {
-        const int CleaveEffect = 11302;
+        const int CleaveEffect = Fx.SukunaCleaveCode;
 
         public override bool IsInstantCast => true;
 
@@ -235,7 +235,7 @@ namespace JujutsuWand
 
     public class SukunaFugaSpell : Spell
     {
-        const int FugaEffect = 11303;
+        const int FugaEffect = Fx.SukunaFugaCode;
 
         public override bool IsInstantCast => true;
 

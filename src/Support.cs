@@ -20,7 +20,7 @@ namespace JujutsuWand
         /// Effect codes are numbers the RPC override intercepts before falling back to the base
         /// handler; each one must stay distinct across every spell listed here.
         /// </summary>
-        private const int HealPulseEffect = 8302;
+        private const int HealPulseEffect = Fx.HealPulseCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -89,8 +89,8 @@ namespace JujutsuWand
     /// </summary>
     public class ShadowReviveSpell : Spell
     {
-        private const int ReviveRitualEffect = 8303;
-        private const int RevivedEffect = 8304;
+        private const int ReviveRitualEffect = Fx.ReviveRitualCode;
+        private const int RevivedEffect = Fx.RevivedCode;
 
         public override bool IsInstantCast { get { return true; } }
 

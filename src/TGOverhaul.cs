@@ -14,7 +14,7 @@ namespace JujutsuWand
 {
 public class BleachFlashStepSpell : Spell
 {
-	private const int FlashStepEffect = 7803;
+	private const int FlashStepEffect = Fx.FlashStepCode;
 
 	public override bool IsInstantCast
 	{
@@ -137,7 +137,7 @@ public class BleachFlashStepSpell : Spell
 
 public class BleachGetsugaSpell : Spell
 {
-	private const int GetsugaEffect = 7804;
+	private const int GetsugaEffect = Fx.GetsugaCode;
 
 	public override bool IsInstantCast
 	{
@@ -295,7 +295,7 @@ internal class GetsugaRunner : MonoBehaviour
 
 public class BleachKurohitsugiSpell : Spell
 {
-	private const int KurohitsugiEffect = 7805;
+	private const int KurohitsugiEffect = Fx.KurohitsugiCode;
 
 	public override bool IsInstantCast
 	{
@@ -477,9 +477,9 @@ internal class KurohitsugiRunner : MonoBehaviour
 
 public class BrookYahazuSpell : Spell
 {
-	private const int DashEffect = 20701;
+	private const int DashEffect = Fx.BrookCutCode;
 
-	private const int HitEffect = 20702;
+	private const int HitEffect = Fx.BrookCutHitCode;
 
 	public override bool IsInstantCast
 	{
@@ -588,9 +588,9 @@ public class BrookYahazuSpell : Spell
 }
 public class BrookSoulSolidSpell : Spell
 {
-	private const int SweepEffect = 20703;
+	private const int SweepEffect = Fx.BrookSolidCode;
 
-	private const int FreezeEffect = 20704;
+	private const int FreezeEffect = Fx.BrookFrostCode;
 
 	public override bool IsInstantCast
 	{

@@ -14,7 +14,7 @@ namespace JujutsuWand
     /// hurting monsters, players and props around it after a travel delay.</summary>
     public class NarutoRasenganSpell : Spell
     {
-        private const SpellEffectType RasenganEffect = (SpellEffectType)7701;
+        private const SpellEffectType RasenganEffect = (SpellEffectType)Fx.RasenganCode;
 
         public override bool IsInstantCast => true;
 
@@ -71,7 +71,7 @@ namespace JujutsuWand
     /// monsters; a hit pops a decoy. If no decoy can be placed the charge is returned.</summary>
     public class NarutoShadowCloneSpell : Spell
     {
-        private const SpellEffectType ShadowCloneEffect = (SpellEffectType)7707;
+        private const SpellEffectType ShadowCloneEffect = (SpellEffectType)Fx.ShadowClonePoofCode;
 
         public override bool IsInstantCast => true;
 
@@ -314,7 +314,7 @@ namespace JujutsuWand
     /// sound; the caster's own client also gets a stamina boost.</summary>
     public class NarutoSageModeSpell : Spell
     {
-        private const SpellEffectType SageModeEffect = (SpellEffectType)7708;
+        private const SpellEffectType SageModeEffect = (SpellEffectType)Fx.SageCode;
 
         public override bool IsInstantCast => true;
 
@@ -361,7 +361,7 @@ namespace JujutsuWand
     /// range — with a yellow flash at the leaving and arriving point.</summary>
     public class NarutoRaijinSpell : Spell
     {
-        private const SpellEffectType FlyingRaijinEffect = (SpellEffectType)7705;
+        private const SpellEffectType FlyingRaijinEffect = (SpellEffectType)Fx.RaijinCode;
 
         public override bool IsInstantCast => true;
 
@@ -441,7 +441,7 @@ namespace JujutsuWand
     /// The charge is returned when nothing can be sealed.</summary>
     public class NarutoReaperSpell : Spell
     {
-        private const SpellEffectType ReaperDeathSealEffect = (SpellEffectType)7706;
+        private const SpellEffectType ReaperDeathSealEffect = (SpellEffectType)Fx.ReaperCode;
 
         public override bool IsInstantCast => true;
 

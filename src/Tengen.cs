@@ -88,7 +88,7 @@ internal class TengenBeadsRunner : MonoBehaviour
 
 public class TengenSmokeSpell : DemonSlayerSpell
 {
-    private const int SmokeEffect = 19504;
+    private const int SmokeEffect = Fx.TengenSmokeCode;
 
     protected override string Label => "Ninja Smoke";
 
@@ -142,7 +142,7 @@ public class TengenSmokeSpell : DemonSlayerSpell
 
 public class TengenScoreSpell : DemonSlayerSpell
 {
-    private const int ScoreEffect = 19505;
+    private const int ScoreEffect = Fx.TengenScoreCode;
 
     protected override string Label => "Musical Score";
 

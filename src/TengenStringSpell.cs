@@ -2,12 +2,12 @@ using UnityEngine;
 using YAPYAP;
 namespace JujutsuWand; public class TengenStringSpell:DemonSlayerSpell{
 protected override string Label=>"String Performance";
-protected override void Cast(){float seconds=Mathf.Clamp(Cfg.TengenStringSeconds.Value,.3f,15);new GameObject("MOD_TengenString").AddComponent<TengenStringRunner>().Init(this,casterPawn,seconds);Send(19502,casterPawn.transform.position,new Quaternion(casterPawn.netId,seconds,0,0));}
-internal void Blast(Vector3 at){float radius=Mathf.Clamp(Cfg.TengenStringRadius.Value,.3f,6);TengenBlast.At(NetworkcasterIdentity,at,radius,Mathf.Max(0,Cfg.TengenStringEnemyDamage.Value),Mathf.Max(0,Cfg.TengenStringPlayerDamage.Value),Mathf.Max(0,Cfg.TengenStringPropDamage.Value));Send(19506,at,new Quaternion(radius,0,0,0));}
+protected override void Cast(){float seconds=Mathf.Clamp(Cfg.TengenStringSeconds.Value,.3f,15);new GameObject("MOD_TengenString").AddComponent<TengenStringRunner>().Init(this,casterPawn,seconds);Send(Fx.TengenStringCode,casterPawn.transform.position,new Quaternion(casterPawn.netId,seconds,0,0));}
+internal void Blast(Vector3 at){float radius=Mathf.Clamp(Cfg.TengenStringRadius.Value,.3f,6);TengenBlast.At(NetworkcasterIdentity,at,radius,Mathf.Max(0,Cfg.TengenStringEnemyDamage.Value),Mathf.Max(0,Cfg.TengenStringPlayerDamage.Value),Mathf.Max(0,Cfg.TengenStringPropDamage.Value));Send(Fx.TengenBlastCode,at,new Quaternion(radius,0,0,0));}
 /// <summary>
 /// 19506 is one pop per explosion, and 19502 is sent once at cast for the spin effect.
 /// </summary>
-protected override bool Show(int code,Vector3 position,Quaternion data){if(code==19506){TengenFx.Pop(position,data.x,Impact);return true;}if(code!=19502)return false;var caster=CasterNamed(data.x);if(caster!=null)new GameObject("MOD_TengenStringFx").AddComponent<TengenSpinFx>().Init(caster,data.y);Fx.PlaySound(CastSound,position);return true;}}
+protected override bool Show(int code,Vector3 position,Quaternion data){if(code==Fx.TengenBlastCode){TengenFx.Pop(position,data.x,Impact);return true;}if(code!=Fx.TengenStringCode)return false;var caster=CasterNamed(data.x);if(caster!=null)new GameObject("MOD_TengenStringFx").AddComponent<TengenSpinFx>().Init(caster,data.y);Fx.PlaySound(CastSound,position);return true;}}
 internal class TengenStringRunner:MonoBehaviour{TengenStringSpell spell;Pawn pawn;float until,next;int n;
 public void Init(TengenStringSpell spell,Pawn pawn,float seconds){this.spell=spell;this.pawn=pawn;until=Time.time+seconds;RoundEvents.Started+=Stop;RoundEvents.Ended+=Stop;}
 void Stop(){if(this!=null)Destroy(gameObject);}

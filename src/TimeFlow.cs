@@ -67,7 +67,7 @@ namespace JujutsuWand
         /// </summary>
         public void SvFrame(NpcBehaviour npc, float shatterIn)
         {
-            RpcPlayEffect((YAPYAP.SpellEffectType)11702,
+            RpcPlayEffect((YAPYAP.SpellEffectType)Fx.NaoyaFrameCode,
                 npc.CenterPosition, new Quaternion(npc.netId, shatterIn, 1f, 0f));
         }
 
@@ -76,14 +76,14 @@ namespace JujutsuWand
         /// </summary>
         public void SvZip(Pawn caster, Vector3 from, Vector3 to)
         {
-            RpcPlayEffect((YAPYAP.SpellEffectType)11704, to,
+            RpcPlayEffect((YAPYAP.SpellEffectType)Fx.NaoyaZipCode, to,
                 new Quaternion(from.x, from.y, from.z, caster.netId));
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(YAPYAP.SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int t = (int)effectType;
-            if (t == 11702)
+            if (t == Fx.NaoyaFrameCode)
             {
                 int mode = Mathf.RoundToInt(rotation.x);
                 float seconds = rotation.y;
@@ -92,7 +92,7 @@ namespace JujutsuWand
                     spellData != null ? spellData.impactEvent : default(FMODUnity.EventReference));
                 return;
             }
-            if (t == 11704)
+            if (t == Fx.NaoyaZipCode)
             {
                 Fx.NaoyaZip(Who.Named(rotation.w, NetworkcasterIdentity != null ? NetworkcasterIdentity.GetComponent<Pawn>() : null),
                     new Vector3(rotation.x, rotation.y, rotation.z), position);

@@ -60,7 +60,7 @@ internal static class TobiramaWater
 
 public class TobiramaWaterDragonSpell : Spell
 {
-    private const int DragonEffect = 9901;
+    private const int DragonEffect = Fx.TobiramaDragonCode;
 
     public override bool IsInstantCast => true;
 
@@ -259,7 +259,7 @@ internal class TobiramaJetRunner : MonoBehaviour
 
 public class TobiramaWaterWallSpell : Spell
 {
-    private const int WaterWallEffect = 9902;
+    private const int WaterWallEffect = Fx.TobiramaWallCode;
 
     public override bool IsInstantCast => true;
 
@@ -333,7 +333,7 @@ public class TobiramaThunderSlashSpell : Spell
 {
     public const float SlashDelay = 0.12f;
 
-    private const int ThunderSlashEffect = 9903;
+    private const int ThunderSlashEffect = Fx.TobiramaSlashCode;
 
     public override bool IsInstantCast => true;
 

@@ -18,7 +18,7 @@ namespace JujutsuWand
         /// The client handler below compares against this same value, so changing it here alone
         /// leaves the ring without visuals.
         /// </summary>
-        private const SpellEffectType WaterShockwaveEffect = (SpellEffectType)9904;
+        private const SpellEffectType WaterShockwaveEffect = (SpellEffectType)Fx.TobiramaShockwaveCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -13,7 +13,7 @@ namespace JujutsuWand
     /// </summary>
     public class TodorokiBurnSpell : Spell
     {
-        private const SpellEffectType BurnEffect = (SpellEffectType)21002;
+        private const SpellEffectType BurnEffect = (SpellEffectType)Fx.TodorokiBurnCode;
 
         public override bool IsInstantCast { get { return true; } }
 

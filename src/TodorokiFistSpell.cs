@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class TodorokiFistSpell : Spell
     {
-        private const SpellEffectType FistEffect = (SpellEffectType)21001;
+        private const SpellEffectType FistEffect = (SpellEffectType)Fx.TodorokiFistCode;
 
         public override bool IsInstantCast { get { return true; } }
 

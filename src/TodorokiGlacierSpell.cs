@@ -13,8 +13,8 @@ namespace JujutsuWand
     /// </summary>
     public class TodorokiGlacierSpell : Spell
     {
-        private const SpellEffectType GlacierEffect = (SpellEffectType)21003;
-        private const SpellEffectType IcePieceEffect = (SpellEffectType)21004;
+        private const SpellEffectType GlacierEffect = (SpellEffectType)Fx.TodorokiGlacierCode;
+        private const SpellEffectType IcePieceEffect = (SpellEffectType)Fx.TodorokiIceBlockCode;
 
         public override bool IsInstantCast { get { return true; } }
 

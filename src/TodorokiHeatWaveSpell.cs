@@ -14,11 +14,11 @@ namespace JujutsuWand
     /// </summary>
     public class TodorokiHeatWaveSpell : Spell
     {
-        private const SpellEffectType HeatWaveEffect = (SpellEffectType)21006;
+        private const SpellEffectType HeatWaveEffect = (SpellEffectType)Fx.TodorokiHeatCode;
         /// <summary>
         /// This is the same value as Glacier's ice piece, and both handlers draw it the same way.
         /// </summary>
-        private const SpellEffectType IcePieceEffect = (SpellEffectType)21004;
+        private const SpellEffectType IcePieceEffect = (SpellEffectType)Fx.TodorokiIceBlockCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -12,7 +12,7 @@ namespace JujutsuWand
     /// </summary>
     public class TodorokiIceWallSpell : Spell
     {
-        private const SpellEffectType WallEffect = (SpellEffectType)21005;
+        private const SpellEffectType WallEffect = (SpellEffectType)Fx.TodorokiWallCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -7,7 +7,7 @@ namespace JujutsuWand
     /// <summary>Soul Speaker <c>The Fallen Angel</c>: free flight (effect 21204).</summary>
     public class TokoyamiAngelSpell : HeroSpell
     {
-        private const int AngelCode = 21204;
+        private const int AngelCode = Fx.TokoyamiAngelCode;
 
         protected override string Label => "Fallen Angel";
 
@@ -45,8 +45,8 @@ namespace JujutsuWand
     /// Every tick the nearest few monsters are struck.</summary>
     public class TokoyamiAbyssSpell : HeroSpell
     {
-        private const int AbyssCode = 21205;
-        private const int ClawCode = 21206;
+        private const int AbyssCode = Fx.TokoyamiAbyssCode;
+        private const int ClawCode = Fx.TokoyamiAbyssStrikeCode;
 
         protected override string Label => "Abyssal Black Hole";
 
@@ -83,7 +83,7 @@ namespace JujutsuWand
         /// Must equal ClawCode in TokoyamiAbyssSpell, or its OnFx will not recognise the strikes
         /// this runner sends.
         /// </summary>
-        private const int ClawCode = 21206;
+        private const int ClawCode = Fx.TokoyamiAbyssStrikeCode;
 
         private YAPYAP.Spell spell;
         private YAPYAP.Pawn caster;

@@ -17,7 +17,7 @@ namespace JujutsuWand
         /// <summary>
         /// Send and OnFx pair on this code, so the two must stay equal.
         /// </summary>
-        private const int ShadowLungeCode = 21201;
+        private const int ShadowLungeCode = Fx.TokoyamiShadowCode;
 
         protected override string Label { get { return "Dark Shadow"; } }
 
@@ -70,7 +70,7 @@ namespace JujutsuWand
     /// </summary>
     public class TokoyamiGrabSpell : HeroSpell
     {
-        private const int ShadowGrabCode = 21202;
+        private const int ShadowGrabCode = Fx.TokoyamiGrabCode;
 
         protected override string Label { get { return "Shadow Grab"; } }
 
@@ -127,7 +127,7 @@ namespace JujutsuWand
     /// </summary>
     public class TokoyamiAnkhSpell : HeroSpell
     {
-        private const int ShadowAnkhCode = 21203;
+        private const int ShadowAnkhCode = Fx.TokoyamiAnkhCode;
 
         protected override string Label { get { return "Black Ankh"; } }
 

@@ -17,7 +17,7 @@ namespace JujutsuWand
         /// Effect id sent to clients when the runner is destroyed, whether the time ran out, the
         /// caster died or the round changed.
         /// </summary>
-        private const int EfBankaiEnd = 15908;
+        private const int EfBankaiEnd = Fx.ToshiroBankaiEndCode;
 
         private static readonly Dictionary<Pawn, ToshiroBankaiRunner> Active = new Dictionary<Pawn, ToshiroBankaiRunner>();
         private readonly Dictionary<NpcBehaviour, float> frozenUntil = new Dictionary<NpcBehaviour, float>();

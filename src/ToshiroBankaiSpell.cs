@@ -8,8 +8,8 @@ namespace JujutsuWand
     /// server by ToshiroBankaiRunner.</summary>
     public class ToshiroBankaiSpell : YAPYAP.Spell
     {
-        private const int BankaiCode = 15907;
-        private const int BankaiEndCode = 15908;
+        private const int BankaiCode = Fx.ToshiroBankaiCode;
+        private const int BankaiEndCode = Fx.ToshiroBankaiEndCode;
 
         public override bool IsInstantCast => true;
 

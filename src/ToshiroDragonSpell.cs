@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// freezes what it lands on.</summary>
     public class ToshiroDragonSpell : Spell
     {
-        private const int DragonShotCode = 15901;
+        private const int DragonShotCode = Fx.ToshiroDragonCode;
 
         public override bool IsInstantCast => true;
 
@@ -106,7 +106,7 @@ namespace JujutsuWand
 
     static class ToshiroShared
     {
-        private const int FreezeCode = 15902;
+        private const int FreezeCode = Fx.ToshiroFreezeCode;
 
         public static bool Freeze(Spell spell, NpcBehaviour npc, float seconds, string key)
         {
@@ -142,7 +142,7 @@ namespace JujutsuWand
     /// locks it in place and strikes it again when the lock ends.</summary>
     public class ToshiroPillarsSpell : Spell
     {
-        private const int PrisonCode = 15903;
+        private const int PrisonCode = Fx.ToshiroPillarsCode;
 
         public override bool IsInstantCast => true;
 
@@ -208,7 +208,7 @@ namespace JujutsuWand
     /// aim direction.</summary>
     public class ToshiroPathSpell : Spell
     {
-        private const int PathCode = 15904;
+        private const int PathCode = Fx.ToshiroPathCode;
 
         public override bool IsInstantCast => true;
 
@@ -281,8 +281,8 @@ namespace JujutsuWand
     /// point; after a pause the monsters inside it are struck and frozen.</summary>
     public class ToshiroFlowersSpell : Spell
     {
-        private const int SnowCode = 15905;
-        private const int FlowerCode = 15906;
+        private const int SnowCode = Fx.ToshiroSnowCode;
+        private const int FlowerCode = Fx.ToshiroFlowerCode;
 
         public override bool IsInstantCast => true;
 

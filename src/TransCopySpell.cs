@@ -10,7 +10,7 @@ namespace JujutsuWand
     /// <summary>Server. Copy: take on the look of the NPC, player or object under the crosshair for a while, hiding the player.</summary>
     public class TransCopySpell : Spell
     {
-        private const int EfCopy = 8204;
+        private const int EfCopy = Fx.CopyCode;
 
         public override bool IsInstantCast => true;
 

@@ -10,9 +10,9 @@ namespace JujutsuWand
     /// <summary>Server. Duplicate: clone the NPC or movable object under the crosshair; copies of a hostile NPC fight the original.</summary>
     public class TransDuplicateSpell : Spell
     {
-        private const int EfDuplicate = 8205;
-        private const int EfBrawlHit = 8206;
-        private const int EfVanish = 8207;
+        private const int EfDuplicate = Fx.DuplicateCode;
+        private const int EfBrawlHit = Fx.BrawlHitCode;
+        private const int EfVanish = Fx.DuplicateVanishCode;
 
         public override bool IsInstantCast => true;
 

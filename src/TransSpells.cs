@@ -15,7 +15,7 @@ namespace JujutsuWand
         public const string MiniMeKey = "minime";
         public const string SuperSizeKey = "supersize";
 
-        private const int MiniMeEffect = 8201;
+        private const int MiniMeEffect = Fx.MiniMeCode;
 
         public override bool IsInstantCast => true;
 
@@ -70,8 +70,8 @@ namespace JujutsuWand
     // a smack effect per hit.
     public class TransSuperSizeSpell : Spell
     {
-        private const int SuperSizeEffect = 8202;
-        private const int SuperSizeTouchEffect = 8203;
+        private const int SuperSizeEffect = Fx.SuperSizeCode;
+        private const int SuperSizeTouchEffect = Fx.SuperSizeHitCode;
 
         public override bool IsInstantCast => true;
 

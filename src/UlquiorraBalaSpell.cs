@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// <summary>Cero de la Bala: a burst of aimed charge shots — each one hits whatever it reaches.</summary>
     public class UlquiorraBalaSpell : Spell
     {
-        private const SpellEffectType BalaEffect = (SpellEffectType)16902;
+        private const SpellEffectType BalaEffect = (SpellEffectType)Fx.UlquiorraBalaCode;
 
         public override bool IsInstantCast
         {

@@ -11,7 +11,7 @@ namespace JujutsuWand
         /// <summary>
         /// The cast and the RPC handler both match on this value to pick the beam effect.
         /// </summary>
-        private const SpellEffectType OscurasEffect = (SpellEffectType)16901;
+        private const SpellEffectType OscurasEffect = (SpellEffectType)Fx.UlquiorraOscurasCode;
 
         public override bool IsInstantCast
         {

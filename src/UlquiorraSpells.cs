@@ -12,9 +12,9 @@ namespace JujutsuWand
     // sixteen monsters near you, for a while. ---
     public class UlquiorraSightSpell : Spell
     {
-        private const int SightLink = 16903;
-        private const int SightPoint = 16904;
-        private const int SightStamp = 16905;
+        private const int SightLink = Fx.UlquiorraSightPathCode;
+        private const int SightPoint = Fx.UlquiorraSightRevealCode;
+        private const int SightStamp = Fx.UlquiorraSightEyeCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -109,7 +109,7 @@ namespace JujutsuWand
     // not hurt. ---
     public class UlquiorraRegenSpell : Spell
     {
-        private const int Regen = 16906;
+        private const int Regen = Fx.UlquiorraRegenCode;
 
         public override bool IsInstantCast { get { return true; } }
 
@@ -222,7 +222,7 @@ namespace JujutsuWand
     public class UlquiorraLanzaSpell : Spell
     {
         private const float Hold = 0.5f;   // How long the wind-up lasts before the spear is thrown.
-        private const int Lanza = 16907;
+        private const int Lanza = Fx.UlquiorraLanzaCode;
 
         public override bool IsInstantCast { get { return true; } }
 

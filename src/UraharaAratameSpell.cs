@@ -29,7 +29,7 @@ namespace JujutsuWand
                 gathered++;
                 // Effect 16410 takes its kind from the y component: 0 for a healed player, 1 for a
                 // held monster, 2 for an unlocked door.
-                Send(16410, mate.transform.position, new Quaternion((float)mate.netId, 0f, 0f, 0f));
+                Send(Fx.UraharaReformCode, mate.transform.position, new Quaternion((float)mate.netId, 0f, 0f, 0f));
             }
 
             float hold = Mathf.Clamp(Cfg.UraharaAratameHoldSeconds.Value, 0f, 20f);
@@ -43,7 +43,7 @@ namespace JujutsuWand
                     held++;
                     // After six held monsters no more effects are sent, but every monster is still
                     // held and counted.
-                    if (held <= 6) Send(16410, npc.transform.position,
+                    if (held <= 6) Send(Fx.UraharaReformCode, npc.transform.position,
                         new Quaternion(0f, 1f, 0f, 0f));
                 }
             }
@@ -64,7 +64,7 @@ namespace JujutsuWand
                     {
                         door.ServerForceUnlock();
                         unlocked++;
-                        Send(16410, door.transform.position + Vector3.up,
+                        Send(Fx.UraharaReformCode, door.transform.position + Vector3.up,
                             new Quaternion(0f, 2f, 0f, 0f));
                     }
                     catch (Exception e)
@@ -75,20 +75,20 @@ namespace JujutsuWand
             }
 
             // The x component is the radius the effect draws.
-            Send(16409, point, new Quaternion(radius, (float)pawn.netId, 0f, 0f));
+            Send(Fx.UraharaAratameCode, point, new Quaternion(radius, (float)pawn.netId, 0f, 0f));
             Plugin.Log.LogInfo("Aratame: healed " + gathered + " player(s), held " + held +
                                " monster(s), unlocked " + unlocked + " door(s).");
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 16409)
+            if (code == Fx.UraharaAratameCode)
             {
                 Fx.PlaySound(CastSound, pos);
                 Fx.UraharaAratame(pos, q.x);
                 return true;
             }
-            if (code == 16410) { Fx.UraharaReform(pos, Mathf.RoundToInt(q.y)); return true; }
+            if (code == Fx.UraharaReformCode) { Fx.UraharaReform(pos, Mathf.RoundToInt(q.y)); return true; }
             return false;
         }
     }

@@ -10,7 +10,7 @@ namespace JujutsuWand
     // aim and goes off there, hitting monsters, players and props in its radius. ---
     public class UraharaNakeSpell : SoulReaperSpell
     {
-        private const int Nake = 16401;
+        private const int Nake = Fx.UraharaNakeCode;
 
         protected override string Label { get { return "Nake Benihime"; } }
 
@@ -68,7 +68,7 @@ namespace JujutsuWand
     // hitting each one it holds. Refunded when there's no floor there. ---
     public class UraharaShibariSpell : SoulReaperSpell
     {
-        private const int Shibari = 16402;
+        private const int Shibari = Fx.UraharaShibariCode;
 
         protected override string Label { get { return "Shibari Benihime"; } }
 
@@ -136,10 +136,10 @@ namespace JujutsuWand
     // A third gate replaces the oldest, and the gates go away after a configured time. ---
     public class UraharaGateSpell : SoulReaperSpell
     {
-        internal const int GatePlaced = 16403;
-        internal const int GateLinked = 16404;
-        internal const int GateCleared = 16405;
-        internal const int GateUsed = 16406;
+        internal const int GatePlaced = Fx.UraharaGatePlaceCode;
+        internal const int GateLinked = Fx.UraharaGateLinkCode;
+        internal const int GateCleared = Fx.UraharaGateClearCode;
+        internal const int GateUsed = Fx.UraharaGateUseCode;
 
         protected override string Label { get { return "Gate"; } }
 
@@ -342,8 +342,8 @@ namespace JujutsuWand
     // when its time is up it is removed and, if a blast radius is set, goes off where it stood. ---
     public class UraharaDecoySpell : SoulReaperSpell
     {
-        private const int DecoyPlaced = 16407;
-        private const int DecoyBlown = 16408;
+        private const int DecoyPlaced = Fx.UraharaDecoyCode;
+        private const int DecoyBlown = Fx.UraharaDecoyBoomCode;
 
         protected override string Label { get { return "Decoy Body"; } }
 

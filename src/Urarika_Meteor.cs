@@ -49,12 +49,12 @@ namespace JujutsuWand
             }
             // the same plan goes out to the other clients: the stones are visual only, but the
             // animation lands at the same moments
-            Send(21101, center, new Quaternion(radius, seconds, seed, HeroUtil.Pack(count, height * 10f)));
+            Send(Fx.UrarakaMeteorCode, center, new Quaternion(radius, seconds, seed, HeroUtil.Pack(count, height * 10f)));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 21101) return false;
+            if (code != Fx.UrarakaMeteorCode) return false;
             float count, height;
             // Unpack reverses Pack on w, giving the count and the height in tenths: 3.5 m travels
             // as 35. Fx then gets radius, seconds, seed, count and height, the same inputs Cast
@@ -148,18 +148,18 @@ namespace JujutsuWand
             }
             // The effect lasts the hold plus the rise. x carries the monster's netId and z the
             // caster's.
-            Send(21102, HeroUtil.Center(npc),
+            Send(Fx.UrarakaReleaseCode, HeroUtil.Center(npc),
                 new Quaternion(npc.netId, hold + UrarakaFloatRunner.Rise, (float)casterPawn.netId, 0f));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 21102)
+            if (code == Fx.UrarakaReleaseCode)
             {
                 Fx.UrarakaFloatMark((uint)Mathf.RoundToInt(q.x), q.y, Named(q.z), pos, CastSound);
                 return true;
             }
-            if (code == 21103) { Fx.UrarakaCrash(pos, q.x, Impact); return true; }
+            if (code == Fx.UrarakaDropCode) { Fx.UrarakaCrash(pos, q.x, Impact); return true; }
             return false;
         }
     }
@@ -274,7 +274,7 @@ namespace JujutsuWand
                         // 21103 is sent through whichever spell started the float, so both Gravity
                         // Release and No Gravity Zone handle it.
                         if (spell != null)
-                            spell.RpcPlayEffect((YAPYAP.SpellEffectType)21103, start,
+                            spell.RpcPlayEffect((YAPYAP.SpellEffectType)Fx.UrarakaDropCode, start,
                                 new Quaternion(1.6f, 0f, 0f, 0f));
                     }
                 }
@@ -314,7 +314,7 @@ namespace JujutsuWand
             {
                 // x is the teammate's netId, y the seconds, z the speed and w the climb. An x of 0
                 // marks the object case below, with the object's netId in w, or 0 if it has none.
-                Send(21104, mate.transform.position,
+                Send(Fx.UrarakaZeroGCode, mate.transform.position,
                     new Quaternion(mate.netId, seconds,
                         Mathf.Clamp(Cfg.UrarakaZeroGSpeed.Value, 0.5f, 30f),
                         Mathf.Clamp(Cfg.UrarakaZeroGClimb.Value, 0.2f, 20f)));
@@ -334,13 +334,13 @@ namespace JujutsuWand
             // ends.
             UrarakaWeightless.Begin(body, seconds, 1.2f, 0f);
             Mirror.NetworkIdentity bodyNet = body.GetComponentInParent<Mirror.NetworkIdentity>();
-            Send(21104, body.worldCenterOfMass,
+            Send(Fx.UrarakaZeroGCode, body.worldCenterOfMass,
                 new Quaternion(0f, seconds, 0f, bodyNet != null ? (float)bodyNet.netId : 0f));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 21104) return false;
+            if (code != Fx.UrarakaZeroGCode) return false;
             uint mateNet = (uint)Mathf.RoundToInt(q.x);
             if (mateNet != 0)
             {
@@ -445,7 +445,7 @@ namespace JujutsuWand
             // the position is about to change outside the normal movement
             casterPawn.NotifyTeleported();
             // Same layout as the teammate case of Zero Gravity: netId, seconds, speed, climb.
-            Send(21105, casterPawn.transform.position,
+            Send(Fx.UrarakaFloatCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds,
                     Mathf.Clamp(Cfg.UrarakaFloatSpeed.Value, 0.5f, 30f),
                     Mathf.Clamp(Cfg.UrarakaFloatClimb.Value, 0.2f, 20f)));
@@ -453,7 +453,7 @@ namespace JujutsuWand
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 21105) return false;
+            if (code != Fx.UrarakaFloatCode) return false;
             YAPYAP.Pawn mate = Named(q.x);
             if (mate == null) return true;
             // the caster's own machine drives the flight; remote copies only show the glow
@@ -514,7 +514,7 @@ namespace JujutsuWand
                 // At most 60 objects are floated. Monsters do not count toward this limit.
                 if (++floats >= 60) break;
             }
-            Send(21106, casterPawn.transform.position,
+            Send(Fx.UrarakaFieldCode, casterPawn.transform.position,
                 new Quaternion(radius, seconds + 0.7f, casterPawn.netId, 0f));
             Plugin.Log.LogInfo("No Gravity Zone: " + lifted + " monster(s) and " + floats +
                                " object(s) floating.");
@@ -522,8 +522,8 @@ namespace JujutsuWand
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 21106) { Fx.UrarakaField(pos, q.x, q.y, CastSound); return true; }
-            if (code == 21103) { Fx.UrarakaCrash(pos, q.x, Impact); return true; }
+            if (code == Fx.UrarakaFieldCode) { Fx.UrarakaField(pos, q.x, q.y, CastSound); return true; }
+            if (code == Fx.UrarakaDropCode) { Fx.UrarakaCrash(pos, q.x, Impact); return true; }
             return false;
         }
     }

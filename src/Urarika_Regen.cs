@@ -47,7 +47,7 @@ namespace JujutsuWand
                 UryuRegenRunner runner = new GameObject("MOD_UryuRegen").AddComponent<UryuRegenRunner>();
                 runner.Init(base.NetworkcasterIdentity, center, radius, count, seconds, seed);
                 // the clients draw the same plan, see UryuRegenPlan
-                RpcPlayEffect((YAPYAP.SpellEffectType)16501, center,
+                RpcPlayEffect((YAPYAP.SpellEffectType)Fx.UryuRegenCode, center,
                     new Quaternion(radius, seconds, count, seed));
                 Plugin.Log.LogInfo("Licht Regen: " + count + " arrows on a " + radius.ToString("0.#") + "m circle.");
             }
@@ -57,7 +57,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             YAPYAP.SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16501)
+            if ((int)effectType == Fx.UryuRegenCode)
             {
                 Fx.UryuRegen(position, rotation.x, rotation.y, Mathf.RoundToInt(rotation.z),
                     Mathf.RoundToInt(rotation.w), spellData != null ? spellData.impactEvent : default);

@@ -75,13 +75,13 @@ namespace JujutsuWand
                         Mathf.Max(0, Cfg.UryuSeelePlayerDamage.Value),
                         Mathf.Max(0, Cfg.UryuSeelePropDamage.Value), 16f, 0.3f);
                     if (spell != null)
-                        spell.RpcPlayEffect((SpellEffectType)16503, at, new Quaternion(radius, 0f, 0f, 0f));
+                        spell.RpcPlayEffect((SpellEffectType)Fx.UryuSeeleBoomCode, at, new Quaternion(radius, 0f, 0f, 0f));
                     Plugin.Log.LogInfo(string.Format("Seele Schneider exploded, hitting {0} thing(s).", count));
                 });
 
                 // The flight effect goes out at once. The explosion effect is sent by the delayed
                 // callback.
-                RpcPlayEffect((SpellEffectType)16502, point, new Quaternion(from.x, from.y, from.z, flight));
+                RpcPlayEffect((SpellEffectType)Fx.UryuSeeleCode, point, new Quaternion(from.x, from.y, from.z, flight));
             }
             catch (Exception ex)
             {
@@ -96,13 +96,13 @@ namespace JujutsuWand
         [ClientRpc]
         public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16502)
+            if ((int)effectType == Fx.UryuSeeleCode)
             {
                 Fx.UryuSeele(PokeAim.StartPoint(this, new Vector3(rotation.x, rotation.y, rotation.z)),
                     position, rotation.w);
                 return;
             }
-            if ((int)effectType == 16503)
+            if ((int)effectType == Fx.UryuSeeleBoomCode)
             {
                 // Without spellData, the boom plays with an empty sound reference.
                 EventReference impact = spellData != null ? spellData.impactEvent : default(EventReference);
@@ -133,7 +133,7 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.UryuHirenSeconds.Value, 1f, 120f);
                 // This is a multiplier clamped to 1–5, and it lasts the configured seconds.
                 float speed = Mathf.Clamp(Cfg.UryuHirenSpeed.Value, 1f, 5f);
-                RpcPlayEffect((SpellEffectType)16504, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.UryuHirenCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, seconds, speed, 0f));
                 Plugin.Log.LogInfo(string.Format("Hirenkyaku: x{0:0.#} speed for {1:0}s.", speed, seconds));
             }
@@ -146,7 +146,7 @@ namespace JujutsuWand
         [ClientRpc]
         public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16504)
+            if ((int)effectType == Fx.UryuHirenCode)
             {
                 Pawn pawn = Who.Named(rotation.x, OrihimeKit.CasterOf(this));
                 if (pawn == null) return;
@@ -186,7 +186,7 @@ namespace JujutsuWand
                 // The count only feeds the log line. Clients get the radius and time and find
                 // monsters themselves.
                 int count = Combat.FindEnemies(casterPawn.transform.position, radius).Count;
-                RpcPlayEffect((SpellEffectType)16505, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.UryuSenseCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, radius, seconds, 0f));
                 Plugin.Log.LogInfo(string.Format("Reishi Sense: {0} monster(s) within {1:0}m.", count, radius));
             }
@@ -199,7 +199,7 @@ namespace JujutsuWand
         [ClientRpc]
         public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16505)
+            if ((int)effectType == Fx.UryuSenseCode)
             {
                 Fx.UryuSense(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), position, rotation.y, rotation.z);
                 return;
@@ -227,7 +227,7 @@ namespace JujutsuWand
             {
                 float seconds = Mathf.Clamp(Cfg.UryuLetztSeconds.Value, 2f, 120f);
                 UryuLetztRunner.Begin(this, casterPawn, NetworkcasterIdentity, seconds);
-                RpcPlayEffect((SpellEffectType)16506, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.UryuLetztCode, casterPawn.transform.position,
                     new Quaternion(casterPawn.netId, seconds, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Letzt Stil for {0:0}s.", seconds));
             }
@@ -241,18 +241,18 @@ namespace JujutsuWand
         public override void RpcPlayEffect(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 16506)
+            if (code == Fx.UryuLetztCode)
             {
                 Fx.UryuLetztWings(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
                 return;
             }
-            if (code == 16507)
+            if (code == Fx.UryuLetztVolleyCode)
             {
                 Fx.UryuLetztVolley(new Vector3(rotation.x, rotation.y, rotation.z), position,
                     Mathf.RoundToInt(rotation.w));
                 return;
             }
-            if (code == 16508)
+            if (code == Fx.UryuLetztEndCode)
             {
                 Fx.UryuLetztEnd((uint)Mathf.RoundToInt(rotation.x));
                 return;
@@ -339,7 +339,7 @@ namespace JujutsuWand
 
                 // The arrow count rides in w, and the client rounds it back to an int.
                 if (spell != null)
-                    spell.RpcPlayEffect((SpellEffectType)16507, npc.CenterPosition,
+                    spell.RpcPlayEffect((SpellEffectType)Fx.UryuLetztVolleyCode, npc.CenterPosition,
                         new Quaternion(from.x, from.y, from.z, arrows));
             }
             catch (Exception ex)
@@ -362,7 +362,7 @@ namespace JujutsuWand
                 // The end effect is sent only from the server. Failures here are dropped so
                 // teardown always finishes.
                 if (NetworkServer.active && spell != null)
-                    spell.RpcPlayEffect((SpellEffectType)16508, Vector3.zero,
+                    spell.RpcPlayEffect((SpellEffectType)Fx.UryuLetztEndCode, Vector3.zero,
                         new Quaternion(casterId, 0f, 0f, 0f));
             }
             catch (Exception)

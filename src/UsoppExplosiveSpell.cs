@@ -66,7 +66,7 @@ namespace JujutsuWand
                     10f, "Explosive Star");
 
                 // The radius in tenths goes above the hundreds, the delay below.
-                Send(20201, to, new Quaternion(from.x, from.y, from.z,
+                Send(Fx.UsoppExplosiveCode, to, new Quaternion(from.x, from.y, from.z,
                     delay + Mathf.Round(radius * 10f) * 100f));
             }
             catch (Exception ex)
@@ -77,7 +77,7 @@ namespace JujutsuWand
 
         protected override bool Play(int code, Vector3 position, Quaternion data)
         {
-            if (code != 20201) return false;
+            if (code != Fx.UsoppExplosiveCode) return false;
             // This unpacks w. Delay is clamped to 6, so it stays below 100 and never spills into
             // the radius digits. For example, radius 4.5 and delay 1.25 pack to 4501.25. That
             // unpacks to 45 / 10 = 4.5 and 4501.25 - 4500 = 1.25.
@@ -135,12 +135,12 @@ namespace JujutsuWand
                     UsoppTabascoRunner.Begin(npc, caster, seconds, dps);
                     // The monster's netId is carried in x, and each client looks the monster up
                     // again with NpcById.
-                    Send(20203, npc.CenterPosition, new Quaternion(npcId, seconds, 0f, 0f));
+                    Send(Fx.UsoppTabascoHitCode, npc.CenterPosition, new Quaternion(npcId, seconds, 0f, 0f));
                 });
 
                 // The flight effect goes out now. The flail effect is sent only once the beaker
                 // lands.
-                Send(20202, at, new Quaternion(from.x, from.y, from.z, delay));
+                Send(Fx.UsoppTabascoCode, at, new Quaternion(from.x, from.y, from.z, delay));
             }
             catch (Exception ex)
             {
@@ -150,14 +150,14 @@ namespace JujutsuWand
 
         protected override bool Play(int code, Vector3 position, Quaternion data)
         {
-            if (code == 20202)
+            if (code == Fx.UsoppTabascoCode)
             {
                 Vector3 from = PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z));
                 Fx.UsoppPellet(this, from, position, data.w, UsoppPelletKind.Tabasco, 1f);
                 Sound(from, false);
                 return true;
             }
-            if (code == 20203)
+            if (code == Fx.UsoppTabascoHitCode)
             {
                 Fx.UsoppTabascoFlail(OnePieceKit.NpcById(data.x), position, data.y);
                 Sound(position, true);
@@ -253,12 +253,12 @@ namespace JujutsuWand
                 float seconds = Mathf.Clamp(Cfg.UsoppSmokeSeconds.Value, 1f, 60f);
 
                 // Fly the smoke ball first, then open the cloud when it lands.
-                Send(20204, floor, new Quaternion(from.x, from.y, from.z, delay));
+                Send(Fx.UsoppSmokeCode, floor, new Quaternion(from.x, from.y, from.z, delay));
                 // The cloud message is sent only after the flight time, so clouds appear when the
                 // ball lands.
                 OnePieceLater.Run(delay, () =>
                 {
-                    Send(20205, floor, new Quaternion(radius, seconds, 0f, 0f));
+                    Send(Fx.UsoppSmokeCloudCode, floor, new Quaternion(radius, seconds, 0f, 0f));
                 });
                 Plugin.Log.LogInfo(string.Format("Smoke Star: a {0:0.#} m cloud for {1:0}s.", radius, seconds));
             }
@@ -270,7 +270,7 @@ namespace JujutsuWand
 
         protected override bool Play(int code, Vector3 position, Quaternion data)
         {
-            if (code == 20204)
+            if (code == Fx.UsoppSmokeCode)
             {
                 Vector3 from = PokeAim.StartPoint(this, new Vector3(data.x, data.y, data.z));
                 // The pellet is aimed 0.3 m above the floor point, matching the height the floor
@@ -280,7 +280,7 @@ namespace JujutsuWand
                 Sound(from, false);
                 return true;
             }
-            if (code == 20205)
+            if (code == Fx.UsoppSmokeCloudCode)
             {
                 // This runs on every client. Each cloud only hides that client's own player.
                 UsoppSmokeCloud.Begin(position, data.x, data.y);
@@ -378,7 +378,7 @@ namespace JujutsuWand
                 // The server keeps its own pad record. Each client builds the visible pad from the
                 // message below.
                 UsoppPadServer.Begin(to, seconds);
-                Send(20206, to, new Quaternion(seconds, height, forward, OnePieceKit.NewId()));
+                Send(Fx.UsoppTrampolineCode, to, new Quaternion(seconds, height, forward, OnePieceKit.NewId()));
             }
             catch (Exception ex)
             {
@@ -388,7 +388,7 @@ namespace JujutsuWand
 
         protected override bool Play(int code, Vector3 position, Quaternion data)
         {
-            if (code != 20206) return false;
+            if (code != Fx.UsoppTrampolineCode) return false;
             UsoppPad.Begin(position, data.x, data.y, data.z);
             Sound(position, false);
             return true;

@@ -14,7 +14,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------------------
     public class VanessaCutSpell : NoelleSpell
     {
-        const int TagCut = 17901;
+        const int TagCut = Fx.VanessaCutCode;
 
         protected override string Label => "String Cut";
 
@@ -101,7 +101,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------------------
     public class VanessaBindSpell : NoelleSpell
     {
-        const int TagBind = 17902;
+        const int TagBind = Fx.VanessaBindCode;
 
         protected override string Label => "Thread Bind";
 
@@ -172,7 +172,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------------------
     public class VanessaPullSpell : NoelleSpell
     {
-        const int TagPull = 17903;
+        const int TagPull = Fx.VanessaPullCode;
 
         protected override string Label => "Thread Pull";
 
@@ -252,7 +252,7 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------------------
     public class VanessaBridgeSpell : NoelleSpell
     {
-        const int TagBridge = 17904;
+        const int TagBridge = Fx.VanessaBridgeCode;
 
         protected override string Label => "Thread Bridge";
 
@@ -312,8 +312,8 @@ namespace JujutsuWand
     // ---------------------------------------------------------------------------------------
     public class VanessaFateSpell : NoelleSpell
     {
-        const int TagFate = 17905;
-        const int TagFateSave = 17906;
+        const int TagFate = Fx.VanessaFateCode;
+        const int TagFateSave = Fx.VanessaFateSaveCode;
 
         protected override string Label => "Red Thread of Fate";
 

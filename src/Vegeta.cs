@@ -103,8 +103,8 @@ namespace JujutsuWand
         protected override int EnemyDamage => Mathf.Max(0, Cfg.VegetaGalickEnemyDamage.Value);
         protected override int PlayerDamage => Mathf.Max(0, Cfg.VegetaGalickPlayerDamage.Value);
         protected override int PropDamage => Mathf.Max(0, Cfg.VegetaGalickPropDamage.Value);
-        protected override int ChargeCode => 21901;
-        protected override int BeamCode => 21902;
+        protected override int ChargeCode => Fx.VegetaGalickChargeCode;
+        protected override int BeamCode => Fx.VegetaGalickBeamCode;
         protected override bool Big => false;
     }
 
@@ -118,8 +118,8 @@ namespace JujutsuWand
         protected override int EnemyDamage => Mathf.Max(0, Cfg.VegetaFinalFlashEnemyDamage.Value);
         protected override int PlayerDamage => Mathf.Max(0, Cfg.VegetaFinalFlashPlayerDamage.Value);
         protected override int PropDamage => Mathf.Max(0, Cfg.VegetaFinalFlashPropDamage.Value);
-        protected override int ChargeCode => 21906;
-        protected override int BeamCode => 21907;
+        protected override int ChargeCode => Fx.VegetaFlashChargeCode;
+        protected override int BeamCode => Fx.VegetaFlashBeamCode;
         protected override bool Big => true;
     }
 }

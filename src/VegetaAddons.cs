@@ -10,7 +10,7 @@ namespace JujutsuWand
     // so it never reads as hitscan.
     public class VegetaBigBangSpell : GokuKitSpell
     {
-        private const int BigBangFx = 21903;
+        private const int BigBangFx = Fx.VegetaBigBangCode;
         protected override string Label => "Big Bang Attack";
         protected override void Cast()
         {
@@ -60,7 +60,7 @@ namespace JujutsuWand
     // Nothing is changed for anyone else and nothing is given away.
     public class VegetaScouterSpell : GokuKitSpell
     {
-        private const int ScouterFx = 21904;
+        private const int ScouterFx = Fx.VegetaScouterCode;
         protected override string Label => "Scouter";
         protected override void Cast()
         {
@@ -84,7 +84,7 @@ namespace JujutsuWand
     // Saiyan Pride: a damage bonus to the caster's own blows for a while.
     public class VegetaPrideSpell : GokuKitSpell
     {
-        private const int PrideFx = 21905;
+        private const int PrideFx = Fx.VegetaPrideCode;
         protected override string Label => "Saiyan Pride";
         protected override void Cast()
         {

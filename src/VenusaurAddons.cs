@@ -10,11 +10,11 @@ namespace JujutsuWand
     // Shared bits.
     internal static class VenusaurKit
     {
-        public const int SolarChargeFx = 15001;
-        public const int SolarFireFx = 15002;
-        public const int SleepPowderFx = 15003;
-        public const int LeechSeedFx = 15004;
-        public const int SleepMarkFx = 15007;
+        public const int SolarChargeFx = Fx.VenusaurSolarChargeCode;
+        public const int SolarFireFx = Fx.VenusaurSolarFireCode;
+        public const int SleepPowderFx = Fx.VenusaurSleepCode;
+        public const int LeechSeedFx = Fx.VenusaurLeechCode;
+        public const int SleepMarkFx = Fx.VenusaurSleepMarkCode;
 
         /// <summary>
         /// At least one charge comes back even if chargePerCast is 0, never above MaxCharges. A

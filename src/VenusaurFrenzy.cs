@@ -66,7 +66,7 @@ namespace JujutsuWand
                 // into the width part.
                 float pack = Mathf.Round(width * 10f) * 1000f + Mathf.Round(hold * 10f);
                 RpcPlayEffect(
-                    (SpellEffectType)15006,
+                    (SpellEffectType)Fx.VenusaurFrenzyCode,
                     to,
                     new Quaternion(from.x, from.y, from.z, pack));
             }
@@ -81,7 +81,7 @@ namespace JujutsuWand
             Vector3 position,
             Quaternion rotation)
         {
-            if ((int)effectType == 15006)
+            if ((int)effectType == Fx.VenusaurFrenzyCode)
             {
                 float pack = Mathf.Max(0f, rotation.w);
                 // The small epsilon keeps a value that lands just under a multiple of 1000 from

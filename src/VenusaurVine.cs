@@ -123,7 +123,7 @@ namespace JujutsuWand
         void Send(Vector3 point, bool pullSelf, float travel)
         {
             RpcPlayEffect(
-                (SpellEffectType)15005,
+                (SpellEffectType)Fx.VenusaurVineCode,
                 point,
                 new Quaternion(casterPawn.netId, pullSelf ? 1f : 0f, travel, 0f));
         }
@@ -134,7 +134,7 @@ namespace JujutsuWand
             Quaternion rotation)
         {
             // 15005 must match the id sent by Send.
-            if ((int)effectType == 15005)
+            if ((int)effectType == Fx.VenusaurVineCode)
             {
                 Pawn caster = VenusaurKit.CasterOf(this, rotation.x);
                 // The flag is sent as exactly 1 or 0, so 0.5 splits them.

@@ -9,7 +9,7 @@ namespace JujutsuWand
     // W_JULIUS_REWIND: Chrono Anastasis. Rewind someone's health a few seconds.
     public class JuliusRewindSpell : CharmySpellBase
     {
-        private const SpellEffectType RewindEffect = (SpellEffectType)18405;
+        private const SpellEffectType RewindEffect = (SpellEffectType)Fx.JuliusRewindCode;
 
         protected override void Awake()
         {

@@ -115,7 +115,7 @@ namespace JujutsuWand
                         YamatoPrisonRunner.Track(this, beast, key, seconds);
                         // netId, seconds, radius and height travel in x, y, z and w.
                         RpcPlayEffect(
-                            (SpellEffectType)8701,
+                            (SpellEffectType)Fx.YamatoPrisonCode,
                             YamatoHelpers.Feet(beast),
                             new Quaternion(beast.netId, seconds, radius, height));
                         imprisoned++;
@@ -142,7 +142,7 @@ namespace JujutsuWand
         public void SvEnd(uint npcId, Vector3 at)
         {
             RpcPlayEffect(
-                (SpellEffectType)8702,
+                (SpellEffectType)Fx.YamatoPrisonEndCode,
                 at,
                 new Quaternion(npcId, 0f, 0f, 0f));
         }
@@ -153,7 +153,7 @@ namespace JujutsuWand
             Quaternion rotation)
         {
             int id = (int)effectType;
-            if (id == 8701)
+            if (id == Fx.YamatoPrisonCode)
             {
                 Fx.YamatoPrison(
                     position,
@@ -164,7 +164,7 @@ namespace JujutsuWand
                     spellData != null ? spellData.impactEvent : default(EventReference));
                 return;
             }
-            if (id == 8702)
+            if (id == Fx.YamatoPrisonEndCode)
             {
                 Fx.YamatoPrisonEnd((uint)Mathf.RoundToInt(rotation.x));
                 return;

@@ -13,7 +13,7 @@ namespace JujutsuWand
 {
     public class YamiCloakSpell : NoelleSpell
     {
-        private const int CloakWave = 17703;
+        private const int CloakWave = Fx.YamiCloakCode;
         private const string CloakKey = "YamiDarkCloak";
 
         protected override string Label { get { return "Dark Cloak"; } }

@@ -13,7 +13,7 @@ namespace JujutsuWand
 {
     public class YamiDimensionSpell : NoelleSpell
     {
-        private const int DimensionWave = 17705;
+        private const int DimensionWave = Fx.YamiDimensionCode;
 
         protected override string Label { get { return "Dimension Slash"; } }
 

@@ -17,7 +17,7 @@ namespace JujutsuWand
 {
     public class YamiHoleSpell : NoelleSpell
     {
-        private const int HoleWave = 17702;
+        private const int HoleWave = Fx.YamiHoleCode;
 
         protected override string Label { get { return "Black Hole"; } }
 

@@ -14,7 +14,7 @@ namespace JujutsuWand
 {
     public class YamiOrdersSpell : NoelleSpell
     {
-        private const int OrdersWave = 17704;
+        private const int OrdersWave = Fx.YamiOrdersCode;
 
         protected override string Label { get { return "Captain's Orders"; } }
 

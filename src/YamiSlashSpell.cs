@@ -16,7 +16,7 @@ namespace JujutsuWand
 {
     public class YamiSlashSpell : NoelleSpell
     {
-        private const int SlashWave = 17701;
+        private const int SlashWave = Fx.YamiSlashCode;
 
         protected override string Label { get { return "Avidya Slash"; } }
 

@@ -45,22 +45,22 @@ namespace JujutsuWand
                 // A zap effect is sent only when an enemy or prop was actually hit. The Unity null
                 // check covers the spell object being gone while the timer still runs.
                 if (any && this != null)
-                    Send(16302, where, new Quaternion(radius, 0, 0, 0));
+                    Send(Fx.YoruichiZapCode, where, new Quaternion(radius, 0, 0, 0));
             }, null);
             // The payload is seconds in x, caster netId in y and radius in z, and OnFx reads it in
             // that layout.
-            Send(16301, me.transform.position, new Quaternion(seconds, me.netId, radius, 0));
+            Send(Fx.YoruichiShunkoCode, me.transform.position, new Quaternion(seconds, me.netId, radius, 0));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 16301)
+            if (code == Fx.YoruichiShunkoCode)
             {
                 Fx.PlaySound(CastSound, pos);
                 Fx.YoruichiLightningBody(Named(q.y), q.x, q.z, false);
                 return true;
             }
-            if (code == 16302) { Fx.YoruichiZap(pos, q.x); return true; }
+            if (code == Fx.YoruichiZapCode) { Fx.YoruichiZap(pos, q.x); return true; }
             return false;
         }
     }
@@ -98,13 +98,13 @@ namespace JujutsuWand
             me.SvTeleport(end, false, false);
             // The start position goes in xyz and the width in w. OnFx draws the streak from there
             // to pos.
-            Send(16303, end, new Quaternion(from.x, from.y, from.z, width));
+            Send(Fx.YoruichiRaijuCode, end, new Quaternion(from.x, from.y, from.z, width));
             Plugin.Log.LogInfo(string.Format("Raiju Senko: {0:0.#}m dash, {1} hit.", Vector3.Distance(from, end), hit));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code != 16303) return false;
+            if (code != Fx.YoruichiRaijuCode) return false;
             Fx.PlaySound(Impact, pos);
             Fx.YoruichiStreak(new Vector3(q.x, q.y, q.z), pos, q.w, true);
             return true;
@@ -168,20 +168,20 @@ namespace JujutsuWand
                 try
                 {
                     if (this != null && NetworkServer.active)
-                        Send(16305,
+                        Send(Fx.YoruichiCatEndCode,
                             me != null ? me.transform.position : Vector3.zero,
                             new Quaternion(me != null ? me.netId : 0, 0, 0, 0));
                 }
                 catch (Exception) { }
             });
             // The payload is netId in x, seconds in y and speed multiplier in z (1 to 4).
-            Send(16304, me.transform.position,
+            Send(Fx.YoruichiCatCode, me.transform.position,
                 new Quaternion(me.netId, seconds, Mathf.Clamp(Cfg.YoruichiCatSpeed.Value, 1f, 4f), 0));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 16304)
+            if (code == Fx.YoruichiCatCode)
             {
                 Pawn p = Named(q.x);
                 if (p == null) return true;
@@ -197,7 +197,7 @@ namespace JujutsuWand
                 Fx.YoruichiCat(p, q.y);
                 return true;
             }
-            if (code == 16305)
+            if (code == Fx.YoruichiCatEndCode)
             {
                 Pawn p = Named(q.x);
                 if (p == null) return true;
@@ -262,21 +262,21 @@ namespace JujutsuWand
             me.SvTeleport(land, false, false);
             other.SvTeleport(theirLand, false, false);
             // This reuses code 16303, with 0.8 as the streak width.
-            Send(16303, land, new Quaternion(from.x, from.y, from.z, 0.8f));
-            Send(16306, theirLand, new Quaternion(theirFrom.x, theirFrom.y, theirFrom.z, 0));
+            Send(Fx.YoruichiRaijuCode, land, new Quaternion(from.x, from.y, from.z, 0.8f));
+            Send(Fx.YoruichiCarryCode, theirLand, new Quaternion(theirFrom.x, theirFrom.y, theirFrom.z, 0));
             Plugin.Log.LogInfo(string.Format("Carry: took {0} {1:0.#}m.",
                 other.PlayerName, Vector3.Distance(from, land)));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 16303)
+            if (code == Fx.YoruichiRaijuCode)
             {
                 Fx.PlaySound(CastSound, pos);
                 Fx.YoruichiStreak(new Vector3(q.x, q.y, q.z), pos, q.w, false);
                 return true;
             }
-            if (code == 16306)
+            if (code == Fx.YoruichiCarryCode)
             {
                 Fx.YoruichiStreak(new Vector3(q.x, q.y, q.z), pos, 0.6f, false);
                 return true;
@@ -322,7 +322,7 @@ namespace JujutsuWand
                     // Strike effects are sent only after all the damage for this tick is done.
                     // Each one carries her netId so the bolt can start at her.
                     foreach (NpcBehaviour hit in strikes)
-                        if (this != null) Send(16308, hit.CenterPosition, new Quaternion(me.netId, 0, 0, 0));
+                        if (this != null) Send(Fx.YoruichiStrikeCode, hit.CenterPosition, new Quaternion(me.netId, 0, 0, 0));
                 }
                 if (t.Age >= nextClap)
                 {
@@ -331,21 +331,21 @@ namespace JujutsuWand
                     Combat.BlastArea(id, where, clapRadius,
                         Mathf.Max(0, Cfg.YoruichiSenkeiClapDamage.Value), 0,
                         Mathf.Max(0, Cfg.YoruichiSenkeiPropDamage.Value), 7f, 0.4f);
-                    if (this != null) Send(16309, me.transform.position, new Quaternion(clapRadius, 0, 0, 0));
+                    if (this != null) Send(Fx.YoruichiClapCode, me.transform.position, new Quaternion(clapRadius, 0, 0, 0));
                 }
             }, delegate(SoulReaperTimed t) { SoulReaperShared.Unguard(me, "YoruichiSenkei"); });
             // The damage-taken fraction is clamped to 0..1 and the guard lasts the same seconds as
             // the timer.
             SoulReaperShared.Guard(me, "YoruichiSenkei", Mathf.Clamp01(Cfg.YoruichiSenkeiDamageTaken.Value), seconds);
             // The payload is seconds in x, netId in y, speed in z and strike radius in w.
-            Send(16307, me.transform.position,
+            Send(Fx.YoruichiSenkeiCode, me.transform.position,
                 new Quaternion(seconds, me.netId, Mathf.Clamp(Cfg.YoruichiSenkeiSpeed.Value, 1f, 4f), radius));
             Plugin.Log.LogInfo(string.Format("Raiju Senkei for {0:0}s.", seconds));
         }
 
         protected override bool OnFx(int code, Vector3 pos, Quaternion q)
         {
-            if (code == 16307)
+            if (code == Fx.YoruichiSenkeiCode)
             {
                 Pawn p = Named(q.y);
                 if (p == null) return true;
@@ -354,14 +354,14 @@ namespace JujutsuWand
                 Fx.YoruichiLightningBody(p, q.x, q.w, true);
                 return true;
             }
-            if (code == 16308)
+            if (code == Fx.YoruichiStrikeCode)
             {
                 Pawn p = Named(q.x);
                 // If the caster cannot be found, the bolt starts 3 m above the target instead.
                 Fx.YoruichiStrike(p != null ? p.transform.position + Vector3.up * 1.2f : pos + Vector3.up * 3f, pos);
                 return true;
             }
-            if (code == 16309) { Fx.PlaySound(Impact, pos); Fx.YoruichiClap(pos, q.x); return true; }
+            if (code == Fx.YoruichiClapCode) { Fx.PlaySound(Impact, pos); Fx.YoruichiClap(pos, q.x); return true; }
             return false;
         }
     }

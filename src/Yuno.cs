@@ -30,12 +30,12 @@ namespace JujutsuWand
             // The server runner deals the damage. Clients get the same start, direction, travel
             // and speed, so the visual follows the same path.
             go.AddComponent<YunoTornadoRunner>().Init(NetworkcasterIdentity, start, look, travel, speed);
-            Send(17501, start, new Quaternion(look.x, look.z, travel, speed));
+            Send(Fx.YunoTornadoCode, start, new Quaternion(look.x, look.z, travel, speed));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17501) return false;
+            if (code != Fx.YunoTornadoCode) return false;
             Vector3 look = new Vector3(data.x, 0f, data.y);
             GameObject fx = new GameObject("MOD_YunoTornadoFx");
             fx.AddComponent<YunoTornadoFx>().Init(position, look, data.z, data.w,
@@ -143,12 +143,12 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.YunoShowerSeconds.Value, 0.2f, 10f);
             GameObject go = new GameObject("MOD_YunoShower");
             go.AddComponent<YunoShowerRunner>().Init(NetworkcasterIdentity, center, seed, blades, radius, seconds);
-            Send(17502, center, new Quaternion(seed, blades, radius, seconds));
+            Send(Fx.YunoShowerCode, center, new Quaternion(seed, blades, radius, seconds));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17502) return false;
+            if (code != Fx.YunoShowerCode) return false;
             GameObject fx = new GameObject("MOD_YunoShowerFx");
             fx.AddComponent<YunoShowerFx>().Init(position, Mathf.RoundToInt(data.x), Mathf.RoundToInt(data.y),
                 data.z, data.w, Impact);
@@ -280,13 +280,13 @@ namespace JujutsuWand
                 else if (Combat.Strike(v, NetworkcasterIdentity, shove,
                     Mathf.Max(0, Cfg.YunoGustEnemyDamage.Value), 0, 0, force)) caught++;
             }
-            Send(17503, from, new Quaternion(look.x, look.z, range, half));
+            Send(Fx.YunoGustCode, from, new Quaternion(look.x, look.z, range, half));
             Plugin.Log.LogInfo(string.Format("Gust hit {0} thing(s).", caught));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17503) return false;
+            if (code != Fx.YunoGustCode) return false;
             new GameObject("MOD_YunoGustFx").AddComponent<YunoGustFx>()
                 .Init(position, new Vector3(data.x, 0f, data.y), data.z, data.w);
             Fx.PlaySound(CastSound, position);
@@ -303,14 +303,14 @@ namespace JujutsuWand
         {
             float seconds = Mathf.Clamp(Cfg.YunoDiveSeconds.Value, 2f, 600f);
             casterPawn.NotifyTeleported();
-            Send(17504, casterPawn.transform.position,
+            Send(Fx.YunoDiveCode, casterPawn.transform.position,
                 new Quaternion(seconds, Mathf.Clamp(Cfg.YunoDiveSpeed.Value, 1f, 40f),
                     Mathf.Clamp(Cfg.YunoDiveClimb.Value, 0.5f, 30f), casterPawn.netId));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code != 17504) return false;
+            if (code != Fx.YunoDiveCode) return false;
             // The caster's netId travels in w.
             Pawn her = CasterNamed(data.w);
             if (her == null) return true;

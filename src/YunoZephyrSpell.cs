@@ -20,7 +20,7 @@ namespace JujutsuWand
             YunoZephyrRunner.Begin(this, casterPawn, seconds);
             // Packs the caster's netId into x and the duration into y. Show reads them back from
             // data.x and data.y under the same code.
-            Send(17505, casterPawn.transform.position,
+            Send(Fx.YunoZephyrCode, casterPawn.transform.position,
                 new Quaternion(casterPawn.netId, seconds, 0f, 0f));
         }
 
@@ -29,12 +29,12 @@ namespace JujutsuWand
         {
             // The crescent's start travels in the quaternion's xyz and its landing point as the
             // position. w is unused.
-            Send(17506, to, new Quaternion(from.x, from.y, from.z, 0f));
+            Send(Fx.YunoZephyrShotCode, to, new Quaternion(from.x, from.y, from.z, 0f));
         }
 
         protected override bool Show(int code, Vector3 position, Quaternion data)
         {
-            if (code == 17505)
+            if (code == Fx.YunoZephyrCode)
             {
                 Pawn caster = CasterNamed(data.x);
                 if (caster != null)
@@ -42,7 +42,7 @@ namespace JujutsuWand
                 Fx.PlaySound(CastSound, position);
                 return true;
             }
-            if (code == 17506)
+            if (code == Fx.YunoZephyrShotCode)
             {
                 new GameObject("MOD_YunoZephyrShot")
                     .AddComponent<YunoCrescentFx>().Init(new Vector3(data.x, data.y, data.z), position);

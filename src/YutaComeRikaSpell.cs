@@ -41,7 +41,7 @@ namespace JujutsuWand
                 YutaRikaGuard.Begin(this, casterPawn, casterIdentity, seconds);
                 float scale = Mathf.Clamp(Cfg.YutaRikaScale.Value, 0.3f, 3f);
                 // x carries the seconds and y the scale, as the 9304 handler reads them.
-                RpcPlayEffect((SpellEffectType)9304, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.YutaRikaSummonCode, casterPawn.transform.position,
                     new Quaternion(seconds, scale, 0f, 0f));
                 Plugin.Log.LogInfo("Rika (Yuta Wand) summoned for " + seconds.ToString("0") + "s.");
             }
@@ -66,7 +66,7 @@ namespace JujutsuWand
                 (outward + Vector3.up * 0.25f).normalized, 8f, ownerId);
             // Breakables next to the foe are hit too.
             Combat.SmashObjects(ownerId, at, 1.8f, Mathf.Max(0, Cfg.YutaRikaPropDamage.Value), 8f);
-            RpcPlayEffect((SpellEffectType)9305, at, Quaternion.identity);
+            RpcPlayEffect((SpellEffectType)Fx.YutaRikaStrikeCode, at, Quaternion.identity);
         }
 
         /// <summary>Server: a hit on a breakable – doors count.</summary>
@@ -77,7 +77,7 @@ namespace JujutsuWand
             Vector3 at = Transmute.BoundsOf(prop.gameObject).center;
             // Radius 1.2 m, smaller than the 1.8 m used around a struck foe.
             Combat.SmashObjects(ownerId, at, 1.2f, Mathf.Max(0, Cfg.YutaRikaPropDamage.Value), 8f, false);
-            RpcPlayEffect((SpellEffectType)9305, at, Quaternion.identity);
+            RpcPlayEffect((SpellEffectType)Fx.YutaRikaStrikeCode, at, Quaternion.identity);
         }
 
         /// <summary>Server: shows her heading to <paramref name="at"/> for <paramref name="seconds"/>.</summary>
@@ -85,35 +85,35 @@ namespace JujutsuWand
         {
             if (!NetworkServer.active)
                 return;
-            RpcPlayEffect((SpellEffectType)9306, at, new Quaternion(seconds, 0f, 0f, 0f));
+            RpcPlayEffect((SpellEffectType)Fx.YutaRikaVisitCode, at, new Quaternion(seconds, 0f, 0f, 0f));
         }
 
         /// <summary>Server: she's leaving.</summary>
         public void SvDismiss()
         {
-            RpcPlayEffect((SpellEffectType)9307, transform.position, Quaternion.identity);
+            RpcPlayEffect((SpellEffectType)Fx.YutaRikaEndCode, transform.position, Quaternion.identity);
         }
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 9304)
+            if ((int)effectType == Fx.YutaRikaSummonCode)
             {
                 Fx.RikaSummon(this, casterIdentity != null ? casterIdentity.transform : null, rotation.x, rotation.y);
                 Fx.PlaySound(spellData != null ? spellData.customEvent : default(FMODUnity.EventReference), position);
                 return;
             }
-            if ((int)effectType == 9305)
+            if ((int)effectType == Fx.YutaRikaStrikeCode)
             {
                 Fx.RikaStrike(this, position, spellData != null ? spellData.impactEvent : default(FMODUnity.EventReference));
                 return;
             }
-            if ((int)effectType == 9306)
+            if ((int)effectType == Fx.YutaRikaVisitCode)
             {
                 Fx.YutaRikaVisit(this, position, rotation.x);
                 return;
             }
-            if ((int)effectType == 9307)
+            if ((int)effectType == Fx.YutaRikaEndCode)
             {
                 Fx.RikaDismiss(this);
                 return;

@@ -86,7 +86,7 @@ namespace JujutsuWand
                 casterPawn.SvTeleport(end, false, true);
                 // The start goes in xyz and the cut count in w. The effect reads w above 0.5 as
                 // "something was cut".
-                RpcPlayEffect((SpellEffectType)9301, end, new Quaternion(start.x, start.y, start.z, cut));
+                RpcPlayEffect((SpellEffectType)Fx.YutaKatanaCode, end, new Quaternion(start.x, start.y, start.z, cut));
                 Plugin.Log.LogInfo(string.Format("Cursed Katana: {0:0.#}m dash, {1} thing(s) cut.",
                     Vector3.Distance(start, end), cut));
             }
@@ -150,7 +150,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 9301)
+            if ((int)effectType == Fx.YutaKatanaCode)
             {
                 Pawn caster = casterIdentity != null ? casterIdentity.GetComponent<Pawn>() : null;
                 Fx.YutaKatana(caster, new Vector3(rotation.x, rotation.y, rotation.z), position, rotation.w > 0.5f,

@@ -35,7 +35,7 @@ namespace JujutsuWand
                 float mult = Mathf.Clamp(Cfg.YutaDashSpeed.Value, 1f, 6f);
                 // x carries the seconds and y the multiplier. The handler reads them in that
                 // order.
-                RpcPlayEffect((SpellEffectType)9302, casterPawn.transform.position,
+                RpcPlayEffect((SpellEffectType)Fx.YutaDashCode, casterPawn.transform.position,
                     new Quaternion(seconds, mult, 0f, 0f));
                 Plugin.Log.LogInfo("Dash: x" + mult.ToString("0.#") + " speed for " + seconds.ToString("0") + "s.");
             }
@@ -48,7 +48,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 9302)
+            if ((int)effectType == Fx.YutaDashCode)
             {
                 Pawn caster = casterIdentity != null ? casterIdentity.GetComponent<Pawn>() : null;
                 if (caster != null)

@@ -52,7 +52,7 @@ namespace JujutsuWand
                 }
 
                 // The radius rides in x so clients can size the effect.
-                RpcPlayEffect((SpellEffectType)9303, origin,
+                RpcPlayEffect((SpellEffectType)Fx.YutaReverseCode, origin,
                     new Quaternion(radius, 0f, 0f, 0f));
                 Plugin.Log.LogInfo("Reverse Cursed Technique reached " + reached + " player(s).");
             }
@@ -65,7 +65,7 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(
             SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 9303)
+            if ((int)effectType == Fx.YutaReverseCode)
             {
                 Fx.YutaReverse(position, rotation.x);
                 return;

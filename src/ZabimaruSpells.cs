@@ -69,8 +69,8 @@ internal static class ZabimaruTiming
 
 public class BleachZabimaruSpell : YAPYAP.Spell
 {
-    private const int EffectSweep = 7801;
-    private const int EffectHit = 7802;
+    private const int EffectSweep = Fx.ZabimaruCode;
+    private const int EffectHit = Fx.ZabimaruHitCode;
 
     public override bool IsInstantCast => true;
 

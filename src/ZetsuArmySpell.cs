@@ -10,8 +10,8 @@ namespace JujutsuWand
     // across the floor of the map's rooms, and draws the route to the exit.
     public class ZetsuArmySpell : GuidanceSpell, IGuidanceRouteSpell
     {
-        private const int RevealFx = 12107;
-        private const int FigureFx = 12108;
+        private const int RevealFx = Fx.ZetsuArmyCode;
+        private const int FigureFx = Fx.ZetsuFigureCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -130,8 +130,8 @@ namespace JujutsuWand
     // attack or cast you make drops the copy.
     public class ZetsuMimicrySpell : Spell
     {
-        private const int MimicryFx = 12105;
-        private const int MimicryEndFx = 12106;
+        private const int MimicryFx = Fx.ZetsuMimicryCode;
+        private const int MimicryEndFx = Fx.ZetsuMimicryEndCode;
 
         public override bool IsInstantCast { get { return true; } }
 

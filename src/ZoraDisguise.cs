@@ -9,7 +9,7 @@ namespace JujutsuWand
     /// while it lasts. [R] again ends it early.</summary>
     public class ZoraDisguiseSpell : Spell
     {
-        private const SpellEffectType ZoraDisguiseEffect = (SpellEffectType)18605;
+        private const SpellEffectType ZoraDisguiseEffect = (SpellEffectType)Fx.ZoraDisguiseCode;
 
         public override bool IsInstantCast { get { return true; } }
 

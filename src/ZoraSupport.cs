@@ -217,7 +217,7 @@ namespace JujutsuWand
         /// This value has to stay distinct from the Disguise effect code 18605, since both go
         /// through RpcPlayEffect.
         /// </summary>
-        private const SpellEffectType ZoraAshEffect = (SpellEffectType)18604;
+        private const SpellEffectType ZoraAshEffect = (SpellEffectType)Fx.ZoraBlinderCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -10,9 +10,9 @@ namespace JujutsuWand
     // the burning trap (0) and the ash trap (1).
     public abstract class ZoraTrapSpellBase : Spell
     {
-        private const int TrapFx = 18601;
-        private const int TrapAlightFx = 18602;
-        private const int TrapDoneFx = 18603;
+        private const int TrapFx = Fx.ZoraTrapSetCode;
+        private const int TrapAlightFx = Fx.ZoraTrapFiredCode;
+        private const int TrapDoneFx = Fx.ZoraTrapGoneCode;
 
         public override bool IsInstantCast { get { return true; } }
 

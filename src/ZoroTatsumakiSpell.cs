@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// spin, and enemies are held in place shortly after.</summary>
     public class ZoroTatsumakiSpell : SanjiKitSpell
     {
-        private const int Tatsumaki = 19903;
+        private const int Tatsumaki = Fx.ZoroTatsumakiCode;
 
         protected override string Label { get { return "Tatsumaki"; } }
 

@@ -8,7 +8,7 @@ namespace JujutsuWand
     /// <summary>Oni Giri. Zoro's dash: he cuts through everything along the way.</summary>
     public class ZoroOniSpell : SanjiKitSpell
     {
-        private const int OniGiri = 19901;
+        private const int OniGiri = Fx.ZoroOniCode;
 
         protected override string Label { get { return "Oni Giri"; } }
 
@@ -56,7 +56,7 @@ namespace JujutsuWand
     /// the way.</summary>
     public class ZoroPhoenixSpell : SanjiKitSpell
     {
-        private const int PhoenixBurst = 19902;
+        private const int PhoenixBurst = Fx.ZoroPhoenixCode;
 
         protected override string Label { get { return "36 Pound Phoenix"; } }
 

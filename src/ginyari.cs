@@ -17,8 +17,8 @@ namespace JujutsuWand
         /// Matched by value in the RPC handler below. Any other code falls through to the base
         /// handler.
         /// </summary>
-        const int SpearEffect = 17105;
-        const int PoisonEffect = 17106;
+        const int SpearEffect = Fx.GinYariCode;
+        const int PoisonEffect = Fx.GinPoisonCode;
 
         public override bool IsInstantCast { get { return true; } }
 

@@ -74,7 +74,7 @@ namespace JujutsuWand
 
                 // Rotation.xyz is where the feather starts, w its delay, so the
                 // burst spreads out instead of landing all at once.
-                Send(21601, h.Point,
+                Send(Fx.HawksBladesCode, h.Point,
                     new Quaternion(from.x, from.y, from.z, i * 0.035f));
             }
             Plugin.Log.LogInfo($"Feather Blades: {count} feathers, {hit} hit.");
@@ -82,7 +82,7 @@ namespace JujutsuWand
 
         protected override bool Effect(int code, Vector3 position, Quaternion q)
         {
-            if (code != 21601) return false;
+            if (code != Fx.HawksBladesCode) return false;
             // The start point is rebuilt from Rotation.xyz and the delay is taken from w. With 24
             // feathers the last one starts 23 × 0.035 = 0.805 s after the first.
             HawksFx.Blade(PokeAim.StartPoint(this, new Vector3(q.x, q.y, q.z)), position, q.w);
@@ -136,7 +136,7 @@ namespace JujutsuWand
                     Cfg.HawksFeatherSaveDistance.Value, Cfg.HawksFeatherSaveStunSeconds.Value, NetworkcasterIdentity))
                     continue;
                 // Rotation.x is the monster dragged, z the caster.
-                Send(21602,
+                Send(Fx.HawksSaveCode,
                     casterPawn.transform.position + Vector3.up,
                     new Quaternion((float)npc.netId, 0.8f, (float)casterPawn.netId, 0f));
                 dragged++;
@@ -149,7 +149,7 @@ namespace JujutsuWand
 
         protected override bool Effect(int code, Vector3 position, Quaternion q)
         {
-            if (code != 21602) return false;
+            if (code != Fx.HawksSaveCode) return false;
             HawksFx.Swarm(position, GokuKit.Id(q.x), q.y);
             return true;
         }
@@ -261,7 +261,7 @@ namespace JujutsuWand
             float seconds = Mathf.Clamp(Cfg.HawksFierceWingsDuration.Value, 2f, 600f);
             casterPawn.NotifyTeleported();
             // Rotation packs x = seconds, y = speed, z = climb and w = the bearer's netId.
-            Send(21603, casterPawn.transform.position,
+            Send(Fx.HawksWingsCode, casterPawn.transform.position,
                 new Quaternion(seconds, Mathf.Clamp(Cfg.HawksFierceWingsSpeed.Value, 1f, 40f),
                     Mathf.Clamp(Cfg.HawksFierceWingsClimb.Value, 0.5f, 30f), (float)casterPawn.netId));
             Plugin.Log.LogInfo($"Fierce Wings: flying for {seconds:0}s.");
@@ -269,7 +269,7 @@ namespace JujutsuWand
 
         protected override bool Effect(int code, Vector3 position, Quaternion q)
         {
-            if (code != 21603) return false;
+            if (code != Fx.HawksWingsCode) return false;
             Pawn bearer = Named(q.w);
             // The code is still reported as handled when the bearer can't be found.
             if (bearer == null) return true;
@@ -292,7 +292,7 @@ namespace JujutsuWand
             float radius = Mathf.Clamp(Cfg.HawksFeatherSearchRadius.Value, 5f, 150f);
             float seconds = Mathf.Clamp(Cfg.HawksFeatherSearchSeconds.Value, 1f, 120f);
             Vector3 me = casterPawn.transform.position;
-            Send(21604, me + Vector3.up,
+            Send(Fx.HawksSearchCode, me + Vector3.up,
                 new Quaternion(radius, seconds, (float)casterPawn.netId, 0f));
 
             List<NpcBehaviour> found = Combat.FindEnemies(me, radius);
@@ -307,7 +307,7 @@ namespace JujutsuWand
             {
                 // Killed or null entries don't use up one of the 32 marks.
                 if (npc == null || npc.IsKilled || marked >= 32) continue;
-                Send(21605, npc.CenterPosition,
+                Send(Fx.HawksMarkCode, npc.CenterPosition,
                     new Quaternion((float)npc.netId, seconds, marked * 0.05f, 0f));
                 marked++;
             }
@@ -316,12 +316,12 @@ namespace JujutsuWand
 
         protected override bool Effect(int code, Vector3 position, Quaternion q)
         {
-            if (code == 21604)
+            if (code == Fx.HawksSearchCode)
             {
                 HawksFx.Scatter(position, q.x);
                 return true;
             }
-            if (code == 21605)
+            if (code == Fx.HawksMarkCode)
             {
                 uint id = GokuKit.Id(q.x);
                 SaiRevealFx.Reveal(id, q.y, HawksFx.Red);
@@ -344,14 +344,14 @@ namespace JujutsuWand
             float radius = Mathf.Clamp(Cfg.HawksFeatherStormRadius.Value, 2f, 25f);
             // The storm runner destroys itself on any machine where the server isn't active.
             new GameObject("MOD_HawksStorm").AddComponent<HawksStormRunner>().Init(casterPawn, NetworkcasterIdentity, seconds, radius);
-            Send(21606, casterPawn.transform.position,
+            Send(Fx.HawksStormCode, casterPawn.transform.position,
                 new Quaternion(seconds, radius, (float)casterPawn.netId, 0f));
             Plugin.Log.LogInfo($"Feather Storm for {seconds:0}s.");
         }
 
         protected override bool Effect(int code, Vector3 position, Quaternion q)
         {
-            if (code != 21606) return false;
+            if (code != Fx.HawksStormCode) return false;
             HawksFx.Storm(Named(q.z), position, q.x, q.y);
             return true;
         }

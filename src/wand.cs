@@ -71,7 +71,7 @@ namespace JujutsuWand
             {
                 if (spell != null)
                     spell.RpcPlayEffect(
-                        (SpellEffectType)16602,
+                        (SpellEffectType)Fx.OrihimeSantenHitCode,
                         target.transform.position + Vector3.up * 1.2f,
                         new Quaternion(targetId, 0f, 0f, 0f));
             }
@@ -106,7 +106,7 @@ namespace JujutsuWand
             {
                 if (NetworkServer.active && spell != null)
                     spell.RpcPlayEffect(
-                        (SpellEffectType)16603,
+                        (SpellEffectType)Fx.OrihimeSantenEndCode,
                         Vector3.zero,
                         new Quaternion(targetId, serial, 0f, 0f));
             }
@@ -183,7 +183,7 @@ namespace JujutsuWand
                 new GameObject("MOD_OrihimeSoten").AddComponent<OrihimeSotenRunner>()
                     .Init(at, radius, seconds, Mathf.Max(0, Cfg.OrihimeSotenHealPerSecond.Value));
                 // The rotation carries data: x is the radius and y the duration.
-                RpcPlayEffect((SpellEffectType)16604,
+                RpcPlayEffect((SpellEffectType)Fx.OrihimeSotenCode,
                     at, new Quaternion(radius, seconds, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Soten Kisshun: {0:0.#}m dome for {1:0}s.", radius, seconds));
             }
@@ -192,7 +192,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16604) Fx.OrihimeSoten(position, rotation.x, rotation.y);
+            if ((int)effectType == Fx.OrihimeSotenCode) Fx.OrihimeSoten(position, rotation.x, rotation.y);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
@@ -292,7 +292,7 @@ namespace JujutsuWand
                 float travel = Mathf.Max(0.05f, Vector3.Distance(start, end) / speed);
                 new GameObject("MOD_OrihimeKoten").AddComponent<OrihimeKotenRunner>()
                     .Init(NetworkcasterIdentity, start, end, travel);
-                RpcPlayEffect((SpellEffectType)16605,
+                RpcPlayEffect((SpellEffectType)Fx.OrihimeKotenCode,
                     start, new Quaternion(end.x, end.y, end.z, travel));
             }
             catch (Exception e) { Plugin.Log.LogError("Koten Zanshun failed: " + e); }
@@ -300,7 +300,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16605)
+            if ((int)effectType == Fx.OrihimeKotenCode)
             {
                 Vector3 start = PokeAim.StartPoint(this, position);
                 Fx.OrihimeKoten(start,
@@ -390,7 +390,7 @@ namespace JujutsuWand
             {
                 float life = Mathf.Clamp(Cfg.OrihimeShitenSeconds.Value, 1f, 120f);
                 OrihimeShitenRunner.Begin(this, casterPawn, NetworkcasterIdentity, life);
-                RpcPlayEffect((SpellEffectType)16606,
+                RpcPlayEffect((SpellEffectType)Fx.OrihimeShitenCode,
                     casterPawn.transform.position, new Quaternion(casterPawn.netId, life, 0f, 0f));
                 Plugin.Log.LogInfo(string.Format("Shiten Koshun up for {0:0}s.", life));
             }
@@ -400,14 +400,14 @@ namespace JujutsuWand
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
             int code = (int)effectType;
-            if (code == 16606) Fx.OrihimeShiten(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
-            else if (code == 16607)
+            if (code == Fx.OrihimeShitenCode) Fx.OrihimeShiten(Who.Named(rotation.x, OrihimeKit.CasterOf(this)), rotation.y);
+            else if (code == Fx.OrihimeShitenReflectCode)
             {
                 int id = Mathf.RoundToInt(rotation.w);
                 Vector3 from = new Vector3(rotation.x, rotation.y, rotation.z);
                 Fx.OrihimeShitenReflect((uint)id, from, position, spellData != null ? spellData.impactEvent : default(EventReference));
             }
-            else if (code == 16608) Fx.OrihimeShitenEnd((uint)Mathf.RoundToInt(rotation.x));
+            else if (code == Fx.OrihimeShitenEndCode) Fx.OrihimeShitenEnd((uint)Mathf.RoundToInt(rotation.x));
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
     }
@@ -481,7 +481,7 @@ namespace JujutsuWand
                 }
                 // The effect plays even when the NPC is protected or absent. Its payload is the
                 // shield point in xyz and the caster id in w.
-                if (s != null) s.RpcPlayEffect((SpellEffectType)16607,
+                if (s != null) s.RpcPlayEffect((SpellEffectType)Fx.OrihimeShitenReflectCode,
                     center, new Quaternion(shield.x, shield.y, shield.z, cid));
             });
         }
@@ -508,7 +508,7 @@ namespace JujutsuWand
             {
                 if (NetworkServer.active && spell != null)
                     spell.RpcPlayEffect(
-                        (SpellEffectType)16608,
+                        (SpellEffectType)Fx.OrihimeShitenEndCode,
                         Vector3.zero,
                         new Quaternion(casterId, 0f, 0f, 0f));
             }
@@ -565,7 +565,7 @@ namespace JujutsuWand
                     {
                         if (target != null && !target.IsDead) target.SvTeleport(spot, false, false);
                     });
-                    RpcPlayEffect((SpellEffectType)16609, spot,
+                    RpcPlayEffect((SpellEffectType)Fx.OrihimeRejectCode, spot,
                         new Quaternion(target.netId, 1f, 0f, 0f));
                     Plugin.Log.LogInfo("Rejection brought back " + target.PlayerName + ".");
                     return;
@@ -581,7 +581,7 @@ namespace JujutsuWand
                     return;
                 }
                 box.SvApplyHeal(box.MaxHealth);
-                RpcPlayEffect((SpellEffectType)16609,
+                RpcPlayEffect((SpellEffectType)Fx.OrihimeRejectCode,
                     ally.transform.position, new Quaternion(ally.netId, 0f, 0f, 0f));
                 Plugin.Log.LogInfo("Rejection healed " + ally.PlayerName + " fully.");
             }
@@ -590,7 +590,7 @@ namespace JujutsuWand
 
         protected override void UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(SpellEffectType effectType, Vector3 position, Quaternion rotation)
         {
-            if ((int)effectType == 16609)
+            if ((int)effectType == Fx.OrihimeRejectCode)
                 Fx.OrihimeReject((uint)Mathf.RoundToInt(rotation.x), position, rotation.y > 0.5f);
             else base.UserCode_RpcPlayEffect__SpellEffectType__Vector3__Quaternion(effectType, position, rotation);
         }
