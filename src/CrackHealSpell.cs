@@ -1,4 +1,4 @@
-// Moved unchanged from BleachNandoModules.cs (out of the build: its other classes are built from TGOverhaul.cs).
+// Moved unchanged from BleachNandoModules.cs (out of the build: its other classes are built from BleachBrookSpells.cs).
 using System;
 using Mirror;
 using UnityEngine;
