@@ -597,16 +597,10 @@ internal static class Combat
         public Vector3 Point;
         public Transform Root;
         /// <summary>
-        /// The victim key matches the object added to Gather's seen set (a player's pawn, not
-        /// one of its hurtboxes), so two records for one object never coexist.
+        /// The victim key matches the object added to Gather's seen set (for a player, the
+        /// network identity its hurtboxes share), so two records for one object never coexist.
         /// </summary>
-        public Object Key => Npc != null ? Npc : Player != null ? PlayerKey(Player) : Prop != null ? (Object)Prop : Body;
-
-        private static Object PlayerKey(PawnHurtbox hurtbox)
-        {
-            var pawn = hurtbox.GetComponentInParent<Pawn>();
-            return pawn != null ? (Object)pawn : hurtbox;
-        }
+        public Object Key => Npc != null ? Npc : Player != null ? (Object)Player.netIdentity : Prop != null ? (Object)Prop : Body;
     }
 
     /// <summary>Sphere sweep: every NPC, player, prop and rigidbody touching the sphere,
@@ -645,10 +639,12 @@ internal static class Combat
             var hurtbox = col.GetComponent<PawnHurtbox>();
             if (hurtbox != null)
             {
-                if (hurtbox.netIdentity == caster) continue;
+                var identity = hurtbox.netIdentity;
+                if (identity == caster) continue;
                 var pawn = hurtbox.GetComponentInParent<Pawn>();
                 if (pawn != null && pawn.IsDead) continue;
-                if (seen.Add(pawn != null ? (Object)pawn : hurtbox))
+                // A player has many hurtboxes; they share one identity, so each player is one victim.
+                if (seen.Add(identity))
                     out_.Add(new Victim { Player = hurtbox, Point = col.bounds.center, Root = pawn != null ? pawn.transform : hurtbox.transform });
                 continue;
             }
