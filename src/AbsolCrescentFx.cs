@@ -54,7 +54,7 @@ internal class AbsolCrescentFx : MonoBehaviour
         for (int i = 0; i < n; i++)
         {
             body.SetPosition(i, pts[i]);
-            edge.SetPosition(i, pts[i] + fwd * Sweep);
+            edge.SetPosition(i, pts[i] + lead);
         }
 
         if (crit)
