@@ -106,8 +106,9 @@ internal static class DemonSlayerShared
         return output;
     }
 
-    // Pack two 0..999 numbers into one float, both to one decimal, and back.
-    public static float Pack(float a, float b) => Mathf.Round(Mathf.Clamp(a, 0f, 999f) * 10f) * 10000f + Mathf.Round(Mathf.Clamp(b, 0f, 999f) * 10f);
+    // Pack a 0..160 and a 0..999 number into one float, both to one decimal, and back. The
+    // largest value, 16009990, is under 2^24, so a float holds it exactly.
+    public static float Pack(float a, float b) => Mathf.Round(Mathf.Clamp(a, 0f, 160f) * 10f) * 10000f + Mathf.Round(Mathf.Clamp(b, 0f, 999f) * 10f);
 
     public static void Unpack(float v, out float a, out float b)
     {

@@ -28,6 +28,7 @@ namespace JujutsuWand
         private AnimationClip walk, rest;
         private Vector3 last;
         private bool walking;
+        private float replay;
         private Transform blob;
         private Material blobMat;
 
@@ -129,14 +130,18 @@ namespace JujutsuWand
             bool moving = speed > 0.4f;
             try
             {
-                // A clip is only played when the state flips, so it isn't restarted every frame.
-                if (rig != null && moving != walking)
+                // A clip is only played when the state flips, or when a clip that doesn't loop on
+                // its own has run out, so it isn't restarted every frame.
+                bool again = moving == walking && Time.time >= replay;
+                if (rig != null && (moving != walking || again))
                 {
                     walking = moving;
                     AnimationClip c = moving ? (walk ?? rest) : (rest ?? walk);
                     // Walk speed scales as speed/3 clamped to 0.6–2: 1 m/s → 0.6, 3 m/s → 1, 9 m/s
                     // → 2.
-                    if (c != null) rig.Play(c, 0.15f, moving ? Mathf.Clamp(speed / 3f, 0.6f, 2f) : 1f, restart: false);
+                    float rate = moving ? Mathf.Clamp(speed / 3f, 0.6f, 2f) : 1f;
+                    if (c != null) rig.Play(c, 0.15f, rate, restart: again);
+                    replay = c != null && !c.isLooping ? Time.time + c.length / rate : float.MaxValue;
                 }
             }
             catch (Exception) { rig = null; }

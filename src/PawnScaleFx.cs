@@ -64,7 +64,7 @@ internal class PawnScaleFx : MonoBehaviour
     public static void End(Pawn pawn)
     {
         PawnScaleFx fx = pawn != null ? pawn.GetComponent<PawnScaleFx>() : null;
-        if (fx != null) Destroy(fx);
+        if (fx != null) fx.until = 0f;
     }
 
     // The size the game says this pawn should be when no effect holds it: the shrunk size while

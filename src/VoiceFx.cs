@@ -31,7 +31,7 @@ internal class VoiceFx : MonoBehaviour
     public static void End(Pawn pawn)
     {
         VoiceFx fx = pawn != null ? pawn.GetComponent<VoiceFx>() : null;
-        if (fx != null) Destroy(fx);
+        if (fx != null) fx.until = 0f;
     }
 
     // Ends the effect only while it still has the given pitch, so a caller does not end an effect
@@ -41,7 +41,7 @@ internal class VoiceFx : MonoBehaviour
         VoiceFx fx = pawn != null ? pawn.GetComponent<VoiceFx>() : null;
         if (fx != null && Mathf.Abs(fx.pitch - Mathf.Clamp(pitch, -1f, 1f)) < 0.001f)
         {
-            Destroy(fx);
+            fx.until = 0f;
         }
     }
 
