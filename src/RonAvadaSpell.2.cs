@@ -6,7 +6,7 @@ namespace JujutsuWand;
 
 /// <summary>
 /// Harry-Potter side — Avada Kedavra: kills instantly — monsters, players and
-/// breakable props. Jesters can't be harmed.
+/// breakable props. Jesters, the round's Ghost and monsters a player steers can't be harmed.
 /// </summary>
 public class RonAvadaSpell : Spell
 {
@@ -51,7 +51,7 @@ public class RonAvadaSpell : Spell
                 Combat.KillPlayer(hit.Player, NetworkcasterIdentity, aimDir);
                 killed = true;
             }
-            else if (hit.Npc != null && hit.Npc.GetComponent<JesterStateMachine>() == null)
+            else if (hit.Npc != null && !Combat.IsProtectedNpc(hit.Npc))
             {
                 // Instakill.
                 hit.Npc.SvKill(false, NetworkcasterIdentity);
