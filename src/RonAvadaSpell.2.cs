@@ -1,6 +1,5 @@
 using UnityEngine;
 using YAPYAP;
-using YAPYAP.Npc.Jester;
 
 namespace JujutsuWand;
 
